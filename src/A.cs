@@ -1,0 +1,52 @@
+using System.Runtime.CompilerServices;
+
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Oracle;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.WebService;
+
+
+/// <summary>
+/// Contract shared by every backup target; each member is marked SpecialName, so callers see it as
+/// a property getter rather than a plain method.
+/// </summary>
+interface IBackupTarget
+{
+    [SpecialName]
+    string Label();
+
+    [SpecialName]
+    BasePlan Plan();
+
+    [SpecialName]
+    BaseConnection Connection();
+
+    [SpecialName]
+    bool IsEnabled();
+}
+
+
+internal interface IOracleBackupJob : IBackupTarget
+{
+    void Notify(BackupNotificationBase p0);
+
+    [SpecialName]
+    OracleBackupType BackupType();
+
+    [SpecialName]
+    string DisplayName();
+
+    [SpecialName]
+    string Title();
+
+    [SpecialName]
+    TorbeRo.Backup.Engine.Status.PlanStatus Status3();
+
+    OracleDatabaseConnection GetOracleConnection();
+
+    /// <summary>
+    /// Redeclares Label, hiding the inherited member for callers typed as this interface.
+    /// </summary>
+    [SpecialName]
+    string Label();
+}

@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using TorbeRo.Backup.DiskImage.data;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+
+/// <summary>
+/// Uploads each restored disk to Azure, then finalizes all uploads together in one task queued at
+/// completion.
+/// </summary>
+internal class AzureRestoreStep : DiskImageRestore
+{
+	private AzureRestoreClient _manager;
+	private readonly List<AzureDiskUpload> _streamParts = new List<AzureDiskUpload>();
+
+	public AzureRestoreStep(RestoreDiskImagePlan plan)
+		: base(plan)
+	{
+		_manager = new AzureRestoreClient(new ClientConfigFactory(), DiskImagePlan.RestoreToAzure);
+	}
+
+	protected override void PrepareSourceDisk(RestoreDisk restoreDisk)
+	{
+		Logger.TraceFormat(LocalizedStrings.Messages.PreparingRestoreDisk());
+		RestoreDiskToAzure(restoreDisk);
+	}
+
+	protected void RestoreDiskToAzure(RestoreDisk restoreDisk)
+	{
+		DiskImagePlan.RestoreToAzure.InstancePlanTag = DiskImagePlan.Name;
+		DiskImagePlan.RestoreToAzure.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.AzureInstanceNameSuffix();
+
+		// Both creation flags are true for every restore type except FullBackup.
+		bool createMissingItems = DiskImagePlan.RestoreToAzure.AzureRestoreType != RestoreToAzureArgs.AzureRestoreTypeEnum.FullBackup;
+		Logger.Info(LocalizedStrings.Messages.StartingRestoreToAzureHost());
+
+		var sourceToCopy = new AzureDiskUpload(new DiskRestoreAdapter(restoreDisk), _manager, createMissingItems, createMissingItems);
+		_streamParts.Add(sourceToCopy);
+		var copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(LogAction));
+		Runner.AddStream(copyPatch);
+	}
+
+	protected override void OnCompleted()
+	{
+		Status3().Save(ExecutionStatus.Downloading);
+		Logger.Info(LocalizedStrings.Messages.StartingDownload());
+		// Finalization gets the full list of uploads, so it must be queued after every disk is
+		// prepared.
+		Runner.AddStream(new AzureFinalizeTask(_streamParts, _manager, new AzureFinalizeTask.AzureFinalizeCallback(FinalizeLogAction)));
+		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
+		Runner.Execute();
+		Status3().Save(ExecutionStatus.Syncing);
+		Logger.Info(LocalizedStrings.Messages.DownloadFinished());
+	}
+
+	protected override void OnStarting()
+	{
+		// A chunk size of -1 is set on the storage client before any disk upload begins.
+		_manager.GetStorageClient(false).SetChunkSize(-1L);
+	}
+
+	private void LogAction(string message)
+	{
+		Status3().Description = message;
+		Status3().SaveAlways();
+	}
+
+	private void FinalizeLogAction(string message)
+	{
+		Status3().Description = message;
+		Status3().SaveAlways();
+	}
+}

@@ -1,0 +1,267 @@
+using System;
+using TorbeRo.Backup.BackupService;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Properties;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Status.Error;
+using System.Threading;
+using TorbeRo.Client.Exceptions;
+using TorbeRo.Base.Encryption;
+using TorbeRo.S3Client.Exceptions;
+using OperationStatus = TorbeRo.Backup.Engine.Cloud.Operation.OperationStatus;
+
+/// <summary>
+/// Engine for the cloud to local plan
+/// </summary>
+internal class CloudToLocalPlanEngine : BaseBackupTask
+{
+    /// <summary>
+    /// Replaces the base counters with archive-specific ones: wrong-key errors and files that still
+    /// need preparing or hit a retrieval limit, each counted instead of passed to the base tracker.
+    /// </summary>
+    private class ArchiveErrorCounter : EngineErrorTracker
+    {
+        #region private members
+
+        private int _corruptedFileCount;
+        private int _restoresRequired;
+
+        #endregion
+
+        #region counters
+
+        /// <summary>
+        /// Hides the base dictionary of the same name with an int; code typed as EngineErrorTracker
+        /// still sees the base members, so callers must cast to read these counts.
+        /// </summary>
+        public new int ErrorsByType
+        {
+            get
+            {
+                return _corruptedFileCount;
+            }
+            private set
+            {
+                _corruptedFileCount = value;
+            }
+        }
+
+        public new int SkippedCount
+        {
+            get
+            {
+                return _restoresRequired;
+            }
+            private set
+            {
+                _restoresRequired = value;
+            }
+        }
+
+        public override void HandleOperationResult(BackupItem in_operation, EngineInterruptedReason in_reason)
+        {
+            if (in_operation.E() == OperationStatus.error)
+            {
+                if (in_operation.e() != null)
+                {
+                    // Key errors are counted here and not recorded as ordinary failures, so they
+                    // end the run as a warning rather than an error.
+                    if (in_operation.e() is InvalidKeyException)
+                    {
+                        checked
+                        {
+                            ErrorsByType = ErrorsByType + 1;
+                        }
+                    }
+                    else if (in_operation.e() is PreparingRequiredException || in_operation.e() is RetrievalRateLimitExceededException)
+                    {
+                        checked
+                        {
+                            SkippedCount = SkippedCount + 1;
+                        }
+                    }
+                    else
+                    {
+                        base.HandleOperationResult(in_operation, in_reason);
+                    }
+                }
+                else
+                {
+                    base.HandleOperationResult(in_operation, in_reason);
+                }
+            }
+            else
+            {
+                base.HandleOperationResult(in_operation, in_reason);
+            }
+        }
+
+        #endregion
+    }
+
+    private readonly BaseCloudBackupPlan _cloud2LocalPlan;
+    private readonly BaseConnection _sourceConnection;
+
+    private Timer _nextCheckTimer;
+    private DateTime _nextCheckTime = DateTime.MaxValue;
+
+    public CloudToLocalPlanEngine(BaseCloudBackupPlan plan)
+        : base(plan)
+    {
+        _cloud2LocalPlan = plan;
+        _sourceConnection = EngineSettings.Instance.GetAccountByID(_cloud2LocalPlan.SourceConnectionID);
+        // Only these connection types get the poll timer; it first fires after 10 seconds and then
+        // every 10 seconds.
+        if (_sourceConnection is S3Connection || _sourceConnection is GlacierConnection)
+        {
+            _nextCheckTimer = new Timer(_onNextCheckTimerCallback, null, 10000, 10000);
+        }
+    }
+
+    private void _onNextCheckTimerCallback(object state)
+    {
+        try
+        {
+            // Once the announced check time has passed, the message is cleared and the time reset
+            // so a new one can be fetched.
+            if (DateTime.UtcNow > _nextCheckTime)
+            {
+                Status3.Description = string.Empty;
+                _nextCheckTime = DateTime.MaxValue;
+            }
+
+            // Queries the next check time only while one is pending or no data is moving, and
+            // passes the field in to be refreshed.
+            if ((_nextCheckTime < DateTime.MaxValue || Status3.Speed == 0) 
+                && UploadManager.A(out _nextCheckTime))
+            {
+                Status3.Description = string.Format(Resources.strNextRestoreStatusCheck);
+                Status3.Save();
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.b((object)LocalizedStrings.Messages.EB(), ex);
+            // Any failure stops the timer for the rest of the run so the same error is not logged
+            // every 10 seconds.
+            if (_nextCheckTimer != null)
+            {
+                _nextCheckTimer.Dispose();
+                _nextCheckTimer = null;
+            }
+            Status3.Description = string.Empty;
+        }
+    }
+
+
+    #region override members
+
+    protected override void OnBeforeRun()
+    {
+        if (ErrorPolicy.b())
+        {
+            try
+            {
+                L();
+            }
+            catch (Exception e)
+            {
+                Logger.b((object)LocalizedStrings.Messages.u(), e);
+            }
+        }
+    }
+
+    protected override void RunBackupWork()
+    {
+        // An empty password leaves any previously set decryption password in place.
+        if (!string.IsNullOrEmpty(_cloud2LocalPlan.DecryptionPassword))
+        {
+            AppHost.A().a().AdvancedOptions.DecryptionPassword =
+                _cloud2LocalPlan.DecryptionPassword;
+        }
+
+        // Checked after the password step but before any transfer starts, so a deleted source
+        // account fails the run at once.
+        if (_sourceConnection == null)
+        {
+            throw new Exception(Resources.errorCloud2LocalPlanEngine_SourceConnectionDoesNotExist);
+        }
+
+        base.RunBackupWork();
+    }
+
+    protected override BackupFileUploader CreateProcessor()
+    {
+        BackupEngine backupEngine = new BackupEngine(_cloud2LocalPlan, Transfer, Plan.ID, CancelToken);
+        BackupFileUploader copyExecutionProcessor = new CloudFileProcessor(
+            EngineSettings.Instance.GetAccountByID(_cloud2LocalPlan.SourceConnectionID), _cloud2LocalPlan,
+            Transfer, backupEngine, Plan.ID, CancelToken, Status3);
+        copyExecutionProcessor.BdK += copyExecutionProcessor_OptimizationComplete;
+        return copyExecutionProcessor;
+    }
+
+    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_rrProperty)
+    {
+        // The cast holds because CreateCounters always returns an ArchiveErrorCounter.
+        ArchiveErrorCounter ob = (ArchiveErrorCounter)EnsureCounters();
+        int numberOfSuccessUncryptedFiles = ob.ErrorsByType; 
+        int numberOfSuccessUnRestoredFilesFromGlacier = ob.SkippedCount;
+        
+        // Encrypted files take precedence: when both counts are nonzero only the encryption
+        // warning is reported.
+        if (numberOfSuccessUncryptedFiles > 0)
+        {
+            if (catchErrors)
+            {
+                Logger.B(LocalizedStrings.Messages.Eb(), numberOfSuccessUncryptedFiles);
+            }
+            out_rrProperty = new GeneralError(Resources.strWarningSomeFilesAreEncryptedOnStorage);
+            return ExecutionStatus.Warning;
+        }
+        else if (numberOfSuccessUnRestoredFilesFromGlacier > 0)
+        {
+            if (catchErrors)
+            {
+                Logger.B(LocalizedStrings.Messages.EC(), numberOfSuccessUnRestoredFilesFromGlacier);
+            }
+            out_rrProperty = new GeneralError(Resources.strWarningSomeFilesAreInGlacier);
+            return ExecutionStatus.Warning;
+        }
+        else
+        {
+            return base.ResolveFinalStatus(catchErrors, out out_rrProperty);
+        }
+    }
+
+    protected override EngineErrorTracker CreateCounters()
+    {
+        return new ArchiveErrorCounter();
+    }
+
+    protected override bool IsNotificationAllowed
+    {
+        get { return true; }
+    }
+
+    protected override void InitializeRun()
+    {
+        // Compressed or encrypted data is downloaded sequentially; parallel download is switched
+        // off before the base setup runs.
+        if (_cloud2LocalPlan.UseCompression || _cloud2LocalPlan.UseEncryption)
+        {
+            EnsureConnection();
+            Connection2.UseParallelDownload = false;
+        }
+
+        base.InitializeRun();
+    }
+
+    private void copyExecutionProcessor_OptimizationComplete(object in_sender, EventArgs in_rrEvent)
+    {
+        WaitIfPaused(LocalizedStrings.Messages.Ec());
+    }
+
+    #endregion
+}

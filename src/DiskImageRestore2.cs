@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TorbeRo.Backup.DiskImage.blocklevel;
+using TorbeRo.Backup.DiskImage.data;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.DiskImage;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.PlanHistory;
+using TorbeRo.Backup.Engine.Properties;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
+using TorbeRo.Client.SG.MBS;
+using DiscUtils;
+using DiscUtils.Ntfs;
+
+/// <summary>
+/// Restores chosen paths out of a disk-image backup. Each volume's stream and mounted file system
+/// are opened at most once per run and kept in the two dictionaries, and both are released in
+/// RunBackupWork's finally block.
+/// </summary>
+internal class DiskImageRestore2 : FileSystemCopyBase
+{
+	private RestoreDiskImagePlan plan;
+	private DiskImageBackupData backupData;
+	/// <summary>
+	/// Keyed by volume so that several plan items on the same volume share one opened stream.
+	/// </summary>
+	private Dictionary<VolumeInfoCommunication, SparseStream> volumeStreams = new Dictionary<VolumeInfoCommunication, SparseStream>();
+	private Dictionary<VolumeInfoCommunication, DiscFileSystem> fileSystems = new Dictionary<VolumeInfoCommunication, DiscFileSystem>();
+
+	public DiskImageRestore2(RestoreDiskImagePlan restorePlan) : base(restorePlan, ((RestorePlan)restorePlan).Destination, restorePlan.OverwriteExisting)
+	{
+		plan = restorePlan;
+	}
+
+	protected override bool HasDeduplication()
+	{
+		return true;
+	}
+
+	protected override bool IsNotificationAllowed()
+	{
+		return false;
+	}
+
+	protected override BackupObjectTypes GetBackupObjectType()
+	{
+		return (BackupObjectTypes)3;
+	}
+
+	protected override void RunBackupWork()
+	{
+		PrepareBackup();
+		((CloudRestoreEngine)this).EnsureRunner();
+		((CopyStatus)Status3()).Save((ExecutionStatus)19);
+		if ((object)((AccountContext)Transfer).a() is FileSystemConnection)
+		{
+			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)(object)((AccountContext)Transfer).a()).PathForShareConnect);
+		}
+		ErrorReporter.a();
+		backupData = LoadDiskImageMetadata();
+		AppHost.A().a().AdvancedOptions.DecryptionPassword = ((BasePlan)Plan3).EncryptionPassword;
+		DiskRestorer restorer;
+		// The backup metadata decides how volume data is read back: a file-level job, or a
+		// block-level operation that also takes the encryption key and the lost-revision setting.
+		if (!backupData.BlockLevelBackup)
+		{
+			DiskRestorer fileRestorer = new FileRestoreJob(Transfer, backupData, Connection2, (CancellationState)CancelToken);
+			restorer = fileRestorer;
+		}
+		else
+		{
+			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(((BasePlan)Plan3).EncryptionPassword), ((RestoreDiskImagePlanBase)plan).SkipLostRevisions, (CancellationState)CancelToken, true);
+		}
+		((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FC();
+		((CopyStatus)Status3()).Save((ExecutionStatus)2);
+		try
+		{
+			foreach (PlanItem item in (List<PlanItem>)((RestorePlan)plan).Items)
+			{
+				Guid? diskKey = VolumePathResolver.A(item.Path, backupData.DiskInfo);
+				// A plan item whose path matches no disk in the metadata stops the whole restore
+				// instead of being skipped.
+				if (!diskKey.HasValue)
+				{
+					throw new Exception(string.Format(LocalizedStrings.Messages.Fc(), (object)item.Path));
+				}
+				VolumeInfoCommunication volume = VolumePathResolver.A(diskKey.Value, item.Path, backupData.DiskInfo);
+				string fsContainerDstPath = VolumePathResolver.A(diskKey.Value, HistoryPathHelper.DiskImageFolderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
+				SparseStream sparseStream = OpenVolumeStream(volume, fsContainerDstPath, restorer);
+				DiscUtils.FileSystemInfo[] array = DiscUtils.FileSystemManager.DetectDefaultFileSystems(sparseStream as Stream);
+				// A volume with no file system that DiscUtils can detect adds nothing for this
+				// item, but its stream stays open and cached.
+				if (array.Length > 0)
+				{
+					DiscUtils.FileSystemInfo fsInfo = array[0];
+					DiscFileSystem fileSystem = OpenFileSystem(sparseStream, fsInfo, volume);
+					string arg = VolumePathResolver.A(item.Path);
+					CollectPath(fileSystem, arg, item);
+				}
+				// Interruption is checked after each item, so a cancel takes effect only once the
+				// current item's collection has finished.
+				if ((int)InterruptedReason != 0)
+				{
+					Logger.a((object)LocalizedStrings.Messages.Fa());
+					((CopyStatus)Status3()).Save((ExecutionStatus)12);
+					return;
+				}
+				Status3().TotalFileCount = base.EnsureRunner().Count;
+				((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FC();
+				((CopyStatus)Status3()).Save((ExecutionStatus)2);
+			}
+			// This check catches an interruption raised after the last item, before the copy phase
+			// starts.
+			if ((int)InterruptedReason != 0)
+			{
+				Logger.a((object)LocalizedStrings.Messages.Fa());
+				((CopyStatus)Status3()).Save((ExecutionStatus)12);
+				return;
+			}
+			EngineSettings.Instance.FindShareAndConnect(((RestorePlan)plan).Destination);
+			Status3().TotalScannedFileCount = base.EnsureRunner().Count;
+			((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FD();
+			((CopyStatus)Status3()).Save((ExecutionStatus)2);
+			// The files are copied only in this step, after every item has been collected, and the
+			// destination share is connected just before it.
+			GfsJobName();
+		}
+		finally
+		{
+			// File systems are disposed before the streams beneath them. Each dispose has its own
+			// try block so that one failure is logged and the rest are still released.
+			foreach (DiscFileSystem openedFileSystem in fileSystems.Values)
+			{
+				try
+				{
+					openedFileSystem.Dispose();
+				}
+				catch (Exception ex)
+				{
+					Logger.B((object)LocalizedStrings.Messages.Fd(), ex);
+				}
+			}
+			foreach (SparseStream value in volumeStreams.Values)
+			{
+				try
+				{
+					((Stream)value).Dispose();
+				}
+				catch (Exception ex2)
+				{
+					Logger.B((object)LocalizedStrings.Messages.Fd(), ex2);
+				}
+			}
+			ErrorReporter.B();
+		}
+		((CopyStatus)Status3()).Save((ExecutionStatus)6);
+	}
+
+	private DiscFileSystem OpenFileSystem(SparseStream stream, DiscUtils.FileSystemInfo fsInfo, VolumeInfoCommunication volume)
+	{
+		DiscFileSystem fileSystem = null;
+		// Reuses the mounted file system when an earlier item was on the same volume, because the
+		// same stream must not be mounted twice.
+		if (!Enumerable.Contains<VolumeInfoCommunication>((IEnumerable<VolumeInfoCommunication>)fileSystems.Keys, volume))
+		{
+			fileSystem = fsInfo.Open((Stream)stream);
+			NtfsOptions ntfsOptions = fileSystem.Options as NtfsOptions;
+			// For NTFS, hidden and system files are made visible so that a restore can collect
+			// them.
+			if (ntfsOptions != null)
+			{
+				ntfsOptions.HideHiddenFiles = false;
+				ntfsOptions.HideSystemFiles = false;
+			}
+			fileSystems.Add(volume, fileSystem);
+		}
+		else
+		{
+			fileSystem = fileSystems[volume];
+		}
+		return fileSystem;
+	}
+
+	private SparseStream OpenVolumeStream(VolumeInfoCommunication volume, string containerPath, DiskRestorer restorer)
+	{
+		SparseStream stream;
+		if (volumeStreams.ContainsKey(volume))
+		{
+			stream = volumeStreams[volume];
+			return stream;
+		}
+		// The stream is opened with access mode 1 and cached before it is returned, so the finally
+		// block in RunBackupWork disposes it.
+		stream = restorer.gB(containerPath, volume, (AccessMode)1, operationState);
+		volumeStreams.Add(volume, stream);
+		return stream;
+	}
+
+	private void DownloadFile(string path, Stream target)
+	{
+		BackupFileEntry entry = Transfer.C(path);
+		if ((object)entry == null)
+		{
+			throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), (object)path, (object)((BaseRestorePlan)plan).PointInTimeUTC));
+		}
+		// Picks the version that matches the plan's point in time. An entry without such a version
+		// is an error, not an empty download.
+		BackupVersion version = entry.a(((BaseRestorePlan)plan).PointInTimeUTC);
+		if ((object)version == null)
+		{
+			throw new Exception(string.Format(LocalizedStrings.Messages.dq(), (object)path, (object)((BaseRestorePlan)plan).PointInTimeUTC));
+		}
+		BackupMetafileDownload download = new BackupMetafileDownload(path, target, LocalizedStrings.Messages.Bn(), version, version.CompressedSize);
+		if (EnvironmentInfo.ad())
+		{
+			Runner.A(RestoreAvailable);
+			Runner.a(Limits.RestoreLimit);
+			Runner.c(false);
+		}
+		Runner.A((IJob)download);
+		Runner.n();
+		// If the job is still in the runner's list after it has run, the download failed. Its own
+		// error is rethrown when it has one, and otherwise a generic error is thrown.
+		if (Enumerable.Contains<IJob>((IEnumerable<IJob>)Runner.h(), (IJob)download))
+		{
+			if (((BackupItem)download).e() != null)
+			{
+				throw ((BackupItem)download).e();
+			}
+			throw new Exception(string.Format(LocalizedStrings.Messages.cS(), (object)path));
+		}
+		if (Runner.G() && EnvironmentInfo.ad())
+		{
+			throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, (object)SizeFormatter.A(Limits.RestoreLimit)));
+		}
+	}
+
+	private DiskImageBackupData LoadDiskImageMetadata()
+	{
+		MemoryStream memoryStream = new MemoryStream();
+		DownloadFile(DiskImageBackupData.GetDiskImageMetadataPath(), (Stream)memoryStream);
+		// GetBuffer returns the whole internal buffer, which can be longer than the data that was
+		// written, so the deserializer must stop at the end of its own content.
+		DiskImageBackupData result = SerializeHelper<DiskImageBackupData>.FromStream((Stream)new MemoryStream(memoryStream.GetBuffer()));
+		return result;
+	}
+
+	protected override string GetPathPattern()
+	{
+		return LocalizedStrings.Messages.FE();
+	}
+}

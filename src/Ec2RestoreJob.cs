@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+
+using DiscUtils;
+
+using TorbeRo.Backup.BackupService.Properties;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Cloud.Stream;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Plan.VM;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.VM.DD;
+
+/// <summary>
+/// Restores to EC2. Uploads are collected in Ec2Disks in disk order, and EC2InstanceHandler builds
+/// the instance from them.
+/// </summary>
+class Ec2RestoreJob : VirtualMachineRestoreBase {
+    readonly Ec2Client _ec2Agent;
+    protected readonly List<Ec2DiskUpload> Ec2Disks = new List<Ec2DiskUpload>();
+    public Ec2RestoreJob(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
+        _ec2Agent = new Ec2Client(new ClientConfigFactory(), ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2);
+    }
+
+    protected override void OnBeforeRestore() {
+        _ec2Agent.GetConnect(false).SetChunkSize(-1);
+    }
+
+    protected override void RestoreDisk(VirtualDisk disk, string filePath) {
+        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstancePlanTag = filePath;
+        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstanceNameTag = filePath;
+        Logger.Info(Resource.strStartCheckingOsDisk);
+
+        var sm = new Ec2DiskUpload(new DiskContentStream(disk.Content, filePath, disk.Geometry, null), _ec2Agent,
+            ((RestoreDiskImagePlanBase)RestorePlan).RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
+        Ec2Disks.Add(sm);
+        // WaitIfPaused serves as the progress callback for the upload.
+        DiskUploadTask sh = new DiskUploadTask(sm, Connection2, WaitIfPaused);
+        Runner.Add(sh);
+    }
+    protected override void FinishRestore(string versionName) {
+        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstanceNameTag = versionName;
+        Status3().Save(ExecutionStatus.Running);
+        Logger.Info(Resource.strCreateVirtualMachineStart);
+        Runner.Add(new EC2InstanceHandler(Ec2Disks, _ec2Agent, UpdateMessage));
+        Status3().Description = string.Empty;
+        Runner.RunAll();
+        Logger.Info(Resource.strCreateVirtualMachineEnd);
+    }
+
+    void UpdateMessage(string message) {
+        Status3().Description = message;
+        Status3().SaveAlways();
+    }
+}

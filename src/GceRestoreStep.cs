@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using TorbeRo.Backup.DiskImage.data;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+
+/// <summary>
+/// Queues one upload task per disk during preparation; the cleanup job queued at completion
+/// receives every task collected in RestoreTasks, so disks must all be prepared before OnCompleted
+/// runs.
+/// </summary>
+internal class GceRestoreStep : DiskImageRestore
+{
+	private GceRestoreClient _gceClient;
+	protected readonly List<DiskUploadTask2> RestoreTasks = new List<DiskUploadTask2>();
+
+	public GceRestoreStep(RestoreDiskImagePlan plan)
+		:
+			base(plan)
+	{
+		_gceClient = new GceRestoreClient(new ClientConfigFactory(), plan.RestoreToGCE);
+	}
+
+	protected override void PrepareSourceDisk(RestoreDisk restoreDisk)
+	{
+		DiskImagePlan.RestoreToGCE.InstancePlanTag = DiskImagePlan.Name;
+		DiskImagePlan.RestoreToGCE.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.GceInstanceNameSuffix();
+		Logger.Info(LocalizedStrings.Messages.InCurrentVersionGcePlan());
+
+		bool isFullStream = DiskImagePlan.RestoreToGCE.GCERestoreType ==
+		                    RestoreToGCEArgs.GCERestoreTypeEnum.FullBackup;
+
+		// The third argument is true for every restore type except FullBackup.
+		var destination = new DiskUploadTask2(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullStream, _gceClient.Config.DriversUrl);
+
+		RestoreTasks.Add(destination);
+
+		var copyPath = new DiskUploadTask(destination, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+
+		Runner.AddStream(copyPath);
+	}
+
+	protected override void OnCompleted()
+	{
+		Status3().Save(ExecutionStatus.Downloading);
+		Logger.Info(LocalizedStrings.Messages.StartingDownload());
+		// Cleanup is queued after all disk uploads, so Runner.Execute runs it once they have been
+		// added.
+		Runner.AddStream(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(Log)));
+		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
+		Runner.Execute();
+		Logger.Info(LocalizedStrings.Messages.DownloadFinished());
+	}
+
+	protected override void OnStarting()
+	{
+		// Runs before any disk is prepared, so an instance left by an earlier run is cleared
+		// first.
+		GceCleanupJob.ClearInstance(_gceClient);
+	}
+
+	private void Log(string message)
+	{
+		Status3().Description = message;
+		Status3().SaveAlways();
+	}
+}

@@ -1,0 +1,642 @@
+using TorbeRo.Backup.Engine.BackupBrowser.VM;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan.VM;
+using TorbeRo.Backup.Engine.PlanHistory;
+using TorbeRo.Backup.Engine.Properties;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
+using TorbeRo.Backup.Engine.Utils.Report;
+using TorbeRo.Backup.Engine.VM;
+using TorbeRo.Base.StreamImpl;
+using TorbeRo.Client.Exceptions;
+using TorbeRo.Client.SG.MBS;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+/// <summary>
+/// Hyper-V backup task: snapshots each selected machine through a shadow-copy session, uploads its
+/// files, then saves plan settings to the cloud.
+/// </summary>
+internal class HyperVBackupTask : VmBackupTask2
+{
+    private BackupVirtualMachinesHyperVPlan HyperVPlan
+    {
+        get { return (BackupVirtualMachinesHyperVPlan)Plan(); }
+    }
+
+    /// <summary>
+    /// Block-level files opened for change tracking during a rebuild; each is closed in
+    /// DisposeSnapshots whatever the outcome of the backup.
+    /// </summary>
+    private List<BackupSession2> trackedBlockFiles = new List<BackupSession2>();
+
+    public HyperVBackupTask(BackupVirtualMachinesHyperVPlan plan) : base(plan)
+    {
+    }
+
+    protected override VmBackupJob CreateResult(VirtualMachine vm)
+    {
+        return new HyperVBackupJob(HyperVPlan, vm.SM(), CancelToken);
+    }
+
+    protected override BackupObjectTypes GetBackupObjectType()
+    {
+        return BackupObjectTypes.BOT_HyperV;
+    }
+
+    /// <summary>
+    /// Registers a machine's files with a size estimate before upload; machines already marked done
+    /// (dB) are skipped, and only Bax machines on a VssBackupSession are scanned.
+    /// </summary>
+    protected override void ProcessVm(VirtualMachine vm, BackupServiceHost host)
+    {
+        // Seeds the machine's entry with a default size of 20480 bytes before its files are known.
+        Transfers.A(vm, 20480L);
+
+        if (Transfers.d()[vm.SM()].dB)
+            return;
+
+        if (vm is Bax)
+        {
+            VssBackupSession vssSession = host as VssBackupSession;
+
+            if (vssSession == null)
+                return;
+
+            try
+            {
+                // A failure while listing files is only logged, so one unreadable machine does not
+                // stop the scan of the others.
+                List<string> files = vssSession.a((Bax)Transfers.d()[vm.SM()].dA);
+
+                foreach (string file in files)
+                {
+                    string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+                    BackupMetadataFile metadata = new BackupMetadataFile(localPath);
+
+                    bool isBufferFile = file.EndsWith(LocalizedStrings.Messages.er());
+
+                    // A negative attribute value is treated as a file whose metadata could not be
+                    // read; only buffer and state files are then kept, with fixed sizes of 4194304
+                    // and 40960 bytes.
+                    if ((int)((ChangeDateSetter)metadata).B() < 0)
+                    {
+                        bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
+                        if (isBufferFile || isStateFile)
+                        {
+                            Transfers.d()[vm.SM()].A(file, isBufferFile ? 4194304L : 40960L, FileSearch.d(), isBufferFile);
+                        }
+                    }
+                    else if (((ChangeDateSetter)metadata).B() != FileAttributes.Directory)
+                    {
+                        Transfers.d()[vm.SM()].A(file, metadata.G(), FileSearch.d(), isBufferFile);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.C(LocalizedStrings.Messages.GF(), ex);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Backs up one machine: snapshot, list files, upload (retrying once if block tracking must be
+    /// rebuilt), then record snapshots and finish the upload batch.
+    /// </summary>
+    protected override void BackupVmData(IEsxiSessionCore session, VirtualMachine vm, VmBackupJob vmJob)
+    {
+        DateTime startTime = DateTime.UtcNow;
+        VssBackupSession vssSession = new VssBackupSession();
+        ((BackupServiceHost)vssSession).A(HyperVPlan.VSSProviderID);
+
+        try
+        {
+            HyperVBackupJob job = (HyperVBackupJob)vmJob;
+            Bax hyperVVm = (Bax)vm;
+
+            // The local snapshot config is read before the shadow copy is taken, so it reflects
+            // the live machine.
+            Sj snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
+            if (snapshotConfig.A() != null)
+                Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.A().DumpConfig(LocalizedStrings.Messages.Bn())));
+            else
+                Logger.B(LocalizedStrings.Messages.GG());
+            UploadManager.h();
+
+            ((BackupServiceHost)vssSession).A(new EventHandler<Vs>(OnVmBackupStatusChanged));
+            ((BackupServiceHost)vssSession).B(new EventHandler<Vs>(OnVmBackupStatusFinished));
+
+            // The session must be registered before the snapshot is taken below; the status
+            // handlers are attached first so no snapshot progress event is missed.
+            BackupServiceHost.A(vssSession);
+
+            ThrowIfInterrupted();
+
+            List<string> files = vssSession.A(hyperVVm);
+            HashSet<string> components = vssSession.A(files);
+            List<rX> requests = new List<rX>();
+            requests.Add(new rx(hyperVVm.B()));
+
+            ((BackupServiceHost)vssSession).A((IEnumerable<string>)components, requests, VT.AppRollback, CancelToken);
+
+            // The file list is read again after the snapshot, so paths point at the shadow copy
+            // rather than the first list.
+            files = vssSession.a(hyperVVm);
+
+            List<string> excludedFiles = GetSnapshotExcludedFiles(vm, files, vssSession, snapshotConfig);
+
+            // Runs before CreateBackupOptions and the upload loop.
+            ExecuteVm(session, vssSession, vm);
+
+            CreateBackupOptions();
+
+            Action<string, string> uploadFile = (fileName, filePath) => UploadVmFile(job, hyperVVm, excludedFiles, fileName, filePath);
+
+            // The loop runs at most twice: a PreparingRequiredException on the first pass rebuilds
+            // the block-level database and restarts from the first file; a second one is rethrown.
+            bool retried = false;
+            bool restart;
+            do
+            {
+                restart = false;
+
+                if (retried)
+                {
+                    base.IsGfsJobSelected();
+                    UpdateBlockLevelDatabase(files, hyperVVm.SM(), vssSession);
+                }
+
+                foreach (string file in files)
+                {
+                    try
+                    {
+                        ThrowIfInterrupted();
+                        string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+                        // Archive containers are expanded so each entry is uploaded under "archive
+                        // name + entry name" instead of as one file.
+                        if (ArchiveStore.B(localPath))
+                        {
+                            string archiveName = BackupPathHelper.c(localPath);
+                            foreach (string entry in ArchiveStore.E(localPath))
+                            {
+                                string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.c(entry));
+                                uploadFile(fileName, entry);
+                            }
+                        }
+                        else
+                        {
+                            string fileName = BackupPathHelper.c(localPath);
+                            uploadFile(fileName, localPath);
+                        }
+                    }
+                    catch (PreparingRequiredException)
+                    {
+                        if (retried)
+                            throw;
+
+                        Logger.a(LocalizedStrings.Messages.Eq());
+                        retried = true;
+                        restart = true;
+                        break;
+                    }
+                }
+            }
+            while (restart);
+
+            // Without a local config, one is built from the snapshot's state files so the job
+            // still records snapshot data.
+            if (snapshotConfig.A() == null)
+            {
+                IEnumerable<string> localFiles = files.Select(file => ((BackupServiceHost)vssSession).A(file, CancelToken));
+                SL sourceItems = new SL(localFiles.Where(IsSnapshotStateFile).ToArray());
+                snapshotConfig = new Sj((rh)sourceItems, hyperVVm.B(), null);
+            }
+
+            job.SetSnapshots(snapshotConfig.A());
+            ThrowIfInterrupted();
+            UploadManager.fg();
+            UploadManager.l();
+            // Marks the machine done so ProcessVm skips it if it is met again in this run.
+            Transfers.d()[hyperVVm.SM()].dB = true;
+
+            CreateBackupOptions();
+
+            ThrowIfInterrupted();
+
+            // Finalisation and per-request completion are reported only when something was
+            // uploaded; the flag passed tells whether every file finished.
+            if (((CopyStatus)Status3()).UploadedFileCount > 0)
+            {
+                BackupVmFile(job, LocalPathResolver.a(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
+                foreach (rX request in requests)
+                {
+                    BackupServiceHost.A().A(request, job.AreAllFilesFinished());
+                }
+            }
+
+            // An incomplete job or any failure other than cancellation records the start time;
+            // cancellation rethrows without recording.
+            if (!job.AreAllFilesFinished())
+                YJ.a(startTime);
+        }
+        catch (Exception ex)
+        {
+            if (!(ex is OperationCanceledException))
+                YJ.a(startTime);
+            throw;
+        }
+        finally
+        {
+            // Runs even on failure or cancellation so tracked block files and the shadow-copy
+            // session are always released.
+            DisposeSnapshots(CancelToken);
+            ((BackupServiceHost)vssSession).D();
+        }
+    }
+
+    private void UploadVmFile(HyperVBackupJob job, Bax vm, List<string> excludedFiles, string fileName, string filePath)
+    {
+        // Exclusion names are compared with the lower-cased file name, so the exclusion list is
+        // expected in lower case.
+        if (excludedFiles.Exists(excluded => excluded == fileName.ToLowerInvariant()))
+        {
+            Logger.A(string.Format(LocalizedStrings.Messages.Go(), fileName, filePath));
+            return;
+        }
+
+        string vmFolder = vm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu());
+        string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmFolder, fileName.TrimStart('\\'));
+
+        VMFileType fileType = VMFileType.Other;
+        if (filePath.EndsWith(LocalizedStrings.Messages.GO(), true, CultureInfo.InvariantCulture) || filePath.EndsWith(LocalizedStrings.Messages.DH(), true, CultureInfo.InvariantCulture))
+            fileType = VMFileType.VirtualDisk;
+        // Checked after the virtual-disk test, so a name matching both sets ends up as a
+        // differencing disk.
+        if (filePath.EndsWith(LocalizedStrings.Messages.Gn(), true, CultureInfo.InvariantCulture) || filePath.EndsWith(LocalizedStrings.Messages.er(), true, CultureInfo.InvariantCulture))
+            fileType = VMFileType.DifferencingDisk;
+
+        Logger.a(LocalizedStrings.Messages.GP(), fileName, filePath, fileType);
+
+        // Block-level upload is used only for disk files, and only when the plan enables it.
+        bool useBlockLevel = (fileType == VMFileType.VirtualDisk || fileType == VMFileType.DifferencingDisk) && FileSettings.UseBlockLevelUpload;
+        BackupFileWriter writer = ((BackupFileUploader)FileSearch).A(new FileRequest(filePath, cloudPath, CancelToken), new uR(false, useBlockLevel));
+        AddFileToResult(writer, cloudPath, job);
+    }
+
+    /// <summary>
+    /// Returns file names to leave out under the snapshot settings; the plan's per-machine setting
+    /// wins over the local config, and with neither the list is empty.
+    /// </summary>
+    private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, Sj localConfig)
+    {
+        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => ((BackupServiceHost)vssSession).A(file, CancelToken)).ToArray();
+        BlockUploadStreamFactory.BdT[] blockFiles = BlockUploadStreamFactory.BdT.A(snapshotFiles.ToArray());
+        Logger.a(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
+        // Block files whose a() is null are logged for diagnosis only.
+        foreach (BlockUploadStreamFactory.BdT blockFile in blockFiles.Where(blockFile => blockFile.a() == null))
+            Logger.a(blockFile.A(LocalizedStrings.Messages.Bn()));
+
+        Logger.a(LocalizedStrings.Messages.Gh());
+        HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.SM()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
+        if (config == null)
+        {
+            Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.SM()));
+            config = localConfig.A();
+        }
+        else
+            Logger.a(string.Format(LocalizedStrings.Messages.Gi(), config.DumpConfig(LocalizedStrings.Messages.Bn())));
+
+        if (config == null)
+            return new List<string>();
+
+        List<string> excludedFiles = HyperVSnapshotConfig.PrepareExcludeFilter(config, blockFiles);
+        // The plan config's enable state is updated from the local one after the filter is built.
+        HyperVSnapshotConfig.UpdateEnableStateByPlan(config, localConfig.A());
+        return excludedFiles;
+    }
+
+    private Sj GetLocalSnapshotConfig(Bax vm)
+    {
+        Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.B()));
+
+        List<string> configFiles = BootVerifier.A(vm.B(), true, null);
+
+        rI source = new rI(configFiles.ToArray(), vm.B(), null);
+        Sj config = new Sj((rh)source, vm.B(), null);
+
+        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.B(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
+
+        return config;
+    }
+
+    /// <summary>
+    /// Rebuilds change tracking for every disk file before the retry pass, expanding archives the
+    /// same way the upload loop does.
+    /// </summary>
+    private void UpdateBlockLevelDatabase(List<string> files, string vmName, VssBackupSession vssSession)
+    {
+        Logger.a(LocalizedStrings.Messages.GL());
+        List<BlockFileEntry> entries = new List<BlockFileEntry>();
+
+        foreach (string file in files)
+        {
+            string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+            if (ArchiveStore.B(localPath))
+            {
+                string archiveName = BackupPathHelper.c(localPath);
+                foreach (string archiveEntry in ArchiveStore.E(localPath))
+                {
+                    string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.c(archiveEntry));
+                    // Files without a cloud version return null and are skipped, so a new file
+                    // does not block the rebuild.
+                    BlockFileEntry entry = GetBlockFileEntry(fileName, vmName);
+                    if (entry != null)
+                        entries.Add(entry);
+                }
+
+                continue;
+            }
+
+            string name = BackupPathHelper.c(localPath);
+            BlockFileEntry fileEntry = GetBlockFileEntry(name, vmName);
+
+            if (fileEntry != null)
+                entries.Add(fileEntry);
+        }
+
+        TrackFileChanges(entries);
+
+        Logger.a(LocalizedStrings.Messages.Gl());
+    }
+
+    /// <summary>
+    /// Queues a restore message for each block file that is an IRemoteSession and flushes the
+    /// storage session once, only if something was queued.
+    /// </summary>
+    private void TrackFileChanges(List<BlockFileEntry> entries)
+    {
+        bool added = false;
+
+        foreach (BlockFileEntry entry in entries)
+        {
+            if (!(entry.BlockFile is IRemoteSession))
+                continue;
+
+            Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)(object)entry.BlockFile).GR());
+
+            BackupVersion version = entry.Version;
+            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, ((BackupVersionBase)version).b().a());
+
+            StorageSession.A((BackupItem)message);
+            added = true;
+
+            trackedBlockFiles.Add(entry.BlockFile);
+        }
+
+        if (added)
+            StorageSession.n();
+    }
+
+    /// <summary>
+    /// Any failure to find the cloud version or block file is logged and returns null rather than
+    /// aborting the rebuild.
+    /// </summary>
+    private BlockFileEntry GetBlockFileEntry(string fileName, string vmName)
+    {
+        try
+        {
+            string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmName, fileName.TrimStart('\\'));
+            BackupVersion version = Transfer.C(cloudPath).B();
+            BackupSession2 blockFile = Connection().GetBlockLevel2File((IBackupVersion)version, BaseConnection.NG.SnapshotTime);
+            BlockFileEntry entry = new BlockFileEntry();
+            entry.BlockFile = blockFile;
+            entry.Version = version;
+            return entry;
+        }
+        catch
+        {
+            Logger.a(LocalizedStrings.Messages.GM(), fileName, vmName);
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Close failures are logged per file so one bad file does not leave the rest open.
+    /// </summary>
+    private void DisposeSnapshots(ICancelable cancel)
+    {
+        if (trackedBlockFiles.Count > 0)
+            for (int i = 0; i < trackedBlockFiles.Count; i++)
+            {
+                try
+                {
+                    ((IRemoteSession)(object)trackedBlockFiles[i]).KJ(cancel, null);
+                }
+                catch (Exception ex)
+                {
+                    Logger.a(LocalizedStrings.Messages.EW(), ex.Message);
+                }
+            }
+    }
+
+    /// <summary>
+    /// Cancellation is logged here instead of surfacing as a failed run.
+    /// </summary>
+    protected override void RunBackupWork()
+    {
+        try
+        {
+            RunBackup();
+        }
+        catch (OperationCanceledException ex)
+        {
+            Logger.a(ex);
+        }
+    }
+
+    private void RunBackup()
+    {
+        bool importOnly = false;
+        bool updateTracker = false;
+
+        // A false result ends the run before any backup preparation.
+        if (!ProcessSnowballImport(ref importOnly, ref updateTracker))
+            return;
+
+        PrepareBackup();
+
+        try
+        {
+            if (updateTracker)
+                UpdateTrackerPlan();
+
+            if (importOnly)
+                UploadHistoryVersions();
+            else
+                BackupVirtualMachines(BackupPaths);
+        }
+        catch (OperationCanceledException)
+        {
+        }
+
+        // Import finishing, hybrid licence handling and web status still run after a cancelled
+        // backup, because that cancellation is swallowed above.
+        FinishImport();
+
+        if (Plan().IsHybrid())
+            IsLicenseBypassedState();
+
+        // Web status is fetched only for an uninterrupted full backup, not an import-only run.
+        if (InterruptedReason == 0 && !importOnly)
+            GetWebBackupStatus();
+    }
+
+    private void BackupVirtualMachines(List<string> vmNames)
+    {
+        ThrowIfInterrupted();
+
+        // Options are fixed before the connection, tracker and search objects are built, as each
+        // of them takes these settings.
+        FileSettings = ((CloudBackupEngine)this).CreateBackupOptions();
+        FileSettings.IsSimple = false;
+        FileSettings.UseVSSForDifferentialUpload = false;
+        FileSettings.UseDifferentialUpload = true;
+        FileSettings.ReBackupModifiedSinceUTC = HyperVPlan.ReBackupModifiedSinceUTC;
+        FileSettings.UseBlockLevelUpload = HyperVPlan.UseBlockLevelUpload;
+
+        Connection2.SetBackupOptions(true, FileSettings);
+
+        UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
+        UploadManager.a(false);
+
+        FileSource = ((CloudBackupEngine)this).CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected(), null);
+
+        ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
+
+        BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
+        FileSearch = new BackupSession(FileSettings, Transfer, (FileIndex)engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected(), CancelToken, Status3(), null);
+        ((BackupFileUploader)FileSearch).A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
+
+        // A new host session per machine; the loop ends when FindNextVm returns null.
+        while (true)
+        {
+            Bay provider = new Bay();
+            BBa settings = (BBa)((HostProvider)provider).Su();
+            using (IEsxiSessionCore session = ((HostProvider)provider).SU(settings))
+            {
+                VirtualMachine vm = FindNextVm(session, vmNames);
+                if (vm == null)
+                    break;
+
+                TryBackupVm(session, (Bax)vm);
+            }
+        }
+
+        foreach (HyperVBackupJob job in VmResults)
+            job.Dispose();
+
+        // Only in "specified machines" mode: names in the plan but not in vmNames are reported as
+        // not found and counted.
+        if (HyperVPlan.VMBackupType == VMBackupTypes.VMBackupSpecified)
+            foreach (string vmName in HyperVPlan.VirtualMachines.Where(name => !vmNames.Contains(name)))
+            {
+                Logger.b(LocalizedStrings.Messages.Gm(), vmName);
+                ErrorReporter.A(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, vmName, 0L, Plan().ID, DateTime.Now, 0));
+                MissingVmCount++;
+            }
+
+        ((CopyStatus)Status3()).Description = string.Empty;
+        ThrowIfInterrupted();
+        // Plan settings go through the same upload batch calls (h, fg, l) used for machine files.
+        if (ShouldSavePlanInCloud())
+        {
+            UploadManager.h();
+            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ThrowIfInterrupted();
+            UploadManager.fg();
+            UploadManager.l();
+        }
+    }
+
+    protected override string GetHostName
+    {
+        get { return HostNameProvider.B(); }
+    }
+
+    /// <summary>
+    /// A non-empty import status is applied to file writers before the base size check.
+    /// </summary>
+    protected override void CheckFileSizeLimit(BackupItem item)
+    {
+        string status = ((CloudBackupEngine)this).GetImportStatus(Plan5);
+
+        if (item is BackupFileWriter && !string.IsNullOrEmpty(status))
+        {
+            ((BackupFileWriter)(object)item).a(status);
+        }
+
+        base.CheckFileSizeLimit(item);
+    }
+
+    protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy)
+    {
+        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters());
+        ((IBackupRequest)request).A(CancelToken);
+
+        List<BrowseItem> items = ((CloudBackupEngine)this).CollectDeleteItems(request);
+        return items;
+    }
+
+    private void OnVmBackupStatusChanged(object sender, Vs e)
+    {
+        ((CopyStatus)Status3()).Description = e.A();
+        ((CopyStatus)Status3()).Save(ExecutionStatus.VV_VMBackup);
+    }
+
+    private void OnVmBackupStatusFinished(object sender, Vs e)
+    {
+        ((CopyStatus)Status3()).Description = string.Empty;
+        ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
+    }
+
+    private void OnFileUploaded(object sender, EventArgs<BackupItem> e)
+    {
+        CheckFileSizeLimit(e.Params);
+    }
+
+    /// <summary>
+    /// Case-insensitive suffix match on the two state-file endings.
+    /// </summary>
+    private static bool IsSnapshotStateFile(string path)
+    {
+        return path.EndsWith(LocalizedStrings.Messages.Ge(), StringComparison.InvariantCultureIgnoreCase) ||
+            path.EndsWith(LocalizedStrings.Messages.GN(), StringComparison.InvariantCultureIgnoreCase);
+    }
+
+    /// <summary>
+    /// Disk-type files whose block-level data is examined for snapshot exclusion.
+    /// </summary>
+    private static bool IsTrackedFile(string path)
+    {
+        List<string> extensions = new List<string>();
+
+        extensions.Add(LocalizedStrings.Messages.er());
+        extensions.Add(LocalizedStrings.Messages.DH());
+        extensions.Add(LocalizedStrings.Messages.Gn());
+        extensions.Add(LocalizedStrings.Messages.GO());
+
+        // Extension is lower-cased, so the listed extensions must be lower case to match.
+        return extensions.Contains(BackupPathHelper.C(path).ToLowerInvariant());
+    }
+
+    private class BlockFileEntry
+    {
+        public BackupSession2 BlockFile { get; set; }
+
+        public BackupVersion Version { get; set; }
+    }
+}

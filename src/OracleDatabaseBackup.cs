@@ -1,0 +1,212 @@
+using System;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Oracle;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.WebService;
+
+/// <summary>
+/// Runs an Oracle engine backup inside the cloud backup pipeline, then records history, applies
+/// server-side retention and uploads plan settings. Status3 is the shared progress record that
+/// every step writes to.
+/// </summary>
+class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget {
+    protected BackupSession transfer;
+    protected BackupFileSettings fileSettings;
+    protected string statusText = string.Empty;
+    protected int retryCount;
+    OracleDatabaseConnection _oracleconnection;
+
+    #region properties
+
+    public OracleBackupType BackupType {
+        get;
+        set;
+    }
+
+    public string DisplayName {
+        get { return IsGfsJobSelected.DatabaseName; }
+    }
+
+    public string Title {
+        get { return GfsJobName.ServerVerion; }
+    }
+
+    public OracleDatabaseConnection GetOracleConnection() {
+        return (OracleDatabaseConnection)Plan.GetActualConnection();
+    }
+
+    /// <summary>
+    /// The connection is fetched from the plan once and then cached, so a plan whose actual
+    /// connection changes mid-run keeps the first one.
+    /// </summary>
+    public new OracleDatabaseConnection IsGfsJobSelected {
+        get {
+            if (_oracleconnection == null) {
+                _oracleconnection = GetOracleConnection();
+            }
+
+            return _oracleconnection;
+        }
+    }
+
+    #endregion
+
+    public OracleDatabaseBackup(OracleDatabaseBackupPlan plan)
+        : base(plan) {
+        // Marks the job as running as soon as it is constructed, before any backup work starts.
+        Status3.Save(ExecutionStatus.Run);
+    }
+
+    new public OracleDatabaseBackupPlan GfsJobName
+    {
+        get { return (OracleDatabaseBackupPlan)base.Plan; }
+    }
+
+    /// <summary>
+    /// Only the percentage is taken from a file notification, and each event saves the status.
+    /// </summary>
+    protected void OnProgress(object sender, FileNotification e) {
+        Status3.Progress = e.ProgressPercetage;
+        Status3.Save();
+    }
+
+    protected override bool IsNotificationAllowed {
+        get { return true; }
+    }
+
+    protected override void SendEmailNotification() {
+        BackupNotificationOracleServer d = OracleNotificationHelper.BuildBackupNotification(this);
+        Notification.BackupORANotification(d);
+    }
+
+    protected override void SendSmtpNotification() {
+        BackupNotificationOracleServer d = OracleNotificationHelper.BuildBackupNotification(this);
+        BackupReportClient helper = BuildReport();
+        helper.SendBackupORAComplete(d);
+    }
+
+    protected override string GetEventLogMessage() {
+        return OracleNotificationHelper.BuildReportText(this);
+    }
+
+    /// <summary>
+    /// Order matters: options must be set on Connection2 and the upload session created before the
+    /// search and uploader are built on them. An interruption is checked before the engine starts
+    /// and again before the settings upload.
+    /// </summary>
+    protected override void RunBackupWork() {
+        PrepareBackup();
+        ThrowIfInterrupted();
+
+        fileSettings = CreateBackupOptions();
+        // Differential upload is forced on and VSS for it off, whatever CreateBackupOptions
+        // returned.
+        fileSettings.IsSimple = false;
+        fileSettings.UseVSSForDifferentialUpload = false;
+        fileSettings.UseDifferentialUpload = true;
+
+        Connection2.SetBackupOptions(true, fileSettings);
+
+        UploadManager = new BackupSession3(Plan.ID, Counter, Status3);
+        UploadManager.AddMessageFile(false);
+
+        transfer = CreateSearch(fileSettings, false, null);
+
+        Status3.Description = String.Empty;
+
+        Status3.Save(ExecutionStatus.Compress);
+
+        var engine = new BackupEngine(fileSettings, Transfer, Plan.ID, CancelToken);
+        FileSearch = new BackupSession(fileSettings, Transfer, engine, Plan.ID, base.IsGfsJobSelected, CancelToken,
+                                       Status3, null);
+
+        ((BackupFileUploader)FileSearch).UploadFileProgress += OnItemUploaded;
+        OracleBackupEngine service = new OracleBackupEngine();
+        var connection = (OracleDatabaseConnection)Plan.GetActualConnection();
+        var settings = connection.DatabaseSettings;
+        var backupOptions = new OracleBackupOptions();
+        backupOptions.Tag = GfsJobName.BackupTag;
+        backupOptions.UseCompression = GfsJobName.UseCompression;
+        backupOptions.CompressionAlgorithmName = GfsJobName.CompressionAlgorithmName;
+        backupOptions.UseEncryption = GfsJobName.UseEncryption;
+        backupOptions.EncryptionPassword = GfsJobName.EncryptionPassword;
+        backupOptions.EncryptionAlgorithm = GfsJobName.OracleEncryptionAlgorithm;
+        backupOptions.OracleBackupType = BackupType;
+        backupOptions.OracleArchiveType = OracleTypeArchiveLog.AllLogs;
+        backupOptions.DeviceType = OracleDeviceType.DefaultDevice;
+
+        var directory = new OperationContext();
+        // The engine reports progress through UploadProgress every 5000 ms.
+        directory.PollingInterval = 5000;
+        directory.UploadFileProgress = UploadProgress;
+
+        try {
+            // Taken in UTC before the engine runs, so the recorded history duration covers the
+            // whole engine backup.
+            var backupStart = DateTime.UtcNow;
+            var backupResult = service.StartBackup(settings, backupOptions, directory, CancelToken);
+
+            // History and a success report are written for both Complete and CompleteWithErrors.
+            // Any other status writes neither and does not throw.
+            if (backupResult.GetStatus() == OracleProcessStatus.Complete
+                || backupResult.GetStatus() == OracleProcessStatus.CompleteWithErrors) {
+                new BackupHistoryRecorder(Counter).SaveBackupHistory(
+                    settings.GetHost(), DisplayName, IsGfsJobSelected.DatabaseID,
+                    GfsJobName.BackupTag, BackupType,
+                    backupStart, DateTime.UtcNow, Status3.BytesSent,
+                    GfsJobName.UseCompression, GfsJobName.UseEncryption);
+                ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: string.Empty,
+                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3.BytesSent, planID: GfsJobName.ID, eventTime: DateTime.Now,
+                    durationInSeconds: (int)Status3.ElapsedTime.TotalSeconds));
+            }
+
+            // Retention runs whatever the backup status was, as long as the engine call did not
+            // throw, and then trims the local history database as well.
+            if (GfsJobName.UseServerRetentionPolicy) {
+                var deleteProcess = new RetentionPolicy2();
+                service.StartDeleteObsolete(settings, deleteProcess, CancelToken);
+                var provider = new HistoryDatabaseUtil(connection, null);
+                provider.DeleteOldestHistory(null, null, false);
+            }
+        }
+        catch (Exception ex) {
+            ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: ex.Message,
+                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3.BytesSent, planID: this.GfsJobName.ID, eventTime: DateTime.Now,
+                durationInSeconds: (int)Status3.ElapsedTime.TotalSeconds));
+            throw;
+        }
+
+        Status3.Description = String.Empty;
+        ThrowIfInterrupted();
+
+        // Settings are uploaded only after the backup and retention have finished. The session is
+        // completed only on this path.
+        if (ShouldSavePlanInCloud()) {
+            UploadManager.BeginSettingsUpload();
+            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ThrowIfInterrupted();
+            UploadManager.EndSettingsUpload();
+            UploadManager.Complete();
+        }
+    }
+
+    void OnItemUploaded(object sender, TorbeRo.Backup.Engine.Utils.EventArgs<BackupItem> e) {
+        CheckFileSizeLimit(e.Params);
+    }
+
+    /// <summary>
+    /// A null progress snapshot is ignored. BytesSent and DataSize both take the processed size, so
+    /// they always match here.
+    /// </summary>
+    void UploadProgress(ProgressInfo progress) {
+        if (progress != null) {
+            Status3.Progress = (int)progress.GetProcessedPercent();
+            Status3.BytesSent = progress.GetProcessedSize();
+            Status3.DataSize = progress.GetProcessedSize();
+            Status3.UploadedFileSize = progress.GetUploadLength();
+            Status3.UploadedFileCount = progress.GetUploadedCount();
+            Status3.FileCount = progress.GetFilesCount();
+        }
+    }
+}

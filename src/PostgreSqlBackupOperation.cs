@@ -1,0 +1,895 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using TorbeRo.Backup.Engine.Interfaces;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.PlanHistory;
+using TorbeRo.Backup.Engine.Utils;
+using TorbeRo.Base;
+using TorbeRo.Client.SG.MBS;
+using TorbeRo.Backup.Engine.BackupBrowser.PostgreSQL;
+using TorbeRo.Backup.Engine.PostgreSQL;
+using TorbeRo.Discover.Utils;
+using System.Reflection;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Snapshot;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.WebService.MBS;
+
+/// <summary>
+/// Runs one PostgreSQL file-level backup: checks the plan, brackets the copy with server backup
+/// start and stop commands, uploads the data directory and then the log directory, stores a backup
+/// description file and purges outdated versions.
+/// </summary>
+internal class PostgreSqlBackupOperation : CloudBackupEngine
+{
+	private BackupSession _metadataConnection;
+
+	protected new BackupPostgreSQLPlan IsGfsJobSelected
+	{
+		get
+		{
+			return (BackupPostgreSQLPlan)(Plan5);
+		}
+	}
+
+	protected bool skipPgControl;
+
+	private PostgreSQLBackupData _backupData = new PostgreSQLBackupData();
+
+	protected readonly string[] excludedFileNames = new[] {
+				PostgreSqlBackupConst.PostmasterPidFileName,
+				PostgreSqlBackupConst.BackupLabelFileName,
+				PostgreSqlBackupConst.TableSpaceMapFileName,
+				PostgreSqlBackupConst.PgStatTempFolderFileName,
+				PostgreSqlBackupConst.PgReplSlotFolderName};
+
+	public PostgreSqlBackupOperation(BackupPostgreSQLPlan backupPlan)
+		: base(backupPlan)
+	{
+		Status3.Save(ExecutionStatus.Idle);
+	}
+
+	protected override void RunBackupWork()
+	{
+		try
+		{
+			if (!MetaDataUtils.IsValidDataFolder(IsGfsJobSelected.DataDirectory))
+			{
+				throw new Exception(string.Format("{0} contains invalid postgresql data folder.", IsGfsJobSelected.DataDirectory));
+			}
+
+			PrepareBackup();
+
+			AppHost.Instance.GetSettings().AdvancedOptions.UseSynchronousTransferForFiles = true;
+
+			_backupData.Compressed = IsGfsJobSelected.UseCompression;
+			_backupData.Encrypted = IsGfsJobSelected.UseEncryption;
+			_backupData.CreateDateUTC = DateTime.UtcNow;
+			_backupData.DedupDatabaseName = IsGfsJobSelected.PgDatabaseName;
+
+			var settings = base.CreateBackupOptions();
+
+			if (InterruptedReason == EngineInterruptedReason.None)
+			{
+				settings.BackupFilter.FilterType = FilterTypes.Exclude;
+				settings.IsSimple = false;
+
+				settings.UseVSSFullMode = false;
+				settings.AlwaysUseVSS = false;
+
+				settings.UseFastNtfsScan = false;
+
+				settings.UseVSSForDifferentialUpload = false;
+				settings.UseDifferentialUpload = true;
+
+				Connection2.SetBackupOptions(true, settings);
+				UploadManager = new BackupSession3(Plan.ID, Counter, Status3);
+				UploadManager.FilesOnly = false;
+				UploadManager.FileBackedUp += OnFileBackedUp;
+
+				_metadataConnection = CreateOpenOrCloseMetadataConnection(settings, base.IsGfsJobSelected, Status3);
+				_metadataConnection.FileVersionAdded += BackupFacadeFileBackedUp;
+			}
+
+			if (InterruptedReason == EngineInterruptedReason.None)
+			{
+				if (!ArchiveStore.DirectoryExists(IsGfsJobSelected.DataDirectory))
+				{
+					Logger.TraceErrorWithFormat(EngineLocalizedStrings.Error_PostgreSQLBckp_DirectoryNotExist, IsGfsJobSelected.DataDirectory);
+					throw new Exception(string.Format(EngineLocalizedStrings.TordaFen_PostgreSQLBckp_NotExistDir, IsGfsJobSelected.DataDirectory));
+				}
+
+				if (!ArchiveStore.DirectoryExists(IsGfsJobSelected.BaseDirectory))
+				{
+					Logger.TraceErrorWithFormat(EngineLocalizedStrings.Error_PostgreSQLBckp_PgBaseDirectory, IsGfsJobSelected.BaseDirectory);
+					throw new Exception(string.Format(EngineLocalizedStrings.Error_PostgreSQLBckp_PgBaseDirectory_Message, IsGfsJobSelected.BaseDirectory));
+				}
+
+				if (string.IsNullOrEmpty(IsGfsJobSelected.PgHostName))
+				{
+					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidServerAdress);
+					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidServerAdress);
+				}
+
+				if (IsGfsJobSelected.PgPort < 0 && IsGfsJobSelected.PgPort > 65535)
+				{
+					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
+					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
+				}
+			}
+
+			var isServiceOff = IsGfsJobSelected.CheckRepositoryServiceIsOff();
+
+			var marker = new PgBackupMarker() { DataDir = IsGfsJobSelected.DataDirectory };
+
+			// An active marker means another run has not finished, or an earlier one failed before
+			// deleting it; the run stops here rather than overlap with it.
+			if (marker.IsActive)
+			{
+				Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_BackupInProgress);
+				throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_BackupInProgress_Exception);
+			}
+
+			if (!isServiceOff)
+			{
+				string postmaster = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, PostgreSqlBackupConst.PostmasterPidFileName);
+
+				// When the server is meant to be running, a leftover postmaster.pid stops the run.
+				// The matching lines are read only to fill the error text, and the exception is
+				// thrown even if reading the file fails.
+				if (DiskFileManager.FileExists(postmaster))
+				{
+					string firstLine = null;
+					string fifthLine = null;
+
+					try
+					{
+						using (var sr = new StreamReader(postmaster))
+						{
+							string line;
+
+							while ((line = sr.ReadLine()) != null)
+							{
+								if (line.StartsWith("12345", StringComparison.InvariantCultureIgnoreCase))
+								{
+									firstLine = line;
+								}
+								else
+								{
+									if (line.StartsWith(SafeDataDirectory, StringComparison.InvariantCultureIgnoreCase))
+									{
+										fifthLine = line;
+									}
+								}
+							}
+						}
+					}
+					catch (Exception ex)
+					{
+						Logger.TraceError(EngineLocalizedStrings.PostgreSQLBckp_Error, ex);
+					}
+
+					throw new Exception(
+						string.Format(EngineLocalizedStrings.Error_PostgreSQLBckp_LockExists, firstLine, fifthLine));
+				}
+
+				// StartTime is set only when the server is expected to be running, just before the
+				// start commands are sent.
+				marker.StartTime = DateTime.UtcNow;
+
+				EnsureCounters();
+			}
+
+			var dataDirectoryPath = GetFilesAndCreateFoldersList(IsGfsJobSelected.DataDirectory);
+
+			var xlogdir = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, this.IsGfsJobSelected.xlogdir);
+
+			// Sends the stop command for the live-server copy. It must follow the data directory
+			// listing above and come before the log directory is listed, so the logs cover the
+			// whole copy.
+			BackupDatabase();
+
+			marker.FinishTime = DateTime.UtcNow;
+
+			// With the service off, the log directory gets no listing; the later log upload is
+			// skipped on that path too.
+			var xlogdirPath = isServiceOff ? null : GetFilesAndCreateFoldersList(xlogdir);
+
+			// The marker file is removed only after the stop command and the log directory listing
+			// have run, so a failure in between leaves it on disk and the next run stops at the
+			// IsActive check.
+			DiskFileManager.Delete(marker.FileName);
+
+			marker = null;
+
+			BackupServiceHost.Dispose(dataDirectoryPath);
+
+			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+
+			var pgVersionFileName = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, PostgreSqlBackupConst.PgVersionFileName);
+
+			if (File.Exists(pgVersionFileName))
+			{
+				_backupData.PgVersionShareString = File.ReadAllText(pgVersionFileName);
+			}
+
+			_backupData.BackupVersion =
+				new System.Version(
+					FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
+
+			int dataDirectorySize = 0;
+			// Uploads the data directory from a snapshot, with an empty root so paths are stored
+			// relative to the data directory. The log folder is skipped inside ScanFiles unless
+			// skipPgControl is set.
+			ScanFiles(string.Empty, BackupServiceHost.Instance().MakeSnapshot(
+				IsGfsJobSelected.DataDirectory,
+				CancelToken), out dataDirectorySize);
+
+			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+
+			if (ShouldSavePlanInCloud)
+			{
+				SaveSettingsFiles(_metadataConnection);
+			}
+
+			UploadManager.SaveHistory();
+
+			if (InterruptedReason == EngineInterruptedReason.None)
+			{
+				UploadManager.ReopenMetadataConnection();
+			}
+
+			// The log upload and the description file depend on every data directory file having
+			// uploaded. If any failed, the purge can still run, but this backup is not recorded in
+			// Counter.
+			var needToSaveMetadataConnection = AllFilesUploaded;
+			
+			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+
+			if (needToSaveMetadataConnection)
+			{
+				if (!isServiceOff)
+				{
+					// Clears the upload state from the data directory pass so the log pass is
+					// tracked and checked on its own.
+					UploadManager.Reset();
+
+					BackupServiceHost.Dispose(xlogdirPath);
+
+					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+
+					int xlogdirsize = 0;
+
+					ScanFiles(IsGfsJobSelected.xlogdir, BackupServiceHost.Instance().MakeSnapshot(
+						xlogdir,
+						CancelToken),
+						out xlogdirsize);
+
+					// An empty log directory is recorded by its full path so a restore can
+					// recreate it.
+					if (xlogdirsize == 0) _backupData.EmptyFolderNames.Add(xlogdir);
+
+					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+
+					UploadManager.SaveHistory();
+
+					if (InterruptedReason == EngineInterruptedReason.None)
+					{
+						UploadManager.ReopenMetadataConnection();
+					}
+
+					needToSaveMetadataConnection = AllFilesUploaded;
+					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+				}
+
+				// The description file is written only after every upload pass succeeded, so its
+				// file list and sizes match what reached storage.
+				var backupFileName = BackupPathHelper.OpenOrCreateBackupFileName();
+
+				SerializeHelper<PostgreSQLBackupData>.ToXml(backupFileName, _backupData);
+
+				var blFile = new BackupMetadataFile(backupFileName);
+
+				blFile.SetDate(_backupData.CreateDateUTC);
+
+				// Encryption is turned off for the description file only, after the data uploads.
+				// The settings object is changed in place, so nothing after this line can rely on
+				// the earlier encryption value.
+				settings.UseEncryption = false;
+				Connection2.SetBackupOptions(true, settings);
+				_metadataConnection.BackupFile(new FileRequest(backupFileName, PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()), CancelToken), false);
+
+				UploadManager.ReopenMetadataConnection();
+
+				// The description file has been uploaded, so a failed local delete is only logged
+				// and the run goes on.
+				try
+				{
+					DiskFileManager.Delete(backupFileName);
+				}
+				catch (Exception ex)
+				{
+					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_DelBckpConfig, ex);
+				}
+			}
+
+			if (InterruptedReason == EngineInterruptedReason.None)
+			{
+				if (needToSaveMetadataConnection)
+				{
+					Counter.AddPGBackupData(_backupData);
+				}
+			}
+
+			// The purge runs only for a run that was not interrupted. The engine created for it is
+			// disposed even if enqueueing or waiting throws.
+			if (InterruptedReason == EngineInterruptedReason.None)
+			{
+				Status3.Save(ExecutionStatus.Purging);
+
+				Status3.Progress = 85;
+
+				Transfer.Close();
+				var list = new List<BrowseItem>();
+
+				IBackupRequest purger = new MBSPurger(IsGfsJobSelected, Counter, Transfer, base.EnsureCounters());
+				purger.GetFilesList(CancelToken);
+				list.AddRange(purger.BackupHistoryFiles);
+
+				Status3.FilesToDeleteCount = list.Count;
+				Status3.Progress = 85;
+
+				Logger.TraceInfoFormat(EngineLocalizedStrings.Info_PostgreSQLBckp_DeleteFiles, list.Count);
+
+				var engine = CreateTransfer(Counter, true);
+
+				try
+				{
+					base.EnqueueOperations(engine, new List<BackupItem>(list));
+					WaitForTransfer();
+				}
+				finally
+				{
+					if (engine != null) engine.Dispose();
+				}
+
+				Logger.TraceInfo(EngineLocalizedStrings.Info_PostgreSQLBckp_End);
+			}
+
+		}
+		catch (OperationCanceledException)
+		{
+			// do nothing
+		}
+	}
+
+	/// <summary>
+	/// Yields only directories that are symbolic links, as their resolved targets, and then the
+	/// linked directories found under each target. Plain subdirectories are passed over and not
+	/// searched.
+	/// </summary>
+	private IEnumerable<string> SafeGetDirectories(string folder)
+	{
+		foreach (string dir in ArchiveStore.GetDirectories(folder))
+		{
+			if (new LinkInfo(dir).Attributes.HasFlag(FileAttributes.ReparsePoint)) //symbolic link
+			{
+				string descentTarget = LogHelper.ResolveLinkTargetSafe(dir);
+				yield return descentTarget;
+				foreach (var f in SafeGetDirectories(descentTarget))
+				{
+					yield return f;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Uploads every file under folderPath and records empty folders by their path relative to the
+	/// data directory. root carries that relative path, always ending in a backslash except at the
+	/// top, where it is empty.
+	/// </summary>
+	private void ScanFiles(string root, string folderPath, out int size)
+	{
+		size = 0;
+		int size2 = 0;
+
+		if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
+
+		// Turns a root such as "pg_tblspc" into "pg_tblspc\", so child names join to it without a
+		// separator.
+		if (!string.IsNullOrEmpty(root) && !root.EndsWith(UtilityPath.BackSlashDirectorySeparator))
+		{
+			root = string.Format("{0}{1}", root.TrimEnd('\\'), UtilityPath.BackSlashDirectorySeparator);
+		}
+
+		foreach (string folder in ArchiveStore.GetDirectories(folderPath))
+		{
+			var dirName = BackupPathHelper.GetFileName(folder);
+
+			// The log folder is left out of the data directory pass, because it gets its own pass
+			// after the stop command. When skipPgControl is set there is no such split, and the
+			// folder is copied here.
+			if (dirName.Equals(this.IsGfsJobSelected.xlogdir, StringComparison.InvariantCultureIgnoreCase) && !skipPgControl) continue;
+
+			size2++;
+
+			string longPath;
+
+			// A linked folder, such as a tablespace, is resolved and snapshotted, while its files
+			// are stored under the link's own relative name.
+			if (new LinkInfo(folder).Attributes.HasFlag(FileAttributes.ReparsePoint))
+			{
+				longPath = LogHelper.ResolveLinkTargetSafe(folder);
+				longPath = BackupServiceHost.Instance().MakeSnapshot(longPath,
+					CancelToken);
+			}
+			else
+			{
+				longPath = folder;
+			}
+
+			string relativeFolderName = string.Format(@"{0}{1}", root, dirName);
+
+			ScanFiles(relativeFolderName, longPath, out size);
+		}
+
+		// True only while scanning the log folder itself, where the stored name is taken from the
+		// file name with the trimmed characters removed.
+		bool excudeWals = root.TrimEnd('\\').Equals(this.IsGfsJobSelected.xlogdir, StringComparison.InvariantCultureIgnoreCase);
+
+		foreach (string file in ArchiveStore.GetFiles(folderPath))
+		{
+			// The comparison uses the lower-cased file name, so the excluded names must be stored
+			// in lower case to match.
+			if (excludedFileNames.Contains(BackupPathHelper.GetFileName(file).ToLower()))
+			{
+				Logger.TraceInfoFormat(EngineLocalizedStrings.Verbose_PostgreSQLBckp_SkipFileWhileRestore, file);
+				continue;
+			}
+
+			var historyName = file;
+
+			// For the backup label, the stored name comes from the path one level above the data
+			// directory when a file exists there.
+			if (PostgreSqlBackupConst.DataDirectoryBackupLabelFileName.Equals(file, StringComparison.InvariantCultureIgnoreCase))
+			{
+				historyName = DiskFileManager.FileExists(MetaDataUtils.UpToOneLever(IsGfsJobSelected.DataDirectory)) ? MetaDataUtils.UpToOneLever(IsGfsJobSelected.DataDirectory) : file;
+			}
+
+			if (excudeWals)
+			{
+				historyName = file.TrimEnd(".whole_file".ToCharArray());
+			}
+
+			_metadataConnection.BackupFile(new FileRequest(file, PostgreSqlFileNames.BuildEngineFileInfo(true, root, BackupPathHelper.GetFileName(historyName)), CancelToken), false);
+			size += 1;
+		}
+
+		size += size2;
+
+		// A folder is recorded as empty when size ends at zero, which includes cases where its
+		// subfolder scans set size and this folder added nothing.
+		if (size == 0)
+		{
+			_backupData.EmptyFolderNames.Add(root);
+		}
+	}
+
+	/// <summary>
+	/// Adds one uploaded file to the description data. Configuration and report files are left out,
+	/// so they are not listed as database files.
+	/// </summary>
+	public void RecordFileVersion(FileVersion version)
+	{
+		if (version.HistoryPath.StartsWith(HistoryPathHelper.ConfigurationFolderName)) return;
+		if (version.HistoryPath.StartsWith(HistoryPathHelper.ReportFolderName)) return;
+
+		var pgFile = new PostgreSQLFile();
+		pgFile.DatabaseID = version.DBId;
+		pgFile.DateModifiedUTC = version.ModifyDateUTC;
+		pgFile.HistoryPath = version.HistoryPath;
+
+		_backupData.Files.Add(pgFile);
+		_backupData.CompressedSize += version.CompressedSize;
+
+		var size = version.OriginalSize;
+
+		// Files with no known original size add nothing to OriginalSize, while their compressed
+		// size is still counted.
+		if (size != null)
+		{
+			_backupData.OriginalSize += version.OriginalSize.Value;
+		}
+	}
+
+	/// <summary>
+	/// Adds the status failures to the metadata connection's failed and skipped counts. Before the
+	/// connection exists, only the status count is returned.
+	/// </summary>
+	private int GetBackupSkippedFileCount()
+	{
+		int skippedFileCount = Status3.TotalFailedFileCount;
+
+		if (_metadataConnection != null)
+		{
+			skippedFileCount += _metadataConnection.FailedFileCount;
+			skippedFileCount += _metadataConnection.SkippedFileVersions.Count;
+		}
+
+		return skippedFileCount;
+	}
+
+	/// <summary>
+	/// Hides the base method with a count: uploaded files plus skipped or failed ones, used as the
+	/// number of files to back up in notifications and reports.
+	/// </summary>
+	protected new int CreateBackupOptions()
+	{
+		int fileCount = Status3.TotalUploadedFileCount;
+		fileCount += GetBackupSkippedFileCount();
+
+		return fileCount;
+	}
+
+	protected override bool IsNotificationAllowed
+	{
+		get { return true; }
+	}
+
+	protected override void OnBeforeFinish()
+	{
+		if (UploadManager != null)
+		{
+			UploadManager.SkippedFileVersions.Clear();
+
+		}
+
+		// Clears FatalException before the base finish runs, so an error stored during the run is
+		// not passed on from here.
+		FatalException = null;
+
+		base.OnBeforeFinish();
+	}
+
+	protected override void SendCommonFinishedNotification()
+	{
+		if (Plan == null || Status3 == null) return;
+		if (Connection2 == null) return;
+
+		// -1 means there is no differential size; it is replaced only when the connection supports
+		// advanced differential upload.
+		long diffSize = -1;
+
+		if (Connection2.IsSupportAdvancedDifferential)
+		{
+			diffSize = Status3.TotalUploadedFileSize;
+		}
+
+		var failedFilesCount = GetBackupSkippedFileCount();
+
+		var notificationFiles = new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
+
+		FillClientNotification(notificationFiles);
+
+		notificationFiles.FilesCopied = Status3.TotalUploadedFileCount;
+		notificationFiles.FilesFailed = failedFilesCount;
+		notificationFiles.FilesScanned = Status3.TotalScannedFileCount;
+		notificationFiles.FilesToBackup = CreateBackupOptions();
+
+		notificationFiles.DataCopied = Status3.TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status3.TotalDataSize;
+		notificationFiles.DataScanned = Status3.TotalScannedFileSize;
+		notificationFiles.DiffDataToBackup = diffSize;
+
+		if (!BackupNotification2Proxy.BackupFilesNotification(notificationFiles, CancelToken) && notificationFiles.SendNotificationToEndUser)
+		{
+			Logger.TraceWarning(EngineLocalizedStrings.Warning_FailedNotify);
+		}
+	}
+
+	protected override BackupObjectTypes GetBackupObjectType()
+	{
+		return BackupObjectTypes.File;
+	}
+
+	protected override void SendEmailNotification()
+	{
+		if (Plan == null || Status3 == null) return;
+		if (Connection2 == null) return;
+
+		long diffSize = -1;
+
+		if (Connection2.IsSupportAdvancedDifferential)
+		{
+			diffSize = Status3.TotalUploadedFileSize;
+		}
+
+		var failedFilesCount = GetBackupSkippedFileCount();
+
+		var notificationFiles = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
+
+		Notify(notificationFiles);
+
+		notificationFiles.FilesCopied = Status3.TotalUploadedFileCount;
+		notificationFiles.FilesFailed = failedFilesCount;
+		notificationFiles.FilesScanned = Status3.TotalScannedFileCount;
+		notificationFiles.FilesToBackup = CreateBackupOptions();
+
+		notificationFiles.DataCopied = Status3.TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status3.TotalDataSize;
+		notificationFiles.DataScanned = Status3.TotalScannedFileSize;
+		notificationFiles.DiffDataToBackup = diffSize;
+
+		Notification.BackupFilesNotification(notificationFiles);
+	}
+
+	protected override void SendSmtpNotification()
+	{
+		if (Plan == null || Status3 == null) return;
+		if (Connection2 == null) return;
+
+		long diffSize = -1;
+
+		if (Connection2.IsSupportAdvancedDifferential)
+		{
+			diffSize = Status3.TotalUploadedFileSize;
+		}
+
+		var failedFilesCount = GetBackupSkippedFileCount();
+
+		var notificationFiles = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
+
+		Notify(notificationFiles);
+
+		notificationFiles.FilesCopied = Status3.TotalUploadedFileCount;
+		notificationFiles.FilesFailed = failedFilesCount;
+		notificationFiles.FilesScanned = Status3.TotalScannedFileCount;
+		notificationFiles.FilesToBackup = CreateBackupOptions();
+
+		notificationFiles.DataCopied = Status3.TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status3.TotalDataSize;
+		notificationFiles.DataScanned = Status3.TotalScannedFileSize;
+		notificationFiles.DiffDataToBackup = diffSize;
+
+		bool multiThreaded = false;
+		int threadsCount = -1;
+		string snapshotNameOrTag = string.Empty;
+		string sourceSnapshotType = string.Empty;
+		string destinationSnapshotType = string.Empty;
+		string destinationSnapshotNameOrTag = string.Empty;
+		string destinationSnapshotCreated = string.Empty;
+
+		var stat = BuildReport();
+
+		stat.ConvertToCommercialFormDelayDelete(notificationFiles.DelayPurgeFiles);
+		stat.UpdateMessageText(notificationFiles.DaysLeftToPurge);
+
+		stat.Update(
+			Status3.TotalUploadedFileCount,
+			failedFilesCount,
+			Status3.TotalScannedFileCount,
+			Status3.TotalFileCount,
+			Status3.TotalUploadedFileSize,
+			Status3.TotalDataSize,
+			Status3.TotalScannedFileSize,
+			threadsCount,
+			0,
+			diffSize,
+			multiThreaded,
+			false /* It is backup */,
+			snapshotNameOrTag,
+			sourceSnapshotType,
+			destinationSnapshotType,
+			destinationSnapshotNameOrTag,
+			destinationSnapshotCreated,
+			null
+			);
+	}
+
+	protected override string GetEventLogMessage()
+	{
+		var reportBuilder = new StringBuilder();
+
+		reportBuilder.Append(EngineLocalizedStrings.Report_Product);
+		reportBuilder.Append(EngineSettings.ProductName);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_ProductVersion);
+		reportBuilder.Append(EngineSettings.GetEngineVersion());
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_Plan);
+		reportBuilder.Append(Plan.Name);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_Destination);
+		reportBuilder.Append(Plan.GetActualConnection().BackupPath);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_Container);
+		reportBuilder.Append(Plan.GetActualConnection().Bucket);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_Duration);
+		reportBuilder.Append(TordaFenLogger.TimeSpanToString(Status3.ElapsedTime));
+		reportBuilder.Append(Environment.NewLine);
+
+		if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
+		{
+			reportBuilder.Append(EngineLocalizedStrings.Report_UserName);
+			reportBuilder.Append(EngineSettings.Instance.NotificationSettings.UserName);
+			reportBuilder.Append(Environment.NewLine);
+		}
+
+		if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.Email))
+		{
+			reportBuilder.Append(EngineLocalizedStrings.Report_Email);
+			reportBuilder.Append(EngineSettings.Instance.NotificationSettings.Email);
+			reportBuilder.Append(Environment.NewLine);
+		}
+
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_FilesScanned);
+		reportBuilder.Append(Status3.TotalScannedFileCount);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_FilesToBeBacked);
+		reportBuilder.Append(CreateBackupOptions());
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_FilesBackedUp);
+		reportBuilder.Append(Status3.TotalUploadedFileCount);
+		reportBuilder.Append(Environment.NewLine);
+		int skippedFilesCount = GetBackupSkippedFileCount();
+		reportBuilder.Append(EngineLocalizedStrings.Report_SkippedFiles);
+		reportBuilder.Append(skippedFilesCount);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_BytesRead);
+		reportBuilder.Append(Status3.TotalScannedFileSize);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_BytesToBeBacked);
+		reportBuilder.Append(Status3.TotalDataSize);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_BytesBackedUp);
+		reportBuilder.Append(Status3.TotalUploadedFileSize);
+		reportBuilder.Append(Environment.NewLine);
+
+		long diffSize = -1;
+
+		if (Connection2.IsSupportAdvancedDifferential)
+		{
+			diffSize = Status3.TotalUploadedFileSize;
+		}
+
+		// The differential line appears only when the size is positive, which also leaves out the
+		// -1 sentinel.
+		if (diffSize > 0)
+		{
+			reportBuilder.Append(EngineLocalizedStrings.Report_BytesDiffBackedUp);
+			reportBuilder.Append(diffSize);
+			reportBuilder.Append(Environment.NewLine);
+		}
+
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(EngineLocalizedStrings.Report_DynamicChunkSizes);
+		reportBuilder.Append(Label);
+		reportBuilder.Append(Environment.NewLine);
+		reportBuilder.Append(Environment.NewLine);
+
+		if (Plan.Actions != null)
+		{
+			bool isPrePostActionPresent = false;
+			if (Plan.Actions.Pre != null && Plan.Actions.Pre.Enabled && Plan.Actions.Pre.Executed)
+			{
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_PreCommand, Plan.Actions.Pre.CommandLine);
+				reportBuilder.Append(Environment.NewLine);
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_Status, Plan.Actions.Pre.Failed ? EngineLocalizedStrings.Report_Failed : EngineLocalizedStrings.Report_Succeeded);
+				reportBuilder.Append(Environment.NewLine);
+				isPrePostActionPresent = true;
+			}
+			if (Plan.Actions.Post != null && Plan.Actions.Post.Enabled && Plan.Actions.Post.Executed)
+			{
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_PostCommand, Plan.Actions.Post.CommandLine);
+				reportBuilder.Append(Environment.NewLine);
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_Status, Plan.Actions.Post.Failed ? EngineLocalizedStrings.Report_Failed : EngineLocalizedStrings.Report_Succeeded);
+				reportBuilder.Append(Environment.NewLine);
+				isPrePostActionPresent = true;
+			}
+			if (isPrePostActionPresent)
+			{
+				reportBuilder.Append(Environment.NewLine);
+			}
+		}
+
+		return reportBuilder.ToString();
+	}
+
+	private void DoSqlCommand(string commandText)
+	{
+		MetaDataUtils.ExecuteCommand(this.IsGfsJobSelected.GetPsqlPath(), commandText, this.IsGfsJobSelected.PgPort, this.IsGfsJobSelected.PgUser, this.IsGfsJobSelected.PgPassword, this.IsGfsJobSelected.PgHostName, this.IsGfsJobSelected.PgDatabaseName);
+	}
+
+	/// <summary>
+	/// Resets the shared host and builds a listing of the folder plus every linked directory target
+	/// under it. The caller disposes of the returned instance.
+	/// </summary>
+	protected BackupServiceHost GetFilesAndCreateFoldersList(string folderName)
+	{
+		BackupServiceHost.Instance().Reset();
+		var dismissing = new HashSet<string>();
+
+		dismissing.Add(BackupServiceHost.InternalDismissPath(folderName));
+
+		foreach (var file in SafeGetDirectories(folderName))
+		{
+			dismissing.Add(BackupServiceHost.InternalDismissPath(file));
+		}
+
+		var mf = new BackupServiceHost();
+		mf.InnerHashRestart += _backupFacadeInnerHashRestart;
+		mf.InnerHashProceed += _backupFacadeInnerHashProceed;
+		mf.ProgressChanged += _backupFacadeProgressChanged;
+		mf.ProcessDismissing(dismissing, new List<DismissRule>(0), ProcessObjects.ElementType.hash, CancelToken);
+
+		return mf;
+	}
+
+	/// <summary>
+	/// Sends the backup start commands, with a label built from the current UTC time. skipPgControl
+	/// turns off every server command in this class.
+	/// </summary>
+	public new void EnsureCounters()
+	{
+		if (skipPgControl) return;
+
+		Logger.TraceInfo(EngineLocalizedStrings.Info_AutoBckp_Start);
+		this.DoSqlCommand(PostgreSqlBackupConst.BackupStartCommand);
+
+		string labelName = string.Format(PostgreSqlBackupConst.SnapshotShadowName, DateTime.UtcNow.ToString(PostgreSqlBackupConst.SnapshotShadowNameFormat));
+
+		Logger.TraceInfoFormat(EngineLocalizedStrings.Info_AutoBckp_Vlog, labelName);
+		this.DoSqlCommand(string.Format(PostgreSqlBackupConst.BackupStartFormatCommand, labelName));
+	}
+
+	/// <summary>
+	/// Sends the stop command, then the start command again.
+	/// </summary>
+	private void BackupDatabase()
+	{
+		if (skipPgControl) return;
+
+		Logger.TraceInfo(EngineLocalizedStrings.Info_SqlBckp_Start);
+		this.DoSqlCommand(PostgreSqlBackupConst.StopBackupCommand);
+
+		Logger.TraceInfo(EngineLocalizedStrings.Info_AutoBckp_Start);
+		this.DoSqlCommand(PostgreSqlBackupConst.BackupStartCommand);
+	}
+
+	private void _backupFacadeInnerHashRestart(object sender, Progress2EventArgs e)
+	{
+		this.Status3.Description = e.Text;
+		this.Status3.Save(ExecutionStatus.ScanningHash);
+	}
+
+	private void _backupFacadeInnerHashProceed(object sender, Progress2EventArgs e)
+	{
+		this.Status3.Description = e.Text;
+		this.Status3.Save(ExecutionStatus.CalculatingHash);
+	}
+
+	private void _backupFacadeProgressChanged(object sender, TransferStatusArgs e)
+	{
+		this.Status3.Description = e.Text;
+		this.Status3.Save(ExecutionStatus.ScanningHash);
+	}
+
+	private void OnFileBackedUp(object sender, ItemEventArgs e)
+	{
+		this.RecordFileVersion(((BackupFileWriter)e.Item).FileVersion);
+	}
+
+	private void BackupFacadeFileBackedUp(object sender, EventArgs<FileVersionRecord> e)
+	{
+		this.RecordFileVersion(e.Params.FileVersion);
+	}
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.DiskImage;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Plan.VM;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Client.SG.MBS;
+using DiscUtils;
+using DiscUtils.Ntfs;
+
+/// <summary>
+/// Restores the plan's items from one volume of one disk image, read as a file system through
+/// DiscUtils.
+/// </summary>
+internal class VmFileLevelRestoreTask : FileSystemCopyBase
+{
+    private readonly VmFileLevelRestorePlan plan;
+    private HostConnection hostConnection;
+    private string diskName;
+    private string volumeName;
+
+    public VmFileLevelRestoreTask(VmFileLevelRestorePlan plan)
+        : base(plan, plan.Destination, plan.OverwriteExisting)
+    {
+        this.plan = plan;
+    }
+
+    protected override void RunBackupWork()
+    {
+        ((CopyStatus) Status3()).Save(ExecutionStatus.Preparing);
+        EngineSettings.Instance.FindShareAndConnect(plan.Destination);
+        AppHost.A().a().AdvancedOptions.DecryptionPassword = ((BasePlan) plan).EncryptionPassword;
+        PrepareBackup();
+        hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.A(Connection2, !Connection2.IsRestoreOnly) : HostConnection.A(Connection2, !Connection2.IsRestoreOnly);
+
+        BrowserItem nodes = hostConnection.A(plan.HostName).A(plan.VmName).A(((BaseRestorePlan) plan).PointInTime);
+        // Each item path starts with a disk segment and a volume segment, and only these two are
+        // kept here.
+        string[][] itemLocations = plan.Items.Select(item => SplitLocation(item)).ToArray();
+
+        // With no items there is nothing to open, so the run ends before any disk is read.
+        if (!itemLocations.Any())
+        {
+            return;
+        }
+
+        // Every item must share one disk and volume pair, because only a single volume is opened
+        // per run.
+        if (itemLocations.Select(location => JoinLocation(location)).Distinct().Count() != 1)
+        {
+            throw new NotSupportedException(LocalizedStrings.Messages.IH());
+        }
+
+        diskName = itemLocations.First()[0];
+        volumeName = itemLocations.First()[1];
+
+        var sandwichReader = new EncryptionKeyProvider(((BasePlan) plan).EncryptionPassword);
+        // The locator reads disk blocks from the chosen restore point's nodes, decrypting them
+        // with the plan password.
+        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.e().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
+        VirtualDisk virtualDisk = BlockUploadStreamFactory.a(diskName, fileLocator);
+        if (virtualDisk == null)
+        {
+            throw new DiskImageFatalException(string.Format(LocalizedStrings.Messages.fZ(), diskName));
+        }
+
+        var volumeManager = new VolumeManager(virtualDisk);
+        // The counter rises once per volume checked, so a volume's name comes from its position in
+        // the list from zero, not from its label.
+        var i = 0;
+        var logicalVolumeInfo = volumeManager.GetLogicalVolumes().FirstOrDefault(volume => string.Format(LocalizedStrings.Messages.IJ(), i++) == volumeName);
+        if (logicalVolumeInfo == null)
+        {
+            throw new System.IO.FileNotFoundException(volumeName);
+        }
+
+        // Only the first detected file system is used; a volume with none is a fatal error.
+        FileSystemInfo[] fileSystems = FileSystemManager.DetectDefaultFileSystems(logicalVolumeInfo.Open());
+        if (fileSystems.Length > 0)
+        {
+            FileSystemInfo FileSystemInfo = fileSystems[0];
+            var DiscFileSystem    = FileSystemInfo.Open(logicalVolumeInfo);
+            var NtfsOptions = DiscFileSystem.Options as NtfsOptions;
+            if (NtfsOptions != null)
+            {
+                // These are turned off so hidden and system files can be restored like any other
+                // item.
+                NtfsOptions.HideHiddenFiles = false;
+                NtfsOptions.HideSystemFiles = false;
+            }
+
+            foreach (string item in plan.Items)
+            {
+                // The first two path segments, disk and volume, are dropped so the rest is
+                // relative to the volume's root.
+                CollectPath(DiscFileSystem, string.Join(LocalizedStrings.Messages.ba(), item.Split('\\').Skip(2)), new PlanItem(item));
+            }
+        }
+        else
+        {
+            throw new DiskImageFatalException(string.Format(LocalizedStrings.Messages.Ih(), volumeName));
+        }
+
+        ((CopyStatus) Status3()).TotalScannedFileCount = EnsureRunner().Count;
+        ((CopyStatus) Status3()).Description = LocalizedStrings.Messages.FD();
+        ((CopyStatus) Status3()).Save(ExecutionStatus.Running);
+        GfsJobName();
+        ((CopyStatus) Status3()).Save(ExecutionStatus.Success);
+    }
+
+    protected override BackupObjectTypes GetBackupObjectType()
+    {
+        return BackupObjectTypes.BBDiskImageItemsPlan;
+    }
+
+    protected override string GetPathPattern()
+    {
+        return string.Join(LocalizedStrings.Messages.II(), new[] {diskName, volumeName});
+    }
+
+    private static string[] SplitLocation(string item)
+    {
+        string[] parts = item.Split('\\');
+        // A path with fewer than two segments cannot name both a disk and a volume.
+        if (parts.Length < 2)
+        {
+            throw new NotSupportedException(LocalizedStrings.Messages.Ii() + item);
+        }
+        return parts.Take(2).ToArray();
+    }
+
+    private static string JoinLocation(string[] location)
+    {
+        return string.Join(LocalizedStrings.Messages.ba(), location);
+    }
+}

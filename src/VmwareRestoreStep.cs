@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorbeRo.Backup.DiskImage.data;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.VM;
+using TorbeRo.Backup.ESXiEngine;
+using TorbeRo.Backup.VM.ESXi.Config;
+
+/// <summary>
+/// Creates the target VMware machine first, then uploads each restored disk into it.
+/// </summary>
+internal class VmwareRestoreStep : DiskImageRestore
+{
+    private Version _esxiVersion;
+    private readonly RestoreToVMwareArgs _restoreToVmWareConfig;
+    private readonly RestoreDisk[] _restoreConfig;
+    private List<DiskBackupItem> _allDiskInfo;
+    private string _vmPath;
+    private string _thumbprint;
+    protected readonly List<VmwareRestoreTask> RestoreTasks = new List<VmwareRestoreTask>();
+
+    public VmwareRestoreStep(RestoreDiskImagePlan plan)
+        : base(plan)
+    {
+        _restoreToVmWareConfig = plan.RestoreToVMware;
+        _restoreConfig = plan.RestoreDiskConfiguration;
+    }
+
+    protected override void PrepareSourceDisk(RestoreDisk restoreDisk)
+    {
+        DiskBackupItem sourceDisk;
+        EsxiConnection serverStream;
+        VmwareRestoreTask sourceToCopy;
+        DiskUploadTask copyPatch;
+
+        Logger.Info(LocalizedStrings.Messages.PreparingRestoreDiskName(), restoreDisk.Name);
+
+        // Matches by name, so PrepareVirtualMachine must have renamed the restore disks and filled
+        // _allDiskInfo first; First throws if no VM disk has that name.
+        sourceDisk = _allDiskInfo.First(d => d.GetName() == restoreDisk.Name);
+
+        // Uses the server version read in PrepareVirtualMachine.
+        ESXiAccessorBase.CreateInstance(_esxiVersion, EngineSettings.RunTimeDirectory);
+
+        serverStream = new EsxiConnection(
+            _restoreToVmWareConfig.Host,
+            _restoreToVmWareConfig.Login,
+            _restoreToVmWareConfig.Password,
+            _restoreToVmWareConfig.Port,
+            _vmPath,
+            sourceDisk.GetCapacity(),
+            EngineSettings.Instance.VMBufferSize,
+            _thumbprint,
+            CancelToken);
+
+        sourceToCopy = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), serverStream, true);
+        RestoreTasks.Add(sourceToCopy);
+        copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+        Runner.AddStream(copyPatch);
+    }
+
+    protected override void OnBeforeRestore()
+    {
+        // Must run before PrepareSourceDisk, which needs _vmPath, _thumbprint, _esxiVersion and
+        // _allDiskInfo.
+        PrepareVirtualMachine();
+    }
+
+    private void PrepareVirtualMachine()
+    {
+        // Set names to restore disks
+        int index = 0;
+        foreach (var restoreDisk in _restoreConfig)
+        {
+            // Names are numbered from 1 in configuration order, and the VM disks are created under
+            // these same names so uploads can find them.
+            restoreDisk.Name = String.Format(LocalizedStrings.Messages.DiskNameFormat(), ++index);
+        }
+        Status3().Description = LocalizedStrings.Messages.UploadingDisks();
+        Status3().SaveAlways();
+
+        var client = new EsxiClient();
+        var settings = (ConnectionSettings)client.CreateSettings();
+        settings.SetHost(_restoreToVmWareConfig.Host);
+        settings.SetLogin(_restoreToVmWareConfig.Login);
+        settings.SetPassword(_restoreToVmWareConfig.Password);
+
+        using (var session = (EsxiSession)client.Connect(settings))
+        {
+            _thumbprint = client.GetSslThumbprint();
+            _esxiVersion = session.GetServerInfo().GetVersion();
+            var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
+            // Find yields null when the datastore name does not match, and the next use of
+            // dataStore then fails.
+            var dataStore = host.GetDatastores().Find(d => d.GetName() == _restoreToVmWareConfig.Datastore);
+
+            string guestId = String.IsNullOrEmpty(_restoreToVmWareConfig.GuestId)
+                                 ? LocalizedStrings.Messages.DefaultGuestId()
+                                 : _restoreToVmWareConfig.GuestId;
+            var guestOs = host.GetGuestOsList().FirstOrDefault(g => g.GetId() == guestId);
+            if (guestOs == null)
+            {
+                throw new Exception(String.Format(LocalizedStrings.Messages.GuestOsNotFound(), guestId));
+            }
+
+            // Remove all VM with same name
+            var machines = new List<VirtualMachine>(host.GetVirtualMachines(CancelToken));
+            var existingVm = (EsxiVirtualMachine)machines.Find(vm => vm.GetName() == _restoreToVmWareConfig.VmName);
+            if (existingVm != null)
+            {
+                Status3().Description = LocalizedStrings.Messages.RemovingExistingMachine();
+                Status3().SaveAlways();
+                if (existingVm.GetPowerState() == VMPowerStates.Running)
+                {
+                    existingVm.PowerOff(CancelToken);
+                }
+                existingVm.Delete(CancelToken);
+            }
+
+            Status3().Description = LocalizedStrings.Messages.CreatingMachine();
+            Status3().SaveAlways();
+            var vmInfo = new VMConfigESXi
+                             {
+                                 MemoryMB = _restoreToVmWareConfig.MemoryMB,
+                                 NumCPUs = _restoreToVmWareConfig.NumCPUs,
+                                 GuestId = guestOs.GetId()
+                             };
+            vmInfo.SetVmLocation(dataStore.GetName(), _restoreToVmWareConfig.VmName);
+            vmInfo.AddVirtualDisks(_restoreConfig.Select(d => new VMConfigESXi.DiskConfig
+                                                                  {
+                                                                      Name = d.Name,
+                                                                      Capacity = d.Capacity,
+                                                                      ThinProvisioned = _restoreToVmWareConfig.ThinProvisioned,
+                                                                      EagerlyScrub = _restoreToVmWareConfig.EagerlyScrub
+                                                                  }).ToArray());
+            if (!String.IsNullOrEmpty(_restoreToVmWareConfig.Network))
+            {
+                vmInfo.AddNetwork(guestOs.GetNetworkAdapterType(), _restoreToVmWareConfig.Network);
+            }
+
+            Status3().Description = LocalizedStrings.Messages.AddingVm();
+            Status3().SaveAlways();
+            EsxiVirtualMachine restoreToMachine = session.CreateVm(vmInfo, _restoreToVmWareConfig.VmName, host, dataStore, false, CancelToken);
+            _vmPath = restoreToMachine.GetConfigPath();
+
+            Status3().Description = LocalizedStrings.Messages.GettingExistingMachineDisks();
+            Status3().SaveAlways();
+            _allDiskInfo = new List<DiskBackupItem>();
+            foreach (EsxiVmDiskRef disk in restoreToMachine.GetDisks())
+            {
+                _allDiskInfo.Add(new DiskBackupItem(disk.GetName(), disk.GetPath(), disk.GetCapacity(), disk.GetControllerKey(), disk.GetUnitNumber()));
+            }
+            // Disconnects before uploading; each disk upload opens its own connection using the
+            // saved thumbprint.
+            session.Disconnect();
+
+            Status3().Description = LocalizedStrings.Messages.ProcessingNow();
+            Status3().SaveAlways();
+        }
+    }
+
+    protected override void OnCompleted()
+    {
+        // Connects again and powers the VM on only when asked; a missing VM is skipped silently.
+        if (_restoreToVmWareConfig.PowerOnAfterRestore)
+        {
+            Status3().Description = string.Format(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
+            Status3().SaveAlways();
+            Logger.Info(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
+
+            var client = new EsxiClient();
+            var settings = (ConnectionSettings)client.CreateSettings();
+            settings.SetHost(_restoreToVmWareConfig.Host);
+            settings.SetLogin(_restoreToVmWareConfig.Login);
+            settings.SetPassword(_restoreToVmWareConfig.Password);
+
+            using (var session = (EsxiSession)client.Connect(settings))
+            {
+                var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
+                var machines = new List<VirtualMachine>(host.GetVirtualMachines(CancelToken));
+                var vm = (EsxiVirtualMachine)machines.Find(m => m.GetName() == _restoreToVmWareConfig.VmName);
+                if (vm != null)
+                {
+                    vm.PowerOn(host, CancelToken);
+                }
+                session.Disconnect();
+            }
+
+            Status3().Description = LocalizedStrings.Messages.ProcessingNow();
+            Status3().SaveAlways();
+        }
+    }
+
+    protected override void OnStarting()
+    {
+    }
+}
