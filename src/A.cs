@@ -22,7 +22,7 @@ interface IBackupTarget
     BaseConnection Connection();
 
     [SpecialName]
-    bool IsEnabled();
+    bool IsEnabled { get; }
 }
 
 
@@ -31,13 +31,13 @@ internal interface IOracleBackupJob : IBackupTarget
     void Notify(BackupNotificationBase p0);
 
     [SpecialName]
-    OracleBackupType BackupType();
+    OracleBackupType BackupType { get; }
 
     [SpecialName]
-    string DisplayName();
+    string DisplayName { get; }
 
     [SpecialName]
-    string Title();
+    string Title { get; }
 
     [SpecialName]
     TorbeRo.Backup.Engine.Status.PlanStatus Status3();

@@ -38,16 +38,16 @@ using EndUserException = TorbeRo.Backup.Engine.WebService.EndUserException;
 
 internal abstract class BackupRunner2 : IDisposable, IBackupTarget
 {
-    public abstract PlanTypes GetPlanType();
+    public abstract PlanTypes GetPlanType { get; }
     
     public BasePlan Plan()
     {
         return this.Plan2;
     }
     
-    public abstract bool IsEnabled();
+    public abstract bool IsEnabled { get; }
 
-    protected abstract bool HasDeduplication();
+    protected abstract bool HasDeduplication { get; }
 
     protected abstract void RunBackupWork();
     
@@ -923,7 +923,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         report.J(this.Status3().LastRunTime.ToString(CultureInfo.CurrentCulture));
         report.A(this.IsBackupSuccessful());
         report.j(this.Plan().Notification.Subject);
-        report.a(this.IsEnabled());
+        report.a(this.IsEnabled);
         return report;
     }
     
@@ -951,7 +951,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         notification.StorageProvider = GetClientProviderType(this.Connection2);
         notification.PreBackupCommand = this.GetClientPreActionCommand();
         notification.PostBackupCommand = this.GetClientPostActionCommand();
-        notification.PlanType = this.GetPlanType();
+        notification.PlanType = this.GetPlanType;
         notification.ProductID = new Guid(EngineSettings.ProductID);
         notification.AccountID = MBSWebHelper.GetAccountIDForNotification(this.Connection2);
         notification.OwnerID = EngineSettings.SGOwnerID;
@@ -1018,16 +1018,16 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         notification.PreBackupCommand = this.GetWebPreActionCommand();
         notification.PostBackupCommand = this.GetWebPostActionCommand();
-        notification.PlanType = this.IsEnabled() ? CBackupPlanTypes.RealTime : CBackupPlanTypes.Scheduled;
+        notification.PlanType = this.IsEnabled ? CBackupPlanTypes.RealTime : CBackupPlanTypes.Scheduled;
         notification.Alias = EngineSettings.ProductAlias;
         notification.UserName = EngineSettings.Instance.NotificationSettings.UserName;
         notification.Subject = this.Plan().Notification.Subject;
         notification.ProductID = EngineSettings.ProductID;
     }
     
-    protected virtual bool IsNotificationAllowed()
+    protected virtual bool IsNotificationAllowed
     {
-        return EnvironmentInfo.ad() || ErrorPolicy.b();
+        get { return EnvironmentInfo.ad() || ErrorPolicy.b(); }
     }
     
     /// <summary>
@@ -1042,7 +1042,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (!EnvironmentInfo.ad())
             {
-                if (this.ShouldSendNotification() && this.IsNotificationAllowed())
+                if (this.ShouldSendNotification() && this.IsNotificationAllowed)
                 {
                     if (EnvironmentInfo.R() && EngineSettings.Instance.NotificationSettings.UseSMTPServer)
                     {
@@ -1221,7 +1221,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         if (this.InterruptedReason == EngineInterruptedReason.None)
         {
-            this.Transfer = new HistoryComparer(this.Connection2, !this.Connection().IsRestoreOnly, this.HasDeduplication());
+            this.Transfer = new HistoryComparer(this.Connection2, !this.Connection().IsRestoreOnly, this.HasDeduplication);
             this.Transfer.b(true);
             this.Transfer.d(true);
             this.Transfer.D(true);
@@ -2095,10 +2095,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         transfer.D(new EventHandler(this.OnTransferCompleted));
         transfer.A(new EventHandler<ProgressEventArgs>(this.OnItemDeleted));
         transfer.bGg += new EventHandler(this.OnPauseCheckpoint);
-        transfer.A(new EventHandler<uh>(this.OnItemsDeleted));
+        transfer.A(new EventHandler<DeleteProgressEventArgs>(this.OnItemsDeleted));
         if (trackDeleteProgress)
         {
-            transfer.A(new EventHandler<uh>(this.OnDeleteProgress));
+            transfer.A(new EventHandler<DeleteProgressEventArgs>(this.OnDeleteProgress));
         }
         return transfer;
     }
@@ -2124,7 +2124,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// <summary>
     /// A batch is reported item by item. Errors are logged and do not stop the transfer.
     /// </summary>
-    private void OnItemsDeleted(object sender, uh args)
+    private void OnItemsDeleted(object sender, DeleteProgressEventArgs args)
     {
         try
         {
@@ -2161,7 +2161,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
     }
     
-    protected virtual void OnDeleteProgress(object sender, uh args)
+    protected virtual void OnDeleteProgress(object sender, DeleteProgressEventArgs args)
     {
         if (this.Status3() == null)
         {

@@ -285,9 +285,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
     }
 
-    protected override bool NotifyPlanStarted()
+    protected override bool NotifyPlanStarted
     {
-        return Plan.SkipInUseFiles;
+        get { return Plan.SkipInUseFiles; }
     }
 
     /// <summary>
@@ -696,6 +696,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     }
 
     protected virtual void OnScanStarted()
+    {
+    }
+
+    protected virtual void PrepareGfsBackup(IBackupFileSettings settings)
     {
     }
 
@@ -1325,9 +1329,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
     }
 
-    protected override bool IsNotificationAllowed()
+    protected override bool IsNotificationAllowed
     {
-        return true;
+        get { return true; }
     }
 
     /// <summary>

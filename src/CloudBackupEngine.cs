@@ -81,8 +81,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		Plan5 = aPlan;
 		base.SetStatus(new PlanStatus(aPlan.ID));
-		Status3.SetEngineMode();
-		Status3.Save(ExecutionStatus.Running);
+		Status3().SetEngineMode();
+		Status3().Save(ExecutionStatus.Running);
 	}
 
 	protected virtual void CheckFileSizeLimit(BackupItem item)
@@ -90,13 +90,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		// The check counts the bytes of this run that have not failed, plus the new file. For
 		// example, 10 GB found minus 1 GB failed plus a 2 GB file is 11 GB, which must fit in
 		// SpaceAvailable.
-		if (SpaceAvailable < Status3.DataSize - Status3.FailedDataSize + item.FileSize)
+		if (SpaceAvailable < Status3().DataSize - Status3().FailedDataSize + item.FileSize)
 		{
 			SizeLimitExceeded = true;
 
 			item.OperationStatus = OperationStatus.Failed;
 			string msg = Messages.FileSizeLimitExceeded();
-			Logger.Error(msg, item.Name, SizeFormatter.Format(item.FileSize), SizeFormatter.Format(SpaceAvailable), SizeFormatter.Format(Status3.DataSize));
+			Logger.Error(msg, item.Name, SizeFormatter.Format(item.FileSize), SizeFormatter.Format(SpaceAvailable), SizeFormatter.Format(Status3().DataSize));
 			ErrorReporter.Report(new OperationReport(item, Resources.strMessageFileSizeLimitExceeded));
 		}
 
@@ -133,8 +133,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected BackupSession CreateSearch(IBackupFileSettings backupSettings, bool calculateCheckSum, PlanStatus localStatus = null)
 	{
-		BackupEngine localEngine = new BackupEngine(backupSettings, Transfer, Plan.ID, CancelToken);
-		BackupSession localSearch = new BackupSession(backupSettings, Transfer, localEngine, Plan.ID, calculateCheckSum, CancelToken, localStatus, null);
+		BackupEngine localEngine = new BackupEngine(backupSettings, Transfer, Plan().ID, CancelToken);
+		BackupSession localSearch = new BackupSession(backupSettings, Transfer, localEngine, Plan().ID, calculateCheckSum, CancelToken, localStatus, null);
 
 		localSearch.AddItemFoundHandler(enumerator_FileFound);
 		return localSearch;
@@ -147,14 +147,14 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			return false;
 		}
 
-		BaseConnection connection = Plan.GetActualConnection();
+		BaseConnection connection = Plan().GetActualConnection();
 
 		if (connection != null && connection.IsRestoreOnly)
 		{
 			Logger.Error(Messages.RestoreOnlyConnection());
 			ExpectedError error = new ExpectedError(ErrorMessageFactory.RestoreOnlyConnection());
-			Status3.Error = error;
-			Status3.Save(ExecutionStatus.Error);
+			Status3().Error = error;
+			Status3().Save(ExecutionStatus.Error);
 			return false;
 		}
 
@@ -579,7 +579,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		bool wasSearched = false;
 		// True only for a run that was not interrupted, uploaded at least one file, and has every
 		// processed item Succeed. Zero uploads gives false.
-		if (InterruptedReason == EngineInterruptedReason.None && Status3.UploadedFileCount > 0)
+		if (InterruptedReason == EngineInterruptedReason.None && Status3().UploadedFileCount > 0)
 		{
 			wasSearched = true;
 
@@ -638,7 +638,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					if (Plan5.ImportSettings.ImportType == ImportExportType.Snowball)
 					{
 						Logger.Info(Messages.StartingSnowballing());
-						((S3Connection)Plan.GetActualConnection()).SnowballStart(Plan5.ImportSettings, CancelToken);
+						((S3Connection)Plan().GetActualConnection()).SnowballStart(Plan5.ImportSettings, CancelToken);
 					}
 					else
 					{
@@ -675,7 +675,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				if (diskStatus == ImportStatus.Completed)
 				{
-					GetStatusResult jobStatus = ((S3Connection)Plan.GetActualConnection()).GetImportJobStatus(Plan5.ImportSettings.JobID);
+					GetStatusResult jobStatus = ((S3Connection)Plan().GetActualConnection()).GetImportJobStatus(Plan5.ImportSettings.JobID);
 					ImportInfo.JobCreationDate = jobStatus.CreationDate;
 					ImportInfo.ImportDeviceLocationStatus = SizeFormatter.Convert(jobStatus.LocationCode);
 					ImportInfo.ImportJobProgressStatus = SizeFormatter.Convert(jobStatus.ProgressCode);
@@ -741,16 +741,16 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					status == ImportStatus.Stopped)
 				{
 					Logger.Info(Messages.ImportJobStopProgress(),
-						Status3.UploadedFileCount,
-						Status3.FailedFileCount,
-						Status3.FileCount,
+						Status3().UploadedFileCount,
+						Status3().FailedFileCount,
+						Status3().FileCount,
 						status,
 						InterruptedReason,
-						Status3.Error == null ? Messages.EmptyText() : Status3.Error.Message);
+						Status3().Error == null ? Messages.EmptyText() : Status3().Error.Message);
 
 					if (Plan5.ImportSettings.ImportType == ImportExportType.Snowball)
 					{
-						((S3Connection)Plan.GetActualConnection()).SnowballStop(CancelToken);
+						((S3Connection)Plan().GetActualConnection()).SnowballStop(CancelToken);
 					}
 
 					// Mixed success and failure leaves the job Stopped, so it can be retried. Only
@@ -758,12 +758,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					// counts as an import error.
 					if (InterruptedReason == EngineInterruptedReason.None)
 					{
-						if (Status3.UploadedFileCount > 0 && Status3.FailedFileCount > 0)
+						if (Status3().UploadedFileCount > 0 && Status3().FailedFileCount > 0)
 						{
 							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Stopped);
 							InterruptedReason = EngineInterruptedReason.ImportError;
 						}
-						else if (Status3.UploadedFileCount > 0 && Status3.Error == null)
+						else if (Status3().UploadedFileCount > 0 && Status3().Error == null)
 						{
 							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Completed);
 						}
@@ -780,11 +780,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				}
 				else if (status == ImportStatus.InUpload)
 				{
-					if (Status3.FailedFileCount > 0)
+					if (Status3().FailedFileCount > 0)
 					{
-						Logger.Debug(Messages.UploadedWithFailedFiles(), Status3.FailedFileCount);
+						Logger.Debug(Messages.UploadedWithFailedFiles(), Status3().FailedFileCount);
 					}
-					else if (Status3.UploadedFileCount > 0)
+					else if (Status3().UploadedFileCount > 0)
 					{
 						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.ManuallyCompleted);
 						SqliteDatabaseAccessor.BaseDatabaseUtil.DeleteImport(Plan5.ImportSettings.JobID);
@@ -796,12 +796,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			{
 				if (InterruptedReason == EngineInterruptedReason.None)
 				{
-					if (Status3.UploadedFileCount > 0 && Status3.FailedFileCount > 0)
+					if (Status3().UploadedFileCount > 0 && Status3().FailedFileCount > 0)
 					{
 						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Stopped);
 						InterruptedReason = EngineInterruptedReason.ImportError;
 					}
-					else if (Status3.UploadedFileCount > 0)
+					else if (Status3().UploadedFileCount > 0)
 					{
 						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Completed);
 					}
@@ -813,7 +813,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				// The signature file is written to the device only after at least one file went to
 				// disk.
-				if (Status3.UploadedFileCount > 0)
+				if (Status3().UploadedFileCount > 0)
 				{
 					Logger.Info(Messages.ReadImportJobStatus());
 					GetStatusResult result = ((S3Connection)Connection2).GetImportJobStatus(Plan5.ImportSettings.JobID);
@@ -825,7 +825,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			if (ImportInProgress)
 			{
 				Logger.Debug(Messages.UpdateDescription());
-				Status3.Description = Plan5.GetImportStatusDescription();
+				Status3().Description = Plan5.GetImportStatusDescription();
 			}
 		}
 
@@ -834,7 +834,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	public new void UploadHistoryVersions()
 	{
-		Status3.Save(ExecutionStatus.Running);
+		Status3().Save(ExecutionStatus.Running);
 
 		// A run id of 0 means no export run was stored for this job.
 		int exportJobID = SqliteDatabaseAccessor.BaseDatabaseUtil.GetRunId(Plan5.ImportSettings.JobID);
@@ -845,10 +845,10 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		}
 
 		long jobCreationTime = SqliteDatabaseAccessor.BaseDatabaseUtil.GetCreationTime(exportJobID);
-		BaseConnection actualConnection = Plan.GetActualConnection();
+		BaseConnection actualConnection = Plan().GetActualConnection();
 		HistoryDatabase destDbUtil = SqliteDatabaseAccessor.GetDatabaseUtil(actualConnection, false);
 
-		S3Connection sourceConnection = (S3Connection)Plan.GetActualConnection();
+		S3Connection sourceConnection = (S3Connection)Plan().GetActualConnection();
 
 		string oldPrefix = Messages.SnowballOldPrefix();
 		string newPrefix = Messages.SnowballNewPrefix();
@@ -969,7 +969,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			Thread.Sleep(500);
 		}
 
-		Status3.Description = Messages.EmptyText();
+		Status3().Description = Messages.EmptyText();
 	}
 
 	bool TryRemoveBlockLevelFileSearchPrefix(ref string candidate, string bucket)
@@ -1003,7 +1003,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		Logger.Debug(Messages.SnowballRenamedFile(), destFileName, sourceFileName);
 
 		CommandArgs copyArgs = new CommandArgs(null, CommandType.Copy, null);
-		SnowballCopyCommand command = new SnowballCopyCommand(client, sourceConnection, sourceConnection.Bucket, destFileName, sourceFileName, version, Plan.ID, CancelToken);
+		SnowballCopyCommand command = new SnowballCopyCommand(client, sourceConnection, sourceConnection.Bucket, destFileName, sourceFileName, version, Plan().ID, CancelToken);
 		command.SetEventArgs(copyArgs);
 
 		List<QueuedCommand> objects = new List<QueuedCommand>();
@@ -1016,17 +1016,17 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		if (status != null)
 		{
-			Logger.Debug(Messages.UpdateSnowballStatus(), Status3.Progress, status.LastOperation);
+			Logger.Debug(Messages.UpdateSnowballStatus(), Status3().Progress, status.LastOperation);
 
-			Status3.Save(ExecutionStatus.Processing);
+			Status3().Save(ExecutionStatus.Processing);
 
-			Status3.Progress = (int)status.ProgressCalculated;
-			Status3.UploadedFileCount = status.SucceededCount;
-			Status3.FileCount = (int)status.TotalCount;
-			Status3.LastFile = status.LastOperation;
-			Status3.FailedFileCount = status.FailedCount;
+			Status3().Progress = (int)status.ProgressCalculated;
+			Status3().UploadedFileCount = status.SucceededCount;
+			Status3().FileCount = (int)status.TotalCount;
+			Status3().LastFile = status.LastOperation;
+			Status3().FailedFileCount = status.FailedCount;
 
-			Status3.Description = Resources.strSnowballRenamingFiles;
+			Status3().Description = Resources.strSnowballRenamingFiles;
 		}
 	}
 
@@ -1044,7 +1044,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				return;
 			}
 
-			BaseConnection sourceConnection = Plan.GetActualHybridConnection();
+			BaseConnection sourceConnection = Plan().GetActualHybridConnection();
 
 			if (sourceConnection == null)
 			{
@@ -1053,21 +1053,21 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			sourceConnection.SetCloudOptions();
 
-			Status3.ClearCurrentCounters();
-			Status3.ClearTotalCounters();
-			Status3.Progress = 0;
+			Status3().ClearCurrentCounters();
+			Status3().ClearTotalCounters();
+			Status3().Progress = 0;
 
 			UploadManager.Reset();
 
 			BandwidthPlanSettings bandSettingsMonitoring = new BandwidthPlanSettings()
 			{
-				PlanId = Plan.ID.ToString(),
+				PlanId = Plan().ID.ToString(),
 				PlanConnectionType = PlanConnectionType.MBSStoragePlan,
 			};
 
 			BandwidthMonitor.SavePlanSettings(bandSettingsMonitoring);
 
-			BaseConnection destConnection = Plan.GetActualConnection();
+			BaseConnection destConnection = Plan().GetActualConnection();
 
 			if (destConnection == null)
 			{
@@ -1091,7 +1091,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			((HybridCopyUploader)Scanner).StartFailed(aHybridFailedList);
 
-			Status3.SearchFinished = true;
+			Status3().SearchFinished = true;
 			UploadManager.PopulateOperations();
 
 			Logger.Debug(Messages.CompletedFileEnumeration());
@@ -1101,7 +1101,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			// The one-second pause before Finish follows the wait for the upload manager.
 			Thread.Sleep(1000);
 
-			((HybridUploader)Scanner).Finish(Plan, 0, null, ((HybridCopyUploader)Scanner).DeletedEvents, ((HybridCopyUploader)Scanner).IgnoredVersions, util, aHybridRequest);
+			((HybridUploader)Scanner).Finish(Plan(), 0, null, ((HybridCopyUploader)Scanner).DeletedEvents, ((HybridCopyUploader)Scanner).IgnoredVersions, util, aHybridRequest);
 		}
 		finally
 		{
@@ -1126,7 +1126,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		{
 			try
 			{
-				BaseConnection sourceConnection = Plan.GetActualHybridConnection();
+				BaseConnection sourceConnection = Plan().GetActualHybridConnection();
 
 				if (sourceConnection == null)
 				{
@@ -1135,15 +1135,15 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				sourceConnection.SetCloudOptions();
 
-				Status3.ClearCurrentCounters();
-				Status3.ClearTotalCounters();
-				Status3.Progress = 0;
+				Status3().ClearCurrentCounters();
+				Status3().ClearTotalCounters();
+				Status3().Progress = 0;
 
 				UploadManager.Reset();
 
 				BandwidthPlanSettings bandSettingsMonitoring = new BandwidthPlanSettings()
 				{
-					PlanId = Plan.ID.ToString(),
+					PlanId = Plan().ID.ToString(),
 					PlanConnectionType = PlanConnectionType.MBSStoragePlan,
 				};
 
@@ -1158,7 +1158,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ID.ToString(), ImportStatus.InDownload);
 
-				BaseConnection destConnection = Plan.GetActualConnection();
+				BaseConnection destConnection = Plan().GetActualConnection();
 
 				if (destConnection == null)
 				{
@@ -1179,7 +1179,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				int destConnectionID = util.GetConnectionId(destConnection);
 				int sourceConnectionID = util.GetConnectionId(sourceConnection);
 
-				string encryptionPassword = Plan.EncryptionPassword;
+				string encryptionPassword = Plan().EncryptionPassword;
 
 				var logs = new List<FileVersion>();
 				foreach (FileVersion tempVersion in util.GetVersions(planRun, destConnectionID, sourceConnectionID))
@@ -1279,7 +1279,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					}
 					else
 					{
-						files.Add(cloudPath, new PlanItemHybrid(cloudPath) { HistoryPath = tempVersion.HistoryPath, IdFileVersion = tempVersion.DBId, FileSize = size, OriginalSize = originalSize, ModifiedDateTimeUTC = tempVersion.ModifyDateUTC, IsBroken = tempVersion.IsBroken, Parameters = options, DBDifferentialParentID = tempVersion.DBDifferentialParentID, DifferentialPageSize = tempVersion.DifferentialPageSize, Plan = Plan, Entropy = tempVersion.Entropy, IsRansomwareEncrypted = tempVersion.IsRansomwareEncrypted });
+						files.Add(cloudPath, new PlanItemHybrid(cloudPath) { HistoryPath = tempVersion.HistoryPath, IdFileVersion = tempVersion.DBId, FileSize = size, OriginalSize = originalSize, ModifiedDateTimeUTC = tempVersion.ModifyDateUTC, IsBroken = tempVersion.IsBroken, Parameters = options, DBDifferentialParentID = tempVersion.DBDifferentialParentID, DifferentialPageSize = tempVersion.DifferentialPageSize, Plan = Plan(), Entropy = tempVersion.Entropy, IsRansomwareEncrypted = tempVersion.IsRansomwareEncrypted });
 					}
 				}
 
@@ -1293,7 +1293,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				List<Dictionary<string, PlanItemHybrid>> fileSets = new List<Dictionary<string, PlanItemHybrid>>();
 
-				if (Plan is BackupExchangePlan)
+				if (Plan() is BackupExchangePlan)
 				{
 					// Each block-level mail item, oldest first, claims every unclaimed item that
 					// is no newer and sits under its folder. IsUse stops an item from being
@@ -1385,7 +1385,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				if (UploadManager == null)
 				{
-					UploadManager = new PlanUploadSession(Plan5.ID, Counter, Status3, false);
+					UploadManager = new PlanUploadSession(Plan5.ID, Counter, Status3(), false);
 				}
 
 				Scanner = CreateHybridUploader(sourceConnection, items);
@@ -1393,9 +1393,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				Scanner.AddItemFoundHandler(hybridWorker_FileFound);
 				UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(Scanner));
 
-				Scanner.Start(items, new PlanItems(), Plan.ID);
+				Scanner.Start(items, new PlanItems(), Plan().ID);
 
-				Status3.SearchFinished = true;
+				Status3().SearchFinished = true;
 				UploadManager.PopulateOperations();
 
 				Logger.Debug(Messages.CompletedFileEnumeration());
@@ -1404,7 +1404,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				Thread.Sleep(1000);
 
-				((HybridUploader)Scanner).Finish(Plan, planRun, fileSets, ((HybridUploader)Scanner).DeletedItems, logs, util, null);
+				((HybridUploader)Scanner).Finish(Plan(), planRun, fileSets, ((HybridUploader)Scanner).DeletedItems, logs, util, null);
 			}
 			catch
 			{
@@ -1466,11 +1466,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			backupSettings.ReBackupModifiedSinceUTC = ((Plan)Plan5).ReBackupModifiedSinceUTC;
 		sourceConnection.SetBackupOptions(true, backupSettings);
 
-		HybridFileIndex hybridIndex = new HybridFileIndex(backupSettings, Transfer, comparer, Plan.ID, CancelToken);
-		BackupEngine engine = new BackupEngine(backupSettings, Transfer, Plan.ID, CancelToken);
+		HybridFileIndex hybridIndex = new HybridFileIndex(backupSettings, Transfer, comparer, Plan().ID, CancelToken);
+		BackupEngine engine = new BackupEngine(backupSettings, Transfer, Plan().ID, CancelToken);
 		Transfer.Refresh();
 
-		BackupFileUploader worker = new HybridCopyUploader(sourceConnection, GetImportStatus((BaseBackupPlan)Plan), backupSettings, Transfer, engine, hybridIndex, Plan.ID, CancelToken, Status3, null, useFileCompression, useFileEncryption, IsGfsJobSelected);
+		BackupFileUploader worker = new HybridCopyUploader(sourceConnection, GetImportStatus((BaseBackupPlan)Plan()), backupSettings, Transfer, engine, hybridIndex, Plan().ID, CancelToken, Status3(), null, useFileCompression, useFileEncryption, IsGfsJobSelected);
 
 		worker.WaitRequested += copyWorker_WaitRequested;
 		worker.SetHybridMode(true);
@@ -1493,15 +1493,15 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		backupSettings.UseFastNtfsScan = false;
 		backupSettings.UseCompression = false;
 		backupSettings.UseEncryption = false;
-		if (Plan is BackupExchangePlan)
-			backupSettings.ReBackupModifiedSinceUTC = ((BackupExchangePlan)Plan).ReBackupModifiedSinceUTC;
+		if (Plan() is BackupExchangePlan)
+			backupSettings.ReBackupModifiedSinceUTC = ((BackupExchangePlan)Plan()).ReBackupModifiedSinceUTC;
 		aConnection.SetBackupOptions(true, backupSettings);
 
-		BackupEngine engine = new BackupEngine(backupSettings, Transfer, Plan.ID, CancelToken);
-		BackupEngine hybridEngine = new HybridBackupEngine(backupSettings, comparer, Plan.ID, CancelToken);
+		BackupEngine engine = new BackupEngine(backupSettings, Transfer, Plan().ID, CancelToken);
+		BackupEngine hybridEngine = new HybridBackupEngine(backupSettings, comparer, Plan().ID, CancelToken);
 		Transfer.Refresh();
 
-		BackupFileUploader worker = new HybridUploader(aConnection, GetImportStatus((BaseBackupPlan)Plan), backupSettings, Transfer, engine, hybridEngine, Plan.ID, CancelToken, Status3, aItems, useFileCompression, useFileEncryption, IsGfsJobSelected);
+		BackupFileUploader worker = new HybridUploader(aConnection, GetImportStatus((BaseBackupPlan)Plan()), backupSettings, Transfer, engine, hybridEngine, Plan().ID, CancelToken, Status3(), aItems, useFileCompression, useFileEncryption, IsGfsJobSelected);
 
 		worker.WaitRequested += backupWorker_WaitRequested;
 		worker.SetHybridMode(true);
@@ -1530,7 +1530,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 		try
 		{
-			BaseConnection hybridConnection = Plan.GetActualHybridConnection();
+			BaseConnection hybridConnection = Plan().GetActualHybridConnection();
 			HistoryComparer options = CreateSearchOptions(hybridConnection, Transfer.CalculateChecksum, true);
 			int hybridMaxConnections = Counter.GetMaxConnection(hybridConnection);
 			Counter.SetMaxConnectionNumber(hybridMaxConnections);
@@ -1564,7 +1564,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	private bool UseArchiving()
 	{
-		Plan currentPlan = Plan as Plan;
+		Plan currentPlan = Plan() as Plan;
 		bool useArchive = currentPlan != null && currentPlan.IsArchive;
 		// Returns true for plans that are not archives, which are the only ones that go on to
 		// delete old versions.
@@ -1595,23 +1595,23 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected new void GetWebBackupStatus()
 	{
-		Status3.FilesToDeleteCount = 0;
-		Status3.DeletedFileCount = 0;
+		Status3().FilesToDeleteCount = 0;
+		Status3().DeletedFileCount = 0;
 
 		if (InterruptedReason == EngineInterruptedReason.None)
 		{
-			Status3.Progress = 85;
-			if (Status3.IsRansomwareDetected)
+			Status3().Progress = 85;
+			if (Status3().IsRansomwareDetected)
 			{
 				Logger.Warning(Messages.RansomwareDetected());
 			}
 			else if (UploadManager.Error == null && UseArchiving())
 			{
-				object mode = Status3.Mode;
+				object mode = Status3().Mode;
 				if (!ByteEncoder.IsOneOf(mode, new object[] { ExecutionStatus.Success, ExecutionStatus.Warning, ExecutionStatus.Interrupted, ExecutionStatus.Canceled }))
 				{
 					// A finished mode is not overwritten with Deleting.
-					Status3.Save(ExecutionStatus.Deleting);
+					Status3().Save(ExecutionStatus.Deleting);
 				}
 
 				RemoveDir(Messages.DataFolder());
@@ -1625,24 +1625,24 @@ internal abstract class CloudBackupEngine : BackupRunner2
 						PrepareDeletes(deleteArgs);
 					}
 
-					Status3.FilesToDeleteCount = deleteArgs.DeleteCount;
+					Status3().FilesToDeleteCount = deleteArgs.DeleteCount;
 					WaitForTransfer();
 
 					if (deleteArgs.DeletedCount > 0)
 					{
-						ErrorReporter.ReportDeletion(deleteArgs.DeletedCount, Messages.DeletingOldVersions(), Plan.ID, Connection, DateTime.Now, 0);
+						ErrorReporter.ReportDeletion(deleteArgs.DeletedCount, Messages.DeletingOldVersions(), Plan().ID, Connection(), DateTime.Now, 0);
 					}
 
 					if (deleteArgs.PriorityDeletedCount > 0)
 					{
-						ErrorReporter.ReportPriorityDeletion(deleteArgs.PriorityDeletedCount, Messages.DeletingOldVersions(), Plan.ID, Connection, DateTime.Now, 0);
+						ErrorReporter.ReportPriorityDeletion(deleteArgs.PriorityDeletedCount, Messages.DeletingOldVersions(), Plan().ID, Connection(), DateTime.Now, 0);
 					}
 				}
 
-				Logger.Debug(Messages.FilesToDeleteCount(), Status3.FilesToDeleteCount);
+				Logger.Debug(Messages.FilesToDeleteCount(), Status3().FilesToDeleteCount);
 			}
 
-			Status3.Progress = 100;
+			Status3().Progress = 100;
 		}
 
 		base.WaitIfPaused(Messages.CheckProcessCompleted());
@@ -1860,7 +1860,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		base.ReportUsage();
 
-		BaseConnection hybridConnection = Plan.GetActualHybridConnection();
+		BaseConnection hybridConnection = Plan().GetActualHybridConnection();
 		if (hybridConnection != null)
 		{
 			long usage = SqliteDatabaseAccessor.GetDatabaseUtil(hybridConnection, false).GetTotalSize(true);
@@ -1910,7 +1910,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	public void OnRansomwareFound(object sender, RansomwareEventArgs me)
 	{
-		PlanStatus status = Status3;
+		PlanStatus status = Status3();
 		// The counter is increased on each event, without locking.
 		status.RansomwareFileCount++;
 
@@ -1928,7 +1928,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		OperationReport info = new OperationReport(conn, Resources.strHistoryMessage_RansomwareFound, OperationTypes.RansomwareFileFound, me.OldFileName, me.FileName, Plan2.ID, me.FileId, 0, OperationStatus2.Failed);
 
 		ErrorReporter.Report(info);
-		Logger.Trace(Messages.RansomwareFilesFoundIn() + Plan.ToString());
+		Logger.Trace(Messages.RansomwareFilesFoundIn() + Plan().ToString());
 	}
 
 	void enumerator_FileFound(object sender, EventArgs<BackupItem> param)

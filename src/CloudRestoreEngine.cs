@@ -33,8 +33,8 @@ abstract class CloudRestoreEngine : BackupRunner2
     {
         Plan3 = plan;
         SetStatus(new PlanStatus(plan.ID));
-        Status3.SetEngineMode();
-        Status3.Save(ExecutionStatus.Initializing);
+        Status3().SetEngineMode();
+        Status3().Save(ExecutionStatus.Initializing);
     }
 
     protected override void InitializeRun()
@@ -99,7 +99,7 @@ abstract class CloudRestoreEngine : BackupRunner2
 
         // A plan marked to clear its status is removed only when the run ended in the Stopped
         // mode, after the runner and base resources are disposed.
-        if (Plan3.DeletePlan == DeletePlan.ClearStatus && Status3.Mode == ExecutionStatus.Stopped)
+        if (Plan3.DeletePlan == DeletePlan.ClearStatus && Status3().Mode == ExecutionStatus.Stopped)
         {
             Logger.Info(LocalizedStrings.Messages.RestorePlanDeleted());
             LicenseValidator.RemovePlan(Plan3);
@@ -118,12 +118,12 @@ abstract class CloudRestoreEngine : BackupRunner2
     {
         if (Runner == null)
         {
-            Runner = new BlockLevelUploader(Plan.ID, Plan.GetActualConnection());
+            Runner = new BlockLevelUploader(Plan().ID, Plan().GetActualConnection());
 
             if (Plan3 is RestorePlan)
                 Runner.RestoreNTFSPermissions = ((RestorePlan) Plan3).RestoreNTFSPermissions;
 
-            Runner.SetFileAttributesFilter(Status3);
+            Runner.SetFileAttributesFilter(Status3());
             Runner.DecryptionPassword = Plan3.EncryptionPassword;
             // The password is also written to the shared advanced options, so later readers of
             // those options see this plan's password.
@@ -141,9 +141,9 @@ abstract class CloudRestoreEngine : BackupRunner2
         try
         {
             base.LogRunSummary();
-            Logger.InfoFormat(LocalizedStrings.Messages.RestoreStatisticsInfo(), Status3.TotalScannedFileCount,
-                      SizeFormatter.CalcSize(Status3.TotalScannedFileSize), Status3.TotalUploadedFileCount,
-                      SizeFormatter.CalcSize(Status3.TotalUploadedFileSize), Status3.TotalFailedFileCount);
+            Logger.InfoFormat(LocalizedStrings.Messages.RestoreStatisticsInfo(), Status3().TotalScannedFileCount,
+                      SizeFormatter.CalcSize(Status3().TotalScannedFileSize), Status3().TotalUploadedFileCount,
+                      SizeFormatter.CalcSize(Status3().TotalUploadedFileSize), Status3().TotalFailedFileCount);
         }
         catch (Exception e)
         {
@@ -213,7 +213,7 @@ abstract class CloudRestoreEngine : BackupRunner2
 
         if (Runner != null && Runner.ExistingFilesSkipped)
         {
-            error = new RestoreErrorExistingFilesSkipped(Status3.ExistingFilesSkipCount);
+            error = new RestoreErrorExistingFilesSkipped(Status3().ExistingFilesSkipCount);
             return ExecutionStatus.Error;
         }
 
@@ -265,7 +265,7 @@ abstract class CloudRestoreEngine : BackupRunner2
             base.PrepareBackup();
             return;
         }
-        BaseConnection conn = Plan.GetActualConnection();
+        BaseConnection conn = Plan().GetActualConnection();
         conn.BackupPath = Plan3.RestoreSourcePrefix;
         Transfer = new HistoryComparer(conn, false, true);
         Transfer.IncludeAccountId = true;
@@ -324,7 +324,7 @@ abstract class CloudRestoreEngine : BackupRunner2
                 req.ComputerName = Environment.MachineName;
                 req.DecryptedHID = MachineIdentity<MachineSidProvider>.GetMachineSid();
                 req.StorageProvider = GetStorageProvider(Connection2);
-                req.UsedSpace = Status3.TotalUploadedFileSize;
+                req.UsedSpace = Status3().TotalUploadedFileSize;
                 req.ReportUsageType = ReportType.Restore;
                 // The reported size is the restored byte total taken from the upload counters.
                 EndUserProxy.ReportUsageStat(req, CancelToken);

@@ -128,17 +128,17 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             // so a new one can be fetched.
             if (DateTime.UtcNow > _nextCheckTime)
             {
-                Status3.Description = string.Empty;
+                Status3().Description = string.Empty;
                 _nextCheckTime = DateTime.MaxValue;
             }
 
             // Queries the next check time only while one is pending or no data is moving, and
             // passes the field in to be refreshed.
-            if ((_nextCheckTime < DateTime.MaxValue || Status3.Speed == 0) 
+            if ((_nextCheckTime < DateTime.MaxValue || Status3().Speed == 0) 
                 && UploadManager.A(out _nextCheckTime))
             {
-                Status3.Description = string.Format(Resources.strNextRestoreStatusCheck);
-                Status3.Save();
+                Status3().Description = string.Format(Resources.strNextRestoreStatusCheck);
+                Status3().Save();
             }
         }
         catch (Exception ex)
@@ -151,7 +151,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
                 _nextCheckTimer.Dispose();
                 _nextCheckTimer = null;
             }
-            Status3.Description = string.Empty;
+            Status3().Description = string.Empty;
         }
     }
 
@@ -192,12 +192,12 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         base.RunBackupWork();
     }
 
-    protected override BackupFileUploader CreateProcessor()
+    protected override BackupFileUploader CreateScanner()
     {
         BackupEngine backupEngine = new BackupEngine(_cloud2LocalPlan, Transfer, Plan.ID, CancelToken);
         BackupFileUploader copyExecutionProcessor = new CloudFileProcessor(
             EngineSettings.Instance.GetAccountByID(_cloud2LocalPlan.SourceConnectionID), _cloud2LocalPlan,
-            Transfer, backupEngine, Plan.ID, CancelToken, Status3);
+            Transfer, backupEngine, Plan.ID, CancelToken, Status3());
         copyExecutionProcessor.BdK += copyExecutionProcessor_OptimizationComplete;
         return copyExecutionProcessor;
     }

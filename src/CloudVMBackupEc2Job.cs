@@ -473,9 +473,9 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                     string fileName = BackupPathHelper.Combine(health, instanceId, disk.GetShadowLocalPath(vol, HistoryPathHelper.CloudVMBackupEC2FolderName)) + ".mft";
                     ArchiveStore.CreateDirectory(BackupPathHelper.GetDirectory(fileName), false);
 
-                    using (DiscUtils.SparseStream shadowStream = disk.GetBitLockerShadowStream(vol))
+                    using (DiscUtils.Streams.SparseStream shadowStream = disk.GetBitLockerShadowStream(vol))
                     using (MetafileWriterStream bitlockerStream = new MetafileWriterStream(fileName, shadowStream))
-                    using (DiscUtils.SnapshotStream snapshotStream = new DiscUtils.SnapshotStream(bitlockerStream, DiscUtils.Ownership.None))
+                    using (DiscUtils.Streams.SnapshotStream snapshotStream = new DiscUtils.Streams.SnapshotStream(bitlockerStream, DiscUtils.Streams.Ownership.None))
                     {
                         Logger.Debug("MFT Saved to {0}", fileName);
 

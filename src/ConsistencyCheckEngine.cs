@@ -63,7 +63,7 @@ internal class ConsistencyCheckEngine:
         : base(in_consistencCheckPlan)
     {
         SetStatus(new PlanStatus(in_consistencCheckPlan.ID));
-        Status3.SetEngineMode();
+        Status3().SetEngineMode();
 
         EncryptionKeyStore.A(true);
         if (!string.IsNullOrEmpty(in_consistencCheckPlan.EncryptionPassword))
@@ -77,15 +77,15 @@ internal class ConsistencyCheckEngine:
         // stop for another reason.
         foreach (BasePlan backupPlan in LicenseValidator.F())
         {
-            var hasSameConnection = Plan.ConnectionID == backupPlan.ConnectionID;
+            var hasSameConnection = Plan().ConnectionID == backupPlan.ConnectionID;
             if (!hasSameConnection)
             {
                 var baseBackupPlan = backupPlan as BaseBackupPlan;
                 if (baseBackupPlan != null)
-                    hasSameConnection = baseBackupPlan.HybridID == Plan.ConnectionID;
+                    hasSameConnection = baseBackupPlan.HybridID == Plan().ConnectionID;
             }
 
-            if (Plan.ID != backupPlan.ID
+            if (Plan().ID != backupPlan.ID
                 && hasSameConnection
                 && MutexHelper.c(backupPlan.GetPlanIsRunningMutexPath()))
             {
@@ -178,7 +178,7 @@ internal class ConsistencyCheckEngine:
                     Logger.b((object)errorMessage);
                 }
             }
-            else if(Status3.FailedFileCount > 0)
+            else if(Status3().FailedFileCount > 0)
             {
                 ret = ExecutionStatus.Warning;
                 var errorMessage = LocalizedStrings.Messages.Eg();
@@ -259,19 +259,19 @@ internal class ConsistencyCheckEngine:
 
     private void _onGetAllFilesProgress(object sender, ProgressArgs e)
     {
-        if (Status3.Mode != ExecutionStatus.CollectFiles)
+        if (Status3().Mode != ExecutionStatus.CollectFiles)
         {
             Logger.a((object)LocalizedStrings.Messages.x());
-            Status3.Save(ExecutionStatus.CollectFiles);
+            Status3().Save(ExecutionStatus.CollectFiles);
         }
 
         // The same file count fills every counter, so progress shows scanned equal to total during
         // collection.
-        Status3.ScannedFileCount = Status3.UploadedFileCount = Status3.TotalFileCount = Status3.FileCount = checked((int)_historyDatabaseUtil.e());
-        Status3.DataSize = Status3.ScannedFileSize = Status3.TotalDataSize = Status3.UploadedFileSize = _historyDatabaseUtil.F();
-        Status3.Description = e.C();
-        Status3.Progress = e.B();
-        Status3.Save();
+        Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.e());
+        Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.F();
+        Status3().Description = e.C();
+        Status3().Progress = e.B();
+        Status3().Save();
 
         // Sets the cancel flag on the progress args so the enumeration stops when the run is
         // interrupted.
@@ -366,8 +366,8 @@ internal class ConsistencyCheckEngine:
 
     private void _addNonMatchedFilesToBackupStatistics()
     {
-        Status3.FailedFileCount = checked(Status3.FailedFileCount + 1);
-        Status3.TotalFileCount = checked(Status3.TotalFileCount + 1);
+        Status3().FailedFileCount = checked(Status3().FailedFileCount + 1);
+        Status3().TotalFileCount = checked(Status3().TotalFileCount + 1);
     }
 
     private void _logExtraFiles(IList<BackupFileEntry> in_files, bool isMissingError)
@@ -494,10 +494,10 @@ internal class ConsistencyCheckEngine:
 
     private void _updateStatusInfoAfterEachFile()
     {
-        Status3.Description = String.Format(LocalizedStrings.Messages.EN(), _checkedFileCount.ToString(LocalizedStrings.Messages.Cy()));
+        Status3().Description = String.Format(LocalizedStrings.Messages.EN(), _checkedFileCount.ToString(LocalizedStrings.Messages.Cy()));
         // Progress is held at 99 during comparison because no total is known here.
-        Status3.Progress = 99;
-        Status3.Save();
+        Status3().Progress = 99;
+        Status3().Save();
     }
 
     private static FileDiffSet<BackupFileEntry> _compareFiles(HistoryTree in_currentFolder, HistoryTree in_oldFolder)
@@ -553,7 +553,7 @@ internal class ConsistencyCheckEngine:
             path = path.Substring(checked(HistoryPathHelper.CustomPathFolderName.Length + 1));
         }
 
-        var report = new OperationReport(Connection2, message, OperationTypes.ConsistencyCheck, path, size, Plan.ID, date, duration);
+        var report = new OperationReport(Connection2, message, OperationTypes.ConsistencyCheck, path, size, Plan().ID, date, duration);
         report.A(status);
         // MinValue means no explicit log time, so the report keeps its default.
         if (logTime > DateTime.MinValue)

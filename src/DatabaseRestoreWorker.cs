@@ -124,7 +124,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 	/// </summary>
 	public DatabaseRestoreWorker(BackupPlan backuper) : base(backuper)
 	{
-		Status3.Save(ExecutionStatus.Uploading);
+		Status3().Save(ExecutionStatus.Uploading);
 	}
 	#endregion
 
@@ -169,12 +169,12 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 			// before that are ignored.
 			if (!string.IsNullOrEmpty(DatabaseName))
 			{
-				// Status3 is saved on every progress event, which also switches the reported state
+				// Status3() is saved on every progress event, which also switches the reported state
 				// to Downloading.
-				Owner.Status3.Progress = (CurrentStep*100 + progressEventArgs.Progress)/TotalSteps;
-				Owner.Status3.Description =
+				Owner.Status3().Progress = (CurrentStep*100 + progressEventArgs.Progress)/TotalSteps;
+				Owner.Status3().Description =
 					string.Format(Resources.strRestoringDatabase, DatabaseName, progressEventArgs.Progress);
-				Owner.Status3.Save(ExecutionStatus.Downloading);
+				Owner.Status3().Save(ExecutionStatus.Downloading);
 			}
 		}
 	}
@@ -487,22 +487,22 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         body.Append(Assembly.GetExecutingAssembly().GetName().Version.ToString());
         body.Append(Environment.NewLine);
         body.Append(LocalizedStrings.Messages.strPlan);
-        body.Append(Plan.Name);
+        body.Append(Plan().Name);
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strBackupLocation);
         // GetActualConnection is called once for the path and again for the bucket.
-        body.Append(Plan.GetActualConnection().BackupPath);
+        body.Append(Plan().GetActualConnection().BackupPath);
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strS3Bucket);
-        body.Append(Plan.GetActualConnection().Bucket);
+        body.Append(Plan().GetActualConnection().Bucket);
         body.Append(Environment.NewLine);
 
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strExecutionTime);
-        body.Append(TordaFenLogger.TimeSpanToString(Status3.ElapsedTime));
+        body.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
         body.Append(Environment.NewLine);
 		// The user-name and e-mail lines appear only when those settings are non-empty.
 		if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -528,42 +528,42 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         body.Append(Environment.NewLine);
         
         body.Append(LocalizedStrings.Messages.strDatabasesFailed);
-        body.Append(Status3.TotalFailedFileCount);
+        body.Append(Status3().TotalFailedFileCount);
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strFilesDeleted);
-        body.Append(Status3.TotalDeletedFileCount);
+        body.Append(Status3().TotalDeletedFileCount);
         body.Append(Environment.NewLine);
 
         body.Append(Environment.NewLine);
         body.Append(LocalizedStrings.Messages.strTotalUploadedSize);
-        body.Append(Status3.TotalUploadedFileSize);
+        body.Append(Status3().TotalUploadedFileSize);
         body.Append(Environment.NewLine);
         body.Append(LocalizedStrings.Messages.strCBHomePage);
-        body.Append(Label);
+        body.Append(Label());
         body.Append(Environment.NewLine);
         body.Append(Environment.NewLine);
         
         // The pre and post commands are listed only when present, enabled and actually executed. A
         // blank line follows them only if at least one was written.
         bool hasCommands = false;
-        if (Plan.Actions != null)
+        if (Plan().Actions != null)
         {
-            if (Plan.Actions.Pre != null && Plan.Actions.Pre.Enabled && Plan.Actions.Pre.Executed)
+            if (Plan().Actions.Pre != null && Plan().Actions.Pre.Enabled && Plan().Actions.Pre.Executed)
             {
-                body.AppendFormat(LocalizedStrings.Messages.strCommandLine, Plan.Actions.Pre.CommandLine);
+                body.AppendFormat(LocalizedStrings.Messages.strCommandLine, Plan().Actions.Pre.CommandLine);
                 body.Append(Environment.NewLine);
                 body.AppendFormat(LocalizedStrings.Messages.strCommandStatus,
-                                  Plan.Actions.Pre.Failed ? LocalizedStrings.Messages.strFailed : LocalizedStrings.Messages.strCommandSuccess);
+                                  Plan().Actions.Pre.Failed ? LocalizedStrings.Messages.strFailed : LocalizedStrings.Messages.strCommandSuccess);
                 body.Append(Environment.NewLine);
                 hasCommands = true;
             }
-            if (Plan.Actions.Post != null && Plan.Actions.Post.Enabled && Plan.Actions.Post.Executed)
+            if (Plan().Actions.Post != null && Plan().Actions.Post.Enabled && Plan().Actions.Post.Executed)
             {
-                body.AppendFormat(LocalizedStrings.Messages.strPostCommandLine, Plan.Actions.Post.CommandLine);
+                body.AppendFormat(LocalizedStrings.Messages.strPostCommandLine, Plan().Actions.Post.CommandLine);
                 body.Append(Environment.NewLine);
                 body.AppendFormat(LocalizedStrings.Messages.strPostCommandStatus,
-                                  Plan.Actions.Post.Failed ? LocalizedStrings.Messages.strFailed : LocalizedStrings.Messages.strCommandSuccess);
+                                  Plan().Actions.Post.Failed ? LocalizedStrings.Messages.strFailed : LocalizedStrings.Messages.strCommandSuccess);
                 body.Append(Environment.NewLine);
                 hasCommands = true;
             }
@@ -573,4 +573,9 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 
 		return body.ToString();
 	}
+
+    protected override void RunBackupWork()
+    {
+        throw new NotImplementedException();
+    }
 }

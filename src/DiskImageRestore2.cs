@@ -15,6 +15,7 @@ using TorbeRo.Backup.Engine.Utils;
 using TorbeRo.Client.SG.MBS;
 using DiscUtils;
 using DiscUtils.Ntfs;
+using DiscUtils.Streams;
 
 /// <summary>
 /// Restores chosen paths out of a disk-image backup. Each volume's stream and mounted file system
@@ -36,14 +37,14 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		plan = restorePlan;
 	}
 
-	protected override bool HasDeduplication()
+	protected override bool HasDeduplication
 	{
-		return true;
+		get { return true; }
 	}
 
-	protected override bool IsNotificationAllowed()
+	protected override bool IsNotificationAllowed
 	{
-		return false;
+		get { return false; }
 	}
 
 	protected override BackupObjectTypes GetBackupObjectType()

@@ -38,7 +38,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     public EsxiVmRestoreTask(RestoreVirtualMachinesESXiPlan aPlan) : base(aPlan)
     {
         m_Plan = aPlan;
-        ((CopyStatus)Status3).Save(ExecutionStatus.PreparingBackup);
+        ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
     }
 
     /// <summary>
@@ -210,7 +210,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
             var report = new OperationReport(Connection2, e.Message, OperationTypes.ApplyVM,
                 string.Format(LocalizedStrings.Messages.ApplyProcessingVm, virtualDeviceSearcher.HostName,
                     machineEntry.VMName),
-                0L, Plan.ID, DateTime.UtcNow, 0);
+                0L, Plan().ID, DateTime.UtcNow, 0);
             ErrorReporter.Add(report);
             // Failures are counted rather than rethrown, so one bad machine does not stop the
             // remaining ones.
@@ -276,8 +276,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         if (performStatusCheck)
         {
-            Status3.Description = Resources.strNextRestoreStatusCheck;
-            Status3.Save();
+            Status3().Description = Resources.strNextRestoreStatusCheck;
+            Status3().Save();
 
             Runner.Run();
         }
@@ -295,8 +295,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         if (cloudFiles.Count > 0)
         {
-            Status3.Description = Resource.strFreezingBackColdStorageFiles;
-            Status3.Save();
+            Status3().Description = Resource.strFreezingBackColdStorageFiles;
+            Status3().Save();
 
             foreach (var file in cloudFiles)
             {
@@ -353,12 +353,12 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         if (esxiHostObjectEntry == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.ObjectEntryNotFound, machine.VMName));
 
-        Status3.Save(ExecutionStatus.DiscoveringRestoreTarget);
+        Status3().Save(ExecutionStatus.DiscoveringRestoreTarget);
 
         if (esxiHostObjectEntry is IRemoteSession)
         {
-            Status3.Description = Resource.strPreparingConfigFile;
-            Status3.Save();
+            Status3().Description = Resource.strPreparingConfigFile;
+            Status3().Save();
 
             var startTime = DateTime.UtcNow;
             esxiHostObjectEntry.Prepare(CancelSource);
@@ -389,8 +389,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         string datastorePath = ((EsxiClient)virtualDeviceSearcher.Provider).ServerAddress;
 
         //Create a new VM
-        Status3.Description = Resource.strCreatingVirtualMachine;
-        Status3.Save();
+        Status3().Description = Resource.strCreatingVirtualMachine;
+        Status3().Save();
 
         //read the config file for selected restore point
         VMConfigESXi newVMConfig;
@@ -477,7 +477,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                 {
                     var proposedCloudFile = plugin.GetVersion(proposedVersion);
 
-                    var cloudFile = Connection.GetBlockLevel2File(proposedCloudFile, BaseConnection.BlockLevelFileMode.Default) as IRemoteSession;
+                    var cloudFile = Connection().GetBlockLevel2File(proposedCloudFile, BaseConnection.BlockLevelFileMode.Default) as IRemoteSession;
 
                     if (cloudFile != null)
                     {
@@ -498,8 +498,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         #endregion
 
-        Status3.Description = Resource.strRestoringVMDisks;
-        Status3.Save();
+        Status3().Description = Resource.strRestoringVMDisks;
+        Status3().Save();
 
         try
         {
@@ -570,8 +570,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         }
         finally
         {
-            Status3.Description = Resource.strRestoringVMDisks;
-            Status3.Save();
+            Status3().Description = Resource.strRestoringVMDisks;
+            Status3().Save();
 
             CheckAfreshBlockLevel(cloudFiles, CancelToken);
         }

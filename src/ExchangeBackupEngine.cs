@@ -573,9 +573,9 @@ class ExchangeBackupEngine : CloudBackupEngine
         }
     }
 
-    protected override bool IsNotificationAllowed()
+    protected override bool IsNotificationAllowed
     {
-        return true;
+        get { return true; }
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ class FileBackupWorker : BaseBackupTask
     {
     }
 
-    protected override void Initialize()
+    protected override void GetGfsJob()
     {
         Logger.Info(Resources.strObtainingScheduledTasks);
         fileScanner = new FileScanner(BackupPlan);
@@ -47,7 +47,7 @@ class FileBackupWorker : BaseBackupTask
         return StoreProvider.FindArchive(((BaseBackupPlan)BackupPlan).GetBunchName());
     }
 
-    protected override BackupFileUploader CreateBackupEngine()
+    protected override BackupFileUploader CreateScanner()
     {
         if (BackupPlan.IsArchive)
         {
@@ -58,7 +58,7 @@ class FileBackupWorker : BaseBackupTask
             fileIndex = CreateFileBackup(BackupPlan, GetWebStorageProvider(), Plan.ID, CancelToken);
         }
 
-        session = BackupSession.Create(BackupPlan, Transfer, fileIndex, Plan.ID, IsGfsJobSelected, CancelToken, GetImportStatus(BackupPlan), Status3, null);
+        session = BackupSession.Create(BackupPlan, Transfer, fileIndex, Plan.ID, IsGfsJobSelected, CancelToken, GetImportStatus(BackupPlan), Status3(), null);
 
         // NTFS permissions are only backed up for plans that are neither simple nor archive.
         session.SetBackupNtfsPermissions(BackupPlan.BackupNTFSPermissions && !BackupPlan.IsSimple && !BackupPlan.IsArchive);
@@ -68,7 +68,7 @@ class FileBackupWorker : BaseBackupTask
         return session;
     }
 
-    protected override void RunArchiveBackup(IBackupFileSettings settings)
+    protected override void PrepareGfsBackup(IBackupFileSettings settings)
     {
         if (BackupPlan.IsArchive)
         {
@@ -202,11 +202,11 @@ class FileBackupWorker : BaseBackupTask
         }
         else
         {
-            base.RunArchiveBackup(settings);
+            base.PrepareGfsBackup(settings);
         }
     }
 
-    protected override void PrepareRetention()
+    protected override void OnScanStarted()
     {
         if (BackupPlan.IsArchive || ((BaseBackupPlan)BackupPlan).IsGFS)
         {
@@ -217,7 +217,7 @@ class FileBackupWorker : BaseBackupTask
     /// <summary>
     /// The dedup connection exists only for archive format 3 and above, hence the null check.
     /// </summary>
-    public override void Finish()
+    public override void IsBackupSuccessful()
     {
         if (dedupCache != null)
         {
@@ -241,7 +241,7 @@ class FileBackupWorker : BaseBackupTask
         session.BackupTime = DateTime.Now.ToUniversalTime();
     }
 
-    protected override void SynchronizeFiles()
+    protected override void GetWebStorageProvider()
     {
         if (fileScanner == null) return;
         // SleepPreventer is disposed before the continuous loop starts, and an error while
@@ -263,8 +263,8 @@ class FileBackupWorker : BaseBackupTask
             }
         }
 
-        Status3.UpdateTotalCounters();
-        ((CopyStatus)Status3).Save();
+        Status3().UpdateTotalCounters();
+        ((CopyStatus)Status3()).Save();
 
         // The continuous loop runs until an interruption is set. Each pass waits out
         // InstantBackupInterval after the last upload run, then rescans and uploads again.
@@ -283,10 +283,10 @@ class FileBackupWorker : BaseBackupTask
                     if (restTime > 0)
                     {
                         var ts = TimeSpan.FromSeconds(restTime);
-                        ((CopyStatus)Status3).Description = restTime > 60
+                        ((CopyStatus)Status3()).Description = restTime > 60
                             ? string.Format(Resources.strInstantBackupStartsInMinutes, ts.ToString(@"h\:mm\:ss"))
                             : string.Format(Resources.strInstantBackupStartsInSec, restTime);
-                        ((CopyStatus)Status3).Save(ExecutionStatus.Waiting);
+                        ((CopyStatus)Status3()).Save(ExecutionStatus.Waiting);
                     }
                     Thread.Sleep(1000);
                     continue;
@@ -296,7 +296,7 @@ class FileBackupWorker : BaseBackupTask
             // The check is repeated here because the waiting loop can also end on an interruption;
             // without it a scan would start after a stop request.
             if (InterruptedReason != EngineInterruptedReason.None) return;
-            ((CopyStatus)Status3).Description = string.Empty;
+            ((CopyStatus)Status3()).Description = string.Empty;
 
             ((AccountContext)Transfer).CreateFolders();
 
@@ -507,7 +507,7 @@ class FileBackupWorker : BaseBackupTask
             UploadManager.Complete();
 
             if (EnvironmentInfo.IsReportingEnabled()
-                && ((CopyStatus)Status3).UploadedFileSize > 0)
+                && ((CopyStatus)Status3()).UploadedFileSize > 0)
             {
                 ReportUsage();
             }
@@ -517,14 +517,14 @@ class FileBackupWorker : BaseBackupTask
                 GetWebBackupStatus();
             }
 
-            Status3.UpdateTotalCounters();
+            Status3().UpdateTotalCounters();
             // When a notification is due, the counters are cleared and StartTime is reset, so the
             // next report covers only the passes made after this one.
             if (IsInstantNotificationDue())
             {
                 LogFinalStatistics();
                 SendFinalNotifications();
-                Status3.ClearTotalCounters();
+                Status3().ClearTotalCounters();
                 StartTime = DateTime.UtcNow;
             }
         }

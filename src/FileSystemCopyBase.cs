@@ -65,7 +65,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 var filePath = LocalizedStrings.Messages.SparseFile + file.FullName;
                 Logger.LogWarning(filePath);
 
-                var log = new OperationReport(Connection, filePath, OperationTypes.Restore,
+                var log = new OperationReport(Connection(), filePath, OperationTypes.Restore,
                     file.FullName, (long)0, Plan2.ID, DateTime.UtcNow, (int)0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
@@ -73,7 +73,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 continue;
             }
 
-            var status = Status3;
+            var status = Status3();
             // Only accepted files add to the scanned size, so the total excludes skipped sparse
             // files.
             status.TotalScannedFileSize += file.Length;
@@ -103,14 +103,14 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             }
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllFilesFromDir, dir.FullName), ex);
-                var log = new OperationReport(Connection, ex.Message, OperationTypes.Restore,
+                var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
                     dir.FullName, (long)0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
 
-                Status3.TotalFailedFileCount++;
-                Status3.Save(ExecutionStatus.Compress);
+                Status3().TotalFailedFileCount++;
+                Status3().Save(ExecutionStatus.Compress);
             }
 
             try {
@@ -121,13 +121,13 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             }
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllNestedDirs, dir.FullName), ex);
-                var log = new OperationReport(Connection, ex.Message, OperationTypes.Restore,
+                var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
                     dir.FullName, (long)0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
-                Status3.TotalFailedFileCount++;
-                Status3.Save(ExecutionStatus.Compress);
+                Status3().TotalFailedFileCount++;
+                Status3().Save(ExecutionStatus.Compress);
             }
         }
     }
@@ -147,7 +147,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         foreach (Tuple<PlanItem, DiscFileSystemInfo> t in _backupItems) {
             if (InterruptedReason != 0) {
                 Logger.LogInfo(LocalizedStrings.Messages.InfoBackupPlanCanceled);
-                Status3.Save(ExecutionStatus.Cancelled);
+                Status3().Save(ExecutionStatus.Cancelled);
                 return;
             }
 
@@ -193,7 +193,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
 
                     var span = DateTime.Now - startDt;
 
-                    var log = new OperationReport(Connection, string.Empty, OperationTypes.Restore,
+                    var log = new OperationReport(Connection(), string.Empty, OperationTypes.Restore,
                         localFilePath, fileInfo.Length, Plan2.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
                     log.OverrideDate = DateTime.Now.ToUniversalTime();
                     ErrorReporter.AddLog(log);
@@ -201,14 +201,14 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 catch (Exception ex) {
                     var span = DateTime.Now - startDt;
                     Logger.LogWarning(localFilePath, ex);
-                    var log = new OperationReport(Connection, ex.Message, OperationTypes.Restore,
+                    var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
                         localFilePath, fileInfo.Length, Plan2.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
                     log.OverrideDate = DateTime.Now.ToUniversalTime();
                     log.ErrorType = OperationStatus2.Failed;
                     ErrorReporter.AddLog(log);
 
-                    Status3.TotalFailedFileCount++;
-                    Status3.Save(ExecutionStatus.Compress);
+                    Status3().TotalFailedFileCount++;
+                    Status3().Save(ExecutionStatus.Compress);
                 }
             }
             else if (t.Item2 is DiscDirectoryInfo) {
@@ -227,13 +227,13 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         {
             inputFile.CopyTo(fi);
 
-            Status3.LastFile = fileName;
-            Status3.DataSize += fi.Length;
-            Status3.UploadedFileSize += fi.Length;
-            Status3.LastFileName = fileName;
-            Status3.UploadedFileCount++;
-            Status3.FileCount++;
-            Status3.Save(ExecutionStatus.Compress);
+            Status3().LastFile = fileName;
+            Status3().DataSize += fi.Length;
+            Status3().UploadedFileSize += fi.Length;
+            Status3().LastFileName = fileName;
+            Status3().UploadedFileCount++;
+            Status3().FileCount++;
+            Status3().Save(ExecutionStatus.Compress);
         }
         try {
             DiskFileManager.SetLastWriteTimeUtc(fileName, dfi.LastWriteTimeUtc);

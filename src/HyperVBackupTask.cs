@@ -562,9 +562,9 @@ internal class HyperVBackupTask : VmBackupTask2
         }
     }
 
-    protected override string GetHostName
+    protected override string GetHostName()
     {
-        get { return HostNameProvider.B(); }
+        return HostNameProvider.B();
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ using TorbeRo.Backup.Engine.WebService;
 
 /// <summary>
 /// Runs an Oracle engine backup inside the cloud backup pipeline, then records history, applies
-/// server-side retention and uploads plan settings. Status3 is the shared progress record that
+/// server-side retention and uploads plan settings. Status3() is the shared progress record that
 /// every step writes to.
 /// </summary>
 class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget {
@@ -33,7 +33,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     }
 
     public OracleDatabaseConnection GetOracleConnection() {
-        return (OracleDatabaseConnection)Plan.GetActualConnection();
+        return (OracleDatabaseConnection)Plan().GetActualConnection();
     }
 
     /// <summary>
@@ -55,20 +55,20 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     public OracleDatabaseBackup(OracleDatabaseBackupPlan plan)
         : base(plan) {
         // Marks the job as running as soon as it is constructed, before any backup work starts.
-        Status3.Save(ExecutionStatus.Run);
+        Status3().Save(ExecutionStatus.Run);
     }
 
     new public OracleDatabaseBackupPlan GfsJobName
     {
-        get { return (OracleDatabaseBackupPlan)base.Plan; }
+        get { return (OracleDatabaseBackupPlan)base.Plan(); }
     }
 
     /// <summary>
     /// Only the percentage is taken from a file notification, and each event saves the status.
     /// </summary>
     protected void OnProgress(object sender, FileNotification e) {
-        Status3.Progress = e.ProgressPercetage;
-        Status3.Save();
+        Status3().Progress = e.ProgressPercetage;
+        Status3().Save();
     }
 
     protected override bool IsNotificationAllowed {
@@ -108,22 +108,22 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
 
         Connection2.SetBackupOptions(true, fileSettings);
 
-        UploadManager = new BackupSession3(Plan.ID, Counter, Status3);
+        UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
         UploadManager.AddMessageFile(false);
 
         transfer = CreateSearch(fileSettings, false, null);
 
-        Status3.Description = String.Empty;
+        Status3().Description = String.Empty;
 
-        Status3.Save(ExecutionStatus.Compress);
+        Status3().Save(ExecutionStatus.Compress);
 
-        var engine = new BackupEngine(fileSettings, Transfer, Plan.ID, CancelToken);
-        FileSearch = new BackupSession(fileSettings, Transfer, engine, Plan.ID, base.IsGfsJobSelected, CancelToken,
-                                       Status3, null);
+        var engine = new BackupEngine(fileSettings, Transfer, Plan().ID, CancelToken);
+        FileSearch = new BackupSession(fileSettings, Transfer, engine, Plan().ID, base.IsGfsJobSelected, CancelToken,
+                                       Status3(), null);
 
         ((BackupFileUploader)FileSearch).UploadFileProgress += OnItemUploaded;
         OracleBackupEngine service = new OracleBackupEngine();
-        var connection = (OracleDatabaseConnection)Plan.GetActualConnection();
+        var connection = (OracleDatabaseConnection)Plan().GetActualConnection();
         var settings = connection.DatabaseSettings;
         var backupOptions = new OracleBackupOptions();
         backupOptions.Tag = GfsJobName.BackupTag;
@@ -154,11 +154,11 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
                 new BackupHistoryRecorder(Counter).SaveBackupHistory(
                     settings.GetHost(), DisplayName, IsGfsJobSelected.DatabaseID,
                     GfsJobName.BackupTag, BackupType,
-                    backupStart, DateTime.UtcNow, Status3.BytesSent,
+                    backupStart, DateTime.UtcNow, Status3().BytesSent,
                     GfsJobName.UseCompression, GfsJobName.UseEncryption);
                 ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: string.Empty,
-                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3.BytesSent, planID: GfsJobName.ID, eventTime: DateTime.Now,
-                    durationInSeconds: (int)Status3.ElapsedTime.TotalSeconds));
+                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: GfsJobName.ID, eventTime: DateTime.Now,
+                    durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             }
 
             // Retention runs whatever the backup status was, as long as the engine call did not
@@ -172,12 +172,12 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         }
         catch (Exception ex) {
             ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: ex.Message,
-                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3.BytesSent, planID: this.GfsJobName.ID, eventTime: DateTime.Now,
-                durationInSeconds: (int)Status3.ElapsedTime.TotalSeconds));
+                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3().BytesSent, planID: this.GfsJobName.ID, eventTime: DateTime.Now,
+                durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             throw;
         }
 
-        Status3.Description = String.Empty;
+        Status3().Description = String.Empty;
         ThrowIfInterrupted();
 
         // Settings are uploaded only after the backup and retention have finished. The session is
@@ -201,12 +201,12 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// </summary>
     void UploadProgress(ProgressInfo progress) {
         if (progress != null) {
-            Status3.Progress = (int)progress.GetProcessedPercent();
-            Status3.BytesSent = progress.GetProcessedSize();
-            Status3.DataSize = progress.GetProcessedSize();
-            Status3.UploadedFileSize = progress.GetUploadLength();
-            Status3.UploadedFileCount = progress.GetUploadedCount();
-            Status3.FileCount = progress.GetFilesCount();
+            Status3().Progress = (int)progress.GetProcessedPercent();
+            Status3().BytesSent = progress.GetProcessedSize();
+            Status3().DataSize = progress.GetProcessedSize();
+            Status3().UploadedFileSize = progress.GetUploadLength();
+            Status3().UploadedFileCount = progress.GetUploadedCount();
+            Status3().FileCount = progress.GetFilesCount();
         }
     }
 }

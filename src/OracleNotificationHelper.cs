@@ -26,15 +26,15 @@ public static class OracleNotificationHelper
         backuplog.DatabaseName = ora.DisplayName;
         backuplog.InstanceName = oraConnection.DatabaseSettings.InstanceName;
         backuplog.SqlVersion = ora.Title;
-        backuplog.Size = ((CopyStatus)ora.Status3).UploadedFileSize;
+        backuplog.Size = ((CopyStatus)ora.Status3()).UploadedFileSize;
         // Success needs the Uploaded mode; Canceled maps to canceled and every other mode,
         // including still running, to error.
-        if (((CopyStatus)ora.Status3).Mode == ExecutionStatus.Uploaded)
+        if (((CopyStatus)ora.Status3()).Mode == ExecutionStatus.Uploaded)
         {
             backuplog.Result = ActionCommandResult.Success;
         }
         else 
-            if (((CopyStatus)ora.Status3).Mode == ExecutionStatus.Canceled)
+            if (((CopyStatus)ora.Status3()).Mode == ExecutionStatus.Canceled)
             {
                 backuplog.Result = ActionCommandResult.Canceled;
             }
@@ -101,7 +101,7 @@ public static class OracleNotificationHelper
     internal static String BuildReportText(IOracleBackupJob backup)
     {
         var plan = backup.Plan;
-        var planStatus = backup.Status3;
+        var planStatus = backup.Status3();
 
         var builder = new StringBuilder();
         builder.Append(LocalizedStrings.Messages.ProgramName());

@@ -29,7 +29,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     {
         get
         {
-            return (OracleRmanPlan)Plan;
+            return (OracleRmanPlan)Plan();
         }
     }
 
@@ -54,7 +54,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     /// </summary>
     protected override void RunBackupWork()
     {
-        ((CopyStatus)Status3).Save(ExecutionStatus.Restoring);
+        ((CopyStatus)Status3()).Save(ExecutionStatus.Restoring);
 
         var restoreSql = new OracleBackupEngine();
         OracleDatabaseSettings destination = GetOracleConnection().DatabaseSettings;
@@ -79,10 +79,10 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
         oraStatus.UseEncription = EnsureRunner.UseEncryption;
         oraStatus.Password = EnsureRunner.EncryptionPassword;
 
-        ((CopyStatus)Status3).Save(ExecutionStatus.Uploading);
+        ((CopyStatus)Status3()).Save(ExecutionStatus.Uploading);
         // CancelToken lets a cancelled job stop the restore.
         restoreSql.Restore(destination, oraStatus, CancelToken);
-        ((CopyStatus)Status3).Save(ExecutionStatus.Uploaded);
+        ((CopyStatus)Status3()).Save(ExecutionStatus.Uploaded);
     }
 
     /// <summary>
@@ -145,6 +145,6 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
 
     public OracleDatabaseConnection GetOracleConnection()
     {
-        return (OracleDatabaseConnection)this.Plan.GetActualConnection();
+        return (OracleDatabaseConnection)this.Plan().GetActualConnection();
     }
 }

@@ -50,7 +50,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	public PostgreSqlBackupOperation(BackupPostgreSQLPlan backupPlan)
 		: base(backupPlan)
 	{
-		Status3.Save(ExecutionStatus.Idle);
+		Status3().Save(ExecutionStatus.Idle);
 	}
 
 	protected override void RunBackupWork()
@@ -87,11 +87,11 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				settings.UseDifferentialUpload = true;
 
 				Connection2.SetBackupOptions(true, settings);
-				UploadManager = new BackupSession3(Plan.ID, Counter, Status3);
+				UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
 				UploadManager.FilesOnly = false;
 				UploadManager.FileBackedUp += OnFileBackedUp;
 
-				_metadataConnection = CreateOpenOrCloseMetadataConnection(settings, base.IsGfsJobSelected, Status3);
+				_metadataConnection = CreateOpenOrCloseMetadataConnection(settings, base.IsGfsJobSelected, Status3());
 				_metadataConnection.FileVersionAdded += BackupFacadeFileBackedUp;
 			}
 
@@ -329,9 +329,9 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// disposed even if enqueueing or waiting throws.
 			if (InterruptedReason == EngineInterruptedReason.None)
 			{
-				Status3.Save(ExecutionStatus.Purging);
+				Status3().Save(ExecutionStatus.Purging);
 
-				Status3.Progress = 85;
+				Status3().Progress = 85;
 
 				Transfer.Close();
 				var list = new List<BrowseItem>();
@@ -340,8 +340,8 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				purger.GetFilesList(CancelToken);
 				list.AddRange(purger.BackupHistoryFiles);
 
-				Status3.FilesToDeleteCount = list.Count;
-				Status3.Progress = 85;
+				Status3().FilesToDeleteCount = list.Count;
+				Status3().Progress = 85;
 
 				Logger.TraceInfoFormat(EngineLocalizedStrings.Info_PostgreSQLBckp_DeleteFiles, list.Count);
 
@@ -513,7 +513,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	/// </summary>
 	private int GetBackupSkippedFileCount()
 	{
-		int skippedFileCount = Status3.TotalFailedFileCount;
+		int skippedFileCount = Status3().TotalFailedFileCount;
 
 		if (_metadataConnection != null)
 		{
@@ -530,7 +530,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	/// </summary>
 	protected new int CreateBackupOptions()
 	{
-		int fileCount = Status3.TotalUploadedFileCount;
+		int fileCount = Status3().TotalUploadedFileCount;
 		fileCount += GetBackupSkippedFileCount();
 
 		return fileCount;
@@ -558,7 +558,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void SendCommonFinishedNotification()
 	{
-		if (Plan == null || Status3 == null) return;
+		if (Plan() == null || Status3() == null) return;
 		if (Connection2 == null) return;
 
 		// -1 means there is no differential size; it is replaced only when the connection supports
@@ -567,7 +567,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		if (Connection2.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3.TotalUploadedFileSize;
+			diffSize = Status3().TotalUploadedFileSize;
 		}
 
 		var failedFilesCount = GetBackupSkippedFileCount();
@@ -576,14 +576,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		FillClientNotification(notificationFiles);
 
-		notificationFiles.FilesCopied = Status3.TotalUploadedFileCount;
+		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
-		notificationFiles.FilesScanned = Status3.TotalScannedFileCount;
+		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
 		notificationFiles.FilesToBackup = CreateBackupOptions();
 
-		notificationFiles.DataCopied = Status3.TotalUploadedFileSize;
-		notificationFiles.DataToBackup = Status3.TotalDataSize;
-		notificationFiles.DataScanned = Status3.TotalScannedFileSize;
+		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status3().TotalDataSize;
+		notificationFiles.DataScanned = Status3().TotalScannedFileSize;
 		notificationFiles.DiffDataToBackup = diffSize;
 
 		if (!BackupNotification2Proxy.BackupFilesNotification(notificationFiles, CancelToken) && notificationFiles.SendNotificationToEndUser)
@@ -599,14 +599,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void SendEmailNotification()
 	{
-		if (Plan == null || Status3 == null) return;
+		if (Plan() == null || Status3() == null) return;
 		if (Connection2 == null) return;
 
 		long diffSize = -1;
 
 		if (Connection2.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3.TotalUploadedFileSize;
+			diffSize = Status3().TotalUploadedFileSize;
 		}
 
 		var failedFilesCount = GetBackupSkippedFileCount();
@@ -615,14 +615,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		Notify(notificationFiles);
 
-		notificationFiles.FilesCopied = Status3.TotalUploadedFileCount;
+		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
-		notificationFiles.FilesScanned = Status3.TotalScannedFileCount;
+		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
 		notificationFiles.FilesToBackup = CreateBackupOptions();
 
-		notificationFiles.DataCopied = Status3.TotalUploadedFileSize;
-		notificationFiles.DataToBackup = Status3.TotalDataSize;
-		notificationFiles.DataScanned = Status3.TotalScannedFileSize;
+		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status3().TotalDataSize;
+		notificationFiles.DataScanned = Status3().TotalScannedFileSize;
 		notificationFiles.DiffDataToBackup = diffSize;
 
 		Notification.BackupFilesNotification(notificationFiles);
@@ -630,14 +630,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void SendSmtpNotification()
 	{
-		if (Plan == null || Status3 == null) return;
+		if (Plan() == null || Status3() == null) return;
 		if (Connection2 == null) return;
 
 		long diffSize = -1;
 
 		if (Connection2.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3.TotalUploadedFileSize;
+			diffSize = Status3().TotalUploadedFileSize;
 		}
 
 		var failedFilesCount = GetBackupSkippedFileCount();
@@ -646,14 +646,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		Notify(notificationFiles);
 
-		notificationFiles.FilesCopied = Status3.TotalUploadedFileCount;
+		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
-		notificationFiles.FilesScanned = Status3.TotalScannedFileCount;
+		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
 		notificationFiles.FilesToBackup = CreateBackupOptions();
 
-		notificationFiles.DataCopied = Status3.TotalUploadedFileSize;
-		notificationFiles.DataToBackup = Status3.TotalDataSize;
-		notificationFiles.DataScanned = Status3.TotalScannedFileSize;
+		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status3().TotalDataSize;
+		notificationFiles.DataScanned = Status3().TotalScannedFileSize;
 		notificationFiles.DiffDataToBackup = diffSize;
 
 		bool multiThreaded = false;
@@ -670,13 +670,13 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		stat.UpdateMessageText(notificationFiles.DaysLeftToPurge);
 
 		stat.Update(
-			Status3.TotalUploadedFileCount,
+			Status3().TotalUploadedFileCount,
 			failedFilesCount,
-			Status3.TotalScannedFileCount,
-			Status3.TotalFileCount,
-			Status3.TotalUploadedFileSize,
-			Status3.TotalDataSize,
-			Status3.TotalScannedFileSize,
+			Status3().TotalScannedFileCount,
+			Status3().TotalFileCount,
+			Status3().TotalUploadedFileSize,
+			Status3().TotalDataSize,
+			Status3().TotalScannedFileSize,
 			threadsCount,
 			0,
 			diffSize,
@@ -702,17 +702,17 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		reportBuilder.Append(EngineSettings.GetEngineVersion());
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_Plan);
-		reportBuilder.Append(Plan.Name);
+		reportBuilder.Append(Plan().Name);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_Destination);
-		reportBuilder.Append(Plan.GetActualConnection().BackupPath);
+		reportBuilder.Append(Plan().GetActualConnection().BackupPath);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_Container);
-		reportBuilder.Append(Plan.GetActualConnection().Bucket);
+		reportBuilder.Append(Plan().GetActualConnection().Bucket);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_Duration);
-		reportBuilder.Append(TordaFenLogger.TimeSpanToString(Status3.ElapsedTime));
+		reportBuilder.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
 		reportBuilder.Append(Environment.NewLine);
 
 		if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -731,13 +731,13 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesScanned);
-		reportBuilder.Append(Status3.TotalScannedFileCount);
+		reportBuilder.Append(Status3().TotalScannedFileCount);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesToBeBacked);
 		reportBuilder.Append(CreateBackupOptions());
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesBackedUp);
-		reportBuilder.Append(Status3.TotalUploadedFileCount);
+		reportBuilder.Append(Status3().TotalUploadedFileCount);
 		reportBuilder.Append(Environment.NewLine);
 		int skippedFilesCount = GetBackupSkippedFileCount();
 		reportBuilder.Append(EngineLocalizedStrings.Report_SkippedFiles);
@@ -745,20 +745,20 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_BytesRead);
-		reportBuilder.Append(Status3.TotalScannedFileSize);
+		reportBuilder.Append(Status3().TotalScannedFileSize);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_BytesToBeBacked);
-		reportBuilder.Append(Status3.TotalDataSize);
+		reportBuilder.Append(Status3().TotalDataSize);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_BytesBackedUp);
-		reportBuilder.Append(Status3.TotalUploadedFileSize);
+		reportBuilder.Append(Status3().TotalUploadedFileSize);
 		reportBuilder.Append(Environment.NewLine);
 
 		long diffSize = -1;
 
 		if (Connection2.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3.TotalUploadedFileSize;
+			diffSize = Status3().TotalUploadedFileSize;
 		}
 
 		// The differential line appears only when the size is positive, which also leaves out the
@@ -772,26 +772,26 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_DynamicChunkSizes);
-		reportBuilder.Append(Label);
+		reportBuilder.Append(Label());
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(Environment.NewLine);
 
-		if (Plan.Actions != null)
+		if (Plan().Actions != null)
 		{
 			bool isPrePostActionPresent = false;
-			if (Plan.Actions.Pre != null && Plan.Actions.Pre.Enabled && Plan.Actions.Pre.Executed)
+			if (Plan().Actions.Pre != null && Plan().Actions.Pre.Enabled && Plan().Actions.Pre.Executed)
 			{
-				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_PreCommand, Plan.Actions.Pre.CommandLine);
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_PreCommand, Plan().Actions.Pre.CommandLine);
 				reportBuilder.Append(Environment.NewLine);
-				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_Status, Plan.Actions.Pre.Failed ? EngineLocalizedStrings.Report_Failed : EngineLocalizedStrings.Report_Succeeded);
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_Status, Plan().Actions.Pre.Failed ? EngineLocalizedStrings.Report_Failed : EngineLocalizedStrings.Report_Succeeded);
 				reportBuilder.Append(Environment.NewLine);
 				isPrePostActionPresent = true;
 			}
-			if (Plan.Actions.Post != null && Plan.Actions.Post.Enabled && Plan.Actions.Post.Executed)
+			if (Plan().Actions.Post != null && Plan().Actions.Post.Enabled && Plan().Actions.Post.Executed)
 			{
-				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_PostCommand, Plan.Actions.Post.CommandLine);
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_PostCommand, Plan().Actions.Post.CommandLine);
 				reportBuilder.Append(Environment.NewLine);
-				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_Status, Plan.Actions.Post.Failed ? EngineLocalizedStrings.Report_Failed : EngineLocalizedStrings.Report_Succeeded);
+				reportBuilder.AppendFormat(EngineLocalizedStrings.Report_Status, Plan().Actions.Post.Failed ? EngineLocalizedStrings.Report_Failed : EngineLocalizedStrings.Report_Succeeded);
 				reportBuilder.Append(Environment.NewLine);
 				isPrePostActionPresent = true;
 			}
@@ -867,20 +867,20 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	private void _backupFacadeInnerHashRestart(object sender, Progress2EventArgs e)
 	{
-		this.Status3.Description = e.Text;
-		this.Status3.Save(ExecutionStatus.ScanningHash);
+		this.Status3().Description = e.Text;
+		this.Status3().Save(ExecutionStatus.ScanningHash);
 	}
 
 	private void _backupFacadeInnerHashProceed(object sender, Progress2EventArgs e)
 	{
-		this.Status3.Description = e.Text;
-		this.Status3.Save(ExecutionStatus.CalculatingHash);
+		this.Status3().Description = e.Text;
+		this.Status3().Save(ExecutionStatus.CalculatingHash);
 	}
 
 	private void _backupFacadeProgressChanged(object sender, TransferStatusArgs e)
 	{
-		this.Status3.Description = e.Text;
-		this.Status3.Save(ExecutionStatus.ScanningHash);
+		this.Status3().Description = e.Text;
+		this.Status3().Save(ExecutionStatus.ScanningHash);
 	}
 
 	private void OnFileBackedUp(object sender, ItemEventArgs e)

@@ -328,6 +328,6 @@ internal class RestoreDiskImageTest : DiskImageRestore
     private VirtualDiskSpec CreatePhysicalVirtualDisk(DiskSourceEntry physicalStream)
     {
         // The returned spec owns the opened stream and disposes it with the virtual disk.
-        return new VirtualDiskSpec(physicalStream.OpenStream(CancelToken, null, null), physicalStream.GetName(), DiscUtils.Ownership.Dispose, false);
+        return new VirtualDiskSpec(physicalStream.OpenStream(CancelToken, null, null), physicalStream.GetName(), DiscUtils.Streams.Ownership.Dispose, false);
     }
 }

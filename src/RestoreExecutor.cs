@@ -36,7 +36,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     public RestoreExecutor(RestorePlan plan) : base(plan)
     {
-        Status3.Save(ExecutionStatus.Running);
+        Status3().Save(ExecutionStatus.Running);
     }
 
     protected override void RunBackupWork()
@@ -44,8 +44,8 @@ internal class RestoreExecutor : CloudRestoreEngine
         PrepareBackup();
         if (InterruptedReason == 0)
         {
-            Status3.Description = string.Empty;
-            Status3.Save(ExecutionStatus.Running);
+            Status3().Description = string.Empty;
+            Status3().Save(ExecutionStatus.Running);
         }
 
         if (InterruptedReason == 0)
@@ -79,7 +79,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                 // before its recorded modified date.
                 if (FinishImport())
                 {
-                    var pcbmDatas = ErrorReporter.GetBackedUpFileData(Plan.ID, OperationTypes.Download, true, false, true, DateTime.MinValue, null);
+                    var pcbmDatas = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.Download, true, false, true, DateTime.MinValue, null);
                     var backupHistoryList = new List<BackupVersionBase>();
                     foreach (var pcbmData in pcbmDatas)
                     {
@@ -209,10 +209,10 @@ internal class RestoreExecutor : CloudRestoreEngine
                     {
                         // Reaching this point with SyncBeforeRun already true means the
                         // synchronized listing also lacks the snapshot, so the restore fails here.
-                        if (Plan.SyncBeforeRun)
+                        if (Plan().SyncBeforeRun)
                             throw new Exception(Resources.strErrorFilesNotFoundForRestore);
 
-                        Plan.SyncBeforeRun = true;
+                        Plan().SyncBeforeRun = true;
 
                         // If no PostgreSQL snapshot is found, the whole run is retried once with
                         // SyncBeforeRun set; a second miss throws instead of recursing again, so
@@ -379,7 +379,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                                     // password always comes from the plan.
                                     encryptionSettings.Password = this.RestorePlan.EncryptionPassword;
 
-                                    var downloader = new Downloader(Status3, esxHistory, encryptionSettings, vmDir, group.Key, vmFilesStoreLocation, new BackupVersion(esxHistory));
+                                    var downloader = new Downloader(Status3(), esxHistory, encryptionSettings, vmDir, group.Key, vmFilesStoreLocation, new BackupVersion(esxHistory));
 
                                     Runner.AddDownloader(downloader);
                                 }
@@ -395,7 +395,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                                                         originalVmRestorePath));
                                 }
 
-                                var downloader = new MultiDownloader(Status3,
+                                var downloader = new MultiDownloader(Status3(),
                                     esxHistory,
                                     this.RestorePlan.EncryptionPassword,
                                     vmDir,
@@ -528,7 +528,7 @@ internal class RestoreExecutor : CloudRestoreEngine
         {
             // The record returned here is updated by OnRunCompleted, which assumes InitializeRun
             // saw the same dedup setting.
-            dedupHistory = RestoreDedupRepositoryMarker.AddOrUpdatePlanInfo(Plan.ID, Status3.Mode);
+            dedupHistory = RestoreDedupRepositoryMarker.AddOrUpdatePlanInfo(Plan().ID, Status3().Mode);
         }
     }
 
@@ -629,7 +629,7 @@ internal class RestoreExecutor : CloudRestoreEngine
             OperationTypes.Download,
             sFileName,
             0,
-            Plan.ID,
+            Plan().ID,
             dateTime,
             0));
     }
@@ -641,7 +641,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     protected override void SendCommonFinishedNotification()
     {
-        if (Plan == null || Status3 == null)
+        if (Plan() == null || Status3() == null)
             return;
 
         if (Connection2 == null)
@@ -649,13 +649,13 @@ internal class RestoreExecutor : CloudRestoreEngine
 
         var backupStatistics = new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
         FillClientNotification(backupStatistics);
-        backupStatistics.FilesCopied = Status3.TotalUploadedFileCount;
-        backupStatistics.FilesFailed = Status3.TotalFailedFileCount;
-        backupStatistics.FilesScanned = Status3.TotalScannedFileCount;
-        backupStatistics.FilesToBackup = Status3.TotalFileCount;
-        backupStatistics.DataCopied = Status3.TotalUploadedFileSize;
-        backupStatistics.DataToBackup = Status3.TotalScannedFileSize;
-        backupStatistics.DataScanned = Status3.TotalScannedFileSize;
+        backupStatistics.FilesCopied = Status3().TotalUploadedFileCount;
+        backupStatistics.FilesFailed = Status3().TotalFailedFileCount;
+        backupStatistics.FilesScanned = Status3().TotalScannedFileCount;
+        backupStatistics.FilesToBackup = Status3().TotalFileCount;
+        backupStatistics.DataCopied = Status3().TotalUploadedFileSize;
+        backupStatistics.DataToBackup = Status3().TotalScannedFileSize;
+        backupStatistics.DataScanned = Status3().TotalScannedFileSize;
         backupStatistics.DiffDataToBackup = -1L;
         backupStatistics.DetailedReportUrl = detailedReportLink;
         backupStatistics.DaysLeftToDelete = 0;
@@ -699,7 +699,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     protected override void SendEmailNotification()
     {
-        if (Plan == null || Status3 == null)
+        if (Plan() == null || Status3() == null)
             return;
 
         if (Connection2 == null)
@@ -707,13 +707,13 @@ internal class RestoreExecutor : CloudRestoreEngine
 
         var backupStatistics = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
         Notify(backupStatistics);
-        backupStatistics.FilesCopied = Status3.TotalUploadedFileCount;
-        backupStatistics.FilesFailed = Status3.TotalFailedFileCount;
-        backupStatistics.FilesScanned = Status3.TotalScannedFileCount;
-        backupStatistics.FilesToBackup = Status3.TotalFileCount;
-        backupStatistics.DataCopied = Status3.TotalUploadedFileSize;
-        backupStatistics.DataToBackup = Status3.TotalScannedFileSize;
-        backupStatistics.DataScanned = Status3.TotalScannedFileSize;
+        backupStatistics.FilesCopied = Status3().TotalUploadedFileCount;
+        backupStatistics.FilesFailed = Status3().TotalFailedFileCount;
+        backupStatistics.FilesScanned = Status3().TotalScannedFileCount;
+        backupStatistics.FilesToBackup = Status3().TotalFileCount;
+        backupStatistics.DataCopied = Status3().TotalUploadedFileSize;
+        backupStatistics.DataToBackup = Status3().TotalScannedFileSize;
+        backupStatistics.DataScanned = Status3().TotalScannedFileSize;
         backupStatistics.DiffDataToBackup = -1L;
         backupStatistics.DetailedReportUrl = null;
         backupStatistics.DaysLeftToDelete = 0;
@@ -724,7 +724,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     protected override void SendSmtpNotification()
     {
-        if (Plan == null || Status3 == null)
+        if (Plan() == null || Status3() == null)
             return;
 
         if (Connection2 == null)
@@ -732,13 +732,13 @@ internal class RestoreExecutor : CloudRestoreEngine
 
         var report = BuildReport();
         report.BackupFilesDataNotification(
-            Status3.TotalUploadedFileCount,
-            Status3.TotalFailedFileCount,
-            Status3.TotalScannedFileCount,
-            Status3.TotalFileCount,
-            Status3.TotalUploadedFileSize,
-            Status3.TotalDataSize,
-            Status3.TotalScannedFileSize,
+            Status3().TotalUploadedFileCount,
+            Status3().TotalFailedFileCount,
+            Status3().TotalScannedFileCount,
+            Status3().TotalFileCount,
+            Status3().TotalUploadedFileSize,
+            Status3().TotalDataSize,
+            Status3().TotalScannedFileSize,
             -1,
             0,
             -1L,
@@ -757,17 +757,17 @@ internal class RestoreExecutor : CloudRestoreEngine
         sb.Append(EngineSettings.GetEngineVersion());
         sb.Append(Environment.NewLine);
         sb.Append("Plan name: ");
-        sb.Append(this.Plan.Name);
+        sb.Append(this.Plan().Name);
         sb.Append(Environment.NewLine);
         sb.Append("Plan location: ");
-        sb.Append(Plan.GetActualConnection().BackupPath);
+        sb.Append(Plan().GetActualConnection().BackupPath);
         sb.Append(Environment.NewLine);
         sb.Append("Bucket: ");
-        sb.Append(Plan.GetActualConnection().Bucket);
+        sb.Append(Plan().GetActualConnection().Bucket);
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
         sb.Append("Duration: ");
-        sb.Append(TordaFenLogger.TimeSpanToString(Status3.ElapsedTime));
+        sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
         sb.Append(Environment.NewLine);
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
@@ -785,50 +785,50 @@ internal class RestoreExecutor : CloudRestoreEngine
 
         sb.Append(Environment.NewLine);
         sb.Append("Total Files: ");
-        sb.Append(Status3.TotalFileCount);
+        sb.Append(Status3().TotalFileCount);
         sb.Append(Environment.NewLine);
         sb.Append("Restored Files: ");
-        sb.Append(Status3.TotalUploadedFileCount);
+        sb.Append(Status3().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append("Failed Files: ");
-        sb.Append(Status3.TotalFailedFileCount);
+        sb.Append(Status3().TotalFailedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);
         sb.Append("Total Size: ");
-        sb.Append(Status3.TotalDataSize);
+        sb.Append(Status3().TotalDataSize);
         sb.Append(Environment.NewLine);
         sb.Append("Restored Size: ");
-        sb.Append(Status3.TotalUploadedFileSize);
+        sb.Append(Status3().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
         sb.Append("Errors: ");
-        sb.Append(Label);
+        sb.Append(Label());
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
 
-        if (Plan.Actions != null)
+        if (Plan().Actions != null)
         {
             var addEndingNewLine = false;
-            if (Plan.Actions.Pre != null && Plan.Actions.Pre.Enabled && Plan.Actions.Pre.Executed)
+            if (Plan().Actions.Pre != null && Plan().Actions.Pre.Enabled && Plan().Actions.Pre.Executed)
             {
                 sb.AppendFormat("Pre-run action: {0}", 
-                    Plan.Actions.Pre.CommandLine);
+                    Plan().Actions.Pre.CommandLine);
                 sb.Append(Environment.NewLine);
 
                 sb.AppendFormat("Status: {0}",
-                    Plan.Actions.Pre.Failed ? Resources.strStatusFailed : Resources.strOK);
+                    Plan().Actions.Pre.Failed ? Resources.strStatusFailed : Resources.strOK);
                 sb.Append(Environment.NewLine);
                 addEndingNewLine = true;
             }
-            if (Plan.Actions.Post != null && Plan.Actions.Post.Enabled && Plan.Actions.Post.Executed)
+            if (Plan().Actions.Post != null && Plan().Actions.Post.Enabled && Plan().Actions.Post.Executed)
             {
                 sb.AppendFormat("Post-run action: {0}",
-                    Plan.Actions.Post.CommandLine);
+                    Plan().Actions.Post.CommandLine);
                 sb.Append(Environment.NewLine);
 
                 sb.AppendFormat("Status: {0}",
-                    Plan.Actions.Post.Failed ? Resources.strStatusFailed : Resources.strOK);
+                    Plan().Actions.Post.Failed ? Resources.strStatusFailed : Resources.strOK);
                 sb.Append(Environment.NewLine);
                 addEndingNewLine = true;
             }
@@ -871,7 +871,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
                 BackupFileWriter notification = null;
 
-                var engine = new BackupEngine(settings, Transfer, Plan.ID, CancelToken);
+                var engine = new BackupEngine(settings, Transfer, Plan().ID, CancelToken);
 
                 using (BackupFileUploader uploader = new BackupSession(settings, Transfer, engine, Plan.ID, true, CancelToken, null, null))
                 {
@@ -879,7 +879,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                     // fires, no link is produced.
                     uploader.AllPartsUploaded += (s, e) => { notification = (BackupFileWriter)e.Params; };
 
-                    uploader.Add(sendJsonLog, Plan.ID);
+                    uploader.Add(sendJsonLog, Plan().ID);
                 }
 
                 if (notification != null)
@@ -932,20 +932,20 @@ internal class RestoreExecutor : CloudRestoreEngine
 
         var reportDownload = new BaseBackupTask.ReportDownloadJson
         {
-            PlanName = Plan.Name,
+            PlanName = Plan().Name,
             BuildVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
             ComputerName = Environment.MachineName,
             DateStart = SizeFormatter.GetDateTimeAsInt(UpdateTrackerPlan()),
             Duration = SizeFormatter.GetTimeSpanAsInt(DateTime.Now.Subtract(UpdateTrackerPlan())),
-            Error = Status3.Error == null ? string.Empty : Status3.Error.ToString(),
-            Result = Status3.Mode.ToString(),
-            DataCopied = Status3.TotalDataSize,
-            DataToRestore = Status3.TotalUploadedFileSize,
+            Error = Status3().Error == null ? string.Empty : Status3().Error.ToString(),
+            Result = Status3().Mode.ToString(),
+            DataCopied = Status3().TotalDataSize,
+            DataToRestore = Status3().TotalUploadedFileSize,
             FilesCopied = new List<BaseBackupTask.ReportInfoJson>(),
             FilesFailed = new List<BaseBackupTask.ReportInfoErrorJson>()
         };
 
-        var errors = ErrorReporter.GetBackedUpFileData(Plan.ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
+        var errors = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
 
         var accountInfo = Transfer.AccountConnection.DisplayName;
         reportDownload.AccountName = accountInfo;

@@ -80,7 +80,7 @@ internal class SqlServerBackup : CloudBackupEngine {
     public SqlServerBackup(BackupDatabasePlan plan)
         : base(plan) {
         this.mBackupDatabasePlan = plan;
-        this.Status3.Save(ExecutionStatus.Preparing);
+        this.Status3().Save(ExecutionStatus.Preparing);
     }
 
     #endregion
@@ -96,13 +96,13 @@ internal class SqlServerBackup : CloudBackupEngine {
     /// Successful log-transaction runs send no notification because they can be frequent; a failed
     /// one still reports through the base rule.
     /// </summary>
-    public override bool ShouldSendNotification {
-        get {
-            if (BackupType == BackupType.LogTransaction && Status3.Mode != ExecutionStatus.Failed) {
+    public override bool ShouldSendNotification() {
+        {
+            if (BackupType == BackupType.LogTransaction && Status3().Mode != ExecutionStatus.Failed) {
                 return false;
             }
 
-            return base.ShouldSendNotification;
+            return base.ShouldSendNotification();
         }
     }
 
@@ -136,7 +136,7 @@ internal class SqlServerBackup : CloudBackupEngine {
             if (mErrorCount > 0) {
                 Logger.Info(LocalizedStrings.Messages.FailedCountFormat(), mErrorCount);
             }
-            Logger.Info(LocalizedStrings.Messages.BackupResultFormat(), Status3.TotalUploadedFileCount, SizeFormatter.Format(Status3.TotalUploadedFileSize), Status3.TotalDeletedFileCount, Status3.TotalFailedFileCount);
+            Logger.Info(LocalizedStrings.Messages.BackupResultFormat(), Status3().TotalUploadedFileCount, SizeFormatter.Format(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
         }
         catch (Exception ex) {
             Logger.Error((object)LocalizedStrings.Messages.CannotGetBackupResult(), ex);
@@ -169,7 +169,7 @@ internal class SqlServerBackup : CloudBackupEngine {
 
         FinishImport();
 
-        if (Plan.IsHybrid()) {
+        if (Plan().IsHybrid()) {
             IsLicenseBypassedState();
         }
 
@@ -228,7 +228,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         // The handler is shared across the loop and reads the captured databaseName, so progress
         // always refers to the database currently being backed up.
         cancellation.AddProgressHandler((s, args) => {
-            Status3.Description = string.Format(Resources.strBackupDatabase, databaseName, args.Progress);
+            Status3().Description = string.Format(Resources.strBackupDatabase, databaseName, args.Progress);
             lock (progressLock) {
                 foreach (var inProgressFile in inProgressFiles) {
                     if (inProgressFile.FiniName == LocalizedStrings.Messages.BackupDatabasePrefix() + databaseName) {
@@ -240,8 +240,8 @@ internal class SqlServerBackup : CloudBackupEngine {
             }
 
             if (inProgressFiles.Count > 0)
-                Status3.SqlFileInProgressCollection = inProgressFiles;
-            Status3.Save(ExecutionStatus.Copying);
+                Status3().SqlFileInProgressCollection = inProgressFiles;
+            Status3().Save(ExecutionStatus.Copying);
         });
 
         List<BackupItem> databasesBackupInfo = new List<BackupItem>();
@@ -575,7 +575,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                 throw new ArgumentOutOfRangeException();
         }
 
-        UploadManager = new SqlUploadManager(mBackupDatabasePlan.ID, Counter, Status3);
+        UploadManager = new SqlUploadManager(mBackupDatabasePlan.ID, Counter, Status3());
         BackupFileSettings backupOptions = CreateBackupOptions();
         // The transfer layer compresses only when the server cannot, so a file is never compressed
         // twice; the server compresses via useCompression below.
@@ -612,14 +612,14 @@ internal class SqlServerBackup : CloudBackupEngine {
                 // is turned off and client compression follows the plan.
                 backupOptions.IsSimple = false;
                 backupOptions.UseCompression = mBackupDatabasePlan.UseCompression;
-                var engine = new BackupEngine(backupOptions, Transfer, Plan.ID, CancelToken);
+                var engine = new BackupEngine(backupOptions, Transfer, Plan().ID, CancelToken);
                 using (BackupFileUploader uploader = BackupSession.Create(backupOptions, Transfer, engine, Plan.ID, false, CancelToken, GetImportStatus(mBackupDatabasePlan), null, null)) {
                     uploader.AddItemHandler((s, args) => CheckFileSizeLimit(args.Params));
                     SaveSettingsFiles(uploader);
                 }
             }
-            Status3.Description = string.Empty;
-            Status3.Save();
+            Status3().Description = string.Empty;
+            Status3().Save();
             UploadManager.Flush();
         }, CancelToken);
         taskTracker.WaitForAll();
@@ -724,13 +724,13 @@ internal class SqlServerBackup : CloudBackupEngine {
 
         var result = FindFilesForDelete(instance, mDatabases, Connection2, mBackupDatabasePlan.GetRetentionPolicy());
 
-        if (Plan.IsHybrid()) {
+        if (Plan().IsHybrid()) {
             Transfer.Reset();
             // The counter's destination is switched to the cloud one for the cloud check and put
             // back in finally, even if that check throws.
             var prevConnection = Counter.GetDestinationId(Connection2);
             try {
-                var cloudConnection = Plan.GetActualHybridConnection();
+                var cloudConnection = Plan().GetActualHybridConnection();
                 var cloudProvider = HistoryStore.Create(cloudConnection, true);
                 var cloudInstance = cloudProvider.GetInstanceHistory(mBackupDatabasePlan.InstanceName);
                 var cloudDestination = Counter.GetDestinationId(cloudConnection);
@@ -744,7 +744,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         }
 
         filesToDeleteCount = result.Count;
-        Status3.FilesToDeleteCount = filesToDeleteCount;
+        Status3().FilesToDeleteCount = filesToDeleteCount;
         Logger.Info(LocalizedStrings.Messages.FilesToDeleteFormat(), filesToDeleteCount);
 
         EnqueueOperations(args, new List<BackupItem>(result));
@@ -877,8 +877,8 @@ internal class SqlServerBackup : CloudBackupEngine {
         SG.BackupNotificationSQLServer b = new SG.BackupNotificationSQLServer();
         FillClientNotification(b);
         b.Databases = oh.ToArray();
-        b.DatabasesCopied = Status3.UploadedDatabaseCount;
-        b.DatabasesFailed = Status3.TotalFailedFileCount;
+        b.DatabasesCopied = Status3().UploadedDatabaseCount;
+        b.DatabasesFailed = Status3().TotalFailedFileCount;
         b.DatabasesScanned = dbScannedCount;
         b.InstanceName = mBackupDatabasePlan.InstanceName;
         b.SqlVersion = sqlVersion;
@@ -914,8 +914,8 @@ internal class SqlServerBackup : CloudBackupEngine {
         WebService.BackupNotificationSQLServer log2 = new WebService.BackupNotificationSQLServer();
         this.Notify(log2);
         log2.Databases = oh.ToArray();
-        log2.DatabasesCopied = Status3.UploadedDatabaseCount;
-        log2.DatabasesFailed = Status3.TotalFailedFileCount;
+        log2.DatabasesCopied = Status3().UploadedDatabaseCount;
+        log2.DatabasesFailed = Status3().TotalFailedFileCount;
         log2.DatabasesScanned = this.dbScannedCount;
         log2.InstanceName = this.mBackupDatabasePlan.InstanceName;
         log2.SqlVersion = this.sqlVersion;
@@ -937,7 +937,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         }
 
         BackupReportClient wrapper = BuildReport();
-        wrapper.SetParams(mBackupDatabasePlan.InstanceName, sqlVersion, dbScannedCount, Status3.UploadedDatabaseCount, Status3.TotalFailedFileCount, fileOperationData);
+        wrapper.SetParams(mBackupDatabasePlan.InstanceName, sqlVersion, dbScannedCount, Status3().UploadedDatabaseCount, Status3().TotalFailedFileCount, fileOperationData);
     }
 
     protected override string GetEventLogMessage() {
@@ -952,21 +952,21 @@ internal class SqlServerBackup : CloudBackupEngine {
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.ConnectionNameCaption());
-        sb.Append(Plan.Name);
+        sb.Append(Plan().Name);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.BackupPathCaption());
-        sb.Append(Plan.GetActualConnection().BackupPath);
+        sb.Append(Plan().GetActualConnection().BackupPath);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.BucketCaption());
-        sb.Append(Plan.GetActualConnection().Bucket);
+        sb.Append(Plan().GetActualConnection().Bucket);
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.ElapsedTimeCaption());
-        sb.Append(TordaFenLogger.TimeSpanToString(Status3.ElapsedTime));
+        sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
         sb.Append(Environment.NewLine);
 
         if (!String.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName)) {
@@ -987,41 +987,41 @@ internal class SqlServerBackup : CloudBackupEngine {
         sb.Append(mBackedUpCount);
         sb.Append(Environment.NewLine);
         sb.Append(LocalizedStrings.Messages.CopiedFilesCaption());
-        sb.Append(Status3.TotalUploadedFileCount);
+        sb.Append(Status3().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(LocalizedStrings.Messages.FailedFilesCaption());
-        sb.Append(Status3.TotalFailedFileCount);
+        sb.Append(Status3().TotalFailedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(LocalizedStrings.Messages.DeletedFilesCaption());
-        sb.Append(Status3.TotalDeletedFileCount);
+        sb.Append(Status3().TotalDeletedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.CopiedSizeCaption());
-        sb.Append(Status3.TotalUploadedFileSize);
+        sb.Append(Status3().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.StorageCaption());
-        sb.Append(Label);
+        sb.Append(Label());
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);
 
-        if (Plan.Actions != null) {
+        if (Plan().Actions != null) {
             bool separator = false;
-            if (Plan.Actions.Pre != null && Plan.Actions.Pre.Enabled && Plan.Actions.Pre.Executed) {
-                sb.AppendFormat(LocalizedStrings.Messages.PreActionFormat(), Plan.Actions.Pre.CommandLine);
+            if (Plan().Actions.Pre != null && Plan().Actions.Pre.Enabled && Plan().Actions.Pre.Executed) {
+                sb.AppendFormat(LocalizedStrings.Messages.PreActionFormat(), Plan().Actions.Pre.CommandLine);
                 sb.Append(Environment.NewLine);
-                sb.AppendFormat(LocalizedStrings.Messages.PreActionStatusFormat(), Plan.Actions.Pre.Failed ? LocalizedStrings.Messages.Failed() : LocalizedStrings.Messages.Succeeded());
+                sb.AppendFormat(LocalizedStrings.Messages.PreActionStatusFormat(), Plan().Actions.Pre.Failed ? LocalizedStrings.Messages.Failed() : LocalizedStrings.Messages.Succeeded());
                 sb.Append(Environment.NewLine);
                 separator = true;
             }
 
-            if (Plan.Actions.Post != null && Plan.Actions.Post.Enabled && Plan.Actions.Post.Executed) {
-                sb.AppendFormat(LocalizedStrings.Messages.PostActionFormat(), Plan.Actions.Post.CommandLine);
+            if (Plan().Actions.Post != null && Plan().Actions.Post.Enabled && Plan().Actions.Post.Executed) {
+                sb.AppendFormat(LocalizedStrings.Messages.PostActionFormat(), Plan().Actions.Post.CommandLine);
                 sb.Append(Environment.NewLine);
-                sb.AppendFormat(LocalizedStrings.Messages.PostActionStatusFormat(), Plan.Actions.Post.Failed ? LocalizedStrings.Messages.Failed() : LocalizedStrings.Messages.Succeeded());
+                sb.AppendFormat(LocalizedStrings.Messages.PostActionStatusFormat(), Plan().Actions.Post.Failed ? LocalizedStrings.Messages.Failed() : LocalizedStrings.Messages.Succeeded());
                 sb.Append(Environment.NewLine);
                 separator = true;
             }

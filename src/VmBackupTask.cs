@@ -20,7 +20,7 @@ using TorbeRo.Client.Exceptions;
 
 internal class VmBackupTask : VmBackupTask2 {
     private BackupVirtualMachinesESXiPlan ESXiPlan {
-        get { return (BackupVirtualMachinesESXiPlan)Plan; }
+        get { return (BackupVirtualMachinesESXiPlan)Plan(); }
     }
 
     private readonly List<BackupSession2> pendingSessions = new List<BackupSession2>();
@@ -32,11 +32,11 @@ internal class VmBackupTask : VmBackupTask2 {
             return name;
         }
 
-        return string.Format(LocalizedStrings.Messages.SnapshotNameFormat(), Plan.ID);
+        return string.Format(LocalizedStrings.Messages.SnapshotNameFormat(), Plan().ID);
     }
 
-    protected override string GetHostName {
-        get { return ESXiPlan.Host; }
+    protected override string GetHostName() {
+        return ESXiPlan.Host;
     }
 
     protected override VmBackupJob CreateResult(VirtualMachine virtualMachine) {
@@ -65,7 +65,7 @@ internal class VmBackupTask : VmBackupTask2 {
 
     protected override void BackupVmData(IEsxiSessionCore session, VirtualMachine virtualMachine, VmBackupJob job) {
         EsxiBackupJob esxiJob = (EsxiBackupJob)job;
-        Status3.Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
+        Status3().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
 
         var esxiVm = (EsxiVirtualMachine) virtualMachine;
         var snapshotName = GetSnapshotName(session);
@@ -76,8 +76,8 @@ internal class VmBackupTask : VmBackupTask2 {
         // The name comes from the session, or else is built from the plan ID.
         var oldSnapshot = (VmConfigSource) esxiVm.FindSnapshot(snapshotName);
         if (oldSnapshot != null) {
-            Status3.Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
-            Status3.Save();
+            Status3().Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
+            Status3().Save();
 
             esxiVm.RemoveSnapshot((SnapshotHandle)oldSnapshot, false, CancelToken);
         }
@@ -105,7 +105,7 @@ internal class VmBackupTask : VmBackupTask2 {
             }
         }
 
-        Status3.Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
+        Status3().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
         bool lockedOnVCenter = false;
         using (ESXiAccessorBase accessor = ESXiAccessorBase.CreateInstance(session.GetClient().GetApiVersion(), EngineSettings.RunTimeDirectory)) {
             string sessionTicket = ((EsxiClient)session.GetClient()).GetSessionTicket();
@@ -202,8 +202,8 @@ internal class VmBackupTask : VmBackupTask2 {
                         }
                     } while (restart);
 
-                    Status3.Description = string.Empty;
-                    Status3.Save();
+                    Status3().Description = string.Empty;
+                    Status3().Save();
                     ThrowIfInterrupted();
                     var confFile = FileSource.Upload(new FileRequest(configText,
                         LocalPathResolver.GetPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, virtualMachine.GetName()), CancelToken), false);
@@ -217,11 +217,11 @@ internal class VmBackupTask : VmBackupTask2 {
                     CreateBackupOptions();
                     ThrowIfInterrupted();
 
-                    if (Status3.UploadedFileCount > 0)
+                    if (Status3().UploadedFileCount > 0)
                         base.BackupVmFile(job, LocalPathResolver.GetPlanPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, job.GetBackupData().MachineName));
 
-                    Status3.Description = string.Empty;
-                    Status3.Save();
+                    Status3().Description = string.Empty;
+                    Status3().Save();
                 } catch (Exception ex) {
                     Logger.Error(string.Format(LocalizedStrings.Messages.BackupVmFailedFormat(), vmName), ex);
                     throw;
@@ -243,8 +243,8 @@ internal class VmBackupTask : VmBackupTask2 {
         localStreamsForServerData.Clear();
         Logger.Trace(LocalizedStrings.Messages.CleanupStartedLog());
 
-        Status3.Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
-        Status3.Save();
+        Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
+        Status3().Save();
 
         // Cleanup opens a fresh connection with the plan's credentials instead of reusing the
         // backup session, and finds the machine again by UUID.
@@ -277,8 +277,8 @@ internal class VmBackupTask : VmBackupTask2 {
                 try {
                     var snapshot = (VmConfigSource)target.FindSnapshot(snapshotName);
                     if (snapshot != null) {
-                        Status3.Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
-                        Status3.Save();
+                        Status3().Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
+                        Status3().Save();
                         target.RemoveSnapshot((SnapshotHandle)snapshot, false, cancelState);
                     }
                 } catch (Exception ex) {
@@ -294,8 +294,8 @@ internal class VmBackupTask : VmBackupTask2 {
         // Block files opened for a full pass are closed after the snapshot work, whether or not a
         // machine was found.
         CloseBlockFiles(CancelToken);
-        Status3.Description = string.Empty;
-        Status3.Save();
+        Status3().Description = string.Empty;
+        Status3().Save();
     }
 
     private Stream WrapDisk(EsxiVirtualMachine esxiVm, DiskBackupItem diskItem, Stream inputStream) {
@@ -422,7 +422,7 @@ internal class VmBackupTask : VmBackupTask2 {
                 Logger.Debug(LocalizedStrings.Messages.BackupFileNotFoundLog(), path);
             } else {
                 BackupVersion version = entry.GetVersion();
-                BackupSession2 blockFile = Connection.GetBlockLevel2File(version, (BaseConnection.NG)1);
+                BackupSession2 blockFile = Connection().GetBlockLevel2File(version, (BaseConnection.NG)1);
                 BlockFileEntry blockEntry = new BlockFileEntry();
                 blockEntry.BlockFile = blockFile;
                 blockEntry.Version = version;
@@ -511,7 +511,7 @@ internal class VmBackupTask : VmBackupTask2 {
         }
 
         FinishImport();
-        if (Plan.IsHybrid()) {
+        if (Plan().IsHybrid()) {
             IsLicenseBypassedState();
         }
 
@@ -537,17 +537,17 @@ internal class VmBackupTask : VmBackupTask2 {
             FileSettings.UseBlockLevelUpload = ESXiPlan.UseBlockLevelUpload;
             Connection2.SetBackupOptions(true, FileSettings);
 
-            UploadManager = new ProgressTracker(Plan.ID, Counter, Status3);
+            UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
             // Commits happen only through the explicit Commit calls after each VM's data and
             // config are uploaded.
             UploadManager.SetAutoCommit(false);
             FileSource = CreateSearch(FileSettings, IsGfsJobSelected(), null);
 
-            Status3.Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
-            Status3.Save((ExecutionStatus)2);
+            Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
+            Status3().Save((ExecutionStatus)2);
 
-            BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan.ID, CancelToken);
-            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan.ID, IsGfsJobSelected(), CancelToken, Status3, null);
+            BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
+            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected(), CancelToken, Status3(), null);
             FileSearch.AddItemHandler(OnItemProcessed);
 
             if (ESXiPlan.VirtualMachinesEx != null) {
@@ -599,12 +599,12 @@ internal class VmBackupTask : VmBackupTask2 {
             // as missing and counted.
             foreach (string missingVm in ESXiPlan.VirtualMachines.Where(name => !processedNames.Contains(name))) {
                 Logger.Error(LocalizedStrings.Messages.VmNotFoundOnHostLog(), missingVm);
-                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, (OperationTypes)1, missingVm, 0L, Plan.ID, DateTime.Now, 0));
+                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, (OperationTypes)1, missingVm, 0L, Plan().ID, DateTime.Now, 0));
                 MissingVmCount++;
             }
         }
 
-        Status3.Description = string.Empty;
+        Status3().Description = string.Empty;
         if (IsInterruptedState()) {
             return;
         }
@@ -639,7 +639,7 @@ internal class VmBackupTask : VmBackupTask2 {
     }
 
     protected override bool CheckLicenseAndAccount() {
-        EsxiVmEnumerator enumerator = new EsxiVmEnumerator(GetHostName, ESXiPlan.Login, ESXiPlan.Password);
+        EsxiVmEnumerator enumerator = new EsxiVmEnumerator(GetHostName(), ESXiPlan.Login, ESXiPlan.Password);
         enumerator.IsVCenter(new CancelableState());
         List<ResolvedPlanEntry> hosts = enumerator.GetHosts(new CancelableState());
         Dictionary<string, string> vmHosts = new Dictionary<string, string>();

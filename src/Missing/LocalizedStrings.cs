@@ -1,0 +1,6 @@
+namespace LocalizedStrings
+{
+    public static class Messages
+    {
+    }
+}

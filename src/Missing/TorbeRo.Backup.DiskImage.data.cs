@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.DiskImage.data
+{
+    public class DiskInfoCommunication
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace TorbeRo.Backup.Engine.DiskImage
+{
+
+}

@@ -1,0 +1,7 @@
+namespace TorbeRo.Backup.Engine.PlanHistory
+{
+
+    public class File
+    {
+    }
+}

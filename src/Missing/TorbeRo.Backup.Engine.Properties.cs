@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.Properties
+{
+    public class Resources
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Base.StreamImpl
+{
+    public interface ICancelable
+    {
+    }
+}

@@ -1,0 +1,3 @@
+namespace TorbeRo.S3Client.EC2
+{
+}
