@@ -1,4 +1,0 @@
-namespace TorbeRo.Backup.Engine.DiskImage
-{
-
-}

@@ -1,7 +1,0 @@
-namespace TorbeRo.Backup.Engine.PlanHistory
-{
-
-    public class File
-    {
-    }
-}

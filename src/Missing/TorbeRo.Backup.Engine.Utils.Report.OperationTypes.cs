@@ -1,3 +1,0 @@
-namespace TorbeRo.Backup.Engine.Utils.Report.OperationTypes
-{
-}

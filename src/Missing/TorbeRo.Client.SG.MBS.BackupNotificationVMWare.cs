@@ -1,3 +1,0 @@
-namespace TorbeRo.Client.SG.MBS.BackupNotificationVMWare
-{
-}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine
+{
+    public class BackupFileEntry : TorbeRo.Backup.Engine.Status.BackupVersionBase
+    {
+    }
+}

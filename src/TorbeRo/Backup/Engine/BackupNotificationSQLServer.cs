@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine
+{
+    public class BackupNotificationSQLServer
+    {
+    }
+}

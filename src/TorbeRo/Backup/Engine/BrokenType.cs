@@ -1,0 +1,7 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum BrokenType
+    {
+        IgnoredBad
+    }
+}

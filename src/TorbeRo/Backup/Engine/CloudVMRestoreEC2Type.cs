@@ -1,0 +1,9 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum CloudVMRestoreEC2Type
+    {
+        ExistedEcs,
+        New,
+        RemoteRestore
+    }
+}

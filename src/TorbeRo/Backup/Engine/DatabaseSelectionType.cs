@@ -1,0 +1,10 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum DatabaseSelectionType
+    {
+        AllDatabases,
+        AllSystemDatabases,
+        AllUserDatabases,
+        SelectedDatabases
+    }
+}

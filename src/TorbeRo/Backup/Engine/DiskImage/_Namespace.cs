@@ -1,0 +1,3 @@
+namespace TorbeRo.Backup.Engine.DiskImage
+{
+}

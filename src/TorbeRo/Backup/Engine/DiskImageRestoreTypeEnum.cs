@@ -1,0 +1,10 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum DiskImageRestoreTypeEnum
+    {
+        DIRECT_UPLOAD,
+        RESTORE_TO_DIRECTORY,
+        RestoreToAzureVM,
+        RestoreToGoogleVM
+    }
+}

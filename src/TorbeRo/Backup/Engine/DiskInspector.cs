@@ -1,0 +1,9 @@
+namespace TorbeRo.Backup.Engine
+{
+    public class DiskInspector
+    {
+        public class DiskInspectionResult
+        {
+        }
+    }
+}

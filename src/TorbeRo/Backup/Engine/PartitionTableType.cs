@@ -1,0 +1,7 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum PartitionTableType
+    {
+        GPT
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorbeRo.Backup.Engine.Plan
+{
+    public enum BackupDiskImagePlan
+    {
+        BackupVolumeMode
+    }
+}

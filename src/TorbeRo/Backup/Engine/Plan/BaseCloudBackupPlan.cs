@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.Plan
+{
+    public class BaseCloudBackupPlan
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TorbeRo.Backup.Engine.Plan
+{
+    public enum CacheAccessLevel
+    {
+        NotUsed,
+        Prepared,
+        ReadOnly
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.PlanHistory
+{
+    public class File
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public class BackupSession3
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.Status.Error
+{
+    public class RansomwareError
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public enum OSType
+    {
+        Undefined
+    }
+}

@@ -1,0 +1,8 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public enum OracleProcessStatus
+    {
+        Complete,
+        CompleteWithErrors
+    }
+}

@@ -1,0 +1,9 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public enum RestoreType
+    {
+        Bmr,
+        Recovery,
+        Restore
+    }
+}

@@ -1,0 +1,9 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public class ResultHelper
+    {
+        public class ExistsResult<T>
+        {
+        }
+    }
+}

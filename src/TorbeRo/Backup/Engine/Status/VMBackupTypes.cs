@@ -1,0 +1,10 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public enum VMBackupTypes
+    {
+        All,
+        OnlyRunning,
+        SelectedOnly,
+        VMBackupSpecified
+    }
+}

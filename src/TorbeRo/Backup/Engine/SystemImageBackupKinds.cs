@@ -1,0 +1,10 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum SystemImageBackupKinds
+    {
+        DifferentialBackup,
+        FullBackup,
+        FullWithSoftware,
+        FullWithoutSoftware
+    }
+}

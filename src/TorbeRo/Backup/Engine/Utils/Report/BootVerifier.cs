@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.Utils.Report
+{
+    public static class BootVerifier
+    {
+    }
+}

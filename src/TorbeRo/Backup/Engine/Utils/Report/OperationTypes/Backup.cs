@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.Utils.Report.OperationTypes
+{
+    public class Backup
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace TorbeRo.Backup.Engine
+{
+    public enum VMRestoreBehavior
+    {
+        RenameNew,
+        ReplaceExisting
+    }
+}

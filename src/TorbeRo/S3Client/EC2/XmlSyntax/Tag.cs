@@ -1,0 +1,6 @@
+namespace TorbeRo.S3Client.EC2.XmlSyntax
+{
+    public class Tag
+    {
+    }
+}

@@ -1,0 +1,10 @@
+public enum VMFileType
+{
+    DifferencingDisk,
+    File,
+    Other,
+    Sqlite,
+    VHD,
+    VHDX,
+    VirtualDisk
+}
