@@ -417,7 +417,7 @@ class BackupRunner
             else if (ez is BackupDatabasePlan)
             {
                 eZ = new SqlServerBackup(ez as BackupDatabasePlan);
-                (eZ as SqlServerBackup).SetBackupType(f);
+                (eZ as SqlServerBackup).BackupType = f;
             }
             else if (ez is BackupPostgreSQLPlan)
             {
@@ -456,7 +456,7 @@ class BackupRunner
             else if (ez is OracleDatabaseBackupPlan)
             {
                 eZ = new OracleDatabaseBackup(ez as OracleDatabaseBackupPlan);
-                (eZ as OracleDatabaseBackup).SetBackupType(h);
+                (eZ as OracleDatabaseBackup).BackupType = h;
             }
             else if (ez is OracleRmanPlan)
             {
@@ -499,7 +499,7 @@ class BackupRunner
                 var asFullBackupTask = eZ as CloudBackupEngine;
                 if (asFullBackupTask != null)
                 {
-                    asFullBackupTask.SetFullBackup(true);
+                    asFullBackupTask.IsGfsJobSelected = true;
                 }
                 Logger.Notice(LocalResource.VALUE__ID11);
             }

@@ -244,7 +244,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.isPaused = value;
     }
     
-    protected DateTime UpdateTrackerPlan()
+    protected internal DateTime UpdateTrackerPlan()
     {
         return this.lastNotificationTime;
     }
@@ -927,7 +927,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         return report;
     }
     
-    protected void FillClientNotification(BackupNotificationBase notification)
+    protected internal void FillClientNotification(BackupNotificationBase notification)
     {
         var text = Environment.MachineName;
         var actualConnection = this.Plan().GetActualConnection();
@@ -2299,7 +2299,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
     }
     
-    protected void SaveSettingsFiles(BackupFileUploader uploader)
+    protected internal void SaveSettingsFiles(BackupFileUploader uploader)
     {
         var text = uG.A(this.Plan(), true);
         uploader.A(text, LicenseValidator.A(this.Plan()));

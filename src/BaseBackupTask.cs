@@ -476,7 +476,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         // Web status is fetched only for runs that were not interrupted and did not upload history
         // alone.
-        if (InterruptedReason == EngineInterruptedReason.Unknown && !uploadHistoryOnly)
+        if (InterruptedReason == EngineInterruptedReason.None && !uploadHistoryOnly)
         {
             GetWebBackupStatus();
         }
@@ -499,7 +499,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         return !ImportBackupToDisk &&
                base.Plan().Schedule.RecurType == RecurType.Realtime &&
                base.Plan().Schedule.Enabled &&
-               !base.IsGfsJobSelected();
+               !base.IsGfsJobSelected;
     }
 
     private void RunBackup()
@@ -512,7 +512,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             GetGfsJob();
         }
 
-        if (InterruptedReason == EngineInterruptedReason.Unknown)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             // Status moves to Working only from a mode not listed here. A running, errored,
             // paused, stopping, interrupted or deleting state is left as it is.
@@ -572,12 +572,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 // Plan settings are uploaded only by uninterrupted runs where
                 // ShouldSavePlanInCloud holds. They go through a separate uploader that is
                 // disposed when done.
-                if (InterruptedReason == EngineInterruptedReason.Unknown && ShouldSavePlanInCloud())
+                if (InterruptedReason == EngineInterruptedReason.None && ShouldSavePlanInCloud())
                 {
                     BackupEngine engine = new BackupEngine((IBackupFileSettings)Plan, Transfer, base.Plan().ID,
                         CancelToken);
                     using (BackupFileUploader settingsUploader = BackupSession.Create((IBackupFileSettings)Plan,
-                        Transfer, engine, base.Plan().ID, base.IsGfsJobSelected(), CancelToken,
+                        Transfer, engine, base.Plan().ID, base.IsGfsJobSelected, CancelToken,
                         base.GetImportStatus((BaseBackupPlan)Plan), null, null))
                     {
                         settingsUploader.Completed += OnSettingsUploaded;
@@ -611,7 +611,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 // uninterrupted runs and is followed by a fixed one-second pause.
                 UploadManager.Complete();
 
-                if (InterruptedReason == EngineInterruptedReason.Unknown)
+                if (InterruptedReason == EngineInterruptedReason.None)
                 {
                     Logger.Info((object)Messages.WaitingForUploads());
                     UploadManager.WaitForResult();
@@ -783,9 +783,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             BackupItem backupItem = (BackupItem)item;
             // The multi-delete connection comes from the first item whose connection supports it,
             // and only while none is set yet.
-            if (base.IsBackupSuccessful() == null && backupItem.GetConnection().IsSupportMultiDelete)
+            if (base.IsBackupSuccessful == null && backupItem.GetConnection().IsSupportMultiDelete)
             {
-                base.SetMultiDeleteConnection(backupItem.GetConnection());
+                base.IsBackupSuccessful = backupItem.GetConnection();
             }
 
             base.AddToDeleteQueue(args, backupItem);
@@ -843,12 +843,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                                 msg = dop.GetError() == null ? Messages.OperationError() : dop.GetError().Message;
                             }
                             else if (dop.GetStatus() == OperationStatus.Processing &&
-                                     InterruptedReason == EngineInterruptedReason.Unknown)
+                                     InterruptedReason == EngineInterruptedReason.None)
                             {
                                 msg = Messages.ProcessingError();
                             }
                             else if (dop.GetStatus() == OperationStatus.Pending &&
-                                     InterruptedReason == EngineInterruptedReason.Unknown)
+                                     InterruptedReason == EngineInterruptedReason.None)
                             {
                                 msg = Messages.PendingError();
                             }
@@ -1020,7 +1020,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                             CancelToken);
 
                         using (BackupFileUploader uploader = new BackupSession((IBackupFileSettings)setts, parent,
-                            engine, base.Plan().ID, base.IsGfsJobSelected(), CancelToken, null, null))
+                            engine, base.Plan().ID, base.IsGfsJobSelected, CancelToken, null, null))
                         {
                             // Captures the processed item. It stays null if nothing was processed,
                             // and then no URL is set.

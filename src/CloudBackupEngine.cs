@@ -131,7 +131,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return options;
 	}
 
-	protected BackupSession CreateSearch(IBackupFileSettings backupSettings, bool calculateCheckSum, PlanStatus localStatus = null)
+	protected internal BackupSession CreateSearch(IBackupFileSettings backupSettings, bool calculateCheckSum, PlanStatus localStatus = null)
 	{
 		BackupEngine localEngine = new BackupEngine(backupSettings, Transfer, Plan().ID, CancelToken);
 		BackupSession localSearch = new BackupSession(backupSettings, Transfer, localEngine, Plan().ID, calculateCheckSum, CancelToken, localStatus, null);
@@ -1551,7 +1551,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		throw new Exception(Messages.DeleteCommandsNotSupported());
 	}
 
-	protected List<BrowseItem> CollectDeleteItems(IBackupRequest aRequest)
+	protected internal List<BrowseItem> CollectDeleteItems(IBackupRequest aRequest)
 	{
 		List<BrowseItem> items = new List<BrowseItem>();
 		items.AddRange(aRequest.GetDeleteItems());

@@ -114,7 +114,7 @@ abstract class CloudRestoreEngine : BackupRunner2
     /// Creates the runner on first use and returns the same instance afterwards, so settings
     /// applied here are applied only once per run.
     /// </summary>
-    protected BlockLevelUploader EnsureRunner()
+    protected internal BlockLevelUploader EnsureRunner()
     {
         if (Runner == null)
         {

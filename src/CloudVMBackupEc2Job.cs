@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.DiskImage.data;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.DiskImage;
@@ -190,7 +191,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         retentionSettings.RetentionNumberOfVersions = VMBackupEC2Plan.SnapshotsRetentionNumberOfVersions;
         retentionSettings.RetentionTime = VMBackupEC2Plan.SnapshotsRetentionTime;
 
-        RetentionTask retentionTask = new RetentionTask(retentionSettings, history, EnsureCounters());
+        RetentionTask retentionTask = new RetentionTask(retentionSettings, history, ((BackupRunner2)this).EnsureCounters());
         ((IBackupRequest)retentionTask).SetCancelable(CancelToken);
 
         return CollectDeleteItems(retentionTask);
@@ -542,24 +543,24 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         Status3().Description = "Uploading metadata";
         Status3().Save(ExecutionStatus.UploadingMetadata);
 
-        using (BackupSession client = CreateBackup(settings, base.IsGfsJobSelected(), null))
+        using (BackupSession client = CreateSearch(settings, base.IsGfsJobSelected, null))
         {
             bool removeShared = true;
 
             if (VMBackupEC2Plan.UploadDump && !string.IsNullOrEmpty(sharedFolderName))
             {
                 client.BackupFile(new FileUploadItem(sharedFolderName, BuildBackupPath(false, BackupPathHelper.GetZipToRestoreName(sharedFolderName)), CancelToken), false);
-                if (InterruptedReason == InterruptReason.None) ShouldSavePlanInCloud();
+                if (InterruptedReason == EngineInterruptedReason.None) ShouldSavePlanInCloud();
 
                 UploadManager.WaitForCompletion();
-                if (InterruptedReason == InterruptReason.None) UploadManager.UploadHistory();
+                if (InterruptedReason == EngineInterruptedReason.None) UploadManager.UploadHistory();
 
                 // The metadata record is written only if every dump file uploaded, so a version
                 // never points to a missing dump.
                 removeShared = AllFilesUploaded();
             }
 
-            if (InterruptedReason == InterruptReason.None)
+            if (InterruptedReason == EngineInterruptedReason.None)
             {
                 if (removeShared)
                 {

@@ -102,7 +102,7 @@ internal class ConsistencyCheckEngine:
         _errorAfterWorkCompleted = string.Empty;
 
         // database.
-        if (InterruptedReason == EngineInterruptedReason.Success)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             Logger.a((object)LocalizedStrings.Messages.y());
             // create database.
@@ -202,7 +202,7 @@ internal class ConsistencyCheckEngine:
 
     private void _onGetAllFilesFile(HistoryDatabase in_file)
     {
-        if (InterruptedReason == EngineInterruptedReason.Success)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             // open database. 
             HistoryComparer databaseUtil = new HistoryComparer(Connection2, in_file);
@@ -275,7 +275,7 @@ internal class ConsistencyCheckEngine:
 
         // Sets the cancel flag on the progress args so the enumeration stops when the run is
         // interrupted.
-        if (InterruptedReason != EngineInterruptedReason.Success)
+        if (InterruptedReason != EngineInterruptedReason.None)
             e.A(true);
     }
 
@@ -285,7 +285,7 @@ internal class ConsistencyCheckEngine:
     /// </summary>
     private void _compareHistoryData(HistoryTree in_currentHistoryData, HistoryTree in_oldHistoryData)
     {
-        if (InterruptedReason != EngineInterruptedReason.Success)
+        if (InterruptedReason != EngineInterruptedReason.None)
             throw new OperationCanceledException();
 
         foreach (HistoryTree currentFolder in in_currentHistoryData.eW())
@@ -422,7 +422,7 @@ internal class ConsistencyCheckEngine:
                 previousErrorFile = null;
             }
 
-            if (InterruptedReason != EngineInterruptedReason.Success)
+            if (InterruptedReason != EngineInterruptedReason.None)
             {
                 throw new OperationCanceledException();
             }

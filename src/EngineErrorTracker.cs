@@ -125,7 +125,7 @@ internal class EngineErrorTracker
         else
         {
             // Success results are counted only when the run itself ended successfully.
-            if (in_operation.E() == OperationStatus.completed && in_reason == EngineInterruptedReason.Success)
+            if (in_operation.E() == OperationStatus.completed && in_reason == EngineInterruptedReason.None)
             {
                 if (RetriedCount <= MaximumMessagesForProcessedFiles)
                 {
@@ -139,7 +139,7 @@ internal class EngineErrorTracker
                 return;
             }
 
-            if (in_operation.E() == OperationStatus.uploaded && in_reason == EngineInterruptedReason.Success)
+            if (in_operation.E() == OperationStatus.uploaded && in_reason == EngineInterruptedReason.None)
             {
                 if (SkippedCount <= MaximumMessagesForProcessedFiles)
                 {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Properties;

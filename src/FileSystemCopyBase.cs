@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -96,7 +97,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             _backupItems.Add(new Tuple<PlanItem, DiscFileSystemInfo>(item, dir));
 
             try {
-                DiscFileInfo[] files = dir.GetFiles();
+                DiscFileInfo[] files = dir.GetFiles().ToArray();
                 if (files.Length > 0) {
                     CollectFiles(item, files);
                 }
@@ -114,7 +115,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             }
 
             try {
-                DiscDirectoryInfo[] dirs = dir.GetDirectories();
+                DiscDirectoryInfo[] dirs = dir.GetDirectories().ToArray();
                 if (dirs.Length > 0) {
                     CollectDirectories(item, dirs);
                 }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine.Interfaces;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.PlanHistory;
@@ -160,7 +161,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 								}
 								else
 								{
-									if (line.StartsWith(SafeDataDirectory, StringComparison.InvariantCultureIgnoreCase))
+									if (line.StartsWith(IsGfsJobSelected.DataDirectory, StringComparison.InvariantCultureIgnoreCase))
 									{
 										fifthLine = line;
 									}

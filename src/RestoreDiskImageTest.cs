@@ -188,7 +188,7 @@ internal class RestoreDiskImageTest : DiskImageRestore
             string diskName = BackupPathHelper.Join(physicalStream.GetName(), LocalizedStrings.Messages.DifferencingDiskExtension());
             string diskPath = BackupPathHelper.Join(targetPath, LocalizedStrings.Messages.DiffDisksFolderName(), diskName);
             // The disk is disposed at once; only the file on disk is needed.
-            using (DiscUtils.Vhdx.Disk.InitializeDifferencing(diskPath, parentPath))
+            using (DiscUtils.Vhd.Disk.InitializeDifferencing(diskPath, parentPath))
             {
             }
             return diskPath;

@@ -1,6 +1,10 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class AccessMode
+    public enum AccessMode
     {
+        Normal = 0,
+        Read = 1,
+        Archive = 2,
+        IgnoreBadBlocks = 4
     }
 }

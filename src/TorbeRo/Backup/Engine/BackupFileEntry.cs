@@ -1,6 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class BackupFileEntry : TorbeRo.Backup.Engine.Status.BackupVersionBase
+    /// <summary>
+    /// A file of the history with its stored versions.
+    /// </summary>
+    public class BackupFileEntry : BackupVersionBase
     {
+        public BackupFileEntry()
+        {
+            Versions = new List<BackupVersion>();
+        }
+
+        public BackupFileEntry(HistoryComparer owner, string historyPath)
+            : base(owner)
+        {
+            HistoryPath = historyPath;
+            Versions = new List<BackupVersion>();
+        }
+
+        public List<BackupVersion> Versions { get; private set; }
+
+        /// <summary>
+        /// The latest version.
+        /// </summary>
+        public new BackupVersion B()
+        {
+            return Versions.OrderBy(v => v.ModifyDateUTC).LastOrDefault();
+        }
+
+        /// <summary>
+        /// The newest version modified at or before the given time.
+        /// </summary>
+        public BackupVersion a(DateTime pointInTimeUtc)
+        {
+            return Versions.Where(v => v.ModifyDateUTC <= pointInTimeUtc).OrderBy(v => v.ModifyDateUTC).LastOrDefault();
+        }
+
+        public BackupVersion GetVersion()
+        {
+            return B();
+        }
+
+        public List<BackupVersion> GetVersions()
+        {
+            return Versions;
+        }
+
+        public BackupVersion GetForPointInTime(DateTime pointInTimeUtc)
+        {
+            return a(pointInTimeUtc);
+        }
+
+        public BackupVersion GetLastBddf(DateTime modifyDateUtc)
+        {
+            return a(modifyDateUtc);
+        }
+
+        /// <summary>
+        /// The versions that share the latest version's modify date (duplicate records).
+        /// </summary>
+        public IList<BackupVersion> HP()
+        {
+            BackupVersion latest = B();
+            if (latest == null)
+            {
+                return new List<BackupVersion>();
+            }
+            return Versions.Where(v => v.ModifyDateUTC == latest.ModifyDateUTC).ToList();
+        }
     }
 }

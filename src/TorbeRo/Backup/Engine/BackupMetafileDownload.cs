@@ -1,6 +1,41 @@
+using System;
+using System.IO;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class BackupMetafileDownload
+    /// <summary>
+    /// A job that downloads one stored metadata file version into a stream.
+    /// </summary>
+    public class BackupMetafileDownload : BackupItem, IJob
     {
+        public BackupMetafileDownload(string path, Stream target, string password, BackupVersion version)
+            : this(path, target, password, version, version == null ? -1L : version.CompressedSize)
+        {
+        }
+
+        public BackupMetafileDownload(string path, Stream target, string password, BackupVersion version, long size)
+        {
+            Path = path;
+            Target = target;
+            Password = password;
+            Version = version;
+            Size = size;
+        }
+
+        public string Path { get; private set; }
+
+        public Stream Target { get; private set; }
+
+        public string Password { get; private set; }
+
+        public BackupVersion Version { get; private set; }
+
+        public long Size { get; private set; }
+
+        public Exception GetError()
+        {
+            return e();
+        }
     }
 }

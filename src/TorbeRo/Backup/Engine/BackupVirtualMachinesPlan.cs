@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class BackupVirtualMachinesPlan
+    public class BackupVirtualMachinesPlan : TorbeRo.Backup.Engine.Plan.BaseBackupPlan
     {
     }
 }

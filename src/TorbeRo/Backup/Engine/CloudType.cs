@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class CloudType
+    public enum CloudType
     {
+        FreedomStore,
+        BackBlaze
     }
 }

@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class CompressionAlgorithm
+    public enum CompressionAlgorithm
     {
+        None,
+        Lz4
     }
 }

@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class ContainerDoesNotExistException
+    public class ContainerDoesNotExistException : Exception
     {
+        public ContainerDoesNotExistException()
+        {
+        }
+
+        public ContainerDoesNotExistException(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,19 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class DeleteProgressEventArgs : System.EventArgs
+    public class DeleteProgressEventArgs : EventArgs
     {
+        private readonly BackupItem item;
+
+        public DeleteProgressEventArgs(BackupItem item)
+        {
+            this.item = item;
+        }
+
+        public BackupItem A()
+        {
+            return item;
+        }
     }
 }

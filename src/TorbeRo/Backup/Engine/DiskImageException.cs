@@ -1,6 +1,12 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class DiskImageException
+    public class DiskImageException : Exception
     {
+        public DiskImageException(string message)
+            : base(message)
+        {
+        }
     }
 }

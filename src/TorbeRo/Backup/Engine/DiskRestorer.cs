@@ -1,6 +1,25 @@
+using DiscUtils.Streams;
+using TorbeRo.Backup.DiskImage.data;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class DiskRestorer
+    /// <summary>
+    /// Reads the stored parts of a disk-image backup back: volume images, boot records and their
+    /// versions.
+    /// </summary>
+    public abstract class DiskRestorer
     {
+        /// <summary>Opens the stored image of a volume.</summary>
+        public abstract SparseStream gB(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl);
+
+        /// <summary>Opens the stored boot record of a disk.</summary>
+        public abstract SparseStream gb(DiskInfoCommunication disk);
+
+        /// <summary>The stored version of a disk's boot record, or null.</summary>
+        public abstract BackupVersion gC(DiskInfoCommunication disk);
+
+        /// <summary>The stored version of a file, or null.</summary>
+        public abstract BackupVersion gc(string historyPath, bool throwIfMissing);
     }
 }

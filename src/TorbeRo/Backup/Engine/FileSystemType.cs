@@ -2,6 +2,7 @@ namespace TorbeRo.Backup.Engine
 {
     public enum FileSystemType
     {
+        Unknown,
         NTFS
     }
 }

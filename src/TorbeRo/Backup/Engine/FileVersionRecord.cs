@@ -1,6 +1,29 @@
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class FileVersionRecord
+    /// <summary>
+    /// A version read from the history database, keeping its database row.
+    /// </summary>
+    public class FileVersionRecord : BackupVersion
     {
+        public FileVersionRecord(HistoryComparer owner, FileVersion record)
+            : base(owner)
+        {
+            Record = record;
+            Id = record.DBId;
+            HistoryPath = record.HistoryPath;
+            ModifyDateUTC = record.ModifyDateUTC;
+            CompressedSize = record.CompressedSize;
+            OriginalSize = record.OriginalSize;
+            IsDifferential = record.IsDifferential;
+        }
+
+        public FileVersion Record { get; private set; }
+
+        public new FileVersion A()
+        {
+            return Record;
+        }
     }
 }

@@ -1,6 +1,9 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class FilterTypes
+    public enum FilterTypes
     {
+        Include,
+        Exclude,
+        IncludeOnly
     }
 }

@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class HistoryItem
+    /// <summary>
+    /// A history record (file or folder) to delete as a whole.
+    /// </summary>
+    public class HistoryItem : BackupItem
     {
+        public HistoryItem(string historyPath)
+        {
+            HistoryPath = historyPath;
+        }
+
+        public string HistoryPath { get; private set; }
     }
 }

@@ -2,5 +2,6 @@ namespace TorbeRo.Backup.Engine
 {
     public class ImageDiskContainer
     {
+        public string SnapshotId { get; set; }
     }
 }

@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class InvalidBucketNameException
+    public class InvalidBucketNameException : Exception
     {
+        public InvalidBucketNameException()
+        {
+        }
+
+        public InvalidBucketNameException(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,23 @@
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class MBSPurger
+    /// <summary>
+    /// Finds the stored files a retention pass deletes.
+    /// </summary>
+    internal class MBSPurger : IBackupRequest
     {
+        private readonly bool gfsJobSelected;
+        private readonly HistoryDatabase counter;
+        private readonly HistoryComparer transfer;
+        private readonly EngineErrorTracker errorTracker;
+
+        public MBSPurger(bool gfsJobSelected, HistoryDatabase counter, HistoryComparer transfer, EngineErrorTracker errorTracker)
+        {
+            this.gfsJobSelected = gfsJobSelected;
+            this.counter = counter;
+            this.transfer = transfer;
+            this.errorTracker = errorTracker;
+        }
     }
 }

@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class MissedBackupException
+    public class MissedBackupException : Exception
     {
+        public MissedBackupException()
+        {
+        }
+
+        public MissedBackupException(string message)
+            : base(message)
+        {
+        }
     }
 }

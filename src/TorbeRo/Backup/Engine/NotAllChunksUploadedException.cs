@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class NotAllChunksUploadedException
+    public class NotAllChunksUploadedException : Exception
     {
+        public NotAllChunksUploadedException()
+        {
+        }
+
+        public NotAllChunksUploadedException(string message)
+            : base(message)
+        {
+        }
     }
 }

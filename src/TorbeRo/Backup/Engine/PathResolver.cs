@@ -1,6 +1,30 @@
+using System;
+using System.Globalization;
+using TorbeRo.Backup.Engine.Utils;
+
 namespace TorbeRo.Backup.Engine
 {
+    /// <summary>
+    /// Names of database backup files.
+    /// </summary>
     public static class PathResolver
     {
+        private const string TimestampFormat = "yyyyMMddHHmmss";
+
+        public static string GetBackupFileName(string databaseName, BackupType type, DateTime time)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}_{1}_{2}", databaseName, type, GetFileTimestampString(time));
+        }
+
+        public static string GetFileTimestampString(DateTime time)
+        {
+            return time.ToString(TimestampFormat, CultureInfo.InvariantCulture);
+        }
+
+        public static string GetMangledFilePath(string databaseName, DateTime time, IFormattable versions)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}_{1}_{2}", databaseName, GetFileTimestampString(time),
+                versions == null ? string.Empty : versions.ToString(null, CultureInfo.InvariantCulture));
+        }
     }
 }

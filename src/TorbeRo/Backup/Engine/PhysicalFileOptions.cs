@@ -1,6 +1,21 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class PhysicalFileOptions
+    /// <summary>
+    /// Process-wide options for opening local files.
+    /// </summary>
+    public sealed class PhysicalFileOptions
     {
+        private static readonly PhysicalFileOptions instance = new PhysicalFileOptions();
+
+        private PhysicalFileOptions()
+        {
+        }
+
+        public static PhysicalFileOptions Instance
+        {
+            get { return instance; }
+        }
+
+        public bool UseBackupSemantics { get; set; }
     }
 }

@@ -1,6 +1,23 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class ProcessEventArgs : System.EventArgs
+    /// <summary>A message from the upload machinery to the running job.</summary>
+    public class ProcessEventArgs : EventArgs
     {
+        private readonly bool _critical;
+
+        public ProcessEventArgs(string message, bool critical)
+        {
+            Message = message;
+            _critical = critical;
+        }
+
+        public string Message { get; private set; }
+
+        public bool IsCriticalError()
+        {
+            return _critical;
+        }
     }
 }

@@ -1,6 +1,4 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class ProcessEventHandler
-    {
-    }
+    public delegate void ProcessEventHandler(object sender, ProcessEventArgs e);
 }

@@ -1,6 +1,20 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class ProgressEventArgs : System.EventArgs
+    /// <summary>Raised when a queued item made progress or finished.</summary>
+    public class ProgressEventArgs : EventArgs
     {
+        private readonly BackupItem _item;
+
+        public ProgressEventArgs(BackupItem item)
+        {
+            _item = item;
+        }
+
+        public BackupItem a()
+        {
+            return _item;
+        }
     }
 }

@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class RequestAbortedException
+    public class RequestAbortedException : Exception
     {
+        public RequestAbortedException()
+        {
+        }
+
+        public RequestAbortedException(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class RestoreVirtualMachinesESXiPlan
+    public class RestoreVirtualMachinesESXiPlan : TorbeRo.Backup.Engine.Plan.BaseRestorePlan
     {
     }
 }

@@ -1,6 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class RetentionListBuilder
+    /// <summary>
+    /// Retention search over system-image backups of one kind.
+    /// </summary>
+    public class RetentionListBuilder : RetentionRequest
     {
+        public RetentionListBuilder(RetentionPolicy policy, HistoryDatabase database, AccountContext context, SystemImageBackupKinds kind, Mutex counters)
+        {
+            Policy = policy;
+            Database = database;
+            Context = context;
+            Kind = kind;
+            Counters = counters;
+        }
+
+        public RetentionPolicy Policy { get; private set; }
+
+        public HistoryDatabase Database { get; private set; }
+
+        public AccountContext Context { get; private set; }
+
+        public SystemImageBackupKinds Kind { get; private set; }
+
+        public Mutex Counters { get; private set; }
+
+        public override IEnumerable<BrowseItem> GetDeleteItems()
+        {
+            throw new NotImplementedException();
+        }
     }
 }

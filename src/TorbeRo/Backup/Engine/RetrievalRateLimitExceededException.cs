@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class RetrievalRateLimitExceededException
+    public class RetrievalRateLimitExceededException : Exception
     {
+        public RetrievalRateLimitExceededException()
+        {
+        }
+
+        public RetrievalRateLimitExceededException(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,9 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class RunMetadataView
+    /// <summary>
+    /// The hybrid search a backup session pairs with its own run.
+    /// </summary>
+    public class RunMetadataView : HybridRequest
     {
     }
 }

@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class SearchType
+    public enum SearchType
     {
+        TopLevel,
+        Recursive
     }
 }

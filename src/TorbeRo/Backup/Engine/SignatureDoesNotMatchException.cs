@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class SignatureDoesNotMatchException
+    public class SignatureDoesNotMatchException : Exception
     {
+        public SignatureDoesNotMatchException()
+        {
+        }
+
+        public SignatureDoesNotMatchException(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,18 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class TocBunch
+    /// <summary>The table of contents of an archive bunch, stored as a plain file.</summary>
+    public class TocBunch : CloudPathRequest
     {
+        public TocBunch(string name, DateTime startTime, bool isSimple, bool isFolder, string prefix, string suffix, UploadOptions packMode, object parameters)
+            : base(name, null, isSimple, isFolder, prefix, suffix, packMode, parameters)
+        {
+            StartTime = startTime;
+        }
+
+        public DateTime StartTime { get; private set; }
+
+        public string CloudFileName { get; set; }
     }
 }

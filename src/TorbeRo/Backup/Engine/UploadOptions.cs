@@ -2,12 +2,10 @@ namespace TorbeRo.Backup.Engine
 {
     public enum UploadOptions
     {
-        BlockLevel,
-        Differential,
-        DifferentialSignature,
-        File,
         None,
-        SingleDifferentialSignature,
+        File,
+        Differential,
+        BlockLevel,
         Virtual
     }
 }

@@ -91,5 +91,239 @@ namespace TorbeRo.Backup.BackupService.Properties {
                 return ResourceManager.GetString("strRestoringVMDisks", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The Azure VM size allows at most {0} data disks..
+        /// </summary>
+        internal static string AzureMaximumDisksCount {
+            get {
+                return ResourceManager.GetString("AzureMaximumDisksCount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The GCE machine type allows at most {0} persistent disks..
+        /// </summary>
+        internal static string GoogleMaximumDisksCount {
+            get {
+                return ResourceManager.GetString("GoogleMaximumDisksCount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checking OS disk..
+        /// </summary>
+        internal static string strCheckingOsDisk {
+            get {
+                return ResourceManager.GetString("strCheckingOsDisk", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checking status..
+        /// </summary>
+        internal static string strCheckingStatus {
+            get {
+                return ResourceManager.GetString("strCheckingStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create virtual machine end..
+        /// </summary>
+        internal static string strCreateVirtualMachineEnd {
+            get {
+                return ResourceManager.GetString("strCreateVirtualMachineEnd", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create virtual machine start..
+        /// </summary>
+        internal static string strCreateVirtualMachineStart {
+            get {
+                return ResourceManager.GetString("strCreateVirtualMachineStart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}/remote-restore/endpoint.
+        /// </summary>
+        internal static string strEndpointFileTemplate {
+            get {
+                return ResourceManager.GetString("strEndpointFileTemplate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error checking plan status..
+        /// </summary>
+        internal static string strErrorCheckingPlanStatus {
+            get {
+                return ResourceManager.GetString("strErrorCheckingPlanStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error during restore: {0}.
+        /// </summary>
+        internal static string strErrorDuringRestora {
+            get {
+                return ResourceManager.GetString("strErrorDuringRestora", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to strGattestinSruebelnfile.
+        /// </summary>
+        internal static string strGattestinSruebelnfile {
+            get {
+                return ResourceManager.GetString("strGattestinSruebelnfile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hyper-v snapshot config not found..
+        /// </summary>
+        internal static string strHyperVSnapshotConfigNotFound {
+            get {
+                return ResourceManager.GetString("strHyperVSnapshotConfigNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No backups for host: {0}, {1}, {2}.
+        /// </summary>
+        internal static string strNoBackupsForHost {
+            get {
+                return ResourceManager.GetString("strNoBackupsForHost", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No backups for VM on host: {0}, {1}, {2}, {3}.
+        /// </summary>
+        internal static string strNoBackupsForVMOnHost {
+            get {
+                return ResourceManager.GetString("strNoBackupsForVMOnHost", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No hyper-v backup data..
+        /// </summary>
+        internal static string strNoHyperVBackupData {
+            get {
+                return ResourceManager.GetString("strNoHyperVBackupData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No remote: .
+        /// </summary>
+        internal static string strNoRemotePrefix {
+            get {
+                return ResourceManager.GetString("strNoRemotePrefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No snapshot for HVVM version..
+        /// </summary>
+        internal static string strNoSnapshotForHVVMVersion {
+            get {
+                return ResourceManager.GetString("strNoSnapshotForHVVMVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No VM files in version..
+        /// </summary>
+        internal static string strNofVMFilesInVersion {
+            get {
+                return ResourceManager.GetString("strNofVMFilesInVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Not support VM..
+        /// </summary>
+        internal static string strNotSupportVM {
+            get {
+                return ResourceManager.GetString("strNotSupportVM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Restore started: {0}, {1}, {2}, {3}.
+        /// </summary>
+        internal static string strRestoreStarted {
+            get {
+                return ResourceManager.GetString("strRestoreStarted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start checking OS disk..
+        /// </summary>
+        internal static string strStartCheckingOsDisk {
+            get {
+                return ResourceManager.GetString("strStartCheckingOsDisk", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status checking..
+        /// </summary>
+        internal static string strStatusChecking {
+            get {
+                return ResourceManager.GetString("strStatusChecking", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Successful reboot of instance: {0}.
+        /// </summary>
+        internal static string strSuccesfulRebootOfInstance {
+            get {
+                return ResourceManager.GetString("strSuccesfulRebootOfInstance", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to strTempSlpanefordlt.
+        /// </summary>
+        internal static string strTempSlpanefordlt {
+            get {
+                return ResourceManager.GetString("strTempSlpanefordlt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to VM version not found: {0}, {1}, {2}.
+        /// </summary>
+        internal static string strVMVersionNotFound {
+            get {
+                return ResourceManager.GetString("strVMVersionNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to strWinsdskexevdsk.
+        /// </summary>
+        internal static string strWinsdskexevdsk {
+            get {
+                return ResourceManager.GetString("strWinsdskexevdsk", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to strint_swsOcotwrimlfex.
+        /// </summary>
+        internal static string strint_swsOcotwrimlfex {
+            get {
+                return ResourceManager.GetString("strint_swsOcotwrimlfex", resourceCulture);
+            }
+        }
     }
 }

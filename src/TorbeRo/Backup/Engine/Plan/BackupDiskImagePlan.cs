@@ -1,7 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public enum BackupDiskImagePlan
+    public class BackupDiskImagePlan : BaseBackupPlan
     {
-        BackupVolumeMode
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class BackupExchangePlan
+    public class BackupExchangePlan : BaseBackupPlan
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class BaseBackupPlan
+    public class BaseBackupPlan : BasePlan, RetentionPolicy
     {
     }
 }

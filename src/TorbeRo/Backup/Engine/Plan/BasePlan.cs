@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class BasePlan
+    public class BasePlan : SettingsBase
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class BaseRestorePlan
+    public class BaseRestorePlan : BasePlan
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class CloudVMBackupEC2Plan
+    public class CloudVMBackupEC2Plan : BaseBackupPlan
     {
     }
 }

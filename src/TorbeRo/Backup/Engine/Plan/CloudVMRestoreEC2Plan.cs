@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class CloudVMRestoreEC2Plan
+    public class CloudVMRestoreEC2Plan : BaseRestorePlan
     {
     }
 }

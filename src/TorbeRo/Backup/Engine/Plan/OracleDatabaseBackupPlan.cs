@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class OracleDatabaseBackupPlan
+    public class OracleDatabaseBackupPlan : BaseBackupPlan
     {
     }
 }

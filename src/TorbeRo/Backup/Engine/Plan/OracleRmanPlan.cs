@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class OracleRmanPlan
+    public class OracleRmanPlan : BaseRestorePlan
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class RestoreDatabaseFilesPlan
+    public class RestoreDatabaseFilesPlan : BackupPlan
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class RestoreDatabasePlan
+    public class RestoreDatabasePlan : BackupPlan
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class RestoreDiskImagePlan
+    public class RestoreDiskImagePlan : RestoreDiskImagePlanBase
     {
     }
 }

@@ -1,26 +1,6 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public enum RestorePlan
+    public class RestorePlan : BaseRestorePlan
     {
-        Destination,
-        DiskImageRestoreType,
-        EncryptionPassword,
-        HostName,
-        HostType,
-        Name,
-        OnlyNewFiles,
-        PointInTime,
-        PointInTimeUTC,
-        RenameExistingFilesBeforeOverride,
-        RestoreDeletedFiles,
-        RestoreFromPointInTime,
-        RestoreToAzure,
-        RestoreToGCE,
-        RestoreToOriginalLocation,
-        SkipExistingFiles,
-        SkipLostRevisions,
-        SnaphotId,
-        UseBackupDate,
-        VmName
     }
 }

@@ -1,6 +1,22 @@
+using System;
+
 namespace TorbeRo.Backup.Engine.Status
 {
+    /// <summary>
+    /// Writes the record of one database backup run into the history database.
+    /// </summary>
     public class BackupHistoryRecorder
     {
+        private readonly HistoryDatabase database;
+
+        public BackupHistoryRecorder(HistoryDatabase database)
+        {
+            this.database = database;
+        }
+
+        public void SaveBackupHistory(string host, string name, H5Probe databaseId, string tag, H5Probe backupType, DateTime startUtc, DateTime endUtc, long bytes, bool compressed, bool encrypted)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

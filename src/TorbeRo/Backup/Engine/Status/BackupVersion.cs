@@ -1,6 +1,53 @@
+using System;
+using System.Globalization;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class BackupVersion
+    /// <summary>
+    /// One stored version of a file.
+    /// </summary>
+    public class BackupVersion : BackupVersionBase
     {
+        public BackupVersion()
+        {
+        }
+
+        public BackupVersion(AccountContext owner)
+            : base(owner as HistoryComparer)
+        {
+            Context = owner;
+        }
+
+        public AccountContext Context { get; private set; }
+
+        public DateTime ModifyDateUTC { get; set; }
+
+        public DateTime BackupDateUTC { get; set; }
+
+        public long CompressedSize { get; set; }
+
+        public long? OriginalSize { get; set; }
+
+        public bool IsDifferential { get; set; }
+
+        public bool? IsBlockLevelFullVersion { get; set; }
+
+        public HistoryComparer Parent
+        {
+            get { return Owner; }
+        }
+
+        public string A()
+        {
+            return ModifyDateUTC.ToString("u", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Opens a read session on the stored data of this version.
+        /// </summary>
+        public object OpenSession()
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -1,6 +1,22 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class Bax
+    /// <summary>
+    /// A Hyper-V virtual machine: its name and its folder (id).
+    /// </summary>
+    public class Bax : VirtualMachine
     {
+        public string Name { get; set; }
+
+        public string Folder { get; set; }
+
+        public string B()
+        {
+            return Name;
+        }
+
+        public string SM()
+        {
+            return Folder;
+        }
     }
 }

@@ -1,6 +1,9 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class Bay
+    /// <summary>
+    /// The Hyper-V host provider.
+    /// </summary>
+    public class Bay : HostProvider
     {
     }
 }

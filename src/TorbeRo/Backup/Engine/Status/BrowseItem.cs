@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class BrowseItem
+    /// <summary>
+    /// A stored version picked for deletion (retention) or restore.
+    /// </summary>
+    public class BrowseItem : BackupItem
     {
+        public BrowseItem(BackupVersion version)
+        {
+            Version = version;
+        }
+
+        public BackupVersion Version { get; private set; }
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class CancelableHandle
+    public class CancelableHandle : CancellationState
     {
     }
 }

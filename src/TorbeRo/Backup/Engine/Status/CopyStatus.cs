@@ -1,6 +1,14 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class CopyStatus
+    /// <summary>
+    /// Status of a plan that copies whole images or machines: adds synthetic and machine counts.
+    /// </summary>
+    public class CopyStatus : PlanStatus
     {
+        public long SyntheticSize { get; set; }
+
+        public int VmCount { get; set; }
+
+        public int UploadedVmCount { get; set; }
     }
 }

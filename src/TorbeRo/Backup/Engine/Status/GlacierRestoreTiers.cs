@@ -1,6 +1,9 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public static class GlacierRestoreTiers
+    public enum GlacierRestoreTiers
     {
+        Standard,
+        Expedited,
+        Bulk
     }
 }

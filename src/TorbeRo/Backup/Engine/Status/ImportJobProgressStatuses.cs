@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class ImportJobProgressStatuses
+    public enum ImportJobProgressStatuses
     {
+        NotStarted,
+        InProgress
     }
 }

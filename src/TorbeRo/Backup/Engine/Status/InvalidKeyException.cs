@@ -1,6 +1,16 @@
+using System;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class InvalidKeyException
+    public class InvalidKeyException : Exception
     {
+        public InvalidKeyException()
+        {
+        }
+
+        public InvalidKeyException(string message)
+            : base(message)
+        {
+        }
     }
 }

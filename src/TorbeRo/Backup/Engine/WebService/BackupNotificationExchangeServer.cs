@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.WebService
 {
-    public class BackupNotificationExchangeServer
+    public class BackupNotificationExchangeServer : BackupNotificationBase
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine.WebService
 {
-    public class BackupNotificationFiles
+    public class BackupNotificationFiles : BackupNotificationBase
     {
     }
 }

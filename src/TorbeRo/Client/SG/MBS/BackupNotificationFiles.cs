@@ -1,6 +1,6 @@
 namespace TorbeRo.Client.SG.MBS
 {
-    public class BackupNotificationFiles
+    public class BackupNotificationFiles : BackupNotificationBase
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace TorbeRo.Client.SG.MBS
 {
-    public class BackupNotificationSystemImage
+    public class BackupNotificationSystemImage : BackupNotificationBase
     {
     }
 }

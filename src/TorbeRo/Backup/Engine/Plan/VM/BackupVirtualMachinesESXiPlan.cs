@@ -1,6 +1,8 @@
+using TorbeRo.Backup.Engine;
+
 namespace TorbeRo.Backup.Engine.Plan.VM
 {
-    public class BackupVirtualMachinesESXiPlan
+    public class BackupVirtualMachinesESXiPlan : BackupVirtualMachinesPlan
     {
     }
 }

@@ -1,6 +1,8 @@
+using TorbeRo.Backup.Engine;
+
 namespace TorbeRo.Backup.Engine.Plan.VM
 {
-    public class BackupVirtualMachinesHyperVPlan
+    public class BackupVirtualMachinesHyperVPlan : BackupVirtualMachinesPlan
     {
     }
 }

@@ -1,9 +1,0 @@
-namespace TorbeRo.Backup.Engine
-{
-    public enum CloudVMRestoreEC2Type
-    {
-        ExistedEcs,
-        New,
-        RemoteRestore
-    }
-}

@@ -1,8 +1,0 @@
-namespace TorbeRo.Backup.Engine
-{
-    public enum InstanceStateCodes
-    {
-        Pending,
-        Terminated
-    }
-}

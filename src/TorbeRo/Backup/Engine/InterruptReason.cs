@@ -1,7 +1,0 @@
-namespace TorbeRo.Backup.Engine
-{
-    public enum InterruptReason
-    {
-        None
-    }
-}

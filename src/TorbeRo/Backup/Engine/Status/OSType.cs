@@ -1,7 +1,0 @@
-namespace TorbeRo.Backup.Engine.Status
-{
-    public enum OSType
-    {
-        Undefined
-    }
-}

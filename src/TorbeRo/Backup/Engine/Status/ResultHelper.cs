@@ -1,9 +1,0 @@
-namespace TorbeRo.Backup.Engine.Status
-{
-    public class ResultHelper
-    {
-        public class ExistsResult<T>
-        {
-        }
-    }
-}

@@ -1,6 +1,0 @@
-namespace TorbeRo.Backup.Engine.Utils.Report
-{
-    public static class BootVerifier
-    {
-    }
-}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.WebService
+{
+    public class BackupNotificationSQLServer : BackupNotificationBase
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace TorbeRo.Backup.Engine.WebService
+{
+    public enum SystemImageBackupType
+    {
+        Full,
+        Differential,
+        FullBackup,
+        Restore
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Client.SG.MBS
+{
+    public class BackupNotificationSQLServer : BackupNotificationBase
+    {
+    }
+}

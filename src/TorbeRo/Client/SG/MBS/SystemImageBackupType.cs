@@ -1,0 +1,10 @@
+namespace TorbeRo.Client.SG.MBS
+{
+    public enum SystemImageBackupType
+    {
+        Full,
+        Differential,
+        FullBackup,
+        Restore
+    }
+}

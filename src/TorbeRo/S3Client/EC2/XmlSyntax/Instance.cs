@@ -1,6 +1,0 @@
-namespace TorbeRo.S3Client.EC2.XmlSyntax
-{
-    public class Instance
-    {
-    }
-}

@@ -1,0 +1,2 @@
+public sealed class H5Probe { }
+public sealed class H5ProbeR { }

@@ -1,0 +1,27 @@
+// Stand-in for an Amazon S3 account (with Snowball import): compiles against the engine; storage operations are not available yet.
+using System;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+
+namespace TorbeRo.Backup.Engine.Cloud.Connection
+{
+    public class S3Connection : S3CommonConnection
+    {
+        public bool ForceSharing { get; set; }
+
+        public void SnowballStart(ImportBackupPlanInfo importSettings, abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SnowballStop(abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public GetStatusResult GetImportJobStatus(string jobId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for the Hyper-V host that boots restored disks and lists VM configuration files: a VM is a folder with a config and disk files.
+using System;
+using System.Collections.Generic;
+
+namespace TorbeRo.Backup.Engine.Utils.Report
+{
+    public static class BootVerifier
+    {
+        public static void CreateVm(string hostName, string vmName, bool useUefi, string[] diskPaths)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void StartVm(string hostName, string vmName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void StopVm(string hostName, string vmName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void DeleteVm(string hostName, string vmName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static bool CaptureScreen(string hostName, string vmName, int width, int height, string outputPath, string caption)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Configuration files of a virtual machine.</summary>
+        public static List<string> A(string vmName, bool includeSnapshots, string hostName)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

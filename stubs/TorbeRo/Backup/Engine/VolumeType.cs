@@ -1,0 +1,9 @@
+// Stand-in for the Amazon EC2 API data: plain data read and written by the EC2 stand-in client.
+namespace TorbeRo.Backup.Engine
+{
+    public enum VolumeType
+    {
+        Standard,
+        gp2
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorbeRo.Backup.Engine.WebService.MBS
+{
+    public static class BackupNotification2Proxy
+    {
+    }
+}
