@@ -113,6 +113,12 @@ public abstract class BackupItem : IJob
         return FileSize;
     }
 
+    /// <summary>Does the item's work; job classes override it. The queue runs it once.</summary>
+    public virtual void Execute()
+    {
+        throw new NotImplementedException();
+    }
+
     /// <summary>Sets the final status and releases the waiters.</summary>
     public void Complete(OperationStatus status, Exception error = null)
     {

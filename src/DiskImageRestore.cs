@@ -282,9 +282,9 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         Runner.A(new EventHandler<ProgressEventArgs>((sender, args) =>
         {
-            if (args.a() is PreparingRequiredException && preparingException == null)
+            if (args.a().e() is PreparingRequiredException && preparingException == null)
             {
-                preparingException = args.a();
+                preparingException = args.a().e();
             }
         }));
 

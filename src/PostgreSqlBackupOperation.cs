@@ -213,9 +213,9 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			var pgVersionFileName = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, PostgreSqlBackupConst.PgVersionFileName);
 
-			if (File.Exists(pgVersionFileName))
+			if (System.IO.File.Exists(pgVersionFileName))
 			{
-				_backupData.PgVersionShareString = File.ReadAllText(pgVersionFileName);
+				_backupData.PgVersionShareString = System.IO.File.ReadAllText(pgVersionFileName);
 			}
 
 			_backupData.BackupVersion =

@@ -974,6 +974,6 @@ internal class RestoreExecutor : CloudRestoreEngine
         Logger.Trace("JSON report saved.");
 
         var jsonResult = JsonSerializer<BaseBackupTask.ReportDownloadJson>.GetString(reportDownload, true);
-        File.WriteAllText(fileName, jsonResult);
+        System.IO.File.WriteAllText(fileName, jsonResult);
     }
 }

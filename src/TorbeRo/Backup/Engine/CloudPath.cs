@@ -15,6 +15,11 @@ namespace TorbeRo.Backup.Engine
 
         public string FileName { get; private set; }
 
+        public string Path
+        {
+            get { return GetFullPath(); }
+        }
+
         public string GetFullPath()
         {
             if (string.IsNullOrEmpty(CloudFolder))

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class DeleteOperation
+    /// <summary>A queued delete of one stored backup version that retention found outdated.</summary>
+    public class DeleteOperation : BackupItem
     {
     }
 }

@@ -1,6 +1,13 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class ExchangeComponentInfo
+    /// <summary>A component of the Exchange shadow-copy writer that a backup reports on.</summary>
+    public abstract class ExchangeComponentInfo
     {
+        protected ExchangeComponentInfo(string storageGroupName)
+        {
+            StorageGroupName = storageGroupName;
+        }
+
+        public string StorageGroupName { get; private set; }
     }
 }

@@ -6,7 +6,7 @@ namespace TorbeRo.Backup.Engine
     /// <summary>
     /// A version row of the history database.
     /// </summary>
-    public class FileVersion
+    public class FileVersion : TorbeRo.Backup.Engine.Status.IBackupVersion
     {
         public FileVersion()
         {
@@ -55,6 +55,8 @@ namespace TorbeRo.Backup.Engine
         public int? DifferentialPageSize { get; set; }
 
         public bool IsBlockLevel2 { get; set; }
+
+        public bool? IsBlockLevelFullVersion { get; set; }
 
         public long? BlockLevelRevision { get; set; }
 

@@ -21,7 +21,22 @@ namespace TorbeRo.Backup.Engine
 
         public FileVersion Record { get; private set; }
 
+        public FileVersion FileVersion
+        {
+            get { return Record; }
+        }
+
         public new FileVersion A()
+        {
+            return Record;
+        }
+
+        public FileVersion ToFileVersion()
+        {
+            return Record;
+        }
+
+        public FileVersion GetFileVersion()
         {
             return Record;
         }

@@ -9,7 +9,7 @@ namespace TorbeRo.Backup.Engine
     /// One account's history database (SQLite): files, versions, backup runs and the records of
     /// image, database and machine backups.
     /// </summary>
-    public class HistoryDatabase
+    public class HistoryDatabase : TorbeRo.Backup.Engine.Plan.PlanTracker
     {
         public HistoryDatabase(string path)
         {
@@ -84,22 +84,22 @@ namespace TorbeRo.Backup.Engine
         /// <summary>
         /// Bytes stored over the given accounts.
         /// </summary>
-        public long A(IEnumerable<H5Probe> accounts)
+        public long A(IEnumerable<BaseConnection> accounts)
         {
             throw new NotImplementedException();
         }
 
-        public void A(H5Probe from, H5ProbeR to)
+        public void A(string fileName, long checkInterval)
         {
             throw new NotImplementedException();
         }
 
-        public void A(List<H5Probe> files)
+        public void A(List<VMFile> files)
         {
             throw new NotImplementedException();
         }
 
-        public void A(H5ProbeR backupData, List<H5Probe> files)
+        public void A(BaseVMBackupData backupData, List<VMFile> files)
         {
             throw new NotImplementedException();
         }
@@ -129,12 +129,12 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
-        public long AddBackupVersion(string path, H5Probe type, string databaseName, DateTime createdLocal, string instanceName)
+        public long AddBackupVersion(string path, TorbeRo.Backup.Engine.Utils.BackupType type, string databaseName, DateTime createdLocal, string instanceName)
         {
             throw new NotImplementedException();
         }
 
-        public void DeleteVersion(H5Probe id)
+        public void DeleteVersion(long id)
         {
             throw new NotImplementedException();
         }
@@ -154,42 +154,42 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
-        public void AddBackupData(H5Probe backupData, bool replace)
+        public void AddBackupData(ExchangeBackupData backupData, bool replace)
         {
             throw new NotImplementedException();
         }
 
-        public void SaveDatabaseBackupData(H5Probe backupData)
+        public void SaveDatabaseBackupData(ExchangeBackupData backupData)
         {
             throw new NotImplementedException();
         }
 
-        public void AddPGBackupData(H5Probe backupData)
+        public void AddPGBackupData(PostgreSQLBackupData backupData)
         {
             throw new NotImplementedException();
         }
 
-        public void SaveBackupData(H5Probe backupData)
+        public void SaveBackupData(DiskImageBackupData backupData)
         {
             throw new NotImplementedException();
         }
 
-        public void SetCurrentBackup(H5Probe backupData)
+        public void SetCurrentBackup(SystemImageBackupData backupData)
         {
             throw new NotImplementedException();
         }
 
-        public H5ProbeR a(FileVersion version)
+        public DiskImageBackupData a(FileVersion version)
         {
             throw new NotImplementedException();
         }
 
-        public string GetConfigText(H5Probe backupId)
+        public string GetConfigText(long backupId)
         {
             throw new NotImplementedException();
         }
 
-        public H5ProbeR GetVmBackups(string host, H5Probe hostType, string vmName)
+        public List<BaseVMBackupData> GetVmBackups(string host, TorbeRo.Backup.Engine.Status.HostType hostType, string vmName)
         {
             throw new NotImplementedException();
         }

@@ -1,6 +1,10 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class ORABackupType
+    public enum ORABackupType
     {
+        Full,
+        FullOffline,
+        Export,
+        RMAN
     }
 }

@@ -1,6 +1,29 @@
+using System;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+
 namespace TorbeRo.Backup.Engine
 {
-    public static class PostgreSqlBackupLocator
+    /// <summary>Finds the stored PostgreSQL backups of an account from their description files.</summary>
+    public class PostgreSqlBackupLocator
     {
+        private readonly BaseConnection connection;
+        private readonly string accountPath;
+
+        private PostgreSqlBackupLocator(BaseConnection connection, string accountPath)
+        {
+            this.connection = connection;
+            this.accountPath = accountPath;
+        }
+
+        public static PostgreSqlBackupLocator Create(BaseConnection connection, string accountPath)
+        {
+            return new PostgreSqlBackupLocator(connection, accountPath);
+        }
+
+        /// <summary>The newest backup made at or before pointInTime, or null.</summary>
+        public PostgreSqlBackupSet GetPostgreSQLSnapshot(DateTime pointInTime)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -1,6 +1,28 @@
+using System;
+using System.Collections.Generic;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class ScanForExchange
+    /// <summary>Finds the stored Exchange backups that the retention policy deletes.</summary>
+    internal class ScanForExchange : IBackupRequest
     {
+        private readonly string hostName;
+        private readonly List<Database> databases;
+        private readonly RetentionPolicy policy;
+        private readonly HistoryDatabase counter;
+        private readonly AccountContext account;
+        private readonly EngineErrorTracker errorTracker;
+
+        public ScanForExchange(string hostName, IEnumerable<Database> databases, RetentionPolicy policy,
+            HistoryDatabase counter, AccountContext account, EngineErrorTracker errorTracker)
+        {
+            this.hostName = hostName;
+            this.databases = new List<Database>(databases);
+            this.policy = policy;
+            this.counter = counter;
+            this.account = account;
+            this.errorTracker = errorTracker;
+        }
     }
 }

@@ -1,6 +1,88 @@
+using System;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Cloud.Operation;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class SqlBackupFile
+    /// <summary>
+    /// One database backup file made in the local SQL folder, waiting to be uploaded; a failed
+    /// backup is kept as a file with no path and a failed status so the reports see it.
+    /// </summary>
+    public class SqlBackupFile : BackupFileWriter
     {
+        public SqlBackupFile(string instanceName, string databaseName, DateTime fullBackupDate, BackupType backupType,
+            DateTime backupTime, long size, long id, string localPath, BaseConnection connection,
+            BackupFileSettings settings)
+            : base(connection)
+        {
+            InstanceName = instanceName;
+            DatabaseName = databaseName;
+            FullBackupDate = fullBackupDate;
+            BackupType = backupType;
+            BackupTime = backupTime;
+            FileSize = size;
+            Id = id;
+            LocalPath = localPath;
+            FullName = localPath;
+            Name = databaseName;
+            Settings = settings;
+        }
+
+        public SqlBackupFile(string instanceName, string databaseName, DateTime fullBackupDate, BackupType backupType,
+            DateTime backupTime, long size, long id, string localPath, BaseConnection connection,
+            BackupFileSettings settings, PlanHistory.File historyFile, FileVersion historyVersion)
+            : this(instanceName, databaseName, fullBackupDate, backupType, backupTime, size, id, localPath, connection,
+                settings)
+        {
+            HistoryFile = historyFile;
+            HistoryVersion = historyVersion;
+        }
+
+        public string InstanceName { get; private set; }
+
+        public string DatabaseName { get; private set; }
+
+        /// <summary>Date of the full backup this file belongs to.</summary>
+        public DateTime FullBackupDate { get; private set; }
+
+        public BackupType BackupType { get; private set; }
+
+        /// <summary>Id of the version in the local history; -1 when there is none.</summary>
+        public long Id { get; private set; }
+
+        public string LocalPath { get; private set; }
+
+        public BackupFileSettings Settings { get; private set; }
+
+        public PlanHistory.File HistoryFile { get; private set; }
+
+        public FileVersion HistoryVersion { get; private set; }
+
+        public bool IsDirectlyBackedupAsDiff { get; set; }
+
+        public string DifferentialBasePath { get; set; }
+
+        public DateTime DifferentialBaseBackupTime { get; set; }
+
+        /// <summary>Made by a parallel (differential or log) job rather than the main run.</summary>
+        public bool IsParallel { get; set; }
+
+        public string Message
+        {
+            get { return Error != null ? Error.Message : StatusDescription; }
+        }
+
+        public void SetStatus(OperationStatus status)
+        {
+            Status = status;
+        }
+
+        /// <summary>Uploads the local file to the destination and records the version in counter.</summary>
+        public void Upload(HistoryDatabase counter, bool useCompression)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -1,6 +1,14 @@
+using System;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class SqlUploadManager
+    /// <summary>The upload session of a SQL Server backup run.</summary>
+    public class SqlUploadManager : BackupSession3
     {
+        public SqlUploadManager(Guid planId, HistoryDatabase counter, PlanStatus status)
+            : base(planId, counter, status)
+        {
+        }
     }
 }

@@ -1,6 +1,11 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class StorageGroupComponentInfo
+    /// <summary>The writer component of one Exchange storage group.</summary>
+    public class StorageGroupComponentInfo : ExchangeComponentInfo
     {
+        public StorageGroupComponentInfo(string storageGroupName)
+            : base(storageGroupName)
+        {
+        }
     }
 }

@@ -1,6 +1,38 @@
+using System;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class TransactionLogsScope
+    /// <summary>
+    /// The upload session of an Exchange run; tells its listeners when a backup transaction
+    /// completed, so the writer components can be marked complete.
+    /// </summary>
+    public class TransactionLogsScope : BackupSession3
     {
+        private EventHandler completed;
+
+        public TransactionLogsScope(Guid planId, HistoryDatabase counter, PlanStatus status)
+            : base(planId, counter, status)
+        {
+        }
+
+        public void AddCompletedHandler(EventHandler handler)
+        {
+            completed += handler;
+        }
+
+        public void RemoveCompletedHandler(EventHandler handler)
+        {
+            completed -= handler;
+        }
+
+        protected void OnCompleted()
+        {
+            EventHandler handler = completed;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
     }
 }

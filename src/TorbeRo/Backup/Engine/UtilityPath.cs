@@ -2,5 +2,6 @@ namespace TorbeRo.Backup.Engine
 {
     public static class UtilityPath
     {
+        public const string BackSlashDirectorySeparator = "\\";
     }
 }

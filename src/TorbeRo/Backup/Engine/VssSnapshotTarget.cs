@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class VssSnapshotTarget
+    /// <summary>What a shadow-copy snapshot is taken for.</summary>
+    public enum VssSnapshotTarget
     {
+        DatabaseLogFiles
     }
 }

@@ -16,7 +16,7 @@ namespace TorbeRo.Backup.Engine
 
         public static string GetMetafilePath
         {
-            get { return "EC2/" + GetMetafileName; }
+            get { return HistoryPathHelper.CloudVMBackupEC2FolderName + AlohaFileSystemHelper.PathSeparator + GetMetafileName; }
         }
 
         public string ImageId { get; set; }

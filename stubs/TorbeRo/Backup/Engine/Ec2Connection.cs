@@ -1,7 +1,13 @@
-// Stand-in for the Amazon EC2 API / cloud-VM restore host: skeleton only in this phase (members still to be written).
+// Stand-in for an Amazon EC2 endpoint connection: names the region whose resources the EC2 stand-in client uses.
 namespace TorbeRo.Backup.Engine
 {
     public class Ec2Connection
     {
+        public Ec2Connection(string regionName)
+        {
+            RegionName = regionName;
+        }
+
+        public string RegionName { get; private set; }
     }
 }

@@ -1,7 +1,13 @@
-// Stand-in for the remote-restore helper VM: skeleton only in this phase (members still to be written).
+// Stand-in for the remote-restore helper VM: what a session needs from the engine (its cancellation).
 namespace TorbeRo.Backup.Engine
 {
     public class RemoteRestoreContext
     {
+        public RemoteRestoreContext(abh cancel)
+        {
+            Cancel = cancel;
+        }
+
+        public abh Cancel { get; private set; }
     }
 }

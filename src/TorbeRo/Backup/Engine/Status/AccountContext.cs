@@ -1,6 +1,43 @@
+using System;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+
 namespace TorbeRo.Backup.Engine.Status
 {
+    /// <summary>
+    /// One storage account seen through its history database. HistoryComparer is the concrete
+    /// context; it overrides GetConnection and GetDatabase. The folder and history maintenance
+    /// members need the storage design and throw until then.
+    /// </summary>
     public class AccountContext
     {
+        public virtual BaseConnection GetConnection()
+        {
+            throw new NotImplementedException();
+        }
+
+        public virtual HistoryDatabase GetDatabase()
+        {
+            throw new NotImplementedException();
+        }
+
+        public BaseConnection a()
+        {
+            return GetConnection();
+        }
+
+        public virtual void CreateFolders()
+        {
+            throw new NotImplementedException();
+        }
+
+        public virtual void Refresh()
+        {
+            throw new NotImplementedException();
+        }
+
+        public virtual void DeleteHistoryNotInPendingFiles()
+        {
+            throw new NotImplementedException();
+        }
     }
 }

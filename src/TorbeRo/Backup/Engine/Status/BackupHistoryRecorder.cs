@@ -1,4 +1,5 @@
 using System;
+using TorbeRo.Backup.Engine.Plan;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -14,7 +15,7 @@ namespace TorbeRo.Backup.Engine.Status
             this.database = database;
         }
 
-        public void SaveBackupHistory(string host, string name, H5Probe databaseId, string tag, H5Probe backupType, DateTime startUtc, DateTime endUtc, long bytes, bool compressed, bool encrypted)
+        public void SaveBackupHistory(string host, string name, object databaseId, string tag, OracleBackupType backupType, DateTime startUtc, DateTime endUtc, long bytes, bool compressed, bool encrypted)
         {
             throw new NotImplementedException();
         }

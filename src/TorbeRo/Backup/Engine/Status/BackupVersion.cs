@@ -6,7 +6,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// One stored version of a file.
     /// </summary>
-    public class BackupVersion : BackupVersionBase
+    public class BackupVersion : BackupVersionBase, IBackupVersion
     {
         public BackupVersion()
         {

@@ -1,6 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Cloud.Operation;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class BlockLevelUploader
+    /// <summary>
+    /// Runs a queue of jobs (uploads, downloads, restore steps) against one connection and keeps
+    /// the failed ones. The decompiled callers use several names for the same member: A/Add/
+    /// AddStream/Enqueue/Execute(job) add a job, n/Run/RunAll/Execute()/Wait run the queue, h/
+    /// GetFailedJobs return the failures; one body each, the other names forward.
+    /// File restore selections (paths, versions, bddf parts) need the restore design and throw.
+    /// </summary>
+    public class BlockLevelUploader : IDisposable
     {
+        private readonly object _sync = new object();
+        private readonly List<IJob> _queue = new List<IJob>();
+        private readonly List<IJob> _failed = new List<IJob>();
+        private readonly List<IJob> _completedWithErrors = new List<IJob>();
+        private EventHandler<ProgressEventArgs> _progress;
+        private bool _cancelled;
+        private bool _checkLimit = true;
+        private bool _failOnLimitExceeded = true;
+        private bool _limitExceeded;
+        private long _restoreAvailable = long.MaxValue;
+        private long _restoreLimit = long.MaxValue;
+        private int _count;
+
+        public BlockLevelUploader(Guid planId, BaseConnection connection)
+        {
+            PlanId = planId;
+            Connection = connection;
+        }
+
+        public Guid PlanId { get; private set; }
+
+        public BaseConnection Connection { get; private set; }
+
+        public PlanStatus Status { get; private set; }
+
+        public string PlanName { get; private set; }
+
+        public string Destination { get; set; }
+
+        public string DecryptionPassword { get; set; }
+
+        public bool RestoreNTFSPermissions { get; set; }
+
+        public bool RenameExistingFilesBeforeOverride { get; set; }
+
+        public bool OnlyNewFiles { get; set; }
+
+        public bool RestoreToOriginalLocation { get; set; }
+
+        public bool SyncRequired { get; set; }
+
+        public bool ShowNotificationWhenBandwidthLimitExceeds { get; set; }
+
+        public DateTime PointInTime { get; set; }
+
+        public bool UseBackupDate { get; set; }
+
+        public bool RestoreFromPointInTime { get; set; }
+
+        public bool RestoreDeletedFiles { get; set; }
+
+        public bool SkipExistingFiles { get; set; }
+
+        public bool DownloadWithRetry { get; private set; }
+
+        public int ProgressStart { get; private set; }
+
+        public int ProgressEnd { get; private set; } = 100;
+
+        public bool IsFileToRestoreMissing { get; private set; }
+
+        public string RestorePointMissingError { get; private set; }
+
+        public bool ExistingFilesSkipped { get; private set; }
+
+        public bool IsQuotaExceeded
+        {
+            get { return _limitExceeded; }
+        }
+
+        public int Count
+        {
+            get { return _count; }
+        }
+
+        public int FailedFilesCount
+        {
+            get { lock (_sync) { return _failed.Count; } }
+        }
+
+        public IJob[] CompletedWithErrors
+        {
+            get { lock (_sync) { return _completedWithErrors.ToArray(); } }
+        }
+
+        public void Add(IJob job)
+        {
+            lock (_sync)
+            {
+                _queue.Add(job);
+                _count++;
+            }
+        }
+
+        /// <summary>Adds a job before the others when priority is 0.</summary>
+        public void Add(IJob job, int priority)
+        {
+            lock (_sync)
+            {
+                _queue.Insert(priority <= 0 ? 0 : Math.Min(priority, _queue.Count), job);
+                _count++;
+            }
+        }
+
+        public void Add(PathSelection selection)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Add(IEnumerable<BackupVersion> versions)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddBddfInfo(IEnumerable<BackupVersionBase> versions)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddBddfInfo(BackupVersionBase version, string destination, string historyType)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void A(IJob job)
+        {
+            Add(job);
+        }
+
+        public void A(IJob job, int priority)
+        {
+            Add(job, priority);
+        }
+
+        public void AddStream(IJob job)
+        {
+            Add(job);
+        }
+
+        public void AddDownloader(IJob job)
+        {
+            Add(job);
+        }
+
+        public void Enqueue(IJob job)
+        {
+            Add(job);
+        }
+
+        public void Execute(IJob job)
+        {
+            Add(job);
+            Run();
+        }
+
+        /// <summary>Runs every queued job in order; a job that throws is recorded as failed.</summary>
+        public void Run()
+        {
+            while (true)
+            {
+                IJob job;
+                lock (_sync)
+                {
+                    if (_queue.Count == 0 || _cancelled)
+                    {
+                        return;
+                    }
+                    job = _queue[0];
+                    _queue.RemoveAt(0);
+                }
+                RunJob(job);
+            }
+        }
+
+        private void RunJob(IJob job)
+        {
+            var item = job as BackupItem;
+            try
+            {
+                if (item == null)
+                {
+                    throw new NotSupportedException(job == null ? "null job" : job.GetType().Name);
+                }
+                item.Execute();
+                if (!item.IsCompleted)
+                {
+                    item.Complete(OperationStatus.Done);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (item != null)
+                {
+                    item.Complete(OperationStatus.Failed, ex);
+                }
+            }
+            if (item == null || item.Status == OperationStatus.Failed || item.Status == OperationStatus.Error)
+            {
+                lock (_sync)
+                {
+                    _failed.Add(job);
+                }
+            }
+            else if (item.Status == OperationStatus.Done_with_errors || item.Status == OperationStatus.Warning)
+            {
+                lock (_sync)
+                {
+                    _completedWithErrors.Add(job);
+                }
+            }
+            if (item != null && _progress != null)
+            {
+                _progress(this, new ProgressEventArgs(item));
+            }
+        }
+
+        public void RunAll()
+        {
+            Run();
+        }
+
+        public void n()
+        {
+            Run();
+        }
+
+        public void Execute()
+        {
+            Run();
+        }
+
+        public void Wait()
+        {
+            Run();
+        }
+
+        public void Flush()
+        {
+            Run();
+        }
+
+        public IJob[] GetFailedJobs()
+        {
+            lock (_sync)
+            {
+                return _failed.ToArray();
+            }
+        }
+
+        public IJob[] h()
+        {
+            return GetFailedJobs();
+        }
+
+        public void A(EventHandler<ProgressEventArgs> handler)
+        {
+            _progress += handler;
+        }
+
+        public void SetStatus(PlanStatus status)
+        {
+            Status = status;
+        }
+
+        public void A(PlanStatus status)
+        {
+            SetStatus(status);
+        }
+
+        public void SetFileAttributesFilter(PlanStatus status)
+        {
+            Status = status;
+        }
+
+        public void SetPlanName(string name)
+        {
+            PlanName = name;
+        }
+
+        public void a(string destination)
+        {
+            Destination = destination;
+        }
+
+        public void SetEncryptionPassword(string password)
+        {
+            DecryptionPassword = password;
+        }
+
+        public void B(string password)
+        {
+            SetEncryptionPassword(password);
+        }
+
+        public void SetRestoreNtfsPermissions(bool value)
+        {
+            RestoreNTFSPermissions = value;
+        }
+
+        public void A(bool restoreNtfsPermissions)
+        {
+            SetRestoreNtfsPermissions(restoreNtfsPermissions);
+        }
+
+        public void SetDownloadWithRetry(bool value)
+        {
+            DownloadWithRetry = value;
+        }
+
+        public void f(bool value)
+        {
+            SetDownloadWithRetry(value);
+        }
+
+        public void SetRestoreAvailable(long available)
+        {
+            _restoreAvailable = available;
+        }
+
+        public void SetBaseLimit(long available)
+        {
+            SetRestoreAvailable(available);
+        }
+
+        public void SetPlan(long available)
+        {
+            SetRestoreAvailable(available);
+        }
+
+        public void A(long available)
+        {
+            SetRestoreAvailable(available);
+        }
+
+        public void SetRestoreLimit(long limit)
+        {
+            _restoreLimit = limit;
+        }
+
+        public void SetBandwidthLimit(long limit)
+        {
+            SetRestoreLimit(limit);
+        }
+
+        public void SetCheckLimit(bool check)
+        {
+            _checkLimit = check;
+        }
+
+        public void SetLimitIsSet(bool check)
+        {
+            SetCheckLimit(check);
+        }
+
+        public void SetFailOnLimitExceeded(bool fail)
+        {
+            _failOnLimitExceeded = fail;
+        }
+
+        public void c(bool fail)
+        {
+            SetFailOnLimitExceeded(fail);
+        }
+
+        public bool IsLimitExceeded()
+        {
+            return _checkLimit && _limitExceeded;
+        }
+
+        public bool IsRestoreLimitExceeded()
+        {
+            return IsLimitExceeded();
+        }
+
+        public bool G()
+        {
+            return IsLimitExceeded();
+        }
+
+        public void SetProgressStart(int percent)
+        {
+            ProgressStart = percent;
+        }
+
+        public void SetProgressEnd(int percent)
+        {
+            ProgressEnd = percent;
+        }
+
+        public void Cancel()
+        {
+            lock (_sync)
+            {
+                _cancelled = true;
+                _queue.Clear();
+            }
+        }
+
+        public void Dispose()
+        {
+            Cancel();
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public static class OracleDeviceType
+    public enum OracleDeviceType
     {
+        DefaultDevice
     }
 }

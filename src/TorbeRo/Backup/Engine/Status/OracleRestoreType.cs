@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public static class OracleRestoreType
+    public enum OracleRestoreType
     {
+        Restore,
+        Recovery
     }
 }

@@ -1,7 +1,57 @@
-// Stand-in for the Amazon EC2 API / cloud-VM restore host: skeleton only in this phase (members still to be written).
+// Stand-in for the Amazon EC2 client factory: gives the EC2 stand-in API client, its connection and transfer settings.
 namespace TorbeRo.Backup.Engine.Status
 {
     public class Ec2Client
     {
+        private readonly ClientConfigFactory configFactory;
+        private readonly RestoreToEC2Args args;
+        private readonly CloudTransferSettings settings = new CloudTransferSettings();
+        private Ec2ApiClient apiClient;
+
+        public Ec2Client(ClientConfigFactory configFactory, RestoreToEC2Args args)
+        {
+            this.configFactory = configFactory;
+            this.args = args;
+        }
+
+        public Ec2ApiClient CreateApiClient()
+        {
+            if (apiClient == null)
+            {
+                apiClient = new Ec2ApiClient();
+            }
+            return apiClient;
+        }
+
+        public Ec2ApiClient GetEC2WrapperInstance()
+        {
+            return CreateApiClient();
+        }
+
+        public Ec2ConnectionBuilder GetEndpointBuilder()
+        {
+            return new Ec2ConnectionBuilder().SetRegionName(args == null ? null : args.RegionName);
+        }
+
+        public Ec2ConnectionBuilder GetEC2ClientConnectionInstance()
+        {
+            return GetEndpointBuilder();
+        }
+
+        /// <summary>The transfer settings of the client; reconnect is ignored by the stand-in.</summary>
+        public CloudTransferSettings GetSettings(bool reconnect)
+        {
+            return settings;
+        }
+
+        public CloudTransferSettings GetConnect(bool reconnect)
+        {
+            return GetSettings(reconnect);
+        }
+
+        public CloudTransferSettings GetS3OutputStream(bool reconnect)
+        {
+            return GetSettings(reconnect);
+        }
     }
 }

@@ -1,7 +1,23 @@
-// Stand-in for the Amazon EC2 API / cloud-VM restore host: skeleton only in this phase (members still to be written).
+// Stand-in for uploading a restored disk to Amazon EC2 (as a volume snapshot or an import image): the disk goes through the EC2 stand-in client.
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class Ec2DiskUpload
+    public class Ec2DiskUpload : IDiskImageSource
     {
+        private readonly IDiskContent source;
+        private readonly Ec2Client client;
+        private readonly bool createInstance;
+        private readonly bool injectDrivers;
+
+        /// <summary>
+        /// createInstance: the disk is part of a machine to build (not a lone volume or image);
+        /// injectDrivers: EC2 drivers are added to the system disk.
+        /// </summary>
+        public Ec2DiskUpload(IDiskContent source, Ec2Client client, bool createInstance, bool injectDrivers)
+        {
+            this.source = source;
+            this.client = client;
+            this.createInstance = createInstance;
+            this.injectDrivers = injectDrivers;
+        }
     }
 }

@@ -1,7 +1,9 @@
-// Stand-in for the Google Compute Engine API: skeleton only in this phase (members still to be written).
+// Stand-in for the Google Compute Engine refusal of a desktop Windows system disk: the error a GCE upload ends with.
+using System;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class GceDesktopOSNonSupportedException
+    public class GceDesktopOSNonSupportedException : Exception
     {
     }
 }

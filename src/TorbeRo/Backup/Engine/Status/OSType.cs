@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class OracleBackupEngine
+    public enum OSType
     {
+        Undefined
     }
 }

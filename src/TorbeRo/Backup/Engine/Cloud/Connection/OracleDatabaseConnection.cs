@@ -1,6 +1,0 @@
-namespace TorbeRo.Backup.Engine.Cloud.Connection
-{
-    public class OracleDatabaseConnection
-    {
-    }
-}

@@ -1,0 +1,4 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    public delegate TResult Fn<T, TResult>(T arg);
+}

@@ -1,2 +1,0 @@
-public sealed class H5Probe { }
-public sealed class H5ProbeR { }

@@ -1,0 +1,8 @@
+// Stand-in for the Amazon EC2 API data: plain data read and written by the EC2 stand-in client.
+namespace TorbeRo.S3Client.EC2.XmlSyntax
+{
+    public class CreateImageResponse : Ec2Response
+    {
+        public string imageId { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Amazon EC2 API data: plain data read and written by the EC2 stand-in client.
+namespace TorbeRo.S3Client.EC2.XmlSyntax
+{
+    public class DeregisterImageResponse : Ec2Response
+    {
+        public bool Return { get; set; }
+    }
+}
