@@ -105,7 +105,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		UploadManager.AddItem(item);
 	}
 
-	protected new BackupFileSettings CreateBackupOptions()
+	protected internal new BackupFileSettings CreateBackupOptions()
 	{
 		BackupFileSettings options = new BackupFileSettings();
 		options.EncryptionKeySize = Plan5.EncryptionKeySize;

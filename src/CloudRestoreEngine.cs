@@ -323,7 +323,7 @@ abstract class CloudRestoreEngine : BackupRunner2
                 req.BucketName = MBSWebHelper.GetBucketForNotification(Connection2);
                 req.ComputerName = Environment.MachineName;
                 req.DecryptedHID = MachineIdentity<MachineSidProvider>.GetMachineSid();
-                req.StorageProvider = GetStorageProvider(Connection2);
+                req.StorageProvider = GetWebProviderType(Connection2);
                 req.UsedSpace = Status3().TotalUploadedFileSize;
                 req.ReportUsageType = ReportType.Restore;
                 // The reported size is the restored byte total taken from the upload counters.

@@ -482,7 +482,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                         // The snapshot layer captures the shadow stream state before the reads and
                         // the file system mount below.
-                        snapshotStream.Snapshot(null);
+                        snapshotStream.Snapshot();
                         byte[] boot = new byte[4096];
                         Utils.ReadWholeArray(snapshotStream, boot, boot.Length);
 
@@ -503,7 +503,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                             Utils.ReadWholeArray(snapshotStream, data, mftSize);
                         }
 
-                        using (var fs = new DiscUtils.Ntfs.NtfsFileSystem(snapshotStream, true))
+                        using (var fs = new DiscUtils.Ntfs.NtfsFileSystem(snapshotStream))
                         {
                             using (var mountedFile = fs.OpenFile(@"$BITLK\MFT\$Data", FileMode.Open))
                             {

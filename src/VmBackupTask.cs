@@ -529,7 +529,7 @@ internal class VmBackupTask : VmBackupTask2 {
         // Options, the tracker and the session are built once. Each loop round below opens a new
         // connection for one VM.
         if (!IsInterruptedState()) {
-            FileSettings = CreateBackupOptions();
+            FileSettings = ((CloudBackupEngine)this).CreateBackupOptions();
             FileSettings.IsSimple = false;
             FileSettings.UseVSSForDifferentialUpload = false;
             FileSettings.ReBackupModifiedSinceUTC = ESXiPlan.ReBackupModifiedSinceUTC;

@@ -1,6 +1,35 @@
+using System;
+using System.Collections.Generic;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class HybridCopyUploader
+    /// <summary>
+    /// The hybrid uploader of a copy pass: copies the versions the first pass could not take
+    /// (failed parent folders) and keeps the versions it deleted or ignored for Finish.
+    /// </summary>
+    public class HybridCopyUploader : HybridUploader
     {
+        public HybridCopyUploader(BaseConnection connection, string importStatus, IBackupFileSettings settings,
+            AccountContext context, FileIndex index, FileIndex hybridIndex, Guid planId, abh cancel, PlanStatus status,
+            PlanItems items, bool useFileCompression, bool useFileEncryption, bool isGfsJobSelected)
+            : base(connection, importStatus, settings, context, index, hybridIndex, planId, cancel, status, items,
+                useFileCompression, useFileEncryption, isGfsJobSelected)
+        {
+            DeletedEvents = new List<FileVersion>();
+            IgnoredVersions = new List<FileVersion>();
+        }
+
+        public List<FileVersion> DeletedEvents { get; private set; }
+
+        public List<FileVersion> IgnoredVersions { get; private set; }
+
+        /// <summary>Copies the files under the given failed parent folder ids.</summary>
+        public void StartFailed(List<int> failedParentIds)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine
 {
-    public interface IFileUploadItem
+    /// <summary>A request to back up a local folder (with its content) to a storage path.</summary>
+    public interface IFileUploadItem : IFileRequest
     {
     }
 }

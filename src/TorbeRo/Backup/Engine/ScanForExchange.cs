@@ -4,8 +4,8 @@ using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
 {
-    /// <summary>Finds the stored Exchange backups that the retention policy deletes.</summary>
-    internal class ScanForExchange : IBackupRequest
+    /// <summary>Finds the stored Exchange backups of the plan's databases that the retention policy deletes.</summary>
+    internal class ScanForExchange : RetentionRequest
     {
         private readonly string hostName;
         private readonly List<Database> databases;
@@ -23,6 +23,11 @@ namespace TorbeRo.Backup.Engine
             this.counter = counter;
             this.account = account;
             this.errorTracker = errorTracker;
+        }
+
+        public override IEnumerable<BrowseItem> GetDeleteItems()
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -1,6 +1,608 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Cloud.Operation;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class BackupSession3
+    /// <summary>
+    /// The upload manager of a run: a queue of backup items run one after another on a worker
+    /// thread, with the run's counters and events. Complete() closes the input; the Wait methods
+    /// return when every queued item ran. The history/commit members belong to the storage design.
+    /// </summary>
+    public class BackupSession3 : IDisposable
     {
+        private readonly object sync = new object();
+        private readonly Queue<BackupItem> queue = new Queue<BackupItem>();
+        private readonly List<BackupItem> operations = new List<BackupItem>();
+        private readonly List<BackupItem> processed = new List<BackupItem>();
+        private readonly ManualResetEvent resumed = new ManualResetEvent(true);
+        private Thread worker;
+        private bool completed;
+        private bool stopped;
+        private bool running;
+        private bool busy;
+        private abh canceler;
+        private DateTime lastRunTime = DateTime.MinValue;
+
+        private EventHandler idle;
+        private ProcessEventHandler process;
+        private EventHandler<ItemEventArgs> itemQueued;
+        private EventHandler<OperationStateEventArgs> stateChanged;
+        private EventHandler<ItemEventArgs> itemProcessed;
+        private EventHandler<ItemEventArgs> itemCompleted;
+        private EventHandler connectivityChanged;
+        private EventHandler taskFinished;
+
+        public BackupSession3(Guid planId, HistoryDatabase counter, PlanStatus status)
+        {
+            PlanId = planId;
+            Counter = counter;
+            Status = status;
+            SkippedFileVersions = new List<FileVersion>();
+            FilesOnly = true;
+        }
+
+        public BackupSession3(Guid planId, HistoryDatabase counter, PlanStatus status, bool isHybrid)
+            : this(planId, counter, status)
+        {
+            IsHybrid = isHybrid;
+        }
+
+        public event EventHandler<ItemEventArgs> FileBackedUp;
+
+        protected Guid PlanId { get; private set; }
+
+        protected HistoryDatabase Counter { get; private set; }
+
+        protected PlanStatus Status { get; private set; }
+
+        protected bool IsHybrid { get; private set; }
+
+        public Exception Error { get; protected set; }
+
+        public bool FilesOnly { get; set; }
+
+        public List<FileVersion> SkippedFileVersions { get; private set; }
+
+        public int QueuedCount
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return queue.Count;
+                }
+            }
+        }
+
+        protected bool ProcessInUseFiles { get; private set; }
+
+        protected bool TestMode { get; private set; }
+
+        protected bool AutoCommit { get; private set; } = true;
+
+        public void SetCanceler(abh cancel)
+        {
+            canceler = cancel;
+        }
+
+        public void SetProcessInUseFiles(bool value)
+        {
+            ProcessInUseFiles = value;
+        }
+
+        public void SetTestMode(bool value)
+        {
+            TestMode = value;
+        }
+
+        public void SetAutoCommit(bool value)
+        {
+            AutoCommit = value;
+        }
+
+        public void AddIdleHandler(EventHandler handler)
+        {
+            idle += handler;
+        }
+
+        public void AddProcessHandler(ProcessEventHandler handler)
+        {
+            process += handler;
+        }
+
+        public void AddItemHandler(EventHandler<ItemEventArgs> handler)
+        {
+            itemQueued += handler;
+        }
+
+        public void RemoveItemHandler(EventHandler<ItemEventArgs> handler)
+        {
+            itemQueued -= handler;
+        }
+
+        public void AddStateHandler(EventHandler<OperationStateEventArgs> handler)
+        {
+            stateChanged += handler;
+        }
+
+        public void RemoveStateHandler(EventHandler<OperationStateEventArgs> handler)
+        {
+            stateChanged -= handler;
+        }
+
+        public void AddItemProcessedHandler(EventHandler<ItemEventArgs> handler)
+        {
+            itemProcessed += handler;
+        }
+
+        public void AddItemCompletedHandler(EventHandler<ItemEventArgs> handler)
+        {
+            itemCompleted += handler;
+        }
+
+        public void AddConnectivityChangedHandler(EventHandler handler)
+        {
+            connectivityChanged += handler;
+        }
+
+        public void AddTaskFinishedHandler(EventHandler handler)
+        {
+            taskFinished += handler;
+        }
+
+        public List<BackupItem> GetOperations()
+        {
+            return operations;
+        }
+
+        public IEnumerable<BackupItem> GetItems()
+        {
+            lock (sync)
+            {
+                return operations.ToList();
+            }
+        }
+
+        public IEnumerable<BackupItem> GetProcessedItems()
+        {
+            lock (sync)
+            {
+                return processed.ToList();
+            }
+        }
+
+        public int GetFileCount()
+        {
+            lock (sync)
+            {
+                return operations.Count;
+            }
+        }
+
+        public long GetTotalBytes()
+        {
+            lock (sync)
+            {
+                return operations.Sum(i => i.FileSize);
+            }
+        }
+
+        public Exception GetError()
+        {
+            return Error;
+        }
+
+        public DateTime GetLastRunTime()
+        {
+            return lastRunTime;
+        }
+
+        public void AddItem(BackupItem item)
+        {
+            Enqueue(item);
+        }
+
+        public void Enqueue(BackupItem item)
+        {
+            if (item == null)
+            {
+                return;
+            }
+
+            lock (sync)
+            {
+                operations.Add(item);
+                queue.Enqueue(item);
+                Monitor.PulseAll(sync);
+            }
+
+            EventHandler<ItemEventArgs> handler = itemQueued;
+            if (handler != null)
+            {
+                handler(this, new ItemEventArgs(item));
+            }
+
+            Start();
+        }
+
+        /// <summary>Starts the worker thread if it is not running.</summary>
+        public void Start()
+        {
+            lock (sync)
+            {
+                stopped = false;
+                if (worker != null && worker.IsAlive)
+                {
+                    return;
+                }
+
+                worker = new Thread(Run) { IsBackground = true, Name = "Upload manager" };
+                running = true;
+                worker.Start();
+            }
+        }
+
+        /// <summary>No more items come; the worker ends when the queue is empty.</summary>
+        public void Complete()
+        {
+            lock (sync)
+            {
+                completed = true;
+                Monitor.PulseAll(sync);
+            }
+        }
+
+        public void Stop()
+        {
+            lock (sync)
+            {
+                stopped = true;
+                queue.Clear();
+                Monitor.PulseAll(sync);
+            }
+
+            resumed.Set();
+        }
+
+        public void Pause()
+        {
+            resumed.Reset();
+        }
+
+        public void Resume()
+        {
+            resumed.Set();
+        }
+
+        /// <summary>Forgets the queued and processed items so the session can be reused.</summary>
+        public void Reset()
+        {
+            lock (sync)
+            {
+                queue.Clear();
+                operations.Clear();
+                processed.Clear();
+                completed = false;
+                Error = null;
+            }
+        }
+
+        public void WaitForResult()
+        {
+            Complete();
+            WaitForCompletion();
+        }
+
+        public void Wait()
+        {
+            WaitForCompletion();
+        }
+
+        public void WaitForUploads()
+        {
+            WaitForCompletion();
+        }
+
+        /// <summary>Waits until the queue is empty and no item is running.</summary>
+        public void WaitForCompletion()
+        {
+            lock (sync)
+            {
+                while (!stopped && (queue.Count > 0 || busy))
+                {
+                    Monitor.Wait(sync, 200);
+                }
+            }
+        }
+
+        public void Flush()
+        {
+            WaitForCompletion();
+        }
+
+        public void PopulateOperations()
+        {
+            Complete();
+        }
+
+        public void FinishJobRequest()
+        {
+            Complete();
+        }
+
+        public void CancelJobRequestByException()
+        {
+            Stop();
+        }
+
+        public bool A(out DateTime nextCheckTime)
+        {
+            nextCheckTime = DateTime.MaxValue;
+            return false;
+        }
+
+        public void A(long uploadedBytes)
+        {
+            if (Status != null)
+            {
+                Status.UploadedFileSize = uploadedBytes;
+            }
+        }
+
+        public void a(bool value)
+        {
+            SetAutoCommit(value);
+        }
+
+        public void UseInProcessFields(bool value)
+        {
+            FilesOnly = value;
+        }
+
+        public void SaveAsLog(bool value)
+        {
+            FilesOnly = value;
+        }
+
+        public void AddMessageFile(bool value)
+        {
+            FilesOnly = value;
+        }
+
+        public void h()
+        {
+            Begin();
+        }
+
+        public void fg()
+        {
+            Commit();
+        }
+
+        public void l()
+        {
+            Save();
+        }
+
+        public void Begin()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void BeginCommit()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Commit()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Save()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void CompleteBackup()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UploadHistory()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SaveHistory()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ReopenMetadataConnection()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void BeginSettingsUpload()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void EndSettingsUpload()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void RemoveTempFolder()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void PrepareProcessTables()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Setup(BaseConnection connection, IBackupFileSettings settings, string cloudDestPath, string bunchName,
+            string cloudFileName, int prevFullBackupFileVersion, int rollingBackupVersion, int maxVersion,
+            SqliteCache dedupCache, FileBackupStream fileStream, object reserved)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Cleanup()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        protected void OnConnectivityChanged()
+        {
+            EventHandler handler = connectivityChanged;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+
+        protected void OnProcessMessage(ProcessEventArgs e)
+        {
+            ProcessEventHandler handler = process;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        protected void OnStateChanged(OperationStateEventArgs e)
+        {
+            EventHandler<OperationStateEventArgs> handler = stateChanged;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        private void Run()
+        {
+            try
+            {
+                while (true)
+                {
+                    BackupItem item;
+                    lock (sync)
+                    {
+                        if (queue.Count == 0 && busy)
+                        {
+                            busy = false;
+                            Monitor.PulseAll(sync);
+                            RaiseIdle();
+                        }
+
+                        while (queue.Count == 0 && !completed && !stopped)
+                        {
+                            Monitor.Wait(sync, 200);
+                        }
+
+                        if (stopped || queue.Count == 0)
+                        {
+                            return;
+                        }
+
+                        item = queue.Dequeue();
+                        busy = true;
+                    }
+
+                    resumed.WaitOne();
+                    RunItem(item);
+                }
+            }
+            finally
+            {
+                lock (sync)
+                {
+                    busy = false;
+                    running = false;
+                    Monitor.PulseAll(sync);
+                }
+
+                EventHandler handler = taskFinished;
+                if (handler != null)
+                {
+                    handler(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        private void RunItem(BackupItem item)
+        {
+            lastRunTime = DateTime.Now;
+            if (item.Status == OperationStatus.Pending)
+            {
+                try
+                {
+                    item.Execute();
+                    if (item.Status == OperationStatus.Pending)
+                    {
+                        item.Complete(OperationStatus.Done);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    item.Complete(OperationStatus.Failed, ex);
+                    Error = Error ?? ex;
+                }
+            }
+
+            lock (sync)
+            {
+                processed.Add(item);
+            }
+
+            ItemEventArgs args = new ItemEventArgs(item);
+            EventHandler<ItemEventArgs> handler = itemProcessed;
+            if (handler != null)
+            {
+                handler(this, args);
+            }
+
+            handler = itemCompleted;
+            if (handler != null)
+            {
+                handler(this, args);
+            }
+
+            if (item.Status == OperationStatus.Done)
+            {
+                handler = FileBackedUp;
+                if (handler != null)
+                {
+                    handler(this, args);
+                }
+            }
+        }
+
+        private void RaiseIdle()
+        {
+            EventHandler handler = idle;
+            if (handler != null)
+            {
+                ThreadPool.QueueUserWorkItem(_ => handler(this, EventArgs.Empty));
+            }
+        }
     }
 }

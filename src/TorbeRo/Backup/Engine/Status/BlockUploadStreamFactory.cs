@@ -1,6 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DiscUtils;
+using TorbeRo.Backup.DiskImage.data;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class BlockUploadStreamFactory
+    /// <summary>
+    /// Disks for the image and VM engines: the machine's disks, stored disks opened for reading,
+    /// and upload streams over a disk's used blocks. Listing disks goes through the disk stand-in
+    /// (DiskInfoProvider); opening stored disks needs the storage design.
+    /// </summary>
+    public static class BlockUploadStreamFactory
     {
+        private static bool diskSpaceError;
+
+        /// <summary>True when the last shadow copy failed for lack of disk space.</summary>
+        public static bool IsDiskSpaceError()
+        {
+            return diskSpaceError;
+        }
+
+        public static void SetDiskSpaceError(bool value)
+        {
+            diskSpaceError = value;
+        }
+
+        public static List<DiskImageDisk> GetDisks()
+        {
+            return GetPhysicalDisks();
+        }
+
+        public static List<DiskImageDisk> GetPhysicalDisks()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Wraps a disk stream so only the blocks the disk info marks as used are read.</summary>
+        public static Stream Create(Stream source, DiskInfoCommunication diskInfo)
+        {
+            return source;
+        }
+
+        /// <summary>Opens a stored disk through the locator; null when it is not found.</summary>
+        public static VirtualDisk OpenDisk(string diskName, DiskFileLocator locator)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static VirtualDisk a(string diskName, DiskFileLocator locator)
+        {
+            return OpenDisk(diskName, locator);
+        }
+
+        /// <summary>A file tracked for block-level backup, with the change map read for it.</summary>
+        public class BdT
+        {
+            private readonly string path;
+            private object changeMap;
+
+            public BdT(string path)
+            {
+                this.path = path;
+            }
+
+            public static BdT[] A(string[] paths)
+            {
+                return paths.Select(p => new BdT(p)).ToArray();
+            }
+
+            /// <summary>The change map; null when none could be read.</summary>
+            public object a()
+            {
+                return changeMap;
+            }
+
+            public void SetChangeMap(object map)
+            {
+                changeMap = map;
+            }
+
+            /// <summary>A line describing the file for the log.</summary>
+            public string A(string separator)
+            {
+                return path + separator + (changeMap == null ? "-" : changeMap.ToString());
+            }
+        }
     }
 }

@@ -1,6 +1,27 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class FileRequest
+    /// <summary>A request to back up one local file (or a text) to a storage path.</summary>
+    public class FileRequest : IFileRequest
     {
+        public FileRequest(string localPath, string historyPath, abh cancel)
+        {
+            LocalPath = localPath;
+            HistoryPath = historyPath;
+            Cancel = cancel;
+        }
+
+        public FileRequest(string localPath, PathMapping mapping, abh cancel)
+            : this(localPath, mapping.DestinationPath, cancel)
+        {
+            Mapping = mapping;
+        }
+
+        public PathMapping Mapping { get; private set; }
+
+        public string LocalPath { get; private set; }
+
+        public string HistoryPath { get; private set; }
+
+        public abh Cancel { get; private set; }
     }
 }

@@ -1,6 +1,37 @@
+using TorbeRo.Backup.Engine.Cloud.Connection;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class FileRestoreTask
+    /// <summary>One stored file a restore or a delete works on, named by its storage key.</summary>
+    public class FileRestoreTask : BackupSession2
     {
+        public FileRestoreTask(BaseConnection connection, string key)
+            : base(connection, key)
+        {
+            Key = key;
+        }
+
+        public string Key { get; private set; }
+
+        public string GetName()
+        {
+            return BackupPathHelper.GetFileName(Key);
+        }
+
+        public string GetFileName()
+        {
+            return GetName();
+        }
+
+        /// <summary>The storage path, for logs.</summary>
+        public string GR()
+        {
+            return Key;
+        }
+
+        public new string CloudPath()
+        {
+            return base.CloudPath;
+        }
     }
 }
