@@ -688,7 +688,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// <summary>
     /// Warning counts as Failed for web notifications.
     /// </summary>
-    protected CBackupStatuses GetWebBackupStatus()
+    protected internal CBackupStatuses GetWebBackupStatus()
     {
         var result = CBackupStatuses.Success;
         if (this.Status3().Mode == ExecutionStatus.Error)

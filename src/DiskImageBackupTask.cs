@@ -243,7 +243,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 							// The previous version's ID, when one exists, lets the item upload
 							// relative to it; null means no earlier version and a full upload.
 							var previousFileVersion = ((FileIndex)versionLogger).GetFileVersionByPath(path);
-							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, path, mbrImageReader, backupCreationDateUtc, Connection2, backupFileSettings, previousFileVersion != null ? previousFileVersion.GetID() : null, IsGfsJobSelected() || !_plan.UseDifferentialUpload
+							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, path, mbrImageReader, backupCreationDateUtc, Connection2, backupFileSettings, previousFileVersion != null ? previousFileVersion.GetID() : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
                                 , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
 						}
 
@@ -259,7 +259,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 							var fileChecker = ((FileIndex)versionLogger).GetFileVersionByPath(cloudPath);
 
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask.GetVolumeFileStream(volume, volume.BackupOptions.ExcludeRules.ToList(), _plan.StreamReadOption),
-								backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected() || !_plan.UseDifferentialUpload
+								backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
                                 , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
 						}
 
@@ -272,7 +272,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 							var fileChecker = ((FileIndex)versionLogger).GetFileVersionByPath(cloudPath);
 						
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask
-								.GetSectorsBitmapStreamReader (physycalDiscInfo, _plan.StreamReadOption), backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected() || !_plan.UseDifferentialUpload
+								.GetSectorsBitmapStreamReader (physycalDiscInfo, _plan.StreamReadOption), backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
                                 , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
 						}
 							
@@ -698,7 +698,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
         versionLogger = new BackupEngine(backupFileSettings, Transfer, Plan().ID, CancelToken);
 
-        FileSearch = new BackupSession(backupFileSettings, Transfer, (FileIndex)versionLogger, Plan().ID, IsGfsJobSelected() || !_plan.UseDifferentialUpload, CancelToken, Status3(), null);
+        FileSearch = new BackupSession(backupFileSettings, Transfer, (FileIndex)versionLogger, Plan().ID, IsGfsJobSelected || !_plan.UseDifferentialUpload, CancelToken, Status3(), null);
         ((BackupFileUploader)FileSearch).AddItemRequestedHandler(new EventHandler<EventArgs<BackupItem>>(FileSearch_ItemRequested));
         UploadManager.AddItemCompletedHandler(new EventHandler<ItemEventArgs>(UploadManager_ItemCompleted));
         ((BackupFileUploader)FileSearch).AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));

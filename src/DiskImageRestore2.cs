@@ -92,7 +92,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 				VolumeInfoCommunication volume = VolumePathResolver.A(diskKey.Value, item.Path, backupData.DiskInfo);
 				string fsContainerDstPath = VolumePathResolver.A(diskKey.Value, HistoryPathHelper.DiskImageFolderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
 				SparseStream sparseStream = OpenVolumeStream(volume, fsContainerDstPath, restorer);
-				DiscUtils.FileSystemInfo[] array = DiscUtils.FileSystemManager.DetectFileSystems(sparseStream as Stream);
+				DiscUtils.FileSystemInfo[] array = DiscUtils.FileSystemManager.DetectFileSystems(sparseStream as Stream).ToArray();
 				// A volume with no file system that DiscUtils can detect adds nothing for this
 				// item, but its stream stays open and cached.
 				if (array.Length > 0)

@@ -1,3 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils.Report;
+
+/// <summary>
+/// The run's operation history: engines add OperationReports, the reports at the end of the run
+/// read them back. Reports are queued and moved to the history on B() (flush) and b() (close).
+/// For now the history is kept in the engine process; storing it in the plan's history database
+/// (and reading earlier runs from there) comes with that database's layout.
+/// </summary>
+/// <remarks>
+/// Twins: A(report), Add, AddLog, AddOperationResult, Report, Submit and Send all add a report.
+/// </remarks>
 public static class ErrorReporter
 {
+    private static readonly object Sync = new object();
+    private static readonly List<OperationReport> Pending = new List<OperationReport>();
+    private static readonly List<OperationReport> History = new List<OperationReport>();
+    private static BaseConnection connection;
+    private static RunStatistics lastRun;
+    private static bool open;
+
+    /// <summary>The connection whose history the reports belong to.</summary>
+    public static void A(BaseConnection reportConnection)
+    {
+        lock (Sync)
+        {
+            connection = reportConnection;
+        }
+    }
+
+    /// <summary>Records the run's statistics: called at the start with zeros and again at the end.</summary>
+    public static void A(Guid planId, PlanStatus status, TimeSpan processorTime, long peakMemory, string planName)
+    {
+        lock (Sync)
+        {
+            lastRun = new RunStatistics
+            {
+                PlanId = planId,
+                PlanName = planName,
+                Mode = status == null ? ExecutionStatus.None : status.Mode,
+                ProcessorTime = processorTime,
+                PeakMemory = peakMemory
+            };
+        }
+    }
+
+    public static void A(OperationReport report)
+    {
+        if (report == null)
+        {
+            return;
+        }
+        lock (Sync)
+        {
+            if (report.PlanId == Guid.Empty && lastRun != null)
+            {
+                report.PlanId = lastRun.PlanId;
+            }
+            Pending.Add(report);
+        }
+    }
+
+    public static void Add(OperationReport report)
+    {
+        A(report);
+    }
+
+    public static void AddLog(OperationReport report)
+    {
+        A(report);
+    }
+
+    public static void AddOperationResult(OperationReport report)
+    {
+        A(report);
+    }
+
+    public static void Report(OperationReport report)
+    {
+        A(report);
+    }
+
+    public static void Submit(OperationReport report)
+    {
+        A(report);
+    }
+
+    public static void Send(OperationReport report)
+    {
+        A(report);
+    }
+
+    public static void ReportSkippedFiles(int count, string message, Guid planId, BaseConnection reportConnection,
+        List<string> details, int durationInSeconds)
+    {
+        AddSummary(count, message, OperationTypes.Upload, planId, reportConnection, details, durationInSeconds);
+    }
+
+    public static void ReportTooLongFiles(int count, string message, Guid planId, BaseConnection reportConnection,
+        List<string> details, int durationInSeconds)
+    {
+        AddSummary(count, message, OperationTypes.Upload, planId, reportConnection, details, durationInSeconds);
+    }
+
+    public static void ReportDeletion(int count, string message, Guid planId, BaseConnection reportConnection,
+        DateTime time, int durationInSeconds)
+    {
+        OperationReport report = new OperationReport(reportConnection, null, OperationTypes.Delete, message, 0L,
+            planId, time, durationInSeconds);
+        report.ItemCount = count;
+        A(report);
+    }
+
+    /// <summary>Deletions made first because storage ran short.</summary>
+    public static void ReportPriorityDeletion(int count, string message, Guid planId, BaseConnection reportConnection,
+        DateTime time, int durationInSeconds)
+    {
+        ReportDeletion(count, message, planId, reportConnection, time, durationInSeconds);
+    }
+
+    /// <summary>Opens the history for writing.</summary>
+    public static void a()
+    {
+        lock (Sync)
+        {
+            open = true;
+        }
+    }
+
+    /// <summary>Moves the queued reports to the history.</summary>
+    public static void B()
+    {
+        lock (Sync)
+        {
+            History.AddRange(Pending);
+            Pending.Clear();
+        }
+    }
+
+    /// <summary>Flushes and closes the history.</summary>
+    public static void b()
+    {
+        B();
+        lock (Sync)
+        {
+            open = false;
+        }
+    }
+
+    /// <summary>Releases the history cache; the reports themselves stay readable.</summary>
+    public static void UnloadHistory()
+    {
+        B();
+    }
+
+    /// <summary>
+    /// The open history database, or null when the reports are not kept in one; callers then
+    /// open the connection's database themselves.
+    /// </summary>
+    public static object GetDatabaseAccessor()
+    {
+        return null;
+    }
+
+    /// <summary>
+    /// Reports of the plan logged since the given UTC time. operationType All takes every kind;
+    /// successOnly drops failed ones, includeFailed=false drops them too, latestPerFile keeps the
+    /// newest report of each file; fileName, when set, keeps that file only.
+    /// </summary>
+    public static IList<OperationReport> GetHistory(Guid planId, OperationTypes operationType, bool successOnly,
+        bool includeFailed, bool latestPerFile, DateTime since, string fileName)
+    {
+        List<OperationReport> all;
+        lock (Sync)
+        {
+            all = History.Concat(Pending).ToList();
+        }
+        IEnumerable<OperationReport> result = all.Where(r => r.PlanId == planId
+            && (operationType == OperationTypes.All || r.OperationType == operationType)
+            && r.OverrideDate >= since.ToUniversalTime()
+            && (fileName == null || string.Equals(r.FileName, fileName, StringComparison.OrdinalIgnoreCase)));
+        if (successOnly || !includeFailed)
+        {
+            result = result.Where(r => string.IsNullOrEmpty(r.ErrorMessage));
+        }
+        if (latestPerFile)
+        {
+            result = result.GroupBy(r => r.FileName ?? string.Empty, StringComparer.OrdinalIgnoreCase)
+                .Select(g => g.OrderBy(r => r.OverrideDate).Last());
+        }
+        return result.OrderBy(r => r.OverrideDate).ToList();
+    }
+
+    public static IList<OperationReport> GetBackedUpFileData(Guid planId, OperationTypes operationType, bool successOnly,
+        bool includeFailed, bool latestPerFile, DateTime since, string fileName)
+    {
+        return GetHistory(planId, operationType, successOnly, includeFailed, latestPerFile, since, fileName);
+    }
+
+    private static void AddSummary(int count, string message, OperationTypes operationType, Guid planId,
+        BaseConnection reportConnection, List<string> details, int durationInSeconds)
+    {
+        string detailText = details == null || details.Count == 0
+            ? message
+            : message + Environment.NewLine + string.Join(Environment.NewLine, details);
+        OperationReport report = new OperationReport(reportConnection ?? connection, detailText, operationType,
+            string.Empty, 0L, planId, DateTime.UtcNow, durationInSeconds);
+        report.ItemCount = count;
+        report.ErrorType = OperationStatus2.Failed;
+        A(report);
+    }
+
+    private class RunStatistics
+    {
+        public Guid PlanId;
+        public string PlanName;
+        public ExecutionStatus Mode;
+        public TimeSpan ProcessorTime;
+        public long PeakMemory;
+    }
 }

@@ -221,7 +221,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         if (InterruptedReason == EngineInterruptedReason.None)
         {
             BackupEngine backupEngine = new BackupEngine(newSettings, Transfer, this.Plan().ID, CancelToken);
-            FileSearch = new BackupSession(newSettings, Transfer, (FileIndex)backupEngine, this.Plan().ID, base.IsGfsJobSelected(),
+            FileSearch = new BackupSession(newSettings, Transfer, (FileIndex)backupEngine, this.Plan().ID, base.IsGfsJobSelected,
                                            CancelToken, Status3(), EngineSettings.Instance.ExchangeBlockSize);
 
             BackupServiceHost.GetInstance().AddDatabaseAttachedHandler(OnDatabaseAttached);

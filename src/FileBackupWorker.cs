@@ -31,6 +31,11 @@ class FileBackupWorker : BaseBackupTask
     {
     }
 
+    private TorbeRo.Backup.Engine.Plan.Plan BackupPlan
+    {
+        get { return Plan; }
+    }
+
     protected override void GetGfsJob()
     {
         Logger.Info(Resources.strObtainingScheduledTasks);

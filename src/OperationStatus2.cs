@@ -1,3 +1,9 @@
-public class OperationStatus2
+/// <summary>Result of an operation recorded in an OperationReport.</summary>
+public enum OperationStatus2
 {
+    Success,
+    Info,
+    Warning,
+    Error,
+    Failed
 }

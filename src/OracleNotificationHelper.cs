@@ -100,7 +100,7 @@ public static class OracleNotificationHelper
     /// </summary>
     internal static String BuildReportText(IOracleBackupJob backup)
     {
-        var plan = backup.Plan;
+        var plan = backup.Plan();
         var planStatus = backup.Status3();
 
         var builder = new StringBuilder();

@@ -625,7 +625,7 @@ internal class VmBackupTask : VmBackupTask2 {
 
     protected override void CheckFileSizeLimit(BackupItem item) {
         // Files get a storage name only when one is returned.
-        string storageName = ((CloudBackupEngine)this).WaitIfPaused(Plan5);
+        string storageName = ((CloudBackupEngine)this).GetImportStatus(Plan5);
         if (item is BackupFileWriter && !string.IsNullOrEmpty(storageName)) {
             ((BackupFileWriter)item).SetStorageName(storageName);
         }

@@ -451,7 +451,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 {
                     if (info.Result == ActionCommandResult.Succeeded)
                     {
-                        info.Result = GetWebBackupStatus() == BackupStatuses.Succeeded
+                        info.Result = ((BackupRunner2)this).GetWebBackupStatus() == BackupStatuses.Succeeded
                                          ? ActionCommandResult.Succeeded
                                          : ActionCommandResult.Failed;
                     }

@@ -76,7 +76,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         }
 
         // Only the first detected file system is used; a volume with none is a fatal error.
-        FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(logicalVolumeInfo.Open());
+        FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(logicalVolumeInfo.Open()).ToArray();
         if (fileSystems.Length > 0)
         {
             FileSystemInfo FileSystemInfo = fileSystems[0];

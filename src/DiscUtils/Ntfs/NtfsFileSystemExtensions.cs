@@ -53,30 +53,4 @@ namespace DiscUtils.Ntfs
             return value;
         }
     }
-
-    /// <summary>
-    /// Members the engine calls on <see cref="NtfsFileSystem"/> that the DiscUtils package does not
-    /// expose.
-    /// </summary>
-    public static class NtfsFileSystemExtensions
-    {
-        extension(NtfsFileSystem)
-        {
-            public static bool IsValidBPB(BiosParameterBlock bpb, long volumeSize)
-            {
-                return bpb.OemId == "NTFS    "
-                    && bpb.BytesPerSector >= 256 && (bpb.BytesPerSector & (bpb.BytesPerSector - 1)) == 0
-                    && bpb.SectorsPerCluster > 0 && (bpb.SectorsPerCluster & (bpb.SectorsPerCluster - 1)) == 0
-                    && bpb.TotalSectors * bpb.BytesPerSector <= volumeSize;
-            }
-        }
-
-        public static void DumpMFTWithAttributes(this NtfsFileSystem fileSystem, TextWriter writer, string linePrefix)
-        {
-            if (writer != null)
-            {
-                fileSystem.Dump(writer, linePrefix);
-            }
-        }
-    }
 }

@@ -1,6 +1,9 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class AccountNotDefinedException
+    /// <summary>Thrown when a plan names no usable storage account.</summary>
+    public class AccountNotDefinedException : Exception
     {
     }
 }

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine
 {
-    public class BackupActionPre
+    public class BackupActionPre : BackupAction
     {
+        public bool TerminateOnFailure { get; set; }
     }
 }

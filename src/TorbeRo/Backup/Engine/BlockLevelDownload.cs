@@ -1,6 +1,20 @@
+using System.IO;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class BlockLevelDownload
+    /// <summary>
+    /// Downloads one stored block-level file version into a stream, reading each block from the
+    /// version that holds it.
+    /// </summary>
+    public class BlockLevelDownload : BackupMetafileDownload
     {
+        public BlockLevelDownload(HistoryDatabase counter, object session, string path, Stream target, string password, BackupVersion version)
+            : base(path, target, password, version)
+        {
+            Counter = counter;
+        }
+
+        protected HistoryDatabase Counter { get; private set; }
     }
 }

@@ -1,6 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+
 namespace TorbeRo.Backup.Engine
 {
+    /// <summary>
+    /// One stored version (restore point) of a machine: its time, its files and the backup
+    /// description saved with it as JSON. GetFiles and e are one list.
+    /// </summary>
     public class BrowserItem
     {
+        private readonly List<VMFile> files = new List<VMFile>();
+
+        public string Name { get; set; }
+
+        public DateTime Version { get; set; }
+
+        public string JsonData { get; set; }
+
+        public List<VMFile> Files
+        {
+            get { return files; }
+        }
+
+        public string GetName()
+        {
+            return Name;
+        }
+
+        public IEnumerable<VMFile> GetFiles()
+        {
+            return files;
+        }
+
+        public IEnumerable<VMFile> e()
+        {
+            return GetFiles();
+        }
+
+        public BrowserItem GetRestorePoint()
+        {
+            return this;
+        }
+
+        /// <summary>The backup description deserialized as T; default(T) when none was stored.</summary>
+        public T LoadJsonData<T>()
+        {
+            if (string.IsNullOrEmpty(JsonData))
+            {
+                return default(T);
+            }
+
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(JsonData)))
+            {
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+            }
+        }
     }
 }

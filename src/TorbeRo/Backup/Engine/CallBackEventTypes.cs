@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class CallBackEventTypes
+    public enum CallBackEventTypes
     {
+        Info
     }
 }

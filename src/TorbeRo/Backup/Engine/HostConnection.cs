@@ -1,6 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+
 namespace TorbeRo.Backup.Engine
 {
+    /// <summary>
+    /// The virtual machine backups found in a storage account: hosts, their machines and versions,
+    /// and the stored disks by history path. Create and A are one factory; GetHost, A and FindHost
+    /// one lookup by host name (without regard to case). Reading the hosts from storage follows
+    /// the storage layout (LocalPathResolver) and is done on first use.
+    /// </summary>
     public class HostConnection
     {
+        private List<VmHostInfo> hosts;
+        private List<DiskHistory> disks;
+
+        protected HostConnection(BaseConnection connection, bool refresh)
+        {
+            Connection = connection;
+            Refresh = refresh;
+        }
+
+        protected BaseConnection Connection { get; private set; }
+
+        /// <summary>True when the account may be read afresh (not a restore-only account).</summary>
+        protected bool Refresh { get; private set; }
+
+        public List<VmHostInfo> Hosts
+        {
+            get
+            {
+                if (hosts == null)
+                {
+                    hosts = LoadHosts();
+                }
+
+                return hosts;
+            }
+        }
+
+        public List<DiskHistory> Disks
+        {
+            get
+            {
+                if (disks == null)
+                {
+                    disks = LoadDisks();
+                }
+
+                return disks;
+            }
+        }
+
+        public static HostConnection Create(BaseConnection connection, bool refresh)
+        {
+            return new HostConnection(connection, refresh);
+        }
+
+        public static HostConnection A(BaseConnection connection, bool refresh)
+        {
+            return Create(connection, refresh);
+        }
+
+        public BaseConnection GetConnection()
+        {
+            return Connection;
+        }
+
+        public VmHostInfo GetHost(string hostName)
+        {
+            return Hosts.FirstOrDefault(h => string.Equals(h.Name, hostName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public VmHostInfo A(string hostName)
+        {
+            return GetHost(hostName);
+        }
+
+        public VmHostInfo FindHost(string hostName)
+        {
+            return GetHost(hostName);
+        }
+
+        protected virtual List<VmHostInfo> LoadHosts()
+        {
+            throw new NotImplementedException();
+        }
+
+        protected virtual List<DiskHistory> LoadDisks()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>A stored disk file of a machine and the disks (images) kept in it.</summary>
+        public class DiskHistory
+        {
+            public DiskHistory(string historyPath)
+            {
+                HistoryPath = historyPath;
+                Items = new List<DiskEntry>();
+            }
+
+            public string HistoryPath { get; private set; }
+
+            public List<DiskEntry> Items { get; private set; }
+        }
+
+        /// <summary>One disk with its stored snapshots.</summary>
+        public class DiskEntry
+        {
+            public DiskEntry(string diskName)
+            {
+                DiskName = diskName;
+                Snapshots = new List<DiskSnapshot>();
+            }
+
+            public string DiskName { get; private set; }
+
+            public List<DiskSnapshot> Snapshots { get; private set; }
+
+            /// <summary>The newest snapshot not later than the given time, or null.</summary>
+            public DiskSnapshot GetVMSnapShot(DateTime pointInTime)
+            {
+                return Snapshots.Where(s => s.CreatedUTC <= pointInTime).OrderByDescending(s => s.CreatedUTC).FirstOrDefault();
+            }
+        }
+
+        /// <summary>The stored parts (files) of one disk snapshot.</summary>
+        public class DiskSnapshot
+        {
+            public DiskSnapshot(DateTime createdUtc)
+            {
+                CreatedUTC = createdUtc;
+                Items = new List<VMFile>();
+            }
+
+            public DateTime CreatedUTC { get; private set; }
+
+            public List<VMFile> Items { get; private set; }
+        }
     }
 }

@@ -2,5 +2,8 @@ namespace TorbeRo.Backup.Engine
 {
     public interface IFullSchedule
     {
+        bool ForceFullApplyDiffSizeCondition { get; }
+
+        long ForceFullDiffSizeCondition { get; }
     }
 }

@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class RequestStyle
+    /// <summary>How S3 requests address the bucket.</summary>
+    public enum RequestStyle
     {
+        Path
     }
 }

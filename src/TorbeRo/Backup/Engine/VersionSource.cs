@@ -1,6 +1,39 @@
+using System;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class VersionSource
+    /// <summary>
+    /// The stored versions of one block-level file, as a BlockLevelStream reads them. GetVersion
+    /// and a are one lookup: the stored version with the given index.
+    /// </summary>
+    public class VersionSource : IBlockLevelSource
     {
+        public VersionSource(BaseConnection connection, object session, BackupVersion version, HistoryDatabase counter, abh cancel)
+        {
+            Connection = connection;
+            Version = version;
+            Counter = counter;
+            Cancel = cancel;
+        }
+
+        public BaseConnection Connection { get; private set; }
+
+        public BackupVersion Version { get; private set; }
+
+        protected HistoryDatabase Counter { get; private set; }
+
+        protected abh Cancel { get; private set; }
+
+        public BackupVersion GetVersion(int index)
+        {
+            throw new NotImplementedException();
+        }
+
+        public BackupVersion a(int index)
+        {
+            return GetVersion(index);
+        }
     }
 }

@@ -1,6 +1,43 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class VirtualDisk2
+    /// <summary>
+    /// A virtual disk of a machine snapshot, with what block-level and changed-block backup need:
+    /// the device key and the change id.
+    /// </summary>
+    public class VirtualDisk2 : EsxiVmDiskRef
     {
+        public int DeviceKey { get; set; }
+
+        public string ChangeId { get; set; }
+
+        public string GetFileName()
+        {
+            return FileName;
+        }
+
+        public string GetChangeId()
+        {
+            return ChangeId;
+        }
+
+        public int GetDeviceKey()
+        {
+            return DeviceKey;
+        }
+
+        public Guid GetDiskId()
+        {
+            return Id;
+        }
+
+        /// <summary>
+        /// The disk's byte count: the backup's progress estimate calls it under this name.
+        /// </summary>
+        public new long GetPath()
+        {
+            return GetCapacity();
+        }
     }
 }

@@ -1,6 +1,14 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class VmBackupException
+    /// <summary>
+    /// An expected failure of one virtual machine's backup; its message becomes the run's error.
+    /// </summary>
+    public class VmBackupException : Exception
     {
+        public VmBackupException(string message) : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,9 @@
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class abh
+    /// <summary>The run's cancel token (BackupRunner2.CancelToken).</summary>
+    public class abh : CancellationState
     {
     }
 }

@@ -1,6 +1,106 @@
+using System;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine.Plan
 {
+    /// <summary>
+    /// Common data of every plan. Plans are plain settings objects (public get/set properties and a
+    /// parameterless constructor) so that they can be loaded from files in the settings folder.
+    /// </summary>
     public class BasePlan : SettingsBase
     {
+        public const string FullParameterSwitch = "-full";
+        public const string RestartFailedSwitch = "-restartfailed";
+        public const string Incremental0BackupSwitch = "-inc0";
+        public const string DiffBackupSwitch = "-diff";
+        public const string TLogBackupSwitch = "-tlog";
+        public const string GFSJobBackupSwitch = "-gfsjob";
+
+        public BasePlan()
+        {
+            ID = Guid.NewGuid();
+            Actions = new Actions();
+            Schedule = new PlanSchedule();
+            Notification = new PlanNotification();
+            WindowsEventLogNotification = new PlanNotification();
+        }
+
+        public Guid ID { get; set; }
+
+        public string Name { get; set; }
+
+        public string ConnectionID { get; set; }
+
+        public bool UseEncryption { get; set; }
+
+        public string EncryptionPassword { get; set; }
+
+        public bool SyncBeforeRun { get; set; }
+
+        public bool SavePlanInCloud { get; set; }
+
+        public PlanSchedule Schedule { get; set; }
+
+        public Actions Actions { get; set; }
+
+        public PlanNotification Notification { get; set; }
+
+        public PlanNotification WindowsEventLogNotification { get; set; }
+
+        public string Signature { get; set; }
+
+        public bool IsSignatureValid { get; set; }
+
+        public bool HasSettingsDecryptionFailure { get; set; }
+
+        public PlanStatus Status { get; set; }
+
+        /// <summary>
+        /// The licence check stays in force for every plan kind.
+        /// </summary>
+        public bool IsPlanCanBeRunnedWithoutLicense
+        {
+            get { return false; }
+        }
+
+        public virtual bool IsHybrid()
+        {
+            return false;
+        }
+
+        public BaseConnection GetActualConnection()
+        {
+            throw new NotImplementedException();
+        }
+
+        public BaseConnection GetActualHybridConnection()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetPlanIsRunningMutexPath()
+        {
+            return "PlanIsRunning_" + ID.ToString("N");
+        }
+
+        public DateTime GetNextRunTime()
+        {
+            if (Schedule == null || Schedule.NextRunTime == null)
+            {
+                return DateTime.MaxValue;
+            }
+            return Schedule.NextRunTime.Value;
+        }
+
+        public TimeSpan GetStopAfter(StartOptions options)
+        {
+            if (Schedule == null || Schedule.StopAfter == null)
+            {
+                return TimeSpan.MaxValue;
+            }
+            return Schedule.StopAfter.Value;
+        }
     }
 }

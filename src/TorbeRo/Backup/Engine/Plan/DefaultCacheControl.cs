@@ -1,6 +1,11 @@
+using TorbeRo.Backup.Engine.Status;
+
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class DefaultCacheControl
+    /// <summary>
+    /// The cache mode a restore starts with (the level stays NotUsed until set).
+    /// </summary>
+    public class DefaultCacheControl : CacheControlMode
     {
     }
 }

@@ -1,6 +1,10 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class DiskUploadHandler
+    public static class DiskUploadHandler
     {
+        /// <summary>
+        /// Receives progress messages of a disk upload.
+        /// </summary>
+        public delegate void ProgressHandler(string message);
     }
 }

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class ImportBackupPlanStatuses
+    public enum ImportBackupPlanStatuses
     {
+        Done
     }
 }

@@ -1,6 +1,9 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public static class PlanConnectionType
+    public enum PlanConnectionType
     {
+        Cloud,
+        Local,
+        MBSStoragePlan
     }
 }

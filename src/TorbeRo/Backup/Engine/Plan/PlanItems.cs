@@ -1,6 +1,8 @@
+using System.Collections.Generic;
+
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class PlanItems
+    public class PlanItems : List<PlanItem>
     {
     }
 }

@@ -2,5 +2,6 @@ namespace TorbeRo.Backup.Engine.Plan
 {
     public class RestoreDatabasePlan : BackupPlan
     {
+        public string DestinationInstanceName { get; set; }
     }
 }

@@ -1,6 +1,17 @@
+using System;
+
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class FileNotification
+    /// <summary>
+    /// Progress of one file operation, in percent.
+    /// </summary>
+    public class FileNotification : EventArgs
     {
+        public int Progress { get; set; }
+
+        public int ProgressPercetage
+        {
+            get { return Progress; }
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public static class ReportType
+    public enum ReportType
     {
+        Restore
     }
 }

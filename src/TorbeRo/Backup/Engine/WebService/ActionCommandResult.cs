@@ -1,6 +1,16 @@
 namespace TorbeRo.Backup.Engine.WebService
 {
-    public class ActionCommandResult
+    public enum ActionCommandResult
     {
+        None,
+        NotStarted,
+        OK,
+        Success,
+        Succeeded,
+        Warning,
+        Error,
+        Failed,
+        Canceled,
+        TimedOut
     }
 }

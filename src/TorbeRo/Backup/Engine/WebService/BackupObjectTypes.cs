@@ -2,5 +2,21 @@ namespace TorbeRo.Backup.Engine.WebService
 {
     public enum BackupObjectTypes
     {
+        SGPlan,
+        File,
+        Disk,
+        DiskImageBackup,
+        SystemImageFile,
+        BBDiskImageItemsPlan,
+        Exchange,
+        SQL,
+        SqlServer,
+        MsSql,
+        VirtualMachine,
+        VMWare,
+        WmVirtualMachine,
+        HyperV,
+        BOT_HyperV,
+        Instance
     }
 }

@@ -2,5 +2,10 @@ namespace TorbeRo.Backup.Engine.WebService
 {
     public enum BackupStatuses
     {
+        Success,
+        Succeeded,
+        Warning,
+        Failed,
+        Interrupted
     }
 }

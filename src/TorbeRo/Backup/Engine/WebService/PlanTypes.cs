@@ -2,5 +2,7 @@ namespace TorbeRo.Backup.Engine.WebService
 {
     public enum PlanTypes
     {
+        Scheduled,
+        RealTime
     }
 }

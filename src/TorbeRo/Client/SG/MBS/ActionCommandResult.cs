@@ -2,14 +2,15 @@ namespace TorbeRo.Client.SG.MBS
 {
     public enum ActionCommandResult
     {
-        Canceled,
-        Error,
-        Failed,
+        None,
         NotStarted,
         OK,
-        Succeeded,
         Success,
-        TimedOut,
-        Warning
+        Succeeded,
+        Warning,
+        Error,
+        Failed,
+        Canceled,
+        TimedOut
     }
 }

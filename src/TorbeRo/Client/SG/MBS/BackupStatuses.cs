@@ -2,10 +2,10 @@ namespace TorbeRo.Client.SG.MBS
 {
     public enum BackupStatuses
     {
-        Failed,
-        Interrupted,
-        Succeeded,
         Success,
-        Warning
+        Succeeded,
+        Warning,
+        Failed,
+        Interrupted
     }
 }

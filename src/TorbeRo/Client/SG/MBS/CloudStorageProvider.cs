@@ -1,6 +1,6 @@
 namespace TorbeRo.Client.SG.MBS
 {
-    public class CloudStorageProvider
+    public enum CloudStorageProvider
     {
     }
 }

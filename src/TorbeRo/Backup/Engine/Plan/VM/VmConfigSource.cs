@@ -1,6 +1,44 @@
+using System.Collections.Generic;
+using TorbeRo.Backup.Engine;
+
 namespace TorbeRo.Backup.Engine.Plan.VM
 {
-    public class VmConfigSource
+    /// <summary>
+    /// A snapshot of an ESXi machine: its configuration and disks, and the disks the backup
+    /// skipped (recorded so the saved configuration shows them).
+    /// </summary>
+    public class VmConfigSource : SnapshotHandle
     {
+        public VmConfigSource()
+        {
+            Disks = new List<VirtualDisk2>();
+            SkippedDisks = new List<VirtualDisk2>();
+        }
+
+        public string Name { get; set; }
+
+        public VMConfigESXi Config { get; set; }
+
+        public List<VirtualDisk2> Disks { get; set; }
+
+        public List<VirtualDisk2> SkippedDisks { get; set; }
+
+        public VMConfigESXi C()
+        {
+            return Config;
+        }
+
+        public List<VirtualDisk2> GetDisks()
+        {
+            return Disks;
+        }
+
+        public void AddSkippedDisk(VirtualDisk2 disk)
+        {
+            if (!SkippedDisks.Contains(disk))
+            {
+                SkippedDisks.Add(disk);
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class AccountNotDefinedError
+    /// <summary>The plan names no usable storage account.</summary>
+    public class AccountNotDefinedError : BaseError
     {
     }
 }

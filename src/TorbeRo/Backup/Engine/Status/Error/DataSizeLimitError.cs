@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class DataSizeLimitError
+    /// <summary>The run went over the connection's cost or data-size threshold.</summary>
+    public class DataSizeLimitError : BaseError
     {
+        public DataSizeLimitError()
+        {
+        }
+
+        public DataSizeLimitError(string message)
+            : base(message)
+        {
+        }
     }
 }

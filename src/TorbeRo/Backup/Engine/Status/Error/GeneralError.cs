@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class GeneralError
+    /// <summary>An error with no more specific kind.</summary>
+    public class GeneralError : BaseError
     {
+        public GeneralError()
+        {
+        }
+
+        public GeneralError(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class InvalidSigantureError
+    /// <summary>The backup data's signature does not match the plan.</summary>
+    public class InvalidSigantureError : BaseError
     {
+        public InvalidSigantureError()
+        {
+        }
+
+        public InvalidSigantureError(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,17 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class LicenseError
+    /// <summary>The licence check refused the run; Expired tells a trial that ran out.</summary>
+    public class LicenseError : BaseError
     {
+        public LicenseError()
+        {
+        }
+
+        public LicenseError(string message)
+            : base(message)
+        {
+        }
+
+        public bool Expired { get; set; }
     }
 }

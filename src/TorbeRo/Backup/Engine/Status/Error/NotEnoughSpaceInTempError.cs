@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class NotEnoughSpaceInTempError
+    /// <summary>The temporary folder had not enough free space.</summary>
+    public class NotEnoughSpaceInTempError : BaseError
     {
+        public NotEnoughSpaceInTempError()
+        {
+        }
+
+        public NotEnoughSpaceInTempError(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,6 +1,15 @@
 namespace TorbeRo.Backup.Engine.Status.Error
 {
-    public class RestoreError
+    /// <summary>A restore failed.</summary>
+    public class RestoreError : BaseError
     {
+        public RestoreError()
+        {
+        }
+
+        public RestoreError(string message)
+            : base(message)
+        {
+        }
     }
 }

@@ -1,0 +1,7 @@
+namespace TorbeRo.Backup.Engine
+{
+    public class GeneralOptions
+    {
+        public bool UseBackupOperator { get; set; }
+    }
+}

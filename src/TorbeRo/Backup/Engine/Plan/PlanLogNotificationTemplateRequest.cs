@@ -1,6 +1,0 @@
-namespace TorbeRo.Backup.Engine.Plan
-{
-    public class PlanLogNotificationTemplateRequest
-    {
-    }
-}

@@ -1,6 +1,0 @@
-namespace TorbeRo.Backup.Engine.Status
-{
-    public class VssBackupSession
-    {
-    }
-}

@@ -1,6 +1,0 @@
-namespace TorbeRo.Backup.Engine.Utils.Report.OperationTypes
-{
-    public class Backup
-    {
-    }
-}

@@ -1,6 +1,0 @@
-namespace TorbeRo.Backup.Engine.WebService
-{
-    public class WebServiceFactory
-    {
-    }
-}

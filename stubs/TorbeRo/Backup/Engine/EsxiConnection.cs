@@ -1,0 +1,41 @@
+// Stand-in for writing a disk of an ESXi machine through VDDK: writes the disk file of the machine folder.
+namespace TorbeRo.Backup.Engine
+{
+    /// <summary>
+    /// A writable stream onto one disk of a machine on the host. Two forms: by the machine's
+    /// reference and disk backing file (ESXi restore), or by the machine's config path and the
+    /// disk capacity (disk image restore to VMware).
+    /// </summary>
+    public class EsxiConnection : HostDiskStream
+    {
+        public EsxiConnection(string host, string rootFolder, string encryptionKey, bool singleBackupContainer, string vmReference, string diskBackingFile, int bufferSize, string datastorePath, abh cancel)
+        {
+            Host = host;
+            VmReference = vmReference;
+            DiskPath = diskBackingFile;
+            BufferSize = bufferSize;
+            Cancel = cancel;
+        }
+
+        public EsxiConnection(string host, string login, string password, int port, string vmConfigPath, long capacity, int bufferSize, string sslThumbprint, abh cancel)
+        {
+            Host = host;
+            VmReference = vmConfigPath;
+            Capacity = capacity;
+            BufferSize = bufferSize;
+            Cancel = cancel;
+        }
+
+        public string Host { get; private set; }
+
+        public string VmReference { get; private set; }
+
+        public string DiskPath { get; private set; }
+
+        public long Capacity { get; private set; }
+
+        public int BufferSize { get; private set; }
+
+        protected abh Cancel { get; private set; }
+    }
+}

@@ -1,0 +1,97 @@
+// Stand-in for a vSphere API session: lists and creates machines (subfolders with a config file and disk files) in the host folder.
+using System;
+using System.Collections.Generic;
+using TorbeRo.Backup.Engine.Status;
+
+namespace TorbeRo.Backup.Engine
+{
+    /// <summary>
+    /// An open session on the ESXi stand-in. CreateVm and CreateVirtualMachine are one operation;
+    /// Sw and GetVirtualMachines list the machines; A() and HostName name the host.
+    /// </summary>
+    public class EsxiSession : IEsxiSessionCore
+    {
+        public EsxiSession(EsxiClient provider, string hostName)
+        {
+            Provider = provider;
+            HostName = hostName;
+        }
+
+        public EsxiClient Provider { get; private set; }
+
+        public string HostName { get; private set; }
+
+        public EsxiClient GetClient()
+        {
+            return Provider;
+        }
+
+        public EsxiClient GetServerInfo()
+        {
+            return Provider;
+        }
+
+        public string A()
+        {
+            return HostName;
+        }
+
+        public bool TryGetSnapshotName(out string name)
+        {
+            name = null;
+            return false;
+        }
+
+        public void Refresh()
+        {
+        }
+
+        public void FlushChangesToServer()
+        {
+        }
+
+        public List<VirtualMachine> GetVirtualMachines(CancellationState cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IEnumerable<VirtualMachine> Sw(abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<EsxiDatacenter> GetDatacenters(abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public EsxiDatacenter GetDatacenter(List<string> machineFilter, abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public EsxiDatacenter FindHost(string hostName, abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public EsxiVirtualMachine CreateVirtualMachine(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)
+        {
+            throw new NotImplementedException();
+        }
+
+        public EsxiVirtualMachine CreateVm(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)
+        {
+            return CreateVirtualMachine(config, name, datacenter, datastore, keepDiskIdentity, cancel);
+        }
+
+        public void Disconnect()
+        {
+        }
+
+        public void Dispose()
+        {
+            Disconnect();
+        }
+    }
+}

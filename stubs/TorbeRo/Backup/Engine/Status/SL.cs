@@ -1,0 +1,10 @@
+// Stand-in for the snapshot state files of a Hyper-V machine, read from the shadow copy.
+namespace TorbeRo.Backup.Engine.Status
+{
+    public class SL : rh
+    {
+        public SL(string[] stateFiles) : base(stateFiles)
+        {
+        }
+    }
+}

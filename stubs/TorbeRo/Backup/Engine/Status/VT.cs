@@ -1,0 +1,10 @@
+namespace TorbeRo.Backup.Engine.Status
+{
+    /// <summary>
+    /// Context of a shadow-copy snapshot set.
+    /// </summary>
+    public enum VT
+    {
+        AppRollback
+    }
+}

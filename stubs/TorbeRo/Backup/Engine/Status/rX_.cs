@@ -1,0 +1,16 @@
+// Stand-in for a shadow-copy (VSS) writer request: names the component a snapshot set covers.
+namespace TorbeRo.Backup.Engine.Status
+{
+    /// <summary>
+    /// One component requested in a shadow-copy snapshot set.
+    /// </summary>
+    public abstract class rX
+    {
+        protected rX(string componentName)
+        {
+            ComponentName = componentName;
+        }
+
+        public string ComponentName { get; private set; }
+    }
+}

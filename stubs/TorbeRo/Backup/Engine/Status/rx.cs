@@ -1,0 +1,10 @@
+// Stand-in for the Hyper-V writer request of one machine in a shadow-copy snapshot set.
+namespace TorbeRo.Backup.Engine.Status
+{
+    public class rx : rX
+    {
+        public rx(string vmName) : base(vmName)
+        {
+        }
+    }
+}
