@@ -56,6 +56,11 @@ public class BackupFileWriter : BackupItem, IDisposable
         return FileVersion;
     }
 
+    public FileVersion GetVersion()
+    {
+        return GetFileVersion();
+    }
+
     public string GetName()
     {
         return Name;

@@ -29,6 +29,12 @@ public abstract class BackupItem : IJob
 
     public string Name { get; set; }
 
+    public string Path
+    {
+        get { return Name; }
+        set { Name = value; }
+    }
+
     public string HistoryPath { get; set; }
 
     public long FileSize { get; set; }

@@ -557,7 +557,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// Valid only in the first environment or under the second policy. Requires a resolved
     /// connection.
     /// </summary>
-    protected DataDeletingInfo NotifyPlanStarted()
+    protected internal DataDeletingInfo NotifyPlanStarted()
     {
         if (!EnvironmentInfo.ad() && !ErrorPolicy.b())
         {

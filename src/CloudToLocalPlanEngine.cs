@@ -164,7 +164,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         {
             try
             {
-                L();
+                ((BackupRunner2)this).NotifyPlanStarted();
             }
             catch (Exception e)
             {

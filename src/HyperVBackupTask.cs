@@ -513,12 +513,12 @@ internal class HyperVBackupTask : VmBackupTask2
         UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
         UploadManager.a(false);
 
-        FileSource = ((CloudBackupEngine)this).CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected(), null);
+        FileSource = ((CloudBackupEngine)this).CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected, null);
 
         ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
 
         BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-        FileSearch = new BackupSession(FileSettings, Transfer, (FileIndex)engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected(), CancelToken, Status3(), null);
+        FileSearch = new BackupSession(FileSettings, Transfer, (FileIndex)engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected, CancelToken, Status3(), null);
         ((BackupFileUploader)FileSearch).A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
 
         // A new host session per machine; the loop ends when FindNextVm returns null.

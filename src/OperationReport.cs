@@ -27,14 +27,18 @@ public class OperationReport
         Artifacts = new List<string>();
     }
 
-    /// <summary>A report about a file known by its history id and previous name.</summary>
+    /// <summary>A report about a file known by its history id and previous name; without a result
+    /// it is an error when errorText is given.</summary>
     public OperationReport(BaseConnection reportSettings, string errorText, OperationTypes operationType,
-        string oldFile, string file, Guid planID, long fileId, int durationInSeconds, OperationStatus2 result)
+        string oldFile, string file, Guid planID, long fileId, int durationInSeconds, OperationStatus2? result = null)
         : this(reportSettings, errorText, operationType, file, 0L, planID, DateTime.UtcNow, durationInSeconds)
     {
         OldFileName = oldFile;
         FileId = fileId;
-        ErrorType = result;
+        if (result.HasValue)
+        {
+            ErrorType = result.Value;
+        }
     }
 
     /// <summary>The report of a queue item: a deletion for a DeleteOperation, an upload otherwise.</summary>

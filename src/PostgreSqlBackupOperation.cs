@@ -92,7 +92,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				UploadManager.FilesOnly = false;
 				UploadManager.FileBackedUp += OnFileBackedUp;
 
-				_metadataConnection = CreateOpenOrCloseMetadataConnection(settings, base.IsGfsJobSelected, Status3());
+				_metadataConnection = CreateSearch(settings, base.IsGfsJobSelected, Status3());
 				_metadataConnection.FileVersionAdded += BackupFacadeFileBackedUp;
 			}
 
@@ -232,7 +232,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 
-			if (ShouldSavePlanInCloud)
+			if (ShouldSavePlanInCloud())
 			{
 				SaveSettingsFiles(_metadataConnection);
 			}
@@ -247,7 +247,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// The log upload and the description file depend on every data directory file having
 			// uploaded. If any failed, the purge can still run, but this backup is not recorded in
 			// Counter.
-			var needToSaveMetadataConnection = AllFilesUploaded;
+			var needToSaveMetadataConnection = AllFilesUploaded();
 			
 			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 

@@ -873,7 +873,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
                 var engine = new BackupEngine(settings, Transfer, Plan().ID, CancelToken);
 
-                using (BackupFileUploader uploader = new BackupSession(settings, Transfer, engine, Plan.ID, true, CancelToken, null, null))
+                using (BackupFileUploader uploader = new BackupSession(settings, Transfer, engine, Plan().ID, true, CancelToken, null, null))
                 {
                     // The writer is captured from the AllPartsUploaded event. If that event never
                     // fires, no link is produced.

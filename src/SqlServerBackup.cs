@@ -613,7 +613,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                 backupOptions.IsSimple = false;
                 backupOptions.UseCompression = mBackupDatabasePlan.UseCompression;
                 var engine = new BackupEngine(backupOptions, Transfer, Plan().ID, CancelToken);
-                using (BackupFileUploader uploader = BackupSession.Create(backupOptions, Transfer, engine, Plan.ID, false, CancelToken, GetImportStatus(mBackupDatabasePlan), null, null)) {
+                using (BackupFileUploader uploader = BackupSession.Create(backupOptions, Transfer, engine, Plan().ID, false, CancelToken, GetImportStatus(mBackupDatabasePlan), null, null)) {
                     uploader.AddItemHandler((s, args) => CheckFileSizeLimit(args.Params));
                     SaveSettingsFiles(uploader);
                 }

@@ -201,7 +201,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
       UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
       UploadManager.UseInProcessFields(false);
       UploadManager.AddItemProcessedHandler(OnItemProcessed);
-      _remoteTargetManager = CreateSearch(settings, IsGfsJobSelected(), null);
+      _remoteTargetManager = CreateSearch(settings, IsGfsJobSelected, null);
       _remoteTargetManager.AddFileUploadedHandler(OnFileUploaded);
     }
 

@@ -541,13 +541,13 @@ internal class VmBackupTask : VmBackupTask2 {
             // Commits happen only through the explicit Commit calls after each VM's data and
             // config are uploaded.
             UploadManager.SetAutoCommit(false);
-            FileSource = CreateSearch(FileSettings, IsGfsJobSelected(), null);
+            FileSource = CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected, null);
 
             Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
             Status3().Save((ExecutionStatus)2);
 
             BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected(), CancelToken, Status3(), null);
+            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected, CancelToken, Status3(), null);
             FileSearch.AddItemHandler(OnItemProcessed);
 
             if (ESXiPlan.VirtualMachinesEx != null) {

@@ -55,6 +55,12 @@ namespace TorbeRo.Backup.Engine
             return a(pointInTimeUtc);
         }
 
+        /// <summary>The version a restore point stands for: the newest one at or before its time.</summary>
+        public BackupVersion FindVersion(DateTime restorePointUtc)
+        {
+            return a(restorePointUtc);
+        }
+
         public BackupVersion GetLastBddf(DateTime modifyDateUtc)
         {
             return a(modifyDateUtc);

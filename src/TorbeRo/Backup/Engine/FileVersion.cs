@@ -63,5 +63,11 @@ namespace TorbeRo.Backup.Engine
         public double? Entropy { get; set; }
 
         public bool IsRansomwareEncrypted { get; set; }
+
+        /// <summary>The version's history-database id, as the previous version of a new one.</summary>
+        public long? GetID()
+        {
+            return DBId;
+        }
     }
 }

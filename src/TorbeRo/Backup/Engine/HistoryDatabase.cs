@@ -89,7 +89,7 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
-        public void A(string fileName, long checkInterval)
+        public void A(string fileName, long fileId)
         {
             throw new NotImplementedException();
         }

@@ -7,14 +7,14 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     internal class MBSPurger : IBackupRequest
     {
-        private readonly bool gfsJobSelected;
+        private readonly RetentionPolicy policy;
         private readonly HistoryDatabase counter;
         private readonly HistoryComparer transfer;
         private readonly EngineErrorTracker errorTracker;
 
-        public MBSPurger(bool gfsJobSelected, HistoryDatabase counter, HistoryComparer transfer, EngineErrorTracker errorTracker)
+        public MBSPurger(RetentionPolicy policy, HistoryDatabase counter, HistoryComparer transfer, EngineErrorTracker errorTracker)
         {
-            this.gfsJobSelected = gfsJobSelected;
+            this.policy = policy;
             this.counter = counter;
             this.transfer = transfer;
             this.errorTracker = errorTracker;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -12,17 +13,17 @@ namespace TorbeRo.Backup.Engine
         private readonly RetentionPolicy policy;
         private readonly HistoryDatabase counter;
         private readonly AccountContext account;
-        private readonly EngineErrorTracker errorTracker;
+        private readonly Mutex countersMutex;
 
         public ScanForExchange(string hostName, IEnumerable<Database> databases, RetentionPolicy policy,
-            HistoryDatabase counter, AccountContext account, EngineErrorTracker errorTracker)
+            HistoryDatabase counter, AccountContext account, Mutex countersMutex)
         {
             this.hostName = hostName;
             this.databases = new List<Database>(databases);
             this.policy = policy;
             this.counter = counter;
             this.account = account;
-            this.errorTracker = errorTracker;
+            this.countersMutex = countersMutex;
         }
 
         public override IEnumerable<BrowseItem> GetDeleteItems()

@@ -6,6 +6,8 @@ namespace TorbeRo.Backup.Engine
         File,
         Differential,
         BlockLevel,
-        Virtual
+        Virtual,
+        DifferentialSignature,
+        SingleDifferentialSignature
     }
 }

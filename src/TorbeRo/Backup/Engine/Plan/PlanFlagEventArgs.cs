@@ -1,6 +1,10 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
-    public class PlanFlagEventArgs : System.EventArgs
+    /// <summary>
+    /// The readable name of the plan-flag broadcast (obfuscated <see cref="Td"/>); deriving from it
+    /// lets handlers written for Td subscribe to this event.
+    /// </summary>
+    public class PlanFlagEventArgs : Td
     {
     }
 }

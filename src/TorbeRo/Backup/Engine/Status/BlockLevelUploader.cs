@@ -359,6 +359,11 @@ namespace TorbeRo.Backup.Engine.Status
             SetRestoreLimit(limit);
         }
 
+        public void a(long limit)
+        {
+            SetRestoreLimit(limit);
+        }
+
         public void SetCheckLimit(bool check)
         {
             _checkLimit = check;

@@ -18,5 +18,10 @@ namespace TorbeRo.Backup.Engine.Status
         {
             AccessLevel = level;
         }
+
+        public CacheAccessLevel Sx()
+        {
+            return AccessLevel;
+        }
     }
 }

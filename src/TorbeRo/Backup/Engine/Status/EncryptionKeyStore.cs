@@ -16,5 +16,10 @@ namespace TorbeRo.Backup.Engine.Status
         {
             IgnoreInvalidKey = ignoreInvalidKey;
         }
+
+        public static void A(string password)
+        {
+            SetPassword(password);
+        }
     }
 }

@@ -126,6 +126,28 @@ namespace TorbeRo.Backup.Engine.Status
             return SetBackupSystemImage(created, type, originalSize, compressedSize, compressed, encrypted, fileCount);
         }
 
+        public bool A(string created, SystemImageBackupType type, long originalSize, long compressedSize, bool compressed, bool encrypted, long fileCount)
+        {
+            return SetBackupSystemImage(created, type, originalSize, compressedSize, compressed, encrypted, fileCount);
+        }
+
+        public bool A(string hostName, string vmwareVersion, long scanned, long copied, long failed, TorbeRo.Backup.Engine.VMWareVMBackupInfo[] machines)
+        {
+            Set("Host", hostName);
+            Set("VMwareVersion", vmwareVersion);
+            Set("MachinesScanned", scanned);
+            Set("MachinesCopied", copied);
+            Set("MachinesFailed", failed);
+            if (machines != null)
+            {
+                foreach (var machine in machines)
+                {
+                    Set("Machine " + machine.MachineName, string.Format("{0} {1} {2}", machine.Result, machine.Size, machine.Message));
+                }
+            }
+            return Write("VirtualMachines");
+        }
+
         public bool UploadExchangeResult(string hostName, string exchangeVersion, long scanned, long copied, long failed, IEnumerable<ClientExchangeDatabaseBackupInfo> databases)
         {
             Set("Host", hostName);

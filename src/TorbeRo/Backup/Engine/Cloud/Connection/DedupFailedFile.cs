@@ -1,17 +1,22 @@
 namespace TorbeRo.Backup.Engine.Cloud.Connection
 {
-    /// <summary>A file the dedup store reports as failed: id, path, size and error.</summary>
+    /// <summary>A file the dedup store reports as failed: report id, error, path, name and history file id.</summary>
     public class DedupFailedFile
     {
         public long Id { get; set; }
-        public string Path { get; set; }
         public string Message { get; set; }
-        public long Size { get; set; }
+        public string Path { get; set; }
         public string Name { get; set; }
+        public long FileId { get; set; }
 
         public long A()
         {
             return Id;
+        }
+
+        public string C()
+        {
+            return Message;
         }
 
         public string a()
@@ -21,17 +26,12 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
 
         public string b()
         {
-            return Message;
+            return Name;
         }
 
         public long B()
         {
-            return Size;
-        }
-
-        public string C()
-        {
-            return Name;
+            return FileId;
         }
     }
 }
