@@ -1898,7 +1898,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return index;
 	}
 
-	protected new AccountContext GetWebStorageProvider()
+	protected internal new AccountContext GetWebStorageProvider()
 	{
 		if (Plan5.IsGFS)
 		{

@@ -61,7 +61,7 @@ class FileBackupWorker : BaseBackupTask
         }
         else
         {
-            fileIndex = CreateFileBackup(BackupPlan, GetWebStorageProvider(), Plan.ID, CancelToken);
+            fileIndex = CreateFileBackup(BackupPlan, ((CloudBackupEngine)this).GetWebStorageProvider(), Plan.ID, CancelToken);
         }
 
         session = BackupSession.Create(BackupPlan, Transfer, fileIndex, Plan.ID, IsGfsJobSelected, CancelToken, GetImportStatus(BackupPlan), Status3(), null);

@@ -283,7 +283,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 						UploadManager.ReopenMetadataConnection();
 					}
 
-					needToSaveMetadataConnection = AllFilesUploaded;
+					needToSaveMetadataConnection = AllFilesUploaded();
 					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 				}
 

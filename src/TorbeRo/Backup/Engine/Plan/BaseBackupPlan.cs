@@ -86,6 +86,14 @@ namespace TorbeRo.Backup.Engine.Plan
             return this;
         }
 
+        /// <summary>
+        /// Name of the plan's archive set on the storage: the plan id, so renaming a plan keeps its archives.
+        /// </summary>
+        public string GetBunchName()
+        {
+            return ID.ToString("D");
+        }
+
         public string GetImportStatusDescription()
         {
             if (ImportSettings == null)

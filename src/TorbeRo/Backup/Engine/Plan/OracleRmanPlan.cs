@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine.Plan
     /// </summary>
     public class OracleRmanPlan : BaseRestorePlan
     {
-        public OracleRestoreType RestoreType { get; set; }
+        public RestoreType RestoreType { get; set; }
 
         public string SqlVersion { get; set; }
 

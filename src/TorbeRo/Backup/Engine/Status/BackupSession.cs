@@ -12,6 +12,8 @@ namespace TorbeRo.Backup.Engine.Status
     /// </summary>
     public class BackupSession : BackupFileUploader
     {
+        private const long DefaultChunkSize = 1024 * 1024;
+
         private EventHandler<EventArgs<FileVersionRecord>> fileUploaded;
 
         public BackupSession(IBackupFileSettings settings, AccountContext context, FileIndex index, Guid planId,
@@ -98,15 +100,20 @@ namespace TorbeRo.Backup.Engine.Status
             return MissingPaths;
         }
 
-        public DateTime GetSessionTime()
+        /// <summary>
+        /// Twin of <see cref="d"/>: the ESXi engine passes it where the Hyper-V engine passes d(),
+        /// as the chunk size of VmTransfer.AddFile/A (despite the name, not a time).
+        /// </summary>
+        public long GetSessionTime()
         {
-            return SessionTime;
+            return d();
         }
 
-        /// <summary>The block size of block-level uploads (0 when not set).</summary>
+        /// <summary>The upload chunk size: the block size given at creation, else 1 MiB (never 0,
+        /// callers divide by it).</summary>
         public long d()
         {
-            return BlockSize ?? 0;
+            return BlockSize ?? DefaultChunkSize;
         }
 
         /// <summary>True when the run found a change to back up.</summary>

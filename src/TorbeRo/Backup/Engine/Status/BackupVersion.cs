@@ -32,6 +32,8 @@ namespace TorbeRo.Backup.Engine.Status
 
         public bool? IsBlockLevelFullVersion { get; set; }
 
+        public bool IsBlockLevel2 { get; set; }
+
         public HistoryComparer Parent
         {
             get { return Owner; }
@@ -48,6 +50,11 @@ namespace TorbeRo.Backup.Engine.Status
         public object OpenSession()
         {
             throw new NotImplementedException();
+        }
+
+        public object GetSession()
+        {
+            return OpenSession();
         }
     }
 }

@@ -1,3 +1,5 @@
+using TorbeRo.Backup.Engine.Cloud.Operation;
+
 namespace TorbeRo.Backup.Engine.Status
 {
     public class FileInProgressStatus
@@ -7,5 +9,10 @@ namespace TorbeRo.Backup.Engine.Status
         public string FiniName { get; set; }
 
         public long Size { get; set; }
+
+        /// <summary>Percent done.</summary>
+        public int Progress { get; set; }
+
+        public OperationStatus FiniStatus { get; set; }
     }
 }

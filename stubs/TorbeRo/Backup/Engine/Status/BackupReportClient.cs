@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using TorbeRo.Backup.Engine.WebService;
-using ClientExchangeDatabaseBackupInfo = TorbeRo.Client.SG.MBS.ExchangeDatabaseBackupInfo;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -148,7 +147,7 @@ namespace TorbeRo.Backup.Engine.Status
             return Write("VirtualMachines");
         }
 
-        public bool UploadExchangeResult(string hostName, string exchangeVersion, long scanned, long copied, long failed, IEnumerable<ClientExchangeDatabaseBackupInfo> databases)
+        public bool UploadExchangeResult(string hostName, string exchangeVersion, long scanned, long copied, long failed, IEnumerable<ExchangeDatabaseBackupInfo> databases)
         {
             Set("Host", hostName);
             Set("ExchangeVersion", exchangeVersion);

@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine.Plan.VM
     {
         public BackupVirtualMachinesESXiPlan()
         {
-            VirtualMachinesEx = new List<VMWareVMBackupInfo>();
+            VirtualMachinesEx = new List<VirtualMachineDisks>();
         }
 
         public string ConnectionHost { get; set; }
@@ -26,6 +26,6 @@ namespace TorbeRo.Backup.Engine.Plan.VM
 
         public bool UseChangeBlockTracking { get; set; }
 
-        public List<VMWareVMBackupInfo> VirtualMachinesEx { get; set; }
+        public List<VirtualMachineDisks> VirtualMachinesEx { get; set; }
     }
 }
