@@ -616,7 +616,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             }
             blockLevelUploader.SetStatus(Status3());
             blockLevelUploader.SetEncryptionPassword(Plan().EncryptionPassword);
-            AppHost.Instance().GetSettings().AdvancedOptions.DecryptionPassword = Plan().EncryptionPassword;
+            AppHost.Instance.GetSettings().AdvancedOptions.DecryptionPassword = Plan().EncryptionPassword;
         }
         return blockLevelUploader;
     }
@@ -668,7 +668,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
         PrepareBackup();
 
-        AppHost.Instance().GetSettings().AdvancedOptions.UseSynchronousTransferForFiles = false;
+        AppHost.Instance.GetSettings().AdvancedOptions.UseSynchronousTransferForFiles = false;
         ByteEncoder.SetUseLargeBuffers(true);
         ByteEncoder.SetCopyBufferSize(_plan.CopyBufferSize);
         LocalPayload.PrefetchBlockCount = _plan.PrefetchBlockCount;

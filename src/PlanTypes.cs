@@ -1,3 +1,7 @@
+/// <summary>The kind of job a runner does, as reported in notifications.</summary>
 public enum PlanTypes
 {
+    Windows,
+    Restore,
+    ConsistencyCheck
 }

@@ -1,6 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+
 namespace TorbeRo.Backup.Engine
 {
-    public static class EngineSettings
+    /// <summary>
+    /// The engine settings: product identity and settings-folder paths (static), and the values of
+    /// the settings file (Instance). Until the settings-folder layout is designed, Instance holds
+    /// the defaults below and the layout-dependent paths and Save are not written.
+    /// </summary>
+    public sealed class EngineSettings
     {
+        public const string ProductName = "TorbeRo Backup";
+        public const string ProductAlias = "TorbeRo";
+        public const string ProductID = "5f0c9b8e-3d2a-4c61-9a57-2e8b1f6d4a90";
+
+        private static readonly EngineSettings instance = new EngineSettings();
+        private static string defaultSettingsFolder =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ProductName);
+
+        private readonly List<NetworkCredentialsSettings> connectedShares = new List<NetworkCredentialsSettings>();
+        private readonly List<NetworkCredentialsSettings> networkShares = new List<NetworkCredentialsSettings>();
+        private BandwidthPlanSettings currentBandwidthLimit;
+        private bool bandwidthWatcherEnabled;
+
+        private EngineSettings()
+        {
+            Accounts = new List<BaseConnection>();
+            NotificationSettings = new NotificationSettings();
+            Proxer = new ProxySettings();
+            OutOfSpaceWarningsOnBackup = new OutOfSpaceWarnings();
+            Priority = ProcessPriorityClass.Normal;
+            UploadQueueMaximumItemsIn = 1000;
+            UploadQueueItemsOnContinue = 500;
+            InstantBackupInterval = TimeSpan.FromMinutes(1);
+            InstantBackupNotificationInterval = TimeSpan.FromHours(1);
+            VMBufferSize = 1024 * 1024;
+            LogMaxSizeRollBackups = 10;
+            LogInMemoryEventListSize = 100;
+            IsSignatureValid = true;
+        }
+
+        public static EngineSettings Instance
+        {
+            get { return instance; }
+        }
+
+        /// <summary>The settings folder; the second argument of a run replaces it.</summary>
+        public static string DefaultSettingsFolder
+        {
+            get { return defaultSettingsFolder; }
+            set { defaultSettingsFolder = value; }
+        }
+
+        public static string CommonSettingsFolder
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        /// <summary>The engine settings file.</summary>
+        public static string FileName
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        /// <summary>The settings file of the user interface.</summary>
+        public static string UISettings
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        /// <summary>The log written before a plan is loaded.</summary>
+        public static string TaskSchedulerLogFileName
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        public static string RunTimeDirectory
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
+        }
+
+        /// <summary>The owner id the web service knows this installation by; none outside managed mode.</summary>
+        public static string SGOwnerID
+        {
+            get { return string.Empty; }
+        }
+
+        public static string MBSEndpointBase
+        {
+            get { return instance.MBSEndpoint ?? string.Empty; }
+        }
+
+        public static string GetEventlogSource()
+        {
+            return ProductName;
+        }
+
+        public static string GetEngineVersion()
+        {
+            return Assembly.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
+        public static string GetProductVersion()
+        {
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
+        }
+
+        public static string GetCommonTOCDirectory()
+        {
+            throw new NotImplementedException();
+        }
+
+        public static string GetDedupDatabaseDirectory()
+        {
+            throw new NotImplementedException();
+        }
+
+        public static string GetThumbnailsArchivePath(string archiveName)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Tells a waiting user interface that the engine has started; there is none here.</summary>
+        public static void UIInitWaitNoMoreRequired()
+        {
+        }
+
+        public static void Save(bool notify)
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<BaseConnection> Accounts { get; private set; }
+
+        public NotificationSettings NotificationSettings { get; private set; }
+
+        public ProxySettings Proxer { get; private set; }
+
+        public OutOfSpaceWarnings OutOfSpaceWarningsOnBackup { get; private set; }
+
+        public string MBSEndpoint { get; set; }
+
+        public string MBSUser { get; set; }
+
+        public string MBSPassword { get; set; }
+
+        public string MBSUserDisplayName { get; set; }
+
+        public string MBSFolderPath { get; set; }
+
+        public int MBSWindowsAuthentication { get; set; }
+
+        public bool IsMBSConnectionDefined
+        {
+            get { return !string.IsNullOrEmpty(MBSEndpoint) && !string.IsNullOrEmpty(MBSUser); }
+        }
+
+        public string MasterPassword { get; set; }
+
+        public bool IsSignatureValid { get; set; }
+
+        public int UploadQueueMaximumItemsIn { get; set; }
+
+        public int UploadQueueItemsOnContinue { get; set; }
+
+        public TimeSpan InstantBackupInterval { get; set; }
+
+        public TimeSpan InstantBackupNotificationInterval { get; set; }
+
+        public int VMBufferSize { get; set; }
+
+        public long? ExchangeBlockSize { get; set; }
+
+        public string MemoryManagerTemporaryFolder { get; set; }
+
+        public long MemoryManagerMaxMemoryUsage { get; set; }
+
+        public long MemoryManagerMaxDiskUsage { get; set; }
+
+        public string MSSQLLocalFolder { get; set; }
+
+        public ProcessPriorityClass Priority { get; set; }
+
+        public bool PreventSleepMode { get; set; }
+
+        public bool DisableAutoUpdate { get; set; }
+
+        public bool LogRequestsOnExit { get; set; }
+
+        public int LogMaxSizeRollBackups { get; set; }
+
+        public int LogInMemoryEventListSize { get; set; }
+
+        public int LoggingLevel { get; set; }
+
+        public int TestMode { get; set; }
+
+        public int ArchiveFormat { get; set; }
+
+        public bool UseHybridV1 { get; set; }
+
+        public bool UseSpaceReplacementForSnowball { get; set; }
+
+        public bool BlockLevelIgnoreBadBlocks { get; set; }
+
+        public BaseConnection GetAccountByID(string id)
+        {
+            Guid guid;
+            if (!Guid.TryParse(id, out guid))
+            {
+                return null;
+            }
+            return Accounts.FirstOrDefault(a => a.ID == guid);
+        }
+
+        public string GetMSSQLLocalFolder(string instanceName)
+        {
+            return Path.Combine(MSSQLLocalFolder ?? string.Empty, instanceName ?? string.Empty);
+        }
+
+        /// <summary>Shares ordered by path length, longest first, so the closest share of a path comes first.</summary>
+        public List<NetworkCredentialsSettings> GetAllSortedNetworkShares()
+        {
+            return networkShares.OrderByDescending(s => (s.Path ?? string.Empty).Length).ToList();
+        }
+
+        /// <summary>The share holding the path, or null.</summary>
+        public NetworkCredentialsSettings FindShare(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+            return GetAllSortedNetworkShares().FirstOrDefault(s => !string.IsNullOrEmpty(s.Path)
+                && path.StartsWith(s.Path.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase));
+        }
+
+        public void FindShareAndConnect(string path)
+        {
+            NetworkCredentialsSettings share = FindShare(path);
+            if (share == null)
+            {
+                return;
+            }
+            share.Connect();
+            lock (connectedShares)
+            {
+                if (!connectedShares.Contains(share))
+                {
+                    connectedShares.Add(share);
+                }
+            }
+        }
+
+        /// <summary>Disconnects the shares this run connected (Windows "net use /delete").</summary>
+        public void DisconnectAllShares()
+        {
+            NetworkCredentialsSettings[] shares;
+            lock (connectedShares)
+            {
+                shares = connectedShares.ToArray();
+                connectedShares.Clear();
+            }
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return;
+            }
+            foreach (NetworkCredentialsSettings share in shares)
+            {
+                var info = new ProcessStartInfo("net", string.Format("use \"{0}\" /delete /y", share.Path))
+                {
+                    UseShellExecute = false,
+                    CreateNoWindow = true
+                };
+                using (Process process = Process.Start(info))
+                {
+                    process.WaitForExit();
+                }
+            }
+        }
+
+        public void SetCurrentBandwidthLimit(BandwidthPlanSettings settings)
+        {
+            currentBandwidthLimit = settings;
+        }
+
+        /// <summary>From now on, bandwidth changes pushed for the plans become the current limit.</summary>
+        public void EnableBandwidthWatcher()
+        {
+            if (bandwidthWatcherEnabled)
+            {
+                return;
+            }
+            bandwidthWatcherEnabled = true;
+            BandwidthMonitor.AddBandwidthChangedHandler((sender, args) => SetCurrentBandwidthLimit(args.GetSettings()));
+        }
+
+        /// <summary>Server certificates are checked by the system; only a certificate without errors is accepted.</summary>
+        public void SslCertificateSubscribe()
+        {
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == System.Net.Security.SslPolicyErrors.None;
+        }
     }
 }

@@ -1,6 +1,12 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class LicenseState
+    /// <summary>The edition the licence server grants to product <typeparamref name="T"/>.</summary>
+    public static class LicenseState<T>
     {
+        public static bool IsFreeware()
+        {
+            string message;
+            return LicenseServer.Request("use the freeware edition of " + typeof(T).Name, out message);
+        }
     }
 }

@@ -1,6 +1,8 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class Privilege
+    public enum Privilege
     {
+        Backup,
+        Restore
     }
 }

@@ -1,6 +1,19 @@
+using System.Collections.Generic;
+
 namespace TorbeRo.Backup.Engine
 {
+    /// <summary>The network shares known to the run (obfuscated name); A() replaces the list.</summary>
     public static class adR
     {
+        private static readonly object sync = new object();
+        private static List<NetworkCredentialsSettings> shares = new List<NetworkCredentialsSettings>();
+
+        public static void A(IEnumerable<NetworkCredentialsSettings> list)
+        {
+            lock (sync)
+            {
+                shares = new List<NetworkCredentialsSettings>(list ?? new NetworkCredentialsSettings[0]);
+            }
+        }
     }
 }

@@ -1,6 +1,20 @@
+using System;
+
 namespace TorbeRo.Backup.Engine
 {
-    public class rt
+    /// <summary>The file a transfer is processing; b() is its path.</summary>
+    public class rt : EventArgs
     {
+        private readonly string file;
+
+        public rt(string file)
+        {
+            this.file = file;
+        }
+
+        public string b()
+        {
+            return file;
+        }
     }
 }

@@ -1,6 +1,56 @@
 namespace TorbeRo.Backup.Engine.Status
 {
-    public static class AppHost
+    /// <summary>
+    /// The host application of the engine: one per process (A(), GetInstance(), Instance), whose
+    /// settings and options (a(), GetSettings(), GetOptions(), Settings, Options) are the same set.
+    /// </summary>
+    public class AppHost
     {
+        private static readonly AppHost instance = new AppHost();
+        private readonly AppHostSettings settings = new AppHostSettings();
+
+        private AppHost()
+        {
+        }
+
+        public static AppHost Instance
+        {
+            get { return instance; }
+        }
+
+        public AppHostSettings Settings
+        {
+            get { return settings; }
+        }
+
+        public AppHostSettings Options
+        {
+            get { return settings; }
+        }
+
+        public static AppHost A()
+        {
+            return instance;
+        }
+
+        public static AppHost GetInstance()
+        {
+            return instance;
+        }
+
+        public AppHostSettings a()
+        {
+            return settings;
+        }
+
+        public AppHostSettings GetSettings()
+        {
+            return settings;
+        }
+
+        public AppHostSettings GetOptions()
+        {
+            return settings;
+        }
     }
 }

@@ -1,0 +1,12 @@
+namespace TorbeRo.Backup.Engine
+{
+    /// <summary>Where the engine's e-mail notifications go, and whether through the SMTP server.</summary>
+    public class NotificationSettings
+    {
+        public string Email { get; set; }
+
+        public string UserName { get; set; }
+
+        public bool UseSMTPServer { get; set; }
+    }
+}
