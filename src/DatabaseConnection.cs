@@ -14,7 +14,9 @@ public class DatabaseConnection : IDisposable
         {
             DataSource = path,
             ReadOnly = readOnly,
-            FailIfMissing = readOnly
+            FailIfMissing = readOnly,
+            // Seconds a command waits for another writer's lock on the file.
+            DefaultTimeout = 30
         };
         connection = new SQLiteConnection(builder.ConnectionString);
         connection.Open();

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 
@@ -12,8 +13,10 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// The engine settings: product identity and settings-folder paths (static), and the values of
-    /// the settings file (Instance). Until the settings-folder layout is designed, Instance holds
-    /// the defaults below and the layout-dependent paths and Save are not written.
+    /// the settings file (Instance). Instance is read from the settings folder on first use after
+    /// the folder is set: engine.xml (this class, XmlSerializer; a missing file or element keeps
+    /// the defaults below) and accounts.xml (the connections, one element per connection named by
+    /// its class).
     /// </summary>
     public sealed class EngineSettings
     {
@@ -21,7 +24,8 @@ namespace TorbeRo.Backup.Engine
         public const string ProductAlias = "TorbeRo";
         public const string ProductID = "5f0c9b8e-3d2a-4c61-9a57-2e8b1f6d4a90";
 
-        private static readonly EngineSettings instance = new EngineSettings();
+        private static EngineSettings instance;
+        private static XmlSerializer accountsSerializer;
         private static string defaultSettingsFolder =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ProductName);
 
@@ -30,7 +34,7 @@ namespace TorbeRo.Backup.Engine
         private BandwidthPlanSettings currentBandwidthLimit;
         private bool bandwidthWatcherEnabled;
 
-        private EngineSettings()
+        public EngineSettings()
         {
             Accounts = new List<BaseConnection>();
             NotificationSettings = new NotificationSettings();
@@ -49,37 +53,54 @@ namespace TorbeRo.Backup.Engine
 
         public static EngineSettings Instance
         {
-            get { return instance; }
+            get
+            {
+                if (instance == null)
+                {
+                    instance = Load();
+                }
+                return instance;
+            }
         }
 
-        /// <summary>The settings folder; the second argument of a run replaces it.</summary>
+        /// <summary>The settings folder; the second argument of a run replaces it, and Instance is read again from it.</summary>
         public static string DefaultSettingsFolder
         {
             get { return defaultSettingsFolder; }
-            set { defaultSettingsFolder = value; }
+            set
+            {
+                defaultSettingsFolder = value;
+                instance = null;
+            }
         }
 
         public static string CommonSettingsFolder
         {
-            get { throw new NotImplementedException(); }
+            get { return defaultSettingsFolder; }
         }
 
         /// <summary>The engine settings file.</summary>
         public static string FileName
         {
-            get { throw new NotImplementedException(); }
+            get { return Path.Combine(defaultSettingsFolder, "engine.xml"); }
+        }
+
+        /// <summary>The connections file.</summary>
+        public static string AccountsFileName
+        {
+            get { return Path.Combine(defaultSettingsFolder, "accounts.xml"); }
         }
 
         /// <summary>The settings file of the user interface.</summary>
         public static string UISettings
         {
-            get { throw new NotImplementedException(); }
+            get { return Path.Combine(defaultSettingsFolder, "ui.xml"); }
         }
 
         /// <summary>The log written before a plan is loaded.</summary>
         public static string TaskSchedulerLogFileName
         {
-            get { throw new NotImplementedException(); }
+            get { return Path.Combine(defaultSettingsFolder, "logs", "engine.log"); }
         }
 
         public static string RunTimeDirectory
@@ -115,17 +136,17 @@ namespace TorbeRo.Backup.Engine
 
         public static string GetCommonTOCDirectory()
         {
-            throw new NotImplementedException();
+            return Path.Combine(defaultSettingsFolder, "toc");
         }
 
         public static string GetDedupDatabaseDirectory()
         {
-            throw new NotImplementedException();
+            return Path.Combine(defaultSettingsFolder, "dedup");
         }
 
         public static string GetThumbnailsArchivePath(string archiveName)
         {
-            throw new NotImplementedException();
+            return Path.Combine(defaultSettingsFolder, "thumbnails", archiveName);
         }
 
         /// <summary>Tells a waiting user interface that the engine has started; there is none here.</summary>
@@ -133,18 +154,73 @@ namespace TorbeRo.Backup.Engine
         {
         }
 
+        /// <summary>Writes engine.xml and accounts.xml; there is no user interface to notify.</summary>
         public static void Save(bool notify)
         {
-            throw new NotImplementedException();
+            Directory.CreateDirectory(defaultSettingsFolder);
+            using (var stream = File.Create(FileName))
+            {
+                new XmlSerializer(typeof(EngineSettings)).Serialize(stream, Instance);
+            }
+            using (var stream = File.Create(AccountsFileName))
+            {
+                AccountsSerializer().Serialize(stream, new AccountList { Items = Instance.Accounts });
+            }
         }
 
+        private static EngineSettings Load()
+        {
+            EngineSettings settings = new EngineSettings();
+            if (File.Exists(FileName))
+            {
+                using (var stream = File.OpenRead(FileName))
+                {
+                    settings = (EngineSettings)new XmlSerializer(typeof(EngineSettings)).Deserialize(stream);
+                }
+            }
+            if (File.Exists(AccountsFileName))
+            {
+                using (var stream = File.OpenRead(AccountsFileName))
+                {
+                    settings.Accounts = ((AccountList)AccountsSerializer().Deserialize(stream)).Items ?? new List<BaseConnection>();
+                }
+            }
+            return settings;
+        }
+
+        /// <summary>Reads and writes accounts.xml: an Accounts element holding one element per connection, named by its class.</summary>
+        private static XmlSerializer AccountsSerializer()
+        {
+            if (accountsSerializer != null)
+            {
+                return accountsSerializer;
+            }
+            var items = new XmlAttributes();
+            foreach (Type type in typeof(BaseConnection).Assembly.GetTypes()
+                .Where(t => typeof(BaseConnection).IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic && t.GetConstructor(Type.EmptyTypes) != null))
+            {
+                items.XmlElements.Add(new XmlElementAttribute(type.Name, type));
+            }
+            var overrides = new XmlAttributeOverrides();
+            overrides.Add(typeof(AccountList), "Items", items);
+            accountsSerializer = new XmlSerializer(typeof(AccountList), overrides, new Type[0], new XmlRootAttribute("Accounts"), null);
+            return accountsSerializer;
+        }
+
+        /// <summary>The content of accounts.xml.</summary>
+        public class AccountList
+        {
+            public List<BaseConnection> Items { get; set; }
+        }
+
+        [XmlIgnore]
         public List<BaseConnection> Accounts { get; private set; }
 
-        public NotificationSettings NotificationSettings { get; private set; }
+        public NotificationSettings NotificationSettings { get; set; }
 
-        public ProxySettings Proxer { get; private set; }
+        public ProxySettings Proxer { get; set; }
 
-        public OutOfSpaceWarnings OutOfSpaceWarningsOnBackup { get; private set; }
+        public OutOfSpaceWarnings OutOfSpaceWarningsOnBackup { get; set; }
 
         public string MBSEndpoint { get; set; }
 
@@ -171,8 +247,10 @@ namespace TorbeRo.Backup.Engine
 
         public int UploadQueueItemsOnContinue { get; set; }
 
+        [XmlIgnore]
         public TimeSpan InstantBackupInterval { get; set; }
 
+        [XmlIgnore]
         public TimeSpan InstantBackupNotificationInterval { get; set; }
 
         public int VMBufferSize { get; set; }

@@ -28,6 +28,9 @@ namespace TorbeRo.Backup.Engine
 
         public DateTime ModifyDateUTC { get; set; }
 
+        /// <summary>When the version was stored.</summary>
+        public DateTime BackupDateUTC { get; set; }
+
         public long CompressedSize { get; set; }
 
         public long? OriginalSize { get; set; }

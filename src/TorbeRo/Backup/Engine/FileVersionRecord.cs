@@ -14,6 +14,7 @@ namespace TorbeRo.Backup.Engine
             Id = record.DBId;
             HistoryPath = record.HistoryPath;
             ModifyDateUTC = record.ModifyDateUTC;
+            BackupDateUTC = record.BackupDateUTC;
             CompressedSize = record.CompressedSize;
             OriginalSize = record.OriginalSize;
             IsDifferential = record.IsDifferential;

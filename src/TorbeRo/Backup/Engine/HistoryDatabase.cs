@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.PlanHistory;
 
@@ -7,10 +9,30 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// One account's history database (SQLite): files, versions, backup runs and the records of
-    /// image, database and machine backups.
+    /// image, database and machine backups. The file is &lt;settings folder&gt;/history/&lt;connection
+    /// ID&gt;.db (SqliteDatabaseAccessor), created with its tables on first open. Tables:
+    /// connections (the ids GetConnectionId hands out), files (history path, the time the source
+    /// file was found deleted) and versions (file, stored size, original size, source modify time,
+    /// backup time, stored path, status 0 complete / 1 broken). Times are UTC ticks.
     /// </summary>
     public class HistoryDatabase : TorbeRo.Backup.Engine.Plan.PlanTracker
     {
+        private const string Schema =
+            "CREATE TABLE IF NOT EXISTS connections (id INTEGER PRIMARY KEY, guid TEXT NOT NULL UNIQUE);" +
+            "CREATE TABLE IF NOT EXISTS files (id INTEGER PRIMARY KEY, path TEXT NOT NULL UNIQUE, deleted_utc INTEGER);" +
+            "CREATE TABLE IF NOT EXISTS versions (id INTEGER PRIMARY KEY, file_id INTEGER NOT NULL REFERENCES files(id), " +
+            "size INTEGER NOT NULL, original_size INTEGER, modified_utc INTEGER NOT NULL, backup_utc INTEGER NOT NULL, " +
+            "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
+            "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);";
+
+        private const string VersionColumns =
+            "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
+
+        private readonly object sync = new object();
+
+        // Folders the empty-folder pass has handled in this process (RemoveDir runs once per folder).
+        private readonly HashSet<string> processedFolders = new HashSet<string>();
+
         public HistoryDatabase(string path)
         {
             Path = path;
@@ -60,20 +82,42 @@ namespace TorbeRo.Backup.Engine
 
         public int GetConnectionId(BaseConnection connection)
         {
-            throw new NotImplementedException();
-        }
-
-        public int GetMaxConnection(BaseConnection connection)
-        {
-            throw new NotImplementedException();
+            string guid = connection.ID.ToString("D");
+            return Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT OR IGNORE INTO connections (guid) VALUES (?)", guid))
+                {
+                    insert.ExecuteNonQuery();
+                }
+                using (DatabaseCommand select = db.Command("SELECT id FROM connections WHERE guid = ?", guid))
+                {
+                    return Convert.ToInt32(select.ExecuteScalar());
+                }
+            });
         }
 
         /// <summary>
-        /// Bytes stored for the account.
+        /// No per-connection limit is stored: the limit in force stays.
+        /// </summary>
+        public int GetMaxConnection(BaseConnection connection)
+        {
+            return MaxConnectionNumber;
+        }
+
+        /// <summary>
+        /// Bytes stored for the account; files found deleted at the source count only when asked.
         /// </summary>
         public long A(bool includeDeleted)
         {
-            throw new NotImplementedException();
+            string sql = "SELECT COALESCE(SUM(v.size), 0) FROM versions v JOIN files f ON f.id = v.file_id" +
+                (includeDeleted ? string.Empty : " WHERE f.deleted_utc IS NULL");
+            return Run(db =>
+            {
+                using (DatabaseCommand command = db.Command(sql))
+                {
+                    return Convert.ToInt64(command.ExecuteScalar());
+                }
+            });
         }
 
         public long GetTotalSize(bool includeDeleted)
@@ -86,22 +130,7 @@ namespace TorbeRo.Backup.Engine
         /// </summary>
         public long A(IEnumerable<BaseConnection> accounts)
         {
-            throw new NotImplementedException();
-        }
-
-        public void A(string fileName, long fileId)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void A(List<VMFile> files)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void A(BaseVMBackupData backupData, List<VMFile> files)
-        {
-            throw new NotImplementedException();
+            return accounts.Sum(account => SqliteDatabaseAccessor.GetDatabaseUtil(account, false).A(true));
         }
 
         public File FindFile(string historyPath)
@@ -109,14 +138,74 @@ namespace TorbeRo.Backup.Engine
             return GetFile(historyPath);
         }
 
+        /// <summary>
+        /// The file with its versions (oldest first), or null when the history has none.
+        /// </summary>
         public File GetFile(string historyPath)
         {
-            throw new NotImplementedException();
+            return Run(db => ReadFiles(db, "WHERE f.path = ?", historyPath).FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Every file of the history with its versions.
+        /// </summary>
+        public List<File> GetFiles()
+        {
+            return Run(db => ReadFiles(db, string.Empty));
         }
 
         public FileVersion GetVersion(long? id)
         {
-            throw new NotImplementedException();
+            if (!id.HasValue)
+            {
+                return null;
+            }
+            return Run(db => ReadVersions(db, "WHERE v.id = ?", id.Value).FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Records a stored version; the file row is made when missing. A BackupDateUTC left unset
+        /// means now. Returns the new id, also set as version.DBId.
+        /// </summary>
+        public long AddVersion(FileVersion version)
+        {
+            if (version.BackupDateUTC == DateTime.MinValue)
+            {
+                version.BackupDateUTC = DateTime.UtcNow;
+            }
+            version.DBId = Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT OR IGNORE INTO files (path) VALUES (?)", version.HistoryPath))
+                {
+                    insert.ExecuteNonQuery();
+                }
+                using (DatabaseCommand insert = db.Command(
+                    "INSERT INTO versions (file_id, size, original_size, modified_utc, backup_utc, stored_path, status) " +
+                    "SELECT id, ?, ?, ?, ?, ?, ? FROM files WHERE path = ?",
+                    version.CompressedSize, version.OriginalSize, ToTicks(version.ModifyDateUTC), ToTicks(version.BackupDateUTC),
+                    version.CloudPath, version.IsBroken ? 1 : 0, version.HistoryPath))
+                {
+                    insert.ExecuteNonQuery();
+                }
+                return db.Connection.LastInsertRowId;
+            });
+            return version.DBId;
+        }
+
+        /// <summary>
+        /// Notes that the source file is gone (null: it is back); retention purges it after the
+        /// plan's delay.
+        /// </summary>
+        public void MarkDeleted(string historyPath, DateTime? deletedUtc)
+        {
+            Run(db =>
+            {
+                using (DatabaseCommand update = db.Command("UPDATE files SET deleted_utc = ? WHERE path = ?",
+                    deletedUtc.HasValue ? (object)ToTicks(deletedUtc.Value) : null, historyPath))
+                {
+                    return update.ExecuteNonQuery();
+                }
+            });
         }
 
         public IEnumerable<FileVersion> GetVersions(int runId, int destinationConnectionId, int sourceConnectionId)
@@ -134,22 +223,59 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Removes a version; a file left without versions goes too.
+        /// </summary>
         public void DeleteVersion(long id)
         {
-            throw new NotImplementedException();
+            Run(db =>
+            {
+                using (DatabaseCommand delete = db.Command("DELETE FROM versions WHERE id = ?", id))
+                {
+                    delete.ExecuteNonQuery();
+                }
+                using (DatabaseCommand delete = db.Command("DELETE FROM files WHERE NOT EXISTS (SELECT 1 FROM versions v WHERE v.file_id = files.id)"))
+                {
+                    return delete.ExecuteNonQuery();
+                }
+            });
         }
 
         public bool IsFolderDeleted(string historyPath)
         {
-            throw new NotImplementedException();
+            lock (processedFolders)
+            {
+                return processedFolders.Contains(historyPath);
+            }
         }
 
         public void MarkDeletedFolders(string historyPath)
         {
+            lock (processedFolders)
+            {
+                processedFolders.Add(historyPath);
+            }
+        }
+
+        /// <summary>
+        /// Folders are not rows of this history (a file row goes with its last version), so no
+        /// empty folder record is left to delete.
+        /// </summary>
+        public void DeleteEmptyFolders(string historyPath)
+        {
+        }
+
+        public void A(string fileName, long fileId)
+        {
             throw new NotImplementedException();
         }
 
-        public void DeleteEmptyFolders(string historyPath)
+        public void A(List<VMFile> files)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void A(BaseVMBackupData backupData, List<VMFile> files)
         {
             throw new NotImplementedException();
         }
@@ -192,6 +318,90 @@ namespace TorbeRo.Backup.Engine
         public List<BaseVMBackupData> GetVmBackups(string host, TorbeRo.Backup.Engine.Status.HostType hostType, string vmName)
         {
             throw new NotImplementedException();
+        }
+
+        private T Run<T>(Func<DatabaseConnection, T> action)
+        {
+            lock (sync)
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Path)));
+                using (DatabaseConnection db = new DatabaseConnection(Path, false))
+                {
+                    using (DatabaseCommand schema = db.Command(Schema))
+                    {
+                        schema.ExecuteNonQuery();
+                    }
+                    return action(db);
+                }
+            }
+        }
+
+        private static List<File> ReadFiles(DatabaseConnection db, string where, params object[] values)
+        {
+            var files = new List<File>();
+            using (DatabaseCommand command = db.Command("SELECT f.id, f.path, f.deleted_utc FROM files f " + where + " ORDER BY f.path", values))
+            using (SQLiteDataReader reader = command.Read())
+            {
+                while (reader.Read())
+                {
+                    files.Add(new File(reader.GetString(1))
+                    {
+                        DBId = reader.GetInt64(0),
+                        DeletedDateUTC = reader.IsDBNull(2) ? (DateTime?)null : FromTicks(reader.GetInt64(2))
+                    });
+                }
+            }
+            Dictionary<long, File> byId = files.ToDictionary(f => f.DBId);
+            string versionWhere = files.Count == 1 ? "WHERE v.file_id = ?" : string.Empty;
+            object[] versionValues = files.Count == 1 ? new object[] { files[0].DBId } : new object[0];
+            if (files.Count > 0)
+            {
+                foreach (FileVersion version in ReadVersions(db, versionWhere, versionValues))
+                {
+                    File file;
+                    if (byId.TryGetValue(version.File.DBId, out file))
+                    {
+                        version.File = file;
+                        file.Versions.Add(version);
+                    }
+                }
+            }
+            return files;
+        }
+
+        private static List<FileVersion> ReadVersions(DatabaseConnection db, string where, params object[] values)
+        {
+            var versions = new List<FileVersion>();
+            using (DatabaseCommand command = db.Command(VersionColumns + where + " ORDER BY v.id", values))
+            using (SQLiteDataReader reader = command.Read())
+            {
+                while (reader.Read())
+                {
+                    versions.Add(new FileVersion
+                    {
+                        DBId = reader.GetInt64(0),
+                        HistoryPath = reader.GetString(1),
+                        CompressedSize = reader.GetInt64(2),
+                        OriginalSize = reader.IsDBNull(3) ? (long?)null : reader.GetInt64(3),
+                        ModifyDateUTC = FromTicks(reader.GetInt64(4)),
+                        BackupDateUTC = FromTicks(reader.GetInt64(5)),
+                        CloudPath = reader.IsDBNull(6) ? null : reader.GetString(6),
+                        IsBroken = reader.GetInt32(7) != 0,
+                        File = new File { DBId = reader.GetInt64(8) }
+                    });
+                }
+            }
+            return versions;
+        }
+
+        private static long ToTicks(DateTime time)
+        {
+            return (time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : time).Ticks;
+        }
+
+        private static DateTime FromTicks(long ticks)
+        {
+            return new DateTime(ticks, DateTimeKind.Utc);
         }
     }
 }

@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Named mutexes between runs. Mutexes acquired by name (Acquire/B) are kept by this class
-    /// until released by name (b) or the process ends.
+    /// Named mutexes between runs. The named locks (IsLocked/c, Acquire/B, b) are lock files in the
+    /// settings folder's locks folder, held open with a region lock: Mono does not share named
+    /// mutexes between processes, a file lock is seen by every process of the machine. A lock is
+    /// kept until released by name (b) or the process ends.
     /// </summary>
     public static class MutexHelper
     {
-        private static readonly Dictionary<string, Mutex> held = new Dictionary<string, Mutex>();
+        private static readonly Dictionary<string, FileStream> held = new Dictionary<string, FileStream>();
 
         /// <summary>Opens the named mutex, creating it when it does not exist yet.</summary>
         public static Mutex a(string name)
@@ -23,15 +27,24 @@ namespace TorbeRo.Backup.Engine
             return new Mutex(false, name);
         }
 
+        /// <summary>True when this or another process holds the named lock.</summary>
         public static bool IsLocked(string name)
         {
-            Mutex mutex;
-            if (!Mutex.TryOpenExisting(name, out mutex))
+            string file = LockFile(name);
+            lock (held)
             {
+                if (held.ContainsKey(file))
+                {
+                    return true;
+                }
+                FileStream stream = TryLock(file);
+                if (stream == null)
+                {
+                    return true;
+                }
+                stream.Dispose();
                 return false;
             }
-            mutex.Dispose();
-            return true;
         }
 
         public static bool c(string name)
@@ -39,17 +52,26 @@ namespace TorbeRo.Backup.Engine
             return IsLocked(name);
         }
 
+        /// <summary>Takes the named lock, waiting while another process holds it.</summary>
         public static void Acquire(string name)
         {
-            lock (held)
+            string file = LockFile(name);
+            while (true)
             {
-                if (held.ContainsKey(name))
+                lock (held)
                 {
-                    return;
+                    if (held.ContainsKey(file))
+                    {
+                        return;
+                    }
+                    FileStream stream = TryLock(file);
+                    if (stream != null)
+                    {
+                        held.Add(file, stream);
+                        return;
+                    }
                 }
-                var mutex = new Mutex(false, name);
-                TryAcquire(mutex, Timeout.Infinite);
-                held.Add(name, mutex);
+                Thread.Sleep(100);
             }
         }
 
@@ -58,20 +80,45 @@ namespace TorbeRo.Backup.Engine
             Acquire(name);
         }
 
-        /// <summary>Releases a mutex acquired by name.</summary>
+        /// <summary>Releases a lock acquired by name.</summary>
         public static void b(string name)
         {
-            Mutex mutex;
+            string file = LockFile(name);
             lock (held)
             {
-                if (!held.TryGetValue(name, out mutex))
+                FileStream stream;
+                if (held.TryGetValue(file, out stream))
                 {
-                    return;
+                    held.Remove(file);
+                    stream.Dispose();
                 }
-                held.Remove(name);
             }
-            mutex.ReleaseMutex();
-            mutex.Dispose();
+        }
+
+        private static string LockFile(string name)
+        {
+            foreach (char invalid in Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':' }))
+            {
+                name = name.Replace(invalid, '_');
+            }
+            return Path.Combine(EngineSettings.DefaultSettingsFolder, "locks", name + ".lock");
+        }
+
+        /// <summary>The lock file opened and its first byte locked, or null when another process holds it.</summary>
+        private static FileStream TryLock(string file)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var stream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try
+            {
+                stream.Lock(0, 1);
+                return stream;
+            }
+            catch (IOException)
+            {
+                stream.Dispose();
+                return null;
+            }
         }
 
         public static Mutex Create(string name)

@@ -8,5 +8,8 @@ namespace TorbeRo.Backup.Engine
         public string UserName { get; set; }
 
         public bool UseSMTPServer { get; set; }
+
+        /// <summary>The folder the SMTP server stand-in writes each e-mail report to; none, no report is written.</summary>
+        public string OutboxFolder { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 
 namespace TorbeRo.Backup.Engine
@@ -9,6 +11,9 @@ namespace TorbeRo.Backup.Engine
     public static class SqliteDatabaseAccessor
     {
         private static readonly BaseDatabaseUtil baseDatabaseUtil = new BaseDatabaseUtil();
+
+        // One instance per database file, so its lock serialises every writer of that file.
+        private static readonly Dictionary<string, HistoryDatabase> databases = new Dictionary<string, HistoryDatabase>();
 
         public static BaseDatabaseUtil BaseDatabaseUtil
         {
@@ -22,11 +27,21 @@ namespace TorbeRo.Backup.Engine
 
         /// <summary>
         /// The history database of the connection, created when missing; path overrides its
-        /// default place.
+        /// default place, &lt;settings folder&gt;/history/&lt;connection ID&gt;.db.
         /// </summary>
         public static HistoryDatabase GetDatabaseUtil(BaseConnection connection, string path, bool readOnly)
         {
-            throw new NotImplementedException();
+            path = Path.GetFullPath(path ?? Path.Combine(EngineSettings.DefaultSettingsFolder, "history", connection.ID.ToString("D") + ".db"));
+            lock (databases)
+            {
+                HistoryDatabase database;
+                if (!databases.TryGetValue(path, out database))
+                {
+                    database = new HistoryDatabase(path);
+                    databases.Add(path, database);
+                }
+                return database;
+            }
         }
 
         /// <summary>

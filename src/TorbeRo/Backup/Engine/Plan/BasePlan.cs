@@ -70,14 +70,17 @@ namespace TorbeRo.Backup.Engine.Plan
             return false;
         }
 
+        /// <summary>The loaded account whose ID is the plan's ConnectionID, or null.</summary>
         public BaseConnection GetActualConnection()
         {
-            throw new NotImplementedException();
+            return EngineSettings.Instance.GetAccountByID(ConnectionID);
         }
 
+        /// <summary>The loaded account of a backup plan's hybrid (local copy) destination, or null.</summary>
         public BaseConnection GetActualHybridConnection()
         {
-            throw new NotImplementedException();
+            var backupPlan = this as BaseBackupPlan;
+            return backupPlan == null ? null : EngineSettings.Instance.GetAccountByID(backupPlan.HybridID);
         }
 
         public string GetPlanIsRunningMutexPath()

@@ -51,6 +51,7 @@ namespace TorbeRo.Backup.Engine.Plan
 
         public List<RestoreVolume> RestoreVolumes { get; set; }
 
+        [System.Xml.Serialization.XmlIgnore]
         public CacheControlMode CacheControl { get; set; }
 
         public SparseStream BootsectorStream { get; set; }

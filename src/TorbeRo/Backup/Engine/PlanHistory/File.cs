@@ -23,6 +23,9 @@ namespace TorbeRo.Backup.Engine.PlanHistory
 
         public string HistoryPath { get; set; }
 
+        /// <summary>When the source file was found deleted; null while it exists.</summary>
+        public System.DateTime? DeletedDateUTC { get; set; }
+
         public List<FileVersion> Versions { get; private set; }
 
         public FileVersion LastVersion

@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.PlanHistory;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -138,6 +140,16 @@ namespace TorbeRo.Backup.Engine.Status
             return AccountConnection;
         }
 
+        public override BaseConnection GetConnection()
+        {
+            return AccountConnection;
+        }
+
+        public override HistoryDatabase GetDatabase()
+        {
+            return B();
+        }
+
         public BaseConnection GetConnectionProvider()
         {
             return AccountConnection;
@@ -166,16 +178,38 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>
-        /// The folder tree of the history, built with the current include flags.
+        /// The folder tree of the history: a root folder whose subfolders follow the history paths.
         /// </summary>
         public HistoryTree J()
         {
-            throw new NotImplementedException();
+            var root = new HistoryTree { Owner = this, HistoryPath = string.Empty };
+            foreach (File file in B().GetFiles())
+            {
+                HistoryTree folder = root;
+                string[] parts = file.HistoryPath.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < parts.Length - 1; i++)
+                {
+                    string folderPath = string.Join("/", parts, 0, i + 1);
+                    HistoryTree sub = folder.Folders.FirstOrDefault(f => f.HistoryPath == folderPath);
+                    if (sub == null)
+                    {
+                        sub = new HistoryTree { Owner = this, HistoryPath = folderPath };
+                        folder.Folders.Add(sub);
+                    }
+                    folder = sub;
+                }
+                folder.Files.Add(ToEntry(file));
+            }
+            return root;
         }
 
+        /// <summary>
+        /// The file entry with its versions, or null when the history has no such file.
+        /// </summary>
         public BackupFileEntry C(string historyPath)
         {
-            throw new NotImplementedException();
+            File file = B().GetFile(historyPath);
+            return file == null ? null : ToEntry(file);
         }
 
         public BackupFileEntry Find(string historyPath)
@@ -208,7 +242,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public long H(bool includeAllVersions)
         {
-            throw new NotImplementedException();
+            return includeAllVersions ? B().A(true) : B().GetFiles().Sum(f => f.LastVersion.CompressedSize);
         }
 
         /// <summary>
@@ -224,7 +258,17 @@ namespace TorbeRo.Backup.Engine.Status
             Refresh();
         }
 
-        public void Refresh()
+        /// <summary>
+        /// Nothing is cached: every lookup reads the database.
+        /// </summary>
+        public override void Refresh()
+        {
+        }
+
+        /// <summary>
+        /// Folders are not rows of the history (HistoryDatabase), so there are none to make.
+        /// </summary>
+        public override void CreateFolders()
         {
         }
 
@@ -236,6 +280,13 @@ namespace TorbeRo.Backup.Engine.Status
         public void Close()
         {
             database = null;
+        }
+
+        private BackupFileEntry ToEntry(File file)
+        {
+            var entry = new BackupFileEntry(this, file.HistoryPath) { Id = file.DBId };
+            entry.Versions.AddRange(file.Versions.Select(v => new FileVersionRecord(this, v)));
+            return entry;
         }
     }
 }

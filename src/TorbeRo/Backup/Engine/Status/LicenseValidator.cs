@@ -1,47 +1,82 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml;
+using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status.Error;
 
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
     /// The front of the plan store (loading, listing, removing plans and naming their files) and
-    /// the licence checks of a run, which the licence server decides.
+    /// the licence checks of a run, which the licence server decides. A plan is the file
+    /// plans/&lt;id&gt;.xml of the settings folder, written by XmlSerializer for the plan's class: the
+    /// root element names the class.
     /// </summary>
     public static class LicenseValidator
     {
+        private static string PlansFolder
+        {
+            get { return Path.Combine(EngineSettings.DefaultSettingsFolder, "plans"); }
+        }
+
         public static BasePlan LoadPlan(string planId)
         {
-            throw new NotImplementedException();
+            string file = Path.Combine(PlansFolder, planId + ".xml");
+            if (!File.Exists(file))
+            {
+                throw new FileNotFoundException(string.Format("Plan {0} is not defined: {1} does not exist.", planId, file), file);
+            }
+            return ReadPlan(file);
         }
 
         /// <summary>All plans of the settings folder.</summary>
         public static IEnumerable<BasePlan> F()
         {
-            throw new NotImplementedException();
+            if (!Directory.Exists(PlansFolder))
+            {
+                return new BasePlan[0];
+            }
+            return Directory.GetFiles(PlansFolder, "*.xml").Select(ReadPlan).ToList();
         }
 
         public static void RemovePlan(BasePlan plan)
         {
-            throw new NotImplementedException();
+            File.Delete(GetSettingsFile(plan));
         }
 
         public static string GetPlanLogFileName(BasePlan plan)
         {
-            throw new NotImplementedException();
+            return Path.Combine(EngineSettings.DefaultSettingsFolder, "logs", plan.ID + ".log");
         }
 
         /// <summary>The local file holding the plan's settings.</summary>
         public static string GetSettingsFile(BasePlan plan)
         {
-            throw new NotImplementedException();
+            return Path.Combine(PlansFolder, plan.ID + ".xml");
         }
 
         /// <summary>The name the plan's settings file is stored under in the backup storage.</summary>
         public static string A(BasePlan plan)
         {
-            throw new NotImplementedException();
+            return "plans/" + plan.ID + ".xml";
+        }
+
+        private static BasePlan ReadPlan(string file)
+        {
+            using (XmlReader reader = XmlReader.Create(file))
+            {
+                reader.MoveToContent();
+                string root = reader.LocalName;
+                Type type = typeof(BasePlan).Assembly.GetTypes().FirstOrDefault(t => t.Name == root && typeof(BasePlan).IsAssignableFrom(t) && !t.IsAbstract);
+                if (type == null)
+                {
+                    throw new InvalidDataException(string.Format("{0}: {1} is not a plan class.", file, root));
+                }
+                return (BasePlan)new XmlSerializer(type).Deserialize(reader);
+            }
         }
 
         public static void MarkAsOptionsHasBeenChangedOnExecuting(BasePlan plan, bool changed)
@@ -49,6 +84,7 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Asks the licence server for the run; a refusal is logged and saved as the plan's FAILED status.</summary>
         public static bool IsAllowed(BasePlan plan)
         {
             string message;
@@ -57,6 +93,9 @@ namespace TorbeRo.Backup.Engine.Status
                 return true;
             }
             Logger.Error(message);
+            var status = new PlanStatus(plan.ID) { Error = new LicenseError(message), Description = message };
+            status.SetEngineMode();
+            status.Save(ExecutionStatus.FAILED);
             return false;
         }
 

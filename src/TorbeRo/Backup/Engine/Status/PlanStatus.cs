@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Status.Error;
 
@@ -8,7 +9,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// The status of one plan run: its mode, description, error, progress and counters. The data
     /// are public read/write properties so that the status can be written with XmlSerializer and
-    /// read back after the run.
+    /// read back after the run: Save writes status/&lt;plan id&gt;.xml in the settings folder, Load reads it.
     /// </summary>
     /// <remarks>
     /// Counters come in two sets: those of the current pass (UploadedFileCount...) and the run
@@ -45,6 +46,8 @@ namespace TorbeRo.Backup.Engine.Status
             ExecutionStatus.backupIsInterrupted,
             ExecutionStatus.backupAasStoppedBecauseOfOtherReason
         };
+
+        private static readonly object fileLock = new object();
 
         private readonly PassCounters passBase = new PassCounters();
         private TimeSpan elapsedTime;
@@ -203,10 +206,7 @@ namespace TorbeRo.Backup.Engine.Status
             Save();
         }
 
-        /// <summary>
-        /// Saves the status. For now the status lives in memory only: writing it to the settings
-        /// folder comes with the status storage.
-        /// </summary>
+        /// <summary>Saves the status to the plan's status file; a status of no plan stays in memory.</summary>
         public void Save()
         {
             if (!NoRecalcSpeedOnUpdate)
@@ -214,6 +214,39 @@ namespace TorbeRo.Backup.Engine.Status
                 double seconds = ElapsedTime.TotalSeconds;
                 Speed = seconds >= 1 ? (long)(UploadedFileSize / seconds) : 0L;
             }
+            if (PlanID == Guid.Empty)
+            {
+                return;
+            }
+            lock (fileLock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(FileName(PlanID)));
+                using (var stream = File.Create(FileName(PlanID)))
+                {
+                    new XmlSerializer(typeof(PlanStatus)).Serialize(stream, this);
+                }
+            }
+        }
+
+        /// <summary>The last saved status of the plan, or null when none was saved.</summary>
+        public static PlanStatus Load(Guid planId)
+        {
+            lock (fileLock)
+            {
+                if (!File.Exists(FileName(planId)))
+                {
+                    return null;
+                }
+                using (var stream = File.OpenRead(FileName(planId)))
+                {
+                    return (PlanStatus)new XmlSerializer(typeof(PlanStatus)).Deserialize(stream);
+                }
+            }
+        }
+
+        private static string FileName(Guid planId)
+        {
+            return Path.Combine(EngineSettings.DefaultSettingsFolder, "status", planId + ".xml");
         }
 
         /// <summary>Saves the status even when a save was made a moment ago.</summary>

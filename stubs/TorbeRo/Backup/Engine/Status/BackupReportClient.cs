@@ -17,7 +17,11 @@ namespace TorbeRo.Backup.Engine.Status
     {
         private readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
 
-        public static string OutboxFolder { get; set; }
+        /// <summary>The folder the SMTP server stand-in delivers to: the engine setting NotificationSettings.OutboxFolder.</summary>
+        public static string OutboxFolder
+        {
+            get { return EngineSettings.Instance.NotificationSettings.OutboxFolder; }
+        }
 
         private void Set(string name, object value)
         {

@@ -171,5 +171,13 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// Deletes the stored data of one version, given its stored path (FileVersion.CloudPath).
+        /// </summary>
+        public virtual void DeleteStoredVersion(string cloudPath)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
     {
         private DedupSettings _settings;
 
+        [System.Xml.Serialization.XmlIgnore]
         public Version DedupVersion { get; protected set; } = new Version(0, 0);
 
         public virtual bool IsSupportExchange
