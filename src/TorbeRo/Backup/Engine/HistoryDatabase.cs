@@ -164,8 +164,9 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>
-        /// Records a stored version; the file row is made when missing. A BackupDateUTC left unset
-        /// means now. Returns the new id, also set as version.DBId.
+        /// Records a stored version; the file row is made when missing (and is no longer marked
+        /// deleted). A BackupDateUTC left unset means now. Returns the new id, also set as
+        /// version.DBId.
         /// </summary>
         public long AddVersion(FileVersion version)
         {
@@ -175,7 +176,7 @@ namespace TorbeRo.Backup.Engine
             }
             version.DBId = Run(db =>
             {
-                using (DatabaseCommand insert = db.Command("INSERT OR IGNORE INTO files (path) VALUES (?)", version.HistoryPath))
+                using (DatabaseCommand insert = db.Command("INSERT INTO files (path) VALUES (?) ON CONFLICT (path) DO UPDATE SET deleted_utc = NULL", version.HistoryPath))
                 {
                     insert.ExecuteNonQuery();
                 }

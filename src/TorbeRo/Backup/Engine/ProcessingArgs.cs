@@ -176,19 +176,28 @@ namespace TorbeRo.Backup.Engine
                 if (item.Status == OperationStatus.Done)
                 {
                     Interlocked.Increment(ref deletedCount);
+                    EventHandler<DeleteProgressEventArgs> handler = deleteProgress;
+                    if (handler != null)
+                    {
+                        handler(this, new DeleteProgressEventArgs(item));
+                    }
                 }
             }
+        }
 
+        /// <summary>
+        /// Completed is raised here, once, and not each time the worker empties the queue: the
+        /// engine forgets its processor on Completed while it still polls it (WaitForTransfer),
+        /// and the collecting side may queue more items after the worker has caught up.
+        /// </summary>
+        public void Dispose()
+        {
+            d();
             EventHandler handler = completed;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
             }
-        }
-
-        public void Dispose()
-        {
-            d();
         }
     }
 }

@@ -4,11 +4,11 @@ namespace TorbeRo.Backup.Engine.Status
     /// A stored version picked for deletion (retention) or restore. Run by the delete queue, it
     /// deletes the stored data on the version's connection, then the version's history row.
     /// </summary>
-    public class BrowseItem : BackupItem
+    public class BrowseItem : DeleteOperation
     {
         public BrowseItem(BackupVersion version)
-            : base(version.Owner == null ? null : version.Owner.GetConnection())
         {
+            Connection = version.Owner == null ? null : version.Owner.GetConnection();
             Version = version;
             HistoryPath = version.HistoryPath;
             FileSize = version.CompressedSize;

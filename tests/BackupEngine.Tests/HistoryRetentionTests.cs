@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+using Xunit;
+
+public class HistoryRetentionTests
+{
+    private readonly FileSystemConnection connection;
+    private readonly HistoryComparer history;
+
+    public HistoryRetentionTests()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "retention-" + Guid.NewGuid().ToString("N"));
+        EngineSettings.DefaultSettingsFolder = folder;
+        connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        history = new HistoryComparer(connection, true, false);
+    }
+
+    /// <summary>Records versions of one file stored the given days ago (oldest first).</summary>
+    private void AddVersions(string historyPath, params int[] daysAgo)
+    {
+        foreach (int days in daysAgo)
+        {
+            history.B().AddVersion(new FileVersion
+            {
+                HistoryPath = historyPath,
+                ModifyDateUTC = DateTime.UtcNow.AddDays(-days - 1),
+                BackupDateUTC = DateTime.UtcNow.AddDays(-days),
+                CompressedSize = days,
+                CloudPath = historyPath + "/" + days
+            });
+        }
+    }
+
+    /// <summary>The versions the file backup job's retention pass picks (BaseBackupTask.GetDeleteFilesEnumerator), as days ago.</summary>
+    private List<string> VersionsToDelete(Action<Plan> retention)
+    {
+        var plan = new Plan { ID = Guid.NewGuid(), ConnectionID = connection.ID.ToString() };
+        retention(plan);
+        var worker = new FileBackupWorker(plan);
+        MethodInfo walk = typeof(BaseBackupTask).GetMethod("GetDeleteFilesEnumerator", BindingFlags.Instance | BindingFlags.NonPublic);
+        var items = (IEnumerable<BrowseItem>)walk.Invoke(worker, new object[] { history, plan });
+        return items.Select(i => i.HistoryPath + "@" + i.FileSize).OrderBy(s => s).ToList();
+    }
+
+    [Fact]
+    public void KeepsTheNewestVersionsByCount()
+    {
+        AddVersions("/docs/a.txt", 40, 30, 20, 10);
+        AddVersions("/docs/b.txt", 5);
+
+        Assert.Equal(new[] { "/docs/a.txt@30", "/docs/a.txt@40" },
+            VersionsToDelete(p => p.RetentionNumberOfVersions = 2));
+    }
+
+    [Fact]
+    public void DeletesVersionsOlderThanTheRetentionTimeButKeepsTheLastOne()
+    {
+        AddVersions("/docs/a.txt", 60, 40, 10);
+        AddVersions("/docs/only.txt", 90);
+
+        Assert.Equal(new[] { "/docs/a.txt@40", "/docs/a.txt@60" },
+            VersionsToDelete(p => p.RetentionTime = TimeSpan.FromDays(30)));
+    }
+
+    [Fact]
+    public void DeletesTheLastVersionWhenThePlanSaysSo()
+    {
+        AddVersions("/docs/only.txt", 90);
+        AddVersions("/docs/new.txt", 1);
+
+        Assert.Equal(new[] { "/docs/only.txt@90" }, VersionsToDelete(p =>
+        {
+            p.RetentionTime = TimeSpan.FromDays(30);
+            p.RetentionDeleteLastVersion = true;
+        }));
+    }
+
+    [Fact]
+    public void PurgesAFileDeletedAtTheSourceAfterTheDelay()
+    {
+        AddVersions("/docs/gone.txt", 20, 15);
+        AddVersions("/docs/recent.txt", 5);
+        history.B().MarkDeleted("/docs/gone.txt", DateTime.UtcNow.AddDays(-10));
+        history.B().MarkDeleted("/docs/recent.txt", DateTime.UtcNow.AddDays(-2));
+
+        Assert.Equal(new[] { "/docs/gone.txt@15", "/docs/gone.txt@20" },
+            VersionsToDelete(p => p.RetentionDelay = TimeSpan.FromDays(7)));
+    }
+
+    [Fact]
+    public void HistoryRecordsVersionsAndFindsTheLatest()
+    {
+        AddVersions("/docs/a.txt", 20, 10);
+
+        BackupFileEntry entry = history.C("/docs/a.txt");
+
+        Assert.Equal(2, entry.Versions.Count);
+        Assert.Equal(10, entry.B().CompressedSize);
+        Assert.Equal("/docs/a.txt/10", ((FileVersionRecord)entry.B()).Record.CloudPath);
+        Assert.Null(history.C("/docs/none.txt"));
+    }
+}
