@@ -21,9 +21,13 @@ namespace LocalizedStrings
 
         public static System.Globalization.CultureInfo Culture { get; set; }
 
+        /// <summary>
+        /// The text of a name. The compiled resources keep one entry of names that differ only in
+        /// case (m and M), so the other reads as its own name rather than null.
+        /// </summary>
         private static string Get(string name)
         {
-            return ResourceManager.GetString(name, Culture);
+            return ResourceManager.GetString(name, Culture) ?? name;
         }
 
         public static string AccountName() => Get("AccountName");

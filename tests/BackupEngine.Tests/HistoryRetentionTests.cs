@@ -23,7 +23,7 @@ public class HistoryRetentionTests
         history = new HistoryComparer(connection, true, false);
     }
 
-    /// <summary>Records versions of one file stored the given days ago (oldest first).</summary>
+    /// <summary>Records versions of one file stored the given days ago (oldest first); each size is its days.</summary>
     private void AddVersions(string historyPath, params int[] daysAgo)
     {
         foreach (int days in daysAgo)
@@ -39,11 +39,17 @@ public class HistoryRetentionTests
         }
     }
 
-    /// <summary>The versions the file backup job's retention pass picks (BaseBackupTask.GetDeleteFilesEnumerator), as days ago.</summary>
-    private List<string> VersionsToDelete(Action<Plan> retention)
+    private Plan MakePlan(Action<Plan> retention)
     {
         var plan = new Plan { ID = Guid.NewGuid(), ConnectionID = connection.ID.ToString() };
         retention(plan);
+        return plan;
+    }
+
+    /// <summary>The versions the file backup job's retention pass picks (BaseBackupTask.GetDeleteFilesEnumerator), as path@size (size = days ago).</summary>
+    private List<string> VersionsToDelete(Action<Plan> retention)
+    {
+        Plan plan = MakePlan(retention);
         var worker = new FileBackupWorker(plan);
         MethodInfo walk = typeof(BaseBackupTask).GetMethod("GetDeleteFilesEnumerator", BindingFlags.Instance | BindingFlags.NonPublic);
         var items = (IEnumerable<BrowseItem>)walk.Invoke(worker, new object[] { history, plan });
@@ -93,6 +99,34 @@ public class HistoryRetentionTests
 
         Assert.Equal(new[] { "/docs/gone.txt@15", "/docs/gone.txt@20" },
             VersionsToDelete(p => p.RetentionDelay = TimeSpan.FromDays(7)));
+    }
+
+    [Fact]
+    public void RetentionPassDeletesTheStoredVersionsAndTheirHistory()
+    {
+        AddVersions("/docs/a.txt", 30, 20, 10);
+        foreach (FileVersion version in history.B().GetFile("/docs/a.txt").Versions)
+        {
+            string stored = connection.GetCloudDestinationFolder(version.CloudPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(stored));
+            File.WriteAllText(stored, "data");
+        }
+        var worker = new FileBackupWorker(MakePlan(p => p.RetentionNumberOfVersions = 1));
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic;
+        typeof(BackupRunner2).GetField("Transfer", Any).SetValue(worker, history);
+        typeof(BackupRunner2).GetField("status", Any).SetValue(worker, new PlanStatus());
+
+        // The delete pass of CloudBackupEngine.GetWebBackupStatus.
+        using (var args = (ProcessingArgs)typeof(BackupRunner2).GetMethod("CreateTransfer", Any).Invoke(worker, new object[] { history.B(), true }))
+        {
+            typeof(BaseBackupTask).GetMethod("PrepareDeletes", Any).Invoke(worker, new object[] { args });
+            typeof(BackupRunner2).GetMethod("WaitForTransfer", Any).Invoke(worker, null);
+            Assert.Equal(2, args.DeletedCount);
+        }
+
+        Assert.Equal(new long[] { 10 }, history.C("/docs/a.txt").Versions.Select(v => v.CompressedSize));
+        Assert.False(File.Exists(connection.GetCloudDestinationFolder("/docs/a.txt/20")));
+        Assert.True(File.Exists(connection.GetCloudDestinationFolder("/docs/a.txt/10")));
     }
 
     [Fact]

@@ -51,7 +51,9 @@ namespace TorbeRo.Backup.Engine.Plan
 
         public string Signature { get; set; }
 
-        public bool IsSignatureValid { get; set; }
+        /// <summary>Plain plan files carry no signature; a settings loader that checks one sets false.</summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public bool IsSignatureValid { get; set; } = true;
 
         public bool HasSettingsDecryptionFailure { get; set; }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Utils;
 
 namespace TorbeRo.Backup.Engine.Status
@@ -153,10 +155,151 @@ namespace TorbeRo.Backup.Engine.Status
             fileUploaded += handler;
         }
 
-        /// <summary>The storage path a local path is backed up to.</summary>
+        /// <summary>The storage path a local path is backed up to: its full path with '/' (C:\a -> /C/a).</summary>
         public string GetDestination(string path)
         {
-            throw new NotImplementedException();
+            return "/" + System.IO.Path.GetFullPath(path).Replace('\\', '/').Replace(":", string.Empty).TrimStart('/');
+        }
+
+        /// <summary>
+        /// Walks the items' files outside the excluded paths and hands each file that is new or
+        /// changed (modify time or size differ from its latest version) to the upload manager.
+        /// Recorded files of the items that are gone are marked deleted in the history, and
+        /// unmarked when they are back. Unreadable files and folders count as failed.
+        /// </summary>
+        public override void Scan(PlanItems items, PlanItems excludedItems, Guid planId)
+        {
+            if (Settings.GetEncryptionSettings().Enabled)
+            {
+                // Versions are stored as plain copies; never store a plan's files unencrypted.
+                throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
+            }
+            HistoryDatabase history = Context.GetDatabase();
+            Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> known = history.GetFiles().ToDictionary(f => f.HistoryPath);
+            List<string> excluded = excludedItems.Select(i => GetDestination(i.Path).TrimEnd('/')).ToList();
+            List<string> roots = new List<string>();
+            HashSet<string> seen = new HashSet<string>();
+            foreach (PlanItem item in items)
+            {
+                string root = System.IO.Path.GetFullPath(item.Path);
+                if (!Directory.Exists(root) && !System.IO.File.Exists(root))
+                {
+                    MissingPaths.Add(item.Path);
+                    continue;
+                }
+                roots.Add(GetDestination(root).TrimEnd('/'));
+                foreach (string file in Directory.Exists(root) ? FilesUnder(root, excluded) : new[] { root })
+                {
+                    WaitIfPaused();
+                    if (IsCanceled)
+                    {
+                        return;
+                    }
+                    string historyPath = GetDestination(file);
+                    if (IsUnder(historyPath, excluded) || !seen.Add(historyPath))
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        ScanFile(file, historyPath, history, known);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        Failed(file, ex);
+                    }
+                }
+            }
+            foreach (TorbeRo.Backup.Engine.PlanHistory.File file in known.Values)
+            {
+                if (!file.DeletedDateUTC.HasValue && IsUnder(file.HistoryPath, roots) && !seen.Contains(file.HistoryPath))
+                {
+                    history.MarkDeleted(file.HistoryPath, SessionTime);
+                }
+            }
+            OnCompleted();
+        }
+
+        private void ScanFile(string file, string historyPath, HistoryDatabase history,
+            Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> known)
+        {
+            FileInfo info = new FileInfo(file);
+            if (Status != null)
+            {
+                Status.ScannedFileCount++;
+                Status.ScannedFileSize += info.Length;
+            }
+            TorbeRo.Backup.Engine.PlanHistory.File recorded;
+            FileVersion last = known.TryGetValue(historyPath, out recorded) ? recorded.Versions.LastOrDefault() : null;
+            if (last != null && last.ModifyDateUTC == info.LastWriteTimeUtc && last.OriginalSize == info.Length)
+            {
+                if (recorded.DeletedDateUTC.HasValue)
+                {
+                    history.MarkDeleted(historyPath, null);
+                }
+                return;
+            }
+            Changed = true;
+            if (Status != null)
+            {
+                Status.FileCount++;
+                Status.DataSize += info.Length;
+            }
+            Raise(new EventArgs<BackupItem>(new FileVersionUpload(GetConnection(), history, file, historyPath, BackupTime)),
+                false, true);
+        }
+
+        /// <summary>The files under a folder, skipping excluded folders; an unreadable folder counts as failed.</summary>
+        private IEnumerable<string> FilesUnder(string folder, List<string> excluded)
+        {
+            string[] files;
+            string[] folders;
+            try
+            {
+                files = Directory.GetFiles(folder);
+                folders = Directory.GetDirectories(folder);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                Failed(folder, ex);
+                yield break;
+            }
+            foreach (string file in files)
+            {
+                yield return file;
+            }
+            foreach (string sub in folders.Where(f => !IsUnder(GetDestination(f), excluded)))
+            {
+                foreach (string file in FilesUnder(sub, excluded))
+                {
+                    yield return file;
+                }
+            }
+        }
+
+        /// <summary>A file or folder that could not be read: in the status's failed count and the run's error list.</summary>
+        private void Failed(string path, Exception ex)
+        {
+            FailedCount++;
+            SkippedCount++;
+            if (ex is UnauthorizedAccessException)
+            {
+                AccessCount++;
+            }
+            ErrorDetails.Add(path + ": " + ex.Message);
+        }
+
+        private static bool IsUnder(string historyPath, List<string> folders)
+        {
+            return folders.Any(f => historyPath == f || historyPath.StartsWith(f + "/", StringComparison.Ordinal));
+        }
+
+        /// <summary>Hands a local file (e.g. the run's report) to the upload manager, stored under the plan's folder.</summary>
+        public override void UploadFile(string localPath, Guid planId)
+        {
+            string historyPath = "/$Reports$/" + planId + "/" + System.IO.Path.GetFileName(localPath);
+            Raise(new EventArgs<BackupItem>(new FileVersionUpload(GetConnection(), Context.GetDatabase(), localPath, historyPath,
+                BackupTime)), false, true);
         }
 
         public void AddPathOrState(IFileUploadItem item, bool isNew)

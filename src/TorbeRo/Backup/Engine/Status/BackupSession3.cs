@@ -586,6 +586,11 @@ namespace TorbeRo.Backup.Engine.Status
                 handler(this, args);
             }
 
+            if (item is BackupFileWriter && PlanId != Guid.Empty)
+            {
+                CountAndReport(item);
+            }
+
             if (item.Status == OperationStatus.Done)
             {
                 handler = FileBackedUp;
@@ -594,6 +599,22 @@ namespace TorbeRo.Backup.Engine.Status
                     handler(this, args);
                 }
             }
+        }
+
+        /// <summary>Counts a run's file upload in the status and logs it for the run's reports.</summary>
+        private void CountAndReport(BackupItem item)
+        {
+            if (item.Status == OperationStatus.Done)
+            {
+                Status.UploadedFileCount++;
+                Status.UploadedFileSize += item.FileSize;
+            }
+            else
+            {
+                Status.FailedFileCount++;
+                Status.FailedDataSize += item.FileSize;
+            }
+            ErrorReporter.Report(new OperationReport(item) { PlanId = PlanId });
         }
 
         private void RaiseIdle()

@@ -179,5 +179,13 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         {
             throw new NotSupportedException();
         }
+
+        /// <summary>
+        /// Stores a local file as a new version of a history path and returns its stored path.
+        /// </summary>
+        public virtual string StoreVersion(string localPath, string historyPath, DateTime backupTimeUtc)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

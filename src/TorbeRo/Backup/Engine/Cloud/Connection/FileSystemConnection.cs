@@ -6,8 +6,9 @@ using CBackupCloudStorageProvider = TorbeRo.Backup.Engine.WebService.CloudStorag
 namespace TorbeRo.Backup.Engine.Cloud.Connection
 {
     /// <summary>
-    /// A local (or mounted network) folder used as a backup destination. The layout of stored
-    /// versions is designed with the file backup job; members that need it throw for now.
+    /// A local (or mounted network) folder used as a backup destination. Each version is a plain
+    /// copy of the file at root/history path/backup time, e.g. root/home/me/a.txt/20261219-030512-123
+    /// (the history path becomes a folder holding the file's versions).
     /// </summary>
     public class FileSystemConnection : BaseConnection
     {
@@ -37,9 +38,33 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             return Path.Combine(GetRootFolderPath(true), cloudPath.TrimStart('/', '\\'));
         }
 
+        public override string StoreVersion(string localPath, string historyPath, DateTime backupTimeUtc)
+        {
+            string cloudPath = historyPath.TrimEnd('/') + "/" + backupTimeUtc.ToString("yyyyMMdd-HHmmss-fff");
+            string target = GetCloudDestinationFolder(cloudPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            System.IO.File.Copy(localPath, target + ".part", true);
+            System.IO.File.Delete(target);
+            System.IO.File.Move(target + ".part", target);
+            return cloudPath;
+        }
+
+        /// <summary>Deletes a stored version, and the file's folder when it was the last one.</summary>
+        public override void DeleteStoredVersion(string cloudPath)
+        {
+            string target = GetCloudDestinationFolder(cloudPath);
+            System.IO.File.Delete(target);
+            string folder = Path.GetDirectoryName(target);
+            if (Directory.Exists(folder) && Directory.GetFileSystemEntries(folder).Length == 0)
+            {
+                Directory.Delete(folder);
+            }
+        }
+
+        /// <summary>An item stored in this folder is where its location (full path) says.</summary>
         public override CloudPath GetCloudPath(CloudPathRequest request)
         {
-            throw new NotImplementedException();
+            return new CloudPath(Path.GetDirectoryName(request.Location), Path.GetFileName(request.Location));
         }
 
         public override CloudPath GetCloudPath(VersionPathInfo version)

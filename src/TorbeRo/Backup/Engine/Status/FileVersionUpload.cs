@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+
+namespace TorbeRo.Backup.Engine.Status
+{
+    /// <summary>
+    /// Stores one local file as a new version through the connection and records the version in
+    /// the history database.
+    /// </summary>
+    public class FileVersionUpload : BackupFileWriter
+    {
+        private readonly HistoryDatabase history;
+        private readonly string localPath;
+
+        public FileVersionUpload(BaseConnection connection, HistoryDatabase history, string localPath, string historyPath,
+            DateTime backupTimeUtc)
+            : base(connection)
+        {
+            this.history = history;
+            this.localPath = localPath;
+            FullName = localPath;
+            Name = System.IO.Path.GetFileName(localPath);
+            HistoryPath = historyPath;
+            BackupTime = backupTimeUtc;
+            FileSize = new FileInfo(localPath).Length;
+        }
+
+        public override void Execute()
+        {
+            FileInfo info = new FileInfo(localPath);
+            ModifiedDateUtc = info.LastWriteTimeUtc;
+            FileSize = OriginalSize = info.Length;
+            FileVersion = new FileVersion
+            {
+                HistoryPath = HistoryPath,
+                ModifyDateUTC = ModifiedDateUtc,
+                CompressedSize = FileSize,
+                OriginalSize = OriginalSize,
+                BackupDateUTC = BackupTime,
+                CloudPath = Connection.StoreVersion(localPath, HistoryPath, BackupTime)
+            };
+            history.AddVersion(FileVersion);
+            // From here the item's full name is where the version is stored.
+            FullName = Connection.GetCloudDestinationFolder(FileVersion.CloudPath);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+using Xunit;
+
+public class FileBackupTests
+{
+    [Fact]
+    public void BacksUpTheFilesThenOnlyTheChangedOneThenPurgesOldVersions()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source");
+        string storage = Path.Combine(folder, "storage");
+        Directory.CreateDirectory(Path.Combine(source, "sub"));
+        Directory.CreateDirectory(Path.Combine(source, "skip"));
+        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+        File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "bee");
+        File.WriteAllText(Path.Combine(source, "skip", "c.txt"), "excluded");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
+        EngineSettings.Instance.Accounts.Add(connection);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+        plan.Notification.GenerateReport = true;
+        plan.Items.Add(new PlanItem(source));
+        plan.ExcludedItems.Add(new PlanItem(Path.Combine(source, "skip")));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+
+        Assert.True(Run(plan));
+        Assert.Equal(new[] { "bee", "first" }, StoredContents(Path.Combine(storage, source.TrimStart('/'))));
+        Assert.Equal(2, PlanStatus.Load(plan.ID).UploadedFileCount);
+
+        File.WriteAllText(Path.Combine(source, "a.txt"), "second");
+        File.SetLastWriteTimeUtc(Path.Combine(source, "a.txt"), DateTime.UtcNow.AddMinutes(1));
+        Assert.True(Run(plan));
+        Assert.Equal(new[] { "bee", "first", "second" }, StoredContents(Path.Combine(storage, source.TrimStart('/'))));
+        PlanStatus status = PlanStatus.Load(plan.ID);
+        Assert.Equal(1, status.UploadedFileCount);
+        Assert.Equal(6, status.DataSize);
+        Assert.Equal(2, Directory.GetFiles(Path.Combine(storage, "$Reports$", plan.ID.ToString()), "*", SearchOption.AllDirectories).Length);
+        Assert.Equal(2, new HistoryComparer(connection, true, false).B().GetFile(Path.Combine(source, "a.txt").Replace('\\', '/')).Versions.Count);
+
+        plan.RetentionNumberOfVersions = 1;
+        Assert.True(Run(plan));
+        Assert.Equal(new[] { "bee", "second" }, StoredContents(Path.Combine(storage, source.TrimStart('/'))));
+        Assert.Equal(1, PlanStatus.Load(plan.ID).DeletedFileCount);
+    }
+
+    private static bool Run(Plan plan)
+    {
+        var worker = new FileBackupWorker(plan);
+        worker.SetLicenseBypassed(true);
+        return worker.Run2();
+    }
+
+    private static string[] StoredContents(string storage)
+    {
+        return Directory.GetFiles(storage, "*", SearchOption.AllDirectories).Select(File.ReadAllText).OrderBy(s => s).ToArray();
+    }
+}
