@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Plan;
 
 namespace TorbeRo.Backup.Engine
@@ -17,13 +20,38 @@ namespace TorbeRo.Backup.Engine
         /// <summary>A temporary copy of the plan's settings file, with passwords removed when asked.</summary>
         public static string A(BasePlan plan, bool removePasswords)
         {
-            throw new NotImplementedException();
+            XDocument copy;
+            using (var stream = new MemoryStream())
+            {
+                new XmlSerializer(plan.GetType()).Serialize(stream, plan);
+                stream.Position = 0;
+                copy = XDocument.Load(stream);
+            }
+            return Keep(copy, removePasswords);
         }
 
         /// <summary>A temporary copy of the engine settings without the given plans; null when there are none.</summary>
         public static string A(List<Guid> excludedPlans)
         {
-            throw new NotImplementedException();
+            // Plans are files of their own (plans/), so engine.xml holds none to leave out.
+            return File.Exists(EngineSettings.FileName) ? Keep(XDocument.Load(EngineSettings.FileName), true) : null;
+        }
+
+        /// <summary>Writes a copy to a temporary file, without the elements named ...Password when asked.</summary>
+        private static string Keep(XDocument copy, bool removePasswords)
+        {
+            if (removePasswords)
+            {
+                copy.Descendants().Where(e => e.Name.LocalName.EndsWith("Password", StringComparison.Ordinal)).ToList()
+                    .ForEach(e => e.Remove());
+            }
+            string file = Path.GetTempFileName();
+            copy.Save(file);
+            lock (copies)
+            {
+                copies.Add(file);
+            }
+            return file;
         }
 
         public static void D()

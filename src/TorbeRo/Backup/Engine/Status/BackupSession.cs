@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Utils;
 
@@ -177,6 +178,11 @@ namespace TorbeRo.Backup.Engine.Status
             HistoryDatabase history = Context.GetDatabase();
             Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> known = history.GetFiles().ToDictionary(f => f.HistoryPath);
             List<string> excluded = excludedItems.Select(i => GetDestination(i.Path).TrimEnd('/')).ToList();
+            if (GetConnection() is FileSystemConnection)
+            {
+                // A destination folder inside a source folder is never backed up into itself.
+                excluded.Add(GetDestination(GetConnection().GetRootFolderPath(false)).TrimEnd('/'));
+            }
             List<string> roots = new List<string>();
             HashSet<string> seen = new HashSet<string>();
             foreach (PlanItem item in items)
@@ -292,6 +298,14 @@ namespace TorbeRo.Backup.Engine.Status
         private static bool IsUnder(string historyPath, List<string> folders)
         {
             return folders.Any(f => historyPath == f || historyPath.StartsWith(f + "/", StringComparison.Ordinal));
+        }
+
+        /// <summary>Hands a settings file to the upload manager, stored as $Settings$/storage name (a full path: its file name).</summary>
+        public override void A(string localPath, string storageName)
+        {
+            string name = System.IO.Path.IsPathRooted(storageName) ? System.IO.Path.GetFileName(storageName) : storageName;
+            Raise(new EventArgs<BackupItem>(new FileVersionUpload(GetConnection(), Context.GetDatabase(), localPath,
+                "/$Settings$/" + name.Replace('\\', '/'), BackupTime)), false, true);
         }
 
         /// <summary>Hands a local file (e.g. the run's report) to the upload manager, stored under the plan's folder.</summary>
