@@ -168,10 +168,11 @@ public static class ErrorReporter
 
     /// <summary>
     /// Reports of the plan logged since the given UTC time. operationType All takes every kind;
-    /// successOnly drops failed ones, includeFailed=false drops them too, latestPerFile keeps the
-    /// newest report of each file; fileName, when set, keeps that file only.
+    /// latestPerFile keeps the newest report of each file; then failedOnly keeps the failed ones
+    /// (what a restart of the failed files fetches again), else includeFailed=false drops them;
+    /// fileName, when set, keeps that file only.
     /// </summary>
-    public static IList<OperationReport> GetHistory(Guid planId, OperationTypes operationType, bool successOnly,
+    public static IList<OperationReport> GetHistory(Guid planId, OperationTypes operationType, bool failedOnly,
         bool includeFailed, bool latestPerFile, DateTime since, string fileName)
     {
         List<OperationReport> all;
@@ -183,22 +184,26 @@ public static class ErrorReporter
             && (operationType == OperationTypes.All || r.OperationType == operationType)
             && r.OverrideDate >= since.ToUniversalTime()
             && (fileName == null || string.Equals(r.FileName, fileName, StringComparison.OrdinalIgnoreCase)));
-        if (successOnly || !includeFailed)
-        {
-            result = result.Where(r => string.IsNullOrEmpty(r.ErrorMessage));
-        }
         if (latestPerFile)
         {
             result = result.GroupBy(r => r.FileName ?? string.Empty, StringComparer.OrdinalIgnoreCase)
                 .Select(g => g.OrderBy(r => r.OverrideDate).Last());
         }
+        if (failedOnly)
+        {
+            result = result.Where(r => !string.IsNullOrEmpty(r.ErrorMessage));
+        }
+        else if (!includeFailed)
+        {
+            result = result.Where(r => string.IsNullOrEmpty(r.ErrorMessage));
+        }
         return result.OrderBy(r => r.OverrideDate).ToList();
     }
 
-    public static IList<OperationReport> GetBackedUpFileData(Guid planId, OperationTypes operationType, bool successOnly,
+    public static IList<OperationReport> GetBackedUpFileData(Guid planId, OperationTypes operationType, bool failedOnly,
         bool includeFailed, bool latestPerFile, DateTime since, string fileName)
     {
-        return GetHistory(planId, operationType, successOnly, includeFailed, latestPerFile, since, fileName);
+        return GetHistory(planId, operationType, failedOnly, includeFailed, latestPerFile, since, fileName);
     }
 
     private static void AddSummary(int count, string message, OperationTypes operationType, Guid planId,

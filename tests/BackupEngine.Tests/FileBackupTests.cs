@@ -40,7 +40,11 @@ public class FileBackupTests
         PlanStatus status = PlanStatus.Load(plan.ID);
         Assert.Equal(1, status.UploadedFileCount);
         Assert.Equal(6, status.DataSize);
-        Assert.Equal(2, Directory.GetFiles(Path.Combine(storage, "$Reports$", plan.ID.ToString()), "*", SearchOption.AllDirectories).Length);
+        string[] reports = Directory.GetFiles(Path.Combine(storage, "$Reports$", plan.ID.ToString()), "*", SearchOption.AllDirectories);
+        Assert.Equal(2, reports.Length);
+        string report = File.ReadAllText(reports.OrderBy(r => r).Last());
+        Assert.Contains("a.txt", report);
+        Assert.DoesNotContain("b.txt", report);
         Assert.Equal(2, new HistoryComparer(connection, true, false).B().GetFile(Path.Combine(source, "a.txt").Replace('\\', '/')).Versions.Count);
 
         plan.RetentionNumberOfVersions = 1;

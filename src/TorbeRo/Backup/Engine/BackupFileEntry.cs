@@ -24,6 +24,9 @@ namespace TorbeRo.Backup.Engine
 
         public List<BackupVersion> Versions { get; private set; }
 
+        /// <summary>When the source file was found deleted; null while it exists.</summary>
+        public DateTime? DeletedDateUTC { get; set; }
+
         /// <summary>
         /// The latest version.
         /// </summary>

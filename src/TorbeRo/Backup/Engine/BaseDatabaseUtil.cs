@@ -11,11 +11,12 @@ namespace TorbeRo.Backup.Engine
     public class BaseDatabaseUtil
     {
         /// <summary>
-        /// When the local history of the connection was last rebuilt from storage.
+        /// When the local history of the connection was last rebuilt from storage (local time of the
+        /// copy the rebuild keeps; long ago when it never ran).
         /// </summary>
         public static DateTime A(BaseConnection connection)
         {
-            throw new NotImplementedException();
+            return System.IO.File.GetLastWriteTime(SqliteDatabaseAccessor.GetDataBaseUtilWithOldHistoryData(connection).Path);
         }
 
         /// <summary>

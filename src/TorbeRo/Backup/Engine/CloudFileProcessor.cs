@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
 
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// The scanner of a cloud-to-local plan: lists the source account's files and copies the new
-    /// versions to the plan's destination. Reading the source account belongs to the storage design.
+    /// The scanner of a cloud-to-local plan: lists the source account's history and hands each
+    /// stored version the destination's history lacks (same path and backup time) to the upload
+    /// manager as a copy.
     /// </summary>
     public class CloudFileProcessor : BackupFileUploader
     {
@@ -22,5 +27,37 @@ namespace TorbeRo.Backup.Engine
         protected object SourceAccount { get; private set; }
 
         protected BaseCloudBackupPlan Plan { get; private set; }
+
+        public override void Scan(PlanItems items, PlanItems excludedItems, Guid planId)
+        {
+            BaseConnection source = (BaseConnection)SourceAccount;
+            HistoryDatabase history = Context.GetDatabase();
+            Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> copied = history.GetFiles().ToDictionary(f => f.HistoryPath);
+            foreach (TorbeRo.Backup.Engine.PlanHistory.File file in SqliteDatabaseAccessor.GetDatabaseUtil(source, true).GetFiles())
+            {
+                TorbeRo.Backup.Engine.PlanHistory.File recorded;
+                copied.TryGetValue(file.HistoryPath, out recorded);
+                foreach (FileVersion version in file.Versions.Where(v => !v.IsBroken))
+                {
+                    WaitIfPaused();
+                    if (IsCanceled)
+                    {
+                        return;
+                    }
+                    if (recorded != null && recorded.Versions.Any(v => v.BackupDateUTC == version.BackupDateUTC))
+                    {
+                        continue;
+                    }
+                    if (Status != null)
+                    {
+                        Status.FileCount++;
+                        Status.DataSize += version.CompressedSize;
+                    }
+                    Raise(new EventArgs<BackupItem>(new StoredVersionCopy(source, GetConnection(), history, version,
+                        Plan.UseCompression, !string.IsNullOrEmpty(Plan.DecryptionPassword))), false, true);
+                }
+            }
+            OnCompleted();
+        }
     }
 }

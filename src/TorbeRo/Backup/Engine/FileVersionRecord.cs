@@ -18,6 +18,7 @@ namespace TorbeRo.Backup.Engine
             CompressedSize = record.CompressedSize;
             OriginalSize = record.OriginalSize;
             IsDifferential = record.IsDifferential;
+            CloudPath = record.CloudPath;
         }
 
         public FileVersion Record { get; private set; }

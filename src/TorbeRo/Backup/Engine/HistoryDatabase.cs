@@ -209,6 +209,20 @@ namespace TorbeRo.Backup.Engine
             });
         }
 
+        /// <summary>
+        /// Sets the stored size of a version (a rebuild from storage found another one).
+        /// </summary>
+        public void SetVersionSize(long id, long size)
+        {
+            Run(db =>
+            {
+                using (DatabaseCommand update = db.Command("UPDATE versions SET size = ? WHERE id = ?", size, id))
+                {
+                    return update.ExecuteNonQuery();
+                }
+            });
+        }
+
         public IEnumerable<FileVersion> GetVersions(int runId, int destinationConnectionId, int sourceConnectionId)
         {
             throw new NotImplementedException();

@@ -49,7 +49,26 @@ namespace TorbeRo.Backup.Engine
         /// </summary>
         public static HistoryDatabase GetDataBaseUtilWithOldHistoryData(BaseConnection connection)
         {
-            throw new NotImplementedException();
+            return GetDatabaseUtil(connection, OldHistoryDataPath(connection), false);
+        }
+
+        /// <summary>
+        /// Copies the history database aside before a rebuild from storage changes it; the copy's
+        /// write time is the time of the rebuild.
+        /// </summary>
+        public static void KeepOldHistoryData(BaseConnection connection)
+        {
+            HistoryDatabase history = GetDatabaseUtil(connection, false);
+            // A history not made yet is empty: its database is made before the copy.
+            history.A(true);
+            string oldPath = OldHistoryDataPath(connection);
+            System.IO.File.Copy(history.Path, oldPath, true);
+            System.IO.File.SetLastWriteTimeUtc(oldPath, DateTime.UtcNow);
+        }
+
+        private static string OldHistoryDataPath(BaseConnection connection)
+        {
+            return Path.Combine(EngineSettings.DefaultSettingsFolder, "history", connection.ID.ToString("D") + ".old.db");
         }
     }
 }

@@ -255,7 +255,7 @@ namespace TorbeRo.Backup.Engine.Status
                 false, true);
         }
 
-        /// <summary>The files under a folder, skipping excluded folders; an unreadable folder counts as failed.</summary>
+        /// <summary>The files under a folder, skipping excluded and linked folders; an unreadable folder counts as failed.</summary>
         private IEnumerable<string> FilesUnder(string folder, List<string> excluded)
         {
             string[] files;
@@ -274,7 +274,9 @@ namespace TorbeRo.Backup.Engine.Status
             {
                 yield return file;
             }
-            foreach (string sub in folders.Where(f => !IsUnder(GetDestination(f), excluded)))
+            // A linked folder is not entered: it may lead back up the tree (a loop) or out of the item.
+            foreach (string sub in folders.Where(f => !IsUnder(GetDestination(f), excluded)
+                && (System.IO.File.GetAttributes(f) & FileAttributes.ReparsePoint) == 0))
             {
                 foreach (string file in FilesUnder(sub, excluded))
                 {
@@ -308,10 +310,15 @@ namespace TorbeRo.Backup.Engine.Status
                 "/$Settings$/" + name.Replace('\\', '/'), BackupTime)), false, true);
         }
 
-        /// <summary>Hands a local file (e.g. the run's report) to the upload manager, stored under the plan's folder.</summary>
+        /// <summary>
+        /// Hands a run's report (a temp file) to the upload manager, stored as $Reports$/plan id/report-run time
+        /// (.json or .html by its content): one file per run, so a plan's retention keeps each.
+        /// </summary>
         public override void UploadFile(string localPath, Guid planId)
         {
-            string historyPath = "/$Reports$/" + planId + "/" + System.IO.Path.GetFileName(localPath);
+            string name = "report-" + BackupTime.ToString("yyyyMMdd-HHmmss-fff")
+                + (System.IO.File.ReadAllText(localPath).TrimStart().StartsWith("{") ? ".json" : ".html");
+            string historyPath = "/$Reports$/" + planId + "/" + name;
             Raise(new EventArgs<BackupItem>(new FileVersionUpload(GetConnection(), Context.GetDatabase(), localPath, historyPath,
                 BackupTime)), false, true);
         }

@@ -34,6 +34,9 @@ namespace TorbeRo.Backup.Engine.Status
 
         public bool IsBlockLevel2 { get; set; }
 
+        /// <summary>Where the version is stored on the account (FileVersion.CloudPath).</summary>
+        public string CloudPath { get; set; }
+
         public HistoryComparer Parent
         {
             get { return Owner; }
@@ -49,7 +52,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public object OpenSession()
         {
-            throw new NotImplementedException();
+            return new FileRestoreTask(Context.GetConnection(), CloudPath);
         }
 
         public object GetSession()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Cloud.Operation;
+using TorbeRo.Backup.Engine.Utils.Report;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -119,24 +120,125 @@ namespace TorbeRo.Backup.Engine.Status
             }
         }
 
+        /// <summary>
+        /// Queues the restore of the files at or under each selected path: of each file the version
+        /// of the point in time (by backup date with UseBackupDate, else by modify date) when
+        /// RestoreFromPointInTime, else the latest. A file deleted by then is left out unless
+        /// RestoreDeletedFiles; a path with no files in the history marks the file missing.
+        /// </summary>
         public void Add(PathSelection selection)
         {
-            throw new NotImplementedException();
+            DateTime? at = RestoreFromPointInTime ? PointInTime.ToUniversalTime() : (DateTime?)null;
+            Func<BackupVersion, DateTime> date = v => UseBackupDate ? v.BackupDateUTC : v.ModifyDateUTC;
+            foreach (string path in selection.Paths)
+            {
+                List<BackupFileEntry> files = selection.Comparer.FilesUnder(path);
+                if (files.Count == 0)
+                {
+                    Missing(path);
+                }
+                foreach (BackupFileEntry file in files)
+                {
+                    if (file.DeletedDateUTC.HasValue && !RestoreDeletedFiles && (at == null || file.DeletedDateUTC <= at))
+                    {
+                        continue;
+                    }
+                    BackupVersion version = file.Versions.Where(v => at == null || date(v) <= at).OrderBy(date).LastOrDefault();
+                    if (version != null)
+                    {
+                        Restore(version);
+                    }
+                }
+            }
         }
 
+        /// <summary>Queues the restore of the given versions.</summary>
         public void Add(IEnumerable<BackupVersion> versions)
         {
-            throw new NotImplementedException();
+            foreach (BackupVersion version in versions)
+            {
+                Restore(version);
+            }
         }
 
         public void AddBddfInfo(IEnumerable<BackupVersionBase> versions)
         {
-            throw new NotImplementedException();
+            Add(versions.OfType<BackupVersion>());
         }
 
         public void AddBddfInfo(BackupVersionBase version, string destination, string historyType)
         {
             throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Where a file is restored: its source path under Destination, or the source path itself
+        /// with RestoreToOriginalLocation or no destination ("/C/a" is "C:\\a" on Windows).
+        /// </summary>
+        private string TargetOf(string historyPath)
+        {
+            string relative = historyPath.TrimStart('/');
+            if (!RestoreToOriginalLocation && !string.IsNullOrEmpty(Destination))
+            {
+                return System.IO.Path.Combine(Destination, relative.Replace('/', System.IO.Path.DirectorySeparatorChar));
+            }
+            return System.IO.Path.DirectorySeparatorChar == '\\'
+                ? relative.Substring(0, 1) + ":" + relative.Substring(1).Replace('/', '\\')
+                : "/" + relative;
+        }
+
+        private void Restore(BackupVersion version)
+        {
+            var item = new FileRestoreItem(this, version, TargetOf(version.HistoryPath));
+            if (Status != null)
+            {
+                Status.ScannedFileCount++;
+                Status.ScannedFileSize += item.FileSize;
+                Status.FileCount++;
+                Status.DataSize += item.FileSize;
+            }
+            Add(item);
+        }
+
+        private void Missing(string path)
+        {
+            IsFileToRestoreMissing = true;
+            ErrorReporter.AddOperationResult(new OperationReport(Connection, Properties.Resources.strErrorFileDoesNotExistOnStorage,
+                OperationTypes.Download, path, 0, PlanId, DateTime.Now, 0));
+        }
+
+        /// <summary>
+        /// Counts a finished restore in the status and reports it (a download, with the error when it
+        /// failed, under the version's history path and modify date, which a restart of the failed
+        /// files looks up again); a skipped existing file is only counted.
+        /// </summary>
+        private void Restored(FileRestoreItem item, bool failed)
+        {
+            if (item.Skipped)
+            {
+                ExistingFilesSkipped |= SkipExistingFiles;
+                if (Status != null)
+                {
+                    Status.ExistingFilesSkipCount++;
+                }
+                return;
+            }
+            if (Status != null)
+            {
+                if (failed)
+                {
+                    Status.FailedFileCount++;
+                    Status.FailedDataSize += item.FileSize;
+                }
+                else
+                {
+                    Status.UploadedFileCount++;
+                    Status.UploadedFileSize += item.FileSize;
+                }
+                Status.LastFile = item.Name;
+            }
+            ErrorReporter.AddOperationResult(new OperationReport(Connection, failed ? item.Error.Message : null,
+                OperationTypes.Download, item.HistoryPath, item.FileSize, PlanId, item.Version.ModifyDateUTC, 0));
         }
 
         public void A(IJob job)
@@ -211,7 +313,12 @@ namespace TorbeRo.Backup.Engine.Status
                     item.Complete(OperationStatus.Failed, ex);
                 }
             }
-            if (item == null || item.Status == OperationStatus.Failed || item.Status == OperationStatus.Error)
+            bool failed = item == null || item.Status == OperationStatus.Failed || item.Status == OperationStatus.Error;
+            if (item is FileRestoreItem)
+            {
+                Restored((FileRestoreItem)item, failed);
+            }
+            if (failed)
             {
                 lock (_sync)
                 {

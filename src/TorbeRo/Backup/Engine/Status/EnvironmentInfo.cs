@@ -128,9 +128,13 @@ namespace TorbeRo.Backup.Engine.Status
             return !Granted("restore without a quota");
         }
 
+        /// <summary>
+        /// Restores count against the account's restore quota: a limit of the managed mode's
+        /// account (BackupRunner2 loads Limits only in that mode), when the licence limits restores.
+        /// </summary>
         public static bool IsRestoreQuotaEnabled
         {
-            get { return IsRestoreLimited(); }
+            get { return ad() && IsRestoreLimited(); }
         }
 
         /// <summary>The account is one of the Google storage accounts of the web service; none without it.</summary>

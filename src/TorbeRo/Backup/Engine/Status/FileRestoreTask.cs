@@ -1,3 +1,4 @@
+using System.IO;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 
 namespace TorbeRo.Backup.Engine.Status
@@ -32,6 +33,16 @@ namespace TorbeRo.Backup.Engine.Status
         public new string CloudPath()
         {
             return base.CloudPath;
+        }
+
+        /// <summary>Stored copies are read as they are; nothing to retrieve first.</summary>
+        public override void Prepare(CancellationState cancel)
+        {
+        }
+
+        public override Stream GetStream(abh cancel)
+        {
+            return Connection.OpenStoredVersion(Key);
         }
     }
 }

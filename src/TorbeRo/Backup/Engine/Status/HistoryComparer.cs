@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.PlanHistory;
@@ -193,7 +194,7 @@ namespace TorbeRo.Backup.Engine.Status
                     HistoryTree sub = folder.Folders.FirstOrDefault(f => f.HistoryPath == folderPath);
                     if (sub == null)
                     {
-                        sub = new HistoryTree { Owner = this, HistoryPath = folderPath };
+                        sub = new HistoryTree { Owner = this, HistoryPath = folderPath, Id = FolderId(folderPath) };
                         folder.Folders.Add(sub);
                     }
                     folder = sub;
@@ -208,8 +209,27 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public BackupFileEntry C(string historyPath)
         {
-            File file = B().GetFile(historyPath);
+            File file = B().GetFile(StoredForm(historyPath));
             return file == null ? null : ToEntry(file);
+        }
+
+        /// <summary>
+        /// The file entries at a history path or under it (a file or a folder), in any path form.
+        /// </summary>
+        public List<BackupFileEntry> FilesUnder(string historyPath)
+        {
+            string root = StoredForm(historyPath).TrimEnd('/');
+            return B().GetFiles().Where(f => f.HistoryPath == root || f.HistoryPath.StartsWith(root + "/", StringComparison.Ordinal))
+                .Select(ToEntry).ToList();
+        }
+
+        /// <summary>
+        /// A history path as the history stores it, '/' separated from a leading '/': the form
+        /// HistoryPathHelper gives ("C\a" or "home\me\a") reads as "/C/a" or "/home/me/a".
+        /// </summary>
+        private static string StoredForm(string historyPath)
+        {
+            return "/" + historyPath.Replace('\\', '/').Replace(":", string.Empty).TrimStart('/');
         }
 
         public BackupFileEntry Find(string historyPath)
@@ -282,9 +302,23 @@ namespace TorbeRo.Backup.Engine.Status
             database = null;
         }
 
+        /// <summary>
+        /// Folders are not rows, so a folder's id is a hash of its path (64-bit FNV-1a): the trees
+        /// of two databases give one folder the same id.
+        /// </summary>
+        private static long FolderId(string folderPath)
+        {
+            ulong hash = 14695981039346656037;
+            foreach (char c in folderPath)
+            {
+                hash = unchecked((hash ^ c) * 1099511628211);
+            }
+            return unchecked((long)hash);
+        }
+
         private BackupFileEntry ToEntry(File file)
         {
-            var entry = new BackupFileEntry(this, file.HistoryPath) { Id = file.DBId };
+            var entry = new BackupFileEntry(this, file.HistoryPath) { Id = file.DBId, DeletedDateUTC = file.DeletedDateUTC };
             entry.Versions.AddRange(file.Versions.Select(v => new FileVersionRecord(this, v)));
             return entry;
         }

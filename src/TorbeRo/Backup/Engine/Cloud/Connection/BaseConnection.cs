@@ -187,5 +187,13 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         {
             throw new NotSupportedException();
         }
+
+        /// <summary>
+        /// Opens the stored data of one version for reading, given its stored path (FileVersion.CloudPath).
+        /// </summary>
+        public virtual System.IO.Stream OpenStoredVersion(string cloudPath)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -49,6 +49,11 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             return cloudPath;
         }
 
+        public override System.IO.Stream OpenStoredVersion(string cloudPath)
+        {
+            return System.IO.File.OpenRead(GetCloudDestinationFolder(cloudPath));
+        }
+
         /// <summary>Deletes a stored version, and the file's folder when it was the last one.</summary>
         public override void DeleteStoredVersion(string cloudPath)
         {

@@ -20,9 +20,10 @@ namespace TorbeRo.Backup.Engine.Cloud.Operation
         Success,
         Warning,
         completed,
-        error,
         skipped,
         uploaded,
-        warning
+        warning,
+        // The error trackers (EngineErrorTracker, CloudToLocalPlanEngine) read as error what the runners complete as Failed.
+        error = Failed
     }
 }

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+using Xunit;
+
+public class CloudToLocalTests
+{
+    [Fact]
+    public void CopiesTheBackupOfTheSourceAccountThenCountsUndecryptableFiles()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "cloudtolocal-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source");
+        Directory.CreateDirectory(Path.Combine(source, "sub"));
+        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+        File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "bee");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        var sourceAccount = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
+        var destination = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
+        EngineSettings.Instance.Accounts.Add(sourceAccount);
+        EngineSettings.Instance.Accounts.Add(destination);
+        var backup = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = sourceAccount.ID.ToString() };
+        backup.Items.Add(new PlanItem(source));
+        var worker = new FileBackupWorker(backup);
+        worker.SetLicenseBypassed(true);
+        Assert.True(worker.Run2());
+
+        var plan = new BaseCloudBackupPlan
+        {
+            ID = Guid.NewGuid(), Name = "Copy", ConnectionID = destination.ID.ToString(), SourceConnectionID = sourceAccount.ID.ToString(),
+            UseCompression = true
+        };
+        Assert.True(Run(plan));
+        string stored = Path.Combine(sourceAccount.RootPath, source.TrimStart('/'));
+        string copied = Path.Combine(destination.RootPath, source.TrimStart('/'));
+        Assert.Equal(Relative(stored), Relative(copied));
+        Assert.Equal("first", File.ReadAllText(Directory.GetFiles(Path.Combine(copied, "a.txt")).Single()));
+        Assert.Equal(2, PlanStatus.Load(plan.ID).UploadedFileCount);
+        Assert.Single(new HistoryComparer(destination, true, false).B().GetFile(Path.Combine(source, "a.txt").Replace('\\', '/')).Versions);
+
+        // A second run copies nothing; a run asking for decryption of the new version cannot decrypt it.
+        Assert.True(Run(plan));
+        Assert.Equal(0, PlanStatus.Load(plan.ID).UploadedFileCount);
+        File.WriteAllText(Path.Combine(source, "a.txt"), "second");
+        File.SetLastWriteTimeUtc(Path.Combine(source, "a.txt"), DateTime.UtcNow.AddMinutes(1));
+        Assert.True(worker.Run2());
+        plan.DecryptionPassword = "secret";
+        Assert.False(Run(plan));
+        Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
+        Assert.Single(Directory.GetFiles(Path.Combine(copied, "a.txt")));
+    }
+
+    private static bool Run(BaseCloudBackupPlan plan)
+    {
+        var engine = new CloudToLocalPlanEngine(plan);
+        engine.SetLicenseBypassed(true);
+        return engine.Run2();
+    }
+
+    private static string[] Relative(string folder)
+    {
+        return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length)).OrderBy(f => f).ToArray();
+    }
+}
