@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Utils.Report;
@@ -8,8 +10,9 @@ using TorbeRo.Backup.Engine.Utils.Report;
 /// <summary>
 /// The run's operation history: engines add OperationReports, the reports at the end of the run
 /// read them back. Reports are queued and moved to the history on B() (flush) and b() (close).
-/// For now the history is kept in the engine process; storing it in the plan's history database
-/// (and reading earlier runs from there) comes with that database's layout.
+/// The history of each plan is kept in the settings folder (history/operations-&lt;planId&gt;.txt,
+/// one tab-separated line a report), so a later run -- a restart of the failed files -- reads what
+/// earlier runs reported; with no settings folder it stays in the engine process.
 /// </summary>
 /// <remarks>
 /// Twins: A(report), Add, AddLog, AddOperationResult, Report, Submit and Send all add a report.
@@ -136,7 +139,17 @@ public static class ErrorReporter
     {
         lock (Sync)
         {
-            History.AddRange(Pending);
+            foreach (var plan in Pending.GroupBy(r => r.PlanId))
+            {
+                string file = OperationsFile(plan.Key);
+                if (file == null)
+                {
+                    History.AddRange(plan);
+                    continue;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.AppendAllLines(file, plan.Select(ToLine));
+            }
             Pending.Clear();
         }
     }
@@ -178,7 +191,7 @@ public static class ErrorReporter
         List<OperationReport> all;
         lock (Sync)
         {
-            all = History.Concat(Pending).ToList();
+            all = History.Concat(ReadOperations(planId)).Concat(Pending).ToList();
         }
         IEnumerable<OperationReport> result = all.Where(r => r.PlanId == planId
             && (operationType == OperationTypes.All || r.OperationType == operationType)
@@ -204,6 +217,41 @@ public static class ErrorReporter
         bool includeFailed, bool latestPerFile, DateTime since, string fileName)
     {
         return GetHistory(planId, operationType, failedOnly, includeFailed, latestPerFile, since, fileName);
+    }
+
+    private static string OperationsFile(Guid planId)
+    {
+        string folder = EngineSettings.DefaultSettingsFolder;
+        return string.IsNullOrEmpty(folder) ? null : Path.Combine(folder, "history", "operations-" + planId + ".txt");
+    }
+
+    private static string ToLine(OperationReport report)
+    {
+        return string.Join("\t", (int)report.OperationType, report.OverrideDate.Ticks, report.FileSize,
+            Clean(report.FileName), Clean(report.ErrorMessage));
+    }
+
+    private static string Clean(string text)
+    {
+        return (text ?? string.Empty).Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' ');
+    }
+
+    private static IEnumerable<OperationReport> ReadOperations(Guid planId)
+    {
+        string file = OperationsFile(planId);
+        if (file == null || !File.Exists(file))
+        {
+            yield break;
+        }
+        foreach (string line in File.ReadAllLines(file))
+        {
+            string[] f = line.Split('\t');
+            yield return new OperationReport(connection, f[4].Length == 0 ? null : f[4], (OperationTypes)int.Parse(f[0]),
+                f[3].Length == 0 ? null : f[3], long.Parse(f[2]), planId, DateTime.UtcNow, 0)
+            {
+                OverrideDate = new DateTime(long.Parse(f[1]), DateTimeKind.Utc)
+            };
+        }
     }
 
     private static void AddSummary(int count, string message, OperationTypes operationType, Guid planId,
