@@ -1285,7 +1285,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                     }
                     // A licence limit of long.MaxValue means unlimited, so the licence space
                     // lookup is skipped.
-                    if (EnvironmentInfo.av() < long.MaxValue)
+                    if (EnvironmentInfo.av() < long.MaxValue && !this.IsLicenseBypassedState())
                     {
                         long num = 0L;
                         long num2 = 0L;

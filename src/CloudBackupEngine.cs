@@ -585,7 +585,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			foreach (BackupItem item in UploadManager.GetProcessedItems())
 			{
-				if (item.OperationStatus != OperationStatus.Succeed)
+				if (item.OperationStatus != OperationStatus.Succeed && item.OperationStatus != OperationStatus.Done)
 				{
 					wasSearched = false;
 					break;

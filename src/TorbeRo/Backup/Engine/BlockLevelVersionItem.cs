@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Cloud.Operation;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -32,7 +35,11 @@ namespace TorbeRo.Backup.Engine
         private bool notUploaded;
 
         public BlockLevelVersionItem(HistoryDatabase counter, string historyPath, Stream source, DateTime creationDateUtc, BaseConnection connection, BackupFileSettings settings, long? previousVersionId, bool fullUpload, bool syntheticEnabled, bool syntheticSupported, long blockSize, Dictionary<long, long> changedAreas)
+            : base(connection)
         {
+            Name = FullName = HistoryPath = historyPath;
+            BackupTime = creationDateUtc;
+            FileSize = source.Length;
             this.counter = counter;
             this.historyPath = historyPath;
             this.source = source;
@@ -43,7 +50,7 @@ namespace TorbeRo.Backup.Engine
             this.fullUpload = fullUpload;
             this.syntheticEnabled = syntheticEnabled;
             this.syntheticSupported = syntheticSupported;
-            this.blockSize = blockSize;
+            this.blockSize = blockSize > 0 ? blockSize : 1024 * 1024;
             this.changedAreas = changedAreas;
         }
 
@@ -62,6 +69,136 @@ namespace TorbeRo.Backup.Engine
         public void AddSyntheticNotSupportedHandler(EventHandler<EventArgs> handler)
         {
             syntheticNotSupported += handler;
+        }
+
+        /// <summary>
+        /// Stores a version file: source length, block size, block count, a full flag and the MD5 of
+        /// every block, then (index, bytes) of each block whose MD5 differs from the previous
+        /// version's (all blocks for a full version).
+        /// </summary>
+        public override void Execute()
+        {
+            byte[][] previous = null;
+            FileVersion before = fullUpload ? null : counter.GetVersion(previousVersionId);
+            if (before != null)
+            {
+                using (var reader = new BinaryReader(connection.OpenStoredVersion(before.CloudPath)))
+                {
+                    previous = ReadHeader(reader, out _, out _, out _);
+                }
+            }
+            int count = (int)((source.Length + blockSize - 1) / blockSize);
+            var hashes = new byte[count][];
+            var buffer = new byte[blockSize];
+            var changed = new List<int>();
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                source.Position = 0;
+                for (int i = 0; i < count; i++)
+                {
+                    hashes[i] = md5.ComputeHash(buffer, 0, ReadBlock(source, buffer));
+                    if (previous == null || previous.Length != count || !StructuralComparisons.StructuralEqualityComparer.Equals(previous[i], hashes[i]))
+                    {
+                        changed.Add(i);
+                    }
+                }
+            }
+            string temp = System.IO.Path.GetTempFileName();
+            try
+            {
+                using (var writer = new BinaryWriter(System.IO.File.Create(temp)))
+                {
+                    writer.Write(source.Length);
+                    writer.Write(blockSize);
+                    writer.Write(count);
+                    writer.Write(previous == null);
+                    Array.ForEach(hashes, writer.Write);
+                    foreach (int i in changed)
+                    {
+                        source.Position = i * blockSize;
+                        writer.Write(i);
+                        writer.Write(buffer, 0, ReadBlock(source, buffer));
+                    }
+                }
+                UploadedBlocksSize = changed.Count * blockSize;
+                FileSize = OriginalSize = source.Length;
+                FileVersion = uploadedVersion = new FileVersion
+                {
+                    HistoryPath = HistoryPath,
+                    ModifyDateUTC = creationDateUtc,
+                    BackupDateUTC = creationDateUtc,
+                    CompressedSize = new FileInfo(temp).Length,
+                    OriginalSize = source.Length,
+                    CloudPath = connection.StoreVersion(temp, HistoryPath, creationDateUtc),
+                    IsBlockLevelFullVersion = previous == null
+                };
+                counter.AddVersion(uploadedVersion);
+                // Block-level items report Succeed, which the disk-image run checks before writing its metadata.
+                Complete(OperationStatus.Succeed);
+            }
+            finally
+            {
+                System.IO.File.Delete(temp);
+            }
+        }
+
+        /// <summary>Writes the content of a stored version: the blocks of the last full version up to it, each replaced by later ones.</summary>
+        public static void Restore(BaseConnection connection, IList<FileVersion> versions, FileVersion version, Stream target)
+        {
+            int last = versions.IndexOf(versions.First(v => v.DBId == version.DBId));
+            var chain = new List<FileVersion>();
+            for (int i = last; i >= 0; i--)
+            {
+                chain.Insert(0, versions[i]);
+                using (var reader = new BinaryReader(connection.OpenStoredVersion(versions[i].CloudPath)))
+                {
+                    bool full;
+                    ReadHeader(reader, out _, out _, out full);
+                    if (full)
+                    {
+                        break;
+                    }
+                }
+            }
+            foreach (FileVersion v in chain)
+            {
+                using (var reader = new BinaryReader(connection.OpenStoredVersion(v.CloudPath)))
+                {
+                    long length, size;
+                    bool full;
+                    ReadHeader(reader, out length, out size, out full);
+                    target.SetLength(length);
+                    while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    {
+                        target.Position = reader.ReadInt32() * size;
+                        int n = (int)Math.Min(size, length - target.Position);
+                        target.Write(reader.ReadBytes(n), 0, n);
+                    }
+                }
+            }
+        }
+
+        private static byte[][] ReadHeader(BinaryReader reader, out long length, out long size, out bool full)
+        {
+            length = reader.ReadInt64();
+            size = reader.ReadInt64();
+            var hashes = new byte[reader.ReadInt32()][];
+            full = reader.ReadBoolean();
+            for (int i = 0; i < hashes.Length; i++)
+            {
+                hashes[i] = reader.ReadBytes(16);
+            }
+            return hashes;
+        }
+
+        private static int ReadBlock(Stream source, byte[] buffer)
+        {
+            int total = 0, n;
+            while (total < buffer.Length && (n = source.Read(buffer, total, buffer.Length - total)) > 0)
+            {
+                total += n;
+            }
+            return total;
         }
 
         /// <summary>True when no version was recorded for this item.</summary>

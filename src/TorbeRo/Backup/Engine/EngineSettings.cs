@@ -265,6 +265,12 @@ namespace TorbeRo.Backup.Engine
 
         public string MSSQLLocalFolder { get; set; }
 
+        /// <summary>The prepared folder the Windows image backup stand-in copies as the image folder.</summary>
+        public string SystemImageSourceFolder { get; set; }
+
+        /// <summary>The folder whose *.img raw image files the disk stand-ins read and write as the machine's disks.</summary>
+        public string DiskImagesFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

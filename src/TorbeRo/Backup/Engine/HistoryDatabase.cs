@@ -23,7 +23,9 @@ namespace TorbeRo.Backup.Engine
             "CREATE TABLE IF NOT EXISTS versions (id INTEGER PRIMARY KEY, file_id INTEGER NOT NULL REFERENCES files(id), " +
             "size INTEGER NOT NULL, original_size INTEGER, modified_utc INTEGER NOT NULL, backup_utc INTEGER NOT NULL, " +
             "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
-            "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);";
+            "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
+            "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -310,14 +312,32 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>Records a disk-image backup's metadata (as its XML) in the history.</summary>
         public void SaveBackupData(DiskImageBackupData backupData)
         {
-            throw new NotImplementedException();
+            var text = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(DiskImageBackupData)).Serialize(text, backupData);
+            Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT INTO disk_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                {
+                    return insert.ExecuteNonQuery();
+                }
+            });
         }
 
+        /// <summary>Records a system image backup's metadata (as its XML) in the history.</summary>
         public void SetCurrentBackup(SystemImageBackupData backupData)
         {
-            throw new NotImplementedException();
+            var text = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(SystemImageBackupData)).Serialize(text, backupData);
+            Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT INTO system_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                {
+                    return insert.ExecuteNonQuery();
+                }
+            });
         }
 
         public DiskImageBackupData a(FileVersion version)

@@ -59,7 +59,7 @@ namespace TorbeRo.Backup.Engine
             }
 
             int last = relative.LastIndexOf(Separator);
-            dirSubPath = last < 0 ? string.Empty : relative.Substring(0, last);
+            dirSubPath = last < 0 ? string.Empty : relative.Substring(0, last).Replace(Separator, System.IO.Path.DirectorySeparatorChar);
             return ImageFolderName;
         }
     }

@@ -30,9 +30,12 @@ namespace TorbeRo.Backup.Engine
 
         public Mutex Counters { get; private set; }
 
+        /// <summary>The image files' versions the plan's retention settings let go (as for files).</summary>
         public override IEnumerable<BrowseItem> GetDeleteItems()
         {
-            throw new NotImplementedException();
+            RetentionTask task = new RetentionTask(Policy as SettingsBase, (HistoryComparer)Context, Counters);
+            task.SetCancelable(CancelToken);
+            return task.GetDeleteItems();
         }
     }
 }

@@ -34,9 +34,10 @@ namespace TorbeRo.Backup.Engine
 
         public string PlanId { get; private set; }
 
+        /// <summary>None yet: a block-level version needs every version back to its full one, so chains are kept whole.</summary>
         public override IEnumerable<BrowseItem> GetDeleteItems()
         {
-            throw new NotImplementedException();
+            return new BrowseItem[0];
         }
     }
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 
 namespace TorbeRo.Backup.Engine
@@ -22,10 +25,26 @@ namespace TorbeRo.Backup.Engine
             return new SystemImageLocator(connection, accountPath);
         }
 
-        /// <summary>The newest image of the given kind made at or before the given time, or null.</summary>
+        /// <summary>
+        /// The newest image made at or before the given time, or null, read from the stored versions
+        /// of the image description file. Backups record full or differential, not the restore's
+        /// software kinds, so every image matches the kind.
+        /// </summary>
         public SystemImageSet GetImageSet(SystemImageBackupKinds kind, DateTime pointInTimeUtc)
         {
-            throw new NotImplementedException();
+            PlanHistory.File info = new Status.HistoryComparer(connection, false, false).B()
+                .GetFile("/" + ItemFactory.Create(true, ItemFactory.ImageInfoFileName).Replace('\\', '/'));
+            SystemImageBackupData newest = null;
+            foreach (FileVersion version in info == null ? new List<FileVersion>() : info.Versions)
+            {
+                using (Stream stream = connection.OpenStoredVersion(version.CloudPath))
+                {
+                    var data = (SystemImageBackupData)new XmlSerializer(typeof(SystemImageBackupData)).Deserialize(stream);
+                    if (data.CreateDateUTC <= pointInTimeUtc && (newest == null || data.CreateDateUTC > newest.CreateDateUTC))
+                        newest = data;
+                }
+            }
+            return newest == null ? null : new SystemImageSet { ImageFilePath = newest.BackupFolderName, PartFiles = newest.Files };
         }
     }
 }

@@ -35,9 +35,12 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Drops history rows of uploads that never finished. A version is recorded only once it is
+        /// stored (FileVersionUpload), so no such rows are left.
+        /// </summary>
         public virtual void DeleteHistoryNotInPendingFiles()
         {
-            throw new NotImplementedException();
         }
     }
 }

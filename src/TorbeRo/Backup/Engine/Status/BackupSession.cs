@@ -323,6 +323,26 @@ namespace TorbeRo.Backup.Engine.Status
                 BackupTime)), false, true);
         }
 
+        /// <summary>
+        /// Hands a local file, or each file under a local folder (IFileUploadItem), to the upload
+        /// manager as found items, stored under the request's history path in its stored form ('/', no ':').
+        /// </summary>
+        public override void BackupFile(IFileRequest request, bool wait)
+        {
+            string historyPath = "/" + request.HistoryPath.Replace('\\', '/').Replace(":", string.Empty).TrimStart('/');
+            string[] files = request is IFileUploadItem
+                ? Directory.GetFiles(request.LocalPath, "*", SearchOption.AllDirectories)
+                : new[] { request.LocalPath };
+            foreach (string file in files)
+            {
+                string path = request is IFileUploadItem
+                    ? historyPath + "/" + file.Substring(request.LocalPath.TrimEnd('/', '\\').Length + 1).Replace('\\', '/')
+                    : historyPath;
+                Raise(new EventArgs<BackupItem>(new FileVersionUpload(GetConnection(), Context.GetDatabase(), file, path,
+                    BackupTime)), true, false);
+            }
+        }
+
         public void AddPathOrState(IFileUploadItem item, bool isNew)
         {
             throw new NotImplementedException();

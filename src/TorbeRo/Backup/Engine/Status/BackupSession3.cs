@@ -438,14 +438,15 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Uploads go straight from the local files: there is no temp folder to remove.</summary>
         public void RemoveTempFolder()
         {
-            throw new NotImplementedException();
         }
 
+        /// <summary>Waits until the items handed so far are processed.</summary>
         public void PrepareProcessTables()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         public void Setup(BaseConnection connection, IBackupFileSettings settings, string cloudDestPath, string bunchName,
@@ -604,7 +605,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Counts a run's file upload in the status and logs it for the run's reports.</summary>
         private void CountAndReport(BackupItem item)
         {
-            if (item.Status == OperationStatus.Done)
+            if (item.Status == OperationStatus.Done || item.Status == OperationStatus.Succeed)
             {
                 Status.UploadedFileCount++;
                 Status.UploadedFileSize += item.FileSize;

@@ -166,9 +166,11 @@ namespace TorbeRo.Backup.Engine.Status
             Add(versions.OfType<BackupVersion>());
         }
 
+        /// <summary>Queues the restore of a system image part into the destination folder under its own name.</summary>
         public void AddBddfInfo(BackupVersionBase version, string destination, string historyType)
         {
-            throw new NotImplementedException();
+            var file = (BackupVersion)version;
+            Add(new FileRestoreItem(this, file, System.IO.Path.Combine(destination, System.IO.Path.GetFileName(file.HistoryPath))));
         }
 
         /// <summary>

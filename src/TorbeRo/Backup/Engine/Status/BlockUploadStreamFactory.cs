@@ -32,9 +32,19 @@ namespace TorbeRo.Backup.Engine.Status
             return GetPhysicalDisks();
         }
 
+        /// <summary>The machine's disks: the *.img files of the DiskImagesFolder setting, in name order.</summary>
         public static List<DiskImageDisk> GetPhysicalDisks()
         {
-            throw new NotImplementedException();
+            string folder = EngineSettings.Instance.DiskImagesFolder;
+            var disks = new List<DiskImageDisk>();
+            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
+            {
+                foreach (string path in Directory.GetFiles(folder, "*.img").OrderBy(p => p, StringComparer.Ordinal))
+                {
+                    disks.Add(DiskImageDisk.Open(path, (uint)disks.Count));
+                }
+            }
+            return disks;
         }
 
         /// <summary>Wraps a disk stream so only the blocks the disk info marks as used are read.</summary>

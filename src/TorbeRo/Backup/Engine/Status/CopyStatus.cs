@@ -1,3 +1,5 @@
+using System;
+
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
@@ -5,6 +7,15 @@ namespace TorbeRo.Backup.Engine.Status
     /// </summary>
     public class CopyStatus : PlanStatus
     {
+        public CopyStatus()
+        {
+        }
+
+        public CopyStatus(Guid planId)
+            : base(planId)
+        {
+        }
+
         public long SyntheticSize { get; set; }
 
         public int VmCount { get; set; }

@@ -30,9 +30,11 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected ICancelable Cancel { get; private set; }
 
+        /// <summary>The latest recorded version of the path, or null.</summary>
         public virtual FileVersion GetFileVersionByPath(string path)
         {
-            throw new NotImplementedException();
+            PlanHistory.File file = Context.GetDatabase().GetFile(path);
+            return file != null && file.Versions.Count > 0 ? file.Versions[file.Versions.Count - 1] : null;
         }
 
         public virtual FileChecksumState FindChecksumState(string path)

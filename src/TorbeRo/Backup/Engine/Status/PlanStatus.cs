@@ -16,6 +16,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// totals (TotalUploadedFileCount...). A continuous plan makes several passes; each pass starts
     /// with ClearCurrentCounters and UpdateTotalCounters adds the pass to the totals.
     /// </remarks>
+    [XmlInclude(typeof(CopyStatus))]
     public class PlanStatus
     {
         private static readonly HashSet<ExecutionStatus> FinishedModes = new HashSet<ExecutionStatus>
