@@ -33,6 +33,17 @@ namespace TorbeRo.Backup.Engine
 
         public long Size { get; private set; }
 
+        /// <summary>Copies the stored version into the target stream.</summary>
+        public override void Execute()
+        {
+            var session = (BackupSession2)Version.OpenSession();
+            session.Open(null);
+            using (Stream source = session.GetStream(null))
+            {
+                source.CopyTo(Target);
+            }
+        }
+
         public Exception GetError()
         {
             return e();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DiscUtils.Streams;
 using TorbeRo.Backup.DiskImage.data;
 using TorbeRo.Backup.Engine.Cloud.Connection;
@@ -33,24 +34,35 @@ namespace TorbeRo.Backup.Engine
             this.fileLevel = fileLevel;
         }
 
+        /// <summary>Reads the volume's image as the backup stored it.</summary>
         public override SparseStream gB(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl)
         {
-            throw new NotImplementedException();
+            return new BlockLevelStream(keyProvider, new VersionSource(connection, null, gc(containerPath, true), counter, null), accessMode);
         }
 
         public override SparseStream gb(DiskInfoCommunication disk)
         {
-            throw new NotImplementedException();
+            return gB(VolumePathResolver.BootRecord(disk.DiskId, HistoryPathHelper.DiskImageFolderName), null, AccessMode.Read, null);
         }
 
         public override BackupVersion gC(DiskInfoCommunication disk)
         {
-            throw new NotImplementedException();
+            return gc(VolumePathResolver.BootRecord(disk.DiskId, HistoryPathHelper.DiskImageFolderName), false);
         }
 
+        /// <summary>The version of a stored file that the backup's metadata lists.</summary>
         public override BackupVersion gc(string historyPath, bool throwIfMissing)
         {
-            throw new NotImplementedException();
+            // Block-level parts are kept in the history under their path as given ("DiskImage/..."), which the comparer's lookup (a "/" form) does not find.
+            DiskImageFile file = backupData.Files.FirstOrDefault(f => f.HistoryPath == historyPath);
+            PlanHistory.File stored = file == null ? null : transfer.B().GetFile(historyPath);
+            FileVersion record = stored == null ? null : stored.Versions.FirstOrDefault(v => v.DBId == file.DatabaseID);
+            BackupVersion version = record == null ? null : new FileVersionRecord(transfer, record);
+            if (version == null && throwIfMissing)
+            {
+                throw new DiskImageException(historyPath);
+            }
+            return version;
         }
     }
 }

@@ -146,39 +146,13 @@ namespace TorbeRo.Backup.Engine
         public static void Restore(BaseConnection connection, IList<FileVersion> versions, FileVersion version, Stream target)
         {
             int last = versions.IndexOf(versions.First(v => v.DBId == version.DBId));
-            var chain = new List<FileVersion>();
-            for (int i = last; i >= 0; i--)
+            using (var stream = new BlockLevelStream(connection, versions.Take(last + 1).Select(v => v.CloudPath).ToList()))
             {
-                chain.Insert(0, versions[i]);
-                using (var reader = new BinaryReader(connection.OpenStoredVersion(versions[i].CloudPath)))
-                {
-                    bool full;
-                    ReadHeader(reader, out _, out _, out full);
-                    if (full)
-                    {
-                        break;
-                    }
-                }
-            }
-            foreach (FileVersion v in chain)
-            {
-                using (var reader = new BinaryReader(connection.OpenStoredVersion(v.CloudPath)))
-                {
-                    long length, size;
-                    bool full;
-                    ReadHeader(reader, out length, out size, out full);
-                    target.SetLength(length);
-                    while (reader.BaseStream.Position < reader.BaseStream.Length)
-                    {
-                        target.Position = reader.ReadInt32() * size;
-                        int n = (int)Math.Min(size, length - target.Position);
-                        target.Write(reader.ReadBytes(n), 0, n);
-                    }
-                }
+                stream.CopyTo(target);
             }
         }
 
-        private static byte[][] ReadHeader(BinaryReader reader, out long length, out long size, out bool full)
+        internal static byte[][] ReadHeader(BinaryReader reader, out long length, out long size, out bool full)
         {
             length = reader.ReadInt64();
             size = reader.ReadInt64();

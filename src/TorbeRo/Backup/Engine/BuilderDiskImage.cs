@@ -1,9 +1,12 @@
+using System.IO;
 using DiscUtils;
+using DiscUtils.Streams;
 
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Writes a disk as a virtual disk file built by the format's DiscUtils builder.
+    /// Writes a disk as a virtual disk file of the format (a DiscUtils disk type and variant),
+    /// named after the file name with the format's extension.
     /// </summary>
     public class BuilderDiskImage : IDiskImageSource
     {
@@ -22,6 +25,17 @@ namespace TorbeRo.Backup.Engine
             this.fileName = fileName;
             this.formatName = formatName;
             this.variantName = variantName;
+        }
+
+        public override void Write(Stream target)
+        {
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Vhd.Disk).Assembly);
+            SparseStream content = source.Content;
+            string path = Path.Combine(destinationPath, fileName + "." + formatName.ToLowerInvariant());
+            using (VirtualDisk disk = VirtualDisk.CreateDisk(formatName, variantName, path, content.Length, null, null))
+            {
+                SparseStream.Pump(content, disk.Content);
+            }
         }
     }
 }

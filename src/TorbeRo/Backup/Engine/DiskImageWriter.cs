@@ -3,25 +3,14 @@ using DiscUtils;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Writes a disk as a flat image file (raw data file plus the format's descriptor).
+    /// Writes a disk as a flat (fixed size) image file: the same writing as the builder's, under
+    /// the flat file name the caller gives.
     /// </summary>
-    public class DiskImageWriter : IDiskImageSource
+    public class DiskImageWriter : BuilderDiskImage
     {
-        private readonly GenericDiskAdapterType adapterType;
-        private readonly IDiskContent source;
-        private readonly string destinationPath;
-        private readonly string fileName;
-        private readonly string formatName;
-        private readonly string variantName;
-
         public DiskImageWriter(GenericDiskAdapterType adapterType, IDiskContent source, string destinationPath, string fileName, string formatName, string variantName)
+            : base(adapterType, source, destinationPath, fileName, formatName, variantName)
         {
-            this.adapterType = adapterType;
-            this.source = source;
-            this.destinationPath = destinationPath;
-            this.fileName = fileName;
-            this.formatName = formatName;
-            this.variantName = variantName;
         }
     }
 }

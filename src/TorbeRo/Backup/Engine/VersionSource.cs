@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Status;
 
@@ -26,9 +28,20 @@ namespace TorbeRo.Backup.Engine
 
         protected abh Cancel { get; private set; }
 
+        /// <summary>The stored versions of the file up to Version, oldest first.</summary>
+        public List<BackupVersion> Versions()
+        {
+            return Version.Parent.B().GetFile(Version.HistoryPath).Versions.Where(v => v.DBId <= Version.Id).Select(v => (BackupVersion)new FileVersionRecord(Version.Parent, v)).ToList();
+        }
+
+        public List<string> CloudPaths()
+        {
+            return Versions().Select(v => v.CloudPath).ToList();
+        }
+
         public BackupVersion GetVersion(int index)
         {
-            throw new NotImplementedException();
+            return Versions()[index];
         }
 
         public BackupVersion a(int index)

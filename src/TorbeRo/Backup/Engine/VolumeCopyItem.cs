@@ -18,5 +18,13 @@ namespace TorbeRo.Backup.Engine
             this.destination = destination;
             this.connection = connection;
         }
+
+        public override void Execute()
+        {
+            using (destination)
+            {
+                source.Write(destination);
+            }
+        }
     }
 }

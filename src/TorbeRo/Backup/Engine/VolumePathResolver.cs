@@ -46,6 +46,12 @@ namespace TorbeRo.Backup.Engine
             return folderName + "/" + diskId.ToString("D") + "/" + name;
         }
 
+        /// <summary>History path of a disk's boot record (the sectors before its first volume).</summary>
+        public static string BootRecord(Guid diskId, string folderName)
+        {
+            return folderName + "/" + diskId.ToString("D") + "/mbr";
+        }
+
         /// <summary>The part of <paramref name="path"/> below its volume root.</summary>
         public static string A(string path)
         {

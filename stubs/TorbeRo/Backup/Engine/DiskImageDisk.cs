@@ -45,7 +45,7 @@ namespace TorbeRo.Backup.Engine
                     bool active = p is BiosPartitionInfo && ((BiosPartitionInfo)p).IsActive;
                     var volume = new VolumeInfo { DiskId = info.DiskId, Identity = "p" + start, Enabled = true, Supported = true, RequiredBySystem = active, FileSystemType = ntfs ? FileSystemType.NTFS : FileSystemType.Unknown };
                     volumes.Add(volume);
-                    comms.Add(new VolumeInfoCommunication { DiskId = info.DiskId, Identity = volume.Identity, Enabled = true, IsBoot = active, FileSystemType = volume.FileSystemType, Length = length, BytesPerSector = 512 });
+                    comms.Add(new VolumeInfoCommunication { DiskId = info.DiskId, Identity = volume.Identity, Enabled = true, IsBoot = active, FileSystemType = volume.FileSystemType, Length = length, Offset = start, BytesPerSector = 512 });
                     ranges.Add(new[] { start, length });
                 }
                 info.Volumes = comms.ToArray();
@@ -102,7 +102,7 @@ namespace TorbeRo.Backup.Engine
 
         public string GetCloudMbrFileName(string folderName)
         {
-            return folderName + "/" + info.DiskId.ToString("D") + "/mbr";
+            return VolumePathResolver.BootRecord(info.DiskId, folderName);
         }
 
         public string GetVolumeCloudFolder(VolumeInfo volume, string folderName)

@@ -1,8 +1,10 @@
 // Stand-in for the disk and volume enumeration of the machine: disks are the image files of the disk folder.
-using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using DiscUtils.Streams;
 using TorbeRo.Backup.DiskImage.data;
+using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -17,13 +19,19 @@ namespace TorbeRo.Backup.Engine
 
         public IEnumerable<DiskInfoCommunication> GetDisks()
         {
-            throw new NotImplementedException();
+            return BlockUploadStreamFactory.GetPhysicalDisks().Select(d => d.GetDiskInfo()).ToList();
+        }
+
+        /// <summary>The image file of a disk number: the folder's *.img files in name order.</summary>
+        public static string ImagePath(uint diskNumber)
+        {
+            return Directory.GetFiles(EngineSettings.Instance.DiskImagesFolder, "*.img").OrderBy(p => p, System.StringComparer.Ordinal).ElementAt((int)diskNumber);
         }
 
         /// <summary>A writable stream over a destination volume.</summary>
         public static Stream GetVolumeManager(DiskInfoCommunication disk, VolumeInfoCommunication volume)
         {
-            throw new NotImplementedException();
+            return new SubStream(new FileStream(ImagePath(disk.DiskNumber.Value), FileMode.Open, FileAccess.ReadWrite), Ownership.Dispose, volume.Offset, volume.Length);
         }
     }
 }

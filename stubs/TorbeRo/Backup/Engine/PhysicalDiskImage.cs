@@ -1,4 +1,7 @@
 // Stand-in for writing a restored disk onto a physical disk: the disk is the image file of the given number in the disk folder.
+using System.IO;
+using DiscUtils.Streams;
+
 namespace TorbeRo.Backup.Engine
 {
     public class PhysicalDiskImage : IDiskImageSource
@@ -12,6 +15,14 @@ namespace TorbeRo.Backup.Engine
             this.source = source;
             this.diskNumber = diskNumber;
             this.resetControllerConfig = resetControllerConfig;
+        }
+
+        public override void Write(Stream target)
+        {
+            using (var disk = new FileStream(DiskInfoProvider.ImagePath(diskNumber), FileMode.Open, FileAccess.ReadWrite))
+            {
+                SparseStream.Pump(source.Content, disk);
+            }
         }
     }
 }
