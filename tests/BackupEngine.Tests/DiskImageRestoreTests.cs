@@ -30,6 +30,50 @@ public class DiskImageRestoreTests
         }
     }
 
+    [Fact]
+    public void RestoresTheWholeDiskOntoAnotherDisk()
+    {
+        RestoreDiskImagePlan plan = BackUp();
+        plan.RestoreDiskConfiguration[0].DestinationDiskId = Destination(false).GetDiskId();
+        Assert.True(Run(plan));
+        using (var restored = new DiscUtils.Raw.Disk(Path.Combine(folder, "disks", "disk1.img"), FileAccess.Read))
+        {
+            AssertSameDisk(restored);
+        }
+    }
+
+    [Fact]
+    public void RestoresTheVolumeOntoAVolumeOfAnotherDisk()
+    {
+        RestoreDiskImagePlan plan = BackUp();
+        plan.SpecificPartitions = true;
+        DiskImageDisk destination = Destination(true);
+        plan.RestoreDiskConfiguration[0].DestinationDiskId = destination.GetDiskId();
+        plan.RestoreDiskConfiguration[0].RestoreVolumes[0].DestinationVolumeIdentity = destination.GetVolumes()[0].Identity;
+        Assert.True(Run(plan));
+        using (var restored = new DiscUtils.Raw.Disk(Path.Combine(folder, "disks", "disk1.img"), FileAccess.Read))
+        using (var source = new DiscUtils.Raw.Disk(image, FileAccess.Read))
+        {
+            Assert.Equal(Bytes(source.Partitions[0].Open(), source.Partitions[0].SectorCount * 512), Bytes(restored.Partitions[0].Open(), source.Partitions[0].SectorCount * 512));
+        }
+    }
+
+    // A second image disk of the source's size: an empty MBR, or one inactive partition.
+    private DiskImageDisk Destination(bool withVolume)
+    {
+        string path = Path.Combine(folder, "disks", "disk1.img");
+        using (var stream = File.Create(path))
+        using (var disk = DiscUtils.Raw.Disk.Initialize(stream, Ownership.None, 16 * 1024 * 1024))
+        {
+            BiosPartitionTable table = BiosPartitionTable.Initialize(disk);
+            if (withVolume)
+            {
+                table.Create(WellKnownPartitionType.WindowsNtfs, false);
+            }
+        }
+        return DiskImageDisk.Open(path, 1);
+    }
+
     private void AssertSameDisk(VirtualDisk restored)
     {
         using (var source = new DiscUtils.Raw.Disk(image, FileAccess.Read))
