@@ -23,6 +23,8 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         : base(plan) {
         _restoreFilePath = restoreFilePath;
         _overrideFile = overrideFile;
+        // Both subclasses read their status as a CopyStatus.
+        SetStatus(new CopyStatus(plan.ID));
     }
 
     public new List<Tuple<PlanItem, DiscFileSystemInfo>> EnsureRunner
@@ -167,7 +169,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             // gives prefix "a"; an entry in "\a\b\c" leaves "\b\c", restored as "b\c".
             string localPath = dirPath.Length == 1
                                    ? string.Empty
-                                   : BackupPathHelper.GetDirectoryName(pathEndsWithSlash ? dirPath.TrimEnd(Path.DirectorySeparatorChar) : dirPath).TrimStart(Path.DirectorySeparatorChar);
+                                   : BackupPathHelper.GetDirectoryName(pathEndsWithSlash ? dirPath.TrimEnd(Path.DirectorySeparatorChar) : dirPath).TrimStart(Path.DirectorySeparatorChar, '\\'); // image paths use a backslash on every platform
 
             string item1Path = BackupPathHelper.GetDirectoryName(dfi.FullName) ?? Path.DirectorySeparatorChar.ToString();
             string s = item1Path.Substring(localPath.Length);

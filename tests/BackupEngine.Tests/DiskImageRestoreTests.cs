@@ -58,6 +58,16 @@ public class DiskImageRestoreTests
         }
     }
 
+    [Fact]
+    public void RestoresChosenPathsOutOfTheVolumeFileSystem()
+    {
+        RestoreDiskImagePlan plan = BackUp();
+        plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.DIRECT_UPLOAD;
+        plan.Items.Add(new PlanItem(@"C:\docs"));
+        Assert.True(Run(plan));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(plan.Destination, "docs", "a.txt")));
+    }
+
     // A second image disk of the source's size: an empty MBR, or one inactive partition.
     private DiskImageDisk Destination(bool withVolume)
     {

@@ -10,6 +10,13 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public abstract class DiskRestorer
     {
+        /// <summary>Lets DiscUtils detect the file systems of restored volumes.</summary>
+        static DiskRestorer()
+        {
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly);
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Fat.FatFileSystem).Assembly);
+        }
+
         /// <summary>Opens the stored image of a volume.</summary>
         public abstract SparseStream gB(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl);
 

@@ -24,7 +24,7 @@ namespace TorbeRo.Backup.Engine
             this.volumes = volumes;
         }
 
-        /// <summary>Reads the MBR partition table of a raw image: each partition is a volume, the active one the system volume.</summary>
+        /// <summary>Reads the MBR partition table of a raw image: each partition is a volume, the active one the system volume; partition i of disk n is drive C + 4n + i.</summary>
         public static DiskImageDisk Open(string imagePath, uint number)
         {
             using (var disk = new DiscUtils.Raw.Disk(imagePath, FileAccess.Read))
@@ -45,7 +45,7 @@ namespace TorbeRo.Backup.Engine
                     bool active = p is BiosPartitionInfo && ((BiosPartitionInfo)p).IsActive;
                     var volume = new VolumeInfo { DiskId = info.DiskId, Identity = "p" + start, Enabled = true, Supported = true, RequiredBySystem = active, FileSystemType = ntfs ? FileSystemType.NTFS : FileSystemType.Unknown };
                     volumes.Add(volume);
-                    comms.Add(new VolumeInfoCommunication { DiskId = info.DiskId, Identity = volume.Identity, Enabled = true, IsBoot = active, FileSystemType = volume.FileSystemType, Length = length, Offset = start, BytesPerSector = 512 });
+                    comms.Add(new VolumeInfoCommunication { DiskId = info.DiskId, Identity = volume.Identity, Enabled = true, IsBoot = active, FileSystemType = volume.FileSystemType, Length = length, Offset = start, BytesPerSector = 512, MountPoints = new[] { (char)('C' + 4 * number + comms.Count) + ":\\" } });
                     ranges.Add(new[] { start, length });
                 }
                 info.Volumes = comms.ToArray();
