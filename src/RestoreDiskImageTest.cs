@@ -138,7 +138,8 @@ internal class RestoreDiskImageTest : DiskImageRestore
             var tempFileName = BackupPathHelper.Join(diskPath, LocalizedStrings.Messages.TempFilePrefix() + BackupPathHelper.GetBaseName(diskPath));
             DiskFileManager.CopyFile(diskPath, tempFileName, true);
 
-            var tempDiskImage = DiscUtils.VirtualDisk.OpenDisk(tempFileName, FileAccess.ReadWrite);
+            // The differencing disks are VHD files (made by DiscUtils.Vhd below) whatever their extension says.
+            var tempDiskImage = DiscUtils.VirtualDisk.OpenDisk(tempFileName, "VHD", FileAccess.ReadWrite, null, null);
 
             try
             {

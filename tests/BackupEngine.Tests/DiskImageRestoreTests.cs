@@ -9,6 +9,7 @@ using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils.Report;
 using Xunit;
 
 public class DiskImageRestoreTests
@@ -20,7 +21,7 @@ public class DiskImageRestoreTests
     [Fact]
     public void RestoresTheDiskToAVirtualDiskFile()
     {
-        RestoreDiskImagePlan plan = BackUp();
+        var plan = BackUp<RestoreDiskImagePlan>();
         plan.DiskImageFileFormat = new VirtualDiskFileFormat("VHD", "dynamic", true);
         plan.VirtualImageFileName = "restored";
         Assert.True(Run(plan));
@@ -33,7 +34,7 @@ public class DiskImageRestoreTests
     [Fact]
     public void RestoresTheWholeDiskOntoAnotherDisk()
     {
-        RestoreDiskImagePlan plan = BackUp();
+        var plan = BackUp<RestoreDiskImagePlan>();
         plan.RestoreDiskConfiguration[0].DestinationDiskId = Destination(false).GetDiskId();
         Assert.True(Run(plan));
         using (var restored = new DiscUtils.Raw.Disk(Path.Combine(folder, "disks", "disk1.img"), FileAccess.Read))
@@ -45,7 +46,7 @@ public class DiskImageRestoreTests
     [Fact]
     public void RestoresTheVolumeOntoAVolumeOfAnotherDisk()
     {
-        RestoreDiskImagePlan plan = BackUp();
+        var plan = BackUp<RestoreDiskImagePlan>();
         plan.SpecificPartitions = true;
         DiskImageDisk destination = Destination(true);
         plan.RestoreDiskConfiguration[0].DestinationDiskId = destination.GetDiskId();
@@ -61,11 +62,31 @@ public class DiskImageRestoreTests
     [Fact]
     public void RestoresChosenPathsOutOfTheVolumeFileSystem()
     {
-        RestoreDiskImagePlan plan = BackUp();
+        var plan = BackUp<RestoreDiskImagePlan>();
         plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.DIRECT_UPLOAD;
         plan.Items.Add(new PlanItem(@"C:\docs"));
         Assert.True(Run(plan));
         Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(plan.Destination, "docs", "a.txt")));
+    }
+
+    [Fact]
+    public void BootChecksTheRestoredDiskOnTheHostAndWritesTheReport()
+    {
+        var plan = BackUp<RestoreDiskImageTestPlan>();
+        plan.DiskInfo = new[] { DiskImageDisk.Open(image, 0).GetDiskInfo() };
+        plan.CheckTime = TimeSpan.FromSeconds(1);
+        plan.FrameRate = TimeSpan.FromSeconds(0.5);
+        EngineSettings.Instance.HyperVHostFolder = Path.Combine(folder, "host");
+        EngineSettings.Instance.MemoryManagerTemporaryFolder = Path.Combine(folder, "tests");
+        Assert.True(Run(plan));
+        Assert.Empty(Directory.GetDirectories(EngineSettings.Instance.HyperVHostFolder));
+        string test = Directory.GetDirectories(EngineSettings.Instance.MemoryManagerTemporaryFolder).Single();
+        Assert.Equal(new[] { "Thumbnails" }, Directory.GetDirectories(test).Select(Path.GetFileName));
+        Assert.Equal(2, Directory.GetFiles(Path.Combine(test, "Thumbnails"), "*.png").Length);
+        // The guest started, but a check shorter than the boot rule's 15 minutes reports a warning.
+        OperationReport report = ErrorReporter.GetHistory(plan.ID, OperationTypes.ConsistencyCheck, false, true, false, DateTime.MinValue, null).Single();
+        Assert.Equal(OperationStatus2.Warning, report.ErrorType);
+        Assert.True(File.Exists(EngineSettings.GetThumbnailsArchivePath(report.Artifacts.Single())));
     }
 
     // A second image disk of the source's size: an empty MBR, or one inactive partition.
@@ -101,7 +122,7 @@ public class DiskImageRestoreTests
     }
 
     // Makes an image disk with one NTFS volume holding a file, backs it up and returns a restore plan of it.
-    private RestoreDiskImagePlan BackUp()
+    private T BackUp<T>() where T : RestoreDiskImagePlan, new()
     {
         string disks = Path.Combine(folder, "disks");
         Directory.CreateDirectory(disks);
@@ -128,14 +149,15 @@ public class DiskImageRestoreTests
         var task = new DiskImageBackupTask(backup);
         task.SetLicenseBypassed(true);
         Assert.True(task.Run2());
-        return new RestoreDiskImagePlan { ID = Guid.NewGuid(), Name = "Disk restore", ConnectionID = connection.ID.ToString(), Destination = Path.Combine(folder, "restored"), PointInTime = DateTime.Now.AddMinutes(1),
+        return new T { ID = Guid.NewGuid(), Name = "Disk restore", ConnectionID = connection.ID.ToString(), Destination = Path.Combine(folder, "restored"), PointInTime = DateTime.Now.AddMinutes(1),
             RestoreDiskConfiguration = RestoreDiskImagePlan.CreateOneToOneRestoreDisks(new[] { DiskImageDisk.Open(image, 0).GetDiskInfo() }) };
     }
 
     private static bool Run(RestoreDiskImagePlan plan)
     {
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
-        BackupRunner2 engine = plan.DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD ? (BackupRunner2)new DiskImageRestore2(plan) : new DiskImageRestoreTask(plan);
+        BackupRunner2 engine = plan is RestoreDiskImageTestPlan ? new RestoreDiskImageTest((RestoreDiskImageTestPlan)plan)
+            : plan.DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD ? (BackupRunner2)new DiskImageRestore2(plan) : new DiskImageRestoreTask(plan);
         engine.SetLicenseBypassed(true);
         return engine.Run2();
     }

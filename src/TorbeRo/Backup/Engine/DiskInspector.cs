@@ -1,5 +1,7 @@
-using System;
+using System.IO;
+using System.Linq;
 using DiscUtils;
+using DiscUtils.Partitions;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -8,9 +10,33 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public class DiskInspector
     {
+        /// <summary>The boot volume's file system (label as the key), or null when the disk has none.</summary>
         public DiskInspectionResult Inspect(VirtualDisk disk)
         {
-            throw new NotImplementedException();
+            using (DiscFileSystem fs = OpenBootVolume(disk))
+            {
+                return fs == null ? null : new DiskInspectionResult { BackupKey = fs.VolumeLabel };
+            }
+        }
+
+        /// <summary>
+        /// The file system of the volume a machine boots from: a disk with the boot signature, its
+        /// active partition (the first one on GPT); null when there is none DiscUtils reads.
+        /// </summary>
+        public static DiscFileSystem OpenBootVolume(VirtualDisk disk)
+        {
+            var sector = new byte[512];
+            disk.Content.Position = 0;
+            disk.Content.Read(sector, 0, 512);
+            PartitionInfo partition = sector[510] != 0x55 || sector[511] != 0xAA || disk.Partitions == null ? null
+                : disk.Partitions.Partitions.FirstOrDefault(p => !(p is BiosPartitionInfo) || ((BiosPartitionInfo)p).IsActive);
+            if (partition == null)
+            {
+                return null;
+            }
+            Stream volume = partition.Open();
+            DiscUtils.FileSystemInfo info = FileSystemManager.DetectFileSystems(volume).FirstOrDefault();
+            return info == null ? null : info.Open(volume);
         }
 
         public class DiskInspectionResult

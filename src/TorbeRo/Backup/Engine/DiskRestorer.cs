@@ -10,9 +10,10 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public abstract class DiskRestorer
     {
-        /// <summary>Lets DiscUtils detect the file systems of restored volumes.</summary>
+        /// <summary>Lets DiscUtils detect the file systems of restored volumes and open the VHD files of restored disks.</summary>
         static DiskRestorer()
         {
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Vhd.Disk).Assembly);
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly);
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Fat.FatFileSystem).Assembly);
         }

@@ -25,7 +25,7 @@ namespace TorbeRo.Backup.Engine
 
         public SparseStream OpenStream(CancellationState cancellation, CacheControlMode cacheControl, Action<string> waitIfPaused)
         {
-            throw new NotImplementedException();
+            return content.Content;
         }
     }
 }

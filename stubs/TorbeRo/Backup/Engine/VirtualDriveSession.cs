@@ -1,4 +1,4 @@
-// Stand-in for the CBFS mount driver: "mounting" writes each disk as a file into the mount folder; Unmount releases the sources.
+// Stand-in for the CBFS mount driver: "mounting" writes each disk as a dynamic VHD file (DiscUtils) into the mount folder; Unmount releases the sources.
 using System;
 using System.IO;
 using DiscUtils.Streams;
@@ -29,10 +29,12 @@ namespace TorbeRo.Backup.Engine
             Directory.CreateDirectory(mountFolder);
             foreach (VirtualDiskSpec disk in disks)
             {
-                using (var file = new FileStream(Path.Combine(mountFolder, disk.Name), FileMode.Create, FileAccess.Write))
+                using (var file = new FileStream(Path.Combine(mountFolder, disk.Name), FileMode.Create, FileAccess.ReadWrite))
+                // At least 1 GB (sparse): DiscUtils 1.0.54 fails to make a differencing disk on a VHD whose block table fits 1 KB (up to 512 MB).
+                using (var vhd = DiscUtils.Vhd.Disk.InitializeDynamic(file, Ownership.None, Math.Max(disk.Content.Length, 1L << 30)))
                 {
                     disk.Content.Position = 0;
-                    disk.Content.CopyTo(file);
+                    SparseStream.Pump(disk.Content, vhd.Content);
                 }
             }
             mounted = true;
