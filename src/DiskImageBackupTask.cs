@@ -84,6 +84,8 @@ internal class DiskImageBackupTask : CloudBackupEngine
         }
 
         base.CheckFileSizeLimit(item);
+        // The limit check subtracts failed bytes from the found ones, so the items count as found.
+        Status3().DataSize += item.FileSize;
     }
 
     void dbt_UsingSynthetic(object sender, SyntheticSizeEventArgs e)

@@ -75,6 +75,10 @@ internal class SystemImageBackupTask : CloudBackupEngine
   /// <param name="fileVersion">The file.</param>
   public void RegisterFileVersion(FileVersion fileVersion)
   {
+    // An item failed before its upload (over the licence space limit) has no version.
+    if (fileVersion == null)
+      return;
+
     if (fileVersion.HistoryPath.StartsWith(HistoryPathHelper.ConfigurationFolderName))
       return;
 

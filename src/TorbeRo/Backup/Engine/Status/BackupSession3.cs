@@ -529,7 +529,15 @@ namespace TorbeRo.Backup.Engine.Status
                     }
 
                     resumed.WaitOne();
-                    RunItem(item);
+                    try
+                    {
+                        RunItem(item);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failing item handler fails the session instead of ending its thread (and the process).
+                        Error = Error ?? ex;
+                    }
                 }
             }
             finally
