@@ -16,6 +16,7 @@ public class DiskImageRestoreTests
 {
     private readonly string folder = Path.Combine(Path.GetTempPath(), "diskrestore-" + Guid.NewGuid().ToString("N"));
     private FileSystemConnection connection;
+    private BackupDiskImagePlan backup;
     private string image;
 
     [Fact]
@@ -89,6 +90,32 @@ public class DiskImageRestoreTests
         Assert.True(File.Exists(EngineSettings.GetThumbnailsArchivePath(report.Artifacts.Single())));
     }
 
+    [Fact]
+    public void RestoresEachBackupPointFromItsChainOfChangedBlocks()
+    {
+        var plan = BackUp<RestoreDiskImagePlan>();
+        plan.PointInTime = DateTime.Now;
+        WriteFile(9, 9, 9);
+        RunBackup();
+        plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.DIRECT_UPLOAD;
+        plan.Items.Add(new PlanItem(@"C:\docs\a.txt"));
+        Assert.True(Run(plan));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(plan.Destination, "a.txt")));
+        plan.PointInTime = DateTime.Now.AddMinutes(1);
+        plan.Destination = Path.Combine(folder, "latest");
+        Assert.True(Run(plan));
+        Assert.Equal(new byte[] { 9, 9, 9 }, File.ReadAllBytes(Path.Combine(plan.Destination, "a.txt")));
+    }
+
+    [Fact]
+    public void RefusesToOverwriteTheDiskHoldingTheBootVolume()
+    {
+        var plan = BackUp<RestoreDiskImagePlan>();
+        byte[] before = File.ReadAllBytes(image);
+        Assert.False(Run(plan));
+        Assert.Equal(before, File.ReadAllBytes(image));
+    }
+
     // A second image disk of the source's size: an empty MBR, or one inactive partition.
     private DiskImageDisk Destination(bool withVolume)
     {
@@ -134,23 +161,35 @@ public class DiskImageRestoreTests
             using (var ntfs = NtfsFileSystem.Format(disk.Partitions[0].Open(), "Data", Geometry.FromCapacity(disk.Capacity), disk.Partitions[0].FirstSector, disk.Partitions[0].SectorCount))
             {
                 ntfs.CreateDirectory("docs");
-                using (var file = ntfs.OpenFile(@"docs\a.txt", FileMode.Create))
-                {
-                    file.Write(new byte[] { 1, 2, 3 }, 0, 3);
-                }
             }
         }
+        WriteFile(1, 2, 3);
         EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
         EngineSettings.Instance.DiskImagesFolder = disks;
         connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
         EngineSettings.Instance.Accounts.Add(connection);
-        var backup = new BackupDiskImagePlan { ID = Guid.NewGuid(), Name = "Disks", ConnectionID = connection.ID.ToString(), BackupVolumes = BackupDiskImagePlan.BackupVolumeMode.AllDisks, DiskInfo = new TorbeRo.Backup.DiskImage.data.DiskInfoCommunication[0], UseDifferentialUpload = true, BlockSize = 64 * 1024 };
+        backup = new BackupDiskImagePlan { ID = Guid.NewGuid(), Name = "Disks", ConnectionID = connection.ID.ToString(), BackupVolumes = BackupDiskImagePlan.BackupVolumeMode.AllDisks, DiskInfo = new TorbeRo.Backup.DiskImage.data.DiskInfoCommunication[0], UseDifferentialUpload = true, BlockSize = 64 * 1024 };
+        RunBackup();
+        return new T { ID = Guid.NewGuid(), Name = "Disk restore", ConnectionID = connection.ID.ToString(), Destination = Path.Combine(folder, "restored"), PointInTime = DateTime.Now.AddMinutes(1),
+            RestoreDiskConfiguration = RestoreDiskImagePlan.CreateOneToOneRestoreDisks(new[] { DiskImageDisk.Open(image, 0).GetDiskInfo() }) };
+    }
+
+    private void RunBackup()
+    {
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(backup);
         var task = new DiskImageBackupTask(backup);
         task.SetLicenseBypassed(true);
         Assert.True(task.Run2());
-        return new T { ID = Guid.NewGuid(), Name = "Disk restore", ConnectionID = connection.ID.ToString(), Destination = Path.Combine(folder, "restored"), PointInTime = DateTime.Now.AddMinutes(1),
-            RestoreDiskConfiguration = RestoreDiskImagePlan.CreateOneToOneRestoreDisks(new[] { DiskImageDisk.Open(image, 0).GetDiskInfo() }) };
+    }
+
+    private void WriteFile(params byte[] content)
+    {
+        using (var disk = new DiscUtils.Raw.Disk(image, FileAccess.ReadWrite))
+        using (var ntfs = new NtfsFileSystem(disk.Partitions[0].Open()))
+        using (var file = ntfs.OpenFile(@"docs\a.txt", FileMode.Create))
+        {
+            file.Write(content, 0, content.Length);
+        }
     }
 
     private static bool Run(RestoreDiskImagePlan plan)
