@@ -49,6 +49,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
     protected VmBackupTask2(BackupVirtualMachinesPlan plan): base(plan)
     {
+        SetStatus(new CopyStatus(plan.ID));
         ((CopyStatus)this.Status3()).VmCount = 0;
         ((CopyStatus)this.Status3()).Save();
     }
@@ -138,7 +139,8 @@ abstract class VmBackupTask2 : CloudBackupEngine
     {
 
         string licenseMessage;
-        if ((!LicenseValidator.A(out licenseMessage)))
+        // The run's licence bypass (BackupRunner2's, set by tests only) covers this check too.
+        if ((!((BackupRunner2)this).IsLicenseBypassedState() && !LicenseValidator.A(out licenseMessage)))
         {
             throw new Exception(licenseMessage);
         }

@@ -1,7 +1,8 @@
-// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; taking and reading snapshots is left to the job that designs the snapshot folder.
+// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of components (folders) is a copy of them in a temp folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Status.Error;
@@ -17,6 +18,8 @@ public class BackupServiceHost
 
     private readonly HashSet<string> dismissedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private Guid providerId;
+    private string snapshotFolder;
+    private readonly Dictionary<string, string> snapshotCopies = new Dictionary<string, string>();
 
     public event EventHandler<Progress2EventArgs> InnerHashRestart;
 
@@ -162,21 +165,45 @@ public class BackupServiceHost
         return GetSnapshotPath(file, cancel);
     }
 
+    /// <summary>The copy of a file of a snapshot component; other paths are read as they are.</summary>
     public string GetSnapshotPath(string path, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (KeyValuePair<string, string> copy in snapshotCopies)
+        {
+            if (path.StartsWith(copy.Key + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+            {
+                return copy.Value + path.Substring(copy.Key.Length);
+            }
+        }
+        return path;
     }
 
-    /// <summary>Takes the snapshot of the components for the requests.</summary>
+    /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of their files.</summary>
     public void A(IEnumerable<string> components, List<rX> requests, VT rollbackType, abh cancel)
     {
-        throw new NotImplementedException();
+        snapshotFolder = Path.Combine(Path.GetTempPath(), "vss-" + Guid.NewGuid().ToString("N"));
+        int index = 0;
+        foreach (string component in components.OrderBy(c => c.Length))
+        {
+            if (GetSnapshotPath(component, cancel) != component)
+            {
+                continue;
+            }
+            string copy = Path.Combine(snapshotFolder, (index++).ToString());
+            foreach (string file in Directory.GetFiles(component, "*", SearchOption.AllDirectories))
+            {
+                string target = copy + file.Substring(component.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            snapshotCopies[component] = copy;
+        }
     }
 
-    /// <summary>Tells the writer of the request whether its backup succeeded.</summary>
+    /// <summary>Tells the writer of the request whether its backup succeeded; the host folder keeps no writer state, so it is logged.</summary>
     public void A(rX request, bool success)
     {
-        throw new NotImplementedException();
+        Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
     }
 
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
@@ -198,6 +225,11 @@ public class BackupServiceHost
 
     public void DisposeVss()
     {
+        if (snapshotFolder != null && Directory.Exists(snapshotFolder))
+        {
+            Directory.Delete(snapshotFolder, true);
+        }
+        snapshotCopies.Clear();
         currentSession = null;
         dismissedPaths.Clear();
     }

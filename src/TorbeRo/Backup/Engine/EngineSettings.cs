@@ -271,6 +271,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder whose *.img raw image files the disk stand-ins read and write as the machine's disks.</summary>
         public string DiskImagesFolder { get; set; }
 
+        /// <summary>The folder the Hyper-V host stand-in keeps its machines in: one subfolder per machine.</summary>
+        public string HyperVHostFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -25,7 +25,11 @@ namespace TorbeRo.Backup.Engine
             "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
+            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
+
+        private static readonly System.Xml.Serialization.XmlSerializer VmBackupSerializer =
+            new System.Xml.Serialization.XmlSerializer(typeof(BaseVMBackupData), new[] { typeof(TorbeRo.Backup.Engine.Plan.VM.HyperVBackupData), typeof(TorbeRo.Backup.Engine.Plan.VM.VMBackupData) });
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -287,14 +291,48 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>Gives each machine file without a version id the id of its version at the file's modify time.</summary>
         public void A(List<VMFile> files)
         {
-            throw new NotImplementedException();
+            foreach (VMFile file in files.Where(f => f.FileVersionID == 0))
+            {
+                File stored = GetFile("/" + file.HistoryPath.Replace('\\', '/').TrimStart('/'));
+                FileVersion version = stored == null ? null : stored.Versions.LastOrDefault(v => v.ModifyDateUTC <= file.DateModifiedUTC);
+                file.FileVersionID = version == null ? 0 : version.DBId;
+            }
         }
 
+        /// <summary>Records a machine backup's metadata (as its XML) with its files in the history.</summary>
         public void A(BaseVMBackupData backupData, List<VMFile> files)
         {
-            throw new NotImplementedException();
+            backupData.Files = files;
+            var text = new System.IO.StringWriter();
+            VmBackupSerializer.Serialize(text, backupData);
+            Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT INTO vm_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                {
+                    return insert.ExecuteNonQuery();
+                }
+            });
+        }
+
+        /// <summary>Every machine backup recorded in the history, oldest first.</summary>
+        public List<BaseVMBackupData> GetVmBackups()
+        {
+            return Run(db =>
+            {
+                var backups = new List<BaseVMBackupData>();
+                using (DatabaseCommand select = db.Command("SELECT data FROM vm_backups ORDER BY id"))
+                using (var reader = select.Read())
+                {
+                    while (reader.Read())
+                    {
+                        backups.Add((BaseVMBackupData)VmBackupSerializer.Deserialize(new System.IO.StringReader(reader.GetString(0))));
+                    }
+                }
+                return backups;
+            });
         }
 
         public void AddBackupData(ExchangeBackupData backupData, bool replace)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -83,14 +84,56 @@ namespace TorbeRo.Backup.Engine
             return GetHost(hostName);
         }
 
+        /// <summary>The machine backups the account's history records, by the host and machine folders of their files.</summary>
         protected virtual List<VmHostInfo> LoadHosts()
         {
-            throw new NotImplementedException();
+            var result = new List<VmHostInfo>();
+            foreach (BaseVMBackupData data in new HistoryComparer(Connection, true, false).B().GetVmBackups().Where(d => d.Files.Count > 0))
+            {
+                string[] parts = data.Files[0].HistoryPath.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                VmHostInfo host = GetHost(result, parts[1]);
+                VmInfo vm = host.GetVMData(parts[2]);
+                if (vm == null)
+                {
+                    host.Machines.Add(vm = new VmInfo(parts[2]));
+                }
+                var version = new BrowserItem { Name = data.MachineName, Version = data.CreateDateUTC };
+                version.Files.AddRange(data.Files);
+                vm.Versions.Add(version);
+            }
+            return result;
         }
 
+        private static VmHostInfo GetHost(List<VmHostInfo> hosts, string name)
+        {
+            VmHostInfo host = hosts.FirstOrDefault(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (host == null)
+            {
+                hosts.Add(host = new VmHostInfo(name));
+            }
+            return host;
+        }
+
+        /// <summary>Each stored machine file but the backup description is a disk with a snapshot per machine version.</summary>
         protected virtual List<DiskHistory> LoadDisks()
         {
-            throw new NotImplementedException();
+            var result = new List<DiskHistory>();
+            foreach (BrowserItem version in Hosts.SelectMany(h => h.Machines).SelectMany(m => m.Versions))
+            {
+                foreach (VMFile file in version.Files.Where(f => f.VMFileType != VMFileType.Sqlite))
+                {
+                    DiskHistory disk = result.FirstOrDefault(d => d.HistoryPath == file.HistoryPath);
+                    if (disk == null)
+                    {
+                        result.Add(disk = new DiskHistory(file.HistoryPath));
+                        disk.Items.Add(new DiskEntry(file.HistoryPath.Split('\\', '/').Last()));
+                    }
+                    var snapshot = new DiskSnapshot(version.Version);
+                    snapshot.Items.Add(file);
+                    disk.Items[0].Snapshots.Add(snapshot);
+                }
+            }
+            return result;
         }
 
         /// <summary>A stored disk file of a machine and the disks (images) kept in it.</summary>

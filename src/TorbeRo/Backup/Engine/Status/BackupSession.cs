@@ -343,6 +343,26 @@ namespace TorbeRo.Backup.Engine.Status
             }
         }
 
+        /// <summary>Hands one local file to the upload manager (a found item) and returns its writer.</summary>
+        public override BackupFileWriter A(IFileRequest request, bool wait)
+        {
+            return Hand(request, true);
+        }
+
+        /// <summary>Hands one local file to the upload handlers (a processed item) and returns its writer.</summary>
+        public override BackupFileWriter A(FileRequest request, uR options)
+        {
+            return Hand(request, false);
+        }
+
+        private BackupFileWriter Hand(IFileRequest request, bool found)
+        {
+            var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
+                "/" + request.HistoryPath.Replace('\\', '/').TrimStart('/'), BackupTime);
+            Raise(new EventArgs<BackupItem>(writer), found, !found);
+            return writer;
+        }
+
         public void AddPathOrState(IFileUploadItem item, bool isNew)
         {
             throw new NotImplementedException();

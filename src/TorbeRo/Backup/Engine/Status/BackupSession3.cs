@@ -388,9 +388,10 @@ namespace TorbeRo.Backup.Engine.Status
             Save();
         }
 
+        /// <summary>Begin starts a batch of uploads, Commit waits until it ran.</summary>
         public void Begin()
         {
-            throw new NotImplementedException();
+            Start();
         }
 
         public void BeginCommit()
@@ -400,12 +401,12 @@ namespace TorbeRo.Backup.Engine.Status
 
         public void Commit()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
+        /// <summary>Versions are recorded in the history as each item runs: nothing is left to save.</summary>
         public void Save()
         {
-            throw new NotImplementedException();
         }
 
         public void CompleteBackup()

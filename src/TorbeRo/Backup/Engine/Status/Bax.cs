@@ -5,8 +5,6 @@ namespace TorbeRo.Backup.Engine.Status
     /// </summary>
     public class Bax : VirtualMachine
     {
-        public string Name { get; set; }
-
         public string Folder { get; set; }
 
         public string B()
@@ -14,7 +12,7 @@ namespace TorbeRo.Backup.Engine.Status
             return Name;
         }
 
-        public string SM()
+        public override string SM()
         {
             return Folder;
         }

@@ -56,7 +56,19 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Opens a stored disk through the locator; null when it is not found.</summary>
         public static VirtualDisk OpenDisk(string diskName, DiskFileLocator locator)
         {
-            throw new NotImplementedException();
+            VMFile file = locator.Files.FirstOrDefault(f => f.HistoryPath.Split('\\', '/').Last() == diskName);
+            BackupFileEntry entry = file == null ? null : new HistoryComparer(locator.Connection, true, false).C(file.HistoryPath);
+            BackupVersion version = entry == null ? null : entry.a(file.DateModifiedUTC);
+            if (version == null)
+            {
+                return null;
+            }
+            Stream stored = locator.Connection.OpenStoredVersion(version.CloudPath);
+            if (diskName.EndsWith(".vhd", StringComparison.OrdinalIgnoreCase))
+            {
+                return new DiscUtils.Vhd.Disk(stored, DiscUtils.Streams.Ownership.Dispose);
+            }
+            return new DiscUtils.Raw.Disk(stored, DiscUtils.Streams.Ownership.Dispose);
         }
 
         public static VirtualDisk a(string diskName, DiskFileLocator locator)

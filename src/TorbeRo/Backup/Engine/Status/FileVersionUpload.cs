@@ -24,6 +24,7 @@ namespace TorbeRo.Backup.Engine.Status
             HistoryPath = historyPath;
             BackupTime = backupTimeUtc;
             FileSize = new FileInfo(localPath).Length;
+            ModifiedDateUtc = new FileInfo(localPath).LastWriteTimeUtc;
         }
 
         public override void Execute()

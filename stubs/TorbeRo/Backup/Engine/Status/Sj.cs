@@ -1,5 +1,5 @@
-// Stand-in for reading a Hyper-V machine's snapshot settings from its configuration files in the host folder.
-using System;
+// Stand-in for reading a Hyper-V machine's snapshot settings from its configuration files in the host folder: each *.vmcx under Snapshots is a snapshot.
+using System.Linq;
 using TorbeRo.Backup.Engine.Plan.VM;
 using TorbeRo.Base.StreamImpl;
 
@@ -22,9 +22,12 @@ namespace TorbeRo.Backup.Engine.Status
             this.cancel = cancel;
         }
 
+        /// <summary>The machine's snapshots: one per configuration file in a Snapshots folder (its name is the id).</summary>
         public HyperVSnapshotConfig A()
         {
-            throw new NotImplementedException();
+            var snapshots = source.Files.Where(f => System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(f)) == "Snapshots")
+                .Select(f => new HyperVSnapshot { Id = System.IO.Path.GetFileNameWithoutExtension(f) }).ToList();
+            return snapshots.Count == 0 ? null : new HyperVSnapshotConfig { Snapshots = snapshots };
         }
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for a Hyper-V shadow-copy (VSS) backup session: lists a machine's files in the host folder and reads them from a copy taken at snapshot time.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -12,17 +14,18 @@ namespace TorbeRo.Backup.Engine.Status
     {
         public List<string> A(Bax vm)
         {
-            throw new NotImplementedException();
+            return Directory.GetFiles(HyperVHostSession.GetVmFolder(vm.SM()), "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal).ToList();
         }
 
+        /// <summary>The components are the machines' folders.</summary>
         public HashSet<string> A(List<string> files)
         {
-            throw new NotImplementedException();
+            return new HashSet<string>(files.Select(f => Path.GetDirectoryName(f)));
         }
 
         public List<string> a(Bax vm)
         {
-            throw new NotImplementedException();
+            return A(vm).Select(f => GetSnapshotPath(f, null)).Where(File.Exists).ToList();
         }
     }
 }

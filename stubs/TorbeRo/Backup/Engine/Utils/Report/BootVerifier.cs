@@ -1,6 +1,7 @@
 // Stand-in for the Hyper-V host that boots restored disks and lists VM configuration files: a VM is a folder with a config and disk files.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TorbeRo.Backup.Engine.Utils.Report
 {
@@ -31,10 +32,11 @@ namespace TorbeRo.Backup.Engine.Utils.Report
             throw new NotImplementedException();
         }
 
-        /// <summary>Configuration files of a virtual machine.</summary>
+        /// <summary>Configuration files (*.vmcx) of a machine of the host folder; its snapshots' ones under Snapshots when asked.</summary>
         public static List<string> A(string vmName, bool includeSnapshots, string hostName)
         {
-            throw new NotImplementedException();
+            string folder = TorbeRo.Backup.Engine.Status.HyperVHostSession.GetVmFolder(vmName);
+            return System.IO.Directory.GetFiles(folder, "*.vmcx", includeSnapshots ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly).ToList();
         }
     }
 }

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using DiscUtils;
+using DiscUtils.Ntfs;
+using DiscUtils.Partitions;
+using DiscUtils.Streams;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Plan.VM;
+using TorbeRo.Backup.Engine.Status;
+using Xunit;
+
+public class HyperVTests
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "hyperv-" + Guid.NewGuid().ToString("N"));
+    private readonly FileSystemConnection connection;
+
+    public HyperVTests()
+    {
+        string vm = Path.Combine(folder, "host", "vm1");
+        Directory.CreateDirectory(vm);
+        File.WriteAllText(Path.Combine(vm, "vm1.vmcx"), "<configuration />");
+        using (var stream = File.Create(Path.Combine(vm, "disk0.vhd")))
+        using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(stream, Ownership.None, 16 * 1024 * 1024))
+        {
+            BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
+            using (var ntfs = NtfsFileSystem.Format(disk.Partitions[0].Open(), "Data", Geometry.FromCapacity(disk.Capacity), disk.Partitions[0].FirstSector, disk.Partitions[0].SectorCount))
+            using (var file = ntfs.OpenFile("a.txt", FileMode.Create))
+            {
+                file.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            }
+        }
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.HyperVHostFolder = Path.Combine(folder, "host");
+        connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+    }
+
+    [Fact]
+    public void BacksUpTheMachineFilesAndItsDescription()
+    {
+        Backup();
+        string stored = Directory.GetFiles(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1", "disk0.vhd"))[0];
+        Assert.True(File.ReadAllBytes(stored).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "host", "vm1", "disk0.vhd"))));
+        Assert.Contains(new HistoryComparer(connection, true, false).B().GetFiles(), f => f.HistoryPath == "/HyperV/hv1/vm1/vm1.vmcx");
+    }
+
+    [Fact]
+    public void RestoresAFileOutOfTheBackedUpDiskVolume()
+    {
+        Backup();
+        var plan = new VmFileLevelRestorePlan { ID = Guid.NewGuid(), Name = "VM files", ConnectionID = connection.ID.ToString(), HostType = HostType.HyperV, HostName = "hv1", VmName = "vm1",
+            Destination = Path.Combine(folder, "restored"), PointInTime = DateTime.UtcNow.AddMinutes(1) };
+        plan.Items.Add("disk0.vhd\\IJ\\a.txt");
+        var task = new VmFileLevelRestoreTask(plan);
+        task.SetLicenseBypassed(true);
+        Assert.True(task.Run2());
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "restored", "a.txt")));
+    }
+
+    [Fact]
+    public void RestoresTheBackedUpDiskOfTheMachine()
+    {
+        Backup();
+        var plan = new RestorePlan { ID = Guid.NewGuid(), Name = "VM disk", ConnectionID = connection.ID.ToString(), Destination = Path.Combine(folder, "restored"),
+            RestorePlanType = RestorePlanType.VM, PointInTime = DateTime.UtcNow.AddMinutes(1) };
+        plan.Items.Add(new PlanItem("\\HyperV\\hv1\\vm1\\disk0.vhd"));
+        var executor = new RestoreExecutor(plan);
+        executor.SetLicenseBypassed(true);
+        Assert.True(executor.Run2());
+        Assert.True(File.ReadAllBytes(Path.Combine(folder, "restored", "disk0.vhd")).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "host", "vm1", "disk0.vhd"))));
+    }
+
+    private void Backup()
+    {
+        var plan = new BackupVirtualMachinesHyperVPlan { ID = Guid.NewGuid(), Name = "VMs", ConnectionID = connection.ID.ToString(), Host = "hv1", VMBackupType = VMBackupTypes.All };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var task = new HyperVBackupTask(plan);
+        task.SetLicenseBypassed(true);
+        Assert.True(task.Run2());
+    }
+}
