@@ -21,6 +21,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
 
     protected FileSystemCopyBase(BaseRestorePlan plan, string restoreFilePath, bool overrideFile)
         : base(plan) {
+        SetStatus(new CopyStatus(plan.ID));
         _restoreFilePath = restoreFilePath;
         _overrideFile = overrideFile;
     }
@@ -164,14 +165,15 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             bool pathEndsWithSlash = dirPath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal);
             // For the root ("\") no prefix is removed. Otherwise the parent of the item path
             // becomes a prefix that is cut from each entry's directory. For example, item "\a\b"
-            // gives prefix "a"; an entry in "\a\b\c" leaves "\b\c", restored as "b\c".
+            // gives prefix "a"; an entry in "\a\b\c" leaves "\b\c", restored as "b\c". Image paths
+            // use '\' also where the local separator is '/'.
             string localPath = dirPath.Length == 1
                                    ? string.Empty
-                                   : BackupPathHelper.GetDirectoryName(pathEndsWithSlash ? dirPath.TrimEnd(Path.DirectorySeparatorChar) : dirPath).TrimStart(Path.DirectorySeparatorChar);
+                                   : BackupPathHelper.GetDirectoryName(pathEndsWithSlash ? dirPath.TrimEnd(Path.DirectorySeparatorChar) : dirPath).TrimStart(Path.DirectorySeparatorChar, '\\');
 
             string item1Path = BackupPathHelper.GetDirectoryName(dfi.FullName) ?? Path.DirectorySeparatorChar.ToString();
             string s = item1Path.Substring(localPath.Length);
-            localPath = s.TrimStart(Path.DirectorySeparatorChar);
+            localPath = s.TrimStart(Path.DirectorySeparatorChar, '\\');
             var archiveDestinationPath = BackupPathHelper.Combine(_restoreFilePath, localPath);
 
             DateTime startDt = DateTime.Now;

@@ -63,6 +63,8 @@ namespace TorbeRo.Backup.Engine.Status
             {
                 return null;
             }
+            // The file systems a disk may hold, for FileSystemManager to detect.
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly);
             Stream stored = locator.Connection.OpenStoredVersion(version.CloudPath);
             if (diskName.EndsWith(".vhd", StringComparison.OrdinalIgnoreCase))
             {
