@@ -65,7 +65,7 @@ public class HyperVTests
     {
         Backup();
         var plan = new RestorePlan { ID = Guid.NewGuid(), Name = "VM disk", ConnectionID = connection.ID.ToString(), Destination = Path.Combine(folder, "restored"),
-            RestorePlanType = RestorePlanType.VM, PointInTime = DateTime.UtcNow.AddMinutes(1) };
+            RestorePlanType = RestorePlanType.VM, RestoreType = RestoreType.Restore, PointInTime = DateTime.UtcNow.AddMinutes(1) };
         plan.Items.Add(new PlanItem("\\HyperV\\hv1\\vm1\\disk0.vhd"));
         var executor = new RestoreExecutor(plan);
         executor.SetLicenseBypassed(true);

@@ -122,11 +122,14 @@ namespace TorbeRo.Backup.Engine
             {
                 foreach (VMFile file in version.Files.Where(f => f.VMFileType != VMFileType.Sqlite))
                 {
-                    DiskHistory disk = result.FirstOrDefault(d => d.HistoryPath == file.HistoryPath);
+                    string diskName;
+                    HostType hostType;
+                    string path = LocalPathResolver.Parse(file.HistoryPath, out diskName, out hostType);
+                    DiskHistory disk = result.FirstOrDefault(d => d.HistoryPath == path);
                     if (disk == null)
                     {
-                        result.Add(disk = new DiskHistory(file.HistoryPath));
-                        disk.Items.Add(new DiskEntry(file.HistoryPath.Split('\\', '/').Last()));
+                        result.Add(disk = new DiskHistory(path));
+                        disk.Items.Add(new DiskEntry(diskName));
                     }
                     var snapshot = new DiskSnapshot(version.Version);
                     snapshot.Items.Add(file);
