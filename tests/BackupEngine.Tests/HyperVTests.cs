@@ -45,6 +45,19 @@ public class HyperVTests
         string stored = Directory.GetFiles(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1", "disk0.vhd"))[0];
         Assert.True(File.ReadAllBytes(stored).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "host", "vm1", "disk0.vhd"))));
         Assert.Contains(new HistoryComparer(connection, true, false).B().GetFiles(), f => f.HistoryPath == "/HyperV/hv1/vm1/vm1.vmcx");
+        Assert.Contains("disk0.vhd", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1", "vm.backup.db"))[0]));
+    }
+
+    [Fact]
+    public void OnlyRunningMachinesAreBackedUpWhenThePlanSaysSo()
+    {
+        string running = Path.Combine(folder, "host", "vm2");
+        Directory.CreateDirectory(running);
+        File.WriteAllText(Path.Combine(running, "vm2.vmcx"), "<configuration />");
+        File.WriteAllText(Path.Combine(running, "vm2.vmrs"), "state");
+        Backup(VMBackupTypes.OnlyRunning);
+        Assert.True(Directory.Exists(Path.Combine(folder, "storage", "HyperV", "hv1", "vm2")));
+        Assert.False(Directory.Exists(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1")));
     }
 
     [Fact]
@@ -73,9 +86,9 @@ public class HyperVTests
         Assert.True(File.ReadAllBytes(Path.Combine(folder, "restored", "disk0.vhd")).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "host", "vm1", "disk0.vhd"))));
     }
 
-    private void Backup()
+    private void Backup(VMBackupTypes type = VMBackupTypes.All)
     {
-        var plan = new BackupVirtualMachinesHyperVPlan { ID = Guid.NewGuid(), Name = "VMs", ConnectionID = connection.ID.ToString(), Host = "hv1", VMBackupType = VMBackupTypes.All };
+        var plan = new BackupVirtualMachinesHyperVPlan { ID = Guid.NewGuid(), Name = "VMs", ConnectionID = connection.ID.ToString(), Host = "hv1", VMBackupType = type };
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var task = new HyperVBackupTask(plan);
         task.SetLicenseBypassed(true);
