@@ -170,11 +170,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public override void Scan(PlanItems items, PlanItems excludedItems, Guid planId)
         {
-            if (Settings.GetEncryptionSettings().Enabled)
-            {
-                // Versions are stored as plain copies; never store a plan's files unencrypted.
-                throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
-            }
+            ThrowIfEncrypted();
             HistoryDatabase history = Context.GetDatabase();
             Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> known = history.GetFiles().ToDictionary(f => f.HistoryPath);
             List<string> excluded = excludedItems.Select(i => GetDestination(i.Path).TrimEnd('/')).ToList();
@@ -355,8 +351,18 @@ namespace TorbeRo.Backup.Engine.Status
             return Hand(request, false);
         }
 
+        private void ThrowIfEncrypted()
+        {
+            if (Settings.GetEncryptionSettings().Enabled)
+            {
+                // Versions are stored as plain copies; never store a plan's files unencrypted.
+                throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
+            }
+        }
+
         private BackupFileWriter Hand(IFileRequest request, bool found)
         {
+            ThrowIfEncrypted();
             var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
                 "/" + request.HistoryPath.Replace('\\', '/').TrimStart('/'), BackupTime);
             Raise(new EventArgs<BackupItem>(writer), found, !found);
