@@ -38,6 +38,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     public EsxiVmRestoreTask(RestoreVirtualMachinesESXiPlan aPlan) : base(aPlan)
     {
         m_Plan = aPlan;
+        SetStatus(new CopyStatus(aPlan.ID));
         ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
     }
 

@@ -88,14 +88,14 @@ internal abstract class VmBackupJob : IDisposable
     }
 
     /// <summary>
-    /// True only with at least one file, no override name, and every writer failed; an empty job is
+    /// True only with at least one file, no override name, and no writer failed; an empty job is
     /// never finished.
     /// </summary>
     public bool AreAllFilesFinished()
     {
         lock (files)
         {
-            return files.Count != 0 && string.IsNullOrEmpty(GetOverrideName()) && files.All(entry => entry.Key.E() == OperationStatus.Failed);
+            return files.Count != 0 && string.IsNullOrEmpty(GetOverrideName()) && files.All(entry => entry.Key.E() != OperationStatus.Failed);
         }
     }
 

@@ -639,6 +639,8 @@ internal class VmBackupTask : VmBackupTask2 {
     }
 
     protected override bool CheckLicenseAndAccount() {
+        // A test's SetLicenseBypassed passes the socket count and the VM licence as it passes the base check.
+        if (((BackupRunner2)this).IsLicenseBypassedState()) return true;
         EsxiVmEnumerator enumerator = new EsxiVmEnumerator(GetHostName(), ESXiPlan.Login, ESXiPlan.Password);
         enumerator.IsVCenter(new CancelableState());
         List<ResolvedPlanEntry> hosts = enumerator.GetHosts(new CancelableState());

@@ -1,6 +1,8 @@
 // Stand-in for an ESXi host / vCenter datacenter: the machines, datastores and guest OS types of the host folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine;
 
 /// <summary>
@@ -10,19 +12,30 @@ public class EsxiDatacenter
 {
     public string Name { get; set; }
 
+    /// <summary>The host folder: one subfolder per datastore.</summary>
+    public string Folder { get; set; }
+
+    /// <summary>The machines registered on the host: the folders of the datastores holding a .vmx file.</summary>
     public IEnumerable<VirtualMachine> GetVirtualMachines(abh cancel)
     {
-        throw new NotImplementedException();
+        return GetDatastores().SelectMany(d => Directory.GetDirectories(d.Path)).SelectMany(f => Directory.GetFiles(f, "*.vmx"))
+            .OrderBy(p => p, StringComparer.Ordinal).Select(EsxiVirtualMachine.Load).ToList();
     }
 
     public List<EsxiDatastore> GetDatastores()
     {
-        throw new NotImplementedException();
+        return Directory.GetDirectories(Folder).OrderBy(p => p, StringComparer.Ordinal).Select(p => new EsxiDatastore(Path.GetFileName(p), p)).ToList();
     }
 
+    /// <summary>The guest types this host version offers (id, family, network adapter).</summary>
     public IEnumerable<EsxiGuestOs> GetGuestOsList()
     {
-        throw new NotImplementedException();
+        yield return new EsxiGuestOs("otherGuest", "otherGuestFamily", "e1000");
+        yield return new EsxiGuestOs("otherGuest64", "otherGuestFamily", "e1000");
+        yield return new EsxiGuestOs("windows9_64Guest", "windowsGuest", "e1000e");
+        yield return new EsxiGuestOs("windows9Server64Guest", "windowsGuest", "vmxnet3");
+        yield return new EsxiGuestOs("ubuntu64Guest", "linuxGuest", "vmxnet3");
+        yield return new EsxiGuestOs("debian10_64Guest", "linuxGuest", "vmxnet3");
     }
 
     public IEnumerable<EsxiGuestOs> D()

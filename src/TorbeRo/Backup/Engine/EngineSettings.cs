@@ -271,6 +271,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder whose *.img raw image files the disk stand-ins read and write as the machine's disks.</summary>
         public string DiskImagesFolder { get; set; }
 
+        /// <summary>The folder the ESXi stand-ins use as the host: each subfolder a datastore, each machine a folder in it with a .vmx config and disk image files.</summary>
+        public string EsxiHostFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -25,7 +25,8 @@ namespace TorbeRo.Backup.Engine
             "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
+"CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, host TEXT, vm_name TEXT NOT NULL, type TEXT NOT NULL, data TEXT NOT NULL);";
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -287,14 +288,35 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>Gives each machine file without a version id its path's latest recorded version.</summary>
         public void A(List<VMFile> files)
         {
-            throw new NotImplementedException();
+            foreach (VMFile file in files.Where(f => f.FileVersionID == 0))
+            {
+                FileVersion last = GetFile(file.HistoryPath)?.Versions.LastOrDefault();
+                if (last != null)
+                {
+                    file.FileVersionID = last.DBId;
+                    file.DateModifiedUTC = last.ModifyDateUTC;
+                }
+            }
         }
 
+        /// <summary>Records a machine backup (as its XML, with its files) in the history; sets its DBID.</summary>
         public void A(BaseVMBackupData backupData, List<VMFile> files)
         {
-            throw new NotImplementedException();
+            backupData.Files = files;
+            var text = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(backupData.GetType()).Serialize(text, backupData);
+            backupData.DBID = Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT INTO vm_backups (host, vm_name, type, data) VALUES (?, ?, ?, ?)",
+                    (backupData as TorbeRo.Backup.Engine.Plan.VM.VMBackupData)?.HostName ?? backupData.HostName, backupData.MachineName, backupData.GetType().FullName, text.ToString()))
+                {
+                    insert.ExecuteNonQuery();
+                }
+                return db.Connection.LastInsertRowId;
+            });
         }
 
         public void AddBackupData(ExchangeBackupData backupData, bool replace)
@@ -347,12 +369,33 @@ namespace TorbeRo.Backup.Engine
 
         public string GetConfigText(long backupId)
         {
-            throw new NotImplementedException();
+            return ReadVmBackups("WHERE id = ?", backupId).Select(b => b.VMConfig).FirstOrDefault();
         }
 
+        /// <summary>The recorded backups of a machine of a host, oldest first.</summary>
         public List<BaseVMBackupData> GetVmBackups(string host, TorbeRo.Backup.Engine.Status.HostType hostType, string vmName)
         {
-            throw new NotImplementedException();
+            return ReadVmBackups("WHERE host = ? AND vm_name = ?", host, vmName);
+        }
+
+        private List<BaseVMBackupData> ReadVmBackups(string where, params object[] values)
+        {
+            return Run(db =>
+            {
+                var backups = new List<BaseVMBackupData>();
+                using (DatabaseCommand select = db.Command("SELECT id, type, data FROM vm_backups " + where + " ORDER BY id", values))
+                using (SQLiteDataReader reader = select.Read())
+                {
+                    while (reader.Read())
+                    {
+                        var serializer = new System.Xml.Serialization.XmlSerializer(Type.GetType(reader.GetString(1)));
+                        var backup = (BaseVMBackupData)serializer.Deserialize(new System.IO.StringReader(reader.GetString(2)));
+                        backup.DBID = reader.GetInt64(0);
+                        backups.Add(backup);
+                    }
+                }
+                return backups;
+            });
         }
 
         private T Run<T>(Func<DatabaseConnection, T> action)

@@ -19,9 +19,17 @@ namespace TorbeRo.Backup.Engine
             return new ConnectionSettings();
         }
 
+        /// <summary>Opens a session on the host folder; the host name is the address asked for.</summary>
         public IEsxiSessionCore Connect(ConnectionSettings settings)
         {
-            throw new NotImplementedException();
+            if (!System.IO.Directory.Exists(EngineSettings.Instance.EsxiHostFolder))
+            {
+                throw new System.IO.DirectoryNotFoundException("ESXi host folder not found: " + EngineSettings.Instance.EsxiHostFolder);
+            }
+            ServerAddress = settings.Host ?? settings.ConnectionHost;
+            Version = new Version(6, 7);
+            ticket = Guid.NewGuid().ToString();
+            return new EsxiSession(this, ServerAddress);
         }
 
         public IEsxiSessionCore OpenSession(ConnectionSettings settings)
@@ -39,14 +47,18 @@ namespace TorbeRo.Backup.Engine
             return Version;
         }
 
+        private string ticket;
+
         public string GetSessionTicket()
         {
-            throw new NotImplementedException();
+            return ticket;
         }
 
+        /// <summary>SHA-1 of the host folder path, in the thumbprint's form.</summary>
         public string GetSslThumbprint()
         {
-            throw new NotImplementedException();
+            byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(EngineSettings.Instance.EsxiHostFolder));
+            return BitConverter.ToString(hash).Replace('-', ':');
         }
     }
 }

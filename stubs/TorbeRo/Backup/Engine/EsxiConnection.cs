@@ -1,4 +1,7 @@
 // Stand-in for writing a disk of an ESXi machine through VDDK: writes the disk file of the machine folder.
+using System.IO;
+using System.Linq;
+
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
@@ -37,5 +40,15 @@ namespace TorbeRo.Backup.Engine
         public int BufferSize { get; private set; }
 
         protected abh Cancel { get; private set; }
+
+        /// <summary>
+        /// The disk backing file; in the second form the first disk of the machine whose config
+        /// path is given that has the given capacity.
+        /// </summary>
+        protected override Stream OpenDisk()
+        {
+            string path = DiskPath ?? EsxiVirtualMachine.Load(VmReference).GetDisks().First(d => d.CapacityInBytes == Capacity).Path;
+            return new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
+        }
     }
 }

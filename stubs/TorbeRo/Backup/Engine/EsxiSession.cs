@@ -1,6 +1,7 @@
 // Stand-in for a vSphere API session: lists and creates machines (subfolders with a config file and disk files) in the host folder.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -52,32 +53,33 @@ namespace TorbeRo.Backup.Engine
 
         public List<VirtualMachine> GetVirtualMachines(CancellationState cancel)
         {
-            throw new NotImplementedException();
+            return GetDatacenter(null, null).GetVirtualMachines(null).ToList();
         }
 
         public IEnumerable<VirtualMachine> Sw(abh cancel)
         {
-            throw new NotImplementedException();
+            return GetVirtualMachines(cancel);
         }
 
         public List<EsxiDatacenter> GetDatacenters(abh cancel)
         {
-            throw new NotImplementedException();
+            return new List<EsxiDatacenter> { GetDatacenter(null, cancel) };
         }
 
+        /// <summary>The host folder (EngineSettings.EsxiHostFolder) as the one datacenter.</summary>
         public EsxiDatacenter GetDatacenter(List<string> machineFilter, abh cancel)
         {
-            throw new NotImplementedException();
+            return new EsxiDatacenter { Name = HostName, Folder = EngineSettings.Instance.EsxiHostFolder };
         }
 
         public EsxiDatacenter FindHost(string hostName, abh cancel)
         {
-            throw new NotImplementedException();
+            return GetDatacenter(null, cancel);
         }
 
         public EsxiVirtualMachine CreateVirtualMachine(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)
         {
-            throw new NotImplementedException();
+            return EsxiVirtualMachine.Create(config, name, datastore, keepDiskIdentity);
         }
 
         public EsxiVirtualMachine CreateVm(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)

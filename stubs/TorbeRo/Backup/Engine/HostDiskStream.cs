@@ -1,63 +1,79 @@
 // Stand-in for the VMware disk transport (VDDK/NFC): common part of the streams that read or write a disk file of a machine in the host folder.
-using System;
 using System.IO;
 
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// A stream over one disk of a machine on the host stand-in. Opening the disk file needs the
-    /// host-folder layout; until then every data operation throws.
+    /// A stream over one disk file of a machine on the host stand-in, opened on first use.
     /// </summary>
     public abstract class HostDiskStream : Stream
     {
+        private Stream file;
+
+        /// <summary>The disk file, opened for reading or writing.</summary>
+        protected abstract Stream OpenDisk();
+
+        private Stream File
+        {
+            get { return file ?? (file = OpenDisk()); }
+        }
+
         public override bool CanRead
         {
-            get { return false; }
+            get { return File.CanRead; }
         }
 
         public override bool CanSeek
         {
-            get { return false; }
+            get { return true; }
         }
 
         public override bool CanWrite
         {
-            get { return false; }
+            get { return File.CanWrite; }
         }
 
         public override long Length
         {
-            get { throw new NotImplementedException(); }
+            get { return File.Length; }
         }
 
         public override long Position
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get { return File.Position; }
+            set { File.Position = value; }
         }
 
         public override void Flush()
         {
+            file?.Flush();
         }
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            throw new NotImplementedException();
+            return File.Read(buffer, offset, count);
         }
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            throw new NotImplementedException();
+            return File.Seek(offset, origin);
         }
 
         public override void SetLength(long value)
         {
-            throw new NotImplementedException();
+            File.SetLength(value);
         }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            throw new NotImplementedException();
+            File.Write(buffer, offset, count);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            file?.Dispose();
+            file = null;
+            base.Dispose(disposing);
         }
     }
 }

@@ -1,4 +1,6 @@
 // Stand-in for reading a snapshot disk of an ESXi machine through VDDK: reads the disk file of the machine folder.
+using System.IO;
+
 namespace TorbeRo.Backup.Engine
 {
     public class VmDataStream : HostDiskStream
@@ -21,5 +23,11 @@ namespace TorbeRo.Backup.Engine
         public int BufferSize { get; private set; }
 
         protected abh Cancel { get; private set; }
+
+        /// <summary>The snapshot's frozen disk file, read only.</summary>
+        protected override Stream OpenDisk()
+        {
+            return new FileStream(DiskPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        }
     }
 }

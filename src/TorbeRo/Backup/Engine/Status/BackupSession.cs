@@ -363,10 +363,29 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Hands a stream (a machine's disk) to the upload manager as a block-level version of the history
+        /// path: only the blocks changed since the path's latest version are stored.
+        /// </summary>
         public BackupFileWriter Upload(Stream source, string historyPath, string name, DateTime createdUtc, long length,
             UploadOptions options, long capacity)
         {
-            throw new NotImplementedException();
+            string path = HistoryComparer.StoredForm(historyPath);
+            HistoryDatabase history = Context.GetDatabase();
+            FileVersion last = history.GetFile(path)?.Versions.LastOrDefault();
+            var item = new BlockLevelVersionItem(history, path, source, createdUtc, GetConnection(), (BackupFileSettings)Settings,
+                last?.DBId, false, false, false, d(), null);
+            Raise(new EventArgs<BackupItem>(item), true, false);
+            return item;
+        }
+
+        /// <summary>Hands one local file to the upload manager under the request's history path and returns its writer.</summary>
+        public override BackupFileWriter A(IFileRequest request, bool wait)
+        {
+            var item = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
+                HistoryComparer.StoredForm(request.HistoryPath), BackupTime);
+            Raise(new EventArgs<BackupItem>(item), true, false);
+            return item;
         }
 
         protected void OnFileVersionAdded(EventArgs<FileVersionRecord> e)

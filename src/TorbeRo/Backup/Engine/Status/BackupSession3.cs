@@ -388,9 +388,9 @@ namespace TorbeRo.Backup.Engine.Status
             Save();
         }
 
+        /// <summary>The history records each version as it is stored: there is no transaction to open.</summary>
         public void Begin()
         {
-            throw new NotImplementedException();
         }
 
         public void BeginCommit()
@@ -398,14 +398,15 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Waits until the items handed so far are stored and recorded.</summary>
         public void Commit()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
+        /// <summary>The history database is written at once: nothing is left to save.</summary>
         public void Save()
         {
-            throw new NotImplementedException();
         }
 
         public void CompleteBackup()

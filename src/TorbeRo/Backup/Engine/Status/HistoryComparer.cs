@@ -227,7 +227,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// A history path as the history stores it, '/' separated from a leading '/': the form
         /// HistoryPathHelper gives ("C\a" or "home\me\a") reads as "/C/a" or "/home/me/a".
         /// </summary>
-        private static string StoredForm(string historyPath)
+        internal static string StoredForm(string historyPath)
         {
             return "/" + historyPath.Replace('\\', '/').Replace(":", string.Empty).TrimStart('/');
         }

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan.VM;
+using TorbeRo.Backup.Engine.Status;
+using Xunit;
+
+public class EsxiTests
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "esxi-" + Guid.NewGuid().ToString("N"));
+    private readonly FileSystemConnection connection;
+
+    public EsxiTests()
+    {
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.EsxiHostFolder = Path.Combine(folder, "host");
+        connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+    }
+
+    // A machine folder on the host stand-in's datastore: a .vmx config and one raw disk of random bytes.
+    private string AddVm(string name, bool running)
+    {
+        string vm = Path.Combine(folder, "host", "datastore1", name);
+        Directory.CreateDirectory(vm);
+        File.WriteAllLines(Path.Combine(vm, name + ".vmx"), new[] { "displayName = \"" + name + "\"", "uuid.bios = \"" + Guid.NewGuid() + "\"",
+            "guestOS = \"ubuntu64Guest\"", "memSize = \"512\"", "numvcpus = \"1\"", "powerState = \"" + (running ? "poweredOn" : "poweredOff") + "\"",
+            "disk0.fileName = \"" + name + ".vmdk\"", "disk0.uuid = \"" + Guid.NewGuid() + "\"" });
+        var bytes = new byte[4 * 1024 * 1024];
+        new Random(name.GetHashCode()).NextBytes(bytes);
+        File.WriteAllBytes(Path.Combine(vm, name + ".vmdk"), bytes);
+        return Path.Combine(vm, name + ".vmdk");
+    }
+
+    private BackupVirtualMachinesESXiPlan BackupPlan(VMBackupTypes type, params string[] names)
+    {
+        var plan = new BackupVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "VMs", ConnectionID = connection.ID.ToString(), Host = "esxi1", ConnectionHost = "esxi1",
+            VMBackupType = type, VirtualMachines = names.ToList(), UseBlockLevelUpload = true, UseChangeBlockTracking = true };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        return plan;
+    }
+
+    private static bool Backup(BackupVirtualMachinesESXiPlan plan)
+    {
+        var task = new VmBackupTask(plan);
+        task.SetLicenseBypassed(true);
+        return task.Run2();
+    }
+
+    [Fact]
+    public void BacksUpDisksAndConfigThenOnlyChangedBlocksAndRemovesTheSnapshot()
+    {
+        string disk = AddVm("vm1", true);
+        var plan = BackupPlan(VMBackupTypes.All);
+        Assert.True(Backup(plan));
+        string stored = Path.Combine(folder, "storage", "VMware", "esxi1", "vm1");
+        Assert.True(Directory.Exists(Path.Combine(stored, "vm1.vmdk")));
+        Assert.True(Directory.Exists(Path.Combine(stored, "vm.config")));
+        Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(disk), "snapshots", "Backup snapshot for plan " + plan.ID)));
+
+        using (var stream = File.OpenWrite(disk))
+        {
+            stream.Position = 300000;
+            stream.Write(new byte[] { 7, 7, 7 }, 0, 3);
+        }
+        System.Threading.Thread.Sleep(1000);
+        Assert.True(Backup(plan));
+        var history = new HistoryComparer(connection, true, false).B();
+        Assert.Equal(2, history.GetVmBackups("esxi1", HostType.Esxi, "vm1").Count);
+        var versions = history.GetFile("/VMware/esxi1/vm1/vm1.vmdk").Versions;
+        Assert.InRange(versions[1].CompressedSize, 1, 2 * 1024 * 1024);
+        Assert.Matches("Changed areas count: [-0-9a-f]+, 1\\s", File.ReadAllText(TordaFenLogger.LogFileName));
+        using (var restored = new MemoryStream())
+        {
+            BlockLevelVersionItem.Restore(connection, versions, versions[1], restored);
+            Assert.Equal(File.ReadAllBytes(disk), restored.ToArray());
+        }
+    }
+}
