@@ -339,7 +339,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         if (cloudRestorePoint == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.RestorePointNotFound, machine.VMName));
 
-        var esxiVM = BackupMetafileIndex.Find(LocalPathResolver.GetPath(true, machine.HostName, HostType.Esxi, machine.VMName));
+        var esxiVM = Transfer.FindEntry(LocalPathResolver.GetPath(true, machine.HostName, HostType.Esxi, machine.VMName));
 
         if (esxiVM == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.SourceVmEntryNotFound, machine.VMName));
@@ -457,7 +457,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
             string vmFileName = LookupDescriptorFileName(deviceDescriptor, newVMConfig);
 
             var fileName = LocalPathResolver.GetPath(true, machine.HostName, HostType.Esxi, machine.VMName, vmFileName);
-            var item1 = BackupMetafileIndex.Find(fileName);
+            var item1 = Transfer.FindEntry(fileName);
             // Any disk without a backup entry or version aborts the whole machine, before any
             // download is queued.
             if (item1 == null)
@@ -512,7 +512,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                 var cloudFileStream = new EsxiConnection(m_Plan.ConnectionHost, m_Plan.RootFolder, m_Plan.BackupEncryptionKey, m_Plan.SingleBackupContainer, newMachineName, deviceDescriptor.DeviceBackingFileName, EngineSettings.Instance.VMBufferSize, datastorePath, CancelToken);
 
                 var fileName = LocalPathResolver.GetPath(true, machine.HostName, HostType.Esxi, machine.VMName, vmFileName);
-                var item1 = BackupMetafileIndex.Find(fileName);
+                var item1 = Transfer.FindEntry(fileName);
                 if (item1 == null)
                     throw new Exception(string.Format(LocalizedStrings.Messages.DiskEntryNotFoundForRestore, vmFileName, machine.VMName));
                 var item2= item1.FindVersion(cloudRestorePoint.Version);

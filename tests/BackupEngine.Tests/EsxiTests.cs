@@ -79,4 +79,21 @@ public class EsxiTests
             Assert.Equal(File.ReadAllBytes(disk), restored.ToArray());
         }
     }
+
+    [Fact]
+    public void RestoresAVmUnderANewNameOnTheDatastoreAndPowersItOn()
+    {
+        string disk = AddVm("vm1", true);
+        Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
+        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
+            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), PoweronVMAfterRestore = true };
+        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm2" });
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var task = new EsxiVmRestoreTask(plan);
+        task.SetLicenseBypassed(true);
+        Assert.True(task.Run2());
+        string restored = Path.Combine(folder, "host", "datastore1", "vm2");
+        Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(restored, "vm1.vmdk")));
+        Assert.Contains("powerState = \"poweredOn\"", File.ReadAllText(Path.Combine(restored, "vm2.vmx")));
+    }
 }

@@ -33,6 +33,23 @@ namespace TorbeRo.Backup.Engine
 
         public long Size { get; private set; }
 
+        /// <summary>Writes the stored version's content to the target, which it then closes.</summary>
+        public override void Execute()
+        {
+            using (Target)
+            {
+                WriteTo(Target);
+            }
+        }
+
+        protected virtual void WriteTo(Stream target)
+        {
+            using (Stream stored = Version.Context.GetConnection().OpenStoredVersion(Version.CloudPath))
+            {
+                stored.CopyTo(target);
+            }
+        }
+
         public Exception GetError()
         {
             return e();

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using TorbeRo.Backup.Engine.Status;
 
@@ -16,5 +17,12 @@ namespace TorbeRo.Backup.Engine
         }
 
         protected HistoryDatabase Counter { get; private set; }
+
+        /// <summary>Rebuilds the version's content from the stored block chain up to it.</summary>
+        protected override void WriteTo(Stream target)
+        {
+            var versions = (Counter ?? Version.Parent.B()).GetFile(Version.HistoryPath).Versions;
+            BlockLevelVersionItem.Restore(Version.Context.GetConnection(), versions, versions.First(v => v.DBId == Version.Id), target);
+        }
     }
 }

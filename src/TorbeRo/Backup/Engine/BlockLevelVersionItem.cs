@@ -145,22 +145,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>Writes the content of a stored version: the blocks of the last full version up to it, each replaced by later ones.</summary>
         public static void Restore(BaseConnection connection, IList<FileVersion> versions, FileVersion version, Stream target)
         {
-            int last = versions.IndexOf(versions.First(v => v.DBId == version.DBId));
-            var chain = new List<FileVersion>();
-            for (int i = last; i >= 0; i--)
-            {
-                chain.Insert(0, versions[i]);
-                using (var reader = new BinaryReader(connection.OpenStoredVersion(versions[i].CloudPath)))
-                {
-                    bool full;
-                    ReadHeader(reader, out _, out _, out full);
-                    if (full)
-                    {
-                        break;
-                    }
-                }
-            }
-            foreach (FileVersion v in chain)
+            foreach (FileVersion v in Chain(connection, versions, version))
             {
                 using (var reader = new BinaryReader(connection.OpenStoredVersion(v.CloudPath)))
                 {
@@ -176,6 +161,27 @@ namespace TorbeRo.Backup.Engine
                     }
                 }
             }
+        }
+
+        /// <summary>The versions a version's content is built from: the last full version up to it, oldest first.</summary>
+        public static List<FileVersion> Chain(BaseConnection connection, IList<FileVersion> versions, FileVersion version)
+        {
+            int last = versions.IndexOf(versions.First(v => v.DBId == version.DBId));
+            var chain = new List<FileVersion>();
+            for (int i = last; i >= 0; i--)
+            {
+                chain.Insert(0, versions[i]);
+                using (var reader = new BinaryReader(connection.OpenStoredVersion(versions[i].CloudPath)))
+                {
+                    bool full;
+                    ReadHeader(reader, out _, out _, out full);
+                    if (full)
+                    {
+                        break;
+                    }
+                }
+            }
+            return chain;
         }
 
         private static byte[][] ReadHeader(BinaryReader reader, out long length, out long size, out bool full)

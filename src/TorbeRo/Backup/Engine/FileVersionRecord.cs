@@ -19,6 +19,8 @@ namespace TorbeRo.Backup.Engine
             OriginalSize = record.OriginalSize;
             IsDifferential = record.IsDifferential;
             CloudPath = record.CloudPath;
+            IsBlockLevelFullVersion = record.IsBlockLevelFullVersion;
+            IsBlockLevel2 = record.IsBlockLevelFullVersion.HasValue;
         }
 
         public FileVersion Record { get; private set; }

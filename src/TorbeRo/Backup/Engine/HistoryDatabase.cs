@@ -13,7 +13,7 @@ namespace TorbeRo.Backup.Engine
     /// ID&gt;.db (SqliteDatabaseAccessor), created with its tables on first open. Tables:
     /// connections (the ids GetConnectionId hands out), files (history path, the time the source
     /// file was found deleted) and versions (file, stored size, original size, source modify time,
-    /// backup time, stored path, status 0 complete / 1 broken). Times are UTC ticks.
+    /// backup time, stored path, status 0 complete / 1 broken, block level: null not, 1 full, 0 changed blocks). Times are UTC ticks.
     /// </summary>
     public class HistoryDatabase : TorbeRo.Backup.Engine.Plan.PlanTracker
     {
@@ -22,14 +22,14 @@ namespace TorbeRo.Backup.Engine
             "CREATE TABLE IF NOT EXISTS files (id INTEGER PRIMARY KEY, path TEXT NOT NULL UNIQUE, deleted_utc INTEGER);" +
             "CREATE TABLE IF NOT EXISTS versions (id INTEGER PRIMARY KEY, file_id INTEGER NOT NULL REFERENCES files(id), " +
             "size INTEGER NOT NULL, original_size INTEGER, modified_utc INTEGER NOT NULL, backup_utc INTEGER NOT NULL, " +
-            "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
+            "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0, block_level INTEGER);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
 "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
             "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, host TEXT, vm_name TEXT NOT NULL, type TEXT NOT NULL, data TEXT NOT NULL);";
 
         private const string VersionColumns =
-            "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
+            "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id, v.block_level FROM versions v JOIN files f ON f.id = v.file_id ";
 
         private readonly object sync = new object();
 
@@ -184,10 +184,10 @@ namespace TorbeRo.Backup.Engine
                     insert.ExecuteNonQuery();
                 }
                 using (DatabaseCommand insert = db.Command(
-                    "INSERT INTO versions (file_id, size, original_size, modified_utc, backup_utc, stored_path, status) " +
-                    "SELECT id, ?, ?, ?, ?, ?, ? FROM files WHERE path = ?",
+                    "INSERT INTO versions (file_id, size, original_size, modified_utc, backup_utc, stored_path, status, block_level) " +
+                    "SELECT id, ?, ?, ?, ?, ?, ?, ? FROM files WHERE path = ?",
                     version.CompressedSize, version.OriginalSize, ToTicks(version.ModifyDateUTC), ToTicks(version.BackupDateUTC),
-                    version.CloudPath, version.IsBroken ? 1 : 0, version.HistoryPath))
+                    version.CloudPath, version.IsBroken ? 1 : 0, version.IsBlockLevelFullVersion, version.HistoryPath))
                 {
                     insert.ExecuteNonQuery();
                 }
@@ -465,7 +465,8 @@ namespace TorbeRo.Backup.Engine
                         BackupDateUTC = FromTicks(reader.GetInt64(5)),
                         CloudPath = reader.IsDBNull(6) ? null : reader.GetString(6),
                         IsBroken = reader.GetInt32(7) != 0,
-                        File = new File { DBId = reader.GetInt64(8) }
+                        File = new File { DBId = reader.GetInt64(8) },
+                        IsBlockLevelFullVersion = reader.IsDBNull(9) ? (bool?)null : reader.GetBoolean(9)
                     });
                 }
             }

@@ -83,9 +83,30 @@ namespace TorbeRo.Backup.Engine
             return GetHost(hostName);
         }
 
+        /// <summary>
+        /// The hosts and machines whose backup description (LocalPathResolver.BackupDescriptionFileName)
+        /// the account's history holds; each stored description is a restore point, at its modify time.
+        /// </summary>
         protected virtual List<VmHostInfo> LoadHosts()
         {
-            throw new NotImplementedException();
+            var found = new List<VmHostInfo>();
+            foreach (PlanHistory.File file in SqliteDatabaseAccessor.GetDatabaseUtil(Connection, !Refresh).GetFiles())
+            {
+                string[] parts = file.HistoryPath.Split('/');
+                if (parts.Length != 5 || parts[4] != Status.LocalPathResolver.BackupDescriptionFileName)
+                {
+                    continue;
+                }
+                VmHostInfo host = found.FirstOrDefault(h => h.Name == parts[2]);
+                if (host == null)
+                {
+                    found.Add(host = new VmHostInfo(parts[2]));
+                }
+                var vm = new VmInfo(parts[3]);
+                vm.Versions.AddRange(file.Versions.Select(v => new BrowserItem { Name = parts[3], Version = v.ModifyDateUTC }));
+                host.Machines.Add(vm);
+            }
+            return found;
         }
 
         protected virtual List<DiskHistory> LoadDisks()

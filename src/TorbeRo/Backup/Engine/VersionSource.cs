@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Status;
 
@@ -26,9 +28,16 @@ namespace TorbeRo.Backup.Engine
 
         protected abh Cancel { get; private set; }
 
+        /// <summary>The stored versions the version is built from (the last full one first).</summary>
+        public List<FileVersion> GetChain()
+        {
+            List<FileVersion> versions = (Counter ?? Version.Parent.B()).GetFile(Version.HistoryPath).Versions;
+            return BlockLevelVersionItem.Chain(Connection, versions, versions.First(v => v.DBId == Version.Id));
+        }
+
         public BackupVersion GetVersion(int index)
         {
-            throw new NotImplementedException();
+            return new FileVersionRecord(Version.Parent, GetChain()[index]);
         }
 
         public BackupVersion a(int index)

@@ -44,5 +44,10 @@ namespace TorbeRo.Backup.Engine.Status
         {
             return Connection.OpenStoredVersion(Key);
         }
+
+        public override Stream OpenConfig(CancellationState cancel)
+        {
+            return GetStream(null);
+        }
     }
 }

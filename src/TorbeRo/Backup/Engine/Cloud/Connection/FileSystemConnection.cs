@@ -82,9 +82,10 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             throw new NotImplementedException();
         }
 
+        /// <summary>A stored block-level version is read as it is, with nothing to prepare.</summary>
         public override BackupSession2 GetBlockLevel2File(IBackupVersion version, NG mode)
         {
-            throw new NotImplementedException();
+            return new FileRestoreTask(this, ((BackupVersion)version).CloudPath);
         }
     }
 }
