@@ -33,20 +33,14 @@ namespace TorbeRo.Backup.Engine
 
         public long Size { get; private set; }
 
-        /// <summary>Writes the stored version's content to the target, which it then closes.</summary>
+        /// <summary>Copies the stored version into the target stream.</summary>
         public override void Execute()
         {
-            using (Target)
+            var session = (BackupSession2)Version.OpenSession();
+            session.Open(null);
+            using (Stream source = session.GetStream(null))
             {
-                WriteTo(Target);
-            }
-        }
-
-        protected virtual void WriteTo(Stream target)
-        {
-            using (Stream stored = Version.Context.GetConnection().OpenStoredVersion(Version.CloudPath))
-            {
-                stored.CopyTo(target);
+                source.CopyTo(Target);
             }
         }
 

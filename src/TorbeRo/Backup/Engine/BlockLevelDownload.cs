@@ -1,5 +1,5 @@
-using System.Linq;
 using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -18,11 +18,11 @@ namespace TorbeRo.Backup.Engine
 
         protected HistoryDatabase Counter { get; private set; }
 
-        /// <summary>Rebuilds the version's content from the stored block chain up to it.</summary>
-        protected override void WriteTo(Stream target)
+        /// <summary>Writes the version's content, rebuilt from the stored block chain up to it, to the target.</summary>
+        public override void Execute()
         {
-            var versions = (Counter ?? Version.Parent.B()).GetFile(Version.HistoryPath).Versions;
-            BlockLevelVersionItem.Restore(Version.Context.GetConnection(), versions, versions.First(v => v.DBId == Version.Id), target);
+            var versions = Version.Parent.B().GetFile(Version.HistoryPath).Versions;
+            BlockLevelVersionItem.Restore(Version.Context.GetConnection(), versions, versions.First(v => v.DBId == Version.Id), Target);
         }
     }
 }

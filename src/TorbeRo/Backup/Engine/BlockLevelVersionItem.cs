@@ -145,27 +145,6 @@ namespace TorbeRo.Backup.Engine
         /// <summary>Writes the content of a stored version: the blocks of the last full version up to it, each replaced by later ones.</summary>
         public static void Restore(BaseConnection connection, IList<FileVersion> versions, FileVersion version, Stream target)
         {
-            foreach (FileVersion v in Chain(connection, versions, version))
-            {
-                using (var reader = new BinaryReader(connection.OpenStoredVersion(v.CloudPath)))
-                {
-                    long length, size;
-                    bool full;
-                    ReadHeader(reader, out length, out size, out full);
-                    target.SetLength(length);
-                    while (reader.BaseStream.Position < reader.BaseStream.Length)
-                    {
-                        target.Position = reader.ReadInt32() * size;
-                        int n = (int)Math.Min(size, length - target.Position);
-                        target.Write(reader.ReadBytes(n), 0, n);
-                    }
-                }
-            }
-        }
-
-        /// <summary>The versions a version's content is built from: the last full version up to it, oldest first.</summary>
-        public static List<FileVersion> Chain(BaseConnection connection, IList<FileVersion> versions, FileVersion version)
-        {
             int last = versions.IndexOf(versions.First(v => v.DBId == version.DBId));
             var chain = new List<FileVersion>();
             for (int i = last; i >= 0; i--)
@@ -181,7 +160,22 @@ namespace TorbeRo.Backup.Engine
                     }
                 }
             }
-            return chain;
+            foreach (FileVersion v in chain)
+            {
+                using (var reader = new BinaryReader(connection.OpenStoredVersion(v.CloudPath)))
+                {
+                    long length, size;
+                    bool full;
+                    ReadHeader(reader, out length, out size, out full);
+                    target.SetLength(length);
+                    while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    {
+                        target.Position = reader.ReadInt32() * size;
+                        int n = (int)Math.Min(size, length - target.Position);
+                        target.Write(reader.ReadBytes(n), 0, n);
+                    }
+                }
+            }
         }
 
         private static byte[][] ReadHeader(BinaryReader reader, out long length, out long size, out bool full)

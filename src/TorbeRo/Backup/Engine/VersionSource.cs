@@ -28,16 +28,20 @@ namespace TorbeRo.Backup.Engine
 
         protected abh Cancel { get; private set; }
 
-        /// <summary>The stored versions the version is built from (the last full one first).</summary>
-        public List<FileVersion> GetChain()
+        /// <summary>The stored versions of the file up to Version, oldest first.</summary>
+        public List<BackupVersion> Versions()
         {
-            List<FileVersion> versions = (Counter ?? Version.Parent.B()).GetFile(Version.HistoryPath).Versions;
-            return BlockLevelVersionItem.Chain(Connection, versions, versions.First(v => v.DBId == Version.Id));
+            return Version.Parent.B().GetFile(Version.HistoryPath).Versions.Where(v => v.DBId <= Version.Id).Select(v => (BackupVersion)new FileVersionRecord(Version.Parent, v)).ToList();
+        }
+
+        public List<string> CloudPaths()
+        {
+            return Versions().Select(v => v.CloudPath).ToList();
         }
 
         public BackupVersion GetVersion(int index)
         {
-            return new FileVersionRecord(Version.Parent, GetChain()[index]);
+            return Versions()[index];
         }
 
         public BackupVersion a(int index)

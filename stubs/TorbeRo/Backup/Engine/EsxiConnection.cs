@@ -48,7 +48,7 @@ namespace TorbeRo.Backup.Engine
         protected override Stream OpenDisk()
         {
             string path = DiskPath ?? EsxiVirtualMachine.Load(VmReference).GetDisks().First(d => d.CapacityInBytes == Capacity).Path;
-            return new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
+            return new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 1);
         }
     }
 }
