@@ -96,4 +96,37 @@ public class EsxiTests
         Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(restored, "vm1.vmdk")));
         Assert.Contains("powerState = \"poweredOn\"", File.ReadAllText(Path.Combine(restored, "vm2.vmx")));
     }
+
+    [Fact]
+    public void BacksUpOnlyRunningVmsOrTheSelectedOnesAndFailsOnASelectedVmTheHostLacks()
+    {
+        AddVm("a", true);
+        AddVm("b", false);
+        AddVm("c", true);
+        string stored = Path.Combine(folder, "storage", "VMware", "esxi1");
+        Assert.True(Backup(BackupPlan(VMBackupTypes.OnlyRunning)));
+        Assert.Equal(new[] { "a", "c" }, Directory.GetDirectories(stored).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.False(Backup(BackupPlan(VMBackupTypes.SelectedOnly, "b", "ghost")));
+        Assert.Equal(new[] { "a", "b", "c" }, Directory.GetDirectories(stored).Select(Path.GetFileName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void RestoreOverARunningVmOfTheSameNameUnregistersItAndCreatesTheNewOneBeside()
+    {
+        string disk = AddVm("vm1", true);
+        Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
+        byte[] original = File.ReadAllBytes(disk);
+        File.WriteAllBytes(disk, new byte[4096]);
+        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
+            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), BehaviorOnCoincidence = VMRestoreBehavior.ReplaceExisting };
+        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm1" });
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var task = new EsxiVmRestoreTask(plan);
+        task.SetLicenseBypassed(true);
+        Assert.True(task.Run2());
+        Assert.Contains("poweredOff", File.ReadAllText(disk.Replace(".vmdk", ".vmx.unregistered")));
+        string created = Path.Combine(folder, "host", "datastore1", "vm1_1");
+        Assert.Equal(original, File.ReadAllBytes(Path.Combine(created, "vm1.vmdk")));
+        Assert.Contains("poweredOff", File.ReadAllText(Path.Combine(created, "vm1.vmx")));
+    }
 }
