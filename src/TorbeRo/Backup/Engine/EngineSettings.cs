@@ -271,6 +271,12 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder whose *.img raw image files the disk stand-ins read and write as the machine's disks.</summary>
         public string DiskImagesFolder { get; set; }
 
+        /// <summary>The folder the Azure stand-in keeps its uploaded disks (VHD files) and virtual machines (XML files) in.</summary>
+        public string AzureFolder { get; set; }
+
+        /// <summary>The folder the Google Compute Engine stand-in keeps its disks (raw files), snapshots and instances (XML files) in.</summary>
+        public string GceFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -7,5 +7,7 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public interface IDiskContent
     {
+        /// <summary>The disk's bytes.</summary>
+        DiscUtils.Streams.SparseStream Content { get; }
     }
 }

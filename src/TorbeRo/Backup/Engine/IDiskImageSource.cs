@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using DiscUtils.Streams;
 using TorbeRo.Backup.Engine.Plan;
 
 namespace TorbeRo.Backup.Engine
@@ -10,9 +12,27 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public abstract class IDiskImageSource
     {
-        public static IDiskImageSource FromVolume(object restoreVolume)
+        /// <summary>Writes the disk or volume to its destination, or to <paramref name="target"/> when it has none of its own.</summary>
+        public virtual void Write(Stream target)
         {
             throw new NotImplementedException();
+        }
+
+        /// <summary>The restored volume's bytes, for a copy onto a volume.</summary>
+        public static IDiskImageSource FromVolume(object restoreVolume)
+        {
+            return new VolumeSource { Stream = ((RestoreDisk.RestoreVolume)restoreVolume).Stream };
+        }
+
+        private class VolumeSource : IDiskImageSource
+        {
+            public SparseStream Stream;
+
+            public override void Write(Stream target)
+            {
+                Stream.Position = 0;
+                SparseStream.Pump(Stream, target);
+            }
         }
     }
 }

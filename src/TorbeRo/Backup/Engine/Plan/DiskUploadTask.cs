@@ -17,5 +17,10 @@ namespace TorbeRo.Backup.Engine.Plan
         public IDiskImageSource Source { get; private set; }
 
         public DiskUploadHandler.ProgressHandler Progress { get; private set; }
+
+        public override void Execute()
+        {
+            Source.Write(null);
+        }
     }
 }

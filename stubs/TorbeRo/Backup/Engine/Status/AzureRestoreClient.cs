@@ -1,4 +1,6 @@
-// Stand-in for the Azure compute and storage clients of a restore: gives the compute client and the transfer settings.
+// Stand-in for the Azure compute and storage clients of a restore: gives the compute client, the transfer settings and the subfolders of the AzureFolder setting's folder.
+using System.IO;
+
 namespace TorbeRo.Backup.Engine.Status
 {
     public class AzureRestoreClient
@@ -11,6 +13,17 @@ namespace TorbeRo.Backup.Engine.Status
         {
             this.configFactory = configFactory;
             this.args = args;
+        }
+
+        public RestoreToAzureArgs Args
+        {
+            get { return args; }
+        }
+
+        /// <summary>A subfolder of the Azure folder (blobs, disks, vms), created when missing.</summary>
+        public string Folder(string name)
+        {
+            return Directory.CreateDirectory(Path.Combine(EngineSettings.Instance.AzureFolder, name)).FullName;
         }
 
         public AzureComputeClient GetClient()

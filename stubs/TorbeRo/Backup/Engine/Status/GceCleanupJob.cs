@@ -1,6 +1,9 @@
-// Stand-in for the Google Compute Engine step that builds the instance from the uploaded disks and removes what an earlier run left: works through the GCE stand-in client.
-using System;
+// Stand-in for the Google Compute Engine step that builds the instance from the uploaded disks and removes what an earlier run left: an instance is an XML file in the GCE folder's instances subfolder naming its disk files; a snapshot restore moves the disks to snapshots.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using TorbeRo.Backup.Engine.Plan;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -19,10 +22,23 @@ namespace TorbeRo.Backup.Engine.Status
             this.progress = progress;
         }
 
+        private static string InstancePath(GceRestoreClient client)
+        {
+            return System.IO.Path.Combine(client.Folder("instances"), RestoreDiskImagePlan.FormatVDiskName(client.Config.InstanceNameTag) + ".xml");
+        }
+
         /// <summary>Removes the instance and disks an earlier run of the same restore left behind.</summary>
         public static void ClearInstance(GceRestoreClient client)
         {
-            throw new NotImplementedException();
+            string path = InstancePath(client);
+            if (client.Config.InstanceNameTag != null && File.Exists(path))
+            {
+                foreach (XElement disk in XElement.Load(path).Elements("Disk"))
+                {
+                    File.Delete(disk.Value);
+                }
+                File.Delete(path);
+            }
         }
 
         public static void A(GceRestoreClient client)
@@ -33,7 +49,20 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Builds the GCE instance from the uploaded disks (system disk first) and reports progress.</summary>
         public override void Execute()
         {
-            throw new NotImplementedException();
+            RestoreToGCEArgs args = client.Config;
+            if (args.GCERestoreType == RestoreToGCEArgs.GCERestoreTypeEnum.Snapshot)
+            {
+                foreach (DiskUploadTask2 disk in disks)
+                {
+                    File.Move(disk.Path, System.IO.Path.Combine(client.Folder("snapshots"), System.IO.Path.GetFileName(disk.Path)));
+                    progress(disk.Path);
+                }
+                return;
+            }
+            new XElement("Instance", new XAttribute("name", args.InstanceNameTag ?? string.Empty), new XAttribute("plan", args.InstancePlanTag ?? string.Empty),
+                new XAttribute("zone", args.Zone ?? string.Empty), new XAttribute("machineType", args.MachineType ?? string.Empty),
+                disks.Select(d => new XElement("Disk", d.Path))).Save(InstancePath(client));
+            progress(InstancePath(client));
         }
     }
 }

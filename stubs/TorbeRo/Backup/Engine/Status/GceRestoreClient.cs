@@ -1,4 +1,6 @@
-// Stand-in for the Google Compute Engine client of a restore: gives the compute client and the restore settings.
+// Stand-in for the Google Compute Engine client of a restore: gives the compute client, the restore settings and the subfolders of the GceFolder setting's folder.
+using System.IO;
+
 namespace TorbeRo.Backup.Engine.Status
 {
     public class GceRestoreClient
@@ -21,6 +23,12 @@ namespace TorbeRo.Backup.Engine.Status
         public RestoreToGCEArgs BNQ
         {
             get { return Config; }
+        }
+
+        /// <summary>A subfolder of the GCE folder (disks, snapshots, instances), created when missing.</summary>
+        public string Folder(string name)
+        {
+            return Directory.CreateDirectory(Path.Combine(EngineSettings.Instance.GceFolder, name)).FullName;
         }
 
         public GceComputeClient GetClient()
