@@ -277,6 +277,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder the Google Compute Engine stand-in keeps its disks (raw files), snapshots and instances (XML files) in.</summary>
         public string GceFolder { get; set; }
 
+        /// <summary>The folder the remote-restore helper VM stand-in keeps its helper VMs (one folder each: restored disks, status) in.</summary>
+        public string RemoteRestoreFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

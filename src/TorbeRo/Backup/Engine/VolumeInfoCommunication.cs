@@ -28,6 +28,9 @@ namespace TorbeRo.Backup.Engine
 
         public long Length { get; set; }
 
+        /// <summary>Where the volume starts on its disk, in bytes.</summary>
+        public long Offset { get; set; }
+
         public long UsedSpace { get; set; }
 
         public int BytesPerSector { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the remote-restore helper VM: makes the session for a plan; the local-folder helper VM is still to be written.
+// Stand-in for the remote-restore helper VM: makes the session for a plan; a disk image restore gets a helper VM over a local folder (HelperVmSession).
 using System;
 using TorbeRo.Backup.Engine.Plan;
 
@@ -8,6 +8,10 @@ namespace TorbeRo.Backup.Engine
     {
         public static IRemoteRestoreSession Create(BaseRestorePlan plan, RemoteRestoreContext context)
         {
+            if (plan is RestoreDiskImagePlanBase)
+            {
+                return new HelperVmSession((RestoreDiskImagePlanBase)plan, context);
+            }
             throw new NotImplementedException();
         }
     }

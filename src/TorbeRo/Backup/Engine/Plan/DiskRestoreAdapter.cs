@@ -1,7 +1,6 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
-using DiscUtils;
-using DiscUtils.Partitions;
 using DiscUtils.Streams;
 
 namespace TorbeRo.Backup.Engine.Plan
@@ -19,27 +18,23 @@ namespace TorbeRo.Backup.Engine.Plan
         public RestoreDisk RestoreDisk { get; private set; }
 
         /// <summary>
-        /// The boot record's partition table places the volumes (partition i holds the source disk's
-        /// volume i); the rest reads as zeros. The disk ends at Capacity, or else after its last partition.
+        /// The boot record, then each volume at its offset (zeros between), up to the disk's
+        /// capacity or, when that is unset, the end of the last volume.
         /// </summary>
         public SparseStream Content
         {
             get
             {
-                SparseStream boot = RestoreDisk.BootsectorStream;
-                boot.Position = 0;
-                var partitions = new BiosPartitionTable(boot, Geometry.FromCapacity(boot.Length)).Partitions;
-                var parts = new List<SparseStream> { new SubStream(boot, 0, System.Math.Min(boot.Length, partitions.Min(p => p.FirstSector) * 512)) };
-                long position = parts[0].Length;
-                for (int i = 0; i < partitions.Count; i++)
+                var parts = new List<SparseStream> { RestoreDisk.BootsectorStream };
+                long at = RestoreDisk.BootsectorStream.Length;
+                foreach (RestoreDisk.RestoreVolume volume in RestoreDisk.RestoreVolumes.OrderBy(v => v.SourceVolume.Offset))
                 {
-                    var volume = RestoreDisk.RestoreVolumes.FirstOrDefault(v => v.SourceVolume.Identity == RestoreDisk.SourceDisk.Volumes[i].Identity);
-                    parts.Add(new ZeroStream(partitions[i].FirstSector * 512 - position));
-                    parts.Add(volume != null ? volume.Stream : (SparseStream)new ZeroStream(partitions[i].SectorCount * 512));
-                    position = partitions[i].FirstSector * 512 + parts[parts.Count - 1].Length;
+                    parts.Add(new ZeroStream(volume.SourceVolume.Offset - at));
+                    parts.Add(volume.Stream);
+                    at = volume.SourceVolume.Offset + volume.Stream.Length;
                 }
-                parts.Add(new ZeroStream(System.Math.Max(0, RestoreDisk.Capacity - position)));
-                return new ConcatStream(Ownership.None, parts);
+                parts.Add(new ZeroStream(Math.Max(0, RestoreDisk.Capacity - at)));
+                return new ConcatStream(Ownership.None, parts.ToArray());
             }
         }
     }
