@@ -1,6 +1,7 @@
-// Stand-in for the Google Compute Engine API: lists the machine types of a zone; the local-folder GCE is still to be written.
-using System;
+// Stand-in for the Google Compute Engine API: the machine types of a zone are read from machineTypes/<zone>.xml (an array of GceMachineType) in the GceFolder setting's folder; none when it is missing.
 using System.Collections.Generic;
+using System.IO;
+using TorbeRo.Backup.Engine.Utils;
 
 namespace TorbeRo.Backup.Engine.Status
 {
@@ -8,7 +9,8 @@ namespace TorbeRo.Backup.Engine.Status
     {
         public IEnumerable<GceMachineType> GetVMSizeList(string zone, abh cancel)
         {
-            throw new NotImplementedException();
+            string path = Path.Combine(EngineSettings.Instance.GceFolder, "machineTypes", zone + ".xml");
+            return File.Exists(path) ? SerializeHelper<GceMachineType[]>.FromText(File.ReadAllText(path)) : new GceMachineType[0];
         }
     }
 }
