@@ -271,6 +271,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder whose *.img raw image files the disk stand-ins read and write as the machine's disks.</summary>
         public string DiskImagesFolder { get; set; }
 
+        /// <summary>The folder of the SQL Server stand-in: one folder per instance, one *.mdf file per database.</summary>
+        public string SqlServerFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -235,9 +235,19 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Records a database backup file made in the local folder and not uploaded yet: a version
+        /// with no stored path (its type is in the file name). Returns the version id.
+        /// </summary>
         public long AddBackupVersion(string path, TorbeRo.Backup.Engine.Utils.BackupType type, string databaseName, DateTime createdLocal, string instanceName)
         {
-            throw new NotImplementedException();
+            return AddVersion(new FileVersion
+            {
+                HistoryPath = PathResolver.GetHistoryPath(instanceName, databaseName, System.IO.Path.GetFileName(path)),
+                ModifyDateUTC = createdLocal,
+                BackupDateUTC = createdLocal,
+                CompressedSize = new System.IO.FileInfo(path).Length
+            });
         }
 
         /// <summary>

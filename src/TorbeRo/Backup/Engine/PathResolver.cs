@@ -16,6 +16,19 @@ namespace TorbeRo.Backup.Engine
             return string.Format(CultureInfo.InvariantCulture, "{0}_{1}_{2}", databaseName, type, GetFileTimestampString(time));
         }
 
+        /// <summary>Where the backup files of a database are kept in the history: MSSQL/&lt;instance&gt;/&lt;database&gt;/&lt;file name&gt;.</summary>
+        public static string GetHistoryPath(string instanceName, string databaseName, string fileName)
+        {
+            return "MSSQL/" + instanceName + "/" + databaseName + "/" + fileName;
+        }
+
+        /// <summary>The backup type a backup file name (GetBackupFileName) carries.</summary>
+        public static BackupType GetBackupType(string historyPath)
+        {
+            string[] parts = historyPath.Split('_');
+            return (BackupType)Enum.Parse(typeof(BackupType), parts[parts.Length - 2]);
+        }
+
         public static string GetFileTimestampString(DateTime time)
         {
             return time.ToString(TimestampFormat, CultureInfo.InvariantCulture);

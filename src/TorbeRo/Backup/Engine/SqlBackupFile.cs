@@ -28,6 +28,10 @@ namespace TorbeRo.Backup.Engine
             FullName = localPath;
             Name = databaseName;
             Settings = settings;
+            if (!string.IsNullOrEmpty(localPath))
+            {
+                HistoryPath = PathResolver.GetHistoryPath(instanceName, databaseName, System.IO.Path.GetFileName(localPath));
+            }
         }
 
         public SqlBackupFile(string instanceName, string databaseName, DateTime fullBackupDate, BackupType backupType,
@@ -79,10 +83,38 @@ namespace TorbeRo.Backup.Engine
             Status = status;
         }
 
-        /// <summary>Uploads the local file to the destination and records the version in counter.</summary>
+        /// <summary>Run by the upload manager: the upload into the account's history.</summary>
+        public override void Execute()
+        {
+            Upload(SqliteDatabaseAccessor.GetDatabaseUtil(Connection, false), Settings.UseCompression);
+        }
+
+        /// <summary>
+        /// Uploads the local file to the destination and records the version in counter, in place
+        /// of its not-uploaded record (Id); the local file goes. Runs once; a failed backup (no
+        /// local path) has nothing to upload.
+        /// </summary>
         public void Upload(HistoryDatabase counter, bool useCompression)
         {
-            throw new NotImplementedException();
+            lock (this)
+            {
+                if (uploaded || string.IsNullOrEmpty(LocalPath))
+                {
+                    return;
+                }
+                var upload = new FileVersionUpload(Connection, counter, LocalPath, HistoryPath, BackupTime.ToUniversalTime());
+                upload.Execute();
+                FileVersion = upload.FileVersion;
+                FileSize = upload.FileSize;
+                if (Id > 0)
+                {
+                    counter.DeleteVersion(Id);
+                }
+                System.IO.File.Delete(LocalPath);
+                uploaded = true;
+            }
         }
+
+        private bool uploaded;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for a SQL Server database: the database is one file of the instance folder; a full backup copies it.
+// Stand-in for a SQL Server database: the database is one file of the instance folder; a backup file holds its 8 KB pages (full: all; differential: changed since the last full; log: changed since the last backup), the last full and last backup kept in the instance's .backups folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +10,8 @@ namespace TorbeRo.Backup.Engine
 {
     public class SqlDatabase : BackupTargetInfo
     {
+        private const int PageSize = 8192;
+
         private static readonly HashSet<string> SystemDatabaseNames =
             new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "master", "model", "msdb", "tempdb" };
 
@@ -37,25 +39,104 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>
-        /// Writes a backup of the database to backupPath. Differential and log backups need the
-        /// stand-in's change tracking, which is not designed yet.
+        /// Writes a backup of the database to backupPath: the type, the database length, then
+        /// (page index, page) for each page the type takes. A differential or log with no base
+        /// throws SqlReBackupException, as the server asks for a full then. A copy-only backup
+        /// leaves the bases as they were.
         /// </summary>
         public void Backup(BackupType type, string backupPath, bool useCompression, bool verify, bool copyOnly,
             CancellationState cancellation)
         {
-            if (type != BackupType.Full)
-            {
-                throw new NotImplementedException();
-            }
             if (!System.IO.File.Exists(FilePath))
             {
                 throw new InvalidDatabaseStateException(string.Format("Database '{0}' is not available.", Name));
             }
-            System.IO.File.Copy(FilePath, backupPath, true);
-            if (verify && new FileInfo(backupPath).Length != new FileInfo(FilePath).Length)
+            string track = Path.Combine(Path.GetDirectoryName(FilePath), ".backups", Name);
+            byte[] data = System.IO.File.ReadAllBytes(FilePath);
+            byte[] basis = null;
+            if (type != BackupType.Full)
+            {
+                string basePath = track + (type == BackupType.Differential ? ".full" : ".last");
+                if (!System.IO.File.Exists(basePath))
+                {
+                    throw new SqlReBackupException(string.Format("Database '{0}' has no backup to base a {1} backup on.", Name, type));
+                }
+                basis = System.IO.File.ReadAllBytes(basePath);
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(backupPath));
+            using (var writer = new BinaryWriter(System.IO.File.Create(backupPath)))
+            {
+                writer.Write((int)type);
+                writer.Write((long)data.Length);
+                for (int page = 0; (long)page * PageSize < data.Length; page++)
+                {
+                    int offset = page * PageSize, length = Math.Min(PageSize, data.Length - offset);
+                    if (basis == null || offset + length > basis.Length || !Same(data, basis, offset, length))
+                    {
+                        writer.Write(page);
+                        writer.Write(data, offset, length);
+                    }
+                }
+            }
+            if (verify && ReadBackup(backupPath, null).Length != data.Length)
             {
                 throw new IOException(string.Format("Backup of database '{0}' failed verification.", Name));
             }
+            if (!copyOnly)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(track));
+                if (type == BackupType.Full)
+                {
+                    System.IO.File.WriteAllBytes(track + ".full", data);
+                }
+                System.IO.File.WriteAllBytes(track + ".last", data);
+            }
+        }
+
+        /// <summary>
+        /// The database content a chain of backup files (full first, then in the order made)
+        /// rebuilds; a chain not starting with a full throws.
+        /// </summary>
+        public static byte[] Restore(IEnumerable<string> backupFiles)
+        {
+            byte[] data = null;
+            foreach (string file in backupFiles)
+            {
+                data = ReadBackup(file, data);
+            }
+            return data;
+        }
+
+        private static byte[] ReadBackup(string backupPath, byte[] data)
+        {
+            using (var reader = new BinaryReader(System.IO.File.OpenRead(backupPath)))
+            {
+                var type = (BackupType)reader.ReadInt32();
+                long length = reader.ReadInt64();
+                if (type != BackupType.Full && data == null)
+                {
+                    throw new InvalidDatabaseStateException(string.Format("The backup chain starts with a {0} backup ({1}).", type, backupPath));
+                }
+                Array.Resize(ref data, (int)length);
+                while (reader.BaseStream.Position < reader.BaseStream.Length)
+                {
+                    int offset = reader.ReadInt32() * PageSize;
+                    reader.Read(data, offset, Math.Min(PageSize, data.Length - offset));
+                }
+            }
+            return data;
+        }
+
+        private static bool Same(byte[] a, byte[] b, int offset, int length)
+        {
+            for (int i = offset; i < offset + length; i++)
+            {
+                if (a[i] != b[i])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
     }
 }

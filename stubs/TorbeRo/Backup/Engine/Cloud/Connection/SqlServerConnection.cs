@@ -1,4 +1,4 @@
-// Stand-in for a SQL Server instance client: an instance is the folder <DataFolder>/<instance name>, each database one <name>.mdf file in it.
+// Stand-in for a SQL Server instance client: an instance is the folder <EngineSettings.SqlServerFolder>/<instance name>, each database one <name>.mdf file in it; a restore writes the file a backup chain rebuilds.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,10 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         }
 
         /// <summary>The one setting of the stand-in: the folder holding one folder per instance.</summary>
-        public static string DataFolder { get; set; }
+        public static string DataFolder
+        {
+            get { return EngineSettings.Instance.SqlServerFolder; }
+        }
 
         public string ServerName { get; private set; }
 
@@ -56,14 +59,22 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             SecureConnection = secure;
         }
 
+        /// <summary>The stand-in's own assembly version.</summary>
         public Version GetVersion()
         {
-            throw new NotImplementedException();
+            return typeof(SqlServerConnection).Assembly.GetName().Version;
         }
 
         public string GetEdition()
         {
-            throw new NotImplementedException();
+            return "Stand-in over " + InstanceFolder;
+        }
+
+        /// <summary>Restores a chain of backup files (full first) as the database name of this instance.</summary>
+        public void RestoreDatabase(string name, IEnumerable<string> backupFiles)
+        {
+            Directory.CreateDirectory(InstanceFolder);
+            System.IO.File.WriteAllBytes(Path.Combine(InstanceFolder, name + DatabaseFileExtension), SqlDatabase.Restore(backupFiles));
         }
 
         public List<SqlDatabase> GetDatabases()

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
+using Xunit;
+
+public class DatabaseTests
+{
+    [Fact]
+    public void BacksUpFullThenDifferentialAndLogOfTheChosenDatabases()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+        File.WriteAllBytes(Path.Combine(folder, "servers", "SQL1", "other.mdf"), new byte[100]);
+
+        Assert.True(Run(plan, BackupType.Full));
+        WritePage(folder, 1, 7);
+        Assert.True(Run(plan, BackupType.Differential));
+        WritePage(folder, 0, 9);
+        Assert.True(Run(plan, BackupType.LogTransaction));
+
+        string stored = Path.Combine(connection.RootPath, "MSSQL", "SQL1", "sales");
+        Assert.Equal(new long[] { 12 + 8192 + 4, 12 + 8192 + 4, 12 + 20000 + 12 }, StoredSizes(stored));
+        Assert.False(Directory.Exists(Path.Combine(connection.RootPath, "MSSQL", "SQL1", "other")));
+        Assert.Empty(Directory.GetFiles(Path.Combine(folder, "staging", "SQL1")));
+        var chain = HistoryStore.Create(connection, true).GetInstanceHistory("SQL1").GetDatabaseHistory("sales").FullHistory.Single();
+        Assert.Equal(new[] { BackupType.Full, BackupType.Differential, BackupType.LogTransaction }, chain.Versions.Select(v => v.BackupType).ToArray());
+
+        plan.RetentionNumberOfVersions = 1;
+        System.Threading.Thread.Sleep(1000);
+        Assert.True(Run(plan, BackupType.Full));
+        Assert.Equal(new long[] { 12 + 20000 + 12 }, StoredSizes(stored));
+        Assert.Equal(3, PlanStatus.Load(plan.ID).DeletedFileCount);
+    }
+
+    [Fact]
+    public void DifferentialWithNoFullBeforeItIsMadeFull()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+
+        Assert.True(Run(plan, BackupType.Differential));
+
+        Assert.Equal(new long[] { 12 + 20000 + 12 }, StoredSizes(Path.Combine(connection.RootPath, "MSSQL", "SQL1", "sales")));
+        var chain = HistoryStore.Create(connection, true).GetInstanceHistory("SQL1").GetDatabaseHistory("sales").FullHistory.Single();
+        Assert.Equal(BackupType.Full, chain.Versions.Single().BackupType);
+    }
+
+    private static string Setup(out FileSystemConnection connection, out BackupDatabasePlan plan)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "sql-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(folder, "servers", "SQL1"));
+        File.WriteAllBytes(Path.Combine(folder, "servers", "SQL1", "sales.mdf"), new byte[20000]);
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.SqlServerFolder = Path.Combine(folder, "servers");
+        EngineSettings.Instance.MSSQLLocalFolder = Path.Combine(folder, "staging");
+        connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        plan = new BackupDatabasePlan { ID = Guid.NewGuid(), Name = "Sql", ConnectionID = connection.ID.ToString(), InstanceName = "SQL1", DatabaseSelectionType = DatabaseSelectionType.SelectedDatabases };
+        plan.Databases.Add("sales");
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        return folder;
+    }
+
+    private static void WritePage(string folder, int page, byte value)
+    {
+        using (var stream = File.OpenWrite(Path.Combine(folder, "servers", "SQL1", "sales.mdf")))
+        {
+            stream.Position = page * 8192;
+            stream.WriteByte(value);
+        }
+    }
+
+    private static long[] StoredSizes(string folder)
+    {
+        return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => new FileInfo(f).Length).OrderBy(l => l).ToArray();
+    }
+
+    private static bool Run(BackupDatabasePlan plan, BackupType type)
+    {
+        var engine = new SqlServerBackup(plan) { BackupType = type };
+        engine.SetLicenseBypassed(true);
+        return engine.Run2();
+    }
+}
