@@ -214,7 +214,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                 result.Size += item.Size;
             }
 
-            if (status == OperationStatus.Error)
+            if (status != OperationStatus.Error)
                 successfulRestores++;
             else
                 failedRestores++;
@@ -281,7 +281,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                 result.Size += item.Size;
             }
 
-            if (status == OperationStatus.Error)
+            if (status != OperationStatus.Error)
                 successfulRestores++;
             else
                 failedRestores++;
@@ -333,7 +333,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                 result.Size += item.Size;
             }
 
-            if (status == OperationStatus.Error)
+            if (status != OperationStatus.Error)
                 successfulRestores++;
             else
                 failedRestores++;
@@ -471,7 +471,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                 result.Size += item.Size;
             }
 
-            if (status == OperationStatus.Error)
+            if (status != OperationStatus.Error)
                 successfulRestores++;
             else
                 failedRestores++;
@@ -574,8 +574,78 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 		return body.ToString();
 	}
 
+    /// <summary>
+    /// For each database of the plan: its chain up to the plan's point in time (MinValue: the
+    /// latest) is downloaded, full first, into the target folder (a database plan: the local SQL
+    /// folder of the destination instance, then restored there under the new name and removed).
+    /// A failed database is counted and the next one runs.
+    /// </summary>
     protected override void RunBackupWork()
     {
-        throw new NotImplementedException();
+        var databasePlan = Backuper as RestoreDatabasePlan;
+        InstanceHistory history = HistoryStore.Create(Connection2, true).GetInstanceHistory(Backuper.InstanceName);
+        HistoryDatabase versions = SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, false);
+        foreach (RestoreDatabase database in Backuper.Databases)
+        {
+            var entry = new DatabaseEntry(database)
+            {
+                NameTemplate = Backuper.NameTemplate,
+                TargetLocation = databasePlan == null ? Backuper.TargetFolder : EngineSettings.Instance.GetMSSQLLocalFolder(databasePlan.DestinationInstanceName)
+            };
+            DbRestoreTasks.Add(entry);
+            try
+            {
+                DatabaseHistory databaseHistory = history.GetDatabaseHistory(database.DatabaseName);
+                entry.Files.AddRange(GetChain(databaseHistory == null ? new List<HistoryEntry>() : databaseHistory.FullHistory, Plan3.PointInTime == DateTime.MinValue ? DateTime.MaxValue : Plan3.PointInTime));
+                if (entry.Files.Count == 0)
+                {
+                    throw new InvalidOperationException(string.Format(Resources.strErrorDatabaseNotFound, database.DatabaseName));
+                }
+                var progress = new ProgressContext { DatabaseName = database.DatabaseName, TotalSteps = entry.Files.Count, Owner = this };
+                var paths = new List<string>();
+                foreach (BackupFileInfo file in entry.Files)
+                {
+                    // Staged for the server under the backup file's own name, unique per backup.
+                    string path = databasePlan == null ? entry.ResolveLocation(file) : BackupPathHelper.Combine(entry.TargetLocation, System.IO.Path.GetFileName(file.HistoryPath));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+                    using (System.IO.Stream source = Connection2.OpenStoredVersion(versions.GetVersion(file.Id).CloudPath))
+                    using (System.IO.Stream target = System.IO.File.Create(path))
+                    {
+                        source.CopyTo(target);
+                    }
+                    paths.Add(path);
+                    progress.OnProgress(this, new FileNotification { Progress = 100 });
+                    progress.CurrentStep++;
+                }
+                if (databasePlan != null)
+                {
+                    new TorbeRo.Backup.Engine.Cloud.Connection.SqlServerConnection(databasePlan.DestinationInstanceName).RestoreDatabase(database.NewDatabaseName ?? database.DatabaseName, paths);
+                    paths.ForEach(System.IO.File.Delete);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error((object)ex.Message, ex);
+                entry.Status = OperationStatus.Error;
+                _errors++;
+                _errorMsgs.Add(ex.Message);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The files that rebuild a database at a time, in the order they apply: the last full made
+    /// by then, the last differential on it made by then, and the log backups after that one.
+    /// </summary>
+    internal static List<BackupFileInfo> GetChain(List<HistoryEntry> chains, DateTime pointInTime)
+    {
+        HistoryEntry chain = chains.LastOrDefault(e => e.Date <= pointInTime);
+        if (chain == null)
+        {
+            return new List<BackupFileInfo>();
+        }
+        List<BackupFileInfo> files = chain.Versions.Where(v => v.BackupTime <= pointInTime).ToList();
+        int basis = files.FindLastIndex(v => v.BackupType != BackupType.LogTransaction);
+        return files.Where((v, i) => i == 0 || i == basis || (i > basis && v.BackupType == BackupType.LogTransaction)).ToList();
     }
 }

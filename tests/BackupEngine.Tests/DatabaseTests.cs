@@ -48,6 +48,57 @@ public class DatabaseTests
         Assert.Equal(BackupType.Full, chain.Versions.Single().BackupType);
     }
 
+    [Fact]
+    public void RestoresTheChainIntoTheServerUnderTheNewName()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+        Assert.True(Run(plan, BackupType.Full));
+        WritePage(folder, 1, 7);
+        Assert.True(Run(plan, BackupType.Differential));
+        WritePage(folder, 2, 9);
+        Assert.True(Run(plan, BackupType.LogTransaction));
+
+        var restore = new RestoreDatabasePlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), InstanceName = "SQL1", DestinationInstanceName = "SQL2" };
+        restore.Databases.Add(new RestoreDatabase { DatabaseName = "sales", NewDatabaseName = "sales_copy" });
+        restore.Notification.SendNotification = true;
+        EngineSettings.Instance.NotificationSettings.UseSMTPServer = true;
+        EngineSettings.Instance.NotificationSettings.OutboxFolder = Path.Combine(folder, "outbox");
+        Assert.True(Run(restore));
+
+        Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "servers", "SQL1", "sales.mdf")), File.ReadAllBytes(Path.Combine(folder, "servers", "SQL2", "sales_copy.mdf")));
+        Assert.Contains("DatabasesCopied: 1" + Environment.NewLine, File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "outbox"))[0]));
+    }
+
+    [Fact]
+    public void RestoreChainIsTheFullTheLastDifferentialAndTheLogsAfterIt()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+        Assert.True(Run(plan, BackupType.Full));
+        BackUpPageChange(folder, plan, 0, BackupType.LogTransaction);
+        BackUpPageChange(folder, plan, 1, BackupType.Differential);
+        BackUpPageChange(folder, plan, 2, BackupType.LogTransaction);
+
+        var restore = new RestoreDatabaseFilesPlan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString(), InstanceName = "SQL1", TargetFolder = Path.Combine(folder, "files") };
+        restore.Databases.Add(new RestoreDatabase { DatabaseName = "sales" });
+        Assert.True(Run(restore));
+
+        Assert.Equal(new long[] { 12 + 20000 + 12, 12 + 2 * (8192 + 4), 12 + 3616 + 4 }, Directory.GetFiles(restore.TargetFolder).OrderBy(f => f).Select(f => new FileInfo(f).Length).ToArray());
+    }
+
+    private static void BackUpPageChange(string folder, BackupDatabasePlan plan, int page, BackupType type)
+    {
+        System.Threading.Thread.Sleep(1000);
+        WritePage(folder, page, 5);
+        Assert.True(Run(plan, type));
+    }
+
+    private static bool Run(BackupPlan plan)
+    {
+        var engine = new DatabaseRestoreWorker(plan);
+        engine.SetLicenseBypassed(true);
+        return engine.Run2();
+    }
+
     private static string Setup(out FileSystemConnection connection, out BackupDatabasePlan plan)
     {
         string folder = Path.Combine(Path.GetTempPath(), "sql-" + Guid.NewGuid().ToString("N"));
