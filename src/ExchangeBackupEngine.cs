@@ -42,6 +42,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     public ExchangeBackupEngine(BackupExchangePlan backupPlan) : base(backupPlan)
     {
         _backupExchangePlan = backupPlan;
+        SetStatus(new CopyStatus(backupPlan.ID));
         ((CopyStatus)Status3()).Save(ExecutionStatus.Scanning);
     }
 
@@ -538,12 +539,13 @@ class ExchangeBackupEngine : CloudBackupEngine
     {
         lastError = null;
         // Any failed database makes the run BackupFailed, ahead of a host error or the base
-        // status.
-        if (_databasesFailed > 0)
+        // status. Counted here: _databasesFailed is filled by OnBeforeFinish, after the final
+        // status is saved.
+        if (_backupDatas.Any(d => !d.Success))
         {
             if (scan)
             {
-                Logger.Error(LocalizedStrings.Messages.DatabaseBackupError(), _databasesFailed);
+                Logger.Error(LocalizedStrings.Messages.DatabaseBackupError(), _backupDatas.Count(d => !d.Success));
             }
             return ExecutionStatus.BackupFailed;
         }

@@ -1,4 +1,4 @@
-// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; taking and reading snapshots is left to the job that designs the snapshot folder.
+// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; the Exchange snapshot copies the databases' files into EngineSettings.ExchangeFolder/.shadow and the Exchange writer notes each completed component in ExchangeFolder/writer.log.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,9 @@ public class BackupServiceHost
 
     private readonly HashSet<string> dismissedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private Guid providerId;
+
+    // Exchange snapshot: each snapshotted file or folder and where its copy is.
+    private readonly Dictionary<string, string> shadows = new Dictionary<string, string>();
 
     public event EventHandler<Progress2EventArgs> InnerHashRestart;
 
@@ -162,9 +165,16 @@ public class BackupServiceHost
         return GetSnapshotPath(file, cancel);
     }
 
+    /// <summary>Where a file or folder of the Exchange snapshot is read; a path outside it is read live.</summary>
     public string GetSnapshotPath(string path, abh cancel)
     {
-        throw new NotImplementedException();
+        string key = path.TrimEnd(Path.DirectorySeparatorChar);
+        string shadow;
+        if (shadows.TryGetValue(key, out shadow))
+        {
+            return shadow;
+        }
+        return shadows.TryGetValue(Path.GetDirectoryName(key), out shadow) ? Path.Combine(shadow, Path.GetFileName(key)) : path;
     }
 
     /// <summary>Takes the snapshot of the components for the requests.</summary>
@@ -179,15 +189,35 @@ public class BackupServiceHost
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Takes the Exchange snapshot: each file (the data files) and each folder's files (the log
+    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/ExchangeFolder/.shadow/&lt;n&gt;.lt;guidExchangeFolder/.shadow/&lt;n&gt;.gt;.
+    /// </summary>
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
         VssSnapshotTarget target, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string folder in folders)
+        {
+            string source = folder.TrimEnd(Path.DirectorySeparatorChar);
+            string shadow = Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(shadow);
+            if (File.Exists(source))
+            {
+                File.Copy(source, shadow = Path.Combine(shadow, Path.GetFileName(source)));
+            }
+            foreach (string file in Directory.Exists(source) ? Directory.GetFiles(source) : new string[0])
+            {
+                File.Copy(file, Path.Combine(shadow, Path.GetFileName(file)));
+            }
+            shadows[source] = shadow;
+        }
     }
 
+    /// <summary>The Exchange writer records the outcome of each component's backup in ExchangeFolder/writer.log.</summary>
     public void CompleteBackup(ExchangeComponentInfo component, bool success)
     {
-        throw new NotImplementedException();
+        File.AppendAllText(Path.Combine(EngineSettings.Instance.ExchangeFolder, "writer.log"),
+            string.Format("{0:u} {1} {2} {3}{4}", DateTime.UtcNow, component.StorageGroupName, (component as DatabaseComponentInfo)?.DatabaseName, success ? "completed" : "failed", Environment.NewLine));
     }
 
     /// <summary>Ends the session started with A(session).</summary>
@@ -198,6 +228,11 @@ public class BackupServiceHost
 
     public void DisposeVss()
     {
+        if (shadows.Count > 0)
+        {
+            Directory.Delete(Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow"), true);
+            shadows.Clear();
+        }
         currentSession = null;
         dismissedPaths.Clear();
     }

@@ -85,6 +85,39 @@ public class DatabaseTests
         Assert.Equal(new long[] { 12 + 20000 + 12, 12 + 2 * (8192 + 4), 12 + 3616 + 4 }, Directory.GetFiles(restore.TargetFolder).OrderBy(f => f).Select(f => new FileInfo(f).Length).ToArray());
     }
 
+    [Fact]
+    public void BacksUpTheExchangeDatabaseAndLogsFromTheSnapshot()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan unused);
+        string exchange = Path.Combine(folder, "exchange");
+        Directory.CreateDirectory(Path.Combine(exchange, "DB1", "logs"));
+        File.WriteAllText(Path.Combine(exchange, "DB1", "DB1.edb"), "database pages");
+        File.WriteAllText(Path.Combine(exchange, "DB1", "logs", "E0000000001.log"), "log one");
+        File.WriteAllText(Path.Combine(exchange, "DB1", "logs", "E00.chk"), "checkpoint");
+        File.WriteAllText(Path.Combine(exchange, "DB1", "logs", "notes.txt"), "not a log");
+        EngineSettings.Instance.ExchangeFolder = exchange;
+        var plan = new BackupExchangePlan { ID = Guid.NewGuid(), Name = "Exchange", ConnectionID = connection.ID.ToString(), ExchangeVersion = "15.1" };
+        plan.Databases.Add(new Database { Name = "DB1", DataFilePath = Path.Combine(exchange, "DB1", "DB1.edb"), LogFolderPath = Path.Combine(exchange, "DB1", "logs") });
+        var engine = new ExchangeBackupEngine(plan);
+        engine.SetLicenseBypassed(true);
+
+        Assert.True(engine.Run2());
+
+        string stored = Path.Combine(connection.RootPath, "Exchange", Environment.MachineName, "DB1");
+        Assert.Equal(new[] { "E0000000001.log", "E00.chk" }, Directory.GetDirectories(stored, "E*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderByDescending(n => n.Length).ToArray());
+        Assert.Equal("database pages", File.ReadAllText(Directory.GetFiles(Path.Combine(stored, "DB1.edb")).Single()));
+        Assert.Contains("<DatabaseName>DB1</DatabaseName>", File.ReadAllText(Directory.GetFiles(Path.Combine(stored, "backup.xml")).Single()));
+        Assert.Single(new HistoryComparer(connection, true, false).B().GetFile("/Exchange/" + Environment.MachineName + "/DB1/backup.xml").Versions);
+        Assert.EndsWith(" DB1 completed", File.ReadAllLines(Path.Combine(exchange, "writer.log")).Single());
+
+        plan.Databases.Add(new Database { Name = "DB2", DataFilePath = Path.Combine(exchange, "DB2", "DB2.edb") });
+        engine = new ExchangeBackupEngine(plan);
+        engine.SetLicenseBypassed(true);
+        Assert.False(engine.Run2());
+        Assert.Equal(ExecutionStatus.BackupFailed, PlanStatus.Load(plan.ID).Mode);
+        Assert.EndsWith(" DB2 failed", File.ReadAllLines(Path.Combine(exchange, "writer.log")).Last());
+    }
+
     private static void BackUpPageChange(string folder, BackupDatabasePlan plan, int page, BackupType type)
     {
         System.Threading.Thread.Sleep(1000);

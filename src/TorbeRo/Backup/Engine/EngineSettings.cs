@@ -274,6 +274,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder of the SQL Server stand-in: one folder per instance, one *.mdf file per database.</summary>
         public string SqlServerFolder { get; set; }
 
+        /// <summary>The folder of the Exchange and VSS stand-ins: the databases' files, their snapshots (.shadow) and the writer's record.</summary>
+        public string ExchangeFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -25,7 +25,8 @@ namespace TorbeRo.Backup.Engine
             "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
+            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS exchange_backups (database TEXT NOT NULL, created_utc INTEGER NOT NULL, data TEXT NOT NULL, PRIMARY KEY (database, created_utc));";
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -307,14 +308,24 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>Records an Exchange database backup (as its XML, files included); replace: a record of the same backup is updated.</summary>
         public void AddBackupData(ExchangeBackupData backupData, bool replace)
         {
-            throw new NotImplementedException();
+            var text = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(ExchangeBackupData)).Serialize(text, backupData);
+            Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT OR " + (replace ? "REPLACE" : "IGNORE") + " INTO exchange_backups (database, created_utc, data) VALUES (?, ?, ?)",
+                    backupData.StorageGroupName + "\\" + backupData.DatabaseName, ToTicks(backupData.CreateDateUTC), text.ToString()))
+                {
+                    return insert.ExecuteNonQuery();
+                }
+            });
         }
 
         public void SaveDatabaseBackupData(ExchangeBackupData backupData)
         {
-            throw new NotImplementedException();
+            AddBackupData(backupData, true);
         }
 
         public void AddPGBackupData(PostgreSQLBackupData backupData)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using TorbeRo.Backup.Engine.Status;
 
@@ -26,9 +27,13 @@ namespace TorbeRo.Backup.Engine
             this.countersMutex = countersMutex;
         }
 
+        /// <summary>The plan's retention rule (RetentionTask) over the stored files of this host's Exchange backups.</summary>
         public override IEnumerable<BrowseItem> GetDeleteItems()
         {
-            throw new NotImplementedException();
+            var retention = new RetentionTask((SettingsBase)policy, (HistoryComparer)account, countersMutex);
+            string root = "/" + LocalBackupUtils.ConstructDataFileHistoryPath(true, hostName, null, null, null).Replace('\\', '/') + "/";
+            return counter.GetFiles().Where(f => f.HistoryPath.StartsWith(root, StringComparison.Ordinal))
+                .SelectMany(f => retention.GetVersionsToDelete(f, true)).ToList();
         }
     }
 }

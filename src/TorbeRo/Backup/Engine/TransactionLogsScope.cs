@@ -26,6 +26,12 @@ namespace TorbeRo.Backup.Engine
             completed -= handler;
         }
 
+        public override void CompleteBackup()
+        {
+            base.CompleteBackup();
+            OnCompleted();
+        }
+
         protected void OnCompleted()
         {
             EventHandler handler = completed;

@@ -246,9 +246,19 @@ namespace TorbeRo.Backup.Engine.Status
             BackupFile(request, wait);
         }
 
+        /// <summary>Like BackupFile, but each item found is handed on as a processed one (the Exchange metadata).</summary>
         public void Accept(IFileRequest request, bool wait)
         {
-            BackupFile(request, wait);
+            EventHandler<EventArgs<BackupItem>> forward = (s, e) => Raise(e, false, true);
+            itemFound += forward;
+            try
+            {
+                BackupFile(request, wait);
+            }
+            finally
+            {
+                itemFound -= forward;
+            }
         }
 
         public void AddUploadTask(IFileRequest request, bool wait)

@@ -329,7 +329,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public override void BackupFile(IFileRequest request, bool wait)
         {
-            string historyPath = "/" + request.HistoryPath.Replace('\\', '/').Replace(":", string.Empty).TrimStart('/');
+            string historyPath = StoredPath(request.HistoryPath);
             string[] files = request is IFileUploadItem
                 ? Directory.GetFiles(request.LocalPath, "*", SearchOption.AllDirectories)
                 : new[] { request.LocalPath };
@@ -358,9 +358,32 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Hands a database file to the upload manager as a processed item, stored under its history path.</summary>
         public BackupFileWriter AddDataFile(string localPath, string historyPath, DateTime createdUtc)
         {
-            throw new NotImplementedException();
+            var upload = new FileVersionUpload(GetConnection(), Context.GetDatabase(), localPath, StoredPath(historyPath), createdUtc);
+            Raise(new EventArgs<BackupItem>(upload), false, true);
+            return upload;
+        }
+
+        /// <summary>Hands a (log) file to the upload manager under its history path when it is new or changed.</summary>
+        public override void CheckMoveToFolder(string localPath, string historyPath, bool isFolder)
+        {
+            string path = StoredPath(historyPath);
+            HistoryDatabase history = Context.GetDatabase();
+            var known = new Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File>();
+            TorbeRo.Backup.Engine.PlanHistory.File file = history.GetFile(path);
+            if (file != null)
+            {
+                known.Add(path, file);
+            }
+            ScanFile(localPath, path, history, known);
+        }
+
+        /// <summary>A history path in its stored form: '/' separated, rooted, no ':'.</summary>
+        private static string StoredPath(string historyPath)
+        {
+            return "/" + historyPath.Replace('\\', '/').Replace(":", string.Empty).TrimStart('/');
         }
 
         public BackupFileWriter Upload(Stream source, string historyPath, string name, DateTime createdUtc, long length,

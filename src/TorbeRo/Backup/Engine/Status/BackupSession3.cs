@@ -393,9 +393,9 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Versions are recorded as each item runs: a commit has nothing to open.</summary>
         public void BeginCommit()
         {
-            throw new NotImplementedException();
         }
 
         public void Commit()
@@ -408,9 +408,10 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
-        public void CompleteBackup()
+        /// <summary>Ends the backup transaction once the queued items ran.</summary>
+        public virtual void CompleteBackup()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         public void UploadHistory()

@@ -23,7 +23,8 @@ namespace TorbeRo.Backup.Engine.Status
             Name = System.IO.Path.GetFileName(localPath);
             HistoryPath = historyPath;
             BackupTime = backupTimeUtc;
-            FileSize = new FileInfo(localPath).Length;
+            // A missing file (an Exchange data file not found) fails when the item runs.
+            FileSize = System.IO.File.Exists(localPath) ? new FileInfo(localPath).Length : 0;
         }
 
         public override void Execute()
