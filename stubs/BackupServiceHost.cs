@@ -191,7 +191,7 @@ public class BackupServiceHost
 
     /// <summary>
     /// Takes the Exchange snapshot: each file (the data files) and each folder's files (the log
-    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/ExchangeFolder/.shadow/&lt;n&gt;.lt;guidExchangeFolder/.shadow/&lt;n&gt;.gt;.
+    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/&lt;guid&gt;.
     /// </summary>
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
         VssSnapshotTarget target, abh cancel)
