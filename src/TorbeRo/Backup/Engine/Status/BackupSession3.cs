@@ -393,9 +393,9 @@ namespace TorbeRo.Backup.Engine.Status
         {
         }
 
+        /// <summary>Versions are recorded as each item runs: a commit has nothing to open.</summary>
         public void BeginCommit()
         {
-            throw new NotImplementedException();
         }
 
         /// <summary>Waits until the items handed so far are stored and recorded.</summary>
@@ -409,9 +409,10 @@ namespace TorbeRo.Backup.Engine.Status
         {
         }
 
-        public void CompleteBackup()
+        /// <summary>Ends the backup transaction once the queued items ran.</summary>
+        public virtual void CompleteBackup()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         public void UploadHistory()
