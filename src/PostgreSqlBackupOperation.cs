@@ -28,6 +28,7 @@ using TorbeRo.Backup.Engine.WebService.MBS;
 internal class PostgreSqlBackupOperation : CloudBackupEngine
 {
 	private BackupSession _metadataConnection;
+	private PsqlSession _psql;
 
 	protected new BackupPostgreSQLPlan IsGfsJobSelected
 	{
@@ -139,10 +140,10 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			{
 				string postmaster = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, PostgreSqlBackupConst.PostmasterPidFileName);
 
-				// When the server is meant to be running, a leftover postmaster.pid stops the run.
-				// The matching lines are read only to fill the error text, and the exception is
-				// thrown even if reading the file fails.
-				if (DiskFileManager.FileExists(postmaster))
+				// A leftover postmaster.pid (its process gone) stops the run. The matching lines are
+				// read only to fill the error text, and the exception is thrown even if reading the
+				// file fails.
+				if (DiskFileManager.FileExists(postmaster) && !MetaDataUtils.IsLiveLock(postmaster))
 				{
 					string firstLine = null;
 					string fifthLine = null;
@@ -549,6 +550,8 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			UploadManager.SkippedFileVersions.Clear();
 
 		}
+		_psql?.Dispose();
+		BackupServiceHost.Instance().DisposeVss();
 
 		// Clears FatalException before the base finish runs, so an error stored during the run is
 		// not passed on from here.
@@ -807,7 +810,8 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	private void DoSqlCommand(string commandText)
 	{
-		MetaDataUtils.ExecuteCommand(this.IsGfsJobSelected.GetPsqlPath(), commandText, this.IsGfsJobSelected.PgPort, this.IsGfsJobSelected.PgUser, this.IsGfsJobSelected.PgPassword, this.IsGfsJobSelected.PgHostName, this.IsGfsJobSelected.PgDatabaseName);
+		// One psql session for the whole run: PostgreSQL 15 stops a backup only in the session that started it.
+		(_psql ??= new PsqlSession(this.IsGfsJobSelected.GetPsqlPath(), this.IsGfsJobSelected.PgPort, this.IsGfsJobSelected.PgUser, this.IsGfsJobSelected.PgPassword, this.IsGfsJobSelected.PgHostName, this.IsGfsJobSelected.PgDatabaseName)).Execute(commandText);
 	}
 
 	/// <summary>

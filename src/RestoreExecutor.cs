@@ -226,6 +226,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                     }
 
                     var destination = GetDestination(snapshot);
+                    snapshot.CreateEmptyFolders(destination);
                     
                     foreach (var part in snapshot.Items)
                     {

@@ -1,4 +1,4 @@
-// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; taking and reading snapshots is left to the job that designs the snapshot folder.
+// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of a folder is a copy of it in the temp folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +15,7 @@ public class BackupServiceHost
     private static readonly BackupServiceHost Shared = new BackupServiceHost();
     private static VssBackupSession currentSession;
 
+    private readonly List<string> snapshots = new List<string>();
     private readonly HashSet<string> dismissedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private Guid providerId;
 
@@ -123,7 +124,7 @@ public class BackupServiceHost
 
     public void Reset()
     {
-        dismissedPaths.Clear();
+        ReleaseSnapshots();
         LastError = null;
     }
 
@@ -144,16 +145,42 @@ public class BackupServiceHost
         return LastError;
     }
 
-    /// <summary>Takes a snapshot of the folder and returns the path to read it from.</summary>
+    /// <summary>
+    /// Takes a snapshot of the folder: a copy made now in the temp folder (removed by Reset and
+    /// DisposeVss), and returns the path to read it from.
+    /// </summary>
     public string MakeSnapshot(string path, abh cancel)
     {
-        throw new NotImplementedException();
+        string copy = Path.Combine(Path.GetTempPath(), "snapshot-" + Guid.NewGuid().ToString("N"));
+        snapshots.Add(copy);
+        CopyFolder(path, copy);
+        return copy;
     }
 
-    /// <summary>Lists the folders given, leaving out the dismissed paths and rules.</summary>
+    private static void CopyFolder(string source, string target)
+    {
+        Directory.CreateDirectory(target);
+        foreach (string file in Directory.GetFiles(source))
+        {
+            File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+        }
+        foreach (string folder in Directory.GetDirectories(source))
+        {
+            CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+        }
+    }
+
+    /// <summary>Takes the folders given into the snapshot set; the rules leave nothing out here.</summary>
     public void ProcessDismissing(HashSet<string> dismissing, List<DismissRule> rules, Enum elementType, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string folder in dismissing)
+        {
+            if (!Directory.Exists(folder))
+            {
+                throw new DirectoryNotFoundException(folder);
+            }
+            dismissedPaths.Add(folder);
+        }
     }
 
     /// <summary>Path of the file inside the current snapshot.</summary>
@@ -199,6 +226,13 @@ public class BackupServiceHost
     public void DisposeVss()
     {
         currentSession = null;
+        ReleaseSnapshots();
+    }
+
+    private void ReleaseSnapshots()
+    {
         dismissedPaths.Clear();
+        snapshots.ForEach(folder => Directory.Delete(folder, true));
+        snapshots.Clear();
     }
 }

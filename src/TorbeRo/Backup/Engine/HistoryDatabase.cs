@@ -25,7 +25,8 @@ namespace TorbeRo.Backup.Engine
             "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
+            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS pg_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -307,33 +308,32 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>Records a PostgreSQL backup's description (as its XML) in the history.</summary>
         public void AddPGBackupData(PostgreSQLBackupData backupData)
         {
-            throw new NotImplementedException();
+            SaveXml("pg_backups", backupData);
         }
 
         /// <summary>Records a disk-image backup's metadata (as its XML) in the history.</summary>
         public void SaveBackupData(DiskImageBackupData backupData)
         {
-            var text = new System.IO.StringWriter();
-            new System.Xml.Serialization.XmlSerializer(typeof(DiskImageBackupData)).Serialize(text, backupData);
-            Run(db =>
-            {
-                using (DatabaseCommand insert = db.Command("INSERT INTO disk_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
-                {
-                    return insert.ExecuteNonQuery();
-                }
-            });
+            SaveXml("disk_image_backups", backupData);
         }
 
         /// <summary>Records a system image backup's metadata (as its XML) in the history.</summary>
         public void SetCurrentBackup(SystemImageBackupData backupData)
         {
+            SaveXml("system_image_backups", backupData);
+        }
+
+        /// <summary>Inserts the data's XML into a table of (saved_utc, data) rows (table: a constant of this class).</summary>
+        private void SaveXml<T>(string table, T backupData)
+        {
             var text = new System.IO.StringWriter();
-            new System.Xml.Serialization.XmlSerializer(typeof(SystemImageBackupData)).Serialize(text, backupData);
+            new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(text, backupData);
             Run(db =>
             {
-                using (DatabaseCommand insert = db.Command("INSERT INTO system_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                using (DatabaseCommand insert = db.Command("INSERT INTO " + table + " (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
                 {
                     return insert.ExecuteNonQuery();
                 }

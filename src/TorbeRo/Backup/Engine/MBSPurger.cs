@@ -19,5 +19,13 @@ namespace TorbeRo.Backup.Engine
             this.transfer = transfer;
             this.errorTracker = errorTracker;
         }
+
+        /// <summary>The stored versions the plan's retention settings let go (as for files).</summary>
+        protected override void Run()
+        {
+            var task = new RetentionTask(policy as SettingsBase, transfer, null);
+            task.SetCancelable(CancelToken);
+            BackupHistoryFiles.AddRange(task.GetDeleteItems());
+        }
     }
 }

@@ -1,11 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// PostgreSQL data-folder checks and running SQL through psql.
+    /// PostgreSQL data-folder and lock checks.
     /// </summary>
     public static class MetaDataUtils
     {
@@ -23,34 +24,21 @@ namespace TorbeRo.Backup.Engine
             return Path.GetDirectoryName(path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
         }
 
-        /// <summary>
-        /// Runs one SQL command with psql; the password goes through PGPASSWORD, never the
-        /// command line. Throws when psql fails.
-        /// </summary>
-        public static void ExecuteCommand(string psqlPath, string commandText, int port, string user, string password, string host, string database)
+        /// <summary>True when the first line of a postmaster.pid names a running process.</summary>
+        public static bool IsLiveLock(string pidFile)
         {
-            var info = new ProcessStartInfo(psqlPath)
+            int pid;
+            if (!int.TryParse(File.ReadLines(pidFile).FirstOrDefault(), out pid))
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                CreateNoWindow = true
-            };
-            info.Arguments = string.Format("-X -v ON_ERROR_STOP=1 -h \"{0}\" -p {1} -U \"{2}\" -d \"{3}\" -c \"{4}\"",
-                host, port, user, database, commandText.Replace("\"", "\\\""));
-            if (!string.IsNullOrEmpty(password))
-            {
-                info.EnvironmentVariables["PGPASSWORD"] = password;
+                return false;
             }
-            using (var process = Process.Start(info))
+            try
             {
-                string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException(string.Format("psql exited with {0}: {1}{2}", process.ExitCode, error, output));
-                }
+                return !Process.GetProcessById(pid).HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false;
             }
         }
     }

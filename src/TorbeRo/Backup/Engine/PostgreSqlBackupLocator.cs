@@ -20,10 +20,16 @@ namespace TorbeRo.Backup.Engine
             return new PostgreSqlBackupLocator(connection, accountPath);
         }
 
-        /// <summary>The newest backup made at or before pointInTime, or null.</summary>
+        /// <summary>
+        /// The newest backup made at or before pointInTime (local time unless its kind says UTC), or
+        /// null, read from the stored versions of the backup description file.
+        /// </summary>
         public PostgreSqlBackupSet GetPostgreSQLSnapshot(DateTime pointInTime)
         {
-            throw new NotImplementedException();
+            PostgreSQLBackupData newest = StoredDescription.Newest<PostgreSQLBackupData>(connection,
+                "/" + PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()).Replace('\\', '/'),
+                data => data.CreateDateUTC, pointInTime.ToUniversalTime());
+            return newest == null ? null : new PostgreSqlBackupSet(newest);
         }
     }
 }

@@ -12,6 +12,7 @@ namespace TorbeRo.Backup.Engine
             Version = ParseServerVersion(data.PgVersionShareString);
             CreateDateUTC = data.CreateDateUTC;
             Items = new List<PostgreSQLFile>(data.Files);
+            EmptyFolderNames = new List<string>(data.EmptyFolderNames);
         }
 
         public string Name { get; private set; }
@@ -22,6 +23,18 @@ namespace TorbeRo.Backup.Engine
         public DateTime CreateDateUTC { get; private set; }
 
         public List<PostgreSQLFile> Items { get; private set; }
+
+        /// <summary>Folders stored empty, relative to the data directory (backslashes).</summary>
+        public List<string> EmptyFolderNames { get; private set; }
+
+        /// <summary>Makes the empty folders of the backup under the restored data directory.</summary>
+        public void CreateEmptyFolders(string destination)
+        {
+            foreach (string folder in EmptyFolderNames)
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(destination, folder.TrimEnd('\\').Replace('\\', System.IO.Path.DirectorySeparatorChar)));
+            }
+        }
 
         private static Version ParseServerVersion(string text)
         {

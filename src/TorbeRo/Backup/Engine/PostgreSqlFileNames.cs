@@ -38,7 +38,7 @@ namespace TorbeRo.Backup.Engine
 
         /// <summary>
         /// DataFolderName for a data-directory file, with dirSubPath its folder relative to the data
-        /// directory; UnknownFolderName for anything else (the description file, foreign paths).
+        /// directory (a local path); UnknownFolderName for anything else (the description file, foreign paths).
         /// </summary>
         public static string GetHistoryType(string historyPath, out string dirSubPath)
         {
@@ -59,7 +59,7 @@ namespace TorbeRo.Backup.Engine
                 return UnknownFolderName;
             }
             int last = relative.LastIndexOf(Separator);
-            dirSubPath = last < 0 ? string.Empty : relative.Substring(0, last);
+            dirSubPath = last < 0 ? string.Empty : relative.Substring(0, last).Replace(Separator, System.IO.Path.DirectorySeparatorChar);
             return DataFolderName;
         }
     }

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 
 namespace TorbeRo.Backup.Engine
@@ -32,18 +29,8 @@ namespace TorbeRo.Backup.Engine
         /// </summary>
         public SystemImageSet GetImageSet(SystemImageBackupKinds kind, DateTime pointInTimeUtc)
         {
-            PlanHistory.File info = new Status.HistoryComparer(connection, false, false).B()
-                .GetFile("/" + ItemFactory.Create(true, ItemFactory.ImageInfoFileName).Replace('\\', '/'));
-            SystemImageBackupData newest = null;
-            foreach (FileVersion version in info == null ? new List<FileVersion>() : info.Versions)
-            {
-                using (Stream stream = connection.OpenStoredVersion(version.CloudPath))
-                {
-                    var data = (SystemImageBackupData)new XmlSerializer(typeof(SystemImageBackupData)).Deserialize(stream);
-                    if (data.CreateDateUTC <= pointInTimeUtc && (newest == null || data.CreateDateUTC > newest.CreateDateUTC))
-                        newest = data;
-                }
-            }
+            SystemImageBackupData newest = StoredDescription.Newest<SystemImageBackupData>(connection,
+                "/" + ItemFactory.Create(true, ItemFactory.ImageInfoFileName).Replace('\\', '/'), data => data.CreateDateUTC, pointInTimeUtc);
             return newest == null ? null : new SystemImageSet { ImageFilePath = newest.BackupFolderName, PartFiles = newest.Files };
         }
     }

@@ -418,14 +418,16 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Waits until the items handed so far are processed: each records its own history row.</summary>
         public void SaveHistory()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
+        /// <summary>The history database is opened for each write, so nothing stays open: waits like SaveHistory.</summary>
         public void ReopenMetadataConnection()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         public void BeginSettingsUpload()
