@@ -1,4 +1,4 @@
-// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of components (folders) is a copy of them in a temp folder.
+// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of a folder (a Hyper-V machine's too) is a copy of it in the temp folder; the Exchange snapshot copies the databases' files into EngineSettings.ExchangeFolder/.shadow and the Exchange writer notes each completed component in ExchangeFolder/writer.log.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,10 +16,14 @@ public class BackupServiceHost
     private static readonly BackupServiceHost Shared = new BackupServiceHost();
     private static VssBackupSession currentSession;
 
+    private readonly List<string> snapshots = new List<string>();
+    // Hyper-V snapshot: each component (a machine's folder) and its copy.
+    private readonly Dictionary<string, string> snapshotCopies = new Dictionary<string, string>();
     private readonly HashSet<string> dismissedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private Guid providerId;
-    private string snapshotFolder;
-    private readonly Dictionary<string, string> snapshotCopies = new Dictionary<string, string>();
+
+    // Exchange snapshot: each snapshotted file or folder and where its copy is.
+    private readonly Dictionary<string, string> shadows = new Dictionary<string, string>();
 
     public event EventHandler<Progress2EventArgs> InnerHashRestart;
 
@@ -126,7 +130,7 @@ public class BackupServiceHost
 
     public void Reset()
     {
-        dismissedPaths.Clear();
+        ReleaseSnapshots();
         LastError = null;
     }
 
@@ -147,16 +151,42 @@ public class BackupServiceHost
         return LastError;
     }
 
-    /// <summary>Takes a snapshot of the folder and returns the path to read it from.</summary>
+    /// <summary>
+    /// Takes a snapshot of the folder: a copy made now in the temp folder (removed by Reset and
+    /// DisposeVss), and returns the path to read it from.
+    /// </summary>
     public string MakeSnapshot(string path, abh cancel)
     {
-        throw new NotImplementedException();
+        string copy = Path.Combine(Path.GetTempPath(), "snapshot-" + Guid.NewGuid().ToString("N"));
+        snapshots.Add(copy);
+        CopyFolder(path, copy);
+        return copy;
     }
 
-    /// <summary>Lists the folders given, leaving out the dismissed paths and rules.</summary>
+    private static void CopyFolder(string source, string target)
+    {
+        Directory.CreateDirectory(target);
+        foreach (string file in Directory.GetFiles(source))
+        {
+            File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+        }
+        foreach (string folder in Directory.GetDirectories(source))
+        {
+            CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+        }
+    }
+
+    /// <summary>Takes the folders given into the snapshot set; the rules leave nothing out here.</summary>
     public void ProcessDismissing(HashSet<string> dismissing, List<DismissRule> rules, Enum elementType, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string folder in dismissing)
+        {
+            if (!Directory.Exists(folder))
+            {
+                throw new DirectoryNotFoundException(folder);
+            }
+            dismissedPaths.Add(folder);
+        }
     }
 
     /// <summary>Path of the file inside the current snapshot.</summary>
@@ -165,38 +195,30 @@ public class BackupServiceHost
         return GetSnapshotPath(file, cancel);
     }
 
-    /// <summary>The copy of a file of a snapshot component; other paths are read as they are.</summary>
+    /// <summary>Where a file or folder of the Exchange snapshot is read; a path outside it is read live.</summary>
     public string GetSnapshotPath(string path, abh cancel)
     {
-        foreach (KeyValuePair<string, string> copy in snapshotCopies)
+        string key = path.TrimEnd(Path.DirectorySeparatorChar);
+        string shadow;
+        if (shadows.TryGetValue(key, out shadow))
         {
-            if (path.StartsWith(copy.Key + Path.DirectorySeparatorChar, StringComparison.Ordinal))
-            {
-                return copy.Value + path.Substring(copy.Key.Length);
-            }
+            return shadow;
         }
-        return path;
+        if (shadows.TryGetValue(Path.GetDirectoryName(key), out shadow))
+        {
+            return Path.Combine(shadow, Path.GetFileName(key));
+        }
+        // A file of a snapshotted component is read from the component's copy.
+        KeyValuePair<string, string> copy = snapshotCopies.FirstOrDefault(c => path.StartsWith(c.Key + Path.DirectorySeparatorChar, StringComparison.Ordinal));
+        return copy.Key == null ? path : copy.Value + path.Substring(copy.Key.Length);
     }
 
-    /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of their files.</summary>
+    /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of each.</summary>
     public void A(IEnumerable<string> components, List<rX> requests, VT rollbackType, abh cancel)
     {
-        snapshotFolder = Path.Combine(Path.GetTempPath(), "vss-" + Guid.NewGuid().ToString("N"));
-        int index = 0;
-        foreach (string component in components.OrderBy(c => c.Length))
+        foreach (string component in components.Where(c => GetSnapshotPath(c, cancel) == c).OrderBy(c => c.Length))
         {
-            if (GetSnapshotPath(component, cancel) != component)
-            {
-                continue;
-            }
-            string copy = Path.Combine(snapshotFolder, (index++).ToString());
-            foreach (string file in Directory.GetFiles(component, "*", SearchOption.AllDirectories))
-            {
-                string target = copy + file.Substring(component.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            snapshotCopies[component] = copy;
+            snapshotCopies[component] = MakeSnapshot(component, cancel);
         }
     }
 
@@ -206,15 +228,35 @@ public class BackupServiceHost
         Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
     }
 
+    /// <summary>
+    /// Takes the Exchange snapshot: each file (the data files) and each folder's files (the log
+    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/&lt;guid&gt;.
+    /// </summary>
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
         VssSnapshotTarget target, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string folder in folders)
+        {
+            string source = folder.TrimEnd(Path.DirectorySeparatorChar);
+            string shadow = Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(shadow);
+            if (File.Exists(source))
+            {
+                File.Copy(source, shadow = Path.Combine(shadow, Path.GetFileName(source)));
+            }
+            foreach (string file in Directory.Exists(source) ? Directory.GetFiles(source) : new string[0])
+            {
+                File.Copy(file, Path.Combine(shadow, Path.GetFileName(file)));
+            }
+            shadows[source] = shadow;
+        }
     }
 
+    /// <summary>The Exchange writer records the outcome of each component's backup in ExchangeFolder/writer.log.</summary>
     public void CompleteBackup(ExchangeComponentInfo component, bool success)
     {
-        throw new NotImplementedException();
+        File.AppendAllText(Path.Combine(EngineSettings.Instance.ExchangeFolder, "writer.log"),
+            string.Format("{0:u} {1} {2} {3}{4}", DateTime.UtcNow, component.StorageGroupName, (component as DatabaseComponentInfo)?.DatabaseName, success ? "completed" : "failed", Environment.NewLine));
     }
 
     /// <summary>Ends the session started with A(session).</summary>
@@ -225,12 +267,20 @@ public class BackupServiceHost
 
     public void DisposeVss()
     {
-        if (snapshotFolder != null && Directory.Exists(snapshotFolder))
+        if (shadows.Count > 0)
         {
-            Directory.Delete(snapshotFolder, true);
+            Directory.Delete(Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow"), true);
+            shadows.Clear();
         }
-        snapshotCopies.Clear();
         currentSession = null;
+        snapshotCopies.Clear();
+        ReleaseSnapshots();
+    }
+
+    private void ReleaseSnapshots()
+    {
         dismissedPaths.Clear();
+        snapshots.ForEach(folder => Directory.Delete(folder, true));
+        snapshots.Clear();
     }
 }

@@ -13,7 +13,7 @@ namespace TorbeRo.Backup.Engine
     /// ID&gt;.db (SqliteDatabaseAccessor), created with its tables on first open. Tables:
     /// connections (the ids GetConnectionId hands out), files (history path, the time the source
     /// file was found deleted) and versions (file, stored size, original size, source modify time,
-    /// backup time, stored path, status 0 complete / 1 broken). Times are UTC ticks.
+    /// backup time, stored path, status 0 complete / 1 broken, block level: null not, 1 full, 0 changed blocks). Times are UTC ticks.
     /// </summary>
     public class HistoryDatabase : TorbeRo.Backup.Engine.Plan.PlanTracker
     {
@@ -22,17 +22,16 @@ namespace TorbeRo.Backup.Engine
             "CREATE TABLE IF NOT EXISTS files (id INTEGER PRIMARY KEY, path TEXT NOT NULL UNIQUE, deleted_utc INTEGER);" +
             "CREATE TABLE IF NOT EXISTS versions (id INTEGER PRIMARY KEY, file_id INTEGER NOT NULL REFERENCES files(id), " +
             "size INTEGER NOT NULL, original_size INTEGER, modified_utc INTEGER NOT NULL, backup_utc INTEGER NOT NULL, " +
-            "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0);" +
+            "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0, block_level INTEGER);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
             "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
-
-        private static readonly System.Xml.Serialization.XmlSerializer VmBackupSerializer =
-            new System.Xml.Serialization.XmlSerializer(typeof(BaseVMBackupData), new[] { typeof(TorbeRo.Backup.Engine.Plan.VM.HyperVBackupData), typeof(TorbeRo.Backup.Engine.Plan.VM.VMBackupData) });
+            "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, host TEXT, vm_name TEXT NOT NULL, type TEXT NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS exchange_backups (database TEXT NOT NULL, created_utc INTEGER NOT NULL, data TEXT NOT NULL, PRIMARY KEY (database, created_utc));" +
+            "CREATE TABLE IF NOT EXISTS pg_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
 
         private const string VersionColumns =
-            "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
+            "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id, v.block_level FROM versions v JOIN files f ON f.id = v.file_id ";
 
         private readonly object sync = new object();
 
@@ -187,10 +186,10 @@ namespace TorbeRo.Backup.Engine
                     insert.ExecuteNonQuery();
                 }
                 using (DatabaseCommand insert = db.Command(
-                    "INSERT INTO versions (file_id, size, original_size, modified_utc, backup_utc, stored_path, status) " +
-                    "SELECT id, ?, ?, ?, ?, ?, ? FROM files WHERE path = ?",
+                    "INSERT INTO versions (file_id, size, original_size, modified_utc, backup_utc, stored_path, status, block_level) " +
+                    "SELECT id, ?, ?, ?, ?, ?, ?, ? FROM files WHERE path = ?",
                     version.CompressedSize, version.OriginalSize, ToTicks(version.ModifyDateUTC), ToTicks(version.BackupDateUTC),
-                    version.CloudPath, version.IsBroken ? 1 : 0, version.HistoryPath))
+                    version.CloudPath, version.IsBroken ? 1 : 0, version.IsBlockLevelFullVersion, version.HistoryPath))
                 {
                     insert.ExecuteNonQuery();
                 }
@@ -239,9 +238,19 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Records a database backup file made in the local folder and not uploaded yet: a version
+        /// with no stored path (its type is in the file name). Returns the version id.
+        /// </summary>
         public long AddBackupVersion(string path, TorbeRo.Backup.Engine.Utils.BackupType type, string databaseName, DateTime createdLocal, string instanceName)
         {
-            throw new NotImplementedException();
+            return AddVersion(new FileVersion
+            {
+                HistoryPath = PathResolver.GetHistoryPath(instanceName, databaseName, System.IO.Path.GetFileName(path)),
+                ModifyDateUTC = createdLocal,
+                BackupDateUTC = createdLocal,
+                CompressedSize = new System.IO.FileInfo(path).Length
+            });
         }
 
         /// <summary>
@@ -291,87 +300,83 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
-        /// <summary>Gives each machine file without a version id the id of its version at the file's modify time.</summary>
+        /// <summary>Gives each machine file without a version id its path's latest recorded version.</summary>
         public void A(List<VMFile> files)
         {
             foreach (VMFile file in files.Where(f => f.FileVersionID == 0))
             {
-                File stored = GetFile("/" + file.HistoryPath.Replace('\\', '/').TrimStart('/'));
-                FileVersion version = stored == null ? null : stored.Versions.LastOrDefault(v => v.ModifyDateUTC <= file.DateModifiedUTC);
-                file.FileVersionID = version == null ? 0 : version.DBId;
+                FileVersion last = GetFile(file.HistoryPath)?.Versions.LastOrDefault();
+                if (last != null)
+                {
+                    file.FileVersionID = last.DBId;
+                    file.DateModifiedUTC = last.ModifyDateUTC;
+                }
             }
         }
 
-        /// <summary>Records a machine backup's metadata (as its XML) with its files in the history.</summary>
+        /// <summary>Records a machine backup (as its XML, with its files) in the history; sets its DBID.</summary>
         public void A(BaseVMBackupData backupData, List<VMFile> files)
         {
             backupData.Files = files;
             var text = new System.IO.StringWriter();
-            VmBackupSerializer.Serialize(text, backupData);
+            new System.Xml.Serialization.XmlSerializer(backupData.GetType()).Serialize(text, backupData);
+            backupData.DBID = Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT INTO vm_backups (host, vm_name, type, data) VALUES (?, ?, ?, ?)",
+                    (backupData as TorbeRo.Backup.Engine.Plan.VM.VMBackupData)?.HostName ?? backupData.HostName, backupData.MachineName, backupData.GetType().FullName, text.ToString()))
+                {
+                    insert.ExecuteNonQuery();
+                }
+                return db.Connection.LastInsertRowId;
+            });
+        }
+
+        /// <summary>Records an Exchange database backup (as its XML, files included); replace: a record of the same backup is updated.</summary>
+        public void AddBackupData(ExchangeBackupData backupData, bool replace)
+        {
+            var text = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(ExchangeBackupData)).Serialize(text, backupData);
             Run(db =>
             {
-                using (DatabaseCommand insert = db.Command("INSERT INTO vm_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                using (DatabaseCommand insert = db.Command("INSERT OR " + (replace ? "REPLACE" : "IGNORE") + " INTO exchange_backups (database, created_utc, data) VALUES (?, ?, ?)",
+                    backupData.StorageGroupName + "\\" + backupData.DatabaseName, ToTicks(backupData.CreateDateUTC), text.ToString()))
                 {
                     return insert.ExecuteNonQuery();
                 }
             });
         }
 
-        /// <summary>Every machine backup recorded in the history, oldest first.</summary>
-        public List<BaseVMBackupData> GetVmBackups()
-        {
-            return Run(db =>
-            {
-                var backups = new List<BaseVMBackupData>();
-                using (DatabaseCommand select = db.Command("SELECT data FROM vm_backups ORDER BY id"))
-                using (var reader = select.Read())
-                {
-                    while (reader.Read())
-                    {
-                        backups.Add((BaseVMBackupData)VmBackupSerializer.Deserialize(new System.IO.StringReader(reader.GetString(0))));
-                    }
-                }
-                return backups;
-            });
-        }
-
-        public void AddBackupData(ExchangeBackupData backupData, bool replace)
-        {
-            throw new NotImplementedException();
-        }
-
         public void SaveDatabaseBackupData(ExchangeBackupData backupData)
         {
-            throw new NotImplementedException();
+            AddBackupData(backupData, true);
         }
 
+        /// <summary>Records a PostgreSQL backup's description (as its XML) in the history.</summary>
         public void AddPGBackupData(PostgreSQLBackupData backupData)
         {
-            throw new NotImplementedException();
+            SaveXml("pg_backups", backupData);
         }
 
         /// <summary>Records a disk-image backup's metadata (as its XML) in the history.</summary>
         public void SaveBackupData(DiskImageBackupData backupData)
         {
-            var text = new System.IO.StringWriter();
-            new System.Xml.Serialization.XmlSerializer(typeof(DiskImageBackupData)).Serialize(text, backupData);
-            Run(db =>
-            {
-                using (DatabaseCommand insert = db.Command("INSERT INTO disk_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
-                {
-                    return insert.ExecuteNonQuery();
-                }
-            });
+            SaveXml("disk_image_backups", backupData);
         }
 
         /// <summary>Records a system image backup's metadata (as its XML) in the history.</summary>
         public void SetCurrentBackup(SystemImageBackupData backupData)
         {
+            SaveXml("system_image_backups", backupData);
+        }
+
+        /// <summary>Inserts the data's XML into a table of (saved_utc, data) rows (table: a constant of this class).</summary>
+        private void SaveXml<T>(string table, T backupData)
+        {
             var text = new System.IO.StringWriter();
-            new System.Xml.Serialization.XmlSerializer(typeof(SystemImageBackupData)).Serialize(text, backupData);
+            new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(text, backupData);
             Run(db =>
             {
-                using (DatabaseCommand insert = db.Command("INSERT INTO system_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                using (DatabaseCommand insert = db.Command("INSERT INTO " + table + " (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
                 {
                     return insert.ExecuteNonQuery();
                 }
@@ -385,12 +390,33 @@ namespace TorbeRo.Backup.Engine
 
         public string GetConfigText(long backupId)
         {
-            throw new NotImplementedException();
+            return ReadVmBackups("WHERE id = ?", backupId).Select(b => b.VMConfig).FirstOrDefault();
         }
 
+        /// <summary>The recorded backups of a machine of a host, oldest first.</summary>
         public List<BaseVMBackupData> GetVmBackups(string host, TorbeRo.Backup.Engine.Status.HostType hostType, string vmName)
         {
-            throw new NotImplementedException();
+            return ReadVmBackups("WHERE host = ? AND vm_name = ?", host, vmName);
+        }
+
+        private List<BaseVMBackupData> ReadVmBackups(string where, params object[] values)
+        {
+            return Run(db =>
+            {
+                var backups = new List<BaseVMBackupData>();
+                using (DatabaseCommand select = db.Command("SELECT id, type, data FROM vm_backups " + where + " ORDER BY id", values))
+                using (SQLiteDataReader reader = select.Read())
+                {
+                    while (reader.Read())
+                    {
+                        var serializer = new System.Xml.Serialization.XmlSerializer(Type.GetType(reader.GetString(1)));
+                        var backup = (BaseVMBackupData)serializer.Deserialize(new System.IO.StringReader(reader.GetString(2)));
+                        backup.DBID = reader.GetInt64(0);
+                        backups.Add(backup);
+                    }
+                }
+                return backups;
+            });
         }
 
         private T Run<T>(Func<DatabaseConnection, T> action)
@@ -460,7 +486,8 @@ namespace TorbeRo.Backup.Engine
                         BackupDateUTC = FromTicks(reader.GetInt64(5)),
                         CloudPath = reader.IsDBNull(6) ? null : reader.GetString(6),
                         IsBroken = reader.GetInt32(7) != 0,
-                        File = new File { DBId = reader.GetInt64(8) }
+                        File = new File { DBId = reader.GetInt64(8) },
+                        IsBlockLevelFullVersion = reader.IsDBNull(9) ? (bool?)null : reader.GetBoolean(9)
                     });
                 }
             }

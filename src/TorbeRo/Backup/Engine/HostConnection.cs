@@ -84,34 +84,44 @@ namespace TorbeRo.Backup.Engine
             return GetHost(hostName);
         }
 
-        /// <summary>The machine backups the account's history records, by the host and machine folders of their files.</summary>
+        /// <summary>
+        /// The hosts and machines whose backup description (LocalPathResolver.BackupDescriptionFileName)
+        /// the account's history holds; each stored description is a restore point, at its modify time.
+        /// </summary>
         protected virtual List<VmHostInfo> LoadHosts()
         {
-            var result = new List<VmHostInfo>();
-            foreach (BaseVMBackupData data in new HistoryComparer(Connection, true, false).B().GetVmBackups().Where(d => d.Files.Count > 0))
+            var found = new List<VmHostInfo>();
+            foreach (PlanHistory.File file in SqliteDatabaseAccessor.GetDatabaseUtil(Connection, !Refresh).GetFiles())
             {
-                string[] parts = data.Files[0].HistoryPath.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
-                VmHostInfo host = GetHost(result, parts[1]);
-                VmInfo vm = host.GetVMData(parts[2]);
-                if (vm == null)
+                string[] parts = file.HistoryPath.Split('/');
+                if (parts.Length != 5 || parts[4] != Status.LocalPathResolver.BackupDescriptionFileName)
                 {
-                    host.Machines.Add(vm = new VmInfo(parts[2]));
+                    continue;
                 }
-                var version = new BrowserItem { Name = data.MachineName, Version = data.CreateDateUTC };
-                version.Files.AddRange(data.Files);
-                vm.Versions.Add(version);
+                VmHostInfo host = found.FirstOrDefault(h => h.Name == parts[2]);
+                if (host == null)
+                {
+                    found.Add(host = new VmHostInfo(parts[2]));
+                }
+                var vm = new VmInfo(parts[3]);
+                vm.Versions.AddRange(file.Versions.Select(v => ToVersion(parts, v)));
+                host.Machines.Add(vm);
             }
-            return result;
+            return found;
         }
 
-        private static VmHostInfo GetHost(List<VmHostInfo> hosts, string name)
+        /// <summary>A restore point; a Hyper-V one lists the files its stored description (HyperVBackupData XML) names.</summary>
+        private BrowserItem ToVersion(string[] parts, FileVersion description)
         {
-            VmHostInfo host = hosts.FirstOrDefault(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase));
-            if (host == null)
+            var version = new BrowserItem { Name = parts[3], Version = description.ModifyDateUTC };
+            if (parts[1] == LocalPathResolver.HyperVFolderName)
             {
-                hosts.Add(host = new VmHostInfo(name));
+                using (System.IO.Stream stored = Connection.OpenStoredVersion(description.CloudPath))
+                {
+                    version.Files.AddRange(((Plan.VM.HyperVBackupData)new System.Xml.Serialization.XmlSerializer(typeof(Plan.VM.HyperVBackupData)).Deserialize(stored)).Files);
+                }
             }
-            return host;
+            return version;
         }
 
         /// <summary>Each stored machine file but the backup description is a disk with a snapshot per machine version.</summary>

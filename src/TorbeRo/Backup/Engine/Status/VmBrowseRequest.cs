@@ -7,10 +7,12 @@ namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
     /// The retention search over the stored versions of virtual machines under the given history
-    /// paths of one host. Which versions fall out of retention follows the storage design.
+    /// paths of one host: each stored file of the named machines loses the versions the plan's
+    /// retention settings let go, as a file of a file backup does.
     /// </summary>
     public class VmBrowseRequest : IBackupRequest
     {
+        private readonly List<BrowseItem> deleteItems = new List<BrowseItem>();
         public VmBrowseRequest(string host, HostType hostType, string[] paths, RetentionPolicy policy, HistoryDatabase counter, AccountContext context, object errorTracker)
         {
             Host = host;
@@ -33,26 +35,23 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected AccountContext Context { get; private set; }
 
-        private readonly List<BrowseItem> items = new List<BrowseItem>();
-
-        /// <summary>The versions of the files under each machine's folder that the plan's retention lets go.</summary>
-        protected override void Run()
-        {
-            BaseBackupPlan plan = Policy as BaseBackupPlan;
-            var retention = new RetentionTask(plan, (HistoryComparer)Context, null);
-            foreach (string path in Paths)
-            {
-                string root = LocalPathResolver.GetPath(true, Host, HostType, path, null).Replace('\\', '/') + "/";
-                foreach (TorbeRo.Backup.Engine.PlanHistory.File file in Context.GetDatabase().GetFiles().Where(f => f.HistoryPath.StartsWith(root, StringComparison.Ordinal)))
-                {
-                    items.AddRange(retention.GetVersionsToDelete(file, plan == null || !plan.RetentionDeleteLastVersion));
-                }
-            }
-        }
-
         public override IEnumerable<BrowseItem> GetDeleteItems()
         {
-            return items;
+            return deleteItems;
+        }
+
+        protected override void Run()
+        {
+            var task = new RetentionTask(Policy as SettingsBase, (HistoryComparer)Context, null);
+            var plan = Policy as BaseBackupPlan;
+            foreach (string vm in Paths)
+            {
+                string folder = HistoryComparer.StoredForm(LocalPathResolver.GetPath(true, Host, HostType, vm, null)) + "/";
+                foreach (PlanHistory.File file in Counter.GetFiles().Where(f => f.HistoryPath.StartsWith(folder, StringComparison.Ordinal)))
+                {
+                    deleteItems.AddRange(task.GetVersionsToDelete(file, plan == null || !plan.RetentionDeleteLastVersion));
+                }
+            }
         }
     }
 }
