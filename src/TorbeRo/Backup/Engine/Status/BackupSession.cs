@@ -339,16 +339,14 @@ namespace TorbeRo.Backup.Engine.Status
             }
         }
 
-        /// <summary>Hands one local file to the upload manager (a found item) and returns its writer.</summary>
-        public override BackupFileWriter A(IFileRequest request, bool wait)
-        {
-            return Hand(request, true);
-        }
-
         /// <summary>Hands one local file to the upload handlers (a processed item) and returns its writer.</summary>
         public override BackupFileWriter A(FileRequest request, uR options)
         {
-            return Hand(request, false);
+            ThrowIfEncrypted();
+            var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
+                HistoryComparer.StoredForm(request.HistoryPath), BackupTime);
+            Raise(new EventArgs<BackupItem>(writer), false, true);
+            return writer;
         }
 
         private void ThrowIfEncrypted()
@@ -358,15 +356,6 @@ namespace TorbeRo.Backup.Engine.Status
                 // Versions are stored as plain copies; never store a plan's files unencrypted.
                 throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
             }
-        }
-
-        private BackupFileWriter Hand(IFileRequest request, bool found)
-        {
-            ThrowIfEncrypted();
-            var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
-                "/" + request.HistoryPath.Replace('\\', '/').TrimStart('/'), BackupTime);
-            Raise(new EventArgs<BackupItem>(writer), found, !found);
-            return writer;
         }
 
         public void AddPathOrState(IFileUploadItem item, bool isNew)
