@@ -21,6 +21,7 @@ public class BackupServiceHost
 
     // Exchange snapshot: each snapshotted file or folder and where its copy is.
     private readonly Dictionary<string, string> shadows = new Dictionary<string, string>();
+    private string shadowRoot;
 
     public event EventHandler<Progress2EventArgs> InnerHashRestart;
 
@@ -226,7 +227,8 @@ public class BackupServiceHost
         foreach (string folder in folders)
         {
             string source = folder.TrimEnd(Path.DirectorySeparatorChar);
-            string shadow = Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow", Guid.NewGuid().ToString("N"));
+            shadowRoot = Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow");
+            string shadow = Path.Combine(shadowRoot, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(shadow);
             if (File.Exists(source))
             {
@@ -255,11 +257,12 @@ public class BackupServiceHost
 
     public void DisposeVss()
     {
-        if (shadows.Count > 0)
+        if (shadowRoot != null && Directory.Exists(shadowRoot))
         {
-            Directory.Delete(Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow"), true);
-            shadows.Clear();
+            Directory.Delete(shadowRoot, true);
         }
+        shadowRoot = null;
+        shadows.Clear();
         currentSession = null;
         ReleaseSnapshots();
     }
