@@ -1,7 +1,8 @@
-// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; taking and reading snapshots is left to the job that designs the snapshot folder.
+// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of a folder (a Hyper-V machine's too) is a copy of it in the temp folder; the Exchange snapshot copies the databases' files into EngineSettings.ExchangeFolder/.shadow and the Exchange writer notes each completed component in ExchangeFolder/writer.log.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Status.Error;
@@ -15,8 +16,15 @@ public class BackupServiceHost
     private static readonly BackupServiceHost Shared = new BackupServiceHost();
     private static VssBackupSession currentSession;
 
+    private readonly List<string> snapshots = new List<string>();
+    // Hyper-V snapshot: each component (a machine's folder) and its copy.
+    private readonly Dictionary<string, string> snapshotCopies = new Dictionary<string, string>();
     private readonly HashSet<string> dismissedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private Guid providerId;
+
+    // Exchange snapshot: each snapshotted file or folder and where its copy is.
+    private readonly Dictionary<string, string> shadows = new Dictionary<string, string>();
+    private string shadowRoot;
 
     public event EventHandler<Progress2EventArgs> InnerHashRestart;
 
@@ -123,7 +131,7 @@ public class BackupServiceHost
 
     public void Reset()
     {
-        dismissedPaths.Clear();
+        ReleaseSnapshots();
         LastError = null;
     }
 
@@ -144,16 +152,42 @@ public class BackupServiceHost
         return LastError;
     }
 
-    /// <summary>Takes a snapshot of the folder and returns the path to read it from.</summary>
+    /// <summary>
+    /// Takes a snapshot of the folder: a copy made now in the temp folder (removed by Reset and
+    /// DisposeVss), and returns the path to read it from.
+    /// </summary>
     public string MakeSnapshot(string path, abh cancel)
     {
-        throw new NotImplementedException();
+        string copy = Path.Combine(Path.GetTempPath(), "snapshot-" + Guid.NewGuid().ToString("N"));
+        snapshots.Add(copy);
+        CopyFolder(path, copy);
+        return copy;
     }
 
-    /// <summary>Lists the folders given, leaving out the dismissed paths and rules.</summary>
+    private static void CopyFolder(string source, string target)
+    {
+        Directory.CreateDirectory(target);
+        foreach (string file in Directory.GetFiles(source))
+        {
+            File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+        }
+        foreach (string folder in Directory.GetDirectories(source))
+        {
+            CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+        }
+    }
+
+    /// <summary>Takes the folders given into the snapshot set; the rules leave nothing out here.</summary>
     public void ProcessDismissing(HashSet<string> dismissing, List<DismissRule> rules, Enum elementType, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string folder in dismissing)
+        {
+            if (!Directory.Exists(folder))
+            {
+                throw new DirectoryNotFoundException(folder);
+            }
+            dismissedPaths.Add(folder);
+        }
     }
 
     /// <summary>Path of the file inside the current snapshot.</summary>
@@ -162,32 +196,69 @@ public class BackupServiceHost
         return GetSnapshotPath(file, cancel);
     }
 
+    /// <summary>Where a file or folder of the Exchange snapshot is read; a path outside it is read live.</summary>
     public string GetSnapshotPath(string path, abh cancel)
     {
-        throw new NotImplementedException();
+        string key = path.TrimEnd(Path.DirectorySeparatorChar);
+        string shadow;
+        if (shadows.TryGetValue(key, out shadow))
+        {
+            return shadow;
+        }
+        if (shadows.TryGetValue(Path.GetDirectoryName(key), out shadow))
+        {
+            return Path.Combine(shadow, Path.GetFileName(key));
+        }
+        // A file of a snapshotted component is read from the component's copy.
+        KeyValuePair<string, string> copy = snapshotCopies.FirstOrDefault(c => path.StartsWith(c.Key + Path.DirectorySeparatorChar, StringComparison.Ordinal));
+        return copy.Key == null ? path : copy.Value + path.Substring(copy.Key.Length);
     }
 
-    /// <summary>Takes the snapshot of the components for the requests.</summary>
+    /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of each.</summary>
     public void A(IEnumerable<string> components, List<rX> requests, VT rollbackType, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string component in components.Where(c => GetSnapshotPath(c, cancel) == c).OrderBy(c => c.Length))
+        {
+            snapshotCopies[component] = MakeSnapshot(component, cancel);
+        }
     }
 
-    /// <summary>Tells the writer of the request whether its backup succeeded.</summary>
+    /// <summary>Tells the writer of the request whether its backup succeeded; the host folder keeps no writer state, so it is logged.</summary>
     public void A(rX request, bool success)
     {
-        throw new NotImplementedException();
+        Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
     }
 
+    /// <summary>
+    /// Takes the Exchange snapshot: each file (the data files) and each folder's files (the log
+    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/&lt;guid&gt;.
+    /// </summary>
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
         VssSnapshotTarget target, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string folder in folders)
+        {
+            string source = folder.TrimEnd(Path.DirectorySeparatorChar);
+            shadowRoot = Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow");
+            string shadow = Path.Combine(shadowRoot, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(shadow);
+            if (File.Exists(source))
+            {
+                File.Copy(source, shadow = Path.Combine(shadow, Path.GetFileName(source)));
+            }
+            foreach (string file in Directory.Exists(source) ? Directory.GetFiles(source) : new string[0])
+            {
+                File.Copy(file, Path.Combine(shadow, Path.GetFileName(file)));
+            }
+            shadows[source] = shadow;
+        }
     }
 
+    /// <summary>The Exchange writer records the outcome of each component's backup in ExchangeFolder/writer.log.</summary>
     public void CompleteBackup(ExchangeComponentInfo component, bool success)
     {
-        throw new NotImplementedException();
+        File.AppendAllText(Path.Combine(EngineSettings.Instance.ExchangeFolder, "writer.log"),
+            string.Format("{0:u} {1} {2} {3}{4}", DateTime.UtcNow, component.StorageGroupName, (component as DatabaseComponentInfo)?.DatabaseName, success ? "completed" : "failed", Environment.NewLine));
     }
 
     /// <summary>Ends the session started with A(session).</summary>
@@ -198,7 +269,21 @@ public class BackupServiceHost
 
     public void DisposeVss()
     {
+        if (shadowRoot != null && Directory.Exists(shadowRoot))
+        {
+            Directory.Delete(shadowRoot, true);
+        }
+        shadowRoot = null;
+        shadows.Clear();
         currentSession = null;
+        snapshotCopies.Clear();
+        ReleaseSnapshots();
+    }
+
+    private void ReleaseSnapshots()
+    {
         dismissedPaths.Clear();
+        snapshots.ForEach(folder => Directory.Delete(folder, true));
+        snapshots.Clear();
     }
 }

@@ -17,7 +17,7 @@ namespace TorbeRo.Backup.Engine.Utils.Report
 
         private static string Folder(string vmName)
         {
-            return Path.Combine(EngineSettings.Instance.HyperVHostFolder, vmName);
+            return TorbeRo.Backup.Engine.Status.HyperVHostSession.GetVmFolder(vmName);
         }
 
         public static void CreateVm(string hostName, string vmName, bool useUefi, string[] diskPaths)
@@ -70,10 +70,11 @@ namespace TorbeRo.Backup.Engine.Utils.Report
             return console != "Off";
         }
 
-        /// <summary>Configuration files of a virtual machine.</summary>
+        /// <summary>Configuration files (*.vmcx) of a machine of the host folder; its snapshots' ones under Snapshots when asked.</summary>
         public static List<string> A(string vmName, bool includeSnapshots, string hostName)
         {
-            throw new NotImplementedException();
+            string folder = TorbeRo.Backup.Engine.Status.HyperVHostSession.GetVmFolder(vmName);
+            return System.IO.Directory.GetFiles(folder, "*.vmcx", includeSnapshots ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly).ToList();
         }
     }
 }
