@@ -32,7 +32,7 @@ abstract class CloudRestoreEngine : BackupRunner2
         : base(plan)
     {
         Plan3 = plan;
-        SetStatus(new PlanStatus(plan.ID));
+        SetStatus(new CopyStatus(plan.ID));
         Status3().SetEngineMode();
         Status3().Save(ExecutionStatus.Initializing);
     }

@@ -26,7 +26,9 @@ namespace TorbeRo.Backup.Engine
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
             "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS pg_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
+            "CREATE TABLE IF NOT EXISTS pg_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS database_backups (id INTEGER PRIMARY KEY, host TEXT, name TEXT, database_id TEXT, tag TEXT, type TEXT, " +
+            "start_utc INTEGER NOT NULL, end_utc INTEGER NOT NULL, bytes INTEGER NOT NULL, compressed INTEGER NOT NULL, encrypted INTEGER NOT NULL);";
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -306,6 +308,20 @@ namespace TorbeRo.Backup.Engine
         public void SaveDatabaseBackupData(ExchangeBackupData backupData)
         {
             throw new NotImplementedException();
+        }
+
+        /// <summary>Records one database backup run (Oracle): the database, the kind, when and how many bytes.</summary>
+        public void AddDatabaseBackup(string host, string name, string databaseId, string tag, string type, DateTime startUtc, DateTime endUtc,
+            long bytes, bool compressed, bool encrypted)
+        {
+            Run(db =>
+            {
+                using (DatabaseCommand insert = db.Command("INSERT INTO database_backups (host, name, database_id, tag, type, start_utc, end_utc, bytes, compressed, encrypted) " +
+                    "VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?)", host, name, databaseId, tag, type, ToTicks(startUtc), ToTicks(endUtc), bytes, compressed ? 1 : 0, encrypted ? 1 : 0))
+                {
+                    return insert.ExecuteNonQuery();
+                }
+            });
         }
 
         /// <summary>Records a PostgreSQL backup's description (as its XML) in the history.</summary>

@@ -17,7 +17,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public void SaveBackupHistory(string host, string name, object databaseId, string tag, OracleBackupType backupType, DateTime startUtc, DateTime endUtc, long bytes, bool compressed, bool encrypted)
         {
-            throw new NotImplementedException();
+            database.AddDatabaseBackup(host, name, Convert.ToString(databaseId), tag, backupType.ToString(), startUtc, endUtc, bytes, compressed, encrypted);
         }
     }
 }

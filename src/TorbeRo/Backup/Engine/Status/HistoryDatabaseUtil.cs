@@ -145,11 +145,12 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>
-        /// Removes the oldest history records that storage no longer holds.
+        /// Removes the oldest history records that storage no longer holds (after a purge outside
+        /// the history, e.g. the Oracle engine's), and records what it holds new: a rebuild.
         /// </summary>
         public void DeleteOldestHistory(Action<HistoryDatabase> onDone, IEnumerable<string> paths, bool keepOld)
         {
-            throw new NotImplementedException();
+            A(onDone, paths, keepOld);
         }
 
         /// <summary>

@@ -7,6 +7,10 @@ namespace TorbeRo.Backup.Engine.Status
 
         public string InstanceName { get; set; }
 
+        /// <summary>The account backup sets are written to (set by the connection that holds these settings).</summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public TorbeRo.Backup.Engine.Cloud.Connection.BaseConnection Storage { get; set; }
+
         public string GetHost()
         {
             return Host;

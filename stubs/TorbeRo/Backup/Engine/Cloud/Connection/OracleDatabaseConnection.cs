@@ -5,6 +5,8 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
 {
     public class OracleDatabaseConnection : FileSystemConnection
     {
+        private OracleDatabaseSettings databaseSettings;
+
         public OracleDatabaseConnection()
         {
             DatabaseSettings = new OracleDatabaseSettings();
@@ -15,6 +17,15 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         /// <summary>The Oracle DBID of the database.</summary>
         public long DatabaseID { get; set; }
 
-        public OracleDatabaseSettings DatabaseSettings { get; set; }
+        /// <summary>The database; its Storage is this account, the device RMAN writes backup sets to.</summary>
+        public OracleDatabaseSettings DatabaseSettings
+        {
+            get { return databaseSettings; }
+            set
+            {
+                databaseSettings = value;
+                value.Storage = this;
+            }
+        }
     }
 }
