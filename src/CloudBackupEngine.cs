@@ -80,7 +80,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	protected CloudBackupEngine(BaseBackupPlan aPlan) : base(aPlan)
 	{
 		Plan5 = aPlan;
-		base.SetStatus(new PlanStatus(aPlan.ID));
+		base.SetStatus(new CopyStatus(aPlan.ID));
 		Status3().SetEngineMode();
 		Status3().Save(ExecutionStatus.Running);
 	}

@@ -27,9 +27,9 @@ public static class OracleNotificationHelper
         backuplog.InstanceName = oraConnection.DatabaseSettings.InstanceName;
         backuplog.SqlVersion = ora.Title;
         backuplog.Size = ((CopyStatus)ora.Status3()).UploadedFileSize;
-        // Success needs the Uploaded mode; Canceled maps to canceled and every other mode,
-        // including still running, to error.
-        if (((CopyStatus)ora.Status3()).Mode == ExecutionStatus.Uploaded)
+        // Success needs the Uploaded mode or the final Completed one (the only mode a finished
+        // backup has); Canceled maps to canceled and every other mode, including still running, to error.
+        if (((CopyStatus)ora.Status3()).Mode is ExecutionStatus.Uploaded or ExecutionStatus.Completed)
         {
             backuplog.Result = ActionCommandResult.Success;
         }

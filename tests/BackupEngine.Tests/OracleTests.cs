@@ -31,7 +31,10 @@ public class OracleTests
     [Fact]
     public void BacksUpWithEachSwitchThenDeletesTheObsoleteSets()
     {
+        plan.Notification.SendNotification = EngineSettings.Instance.NotificationSettings.UseSMTPServer = true;
+        EngineSettings.Instance.NotificationSettings.OutboxFolder = Path.Combine(folder, "outbox");
         Assert.True(Backup(OracleBackupType.FULL));
+        Assert.Contains("Result: Success", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "outbox"))[0]));
         Assert.Equal(new[] { 1, 1 }, Stored("system01.dbf", "users01.dbf"));
         Write("users01.dbf", "users 2");
         Assert.True(Backup(OracleBackupType.LV1));

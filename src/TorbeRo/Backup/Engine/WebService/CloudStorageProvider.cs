@@ -2,5 +2,6 @@ namespace TorbeRo.Backup.Engine.WebService
 {
     public enum CloudStorageProvider
     {
+        FileSystem
     }
 }

@@ -21,7 +21,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
 
         public override CBackupCloudStorageProvider GetCloudStorageProviderType
         {
-            get { throw new NotImplementedException(); }
+            get { return CBackupCloudStorageProvider.FileSystem; }
         }
 
         public override string GetRootFolderPath(bool includePrefix)
