@@ -430,14 +430,15 @@ namespace TorbeRo.Backup.Engine.Status
             WaitForCompletion();
         }
 
+        /// <summary>The settings files go through the queue like any item: nothing to open first.</summary>
         public void BeginSettingsUpload()
         {
-            throw new NotImplementedException();
         }
 
+        /// <summary>Waits until the settings files handed so far are uploaded.</summary>
         public void EndSettingsUpload()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         /// <summary>Uploads go straight from the local files: there is no temp folder to remove.</summary>
