@@ -551,7 +551,8 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		}
 		_psql?.Dispose();
-		BackupServiceHost.Instance().DisposeVss();
+		_psql = null;
+		BackupServiceHost.Instance().Reset();
 
 		// Clears FatalException before the base finish runs, so an error stored during the run is
 		// not passed on from here.

@@ -388,29 +388,31 @@ namespace TorbeRo.Backup.Engine.Status
             Save();
         }
 
+        /// <summary>The history records each version as it is stored: there is no transaction to open.</summary>
         public void Begin()
         {
-            throw new NotImplementedException();
         }
 
+        /// <summary>Versions are recorded as each item runs: a commit has nothing to open.</summary>
         public void BeginCommit()
         {
-            throw new NotImplementedException();
         }
 
+        /// <summary>Waits until the items handed so far are stored and recorded.</summary>
         public void Commit()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
+        /// <summary>The history database is written at once: nothing is left to save.</summary>
         public void Save()
         {
-            throw new NotImplementedException();
         }
 
-        public void CompleteBackup()
+        /// <summary>Ends the backup transaction once the queued items ran.</summary>
+        public virtual void CompleteBackup()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         public void UploadHistory()
