@@ -1,7 +1,8 @@
-// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of a folder is a copy of it in the temp folder; the Exchange snapshot copies the databases' files into EngineSettings.ExchangeFolder/.shadow and the Exchange writer notes each completed component in ExchangeFolder/writer.log.
+// Stand-in for the VSS snapshot service host: keeps the handlers and state of a snapshot session; a snapshot of a folder (a Hyper-V machine's too) is a copy of it in the temp folder; the Exchange snapshot copies the databases' files into EngineSettings.ExchangeFolder/.shadow and the Exchange writer notes each completed component in ExchangeFolder/writer.log.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Status.Error;
@@ -16,6 +17,8 @@ public class BackupServiceHost
     private static VssBackupSession currentSession;
 
     private readonly List<string> snapshots = new List<string>();
+    // Hyper-V snapshot: each component (a machine's folder) and its copy.
+    private readonly Dictionary<string, string> snapshotCopies = new Dictionary<string, string>();
     private readonly HashSet<string> dismissedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private Guid providerId;
 
@@ -201,19 +204,28 @@ public class BackupServiceHost
         {
             return shadow;
         }
-        return shadows.TryGetValue(Path.GetDirectoryName(key), out shadow) ? Path.Combine(shadow, Path.GetFileName(key)) : path;
+        if (shadows.TryGetValue(Path.GetDirectoryName(key), out shadow))
+        {
+            return Path.Combine(shadow, Path.GetFileName(key));
+        }
+        // A file of a snapshotted component is read from the component's copy.
+        KeyValuePair<string, string> copy = snapshotCopies.FirstOrDefault(c => path.StartsWith(c.Key + Path.DirectorySeparatorChar, StringComparison.Ordinal));
+        return copy.Key == null ? path : copy.Value + path.Substring(copy.Key.Length);
     }
 
-    /// <summary>Takes the snapshot of the components for the requests.</summary>
+    /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of each.</summary>
     public void A(IEnumerable<string> components, List<rX> requests, VT rollbackType, abh cancel)
     {
-        throw new NotImplementedException();
+        foreach (string component in components.Where(c => GetSnapshotPath(c, cancel) == c).OrderBy(c => c.Length))
+        {
+            snapshotCopies[component] = MakeSnapshot(component, cancel);
+        }
     }
 
-    /// <summary>Tells the writer of the request whether its backup succeeded.</summary>
+    /// <summary>Tells the writer of the request whether its backup succeeded; the host folder keeps no writer state, so it is logged.</summary>
     public void A(rX request, bool success)
     {
-        throw new NotImplementedException();
+        Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
     }
 
     /// <summary>
@@ -261,6 +273,7 @@ public class BackupServiceHost
             shadows.Clear();
         }
         currentSession = null;
+        snapshotCopies.Clear();
         ReleaseSnapshots();
     }
 

@@ -170,11 +170,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public override void Scan(PlanItems items, PlanItems excludedItems, Guid planId)
         {
-            if (Settings.GetEncryptionSettings().Enabled)
-            {
-                // Versions are stored as plain copies; never store a plan's files unencrypted.
-                throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
-            }
+            ThrowIfEncrypted();
             HistoryDatabase history = Context.GetDatabase();
             Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> known = history.GetFiles().ToDictionary(f => f.HistoryPath);
             List<string> excluded = excludedItems.Select(i => GetDestination(i.Path).TrimEnd('/')).ToList();
@@ -340,6 +336,25 @@ namespace TorbeRo.Backup.Engine.Status
                     : historyPath;
                 Raise(new EventArgs<BackupItem>(new FileVersionUpload(GetConnection(), Context.GetDatabase(), file, path,
                     BackupTime)), true, false);
+            }
+        }
+
+        /// <summary>Hands one local file to the upload handlers (a processed item) and returns its writer.</summary>
+        public override BackupFileWriter A(FileRequest request, uR options)
+        {
+            ThrowIfEncrypted();
+            var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
+                HistoryComparer.StoredForm(request.HistoryPath), BackupTime);
+            Raise(new EventArgs<BackupItem>(writer), false, true);
+            return writer;
+        }
+
+        private void ThrowIfEncrypted()
+        {
+            if (Settings.GetEncryptionSettings().Enabled)
+            {
+                // Versions are stored as plain copies; never store a plan's files unencrypted.
+                throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
             }
         }
 
