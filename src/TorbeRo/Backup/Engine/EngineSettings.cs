@@ -293,6 +293,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder of the Exchange and VSS stand-ins: the databases' files, their snapshots (.shadow) and the writer's record.</summary>
         public string ExchangeFolder { get; set; }
 
+        /// <summary>The folder of data files the Oracle RMAN stand-in backs up and restores as the database.</summary>
+        public string OracleFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }
