@@ -55,7 +55,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The part of <paramref name="path"/> below its volume root.</summary>
         public static string A(string path)
         {
-            // A drive path ("C:\\a") keeps its drive root where the platform's own root differs (Mono reads it as relative).
+            // A drive path (C:\a) keeps its drive root where the platform's own root differs (Mono reads it as relative).
             string root = path.Length > 1 && path[1] == ':' ? path.Substring(0, 2) : Path.GetPathRoot(path) ?? string.Empty;
             string rest = path.Substring(root.Length).Replace('/', '\\');
             return "\\" + rest.TrimStart('\\');
