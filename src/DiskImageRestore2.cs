@@ -252,8 +252,6 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 
 	protected override string GetPathPattern()
 	{
-		// The hidden pattern (FE) is read as what it must strip: the volume's mount point that
-		// starts the item path, longest first.
-		return string.Join("|", backupData.DiskInfo.SelectMany(d => d.Volumes).SelectMany(v => v.MountPoints).OrderByDescending(m => m.Length).Select(m => "^" + System.Text.RegularExpressions.Regex.Escape(m.TrimEnd('\\'))));
+		return LocalizedStrings.Messages.FE();
 	}
 }

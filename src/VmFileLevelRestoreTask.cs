@@ -116,8 +116,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
 
     protected override string GetPathPattern()
     {
-        // A regex for the "disk\volume" start of an item path (the separator SplitLocation splits on).
-        return System.Text.RegularExpressions.Regex.Escape(string.Join("\\", new[] {diskName, volumeName}));
+        return string.Join(LocalizedStrings.Messages.II(), new[] {diskName, volumeName});
     }
 
     private static string[] SplitLocation(string item)

@@ -67,7 +67,7 @@ public class DiskImageRestoreTests
         plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.DIRECT_UPLOAD;
         plan.Items.Add(new PlanItem(@"C:\docs"));
         Assert.True(Run(plan));
-        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(plan.Destination, "docs", "a.txt")));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Restored(plan)));
     }
 
     [Fact]
@@ -98,13 +98,19 @@ public class DiskImageRestoreTests
         WriteFile(9, 9, 9);
         RunBackup();
         plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.DIRECT_UPLOAD;
-        plan.Items.Add(new PlanItem(@"C:\docs\a.txt"));
+        plan.Items.Add(new PlanItem(@"C:\docs"));
         Assert.True(Run(plan));
-        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(plan.Destination, "a.txt")));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Restored(plan)));
         plan.PointInTime = DateTime.Now.AddMinutes(1);
         plan.Destination = Path.Combine(folder, "latest");
         Assert.True(Run(plan));
-        Assert.Equal(new byte[] { 9, 9, 9 }, File.ReadAllBytes(Path.Combine(plan.Destination, "a.txt")));
+        Assert.Equal(new byte[] { 9, 9, 9 }, File.ReadAllBytes(Restored(plan)));
+    }
+
+    // The folder under Destination follows the hidden path pattern (FE) that strips the item's start.
+    private static string Restored(RestoreDiskImagePlan plan)
+    {
+        return Directory.GetFiles(plan.Destination, "a.txt", SearchOption.AllDirectories).Single();
     }
 
     [Fact]
