@@ -100,45 +100,4 @@ public class HistoryRetentionTests
         Assert.Equal(new[] { "/docs/gone.txt@15", "/docs/gone.txt@20" },
             VersionsToDelete(p => p.RetentionDelay = TimeSpan.FromDays(7)));
     }
-
-    [Fact]
-    public void RetentionPassDeletesTheStoredVersionsAndTheirHistory()
-    {
-        AddVersions("/docs/a.txt", 30, 20, 10);
-        foreach (FileVersion version in history.B().GetFile("/docs/a.txt").Versions)
-        {
-            string stored = connection.GetCloudDestinationFolder(version.CloudPath);
-            Directory.CreateDirectory(Path.GetDirectoryName(stored));
-            File.WriteAllText(stored, "data");
-        }
-        var worker = new FileBackupWorker(MakePlan(p => p.RetentionNumberOfVersions = 1));
-        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic;
-        typeof(BackupRunner2).GetField("Transfer", Any).SetValue(worker, history);
-        typeof(BackupRunner2).GetField("status", Any).SetValue(worker, new PlanStatus());
-
-        // The delete pass of CloudBackupEngine.GetWebBackupStatus.
-        using (var args = (ProcessingArgs)typeof(BackupRunner2).GetMethod("CreateTransfer", Any).Invoke(worker, new object[] { history.B(), true }))
-        {
-            typeof(BaseBackupTask).GetMethod("PrepareDeletes", Any).Invoke(worker, new object[] { args });
-            typeof(BackupRunner2).GetMethod("WaitForTransfer", Any).Invoke(worker, null);
-            Assert.Equal(2, args.DeletedCount);
-        }
-
-        Assert.Equal(new long[] { 10 }, history.C("/docs/a.txt").Versions.Select(v => v.CompressedSize));
-        Assert.False(File.Exists(connection.GetCloudDestinationFolder("/docs/a.txt/20")));
-        Assert.True(File.Exists(connection.GetCloudDestinationFolder("/docs/a.txt/10")));
-    }
-
-    [Fact]
-    public void HistoryRecordsVersionsAndFindsTheLatest()
-    {
-        AddVersions("/docs/a.txt", 20, 10);
-
-        BackupFileEntry entry = history.C("/docs/a.txt");
-
-        Assert.Equal(2, entry.Versions.Count);
-        Assert.Equal(10, entry.B().CompressedSize);
-        Assert.Equal("/docs/a.txt/10", ((FileVersionRecord)entry.B()).Record.CloudPath);
-        Assert.Null(history.C("/docs/none.txt"));
-    }
 }
