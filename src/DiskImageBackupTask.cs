@@ -459,9 +459,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     {
         var volumeInfoCommunications = diskInfo.SelectMany(di => di.Volumes).Where(v => v.Enabled).ToList();
 
-        // The predicate assigns rather than compares, so every volume of every listed disk is set
-        // Enabled and kept; the later BackupOptions assignment therefore reaches all volumes.
-        var volumeInfos = diskImageBackupTasks.SelectMany(dit => dit.GetVolumes()).Where(v => v.Enabled = true).ToList();
+        var volumeInfos = diskImageBackupTasks.SelectMany(dit => dit.GetVolumes()).Where(v => v.Enabled).ToList();
 
         foreach (var volumeInfo in volumeInfos)
         {

@@ -66,6 +66,37 @@ public class DiskImageTests
         }
     }
 
+    // The system-disk mode keeps the active partition only; the chosen-volumes mode keeps the plan's enabled volumes only.
+    [Theory]
+    [InlineData(BackupDiskImagePlan.BackupVolumeMode.SystemDisk, "p32256.Unknown")]
+    [InlineData(BackupDiskImagePlan.BackupVolumeMode.SelectedVolumes, "p4096512.Unknown")]
+    public void StoresOnlyTheChosenVolumes(BackupDiskImagePlan.BackupVolumeMode mode, string stored)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "diskimage-" + Guid.NewGuid().ToString("N"));
+        string disks = Path.Combine(folder, "disks"), storage = Path.Combine(folder, "storage");
+        Directory.CreateDirectory(disks);
+        string image = Path.Combine(disks, "disk0.img");
+        using (var stream = File.Create(image))
+        using (var disk = DiscUtils.Raw.Disk.Initialize(stream, Ownership.None, 8 * 1024 * 1024))
+        {
+            var table = BiosPartitionTable.Initialize(disk);
+            table.CreatePrimaryBySector(63, 8000, BiosPartitionTypes.Ntfs, true);
+            table.CreatePrimaryBySector(8001, 16000, BiosPartitionTypes.Ntfs, false);
+        }
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.DiskImagesFolder = disks;
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
+        EngineSettings.Instance.Accounts.Add(connection);
+        var info = DiskImageDisk.Open(image, 0).GetDiskInfo();
+        info.Volumes[0].Enabled = false;
+        var plan = new BackupDiskImagePlan { ID = Guid.NewGuid(), Name = "Disks", ConnectionID = connection.ID.ToString(), BackupVolumes = mode, DiskInfo = new[] { info }, BlockSize = 64 * 1024 };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+
+        Assert.True(Run(plan));
+        var volumes = Directory.GetDirectories(Directory.GetDirectories(Path.Combine(storage, "DiskImage"))[0], "p*");
+        Assert.Equal(new[] { stored }, volumes.Select(Path.GetFileName));
+    }
+
     // Blocks in the newest stored version: a header (lengths, a flag, one MD5 per 64 KB block), then (index, bytes) per block.
     private static int StoredBlocks(string folder)
     {
