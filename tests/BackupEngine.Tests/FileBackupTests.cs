@@ -53,6 +53,40 @@ public class FileBackupTests
         Assert.Equal(1, PlanStatus.Load(plan.ID).DeletedFileCount);
     }
 
+    // A file that cannot be stored makes the run an Error with one failed file; a missing source path only a Warning.
+    [Theory]
+    [InlineData(true, ExecutionStatus.Error, 1, 1)]
+    [InlineData(false, ExecutionStatus.Warning, 2, 0)]
+    public void FinalStatusCountsTheFailedFiles(bool blockOne, ExecutionStatus mode, int uploaded, int failed)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source"), stored = Path.Combine(folder, "storage", source.TrimStart('/'));
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+        File.WriteAllText(Path.Combine(source, "b.txt"), "bee");
+        Directory.CreateDirectory(stored);
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+        plan.Items.Add(new PlanItem(source));
+        if (blockOne)
+        {
+            File.WriteAllText(Path.Combine(stored, "b.txt"), "a file where b.txt's folder of versions goes");
+        }
+        else
+        {
+            plan.Items.Add(new PlanItem(Path.Combine(folder, "missing")));
+        }
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+
+        Assert.False(Run(plan));
+        PlanStatus status = PlanStatus.Load(plan.ID);
+        Assert.Equal(mode, status.Mode);
+        Assert.Equal(uploaded, status.UploadedFileCount);
+        Assert.Equal(failed, status.FailedFileCount);
+    }
+
     private static bool Run(Plan plan)
     {
         var worker = new FileBackupWorker(plan);
