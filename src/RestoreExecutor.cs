@@ -923,9 +923,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     /// <summary>
     /// Writes the download report as JSON. Results without an error message count as copied only
-    /// when they are downloads, and any result with an error message counts as failed. The size
-    /// fields are set the other way around: DataCopied takes the total size and DataToRestore takes
-    /// the uploaded size.
+    /// when they are downloads, and any result with an error message counts as failed.
     /// </summary>
     private void SaveReport(string fileName)
     {
@@ -940,8 +938,8 @@ internal class RestoreExecutor : CloudRestoreEngine
             Duration = SizeFormatter.GetTimeSpanAsInt(DateTime.Now.Subtract(UpdateTrackerPlan())),
             Error = Status3().Error == null ? string.Empty : Status3().Error.ToString(),
             Result = Status3().Mode.ToString(),
-            DataCopied = Status3().TotalDataSize,
-            DataToRestore = Status3().TotalUploadedFileSize,
+            DataCopied = Status3().TotalUploadedFileSize,
+            DataToRestore = Status3().TotalDataSize,
             FilesCopied = new List<BaseBackupTask.ReportInfoJson>(),
             FilesFailed = new List<BaseBackupTask.ReportInfoErrorJson>()
         };
