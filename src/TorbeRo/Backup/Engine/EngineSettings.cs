@@ -146,6 +146,7 @@ namespace TorbeRo.Backup.Engine
 
         public static string GetThumbnailsArchivePath(string archiveName)
         {
+            Directory.CreateDirectory(Path.Combine(defaultSettingsFolder, "thumbnails"));
             return Path.Combine(defaultSettingsFolder, "thumbnails", archiveName);
         }
 
@@ -273,6 +274,7 @@ namespace TorbeRo.Backup.Engine
 
         /// <summary>The folder the Hyper-V host stand-in keeps its machines in: one subfolder per machine.</summary>
         public string HyperVHostFolder { get; set; }
+
         /// <summary>The folder the ESXi stand-ins use as the host: each subfolder a datastore, each machine a folder in it with a .vmx config and disk image files.</summary>
         public string EsxiHostFolder { get; set; }
 
