@@ -1,6 +1,6 @@
-// Stand-in for the physical disk enumerator: will list the disk image files of the disks folder as the machine's disks; the listing waits for the disk stand-in's design.
-using System;
+// Stand-in for the physical disk enumerator: lists the disk image files of the disks folder as the machine's disks (through DiskInfoProvider).
 using System.Collections.Generic;
+using System.Linq;
 using TorbeRo.Backup.DiskImage.data;
 using TorbeRo.Base.StreamImpl;
 
@@ -11,7 +11,7 @@ namespace TorbeRo.Backup.Engine
     {
         public List<DiskInfoCommunication> A(ICancelable cancel)
         {
-            throw new NotImplementedException();
+            return DiskInfoProvider.Instance.GetDisks().ToList();
         }
     }
 }
