@@ -308,13 +308,12 @@ internal class RestoreExecutor : CloudRestoreEngine
                             }
 
                             // The sub path is treated as a folder first. If no folder matches, it
-                            // is treated as a single file, and that lookup result is added even
-                            // when it is null.
+                            // is treated as a single file, added when found.
                             var rootFolder = snapShotToRestore.FindFolder(pathParts);
                             if (rootFolder == null)
                             {
                                 var fileItem = snapShotToRestore.FindFile(pathParts);
-                                fileList.Add(fileItem);
+                                if (fileItem != null) fileList.Add(fileItem);
                             }
                             else
                             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Plan.VM;
 using TorbeRo.Backup.Engine.Status;
 using Xunit;
@@ -128,5 +129,30 @@ public class EsxiTests
         string created = Path.Combine(folder, "host", "datastore1", "vm1_1");
         Assert.Equal(original, File.ReadAllBytes(Path.Combine(created, "vm1.vmdk")));
         Assert.Contains("poweredOff", File.ReadAllText(Path.Combine(created, "vm1.vmx")));
+    }
+
+    [Fact]
+    public void RestoresTheStoredFilesOfAVmSnapshotToADirectoryAndFailsOnAPathItLacks()
+    {
+        string disk = AddVm("vm1", true);
+        Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
+        DateTime point = new HistoryComparer(connection, true, false).B().GetFile("/VMware/esxi1/vm1/vm.backup.db").Versions[0].ModifyDateUTC;
+        string item = "VMware\\esxi1\\vm1|" + point.ToString("o") + "||";
+        string destination = Path.Combine(folder, "restored");
+        Assert.True(RestoreSnapshot(item + "vm1", destination, point));
+        Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(destination, "vm1.vmdk")));
+        Assert.Contains("<GuestId>ubuntu64Guest</GuestId>", File.ReadAllText(Path.Combine(destination, "vm.config")));
+        Assert.False(RestoreSnapshot(item + "vm1\\none.vmdk", destination, point));
+        Assert.Contains("Error files not found for restore.", File.ReadAllText(TordaFenLogger.LogFileName));
+    }
+
+    private bool RestoreSnapshot(string item, string destination, DateTime point)
+    {
+        var plan = new RestorePlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), Destination = destination, RestorePlanType = RestorePlanType.Esx, PointInTime = point };
+        plan.Items.Add(new PlanItem(item));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var executor = new RestoreExecutor(plan);
+        executor.SetLicenseBypassed(true);
+        return executor.Run2();
     }
 }

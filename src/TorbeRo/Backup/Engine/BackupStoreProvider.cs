@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Status;
 
@@ -41,9 +43,40 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The machine stored under the given path (host type\host\machine, as LocalPathResolver lays it
+        /// out), or null: one snapshot per stored backup description, at its modify time, holding the
+        /// machine's folder with its other stored files. A file's path on the machine is the item path
+        /// of that folder at the snapshot's time (CloudPathResolver.GetSubPath), then its name.
+        /// </summary>
         public StoredVmInfo GetVmOwnerPath(string vmFilePath)
         {
-            throw new NotImplementedException();
+            string folder = HistoryComparer.StoredForm(vmFilePath).TrimEnd('/') + "/";
+            List<PlanHistory.File> files = GetDatabase().GetFiles().Where(f => f.HistoryPath.StartsWith(folder, StringComparison.Ordinal)).ToList();
+            PlanHistory.File description = files.FirstOrDefault(f => f.HistoryPath == folder + LocalPathResolver.BackupDescriptionFileName);
+            if (description == null)
+            {
+                return null;
+            }
+            files.Remove(description);
+            string vmName = folder.TrimEnd('/').Substring(folder.TrimEnd('/').LastIndexOf('/') + 1);
+            var vm = new StoredVmInfo(vmFilePath, new StoredVmIndex(3));
+            foreach (FileVersion point in description.Versions)
+            {
+                var root = new VmFolder { Name = vmName };
+                string prefix = CloudPathResolver.GetSubPath(vmFilePath, point.ModifyDateUTC, vmName) + "\\";
+                for (int index = 0; index < files.Count; index++)
+                {
+                    var file = new VimVmFile { Name = files[index].HistoryPath.Substring(folder.Length).Replace('/', '\\') };
+                    file.Versions.AddRange(files[index].Versions.Select(v => new VimVmFile { Name = file.Name, ModifiedUTC = v.ModifyDateUTC,
+                        SourceFile = new VimVmFile.SourceLocation { LocalPath = prefix + file.Name }, Disk = new VimVmFile.StoredDisk { Index = index } }));
+                    root.Files.Add(file);
+                }
+                var snapshot = new VimSnapshotDescription { CreatedUTC = point.ModifyDateUTC };
+                snapshot.Folders.Add(root);
+                vm.Snapshots.Add(snapshot);
+            }
+            return vm;
         }
     }
 }

@@ -22,10 +22,12 @@ namespace TorbeRo.Backup.Engine
 
         public List<IVmFile> Files { get; private set; }
 
-        /// <summary>Reads the snapshot's file tree from storage (decrypting with the password).</summary>
+        /// <summary>
+        /// Reads the snapshot's file tree from storage: the store reads it with the snapshot list
+        /// (BackupStoreProvider.GetVmOwnerPath), so an empty tree stays empty.
+        /// </summary>
         public void Load(bool force, string password, abh cancel)
         {
-            throw new NotImplementedException();
         }
 
         public void Refresh()
