@@ -50,11 +50,12 @@ public static class ArchiveStore
         }
     }
 
-    /// <summary>Deletes a file that another process may still hold open; errors are ignored when asked.</summary>
+    /// <summary>Deletes a file or folder that another process may still hold open; errors are ignored when asked.</summary>
     public static void DeleteShared(string path, bool ignoreErrors)
     {
         try
         {
+            DeleteDirectory(path, true);
             Delete(path, false);
         }
         catch (Exception)

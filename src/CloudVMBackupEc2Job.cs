@@ -505,7 +505,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                         using (var fs = new DiscUtils.Ntfs.NtfsFileSystem(snapshotStream))
                         {
-                            using (var mountedFile = fs.OpenFile(@"$BITLK\MFT\$Data", FileMode.Open))
+                            // Reading the MFT file whole makes the metafile stream save it.
+                            using (var mountedFile = fs.OpenFile(@"$MFT", FileMode.Open))
                             {
                                 byte[] tmpDataBuffer = new byte[mountedFile.Length];
                                 int tmpTotalRead = 0;
@@ -699,14 +700,14 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             if (VMBackupEC2Plan.AMIRetentionTime != TimeSpan.MaxValue)
             {
                 List<BackupVersion> picks = files.Where(IsOldVersionAMI).ToList();
-                // When every version is older than the retention time, the last entry of picks
-                // (the oldest) is dropped from the list, so one version is never removed by age
+                // When every version is older than the retention time, the first entry of picks
+                // (the newest) is dropped from the list, so one version is never removed by age
                 // alone.
                 if (VMBackupEC2Plan.AMIRetentionDeleteLastVersion
                     && picks.Count > 0
                     && picks.Count == files.Count)
                 {
-                    picks.RemoveAt(picks.Count - 1);
+                    picks.RemoveAt(0);
                 }
 
                 foreach (BackupVersion item in picks)
@@ -818,7 +819,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                     && picks.Count > 0
                     && picks.Count == files.Count)
                 {
-                    picks.RemoveAt(picks.Count - 1);
+                    picks.RemoveAt(0);
                 }
 
                 foreach (BackupVersion item in picks)

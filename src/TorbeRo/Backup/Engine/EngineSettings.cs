@@ -271,6 +271,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder whose *.img raw image files the disk stand-ins read and write as the machine's disks.</summary>
         public string DiskImagesFolder { get; set; }
 
+        /// <summary>The folder the EC2 stand-in keeps its instances, volumes, snapshots, images and this machine's instance id in.</summary>
+        public string Ec2Folder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

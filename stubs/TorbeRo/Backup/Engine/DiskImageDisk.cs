@@ -29,7 +29,7 @@ namespace TorbeRo.Backup.Engine
         {
             using (var disk = new DiscUtils.Raw.Disk(imagePath, FileAccess.Read))
             {
-                var info = new DiskInfoCommunication { DiskNumber = number, Enabled = true, PartitionTableType = PartitionTableType.MBR, Model = Path.GetFileName(imagePath) };
+                var info = new DiskInfoCommunication { DiskNumber = number, Enabled = true, PartitionTableType = PartitionTableType.MBR, SCSITargetId = (ushort)number, Model = Path.GetFileName(imagePath) };
                 info.DiskId = new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(Path.GetFileName(imagePath) + disk.Signature)));
                 var volumes = new List<VolumeInfo>();
                 var comms = new List<VolumeInfoCommunication>();
@@ -166,9 +166,10 @@ namespace TorbeRo.Backup.Engine
             return new MemoryStream(map, false);
         }
 
+        /// <summary>The volume as read past BitLocker: the image files hold no BitLocker volumes, so the volume itself.</summary>
         public SparseStream GetBitLockerShadowStream(VolumeInfo volume)
         {
-            throw new NotImplementedException();
+            return SparseStream.FromStream(GetVolumeFileStream(volume, null, default(StreamReadOption)), Ownership.None);
         }
 
         public void Dispose()

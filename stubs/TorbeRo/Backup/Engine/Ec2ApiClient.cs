@@ -1,21 +1,60 @@
-// Stand-in for the Amazon EC2 API: the calls the EC2 backup and restore engines make; the local-folder EC2 (instances, volumes, snapshots, images as files) is still to be written.
+// Stand-in for the Amazon EC2 API and instance metadata: objects are XML files (and raw <id>.img data) in the EngineSettings.Ec2Folder folder; every call ends in its final state at once.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TorbeRo.Backup.Engine.Utils;
 using TorbeRo.S3Client.EC2.XmlSyntax;
 
 namespace TorbeRo.Backup.Engine
 {
     public class Ec2ApiClient
     {
+        private static string Folder(string kind)
+        {
+            string path = Path.Combine(EngineSettings.Instance.Ec2Folder, kind);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        private static string FileOf(string kind, string id, string extension = ".xml")
+        {
+            return Path.Combine(Folder(kind), id + extension);
+        }
+
+        private static T Load<T>(string kind, string id)
+        {
+            using (var stream = File.OpenRead(FileOf(kind, id)))
+            {
+                return SerializeHelper<T>.FromStream(stream);
+            }
+        }
+
+        private static IEnumerable<T> LoadAll<T>(string kind, string[] ids)
+        {
+            return (ids ?? Directory.GetFiles(Folder(kind), "*.xml").Select(Path.GetFileNameWithoutExtension).ToArray())
+                .Where(id => File.Exists(FileOf(kind, id))).Select(id => Load<T>(kind, id)).ToList();
+        }
+
+        private static void Save<T>(string kind, string id, T value)
+        {
+            SerializeHelper<T>.ToXml(FileOf(kind, id), value);
+        }
+
+        private static string NewId(string prefix)
+        {
+            return prefix + "-" + Guid.NewGuid().ToString("N").Substring(0, 17);
+        }
+
         /// <summary>The id of the EC2 instance this program runs on.</summary>
         public static string GetInstanceId(abh cancel)
         {
-            throw new NotImplementedException();
+            return File.ReadAllText(Path.Combine(EngineSettings.Instance.Ec2Folder, "instance-id")).Trim();
         }
 
         public IEnumerable<Reservation> DescribeInstances(Ec2Connection connection, string[] instanceIds, abh cancel)
         {
-            throw new NotImplementedException();
+            return new[] { new Reservation { instances = LoadAll<Instance>("instances", instanceIds).ToArray() } };
         }
 
         public IEnumerable<Reservation> GetInstancesInfo(Ec2Connection connection, string[] instanceIds, abh cancel)
@@ -31,7 +70,23 @@ namespace TorbeRo.Backup.Engine
             string subnetId, string iamRoleName, string instanceName, string instanceDescription, bool shutdownTerminates,
             VolumeType? volumeType, BlockDeviceMapping[] blockDeviceMappings, abh cancel)
         {
-            throw new NotImplementedException();
+            Image image = Load<Image>("images", imageId);
+            var mappings = image.blockDeviceMappings.Select(m => new BlockDeviceMapping { deviceName = m.deviceName, ebs = new Ebs { snapshotId = m.ebs.snapshotId } })
+                .Concat(blockDeviceMappings ?? new BlockDeviceMapping[0]).ToArray();
+            foreach (BlockDeviceMapping mapping in mappings)
+            {
+                mapping.ebs.volumeId = CreateVolume(connection, mapping.ebs.snapshotId, null, 0, null, null, null, volumeType ?? VolumeType.Standard, cancel).volumeId;
+            }
+            // The stand-in's system has nothing to run: an instance that terminates on shutdown ends at once.
+            var instance = new Instance
+            {
+                instanceId = NewId("i"), instanceType = instanceType, keyName = keyName, subnetId = subnetId, rootDeviceName = "/dev/sda1",
+                blockDeviceMappings = mappings, SecurityGroups = new List<SecurityGroup> { new SecurityGroup { groupId = securityGroupId } },
+                instanceState = new InstanceState { code = shutdownTerminates ? InstanceStateCodes.Terminated : InstanceStateCodes.Running },
+                tags = string.IsNullOrEmpty(instanceName) ? new Tag[0] : new[] { new Tag { key = "Name", value = instanceName } }
+            };
+            Save("instances", instance.instanceId, instance);
+            return new Reservation { instances = new[] { instance } };
         }
 
         public Reservation RunInstances(Ec2Connection connection, string imageId, string instanceType, string keyName, string securityGroupId,
@@ -44,29 +99,47 @@ namespace TorbeRo.Backup.Engine
 
         public IEnumerable<Volume> DescribeVolumes(Ec2Connection connection, string[] volumeIds, abh cancel)
         {
-            throw new NotImplementedException();
+            return LoadAll<Volume>("volumes", volumeIds);
         }
 
         /// <summary>Creates a volume of sizeGiB from the snapshot in the availability zone.</summary>
         public Volume CreateVolume(Ec2Connection connection, string snapshotId, string availabilityZone, long sizeGiB,
             int? iops, bool? encrypted, string kmsKeyId, VolumeType volumeType, abh cancel)
         {
-            throw new NotImplementedException();
+            var volume = new Volume { volumeId = NewId("vol"), snapshotId = snapshotId, status = "available" };
+            File.Copy(FileOf("snapshots", snapshotId, ".img"), FileOf("volumes", volume.volumeId, ".img"));
+            volume.size = (int)Math.Max(sizeGiB, SizeGiB(FileOf("volumes", volume.volumeId, ".img")));
+            Save("volumes", volume.volumeId, volume);
+            return volume;
+        }
+
+        private static long SizeGiB(string path)
+        {
+            return Math.Max(1, (new FileInfo(path).Length + (1L << 30) - 1) >> 30);
         }
 
         public VolumeAttachment AttachVolume(Ec2Connection connection, string deviceName, string instanceId, string volumeId, abh cancel)
         {
-            throw new NotImplementedException();
+            Instance instance = Load<Instance>("instances", instanceId);
+            instance.blockDeviceMappings = instance.blockDeviceMappings.Concat(new[] { new BlockDeviceMapping { deviceName = deviceName, ebs = new Ebs { volumeId = volumeId } } }).ToArray();
+            Save("instances", instanceId, instance);
+            Volume volume = Load<Volume>("volumes", volumeId);
+            volume.status = "in-use";
+            Save("volumes", volumeId, volume);
+            return new VolumeAttachment { volumeId = volumeId, instanceId = instanceId, device = deviceName };
         }
 
         public CreateSnapshotResponse CreateSnapshot(Ec2Connection connection, string description, string volumeId, abh cancel)
         {
-            throw new NotImplementedException();
+            var snapshot = new TorbeRo.S3Client.EC2.XmlSyntax.Snapshot { snapshotId = NewId("snap"), volumeId = volumeId, status = "completed", progress = "100%", description = description };
+            File.Copy(FileOf("volumes", volumeId, ".img"), FileOf("snapshots", snapshot.snapshotId, ".img"));
+            Save("snapshots", snapshot.snapshotId, snapshot);
+            return new CreateSnapshotResponse { snapshotId = snapshot.snapshotId, volumeSize = SizeGiB(FileOf("volumes", volumeId, ".img")).ToString(), requestId = NewId("r") };
         }
 
         public IEnumerable<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot> DescribeSnapshots(Ec2Connection connection, string[] snapshotIds, abh cancel)
         {
-            throw new NotImplementedException();
+            return LoadAll<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot>("snapshots", snapshotIds);
         }
 
         public IEnumerable<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot> GetSnapshotsById(Ec2Connection connection, string[] snapshotIds, abh cancel)
@@ -76,13 +149,27 @@ namespace TorbeRo.Backup.Engine
 
         public DeleteSnapshotResponse DeleteSnapshot(Ec2Connection connection, string snapshotId, abh cancel)
         {
-            throw new NotImplementedException();
+            File.Delete(FileOf("snapshots", snapshotId));
+            File.Delete(FileOf("snapshots", snapshotId, ".img"));
+            return new DeleteSnapshotResponse { requestId = NewId("r") };
         }
 
+        /// <summary>An image of the instance: a new snapshot of its root volume, and the given mappings for the other devices.</summary>
         public CreateImageResponse CreateImage(Ec2Connection connection, string name, string description, string instanceId,
             BlockDeviceMapping[] blockDeviceMappings, bool noReboot, abh cancel)
         {
-            throw new NotImplementedException();
+            Instance instance = Load<Instance>("instances", instanceId);
+            BlockDeviceMapping root = instance.blockDeviceMappings.First(m => m.deviceName == instance.rootDeviceName);
+            var mappings = new[] { new ImageBlockDeviceMapping { deviceName = root.deviceName, ebs = new ImageEbs { snapshotId = CreateSnapshot(connection, description, root.ebs.volumeId, cancel).snapshotId } } }
+                .Concat(blockDeviceMappings.Select(m => new ImageBlockDeviceMapping { deviceName = m.deviceName, ebs = new ImageEbs { snapshotId = m.ebs.snapshotId } }));
+            return new CreateImageResponse { imageId = SaveImage(mappings), requestId = NewId("r") };
+        }
+
+        private static string SaveImage(IEnumerable<ImageBlockDeviceMapping> mappings)
+        {
+            var image = new Image { imageId = NewId("ami"), blockDeviceMappings = mappings.ToArray() };
+            Save("images", image.imageId, image);
+            return image.imageId;
         }
 
         /// <summary>
@@ -91,7 +178,8 @@ namespace TorbeRo.Backup.Engine
         /// </summary>
         public IEnumerable<Image> DescribeImages(Ec2Connection connection, Dictionary<string, string> filters, string[] owners, abh cancel)
         {
-            throw new NotImplementedException();
+            string imageId;
+            return LoadAll<Image>("images", filters != null && filters.TryGetValue("image-id", out imageId) ? new[] { imageId } : null);
         }
 
         public IEnumerable<Image> GetEC2Images(Ec2Connection connection, Dictionary<string, string> filters, string[] owners, abh cancel)
@@ -101,19 +189,23 @@ namespace TorbeRo.Backup.Engine
 
         public DeregisterImageResponse DeregisterImage(Ec2Connection connection, string imageId, abh cancel)
         {
-            throw new NotImplementedException();
+            File.Delete(FileOf("images", imageId));
+            return new DeregisterImageResponse { Return = true, requestId = NewId("r") };
         }
 
         /// <summary>Starts an import task that makes an image from the snapshots of the disks.</summary>
         public ImportImageResponse ImportImage(Ec2Connection connection, ImageDiskContainer[] disks, abh cancel)
         {
-            throw new NotImplementedException();
+            string imageId = SaveImage(disks.Select((d, i) => new ImageBlockDeviceMapping { deviceName = i == 0 ? "/dev/sda1" : "/dev/sd" + (char)('a' + i), ebs = new ImageEbs { snapshotId = d.SnapshotId } }));
+            var task = new ImportImageTask { importTaskId = NewId("import-ami"), imageId = imageId, status = "completed", progress = "100" };
+            Save("import-tasks", task.importTaskId, task);
+            return new ImportImageResponse { imageId = imageId, importTaskId = task.importTaskId, requestId = NewId("r") };
         }
 
         /// <summary>The import tasks with the given ids; all of them when importTaskIds is null.</summary>
         public IEnumerable<ImportImageTask> DescribeImportImageTasks(Ec2Connection connection, string[] importTaskIds, abh cancel)
         {
-            throw new NotImplementedException();
+            return LoadAll<ImportImageTask>("import-tasks", importTaskIds);
         }
 
         public IEnumerable<ImportImageTask> GetImportTasks(Ec2Connection connection, string[] importTaskIds, abh cancel)
@@ -123,7 +215,10 @@ namespace TorbeRo.Backup.Engine
 
         public void CreateTags(Ec2Connection connection, string[] resourceIds, Tag[] tags, abh cancel)
         {
-            throw new NotImplementedException();
+            foreach (string id in resourceIds)
+            {
+                File.AppendAllLines(FileOf("tags", id, ".txt"), tags.Select(t => t.key + "=" + t.value));
+            }
         }
     }
 }

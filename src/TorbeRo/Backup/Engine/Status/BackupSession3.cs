@@ -413,9 +413,10 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>The history is the account's local database, written as each version is recorded: waits for the queued items.</summary>
         public void UploadHistory()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         public void SaveHistory()

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using DiscUtils;
+using DiscUtils.Ntfs;
+using DiscUtils.Partitions;
+using DiscUtils.Streams;
+using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
+using TorbeRo.S3Client.EC2.XmlSyntax;
+using Xunit;
+
+public class Ec2Tests
+{
+    private string folder, ec2, storage;
+    private FileSystemConnection connection;
+
+    // An EC2 stand-in folder with this machine's instance i-1: volume vol-a at /dev/sda1 (root, an NTFS disk) and vol-b at /dev/sdb.
+    private void Setup()
+    {
+        folder = Path.Combine(Path.GetTempPath(), "ec2-" + Guid.NewGuid().ToString("N"));
+        ec2 = Path.Combine(folder, "ec2");
+        storage = Path.Combine(folder, "storage");
+        string volumes = Path.Combine(ec2, "volumes");
+        Directory.CreateDirectory(volumes);
+        foreach (string name in new[] { "vol-a", "vol-b" })
+        {
+            using (var stream = File.Create(Path.Combine(volumes, name + ".img")))
+            using (var disk = DiscUtils.Raw.Disk.Initialize(stream, Ownership.None, 16 * 1024 * 1024))
+            {
+                BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
+                using (var ntfs = NtfsFileSystem.Format(disk.Partitions[0].Open(), name, Geometry.FromCapacity(disk.Capacity), disk.Partitions[0].FirstSector, disk.Partitions[0].SectorCount))
+                using (var file = ntfs.OpenFile("a.txt", FileMode.Create))
+                {
+                    file.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                }
+            }
+        }
+        File.WriteAllText(Path.Combine(ec2, "instance-id"), "i-1");
+        SerializeHelper<Instance>.ToXml(Path.Combine(ec2, "instances", "i-1.xml"), new Instance
+        {
+            instanceId = "i-1", instanceType = "t2.micro", rootDeviceName = "/dev/sda1", tags = new Tag[0],
+            instanceState = new InstanceState { code = InstanceStateCodes.Running },
+            SecurityGroups = new System.Collections.Generic.List<SecurityGroup> { new SecurityGroup { groupId = "sg-1" } },
+            blockDeviceMappings = new[]
+            {
+                new BlockDeviceMapping { deviceName = "/dev/sda1", ebs = new Ebs { volumeId = "vol-a" } },
+                new BlockDeviceMapping { deviceName = "/dev/sdb", ebs = new Ebs { volumeId = "vol-b" } }
+            }
+        });
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.Ec2Folder = ec2;
+        EngineSettings.Instance.DiskImagesFolder = volumes;
+        connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
+        EngineSettings.Instance.Accounts.Add(connection);
+    }
+
+    private CloudVMBackupEC2Plan BackupPlan()
+    {
+        var plan = new CloudVMBackupEC2Plan
+        {
+            ID = Guid.NewGuid(), Name = "Instance", ConnectionID = connection.ID.ToString(), EC2Args = new RestoreToEC2Args { RegionName = "local" },
+            CreateAMI = true, UploadDump = true,
+            AMIRetentionNumberOfVersions = int.MaxValue, AMIRetentionTime = TimeSpan.MaxValue,
+            SnapshotsRetentionNumberOfVersions = int.MaxValue, SnapshotsRetentionTime = TimeSpan.MaxValue
+        };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        return plan;
+    }
+
+    private static bool Run(BackupRunner2 engine)
+    {
+        engine.SetLicenseBypassed(true);
+        return engine.Run2();
+    }
+
+    private string[] Ids(string kind, string pattern = "*.xml")
+    {
+        return Directory.GetFiles(Path.Combine(ec2, kind), pattern).Select(Path.GetFileNameWithoutExtension).ToArray();
+    }
+
+    [Fact]
+    public void BacksUpTheInstanceAsSnapshotsImageMftDumpAndMetadata()
+    {
+        Setup();
+        Assert.True(Run(new CloudVMBackupEc2Job(BackupPlan())));
+
+        Assert.Equal(3, Ids("snapshots").Length);
+        Assert.Single(Ids("images"));
+        string metadata = Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2", "ec2-backup.xml"))[0];
+        var data = SerializeHelper<CloudVMBackupEC2Data>.FromText(File.ReadAllText(metadata));
+        Assert.Equal(Ids("images")[0], data.ImageId);
+        Assert.Equal(new[] { "vol-a", "vol-b" }, data.Snapshots.Select(s => s.VolumeId));
+        Assert.True(File.ReadAllBytes(Path.Combine(ec2, "volumes", "vol-b.img")).SequenceEqual(File.ReadAllBytes(Path.Combine(ec2, "snapshots", data.Snapshots[1].SnapshotId + ".img"))));
+    }
+
+    [Fact]
+    public void RetentionKeepsTheNewestImageByAgeAndTheSnapshotsOfTheNewestVersionByCount()
+    {
+        Setup();
+        CloudVMBackupEC2Plan plan = BackupPlan();
+        plan.AMIRetentionTime = TimeSpan.FromTicks(1);
+        plan.AMIRetentionDeleteLastVersion = true;
+        plan.SnapshotsRetentionNumberOfVersions = 1;
+        Assert.True(Run(new CloudVMBackupEc2Job(plan)));
+        Assert.True(Run(new CloudVMBackupEc2Job(plan)));
+
+        string metadata = Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2", "ec2-backup.xml")).OrderBy(f => f).Last();
+        var data = SerializeHelper<CloudVMBackupEC2Data>.FromText(File.ReadAllText(metadata));
+        Assert.Equal(new[] { data.ImageId }, Ids("images"));
+        var image = SerializeHelper<Image>.FromText(File.ReadAllText(Path.Combine(ec2, "images", data.ImageId + ".xml")));
+        Assert.Equal(data.Snapshots.Select(s => s.SnapshotId).Concat(new[] { image.blockDeviceMappings[0].ebs.snapshotId }).OrderBy(i => i), Ids("snapshots").OrderBy(i => i));
+    }
+}
