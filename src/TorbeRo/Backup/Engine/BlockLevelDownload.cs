@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -16,5 +17,12 @@ namespace TorbeRo.Backup.Engine
         }
 
         protected HistoryDatabase Counter { get; private set; }
+
+        /// <summary>Writes the version's content, rebuilt from the stored block chain up to it, to the target.</summary>
+        public override void Execute()
+        {
+            var versions = Version.Parent.B().GetFile(Version.HistoryPath).Versions;
+            BlockLevelVersionItem.Restore(Version.Context.GetConnection(), versions, versions.First(v => v.DBId == Version.Id), Target);
+        }
     }
 }
