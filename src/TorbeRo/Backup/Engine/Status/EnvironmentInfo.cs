@@ -122,10 +122,10 @@ namespace TorbeRo.Backup.Engine.Status
             return Granted("send detailed reports");
         }
 
-        /// <summary>Restores count against the restore quota of the licence.</summary>
+        /// <summary>Restores count against the restore quota of the licence: the managed mode's account limit, the only mode that loads Limits.</summary>
         public static bool IsRestoreLimited()
         {
-            return !Granted("restore without a quota");
+            return ad() && !Granted("restore without a quota");
         }
 
         /// <summary>
