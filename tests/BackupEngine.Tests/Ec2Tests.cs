@@ -114,4 +114,40 @@ public class Ec2Tests
         var image = SerializeHelper<Image>.FromText(File.ReadAllText(Path.Combine(ec2, "images", data.ImageId + ".xml")));
         Assert.Equal(data.Snapshots.Select(s => s.SnapshotId).Concat(new[] { image.blockDeviceMappings[0].ebs.snapshotId }).OrderBy(i => i), Ids("snapshots").OrderBy(i => i));
     }
+
+    [Fact]
+    public void RestoresTheInstanceAsANewInstanceThenItsVolumesToAnExistingOne()
+    {
+        Setup();
+        CloudVMBackupEC2Plan backup = BackupPlan();
+        backup.CreateAMI = backup.UploadDump = false;
+        Assert.True(Run(new CloudVMBackupEc2Job(backup)));
+        var plan = new CloudVMRestoreEC2Plan
+        {
+            ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), RestoreSourcePrefix = "i-1", PointInTime = DateTime.Now,
+            RestoreTypeEC2 = CloudVMRestoreEC2Type.New, IsRunInstance = true, RestoreToEC2 = new RestoreToEC2Args { RegionName = "local", AvailabilityZone = "local-a" }
+        };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        Assert.True(Run(new CloudVMRestoreEC2Runner(plan)));
+
+        string created = Ids("instances").Single(i => i != "i-1");
+        Instance instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Path.Combine(ec2, "instances", created + ".xml")));
+        Assert.Equal(new[] { "/dev/sda1", "/dev/sdb" }, instance.blockDeviceMappings.Select(m => m.deviceName));
+        AssertSameData("vol-a", instance.blockDeviceMappings[0].ebs.volumeId);
+        AssertSameData("vol-b", instance.blockDeviceMappings[1].ebs.volumeId);
+        Assert.Contains("Name=i-1-ec2-restore", File.ReadAllLines(Path.Combine(ec2, "tags", created + ".txt")));
+
+        plan.RestoreTypeEC2 = CloudVMRestoreEC2Type.ExistedEcs;
+        plan.TargetInstanceId = created;
+        Assert.True(Run(new CloudVMRestoreEC2Runner(plan)));
+        instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Path.Combine(ec2, "instances", created + ".xml")));
+        Assert.Equal(new[] { "/dev/sda1", "/dev/sdb", "/dev/sdc", "/dev/sdd" }, instance.blockDeviceMappings.Select(m => m.deviceName));
+        AssertSameData("vol-a", instance.blockDeviceMappings[2].ebs.volumeId);
+        AssertSameData("vol-b", instance.blockDeviceMappings[3].ebs.volumeId);
+    }
+
+    private void AssertSameData(string source, string volume)
+    {
+        Assert.True(File.ReadAllBytes(Path.Combine(ec2, "volumes", source + ".img")).SequenceEqual(File.ReadAllBytes(Path.Combine(ec2, "volumes", volume + ".img"))));
+    }
 }
