@@ -277,6 +277,21 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder the ESXi stand-ins use as the host: each subfolder a datastore, each machine a folder in it with a .vmx config and disk image files.</summary>
         public string EsxiHostFolder { get; set; }
 
+        /// <summary>The folder the Azure stand-in keeps its uploaded disks (VHD files) and virtual machines (XML files) in.</summary>
+        public string AzureFolder { get; set; }
+
+        /// <summary>The folder the Google Compute Engine stand-in keeps its disks (raw files), snapshots and instances (XML files) in.</summary>
+        public string GceFolder { get; set; }
+
+        /// <summary>The folder the remote-restore helper VM stand-in keeps its helper VMs (one folder each: restored disks, status) in.</summary>
+        public string RemoteRestoreFolder { get; set; }
+
+        /// <summary>The folder of the SQL Server stand-in: one folder per instance, one *.mdf file per database.</summary>
+        public string SqlServerFolder { get; set; }
+
+        /// <summary>The folder of the Exchange and VSS stand-ins: the databases' files, their snapshots (.shadow) and the writer's record.</summary>
+        public string ExchangeFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -25,8 +25,10 @@ namespace TorbeRo.Backup.Engine
             "stored_path TEXT, status INTEGER NOT NULL DEFAULT 0, block_level INTEGER);" +
             "CREATE INDEX IF NOT EXISTS versions_file ON versions(file_id);" +
             "CREATE TABLE IF NOT EXISTS disk_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-"CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
-            "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, host TEXT, vm_name TEXT NOT NULL, type TEXT NOT NULL, data TEXT NOT NULL);";
+            "CREATE TABLE IF NOT EXISTS system_image_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS vm_backups (id INTEGER PRIMARY KEY, host TEXT, vm_name TEXT NOT NULL, type TEXT NOT NULL, data TEXT NOT NULL);" +
+            "CREATE TABLE IF NOT EXISTS exchange_backups (database TEXT NOT NULL, created_utc INTEGER NOT NULL, data TEXT NOT NULL, PRIMARY KEY (database, created_utc));" +
+            "CREATE TABLE IF NOT EXISTS pg_backups (id INTEGER PRIMARY KEY, saved_utc INTEGER NOT NULL, data TEXT NOT NULL);";
 
         private const string VersionColumns =
             "SELECT v.id, f.path, v.size, v.original_size, v.modified_utc, v.backup_utc, v.stored_path, v.status, v.file_id, v.block_level FROM versions v JOIN files f ON f.id = v.file_id ";
@@ -236,9 +238,19 @@ namespace TorbeRo.Backup.Engine
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Records a database backup file made in the local folder and not uploaded yet: a version
+        /// with no stored path (its type is in the file name). Returns the version id.
+        /// </summary>
         public long AddBackupVersion(string path, TorbeRo.Backup.Engine.Utils.BackupType type, string databaseName, DateTime createdLocal, string instanceName)
         {
-            throw new NotImplementedException();
+            return AddVersion(new FileVersion
+            {
+                HistoryPath = PathResolver.GetHistoryPath(instanceName, databaseName, System.IO.Path.GetFileName(path)),
+                ModifyDateUTC = createdLocal,
+                BackupDateUTC = createdLocal,
+                CompressedSize = new System.IO.FileInfo(path).Length
+            });
         }
 
         /// <summary>
@@ -319,43 +331,52 @@ namespace TorbeRo.Backup.Engine
             });
         }
 
+        /// <summary>Records an Exchange database backup (as its XML, files included); replace: a record of the same backup is updated.</summary>
         public void AddBackupData(ExchangeBackupData backupData, bool replace)
         {
-            throw new NotImplementedException();
-        }
-
-        public void SaveDatabaseBackupData(ExchangeBackupData backupData)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void AddPGBackupData(PostgreSQLBackupData backupData)
-        {
-            throw new NotImplementedException();
-        }
-
-        /// <summary>Records a disk-image backup's metadata (as its XML) in the history.</summary>
-        public void SaveBackupData(DiskImageBackupData backupData)
-        {
             var text = new System.IO.StringWriter();
-            new System.Xml.Serialization.XmlSerializer(typeof(DiskImageBackupData)).Serialize(text, backupData);
+            new System.Xml.Serialization.XmlSerializer(typeof(ExchangeBackupData)).Serialize(text, backupData);
             Run(db =>
             {
-                using (DatabaseCommand insert = db.Command("INSERT INTO disk_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                using (DatabaseCommand insert = db.Command("INSERT OR " + (replace ? "REPLACE" : "IGNORE") + " INTO exchange_backups (database, created_utc, data) VALUES (?, ?, ?)",
+                    backupData.StorageGroupName + "\\" + backupData.DatabaseName, ToTicks(backupData.CreateDateUTC), text.ToString()))
                 {
                     return insert.ExecuteNonQuery();
                 }
             });
         }
 
+        public void SaveDatabaseBackupData(ExchangeBackupData backupData)
+        {
+            AddBackupData(backupData, true);
+        }
+
+        /// <summary>Records a PostgreSQL backup's description (as its XML) in the history.</summary>
+        public void AddPGBackupData(PostgreSQLBackupData backupData)
+        {
+            SaveXml("pg_backups", backupData);
+        }
+
+        /// <summary>Records a disk-image backup's metadata (as its XML) in the history.</summary>
+        public void SaveBackupData(DiskImageBackupData backupData)
+        {
+            SaveXml("disk_image_backups", backupData);
+        }
+
         /// <summary>Records a system image backup's metadata (as its XML) in the history.</summary>
         public void SetCurrentBackup(SystemImageBackupData backupData)
         {
+            SaveXml("system_image_backups", backupData);
+        }
+
+        /// <summary>Inserts the data's XML into a table of (saved_utc, data) rows (table: a constant of this class).</summary>
+        private void SaveXml<T>(string table, T backupData)
+        {
             var text = new System.IO.StringWriter();
-            new System.Xml.Serialization.XmlSerializer(typeof(SystemImageBackupData)).Serialize(text, backupData);
+            new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(text, backupData);
             Run(db =>
             {
-                using (DatabaseCommand insert = db.Command("INSERT INTO system_image_backups (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
+                using (DatabaseCommand insert = db.Command("INSERT INTO " + table + " (saved_utc, data) VALUES (?, ?)", ToTicks(DateTime.UtcNow), text.ToString()))
                 {
                     return insert.ExecuteNonQuery();
                 }
