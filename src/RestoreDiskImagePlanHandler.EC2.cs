@@ -19,6 +19,8 @@ internal class Ec2RestoreTask : DiskImageRestore
     public Ec2RestoreTask(RestoreDiskImagePlan plan) : base(plan)
     {
         ec2Provider = new Ec2Client(new ClientConfigFactory(), plan.RestoreToEC2);
+        // The status is read as a CopyStatus below.
+        SetStatus(new CopyStatus(plan.ID));
     }
 
     /// <summary>

@@ -150,4 +150,25 @@ public class Ec2Tests
     {
         Assert.True(File.ReadAllBytes(Path.Combine(ec2, "volumes", source + ".img")).SequenceEqual(File.ReadAllBytes(Path.Combine(ec2, "volumes", volume + ".img"))));
     }
+
+    [Fact]
+    public void RestoresADiskImageBackupToAnEc2Instance()
+    {
+        var source = new DiskImageRestoreTests();
+        RestoreDiskImagePlan plan = source.BackUp();
+        ec2 = Path.Combine(source.folder, "ec2");
+        EngineSettings.Instance.Ec2Folder = ec2;
+        plan.RestoreToEC2 = new RestoreToEC2Args { RegionName = "local" };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        Assert.True(Run(new Ec2RestoreTask(plan)));
+
+        Instance instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Directory.GetFiles(Path.Combine(ec2, "instances"))[0]));
+        Assert.Contains("Name=" + plan.RestoreToEC2.InstanceNameTag, File.ReadAllLines(Path.Combine(ec2, "tags", instance.instanceId + ".txt")));
+        using (var restored = File.OpenRead(Path.Combine(ec2, "volumes", instance.blockDeviceMappings.Single().ebs.volumeId + ".img")))
+        using (var disk = new DiscUtils.Raw.Disk(source.image, FileAccess.Read))
+        {
+            long length = (disk.Partitions[0].FirstSector + disk.Partitions[0].SectorCount) * 512;
+            Assert.Equal(DiskImageRestoreTests.Bytes(disk.Content, length), DiskImageRestoreTests.Bytes(restored, length));
+        }
+    }
 }

@@ -131,10 +131,23 @@ namespace TorbeRo.Backup.Engine
 
         public CreateSnapshotResponse CreateSnapshot(Ec2Connection connection, string description, string volumeId, abh cancel)
         {
+            using (var volume = File.OpenRead(FileOf("volumes", volumeId, ".img")))
+            {
+                return new CreateSnapshotResponse { snapshotId = ImportSnapshot(volume, volumeId, description), volumeSize = SizeGiB(FileOf("volumes", volumeId, ".img")).ToString(), requestId = NewId("r") };
+            }
+        }
+
+        /// <summary>A snapshot holding the bytes of the content (a volume's, or an uploaded disk's); its id.</summary>
+        public string ImportSnapshot(Stream content, string volumeId, string description)
+        {
             var snapshot = new TorbeRo.S3Client.EC2.XmlSyntax.Snapshot { snapshotId = NewId("snap"), volumeId = volumeId, status = "completed", progress = "100%", description = description };
-            File.Copy(FileOf("volumes", volumeId, ".img"), FileOf("snapshots", snapshot.snapshotId, ".img"));
+            using (var file = File.Create(FileOf("snapshots", snapshot.snapshotId, ".img")))
+            {
+                content.Position = 0;
+                content.CopyTo(file);
+            }
             Save("snapshots", snapshot.snapshotId, snapshot);
-            return new CreateSnapshotResponse { snapshotId = snapshot.snapshotId, volumeSize = SizeGiB(FileOf("volumes", volumeId, ".img")).ToString(), requestId = NewId("r") };
+            return snapshot.snapshotId;
         }
 
         public IEnumerable<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot> DescribeSnapshots(Ec2Connection connection, string[] snapshotIds, abh cancel)

@@ -14,6 +14,12 @@ namespace TorbeRo.Backup.Engine.Status
             this.args = args;
         }
 
+        /// <summary>The EC2 target the client works with.</summary>
+        public RestoreToEC2Args Config
+        {
+            get { return args; }
+        }
+
         public Ec2ApiClient CreateApiClient()
         {
             if (apiClient == null)

@@ -1,4 +1,6 @@
 // Stand-in for uploading a restored disk to Amazon EC2 (as a volume snapshot or an import image): the disk goes through the EC2 stand-in client.
+using System.IO;
+
 namespace TorbeRo.Backup.Engine.Status
 {
     public class Ec2DiskUpload : IDiskImageSource
@@ -18,6 +20,20 @@ namespace TorbeRo.Backup.Engine.Status
             this.client = client;
             this.createInstance = createInstance;
             this.injectDrivers = injectDrivers;
+        }
+
+        /// <summary>The snapshot the uploaded disk became.</summary>
+        public string SnapshotId { get; private set; }
+
+        /// <summary>True when the disk is part of a machine to build.</summary>
+        public bool CreateInstance
+        {
+            get { return createInstance; }
+        }
+
+        public override void Write(Stream target)
+        {
+            SnapshotId = client.CreateApiClient().ImportSnapshot(source.Content, null, "Uploaded disk");
         }
     }
 }
