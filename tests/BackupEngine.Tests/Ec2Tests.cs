@@ -144,6 +144,11 @@ public class Ec2Tests
         Assert.Equal(new[] { "/dev/sda1", "/dev/sdb", "/dev/sdc", "/dev/sdd" }, instance.blockDeviceMappings.Select(m => m.deviceName));
         AssertSameData("vol-a", instance.blockDeviceMappings[2].ebs.volumeId);
         AssertSameData("vol-b", instance.blockDeviceMappings[3].ebs.volumeId);
+
+        // The remote type copies files through a helper instance under a licence use of its own, which the licence refuses.
+        plan.RestoreTypeEC2 = CloudVMRestoreEC2Type.RemoteRestore;
+        Assert.False(Run(new CloudVMRestoreEC2Runner(plan)));
+        Assert.Contains("licence server refused", PlanStatus.Load(plan.ID).Error.Message);
     }
 
     private void AssertSameData(string source, string volume)
