@@ -274,6 +274,8 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder the EC2 stand-in keeps its instances, volumes, snapshots, images and this machine's instance id in.</summary>
         public string Ec2Folder { get; set; }
 
+        /// <summary>The folder the Hyper-V host stand-in keeps its machines in: one subfolder per machine.</summary>
+        public string HyperVHostFolder { get; set; }
         /// <summary>The folder the ESXi stand-ins use as the host: each subfolder a datastore, each machine a folder in it with a .vmx config and disk image files.</summary>
         public string EsxiHostFolder { get; set; }
 

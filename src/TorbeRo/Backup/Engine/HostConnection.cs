@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorbeRo.Backup.Engine.Cloud.Connection;
+using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -103,15 +104,49 @@ namespace TorbeRo.Backup.Engine
                     found.Add(host = new VmHostInfo(parts[2]));
                 }
                 var vm = new VmInfo(parts[3]);
-                vm.Versions.AddRange(file.Versions.Select(v => new BrowserItem { Name = parts[3], Version = v.ModifyDateUTC }));
+                vm.Versions.AddRange(file.Versions.Select(v => ToVersion(parts, v)));
                 host.Machines.Add(vm);
             }
             return found;
         }
 
+        /// <summary>A restore point; a Hyper-V one lists the files its stored description (HyperVBackupData XML) names.</summary>
+        private BrowserItem ToVersion(string[] parts, FileVersion description)
+        {
+            var version = new BrowserItem { Name = parts[3], Version = description.ModifyDateUTC };
+            if (parts[1] == LocalPathResolver.HyperVFolderName)
+            {
+                using (System.IO.Stream stored = Connection.OpenStoredVersion(description.CloudPath))
+                {
+                    version.Files.AddRange(((Plan.VM.HyperVBackupData)new System.Xml.Serialization.XmlSerializer(typeof(Plan.VM.HyperVBackupData)).Deserialize(stored)).Files);
+                }
+            }
+            return version;
+        }
+
+        /// <summary>Each stored machine file but the backup description is a disk with a snapshot per machine version.</summary>
         protected virtual List<DiskHistory> LoadDisks()
         {
-            throw new NotImplementedException();
+            var result = new List<DiskHistory>();
+            foreach (BrowserItem version in Hosts.SelectMany(h => h.Machines).SelectMany(m => m.Versions))
+            {
+                foreach (VMFile file in version.Files.Where(f => f.VMFileType != VMFileType.Sqlite))
+                {
+                    string diskName;
+                    HostType hostType;
+                    string path = LocalPathResolver.Parse(file.HistoryPath, out diskName, out hostType);
+                    DiskHistory disk = result.FirstOrDefault(d => d.HistoryPath == path);
+                    if (disk == null)
+                    {
+                        result.Add(disk = new DiskHistory(path));
+                        disk.Items.Add(new DiskEntry(diskName));
+                    }
+                    var snapshot = new DiskSnapshot(version.Version);
+                    snapshot.Items.Add(file);
+                    disk.Items[0].Snapshots.Add(snapshot);
+                }
+            }
+            return result;
         }
 
         /// <summary>A stored disk file of a machine and the disks (images) kept in it.</summary>

@@ -25,6 +25,7 @@ namespace TorbeRo.Backup.Engine.Status
             BackupTime = backupTimeUtc;
             // A missing file (an Exchange data file not found) fails when the item runs.
             FileSize = System.IO.File.Exists(localPath) ? new FileInfo(localPath).Length : 0;
+            ModifiedDateUtc = new FileInfo(localPath).LastWriteTimeUtc;
         }
 
         public override void Execute()
