@@ -160,7 +160,7 @@ public class Ec2Tests
     public void RestoresADiskImageBackupToAnEc2Instance()
     {
         var source = new DiskImageRestoreTests();
-        RestoreDiskImagePlan plan = source.BackUp();
+        RestoreDiskImagePlan plan = source.BackUp<RestoreDiskImagePlan>();
         ec2 = Path.Combine(source.folder, "ec2");
         EngineSettings.Instance.Ec2Folder = ec2;
         plan.RestoreToEC2 = new RestoreToEC2Args { RegionName = "local" };

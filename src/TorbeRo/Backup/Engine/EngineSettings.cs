@@ -146,6 +146,7 @@ namespace TorbeRo.Backup.Engine
 
         public static string GetThumbnailsArchivePath(string archiveName)
         {
+            Directory.CreateDirectory(Path.Combine(defaultSettingsFolder, "thumbnails"));
             return Path.Combine(defaultSettingsFolder, "thumbnails", archiveName);
         }
 
@@ -276,6 +277,7 @@ namespace TorbeRo.Backup.Engine
 
         /// <summary>The folder the Hyper-V host stand-in keeps its machines in: one subfolder per machine.</summary>
         public string HyperVHostFolder { get; set; }
+
         /// <summary>The folder the ESXi stand-ins use as the host: each subfolder a datastore, each machine a folder in it with a .vmx config and disk image files.</summary>
         public string EsxiHostFolder { get; set; }
 
@@ -293,6 +295,9 @@ namespace TorbeRo.Backup.Engine
 
         /// <summary>The folder of the Exchange and VSS stand-ins: the databases' files, their snapshots (.shadow) and the writer's record.</summary>
         public string ExchangeFolder { get; set; }
+
+        /// <summary>The folder of data files the Oracle RMAN stand-in backs up and restores as the database.</summary>
+        public string OracleFolder { get; set; }
 
         public ProcessPriorityClass Priority { get; set; }
 
