@@ -415,9 +415,10 @@ namespace TorbeRo.Backup.Engine.Status
             WaitForCompletion();
         }
 
+        /// <summary>The history is the account's local database, written as each version is recorded: waits for the queued items.</summary>
         public void UploadHistory()
         {
-            throw new NotImplementedException();
+            WaitForCompletion();
         }
 
         /// <summary>Waits until the items handed so far are processed: each records its own history row.</summary>
