@@ -13,9 +13,9 @@ using Xunit;
 
 public class DiskImageRestoreTests
 {
-    private readonly string folder = Path.Combine(Path.GetTempPath(), "diskrestore-" + Guid.NewGuid().ToString("N"));
+    internal readonly string folder = Path.Combine(Path.GetTempPath(), "diskrestore-" + Guid.NewGuid().ToString("N"));
     private FileSystemConnection connection;
-    private string image;
+    internal string image;
 
     [Fact]
     public void RestoresTheDiskToAVirtualDiskFile()
@@ -92,7 +92,7 @@ public class DiskImageRestoreTests
         }
     }
 
-    private static byte[] Bytes(Stream stream, long length)
+    internal static byte[] Bytes(Stream stream, long length)
     {
         var bytes = new byte[length];
         stream.Position = 0;
@@ -101,7 +101,7 @@ public class DiskImageRestoreTests
     }
 
     // Makes an image disk with one NTFS volume holding a file, backs it up and returns a restore plan of it.
-    private RestoreDiskImagePlan BackUp()
+    internal RestoreDiskImagePlan BackUp()
     {
         string disks = Path.Combine(folder, "disks");
         Directory.CreateDirectory(disks);
