@@ -222,8 +222,10 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
         return BackupObjectTypes.VMWare;
     }
 
+    // The VM backups record every file as VMFileType.File (VmBackupTask2.AddFileToResult), so a
+    // disk is also known by its extension.
     static bool IsDiskImgExt(VMFile file) {
-        return file.VMFileType == VMFileType.VHD || file.VMFileType == VMFileType.VHDX;
+        return file.VMFileType == VMFileType.VHD || file.VMFileType == VMFileType.VHDX || new[] { ".vhd", ".vhdx" }.Contains(Path.GetExtension(file.HistoryPath).ToLowerInvariant());
     }
 
     protected abstract void FinishRestore(string versionName);

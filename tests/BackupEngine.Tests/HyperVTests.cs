@@ -14,12 +14,12 @@ using Xunit;
 
 public class HyperVTests
 {
-    private readonly string folder = Path.Combine(Path.GetTempPath(), "hyperv-" + Guid.NewGuid().ToString("N"));
-    private readonly FileSystemConnection connection;
+    internal readonly string folder = Path.Combine(Path.GetTempPath(), "hyperv-" + Guid.NewGuid().ToString("N"));
+    internal readonly FileSystemConnection connection;
 
     public HyperVTests()
     {
-        string vm = Path.Combine(folder, "host", "vm1");
+        string vm = Path.Combine(folder, "hv1", "vm1");
         Directory.CreateDirectory(vm);
         File.WriteAllText(Path.Combine(vm, "vm1.vmcx"), "<configuration />");
         using (var stream = File.Create(Path.Combine(vm, "disk0.vhd")))
@@ -33,7 +33,7 @@ public class HyperVTests
             }
         }
         EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
-        EngineSettings.Instance.HyperVHostFolder = Path.Combine(folder, "host");
+        EngineSettings.Instance.HyperVHostFolder = Path.Combine(folder, "hv1");
         connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
         EngineSettings.Instance.Accounts.Add(connection);
     }
@@ -43,7 +43,7 @@ public class HyperVTests
     {
         Backup();
         string stored = Directory.GetFiles(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1", "disk0.vhd"))[0];
-        Assert.True(File.ReadAllBytes(stored).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "host", "vm1", "disk0.vhd"))));
+        Assert.True(File.ReadAllBytes(stored).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "hv1", "vm1", "disk0.vhd"))));
         Assert.Contains(new HistoryComparer(connection, true, false).B().GetFiles(), f => f.HistoryPath == "/HyperV/hv1/vm1/vm1.vmcx");
         Assert.Contains("disk0.vhd", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1", "vm.backup.db"))[0]));
     }
@@ -51,7 +51,7 @@ public class HyperVTests
     [Fact]
     public void OnlyRunningMachinesAreBackedUpWhenThePlanSaysSo()
     {
-        string running = Path.Combine(folder, "host", "vm2");
+        string running = Path.Combine(folder, "hv1", "vm2");
         Directory.CreateDirectory(running);
         File.WriteAllText(Path.Combine(running, "vm2.vmcx"), "<configuration />");
         File.WriteAllText(Path.Combine(running, "vm2.vmrs"), "state");
@@ -83,10 +83,10 @@ public class HyperVTests
         var executor = new RestoreExecutor(plan);
         executor.SetLicenseBypassed(true);
         Assert.True(executor.Run2());
-        Assert.True(File.ReadAllBytes(Path.Combine(folder, "restored", "disk0.vhd")).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "host", "vm1", "disk0.vhd"))));
+        Assert.True(File.ReadAllBytes(Path.Combine(folder, "restored", "disk0.vhd")).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "hv1", "vm1", "disk0.vhd"))));
     }
 
-    private void Backup(VMBackupTypes type = VMBackupTypes.All)
+    internal void Backup(VMBackupTypes type = VMBackupTypes.All)
     {
         var plan = new BackupVirtualMachinesHyperVPlan { ID = Guid.NewGuid(), Name = "VMs", ConnectionID = connection.ID.ToString(), Host = "hv1", VMBackupType = type };
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);

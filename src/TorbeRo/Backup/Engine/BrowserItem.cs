@@ -20,6 +20,9 @@ namespace TorbeRo.Backup.Engine
 
         public string JsonData { get; set; }
 
+        /// <summary>The backup description when it was read as an object (a Hyper-V one is stored as XML).</summary>
+        public object Data { get; set; }
+
         public List<VMFile> Files
         {
             get { return files; }
@@ -48,6 +51,10 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The backup description deserialized as T; default(T) when none was stored.</summary>
         public T LoadJsonData<T>()
         {
+            if (Data is T)
+            {
+                return (T)Data;
+            }
             if (string.IsNullOrEmpty(JsonData))
             {
                 return default(T);

@@ -118,7 +118,8 @@ namespace TorbeRo.Backup.Engine
             {
                 using (System.IO.Stream stored = Connection.OpenStoredVersion(description.CloudPath))
                 {
-                    version.Files.AddRange(((Plan.VM.HyperVBackupData)new System.Xml.Serialization.XmlSerializer(typeof(Plan.VM.HyperVBackupData)).Deserialize(stored)).Files);
+                    version.Data = new System.Xml.Serialization.XmlSerializer(typeof(Plan.VM.HyperVBackupData)).Deserialize(stored);
+                    version.Files.AddRange(((Plan.VM.HyperVBackupData)version.Data).Files);
                 }
             }
             return version;

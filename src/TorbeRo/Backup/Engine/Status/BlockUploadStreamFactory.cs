@@ -56,7 +56,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Opens a stored disk through the locator; null when it is not found.</summary>
         public static VirtualDisk OpenDisk(string diskName, DiskFileLocator locator)
         {
-            VMFile file = locator.Files.FirstOrDefault(f => f.HistoryPath.Split('\\', '/').Last() == diskName);
+            VMFile file = locator.Files.FirstOrDefault(f => f.HistoryPath.Split('\\', '/').Last() == diskName || BackupPathHelper.Unslash(f.HistoryPath) == diskName);
             BackupFileEntry entry = file == null ? null : new HistoryComparer(locator.Connection, true, false).C(file.HistoryPath);
             BackupVersion version = entry == null ? null : entry.a(file.DateModifiedUTC);
             if (version == null)

@@ -22,12 +22,21 @@ namespace TorbeRo.Backup.Engine.Status
             this.cancel = cancel;
         }
 
-        /// <summary>The machine's snapshots: one per configuration file in a Snapshots folder (its name is the id).</summary>
+        /// <summary>
+        /// The machine's snapshots: one per configuration file in a Snapshots folder (its name is the id), and its
+        /// running state (id: the machine's name) with the machine's *.vhd/*.vhdx files, named as the account's
+        /// history keeps them (the host is the host folder's name).
+        /// </summary>
         public HyperVSnapshotConfig A()
         {
             var snapshots = source.Files.Where(f => System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(f)) == "Snapshots")
                 .Select(f => new HyperVSnapshot { Id = System.IO.Path.GetFileNameWithoutExtension(f) }).ToList();
-            return snapshots.Count == 0 ? null : new HyperVSnapshotConfig { Snapshots = snapshots };
+            var running = new HyperVSnapshot { Id = vmName };
+            string host = System.IO.Path.GetFileName(EngineSettings.Instance.HyperVHostFolder.TrimEnd(System.IO.Path.DirectorySeparatorChar));
+            running.Disks.AddRange(System.IO.Directory.GetFiles(HyperVHostSession.GetVmFolder(vmName)).Where(f => f.EndsWith(".vhd") || f.EndsWith(".vhdx"))
+                .Select(f => new HyperVSnapshotDisk { Path = LocalPathResolver.A(false, host, HostType.HyperV, vmName, System.IO.Path.GetFileName(f)).Replace('\\', '/') }));
+            snapshots.Add(running);
+            return new HyperVSnapshotConfig { Snapshots = snapshots, RunningSnapshotId = vmName };
         }
     }
 }
