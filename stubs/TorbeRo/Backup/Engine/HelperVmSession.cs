@@ -1,8 +1,10 @@
-// Stand-in for the remote-restore helper VM: a helper VM is a folder under the RemoteRestoreFolder setting's folder; its restore runs on a thread of this process, writing each restored disk of the plan's disk image backup there as a raw image (disk0.img, ...) and its status as status.xml.
+// Stand-in for the remote-restore helper VM: a helper VM is a folder under the RemoteRestoreFolder setting's folder; its restore runs on a thread of this process, writing each restored disk (of the plan's disk image backup, or the VHD disks of its VM backup) there as a raw image (disk0.img, ...) and its status as status.xml.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DiscUtils.Streams;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
@@ -46,26 +48,21 @@ namespace TorbeRo.Backup.Engine
             File.Move(path + ".tmp", path);
         }
 
-        /// <summary>Restores every disk of the plan's disk configuration from the backup at the plan's point in time.</summary>
+        /// <summary>Restores the disks of the plan's VM version, or every disk of its disk configuration from the disk image backup at its point in time.</summary>
         private void Restore(RemoteExecParams execParams, PlanStatus status)
         {
             try
             {
-                BaseConnection connection = plan.GetActualConnection();
-                var transfer = new HistoryComparer(connection, true, false);
-                var data = SerializeHelper<DiskImageBackupData>.FromStream(connection.OpenStoredVersion(transfer.C(DiskImageBackupData.GetDiskImageMetadataPath()).a(plan.PointInTimeUTC).CloudPath));
-                var restorer = new BlockLevelRestoreOperation(transfer, data, null, connection, new EncryptionKeyProvider(plan.EncryptionPassword), plan.SkipLostRevisions, null, false);
-                var disks = ((RestoreDiskImagePlan)plan).RestoreDiskConfiguration;
-                for (int i = 0; i < disks.Length && !stopped; i++)
+                int index = 0;
+                foreach (SparseStream disk in Disks(plan.GetActualConnection()))
                 {
-                    disks[i].BootsectorStream = restorer.gb(disks[i].SourceDisk);
-                    foreach (RestoreDisk.RestoreVolume volume in disks[i].RestoreVolumes)
+                    if (stopped)
                     {
-                        volume.Stream = restorer.gB(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), volume.SourceVolume, AccessMode.Read, null);
+                        break;
                     }
-                    using (var file = File.Create(Path.Combine(Folder(execParams), "disk" + i + ".img")))
+                    using (var file = File.Create(Path.Combine(Folder(execParams), "disk" + index++ + ".img")))
                     {
-                        new DiskRestoreAdapter(disks[i]).Content.CopyTo(file);
+                        disk.CopyTo(file);
                         status.BytesSent = status.UploadedFileSize += file.Length;
                         status.UploadedFileCount++;
                     }
@@ -79,6 +76,33 @@ namespace TorbeRo.Backup.Engine
                 status.Mode = ExecutionStatus.Error;
             }
             Save(execParams, status);
+        }
+
+        private IEnumerable<SparseStream> Disks(BaseConnection connection)
+        {
+            var vmPlan = plan as RestoreVirtualMachinesToCloudPlan;
+            if (vmPlan != null)
+            {
+                BrowserItem version = HostConnection.Create(connection, true).GetHost(vmPlan.HostName).GetVMData(vmPlan.VmName).GetVersion(vmPlan.PointInTime);
+                var locator = new DiskFileLocator(connection, new EncryptionKeyProvider(plan.EncryptionPassword), version.GetFiles().ToList(), null, plan.SkipLostRevisions);
+                foreach (VMFile file in version.GetFiles().Where(f => new[] { ".vhd", ".vhdx" }.Contains(Path.GetExtension(f.HistoryPath).ToLowerInvariant())))
+                {
+                    yield return BlockUploadStreamFactory.OpenDisk(BackupPathHelper.Unslash(file.HistoryPath), locator).Content;
+                }
+                yield break;
+            }
+            var transfer = new HistoryComparer(connection, true, false);
+            var data = SerializeHelper<DiskImageBackupData>.FromStream(connection.OpenStoredVersion(transfer.C(DiskImageBackupData.GetDiskImageMetadataPath()).a(plan.PointInTimeUTC).CloudPath));
+            var restorer = new BlockLevelRestoreOperation(transfer, data, null, connection, new EncryptionKeyProvider(plan.EncryptionPassword), plan.SkipLostRevisions, null, false);
+            foreach (RestoreDisk disk in ((RestoreDiskImagePlan)plan).RestoreDiskConfiguration)
+            {
+                disk.BootsectorStream = restorer.gb(disk.SourceDisk);
+                foreach (RestoreDisk.RestoreVolume volume in disk.RestoreVolumes)
+                {
+                    volume.Stream = restorer.gB(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), volume.SourceVolume, AccessMode.Read, null);
+                }
+                yield return new DiskRestoreAdapter(disk).Content;
+            }
         }
 
         public bool IsInstanceAlive(RemoteExecParams execParams)
