@@ -124,7 +124,7 @@ public class CloudRestoreTests
     // The disk image backup of DiskImageRestoreTests; the restored disks keep the source disk's size.
     private RestoreDiskImagePlan BackUpDisk()
     {
-        RestoreDiskImagePlan plan = source.BackUp();
+        RestoreDiskImagePlan plan = source.BackUp<RestoreDiskImagePlan>();
         plan.RestoreDiskConfiguration[0].Capacity = new FileInfo(source.image).Length;
         return plan;
     }
