@@ -155,4 +155,23 @@ public class EsxiTests
         executor.SetLicenseBypassed(true);
         return executor.Run2();
     }
+
+    [Fact]
+    public void RestoresADiskImageBackupAsANewVmOnTheDatastore()
+    {
+        var source = new DiskImageRestoreTests();
+        RestoreDiskImagePlan plan = source.BackUp<RestoreDiskImagePlan>();
+        plan.RestoreDiskConfiguration[0].Capacity = new FileInfo(source.image).Length;
+        plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.RESTORE_TO_DIRECTORY;
+        plan.RestoreToVMware = new RestoreToVMwareArgs { Host = "esxi1", RestoreToHost = "esxi1", Datastore = "datastore1", VmName = "imaged", MemoryMB = 1024, NumCPUs = 2, PowerOnAfterRestore = true };
+        EngineSettings.Instance.EsxiHostFolder = Path.Combine(source.folder, "host");
+        Directory.CreateDirectory(Path.Combine(source.folder, "host", "datastore1"));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var step = new VmwareRestoreStep(plan);
+        step.SetLicenseBypassed(true);
+        Assert.True(step.Run2());
+        string vm = Path.Combine(source.folder, "host", "datastore1", "imaged");
+        Assert.Equal(File.ReadAllBytes(source.image), File.ReadAllBytes(Path.Combine(vm, "Disk1.vmdk")));
+        Assert.Contains("powerState = \"poweredOn\"", File.ReadAllText(Path.Combine(vm, "imaged.vmx")));
+    }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using DiscUtils.Streams;
 using TorbeRo.Backup.Engine.Plan;
 
 namespace TorbeRo.Backup.Engine
@@ -20,5 +21,17 @@ namespace TorbeRo.Backup.Engine
         public Stream Target { get; private set; }
 
         public bool CloseTarget { get; private set; }
+
+        /// <summary>Writes the restored disk into the machine's disk (Target), which it closes when asked.</summary>
+        public override void Write(Stream target)
+        {
+            SparseStream content = Source.Content;
+            content.Position = 0;
+            SparseStream.Pump(content, Target);
+            if (CloseTarget)
+            {
+                Target.Dispose();
+            }
+        }
     }
 }
