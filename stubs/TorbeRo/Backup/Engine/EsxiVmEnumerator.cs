@@ -1,6 +1,7 @@
 // Stand-in for the vSphere inventory queries of the licence check: hosts, their machines and CPU socket counts, read from the host folder. The socket count stays a licence check.
-using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -20,24 +21,28 @@ namespace TorbeRo.Backup.Engine
 
         public string Password { get; private set; }
 
+        /// <summary>The host folder is a single host, never a vCenter.</summary>
         public bool IsVCenter(CancelableState cancel)
         {
-            throw new NotImplementedException();
+            return false;
         }
 
         public List<ResolvedPlanEntry> GetHosts(CancelableState cancel)
         {
-            throw new NotImplementedException();
+            return new List<ResolvedPlanEntry> { new ResolvedPlanEntry(Host) };
         }
 
         public List<ResolvedEntry> GetVirtualMachines(string hostName, CancelableState cancel)
         {
-            throw new NotImplementedException();
+            return new EsxiDatacenter { Folder = EngineSettings.Instance.EsxiHostFolder }.GetVirtualMachines(null).Select(vm => new ResolvedEntry(vm.GetName())).ToList();
         }
 
+        /// <summary>The host's processor sockets: the numCpuPkgs line of host.cfg in the host folder, 1 when absent.</summary>
         public int GetSocketCount(string hostName, CancelableState cancel)
         {
-            throw new NotImplementedException();
+            string config = Path.Combine(EngineSettings.Instance.EsxiHostFolder, "host.cfg");
+            string line = File.Exists(config) ? File.ReadAllLines(config).FirstOrDefault(l => l.StartsWith("numCpuPkgs")) : null;
+            return line == null ? 1 : int.Parse(line.Substring(line.IndexOf('=') + 1).Trim().Trim('"'));
         }
     }
 }
