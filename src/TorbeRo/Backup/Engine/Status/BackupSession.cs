@@ -408,6 +408,7 @@ namespace TorbeRo.Backup.Engine.Status
         public BackupFileWriter Upload(Stream source, string historyPath, string name, DateTime createdUtc, long length,
             UploadOptions options, long capacity)
         {
+            ThrowIfEncrypted();
             string path = HistoryComparer.StoredForm(historyPath);
             HistoryDatabase history = Context.GetDatabase();
             FileVersion last = history.GetFile(path)?.Versions.LastOrDefault();
@@ -420,6 +421,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Hands one local file to the upload manager under the request's history path and returns its writer.</summary>
         public override BackupFileWriter A(IFileRequest request, bool wait)
         {
+            ThrowIfEncrypted();
             var item = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
                 HistoryComparer.StoredForm(request.HistoryPath), BackupTime);
             Raise(new EventArgs<BackupItem>(item), true, false);
