@@ -578,7 +578,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		bool wasSearched = false;
 		// True only for a run that was not interrupted, uploaded at least one file, and has every
-		// processed item Succeed. Zero uploads gives false.
+		// processed item Succeed or Done. Zero uploads gives false.
 		if (InterruptedReason == EngineInterruptedReason.None && Status3().UploadedFileCount > 0)
 		{
 			wasSearched = true;

@@ -9,8 +9,8 @@ namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
     /// Disks for the image and VM engines: the machine's disks, stored disks opened for reading,
-    /// and upload streams over a disk's used blocks. Listing disks goes through the disk stand-in
-    /// (DiskInfoProvider); opening stored disks needs the storage design.
+    /// and upload streams over a disk's used blocks. The disks are the image files the disk
+    /// stand-in (DiskImageDisk) opens; a stored disk is opened from its stored version.
     /// </summary>
     public static class BlockUploadStreamFactory
     {
@@ -47,7 +47,7 @@ namespace TorbeRo.Backup.Engine.Status
             return disks;
         }
 
-        /// <summary>Wraps a disk stream so only the blocks the disk info marks as used are read.</summary>
+        /// <summary>The upload stream of a disk: the disk stream itself (an image disk's blocks are all read).</summary>
         public static Stream Create(Stream source, DiskInfoCommunication diskInfo)
         {
             return source;
