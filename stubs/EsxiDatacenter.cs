@@ -27,15 +27,10 @@ public class EsxiDatacenter
         return Directory.GetDirectories(Folder).OrderBy(p => p, StringComparer.Ordinal).Select(p => new EsxiDatastore(Path.GetFileName(p), p)).ToList();
     }
 
-    /// <summary>The guest types this host version offers (id, family, network adapter).</summary>
+    /// <summary>The guest types the host offers: the guestOS = "id family adapter" lines of host.cfg.</summary>
     public IEnumerable<EsxiGuestOs> GetGuestOsList()
     {
-        yield return new EsxiGuestOs("otherGuest", "otherGuestFamily", "e1000");
-        yield return new EsxiGuestOs("otherGuest64", "otherGuestFamily", "e1000");
-        yield return new EsxiGuestOs("windows9_64Guest", "windowsGuest", "e1000e");
-        yield return new EsxiGuestOs("windows9Server64Guest", "windowsGuest", "vmxnet3");
-        yield return new EsxiGuestOs("ubuntu64Guest", "linuxGuest", "vmxnet3");
-        yield return new EsxiGuestOs("debian10_64Guest", "linuxGuest", "vmxnet3");
+        return EsxiVmEnumerator.HostSettings("guestOS").Select(v => v.Split(' ')).Select(v => new EsxiGuestOs(v[0], v[1], v[2])).ToList();
     }
 
     public IEnumerable<EsxiGuestOs> D()

@@ -17,9 +17,17 @@ public class EsxiTests
     public EsxiTests()
     {
         EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
-        EngineSettings.Instance.EsxiHostFolder = Path.Combine(folder, "host");
+        HostFolder(folder);
         connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
         EngineSettings.Instance.Accounts.Add(connection);
+    }
+
+    // The host stand-in's folder: its host.cfg (version, guest types) and an empty datastore.
+    private static void HostFolder(string folder)
+    {
+        EngineSettings.Instance.EsxiHostFolder = Path.Combine(folder, "host");
+        Directory.CreateDirectory(Path.Combine(folder, "host", "datastore1"));
+        File.WriteAllLines(Path.Combine(folder, "host", "host.cfg"), new[] { "version = \"6.7\"", "guestOS = \"otherGuest otherGuestFamily e1000\"" });
     }
 
     // A machine folder on the host stand-in's datastore: a .vmx config and one raw disk of random bytes.
@@ -176,8 +184,7 @@ public class EsxiTests
         plan.RestoreDiskConfiguration[0].Capacity = new FileInfo(source.image).Length;
         plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.RESTORE_TO_DIRECTORY;
         plan.RestoreToVMware = new RestoreToVMwareArgs { Host = "esxi1", RestoreToHost = "esxi1", Datastore = "datastore1", VmName = "imaged", MemoryMB = 1024, NumCPUs = 2, PowerOnAfterRestore = true };
-        EngineSettings.Instance.EsxiHostFolder = Path.Combine(source.folder, "host");
-        Directory.CreateDirectory(Path.Combine(source.folder, "host", "datastore1"));
+        HostFolder(source.folder);
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var step = new VmwareRestoreStep(plan);
         step.SetLicenseBypassed(true);

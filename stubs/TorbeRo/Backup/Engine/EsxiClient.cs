@@ -1,5 +1,6 @@
-// Stand-in for the VMware vSphere API client: connects to the host folder that stands for an ESXi host.
+// Stand-in for the VMware vSphere API client: connects to the host folder that stands for an ESXi host (its version is the version line of host.cfg).
 using System;
+using System.Linq;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine
@@ -27,7 +28,7 @@ namespace TorbeRo.Backup.Engine
                 throw new System.IO.DirectoryNotFoundException("ESXi host folder not found: " + EngineSettings.Instance.EsxiHostFolder);
             }
             ServerAddress = settings.Host ?? settings.ConnectionHost;
-            Version = new Version(6, 7);
+            Version = new Version(EsxiVmEnumerator.HostSettings("version").Single());
             ticket = Guid.NewGuid().ToString();
             return new EsxiSession(this, ServerAddress);
         }

@@ -40,9 +40,16 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The host's processor sockets: the numCpuPkgs line of host.cfg in the host folder, 1 when absent.</summary>
         public int GetSocketCount(string hostName, CancelableState cancel)
         {
+            string value = HostSettings("numCpuPkgs").FirstOrDefault();
+            return value == null ? 1 : int.Parse(value);
+        }
+
+        /// <summary>The values of the host.cfg lines (key = "value") of the host folder with that key.</summary>
+        public static IEnumerable<string> HostSettings(string key)
+        {
             string config = Path.Combine(EngineSettings.Instance.EsxiHostFolder, "host.cfg");
-            string line = File.Exists(config) ? File.ReadAllLines(config).FirstOrDefault(l => l.StartsWith("numCpuPkgs")) : null;
-            return line == null ? 1 : int.Parse(line.Substring(line.IndexOf('=') + 1).Trim().Trim('"'));
+            return (File.Exists(config) ? File.ReadAllLines(config) : new string[0]).Where(l => l.Split('=')[0].Trim() == key)
+                .Select(l => l.Substring(l.IndexOf('=') + 1).Trim().Trim('"')).ToList();
         }
     }
 }
