@@ -105,7 +105,7 @@ public class CloudRestoreTests
         }
     }
 
-    private static void AssertSameDisk(HyperVTests vm, Stream restored)
+    internal static void AssertSameDisk(HyperVTests vm, Stream restored)
     {
         using (var stored = new DiscUtils.Vhd.Disk(Path.Combine(vm.folder, "hv1", "vm1", "disk0.vhd"), FileAccess.Read))
         {
@@ -114,7 +114,7 @@ public class CloudRestoreTests
     }
 
     // The Hyper-V machine backup of HyperVTests (one VHD disk); the plan restores that machine.
-    private static RestoreVirtualMachinesToCloudPlan BackUpVm(out HyperVTests vm)
+    internal static RestoreVirtualMachinesToCloudPlan BackUpVm(out HyperVTests vm)
     {
         vm = new HyperVTests();
         vm.Backup();

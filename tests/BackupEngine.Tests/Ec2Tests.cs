@@ -176,4 +176,21 @@ public class Ec2Tests
             Assert.Equal(DiskImageRestoreTests.Bytes(disk.Content, length), DiskImageRestoreTests.Bytes(restored, length));
         }
     }
+
+    [Fact]
+    public void RestoresAVirtualMachineBackupToAnEc2Instance()
+    {
+        RestoreVirtualMachinesToCloudPlan plan = CloudRestoreTests.BackUpVm(out HyperVTests vm);
+        ec2 = Path.Combine(vm.folder, "ec2");
+        EngineSettings.Instance.Ec2Folder = ec2;
+        plan.RestoreToEC2 = new RestoreToEC2Args { RegionName = "local", EC2RestoreType = RestoreToEC2Args.EC2RestoreTypeEnum.EBSSnapshotToStandaloneAMI };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        Assert.True(Run(new Ec2RestoreJob(plan)));
+
+        Instance instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Directory.GetFiles(Path.Combine(ec2, "instances"))[0]));
+        using (var restored = File.OpenRead(Path.Combine(ec2, "volumes", instance.blockDeviceMappings.Single().ebs.volumeId + ".img")))
+        {
+            CloudRestoreTests.AssertSameDisk(vm, restored);
+        }
+    }
 }
