@@ -95,6 +95,9 @@ public class Ec2Tests
         Assert.Equal(Ids("images")[0], data.ImageId);
         Assert.Equal(new[] { "vol-a", "vol-b" }, data.Snapshots.Select(s => s.VolumeId));
         Assert.True(File.ReadAllBytes(Path.Combine(ec2, "volumes", "vol-b.img")).SequenceEqual(File.ReadAllBytes(Path.Combine(ec2, "snapshots", data.Snapshots[1].SnapshotId + ".img"))));
+        string[] dumps = Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2.zip"), "*", SearchOption.AllDirectories);
+        Assert.Equal(2, dumps.Length);
+        Assert.All(dumps, dump => Assert.Contains("FILE0", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(dump))));
     }
 
     [Fact]
