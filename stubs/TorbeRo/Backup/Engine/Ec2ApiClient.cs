@@ -162,6 +162,10 @@ namespace TorbeRo.Backup.Engine
 
         public DeleteSnapshotResponse DeleteSnapshot(Ec2Connection connection, string snapshotId, abh cancel)
         {
+            if (!File.Exists(FileOf("snapshots", snapshotId)))
+            {
+                throw new InvalidOperationException("InvalidSnapshot.NotFound: " + snapshotId);
+            }
             File.Delete(FileOf("snapshots", snapshotId));
             File.Delete(FileOf("snapshots", snapshotId, ".img"));
             return new DeleteSnapshotResponse { requestId = NewId("r") };
