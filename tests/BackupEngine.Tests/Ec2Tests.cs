@@ -95,6 +95,9 @@ public class Ec2Tests
         Assert.Equal(Ids("images")[0], data.ImageId);
         Assert.Equal(new[] { "vol-a", "vol-b" }, data.Snapshots.Select(s => s.VolumeId));
         Assert.True(File.ReadAllBytes(Path.Combine(ec2, "volumes", "vol-b.img")).SequenceEqual(File.ReadAllBytes(Path.Combine(ec2, "snapshots", data.Snapshots[1].SnapshotId + ".img"))));
+        string[] dumps = Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2.zip"), "*", SearchOption.AllDirectories);
+        Assert.Equal(2, dumps.Length);
+        Assert.All(dumps, dump => Assert.Contains("FILE0", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(dump))));
     }
 
     [Fact]
@@ -174,6 +177,23 @@ public class Ec2Tests
         {
             long length = (disk.Partitions[0].FirstSector + disk.Partitions[0].SectorCount) * 512;
             Assert.Equal(DiskImageRestoreTests.Bytes(disk.Content, length), DiskImageRestoreTests.Bytes(restored, length));
+        }
+    }
+
+    [Fact]
+    public void RestoresAVirtualMachineBackupToAnEc2Instance()
+    {
+        RestoreVirtualMachinesToCloudPlan plan = CloudRestoreTests.BackUpVm(out HyperVTests vm);
+        ec2 = Path.Combine(vm.folder, "ec2");
+        EngineSettings.Instance.Ec2Folder = ec2;
+        plan.RestoreToEC2 = new RestoreToEC2Args { RegionName = "local", EC2RestoreType = RestoreToEC2Args.EC2RestoreTypeEnum.EBSSnapshotToStandaloneAMI };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        Assert.True(Run(new Ec2RestoreJob(plan)));
+
+        Instance instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Directory.GetFiles(Path.Combine(ec2, "instances"))[0]));
+        using (var restored = File.OpenRead(Path.Combine(ec2, "volumes", instance.blockDeviceMappings.Single().ebs.volumeId + ".img")))
+        {
+            CloudRestoreTests.AssertSameDisk(vm, restored);
         }
     }
 }
