@@ -138,7 +138,7 @@ public class Ec2Tests
         Assert.Equal(new[] { "/dev/sda1", "/dev/sdb" }, instance.blockDeviceMappings.Select(m => m.deviceName));
         AssertSameData("vol-a", instance.blockDeviceMappings[0].ebs.volumeId);
         AssertSameData("vol-b", instance.blockDeviceMappings[1].ebs.volumeId);
-        Assert.Contains("Name=i-1-ec2-restore", File.ReadAllLines(Path.Combine(ec2, "tags", created + ".txt")));
+        Assert.Contains(instance.tags, t => t.key == "Name" && t.value == "i-1-ec2-restore");
 
         plan.RestoreTypeEC2 = CloudVMRestoreEC2Type.ExistedEcs;
         plan.TargetInstanceId = created;
@@ -171,7 +171,7 @@ public class Ec2Tests
         Assert.True(Run(new Ec2RestoreTask(plan)));
 
         Instance instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Directory.GetFiles(Path.Combine(ec2, "instances"))[0]));
-        Assert.Contains("Name=" + plan.RestoreToEC2.InstanceNameTag, File.ReadAllLines(Path.Combine(ec2, "tags", instance.instanceId + ".txt")));
+        Assert.Contains(instance.tags, t => t.key == "Name" && t.value == plan.RestoreToEC2.InstanceNameTag);
         using (var restored = File.OpenRead(Path.Combine(ec2, "volumes", instance.blockDeviceMappings.Single().ebs.volumeId + ".img")))
         using (var disk = new DiscUtils.Raw.Disk(source.image, FileAccess.Read))
         {

@@ -80,7 +80,7 @@ namespace TorbeRo.Backup.Engine
             // The stand-in's system has nothing to run: an instance that terminates on shutdown ends at once.
             var instance = new Instance
             {
-                instanceId = NewId("i"), instanceType = instanceType, keyName = keyName, subnetId = subnetId, rootDeviceName = "/dev/sda1",
+                instanceId = NewId("i"), instanceType = instanceType, keyName = keyName, subnetId = subnetId, rootDeviceName = mappings[0].deviceName,
                 blockDeviceMappings = mappings, SecurityGroups = new List<SecurityGroup> { new SecurityGroup { groupId = securityGroupId } },
                 instanceState = new InstanceState { code = shutdownTerminates ? InstanceStateCodes.Terminated : InstanceStateCodes.Running },
                 tags = string.IsNullOrEmpty(instanceName) ? new Tag[0] : new[] { new Tag { key = "Name", value = instanceName } }
@@ -232,9 +232,19 @@ namespace TorbeRo.Backup.Engine
 
         public void CreateTags(Ec2Connection connection, string[] resourceIds, Tag[] tags, abh cancel)
         {
+            // An instance keeps its tags in its own file (DescribeInstances returns them); other resources in tags/<id>.txt.
             foreach (string id in resourceIds)
             {
-                File.AppendAllLines(FileOf("tags", id, ".txt"), tags.Select(t => t.key + "=" + t.value));
+                if (File.Exists(FileOf("instances", id)))
+                {
+                    Instance instance = Load<Instance>("instances", id);
+                    instance.tags = instance.tags.Where(t => tags.All(n => n.key != t.key)).Concat(tags).ToArray();
+                    Save("instances", id, instance);
+                }
+                else
+                {
+                    File.AppendAllLines(FileOf("tags", id, ".txt"), tags.Select(t => t.key + "=" + t.value));
+                }
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for reading a Hyper-V machine's snapshot settings from its configuration files in the host folder: each *.vmcx under Snapshots is a snapshot.
+// Stand-in for reading a Hyper-V machine's snapshot settings from its configuration files in the host folder: each *.vmcx under Snapshots is a snapshot, and the running state holds the machine's disk files.
 using System.Linq;
 using TorbeRo.Backup.Engine.Plan.VM;
 using TorbeRo.Base.StreamImpl;
@@ -6,8 +6,7 @@ using TorbeRo.Base.StreamImpl;
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// The snapshot settings of one machine as its files (rh) record them; A() is null when the
-    /// files hold none.
+    /// The snapshot settings of one machine as its files (rh) record them.
     /// </summary>
     public class Sj
     {
