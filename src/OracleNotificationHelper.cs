@@ -165,7 +165,7 @@ public static class OracleNotificationHelper
         builder.Append(Environment.NewLine);
 
         builder.Append(LocalizedStrings.Messages.NumberOfFilesCounter());
-        builder.Append(backup.Label);
+        builder.Append(backup.Label());
         builder.Append(Environment.NewLine);
 
         builder.Append(Environment.NewLine);
