@@ -224,7 +224,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
 
     // The VM backups record every file as VMFileType.File (VmBackupTask2.AddFileToResult), so a
     // disk is also known by its extension.
-    static bool IsDiskImgExt(VMFile file) {
+    internal static bool IsDiskImgExt(VMFile file) {
         return file.VMFileType == VMFileType.VHD || file.VMFileType == VMFileType.VHDX || new[] { ".vhd", ".vhdx" }.Contains(Path.GetExtension(file.HistoryPath).ToLowerInvariant());
     }
 

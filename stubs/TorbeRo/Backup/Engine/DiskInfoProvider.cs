@@ -22,10 +22,18 @@ namespace TorbeRo.Backup.Engine
             return BlockUploadStreamFactory.GetPhysicalDisks().Select(d => d.GetDiskInfo()).ToList();
         }
 
-        /// <summary>The image file of a disk number: the folder's *.img files in name order.</summary>
+        /// <summary>The disks: the *.img files of the DiskImagesFolder setting in name order (disk 0, 1, ...).</summary>
+        public static List<string> ImagePaths()
+        {
+            string folder = EngineSettings.Instance.DiskImagesFolder;
+            return string.IsNullOrEmpty(folder) || !Directory.Exists(folder) ? new List<string>()
+                : Directory.GetFiles(folder, "*.img").OrderBy(p => p, System.StringComparer.Ordinal).ToList();
+        }
+
+        /// <summary>The image file of a disk number.</summary>
         public static string ImagePath(uint diskNumber)
         {
-            return Directory.GetFiles(EngineSettings.Instance.DiskImagesFolder, "*.img").OrderBy(p => p, System.StringComparer.Ordinal).ElementAt((int)diskNumber);
+            return ImagePaths()[(int)diskNumber];
         }
 
         /// <summary>A writable stream over a destination volume.</summary>

@@ -22,10 +22,9 @@ namespace TorbeRo.Backup.Engine
         public static EsxiVirtualMachine Load(string configPath)
         {
             var vm = new EsxiVirtualMachine { ConfigPath = configPath, Identifier = Path.GetDirectoryName(configPath) };
-            foreach (string line in File.ReadAllLines(configPath).Where(l => l.Contains("=")))
+            foreach (KeyValuePair<string, string> setting in ReadSettings(configPath))
             {
-                int at = line.IndexOf('=');
-                vm.config[line.Substring(0, at).Trim()] = line.Substring(at + 1).Trim().Trim('"');
+                vm.config[setting.Key] = setting.Value;
             }
             vm.Name = vm.Get("displayName");
             vm.Uuid = vm.Get("uuid.bios");
@@ -33,6 +32,13 @@ namespace TorbeRo.Backup.Engine
             vm.CbtSupported = true;
             vm.CbtEnabled = string.Equals(vm.Get("ctkEnabled"), "TRUE", StringComparison.OrdinalIgnoreCase);
             return vm;
+        }
+
+        /// <summary>The key = "value" lines of a config file (.vmx, host.cfg).</summary>
+        public static IEnumerable<KeyValuePair<string, string>> ReadSettings(string path)
+        {
+            return File.ReadAllLines(path).Where(l => l.Contains("=")).Select(l => new KeyValuePair<string, string>(
+                l.Substring(0, l.IndexOf('=')).Trim(), l.Substring(l.IndexOf('=') + 1).Trim().Trim('"'))).ToList();
         }
 
         /// <summary>Writes a new machine folder in the datastore (name, or name_N when taken) with its config and empty disks.</summary>

@@ -48,8 +48,7 @@ namespace TorbeRo.Backup.Engine
         public static IEnumerable<string> HostSettings(string key)
         {
             string config = Path.Combine(EngineSettings.Instance.EsxiHostFolder, "host.cfg");
-            return (File.Exists(config) ? File.ReadAllLines(config) : new string[0]).Where(l => l.Split('=')[0].Trim() == key)
-                .Select(l => l.Substring(l.IndexOf('=') + 1).Trim().Trim('"')).ToList();
+            return File.Exists(config) ? EsxiVirtualMachine.ReadSettings(config).Where(s => s.Key == key).Select(s => s.Value).ToList() : new List<string>();
         }
     }
 }

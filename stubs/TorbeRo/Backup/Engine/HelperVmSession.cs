@@ -85,7 +85,7 @@ namespace TorbeRo.Backup.Engine
             {
                 BrowserItem version = HostConnection.Create(connection, true).GetHost(vmPlan.HostName).GetVMData(vmPlan.VmName).GetVersion(vmPlan.PointInTime);
                 var locator = new DiskFileLocator(connection, new EncryptionKeyProvider(plan.EncryptionPassword), version.GetFiles().ToList(), null, plan.SkipLostRevisions);
-                foreach (VMFile file in version.GetFiles().Where(f => new[] { ".vhd", ".vhdx" }.Contains(Path.GetExtension(f.HistoryPath).ToLowerInvariant())))
+                foreach (VMFile file in version.GetFiles().Where(VirtualMachineRestoreBase.IsDiskImgExt))
                 {
                     yield return BlockUploadStreamFactory.OpenDisk(BackupPathHelper.Unslash(file.HistoryPath), locator).Content;
                 }

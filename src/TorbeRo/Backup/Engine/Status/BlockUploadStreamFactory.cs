@@ -35,16 +35,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>The machine's disks: the *.img files of the DiskImagesFolder setting, in name order.</summary>
         public static List<DiskImageDisk> GetPhysicalDisks()
         {
-            string folder = EngineSettings.Instance.DiskImagesFolder;
-            var disks = new List<DiskImageDisk>();
-            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
-            {
-                foreach (string path in Directory.GetFiles(folder, "*.img").OrderBy(p => p, StringComparer.Ordinal))
-                {
-                    disks.Add(DiskImageDisk.Open(path, (uint)disks.Count));
-                }
-            }
-            return disks;
+            return DiskInfoProvider.ImagePaths().Select((path, number) => DiskImageDisk.Open(path, (uint)number)).ToList();
         }
 
         /// <summary>The upload stream of a disk: the disk stream itself (an image disk's blocks are all read).</summary>

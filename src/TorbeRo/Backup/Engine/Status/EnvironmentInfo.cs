@@ -128,13 +128,10 @@ namespace TorbeRo.Backup.Engine.Status
             return ad() && !Granted("restore without a quota");
         }
 
-        /// <summary>
-        /// Restores count against the account's restore quota: a limit of the managed mode's
-        /// account (BackupRunner2 loads Limits only in that mode), when the licence limits restores.
-        /// </summary>
+        /// <summary>The restore quota check under the name RestoreExecutor uses: IsRestoreLimited.</summary>
         public static bool IsRestoreQuotaEnabled
         {
-            get { return ad() && IsRestoreLimited(); }
+            get { return IsRestoreLimited(); }
         }
 
         /// <summary>The account is one of the Google storage accounts of the web service; none without it.</summary>
