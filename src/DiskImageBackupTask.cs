@@ -42,7 +42,6 @@ internal class DiskImageBackupTask : CloudBackupEngine
 		: base(plan)
 	{
 		_plan = plan;
-		SetStatus(new CopyStatus(plan.ID));
 		((CopyStatus)Status3()).Save(ExecutionStatus.Running);
 	}
 

@@ -38,7 +38,6 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     public EsxiVmRestoreTask(RestoreVirtualMachinesESXiPlan aPlan) : base(aPlan)
     {
         m_Plan = aPlan;
-        SetStatus(new CopyStatus(aPlan.ID));
         ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
     }
 

@@ -42,7 +42,6 @@ class ExchangeBackupEngine : CloudBackupEngine
     public ExchangeBackupEngine(BackupExchangePlan backupPlan) : base(backupPlan)
     {
         _backupExchangePlan = backupPlan;
-        SetStatus(new CopyStatus(backupPlan.ID));
         ((CopyStatus)Status3()).Save(ExecutionStatus.Scanning);
     }
 

@@ -109,7 +109,7 @@ class FileBackupWorker : BaseBackupTask
                 var repoName = CloudPathResolver.GetBunchName(((BaseBackupPlan)BackupPlan).GetBunchName());
                 var clearRepository = false;
                 // storeProvider is used directly here, so StoreProvider must already have created
-                // it, which CreateBackupEngine does in archive mode.
+                // it, which CreateScanner does in archive mode.
                 var repoHead = storeProvider.GetRepository().FindHead(Counter.TocFileNameWithoutExtention, repoName);
                 if (repoHead != null)
                 {

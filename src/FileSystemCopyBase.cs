@@ -23,8 +23,6 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         : base(plan) {
         _restoreFilePath = restoreFilePath;
         _overrideFile = overrideFile;
-        // Both subclasses read their status as a CopyStatus.
-        SetStatus(new CopyStatus(plan.ID));
     }
 
     public new List<Tuple<PlanItem, DiscFileSystemInfo>> EnsureRunner

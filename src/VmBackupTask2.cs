@@ -49,7 +49,6 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
     protected VmBackupTask2(BackupVirtualMachinesPlan plan): base(plan)
     {
-        SetStatus(new CopyStatus(plan.ID));
         ((CopyStatus)this.Status3()).VmCount = 0;
         ((CopyStatus)this.Status3()).Save();
     }

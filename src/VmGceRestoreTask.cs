@@ -15,8 +15,6 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
 
     public VmGceRestoreTask(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
         client = new GceRestoreClient(new ClientConfigFactory(), ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE);
-        // FinishRestore reads the status as a CopyStatus.
-        SetStatus(new CopyStatus(plan.ID));
     }
 
     /// <summary>

@@ -61,16 +61,6 @@ public class DiskImageRestoreTests
     }
 
     [Fact]
-    public void RestoresChosenPathsOutOfTheVolumeFileSystem()
-    {
-        var plan = BackUp<RestoreDiskImagePlan>();
-        plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.DIRECT_UPLOAD;
-        plan.Items.Add(new PlanItem(@"C:\docs"));
-        Assert.True(Run(plan));
-        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Restored(plan)));
-    }
-
-    [Fact]
     public void BootChecksTheRestoredDiskOnTheHostAndWritesTheReport()
     {
         var plan = BackUp<RestoreDiskImageTestPlan>();

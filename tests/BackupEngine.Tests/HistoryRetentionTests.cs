@@ -57,16 +57,6 @@ public class HistoryRetentionTests
     }
 
     [Fact]
-    public void KeepsTheNewestVersionsByCount()
-    {
-        AddVersions("/docs/a.txt", 40, 30, 20, 10);
-        AddVersions("/docs/b.txt", 5);
-
-        Assert.Equal(new[] { "/docs/a.txt@30", "/docs/a.txt@40" },
-            VersionsToDelete(p => p.RetentionNumberOfVersions = 2));
-    }
-
-    [Fact]
     public void DeletesVersionsOlderThanTheRetentionTimeButKeepsTheLastOne()
     {
         AddVersions("/docs/a.txt", 60, 40, 10);

@@ -1,4 +1,4 @@
-// Stand-in for the Amazon EC2 API / cloud-VM restore host: skeleton only in this phase (members still to be written).
+// Stand-in for the Amazon EC2 API / cloud-VM restore host: the restore target kinds its callers choose from.
 namespace TorbeRo.Backup.Engine
 {
     public enum CloudVMRestoreEC2Type

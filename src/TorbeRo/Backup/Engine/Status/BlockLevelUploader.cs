@@ -12,7 +12,6 @@ namespace TorbeRo.Backup.Engine.Status
     /// the failed ones. The decompiled callers use several names for the same member: A/Add/
     /// AddStream/Enqueue/Execute(job) add a job, n/Run/RunAll/Execute()/Wait run the queue, h/
     /// GetFailedJobs return the failures; one body each, the other names forward.
-    /// File restore selections (paths, versions, bddf parts) need the restore design and throw.
     /// </summary>
     public class BlockLevelUploader : IDisposable
     {
