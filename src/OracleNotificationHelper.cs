@@ -59,6 +59,7 @@ public static class OracleNotificationHelper
             case OracleBackupType.RMANBackup:
                 orabackuptype = ORABackupType.RMAN;
                 break;
+            case OracleBackupType.FULL:
             case OracleBackupType.Full:
                 orabackuptype = ORABackupType.Full;
                 break;
@@ -83,6 +84,7 @@ public static class OracleNotificationHelper
             case OracleBackupType.RMANBackup:
                 dbName = LocalizedStrings.Messages.RMANBackup();
                 break;
+            case OracleBackupType.FULL:
             case OracleBackupType.Full:
                 dbName = LocalizedStrings.Messages.Full();
                 break;

@@ -5,7 +5,7 @@ namespace TorbeRo.Backup.Engine.Plan
         DIFFERENTIAL,
         ExpdpExport,
         FULL,
-        Full = FULL,
+        Full,
         FullOffline,
         LV0_INCREMENTAL,
         LV1,
