@@ -332,12 +332,12 @@ class FileBackupWorker : BaseBackupTask
                 // succeeds, and a strictly longer string is needed to pass it, so the index stays
                 // in range.
                 var containsPathWithStuff = i < sortedPaths.Count - 1 && sortedPaths[i + 1].StartsWith(path)
-                    && sortedPaths[i + 1][path.Length] == '\\';
+                    && sortedPaths[i + 1][path.Length] == Path.DirectorySeparatorChar;
                 // Skips every path under the folder recorded in lastFolder. The path must be
                 // longer than lastFolder to reach the index, and the separator check stops "C:\ab"
                 // from counting as inside "C:\a". The skip message is logged once per run of
                 // skipped paths.
-                if (!string.IsNullOrEmpty(lastFolder) && path.StartsWith(lastFolder) && path[lastFolder.Length] == '\\')
+                if (!string.IsNullOrEmpty(lastFolder) && path.StartsWith(lastFolder) && path[lastFolder.Length] == Path.DirectorySeparatorChar)
                 {
                     if (!skipFolder)
                     {
@@ -508,7 +508,7 @@ class FileBackupWorker : BaseBackupTask
             paths.Clear();
             sortedPaths.Clear();
 
-
+            session.AddQueuedRequests();
             UploadManager.Flush();
             UploadManager.Complete();
 

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
@@ -85,6 +88,38 @@ public class FileBackupTests
         Assert.Equal(mode, status.Mode);
         Assert.Equal(uploaded, status.UploadedFileCount);
         Assert.Equal(failed, status.FailedFileCount);
+    }
+
+    // A real-time run stores a file written while it watches and marks a deleted one, until the engine is stopped.
+    [Fact]
+    public void RealTimeRunStoresNewFilesAndMarksDeletedOnesUntilStopped()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source"), a = Path.Combine(source, "a.txt");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(a, "first");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.InstantBackupInterval = TimeSpan.FromSeconds(1);
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+        plan.Items.Add(new PlanItem(source));
+        plan.Schedule.Enabled = true;
+        plan.Schedule.RecurType = RecurType.Realtime;
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var worker = new FileBackupWorker(plan);
+        worker.SetLicenseBypassed(true);
+        Task<bool> run = Task.Run(() => worker.Run2());
+        HistoryDatabase history = new HistoryComparer(connection, true, false).B();
+
+        Assert.True(SpinWait.SpinUntil(() => history.GetFile(a) != null, 30000));
+        File.WriteAllText(Path.Combine(source, "b.txt"), "bee");
+        File.Delete(a);
+        Assert.True(SpinWait.SpinUntil(() => history.GetFile(Path.Combine(source, "b.txt")) != null
+            && history.GetFile(a).DeletedDateUTC.HasValue, 30000));
+        worker.Interrupt(EngineInterruptedReason.Manual);
+        Assert.True(run.Wait(30000));
+        Assert.Equal(new[] { "bee", "first" }, StoredContents(Path.Combine(folder, "storage", source.TrimStart('/'))));
     }
 
     private static bool Run(Plan plan)

@@ -358,19 +358,33 @@ namespace TorbeRo.Backup.Engine.Status
             }
         }
 
+        /// <summary>Hands each new or changed file under the folder to the upload manager (folders are no rows of the history).</summary>
         public void AddPathOrState(IFileUploadItem item, bool isNew)
         {
-            throw new NotImplementedException();
+            foreach (string file in Directory.GetFiles(item.LocalPath, "*", SearchOption.AllDirectories))
+            {
+                CheckMoveToFolder(file, GetDestination(file), false);
+            }
+        }
+
+        /// <summary>Hands the file requests a real-time pass queued (RequestQueue) to the upload manager when new or changed.</summary>
+        public void AddQueuedRequests()
+        {
+            foreach (FileRequest request in RequestQueue.TakeAll())
+            {
+                CheckMoveToFolder(request.Mapping.SourcePath, request.HistoryPath, false);
+            }
         }
 
         public void MarkAsDeleted(FilePathState state)
         {
-            throw new NotImplementedException();
+            MarkAsDeletedForFileName(state.Path);
         }
 
+        /// <summary>Marks the recorded file of the local path deleted at this pass's backup time.</summary>
         public void MarkAsDeletedForFileName(string path)
         {
-            throw new NotImplementedException();
+            Context.GetDatabase().MarkDeleted(GetDestination(path), BackupTime);
         }
 
         /// <summary>Hands a database file to the upload manager as a processed item, stored under its history path.</summary>

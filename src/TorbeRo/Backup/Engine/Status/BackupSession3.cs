@@ -278,11 +278,12 @@ namespace TorbeRo.Backup.Engine.Status
             resumed.Set();
         }
 
-        /// <summary>Forgets the queued and processed items so the session can be reused.</summary>
+        /// <summary>Forgets the queued and processed items so the session can be reused; a new pass counts as its last run.</summary>
         public void Reset()
         {
             lock (sync)
             {
+                lastRunTime = DateTime.Now;
                 queue.Clear();
                 operations.Clear();
                 processed.Clear();

@@ -37,14 +37,17 @@ namespace TorbeRo.Backup.Engine.Status
             return file != null && file.Versions.Count > 0 ? file.Versions[file.Versions.Count - 1] : null;
         }
 
+        /// <summary>The history keeps no checksum entries (a version is compared by modify time and size): none is found.</summary>
         public virtual FileChecksumState FindChecksumState(string path)
         {
-            throw new NotImplementedException();
+            return null;
         }
 
+        /// <summary>The recorded file at the local path, dated when it was marked deleted (DateTime.MaxValue: not marked), or null.</summary>
         public virtual FilePathState FindPathState(string path)
         {
-            throw new NotImplementedException();
+            PlanHistory.File file = Context.GetDatabase().GetFile(HistoryComparer.StoredForm(path));
+            return file == null ? null : new FilePathState(path, file.DeletedDateUTC ?? DateTime.MaxValue, false, null);
         }
 
         public virtual void AddRange(List<FilePathState> states, int parentId)
@@ -52,9 +55,10 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
+        /// <summary>Marks the recorded file deleted at the time, or no longer deleted.</summary>
         public virtual void MarkPath(FilePathState state, DateTime backupTime, bool deleted)
         {
-            throw new NotImplementedException();
+            Context.GetDatabase().MarkDeleted(HistoryComparer.StoredForm(state.Path), deleted ? backupTime : (DateTime?)null);
         }
 
         public virtual void RemoveMark(FilePathState state, int parentId)
