@@ -87,6 +87,27 @@ public class FileBackupTests
         Assert.Equal(failed, status.FailedFileCount);
     }
 
+    [Fact]
+    public void HybridRunStoresTheFilesOnBothAccounts()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        var local = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
+        var cloud = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
+        EngineSettings.Instance.Accounts.Add(local);
+        EngineSettings.Instance.Accounts.Add(cloud);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = local.ID.ToString(), HybridID = cloud.ID.ToString() };
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+
+        Assert.True(Run(plan));
+        Assert.Equal(new[] { "first" }, StoredContents(Path.Combine(local.RootPath, source.TrimStart('/'))));
+        Assert.Equal(new[] { "first" }, StoredContents(Path.Combine(cloud.RootPath, source.TrimStart('/'))));
+    }
+
     private static bool Run(Plan plan)
     {
         var worker = new FileBackupWorker(plan);

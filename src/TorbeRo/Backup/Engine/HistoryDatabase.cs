@@ -230,9 +230,13 @@ namespace TorbeRo.Backup.Engine
             });
         }
 
+        /// <summary>
+        /// The versions this account's history recorded since the run started (the run's versions, all stored
+        /// on this destination); the other connection keeps its own history.
+        /// </summary>
         public IEnumerable<FileVersion> GetVersions(int runId, int destinationConnectionId, int sourceConnectionId)
         {
-            throw new NotImplementedException();
+            return Run(db => ReadVersions(db, "WHERE v.backup_utc >= ?", SqliteDatabaseAccessor.BaseDatabaseUtil.GetCreationTime(runId)));
         }
 
         public IEnumerable<FileVersion> GetExportVersions(int runId)

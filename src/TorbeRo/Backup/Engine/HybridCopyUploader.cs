@@ -26,10 +26,19 @@ namespace TorbeRo.Backup.Engine
 
         public List<FileVersion> IgnoredVersions { get; private set; }
 
-        /// <summary>Copies the files under the given failed parent folder ids.</summary>
+        /// <summary>
+        /// Copies the versions the run (its id is the import status text) stored on the first destination:
+        /// the first pass stores there only, so they include those under the failed parent folder ids.
+        /// </summary>
         public void StartFailed(List<int> failedParentIds)
         {
-            throw new NotImplementedException();
+            HistoryDatabase database = Context.GetDatabase();
+            foreach (FileVersion version in database.GetVersions(int.Parse(ImportStatus), database.GetConnectionId(Context.GetConnection()),
+                database.GetConnectionId(GetConnection())))
+            {
+                Copy(version);
+            }
+            OnCompleted();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -50,10 +51,34 @@ namespace TorbeRo.Backup.Engine
             return connection;
         }
 
+        /// <summary>Copies the picked versions (PlanItemHybrid, by their version id on the first destination).</summary>
+        public override void Scan(PlanItems items, PlanItems excludedItems, Guid planId)
+        {
+            foreach (PlanItemHybrid item in items)
+            {
+                Copy(Context.GetDatabase().GetVersion(item.IdFileVersion));
+            }
+            OnCompleted();
+        }
+
+        /// <summary>
+        /// Each copy was recorded in the second destination's history as it was stored, and deletes
+        /// there are the plan's retention pass: nothing is left to record.
+        /// </summary>
         public void Finish(BasePlan plan, int planRun, List<Dictionary<string, PlanItemHybrid>> fileSets,
             List<FileVersion> deletedVersions, List<FileVersion> logs, HistoryDatabase database, HybridRequest request)
         {
-            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Hands the copy of a version stored on the first destination (as it is stored) to the upload
+        /// manager, which stores it on the second one and records it in the second one's history.
+        /// </summary>
+        protected void Copy(FileVersion version)
+        {
+            WaitIfPaused();
+            Raise(new EventArgs<BackupItem>(new StoredVersionCopy(Context.GetConnection(), connection,
+                SqliteDatabaseAccessor.GetDatabaseUtil(connection, false), version, false, false)), true, false);
         }
     }
 }

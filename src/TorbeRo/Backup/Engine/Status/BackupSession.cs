@@ -125,9 +125,10 @@ namespace TorbeRo.Backup.Engine.Status
             return Changed;
         }
 
+        /// <summary>The hybrid search paired with this run: the delete commands are left to retention, so it has none.</summary>
         public RunMetadataView GetPairTask()
         {
-            return null;
+            return new RunMetadataView();
         }
 
         public bool AllowsEmptyFolders()

@@ -72,14 +72,16 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             return new CloudPath(Path.GetDirectoryName(request.Location), Path.GetFileName(request.Location));
         }
 
+        /// <summary>A stored version is where its recorded stored path says, under the root.</summary>
         public override CloudPath GetCloudPath(VersionPathInfo version)
         {
-            throw new NotImplementedException();
+            string target = GetCloudDestinationFolder(version.DatabaseCloudPath);
+            return new CloudPath(Path.GetDirectoryName(target), Path.GetFileName(target));
         }
 
         public override StorageServer GetServer()
         {
-            throw new NotImplementedException();
+            return new StorageServer(RootPath);
         }
 
         /// <summary>A stored block-level version is read as it is, with nothing to prepare.</summary>
