@@ -475,7 +475,7 @@ class BackupRunner
 
             eZ.SetRunContext(e);
 
-            // For a GFS run, jobs that are CloudBackupEngine wait on the GFS value before running.
+            // For a GFS run, jobs that are CloudBackupEngine take the GFS value as the job to run.
             // Other jobs only log it.
             switch (e.GetMode())
             {
@@ -484,7 +484,7 @@ class BackupRunner
                         var asGfsTask = eZ as CloudBackupEngine;
                         if (asGfsTask != null)
                         {
-                            asGfsTask.WaitIfPaused(e.GetGfsValue());
+                            asGfsTask.GfsJobName = e.GetGfsValue();
                         }
                         Logger.Info(LocalResource.VALUE__ID10, e.GetGfsValue());
                     }

@@ -1902,7 +1902,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		if (Plan5.IsGFS)
 		{
-			return archiveStore;
+			return archiveStore ?? (archiveStore = new GfsArchiveStore(Transfer, GfsJobName, Plan5.GetBunchName()));
 		}
 
 		return Transfer;

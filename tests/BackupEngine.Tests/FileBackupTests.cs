@@ -87,6 +87,43 @@ public class FileBackupTests
         Assert.Equal(failed, status.FailedFileCount);
     }
 
+    // A GFS run stores into its job's connection, and keeps the copies the plan's version retention would drop.
+    [Fact]
+    public void GfsJobKeepsItsCopiesOnItsConnection()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source"), file = Path.Combine(source, "a.txt");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(file, "first");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", IsGFS = true, RetentionNumberOfVersions = 1 };
+        foreach (string job in new[] { "plan", "weekly", "monthly" })
+        {
+            var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, job) };
+            EngineSettings.Instance.Accounts.Add(connection);
+            plan.Jobs.Add(new GFSJob { Name = job, ConnectionID = connection.ID.ToString() });
+        }
+        plan.ConnectionID = plan.Jobs[0].ConnectionID;
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+
+        Assert.True(Run(plan, "weekly"));
+        File.WriteAllText(file, "second");
+        File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
+        Assert.True(Run(plan, "weekly"));
+        Assert.True(Run(plan, "monthly"));
+        Assert.Equal(new[] { "first", "second" }, StoredContents(Path.Combine(folder, "weekly", source.TrimStart('/'))));
+        Assert.Equal(new[] { "second" }, StoredContents(Path.Combine(folder, "monthly", source.TrimStart('/'))));
+        Assert.False(Directory.Exists(Path.Combine(folder, "plan")));
+    }
+
+    private static bool Run(Plan plan, string gfsJob)
+    {
+        var worker = new FileBackupWorker(plan) { GfsJobName = gfsJob };
+        worker.SetLicenseBypassed(true);
+        return worker.Run2();
+    }
+
     private static bool Run(Plan plan)
     {
         var worker = new FileBackupWorker(plan);

@@ -82,6 +82,23 @@ public class RestoreTests
         Assert.Equal(1, PlanStatus.Load(version.ID).ExistingFilesSkipCount);
     }
 
+    [Fact]
+    public void RestoresWhatAnArchivePlanStored()
+    {
+        var s = new Setup(true);
+        File.WriteAllText(Path.Combine(s.Source, "sub", "b.txt"), "bee");
+        Assert.True(s.Backup());
+        File.WriteAllText(Path.Combine(s.Source, "a.txt"), "second");
+        Assert.True(s.Backup());
+        Assert.False(Directory.Exists(s.Stored("sub")));
+
+        RestorePlan restore = s.RestorePlan();
+        restore.Items.Add(new PlanItem(s.Source));
+        Assert.True(Run(restore, false));
+        Assert.Equal("second", File.ReadAllText(s.Restored("a.txt")));
+        Assert.Equal("bee", File.ReadAllText(s.Restored("sub", "b.txt")));
+    }
+
     private static bool Run(RestorePlan plan, bool restartFailed)
     {
         var executor = new RestoreExecutor(plan);
@@ -98,7 +115,7 @@ public class RestoreTests
         private readonly FileSystemConnection connection;
         private readonly Plan plan;
 
-        public Setup()
+        public Setup(bool archive = false)
         {
             string folder = Path.Combine(Path.GetTempPath(), "restore-" + Guid.NewGuid().ToString("N"));
             Source = Path.Combine(folder, "source");
@@ -108,7 +125,7 @@ public class RestoreTests
             storage = Path.Combine(folder, "storage");
             connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
             EngineSettings.Instance.Accounts.Add(connection);
-            plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+            plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString(), IsArchive = archive };
             plan.Items.Add(new PlanItem(Source));
             TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         }

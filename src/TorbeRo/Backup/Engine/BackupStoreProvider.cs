@@ -33,9 +33,22 @@ namespace TorbeRo.Backup.Engine
             return Account.GetDatabase();
         }
 
+        /// <summary>
+        /// The plan's archive: its runs, oldest first, from the versions stored under its archive
+        /// folders (CloudPathResolver.GetArchiveBunchName, full or not); null when none is stored.
+        /// </summary>
         public ArchiveInfo FindArchive(string bunchName)
         {
-            throw new NotImplementedException();
+            string prefix = "/" + CloudPathResolver.GetArchiveBunchName(bunchName);
+            var runs = GetDatabase().GetFiles().SelectMany(f => f.Versions).Where(v => v.CloudPath != null && v.CloudPath.StartsWith(prefix, StringComparison.Ordinal))
+                .GroupBy(v => v.BackupDateUTC).OrderBy(g => g.Key).ToList();
+            if (runs.Count == 0)
+            {
+                return null;
+            }
+            var archive = new ArchiveInfo(bunchName);
+            archive.AsList().AddRange(runs.Select(g => new ArchiveVersion(g.First().CloudPath.Split('/')[1], g.Key)));
+            return archive;
         }
 
         public ArchiveRepository GetRepository()

@@ -26,6 +26,7 @@ namespace TorbeRo.Backup.Engine.Status
         private bool busy;
         private abh canceler;
         private DateTime lastRunTime = DateTime.MinValue;
+        private string archiveFolder;
 
         private EventHandler idle;
         private ProcessEventHandler process;
@@ -455,16 +456,20 @@ namespace TorbeRo.Backup.Engine.Status
             WaitForCompletion();
         }
 
+        /// <summary>Archive mode: the versions this session stores go under the bunch's folder (/bunch name/history path).</summary>
         public void Setup(BaseConnection connection, IBackupFileSettings settings, string cloudDestPath, string bunchName,
             string cloudFileName, int prevFullBackupFileVersion, int rollingBackupVersion, int maxVersion,
             SqliteCache dedupCache, FileBackupStream fileStream, object reserved)
         {
-            throw new NotImplementedException();
+            archiveFolder = "/" + bunchName;
         }
 
+        /// <summary>
+        /// Retention step of archive and GFS runs, which skip the version deletes: their stored
+        /// copies are all kept, so there is nothing to let go.
+        /// </summary>
         public void Cleanup()
         {
-            throw new NotImplementedException();
         }
 
         public void Dispose()
@@ -566,6 +571,10 @@ namespace TorbeRo.Backup.Engine.Status
         private void RunItem(BackupItem item)
         {
             lastRunTime = DateTime.Now;
+            if (archiveFolder != null && item is BackupFileWriter)
+            {
+                ((BackupFileWriter)item).CloudLocation = archiveFolder;
+            }
             if (item.Status == OperationStatus.Pending)
             {
                 try

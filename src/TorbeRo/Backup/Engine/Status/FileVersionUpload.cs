@@ -40,7 +40,7 @@ namespace TorbeRo.Backup.Engine.Status
                 CompressedSize = FileSize,
                 OriginalSize = OriginalSize,
                 BackupDateUTC = BackupTime,
-                CloudPath = Connection.StoreVersion(localPath, HistoryPath, BackupTime)
+                CloudPath = Connection.StoreVersion(localPath, CloudLocation + HistoryPath, BackupTime)
             };
             history.AddVersion(FileVersion);
             // From here the item's full name is where the version is stored.
