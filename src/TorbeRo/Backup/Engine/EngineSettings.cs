@@ -299,6 +299,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>The folder of data files the Oracle RMAN stand-in backs up and restores as the database.</summary>
         public string OracleFolder { get; set; }
 
+        /// <summary>The folder of the cloud storage stand-in (S3, Glacier, Backblaze, storage gateway accounts): one subfolder per bucket.</summary>
+        public string CloudStorageFolder { get; set; }
+
         public ProcessPriorityClass Priority { get; set; }
 
         public bool PreventSleepMode { get; set; }

@@ -2,6 +2,7 @@ namespace TorbeRo.Backup.Engine.WebService
 {
     public enum CloudStorageProvider
     {
-        FileSystem
+        FileSystem,
+        S3Compatible
     }
 }

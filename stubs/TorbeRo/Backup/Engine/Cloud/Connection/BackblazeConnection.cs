@@ -1,4 +1,4 @@
-// Stand-in for a Backblaze B2 account: compiles against the engine; storage operations are not available yet.
+// Stand-in for a Backblaze B2 account: its storage is S3CommonConnection's bucket folder.
 namespace TorbeRo.Backup.Engine.Cloud.Connection
 {
     public class BackblazeConnection : S3CommonConnection

@@ -1,5 +1,8 @@
-// Stand-in for an S3-compatible cloud storage account: compiles against the engine; storage operations are not available yet.
+// Stand-in for an S3-compatible cloud storage account (S3, Glacier, Backblaze B2, the storage gateway): the
+// account's bucket is a folder under EngineSettings.CloudStorageFolder, holding the stored versions as a local
+// folder account (FileSystemConnection) keeps them; each storage member is that account's.
 using System;
+using System.IO;
 using TorbeRo.Backup.Engine.Status;
 using CBackupCloudStorageProvider = TorbeRo.Backup.Engine.WebService.CloudStorageProvider;
 
@@ -11,39 +14,60 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
 
         public bool UseSSL { get; set; }
 
+        /// <summary>The bucket's folder, as a local folder account with this account's backup path.</summary>
+        private FileSystemConnection Storage
+        {
+            get { return new FileSystemConnection { ID = ID, RootPath = Path.Combine(EngineSettings.Instance.CloudStorageFolder, Bucket), BackupPath = BackupPath }; }
+        }
+
         public override CBackupCloudStorageProvider GetCloudStorageProviderType
         {
-            get { throw new NotImplementedException(); }
+            get { return CBackupCloudStorageProvider.S3Compatible; }
         }
 
         public override CloudPath GetCloudPath(CloudPathRequest request)
         {
-            throw new NotImplementedException();
+            return Storage.GetCloudPath(request);
         }
 
         public override CloudPath GetCloudPath(VersionPathInfo version)
         {
-            throw new NotImplementedException();
+            return Storage.GetCloudPath(version);
         }
 
         public override string GetCloudDestinationFolder(string cloudPath)
         {
-            throw new NotImplementedException();
+            return Storage.GetCloudDestinationFolder(cloudPath);
         }
 
         public override string GetRootFolderPath(bool includePrefix)
         {
-            throw new NotImplementedException();
+            return Storage.GetRootFolderPath(includePrefix);
         }
 
         public override StorageServer GetServer()
         {
-            throw new NotImplementedException();
+            return Storage.GetServer();
         }
 
         public override BackupSession2 GetBlockLevel2File(IBackupVersion version, NG mode)
         {
-            throw new NotImplementedException();
+            return Storage.GetBlockLevel2File(version, mode);
+        }
+
+        public override string StoreVersion(string localPath, string historyPath, DateTime backupTimeUtc)
+        {
+            return Storage.StoreVersion(localPath, historyPath, backupTimeUtc);
+        }
+
+        public override System.IO.Stream OpenStoredVersion(string cloudPath)
+        {
+            return Storage.OpenStoredVersion(cloudPath);
+        }
+
+        public override void DeleteStoredVersion(string cloudPath)
+        {
+            Storage.DeleteStoredVersion(cloudPath);
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for an Amazon S3 account (with Snowball import): compiles against the engine; storage operations are not available yet.
+// Stand-in for an Amazon S3 account (with Snowball import): its storage is S3CommonConnection's bucket folder; the Snowball
+// import members are reached only with the import licence feature, which the licence stand-in refuses.
 using System;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
