@@ -12,21 +12,10 @@ public class CloudToLocalTests
     [Fact]
     public void CopiesTheBackupOfTheSourceAccountThenCountsUndecryptableFiles()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "cloudtolocal-" + Guid.NewGuid().ToString("N"));
-        string source = Path.Combine(folder, "source");
-        Directory.CreateDirectory(Path.Combine(source, "sub"));
-        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
-        File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "bee");
-        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
-        var sourceAccount = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
-        var destination = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
-        EngineSettings.Instance.Accounts.Add(sourceAccount);
-        EngineSettings.Instance.Accounts.Add(destination);
-        var backup = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = sourceAccount.ID.ToString() };
-        backup.Items.Add(new PlanItem(source));
-        var worker = new FileBackupWorker(backup);
-        worker.SetLicenseBypassed(true);
-        Assert.True(worker.Run2());
+        string source;
+        FileSystemConnection destination;
+        var sourceAccount = new FileSystemConnection { RootPath = Path.Combine(Path.GetTempPath(), "cloudtolocal-" + Guid.NewGuid().ToString("N"), "cloud") };
+        FileBackupWorker worker = BackUp(sourceAccount, Path.GetDirectoryName(sourceAccount.RootPath), out source, out destination);
 
         var plan = new BaseCloudBackupPlan
         {
@@ -51,6 +40,41 @@ public class CloudToLocalTests
         Assert.False(Run(plan));
         Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
         Assert.Single(Directory.GetFiles(Path.Combine(copied, "a.txt")));
+    }
+
+    // A Glacier account as the source also starts the engine's poll of pending retrievals.
+    [Fact]
+    public void CopiesTheBackupOfAGlacierAccount()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "cloudtolocal-" + Guid.NewGuid().ToString("N")), source;
+        FileSystemConnection destination;
+        var glacier = new GlacierConnection { Bucket = "vault" };
+        BackUp(glacier, folder, out source, out destination);
+        Assert.Single(Directory.GetFiles(Path.Combine(folder, "vault", source.TrimStart('/'), "a.txt")));
+
+        Assert.True(Run(new BaseCloudBackupPlan { ID = Guid.NewGuid(), Name = "Copy", ConnectionID = destination.ID.ToString(), SourceConnectionID = glacier.ID.ToString() }));
+        Assert.Equal("bee", File.ReadAllText(Directory.GetFiles(Path.Combine(destination.RootPath, source.TrimStart('/'), "sub", "b.txt")).Single()));
+    }
+
+    /// <summary>Backs up two files of a new source folder to the account, stored in the folder (a cloud account's buckets are there too).</summary>
+    private static FileBackupWorker BackUp(BaseConnection sourceAccount, string folder, out string source, out FileSystemConnection destination)
+    {
+        source = Path.Combine(folder, "source");
+        Directory.CreateDirectory(Path.Combine(source, "sub"));
+        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+        File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "bee");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        EngineSettings.Instance.CloudStorageFolder = folder;
+        sourceAccount.ID = Guid.NewGuid();
+        destination = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
+        EngineSettings.Instance.Accounts.Add(sourceAccount);
+        EngineSettings.Instance.Accounts.Add(destination);
+        var backup = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = sourceAccount.ID.ToString() };
+        backup.Items.Add(new PlanItem(source));
+        var worker = new FileBackupWorker(backup);
+        worker.SetLicenseBypassed(true);
+        Assert.True(worker.Run2());
+        return worker;
     }
 
     private static bool Run(BaseCloudBackupPlan plan)

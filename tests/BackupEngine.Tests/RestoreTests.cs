@@ -82,6 +82,20 @@ public class RestoreTests
         Assert.Equal(1, PlanStatus.Load(version.ID).ExistingFilesSkipCount);
     }
 
+    [Fact]
+    public void RestoresWhatABackupStoredOnAnS3Account()
+    {
+        var s = new Setup(new S3Connection { Bucket = "storage" });
+        File.WriteAllText(Path.Combine(s.Source, "sub", "b.txt"), "bee");
+        Assert.True(s.Backup());
+        Assert.Single(Directory.GetFiles(s.Stored("sub", "b.txt")));
+
+        RestorePlan restore = s.RestorePlan();
+        restore.Items.Add(new PlanItem(s.Source));
+        Assert.True(Run(restore, false));
+        Assert.Equal("bee", File.ReadAllText(s.Restored("sub", "b.txt")));
+    }
+
     private static bool Run(RestorePlan plan, bool restartFailed)
     {
         var executor = new RestoreExecutor(plan);
@@ -95,10 +109,11 @@ public class RestoreTests
         public readonly string Source;
         public readonly string Destination;
         private readonly string storage;
-        private readonly FileSystemConnection connection;
+        private readonly BaseConnection connection;
         private readonly Plan plan;
 
-        public Setup()
+        /// <summary>The account is a local folder, or the given cloud account whose bucket "storage" is the same folder.</summary>
+        public Setup(BaseConnection account = null)
         {
             string folder = Path.Combine(Path.GetTempPath(), "restore-" + Guid.NewGuid().ToString("N"));
             Source = Path.Combine(folder, "source");
@@ -106,7 +121,9 @@ public class RestoreTests
             Directory.CreateDirectory(Path.Combine(Source, "sub"));
             EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
             storage = Path.Combine(folder, "storage");
-            connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
+            EngineSettings.Instance.CloudStorageFolder = folder;
+            connection = account ?? new FileSystemConnection { RootPath = storage };
+            connection.ID = Guid.NewGuid();
             EngineSettings.Instance.Accounts.Add(connection);
             plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
             plan.Items.Add(new PlanItem(Source));
