@@ -85,7 +85,7 @@ public class RestoreTests
     [Fact]
     public void RestoresWhatAnArchivePlanStored()
     {
-        var s = new Setup(true);
+        var s = new Setup(archive: true);
         File.WriteAllText(Path.Combine(s.Source, "sub", "b.txt"), "bee");
         Assert.True(s.Backup());
         File.WriteAllText(Path.Combine(s.Source, "a.txt"), "second");
@@ -96,6 +96,20 @@ public class RestoreTests
         restore.Items.Add(new PlanItem(s.Source));
         Assert.True(Run(restore, false));
         Assert.Equal("second", File.ReadAllText(s.Restored("a.txt")));
+        Assert.Equal("bee", File.ReadAllText(s.Restored("sub", "b.txt")));
+    }
+
+    [Fact]
+    public void RestoresWhatABackupStoredOnAnS3Account()
+    {
+        var s = new Setup(new S3Connection { Bucket = "storage" });
+        File.WriteAllText(Path.Combine(s.Source, "sub", "b.txt"), "bee");
+        Assert.True(s.Backup());
+        Assert.Single(Directory.GetFiles(s.Stored("sub", "b.txt")));
+
+        RestorePlan restore = s.RestorePlan();
+        restore.Items.Add(new PlanItem(s.Source));
+        Assert.True(Run(restore, false));
         Assert.Equal("bee", File.ReadAllText(s.Restored("sub", "b.txt")));
     }
 
@@ -112,10 +126,11 @@ public class RestoreTests
         public readonly string Source;
         public readonly string Destination;
         private readonly string storage;
-        private readonly FileSystemConnection connection;
+        private readonly BaseConnection connection;
         private readonly Plan plan;
 
-        public Setup(bool archive = false)
+        /// <summary>The account is a local folder, or the given cloud account whose bucket "storage" is the same folder.</summary>
+        public Setup(BaseConnection account = null, bool archive = false)
         {
             string folder = Path.Combine(Path.GetTempPath(), "restore-" + Guid.NewGuid().ToString("N"));
             Source = Path.Combine(folder, "source");
@@ -123,7 +138,9 @@ public class RestoreTests
             Directory.CreateDirectory(Path.Combine(Source, "sub"));
             EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
             storage = Path.Combine(folder, "storage");
-            connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
+            EngineSettings.Instance.CloudStorageFolder = folder;
+            connection = account ?? new FileSystemConnection { RootPath = storage };
+            connection.ID = Guid.NewGuid();
             EngineSettings.Instance.Accounts.Add(connection);
             plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString(), IsArchive = archive };
             plan.Items.Add(new PlanItem(Source));
