@@ -51,6 +51,14 @@ public class CloudToLocalTests
         Assert.False(Run(plan));
         Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
         Assert.Single(Directory.GetFiles(Path.Combine(copied, "a.txt")));
+
+        // With retention keeping one version, the version it purged is not copied again.
+        plan.DecryptionPassword = null;
+        plan.RetentionNumberOfVersions = 1;
+        Assert.True(Run(plan));
+        Assert.True(Run(plan));
+        Assert.Equal(0, PlanStatus.Load(plan.ID).UploadedFileCount + PlanStatus.Load(plan.ID).DeletedFileCount);
+        Assert.Equal("second", File.ReadAllText(Directory.GetFiles(Path.Combine(copied, "a.txt")).Single()));
     }
 
     private static bool Run(BaseCloudBackupPlan plan)

@@ -10,8 +10,8 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// The scanner of a cloud-to-local plan: lists the source account's history and hands each
-    /// stored version the destination's history lacks (same path and backup time) to the upload
-    /// manager as a copy.
+    /// stored version the destination's history lacks (same path and backup time) and the plan's
+    /// retention keeps to the upload manager as a copy.
     /// </summary>
     public class CloudFileProcessor : BackupFileUploader
     {
@@ -33,10 +33,12 @@ namespace TorbeRo.Backup.Engine
             BaseConnection source = (BaseConnection)SourceAccount;
             HistoryDatabase history = Context.GetDatabase();
             Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> copied = history.GetFiles().ToDictionary(f => f.HistoryPath);
+            var retention = new RetentionTask(Plan, null, null);
             foreach (TorbeRo.Backup.Engine.PlanHistory.File file in SqliteDatabaseAccessor.GetDatabaseUtil(source, true).GetFiles())
             {
                 TorbeRo.Backup.Engine.PlanHistory.File recorded;
                 copied.TryGetValue(file.HistoryPath, out recorded);
+                var purged = new HashSet<DateTime>(retention.GetVersionsToDelete(file, !Plan.RetentionDeleteLastVersion).Select(i => i.BackupTime));
                 foreach (FileVersion version in file.Versions.Where(v => !v.IsBroken))
                 {
                     WaitIfPaused();
@@ -44,7 +46,7 @@ namespace TorbeRo.Backup.Engine
                     {
                         return;
                     }
-                    if (recorded != null && recorded.Versions.Any(v => v.BackupDateUTC == version.BackupDateUTC))
+                    if (purged.Contains(version.BackupDateUTC) || recorded != null && recorded.Versions.Any(v => v.BackupDateUTC == version.BackupDateUTC))
                     {
                         continue;
                     }
