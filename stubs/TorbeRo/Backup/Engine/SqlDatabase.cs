@@ -78,7 +78,7 @@ namespace TorbeRo.Backup.Engine
                     }
                 }
             }
-            if (verify && ReadBackup(backupPath, null).Length != data.Length)
+            if (verify && ReadBackup(backupPath, basis).Length != data.Length)
             {
                 throw new IOException(string.Format("Backup of database '{0}' failed verification.", Name));
             }
