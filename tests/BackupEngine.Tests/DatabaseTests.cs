@@ -49,6 +49,35 @@ public class DatabaseTests
     }
 
     [Fact]
+    public void VerifiedDifferentialAndLogRunsAreStored()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+        plan.Verify = true;
+        Assert.True(Run(plan, BackupType.Full));
+        WritePage(folder, 1, 7);
+        Assert.True(Run(plan, BackupType.Differential));
+        Assert.True(Run(plan, BackupType.LogTransaction));
+
+        Assert.Equal(3, StoredSizes(Path.Combine(connection.RootPath, "MSSQL", "SQL1", "sales")).Length);
+        Assert.Empty(Directory.GetFiles(Path.Combine(folder, "staging", "SQL1")));
+    }
+
+    [Fact]
+    public void ReportCountsTheStoredDatabases()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+        File.WriteAllBytes(Path.Combine(folder, "servers", "SQL1", "other.mdf"), new byte[100]);
+        plan.Databases.Add("other");
+        plan.Notification.SendNotification = true;
+        EngineSettings.Instance.NotificationSettings.UseSMTPServer = true;
+        EngineSettings.Instance.NotificationSettings.OutboxFolder = Path.Combine(folder, "outbox");
+
+        Assert.True(Run(plan, BackupType.Full));
+
+        Assert.Contains("DatabasesCopied: 2" + Environment.NewLine, File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "outbox")).Single()));
+    }
+
+    [Fact]
     public void RestoresTheChainIntoTheServerUnderTheNewName()
     {
         string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
@@ -104,7 +133,7 @@ public class DatabaseTests
         Assert.True(engine.Run2());
 
         string stored = Path.Combine(connection.RootPath, "Exchange", Environment.MachineName, "DB1");
-        Assert.Equal(new[] { "E0000000001.log", "E00.chk" }, Directory.GetDirectories(stored, "E*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderByDescending(n => n.Length).ToArray());
+        Assert.Equal(new[] { Path.Combine("Logs", "E0000000001.log"), Path.Combine("Logs", "E00.chk") }, Directory.GetDirectories(stored, "E*", SearchOption.AllDirectories).Select(d => d.Substring(stored.Length + 1)).OrderByDescending(n => n.Length).ToArray());
         Assert.Equal("database pages", File.ReadAllText(Directory.GetFiles(Path.Combine(stored, "DB1.edb")).Single()));
         Assert.Contains("<DatabaseName>DB1</DatabaseName>", File.ReadAllText(Directory.GetFiles(Path.Combine(stored, "backup.xml")).Single()));
         Assert.Single(new HistoryComparer(connection, true, false).B().GetFile("/Exchange/" + Environment.MachineName + "/DB1/backup.xml").Versions);
