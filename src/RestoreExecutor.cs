@@ -619,10 +619,11 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     /// <summary>
     /// Records a "file does not exist on storage" download result with size 0. It goes into the
-    /// error list that SaveReport reads later.
+    /// error list that SaveReport reads later, and the Runner's missing-file flag fails the run.
     /// </summary>
     private void AddError(string sFileName, DateTime dateTime)
     {
+        Runner.IsFileToRestoreMissing = true;
         ErrorReporter.AddOperationResult(
             new OperationReport(Transfer.AccountConnection,
             Resources.strErrorFileDoesNotExistOnStorage,

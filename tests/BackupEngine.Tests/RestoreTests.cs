@@ -82,6 +82,19 @@ public class RestoreTests
         Assert.Equal(1, PlanStatus.Load(version.ID).ExistingFilesSkipCount);
     }
 
+    [Fact]
+    public void AVersionNotInStorageFailsTheRestore()
+    {
+        var s = new Setup();
+        File.WriteAllText(Path.Combine(s.Source, "a.txt"), "new");
+        Assert.True(s.Backup());
+
+        RestorePlan version = s.RestorePlan();
+        version.Versions.Add(new RestoreVersionItem { Path = Path.Combine(s.Source, "gone.txt"), ModifyDate = DateTime.UtcNow });
+        Assert.False(Run(version, false));
+        Assert.Equal(ExecutionStatus.Error, PlanStatus.Load(version.ID).Mode);
+    }
+
     private static bool Run(RestorePlan plan, bool restartFailed)
     {
         var executor = new RestoreExecutor(plan);

@@ -74,7 +74,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public int ProgressEnd { get; private set; } = 100;
 
-        public bool IsFileToRestoreMissing { get; private set; }
+        public bool IsFileToRestoreMissing { get; set; }
 
         public string RestorePointMissingError { get; private set; }
 
