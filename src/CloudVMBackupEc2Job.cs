@@ -487,7 +487,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                         Utils.ReadWholeArray(snapshotStream, boot, boot.Length);
 
                         DiscUtils.Ntfs.BiosParameterBlock biosParameterBlock = DiscUtils.Ntfs.BiosParameterBlock.FromBytes(boot, 0);
-                        if (DiscUtils.Ntfs.NtfsFileSystem.IsValidBPB(biosParameterBlock, snapshotStream.Length))
+                        if (NtfsFileSystemExtensions.IsValidBPB(biosParameterBlock, snapshotStream.Length))
                         {
                             // checked makes an overflow from a corrupt boot sector throw instead
                             // of wrapping into a wrong offset. The MFT size is 24 records, e.g.

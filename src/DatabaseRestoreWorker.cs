@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using TorbeRo.Backup.Engine;
+using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Cloud.Operation;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Properties;
@@ -606,10 +608,10 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                 foreach (BackupFileInfo file in entry.Files)
                 {
                     // Staged for the server under the backup file's own name, unique per backup.
-                    string path = databasePlan == null ? entry.ResolveLocation(file) : BackupPathHelper.Combine(entry.TargetLocation, System.IO.Path.GetFileName(file.HistoryPath));
-                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-                    using (System.IO.Stream source = Connection2.OpenStoredVersion(versions.GetVersion(file.Id).CloudPath))
-                    using (System.IO.Stream target = System.IO.File.Create(path))
+                    string path = databasePlan == null ? entry.ResolveLocation(file) : BackupPathHelper.Combine(entry.TargetLocation, Path.GetFileName(file.HistoryPath));
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    using (Stream source = Connection2.OpenStoredVersion(versions.GetVersion(file.Id).CloudPath))
+                    using (Stream target = File.Create(path))
                     {
                         source.CopyTo(target);
                     }
@@ -619,8 +621,8 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                 }
                 if (databasePlan != null)
                 {
-                    new TorbeRo.Backup.Engine.Cloud.Connection.SqlServerConnection(databasePlan.DestinationInstanceName).RestoreDatabase(database.NewDatabaseName ?? database.DatabaseName, paths);
-                    paths.ForEach(System.IO.File.Delete);
+                    new SqlServerConnection(databasePlan.DestinationInstanceName).RestoreDatabase(database.NewDatabaseName ?? database.DatabaseName, paths);
+                    paths.ForEach(File.Delete);
                 }
             }
             catch (Exception ex)

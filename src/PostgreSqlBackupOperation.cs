@@ -812,7 +812,12 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	private void DoSqlCommand(string commandText)
 	{
 		// One psql session for the whole run: PostgreSQL 15 stops a backup only in the session that started it.
-		(_psql ??= new PsqlSession(this.IsGfsJobSelected.GetPsqlPath(), this.IsGfsJobSelected.PgPort, this.IsGfsJobSelected.PgUser, this.IsGfsJobSelected.PgPassword, this.IsGfsJobSelected.PgHostName, this.IsGfsJobSelected.PgDatabaseName)).Execute(commandText);
+		if (_psql == null)
+		{
+			_psql = new PsqlSession(this.IsGfsJobSelected.GetPsqlPath(), this.IsGfsJobSelected.PgPort, this.IsGfsJobSelected.PgUser,
+				this.IsGfsJobSelected.PgPassword, this.IsGfsJobSelected.PgHostName, this.IsGfsJobSelected.PgDatabaseName);
+		}
+		_psql.Execute(commandText);
 	}
 
 	/// <summary>

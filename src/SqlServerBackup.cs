@@ -97,13 +97,11 @@ internal class SqlServerBackup : CloudBackupEngine {
     /// one still reports through the base rule.
     /// </summary>
     public override bool ShouldSendNotification() {
-        {
-            if (BackupType == BackupType.LogTransaction && Status3().Mode != ExecutionStatus.Failed) {
-                return false;
-            }
-
-            return base.ShouldSendNotification();
+        if (BackupType == BackupType.LogTransaction && Status3().Mode != ExecutionStatus.Failed) {
+            return false;
         }
+
+        return base.ShouldSendNotification();
     }
 
     protected override bool IsNotificationAllowed
