@@ -40,6 +40,14 @@ public class CloudToLocalTests
         Assert.False(Run(plan));
         Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
         Assert.Single(Directory.GetFiles(Path.Combine(copied, "a.txt")));
+
+        // With retention keeping one version, the version it purged is not copied again.
+        plan.DecryptionPassword = null;
+        plan.RetentionNumberOfVersions = 1;
+        Assert.True(Run(plan));
+        Assert.True(Run(plan));
+        Assert.Equal(0, PlanStatus.Load(plan.ID).UploadedFileCount + PlanStatus.Load(plan.ID).DeletedFileCount);
+        Assert.Equal("second", File.ReadAllText(Directory.GetFiles(Path.Combine(copied, "a.txt")).Single()));
     }
 
     // A Glacier account as the source also starts the engine's poll of pending retrievals.
