@@ -49,6 +49,18 @@ public class StartTests
     }
 
     [Fact]
+    public void PlanDurationsLoadFromThePlanFile()
+    {
+        Guid planId = Guid.NewGuid();
+        EngineSettings.DefaultSettingsFolder = MakeSettings(planId, AccountId);
+        File.WriteAllText(LicenseValidator.GetSettingsFile(new Plan { ID = planId }),
+            "<RestoreDiskImageTestPlan><CheckTime>PT20M</CheckTime><Schedule><StopAfter>PT2H</StopAfter></Schedule></RestoreDiskImageTestPlan>");
+        var plan = (RestoreDiskImageTestPlan)LicenseValidator.LoadPlan(planId.ToString());
+        Assert.Equal(TimeSpan.FromMinutes(20), plan.CheckTime);
+        Assert.Equal(TimeSpan.FromHours(2), plan.Schedule.StopAfter);
+    }
+
+    [Fact]
     public void UnknownPlanIdReturnsOne()
     {
         Guid planId = Guid.NewGuid();

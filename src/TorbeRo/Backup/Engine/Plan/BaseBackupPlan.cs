@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Serialization;
 using TorbeRo.Backup.Engine;
 
 namespace TorbeRo.Backup.Engine.Plan
@@ -51,9 +53,18 @@ namespace TorbeRo.Backup.Engine.Plan
 
         public bool RetentionDeleteLastVersion { get; set; }
 
+        [XmlIgnore]
         public TimeSpan RetentionDelay { get; set; }
 
+        /// <summary>The plan file's form of the TimeSpan above (xs:duration, e.g. PT30M): XmlSerializer reads no TimeSpan.</summary>
+        [XmlElement("RetentionDelay")]
+        public string RetentionDelayValue { get { return XmlConvert.ToString(RetentionDelay); } set { RetentionDelay = XmlConvert.ToTimeSpan(value); } }
+
+        [XmlIgnore]
         public TimeSpan RetentionTime { get; set; }
+
+        [XmlElement("RetentionTime")]
+        public string RetentionTimeValue { get { return XmlConvert.ToString(RetentionTime); } set { RetentionTime = XmlConvert.ToTimeSpan(value); } }
 
         public int RetentionNumberOfVersions { get; set; }
 

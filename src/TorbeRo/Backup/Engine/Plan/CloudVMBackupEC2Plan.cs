@@ -1,4 +1,6 @@
 using System;
+using System.Xml;
+using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Status;
 
 namespace TorbeRo.Backup.Engine.Plan
@@ -23,13 +25,22 @@ namespace TorbeRo.Backup.Engine.Plan
 
         public Guid VSSProviderID { get; set; }
 
+        [XmlIgnore]
         public TimeSpan AMIRetentionTime { get; set; }
+
+        /// <summary>The plan file's form of the TimeSpan above (xs:duration, e.g. PT30M): XmlSerializer reads no TimeSpan.</summary>
+        [XmlElement("AMIRetentionTime")]
+        public string AMIRetentionTimeValue { get { return XmlConvert.ToString(AMIRetentionTime); } set { AMIRetentionTime = XmlConvert.ToTimeSpan(value); } }
 
         public int AMIRetentionNumberOfVersions { get; set; }
 
         public bool AMIRetentionDeleteLastVersion { get; set; }
 
+        [XmlIgnore]
         public TimeSpan SnapshotsRetentionTime { get; set; }
+
+        [XmlElement("SnapshotsRetentionTime")]
+        public string SnapshotsRetentionTimeValue { get { return XmlConvert.ToString(SnapshotsRetentionTime); } set { SnapshotsRetentionTime = XmlConvert.ToTimeSpan(value); } }
 
         public int SnapshotsRetentionNumberOfVersions { get; set; }
 
