@@ -228,7 +228,7 @@ public static class ErrorReporter
     private static string ToLine(OperationReport report)
     {
         return string.Join("\t", (int)report.OperationType, report.OverrideDate.Ticks, report.FileSize,
-            Clean(report.FileName), Clean(report.ErrorMessage));
+            Clean(report.FileName), Clean(report.ErrorMessage), (int)report.ErrorType, Clean(string.Join("|", report.Artifacts)));
     }
 
     private static string Clean(string text)
@@ -246,11 +246,14 @@ public static class ErrorReporter
         foreach (string line in File.ReadAllLines(file))
         {
             string[] f = line.Split('\t');
-            yield return new OperationReport(connection, f[4].Length == 0 ? null : f[4], (OperationTypes)int.Parse(f[0]),
+            var report = new OperationReport(connection, f[4].Length == 0 ? null : f[4], (OperationTypes)int.Parse(f[0]),
                 f[3].Length == 0 ? null : f[3], long.Parse(f[2]), planId, DateTime.UtcNow, 0)
             {
-                OverrideDate = new DateTime(long.Parse(f[1]), DateTimeKind.Utc)
+                OverrideDate = new DateTime(long.Parse(f[1]), DateTimeKind.Utc),
+                ErrorType = (OperationStatus2)int.Parse(f[5])
             };
+            report.Artifacts.AddRange(f[6].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
+            yield return report;
         }
     }
 

@@ -74,7 +74,8 @@ public class DiskImageRestoreTests
         string test = Directory.GetDirectories(EngineSettings.Instance.MemoryManagerTemporaryFolder).Single();
         Assert.Equal(new[] { "Thumbnails" }, Directory.GetDirectories(test).Select(Path.GetFileName));
         Assert.Equal(2, Directory.GetFiles(Path.Combine(test, "Thumbnails"), "*.png").Length);
-        // The guest started, but a check shorter than the boot rule's 15 minutes reports a warning.
+        // The guest started, but a check shorter than the boot rule's 15 minutes reports a warning; it is read back from the saved history.
+        ErrorReporter.B();
         OperationReport report = ErrorReporter.GetHistory(plan.ID, OperationTypes.ConsistencyCheck, false, true, false, DateTime.MinValue, null).Single();
         Assert.Equal(OperationStatus2.Warning, report.ErrorType);
         Assert.True(File.Exists(EngineSettings.GetThumbnailsArchivePath(report.Artifacts.Single())));
@@ -112,11 +113,12 @@ public class DiskImageRestoreTests
         Assert.Equal(before, File.ReadAllBytes(image));
     }
 
-    // A second image disk of the source's size: an empty MBR, or one inactive partition.
+    // A second image disk of the source's size holding old bytes (0xEE, which the restore overwrites): an empty MBR, or one inactive partition.
     private DiskImageDisk Destination(bool withVolume)
     {
         string path = Path.Combine(folder, "disks", "disk1.img");
-        using (var stream = File.Create(path))
+        File.WriteAllBytes(path, Enumerable.Repeat((byte)0xEE, 16 * 1024 * 1024).ToArray());
+        using (var stream = File.Open(path, FileMode.Open))
         using (var disk = DiscUtils.Raw.Disk.Initialize(stream, Ownership.None, 16 * 1024 * 1024))
         {
             BiosPartitionTable table = BiosPartitionTable.Initialize(disk);
@@ -170,7 +172,7 @@ public class DiskImageRestoreTests
             RestoreDiskConfiguration = RestoreDiskImagePlan.CreateOneToOneRestoreDisks(new[] { DiskImageDisk.Open(image, 0).GetDiskInfo() }) };
     }
 
-    private void RunBackup()
+    internal void RunBackup()
     {
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(backup);
         var task = new DiskImageBackupTask(backup);
@@ -178,7 +180,7 @@ public class DiskImageRestoreTests
         Assert.True(task.Run2());
     }
 
-    private void WriteFile(params byte[] content)
+    internal void WriteFile(params byte[] content)
     {
         using (var disk = new DiscUtils.Raw.Disk(image, FileAccess.ReadWrite))
         using (var ntfs = new NtfsFileSystem(disk.Partitions[0].Open()))

@@ -9,6 +9,7 @@ using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Utils;
 using Xunit;
 
 public class DiskImageTests
@@ -66,7 +67,8 @@ public class DiskImageTests
         }
     }
 
-    // The system-disk mode keeps the active partition only; the chosen-volumes mode keeps the plan's enabled volumes only.
+    // The system-disk mode keeps the active partition only; the chosen-volumes mode keeps the plan's enabled volumes only;
+    // the stored description enables just those. A blank disk (no partition table) in the folder is no volume.
     [Theory]
     [InlineData(BackupDiskImagePlan.BackupVolumeMode.SystemDisk, "p32256.Unknown")]
     [InlineData(BackupDiskImagePlan.BackupVolumeMode.SelectedVolumes, "p4096512.Unknown")]
@@ -83,6 +85,7 @@ public class DiskImageTests
             table.CreatePrimaryBySector(63, 8000, BiosPartitionTypes.Ntfs, true);
             table.CreatePrimaryBySector(8001, 16000, BiosPartitionTypes.Ntfs, false);
         }
+        File.WriteAllBytes(Path.Combine(disks, "disk1.img"), new byte[1024 * 1024]);
         EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
         EngineSettings.Instance.DiskImagesFolder = disks;
         var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
@@ -95,6 +98,8 @@ public class DiskImageTests
         Assert.True(Run(plan));
         var volumes = Directory.GetDirectories(Directory.GetDirectories(Path.Combine(storage, "DiskImage"))[0], "p*");
         Assert.Equal(new[] { stored }, volumes.Select(Path.GetFileName));
+        var description = SerializeHelper<DiskImageBackupData>.FromText(File.ReadAllText(Directory.GetFiles(Path.Combine(storage, "DiskImageBackupData.xml"))[0]));
+        Assert.Equal(new[] { stored }, description.DiskInfo.SelectMany(d => d.Volumes).Where(v => v.Enabled).Select(v => v.Identity + ".Unknown"));
     }
 
     // Blocks in the newest stored version: a header (lengths, a flag, one MD5 per 64 KB block), then (index, bytes) per block.

@@ -166,9 +166,18 @@ public class EsxiTests
         Assert.Contains("Error files not found for restore.", File.ReadAllText(TordaFenLogger.LogFileName));
     }
 
-    private bool RestoreSnapshot(string item, string destination, DateTime point)
+    [Fact]
+    public void RestoresTheStoredDiskOfAVmWithTheVmRestoreType()
     {
-        var plan = new RestorePlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), Destination = destination, RestorePlanType = RestorePlanType.Esx, PointInTime = point };
+        string disk = AddVm("vm1", true);
+        Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
+        Assert.True(RestoreSnapshot("\\VMware\\esxi1\\vm1\\vm1.vmdk", Path.Combine(folder, "restored"), DateTime.UtcNow.AddMinutes(1), RestorePlanType.VM));
+        Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(folder, "restored", "vm1.vmdk")));
+    }
+
+    private bool RestoreSnapshot(string item, string destination, DateTime point, RestorePlanType type = RestorePlanType.Esx)
+    {
+        var plan = new RestorePlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), Destination = destination, RestorePlanType = type, RestoreType = RestoreType.Restore, PointInTime = point };
         plan.Items.Add(new PlanItem(item));
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var executor = new RestoreExecutor(plan);
@@ -176,12 +185,18 @@ public class EsxiTests
         return executor.Run2();
     }
 
+    // Two disks of one capacity: each goes to its own disk of the new machine.
     [Fact]
     public void RestoresADiskImageBackupAsANewVmOnTheDatastore()
     {
         var source = new DiskImageRestoreTests();
         RestoreDiskImagePlan plan = source.BackUp<RestoreDiskImagePlan>();
-        plan.RestoreDiskConfiguration[0].Capacity = new FileInfo(source.image).Length;
+        string second = Path.Combine(source.folder, "disks", "disk1.img");
+        File.Copy(source.image, second);
+        source.WriteFile(9, 9, 9);
+        source.RunBackup();
+        plan.RestoreDiskConfiguration = RestoreDiskImagePlan.CreateOneToOneRestoreDisks(new[] { DiskImageDisk.Open(source.image, 0).GetDiskInfo(), DiskImageDisk.Open(second, 1).GetDiskInfo() });
+        Array.ForEach(plan.RestoreDiskConfiguration, d => d.Capacity = new FileInfo(second).Length);
         plan.DiskImageRestoreType = DiskImageRestoreTypeEnum.RESTORE_TO_DIRECTORY;
         plan.RestoreToVMware = new RestoreToVMwareArgs { Host = "esxi1", RestoreToHost = "esxi1", Datastore = "datastore1", VmName = "imaged", MemoryMB = 1024, NumCPUs = 2, PowerOnAfterRestore = true };
         HostFolder(source.folder);
@@ -191,6 +206,7 @@ public class EsxiTests
         Assert.True(step.Run2());
         string vm = Path.Combine(source.folder, "host", "datastore1", "imaged");
         Assert.Equal(File.ReadAllBytes(source.image), File.ReadAllBytes(Path.Combine(vm, "Disk1.vmdk")));
+        Assert.Equal(File.ReadAllBytes(second), File.ReadAllBytes(Path.Combine(vm, "Disk2.vmdk")));
         Assert.Contains("powerState = \"poweredOn\"", File.ReadAllText(Path.Combine(vm, "imaged.vmx")));
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using DiscUtils;
+using DiscUtils.Fat;
 using DiscUtils.Ntfs;
 using DiscUtils.Partitions;
 using DiscUtils.Streams;
@@ -22,16 +23,7 @@ public class HyperVTests
         string vm = Path.Combine(folder, "hv1", "vm1");
         Directory.CreateDirectory(vm);
         File.WriteAllText(Path.Combine(vm, "vm1.vmcx"), "<configuration />");
-        using (var stream = File.Create(Path.Combine(vm, "disk0.vhd")))
-        using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(stream, Ownership.None, 16 * 1024 * 1024))
-        {
-            BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
-            using (var ntfs = NtfsFileSystem.Format(disk.Partitions[0].Open(), "Data", Geometry.FromCapacity(disk.Capacity), disk.Partitions[0].FirstSector, disk.Partitions[0].SectorCount))
-            using (var file = ntfs.OpenFile("a.txt", FileMode.Create))
-            {
-                file.Write(new byte[] { 1, 2, 3 }, 0, 3);
-            }
-        }
+        MakeDisk(false);
         EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
         EngineSettings.Instance.HyperVHostFolder = Path.Combine(folder, "hv1");
         connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
@@ -60,9 +52,27 @@ public class HyperVTests
         Assert.False(Directory.Exists(Path.Combine(folder, "storage", "HyperV", "hv1", "vm1")));
     }
 
-    [Fact]
-    public void RestoresAFileOutOfTheBackedUpDiskVolume()
+    // The machine's disk: one NTFS or FAT volume holding a.txt.
+    private void MakeDisk(bool fat)
     {
+        using (var stream = File.Create(Path.Combine(folder, "hv1", "vm1", "disk0.vhd")))
+        using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(stream, Ownership.None, 16 * 1024 * 1024))
+        {
+            BiosPartitionTable.Initialize(disk, fat ? WellKnownPartitionType.WindowsFat : WellKnownPartitionType.WindowsNtfs);
+            using (DiscFileSystem fs = fat ? (DiscFileSystem)FatFileSystem.FormatPartition(disk, 0, "Data") : NtfsFileSystem.Format(disk.Partitions[0].Open(), "Data", Geometry.FromCapacity(disk.Capacity), disk.Partitions[0].FirstSector, disk.Partitions[0].SectorCount))
+            using (var file = fs.OpenFile("a.txt", FileMode.Create))
+            {
+                file.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            }
+        }
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void RestoresAFileOutOfTheBackedUpDiskVolume(bool fat)
+    {
+        MakeDisk(fat);
         Backup();
         var plan = new VmFileLevelRestorePlan { ID = Guid.NewGuid(), Name = "VM files", ConnectionID = connection.ID.ToString(), HostType = HostType.HyperV, HostName = "hv1", VmName = "vm1",
             Destination = Path.Combine(folder, "restored"), PointInTime = DateTime.UtcNow.AddMinutes(1) };

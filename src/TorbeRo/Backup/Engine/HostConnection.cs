@@ -110,17 +110,14 @@ namespace TorbeRo.Backup.Engine
             return found;
         }
 
-        /// <summary>A restore point; a Hyper-V one lists the files its stored description (HyperVBackupData XML) names.</summary>
+        /// <summary>A restore point, listing the files its stored description (HyperVBackupData or, for ESXi, VMBackupData XML) names.</summary>
         private BrowserItem ToVersion(string[] parts, FileVersion description)
         {
             var version = new BrowserItem { Name = parts[3], Version = description.ModifyDateUTC };
-            if (parts[1] == LocalPathResolver.HyperVFolderName)
+            using (System.IO.Stream stored = Connection.OpenStoredVersion(description.CloudPath))
             {
-                using (System.IO.Stream stored = Connection.OpenStoredVersion(description.CloudPath))
-                {
-                    version.Data = new System.Xml.Serialization.XmlSerializer(typeof(Plan.VM.HyperVBackupData)).Deserialize(stored);
-                    version.Files.AddRange(((Plan.VM.HyperVBackupData)version.Data).Files);
-                }
+                version.Data = new System.Xml.Serialization.XmlSerializer(parts[1] == LocalPathResolver.HyperVFolderName ? typeof(Plan.VM.HyperVBackupData) : typeof(Plan.VM.VMBackupData)).Deserialize(stored);
+                version.Files.AddRange(((BaseVMBackupData)version.Data).Files);
             }
             return version;
         }

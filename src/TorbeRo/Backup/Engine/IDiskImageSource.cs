@@ -31,7 +31,7 @@ namespace TorbeRo.Backup.Engine
             public override void Write(Stream target)
             {
                 Stream.Position = 0;
-                SparseStream.Pump(Stream, target);
+                Stream.CopyTo(target);
             }
         }
     }

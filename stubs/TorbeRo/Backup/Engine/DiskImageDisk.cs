@@ -24,7 +24,7 @@ namespace TorbeRo.Backup.Engine
             this.volumes = volumes;
         }
 
-        /// <summary>Reads the MBR partition table of a raw image: each partition is a volume, the active one the system volume; partition i of disk n is drive C + 4n + i.</summary>
+        /// <summary>Reads the MBR partition table of a raw image (none on a blank image): each partition is a volume, the active one the system volume; partition i of disk n is drive C + 4n + i.</summary>
         public static DiskImageDisk Open(string imagePath, uint number)
         {
             using (var disk = new DiscUtils.Raw.Disk(imagePath, FileAccess.Read))
@@ -34,7 +34,7 @@ namespace TorbeRo.Backup.Engine
                 var volumes = new List<VolumeInfo>();
                 var comms = new List<VolumeInfoCommunication>();
                 var ranges = new List<long[]>();
-                foreach (PartitionInfo p in disk.Partitions.Partitions)
+                foreach (PartitionInfo p in disk.IsPartitioned ? disk.Partitions.Partitions : new List<PartitionInfo>().AsReadOnly())
                 {
                     long start = p.FirstSector * 512, length = p.SectorCount * 512;
                     bool ntfs;
@@ -75,8 +75,13 @@ namespace TorbeRo.Backup.Engine
             return info.DiskId;
         }
 
+        /// <summary>The disk's description: a volume is enabled in it while its VolumeInfo is (the volumes a backup chose).</summary>
         public DiskInfoCommunication GetDiskInfo()
         {
+            for (int i = 0; i < volumes.Count; i++)
+            {
+                info.Volumes[i].Enabled = volumes[i].Enabled;
+            }
             return info;
         }
 

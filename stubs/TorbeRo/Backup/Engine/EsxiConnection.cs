@@ -1,4 +1,5 @@
 // Stand-in for writing a disk of an ESXi machine through VDDK: writes the disk file of the machine folder.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -27,7 +28,15 @@ namespace TorbeRo.Backup.Engine
             Capacity = capacity;
             BufferSize = bufferSize;
             Cancel = cancel;
+            EsxiVirtualMachine vm = EsxiVirtualMachine.Load(vmConfigPath);
+            lock (Taken)
+            {
+                DiskPath = vm.GetDisks().First(d => d.CapacityInBytes == capacity && Taken.Add(vm.Uuid + d.Path)).Path;
+            }
         }
+
+        /// <summary>The disks (machine uuid and path) that connections of the second form took.</summary>
+        private static readonly HashSet<string> Taken = new HashSet<string>();
 
         public string Host { get; private set; }
 
@@ -42,13 +51,12 @@ namespace TorbeRo.Backup.Engine
         protected abh Cancel { get; private set; }
 
         /// <summary>
-        /// The disk backing file; in the second form the first disk of the machine whose config
-        /// path is given that has the given capacity.
+        /// The disk backing file; in the second form, chosen when made: the first disk of the machine
+        /// whose config path is given that has the given capacity and that no earlier connection took.
         /// </summary>
         protected override Stream OpenDisk()
         {
-            string path = DiskPath ?? EsxiVirtualMachine.Load(VmReference).GetDisks().First(d => d.CapacityInBytes == Capacity).Path;
-            return new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 1);
+            return new FileStream(DiskPath, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 1);
         }
     }
 }

@@ -128,8 +128,9 @@ namespace TorbeRo.Backup.Engine
         public VmConfigSource CreateSnapshot(string name, bool quiesce, abh cancel)
         {
             string folder = Path.Combine(Identifier, "snapshots", name);
+            List<VirtualDisk2> disks = GetDisks();
             Directory.CreateDirectory(folder);
-            foreach (VirtualDisk2 disk in GetDisks())
+            foreach (VirtualDisk2 disk in disks)
             {
                 File.Copy(disk.Path, Path.Combine(folder, disk.FileName), true);
                 if (IsCbtEnabled())

@@ -1,6 +1,5 @@
 // Stand-in for writing a restored disk onto a physical disk: the disk is the image file of the given number in the disk folder.
 using System.IO;
-using DiscUtils.Streams;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -21,7 +20,7 @@ namespace TorbeRo.Backup.Engine
         {
             using (var disk = new FileStream(DiskInfoProvider.ImagePath(diskNumber), FileMode.Open, FileAccess.ReadWrite))
             {
-                SparseStream.Pump(source.Content, disk);
+                source.Content.CopyTo(disk);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace TorbeRo.Backup.Engine.Plan
         }
 
         /// <summary>
-        /// Restores every stored disk, with all its volumes, to a disk of the same id.
+        /// Restores every stored disk, with its enabled (stored) volumes, to a disk of the same id.
         /// </summary>
         public static RestoreDisk[] CreateOneToOneRestoreDisks(DiskInfoCommunication[] disks)
         {
@@ -98,7 +98,7 @@ namespace TorbeRo.Backup.Engine.Plan
                     SourceDisk = disk,
                     DestinationDiskId = disk.DiskId
                 };
-                foreach (VolumeInfoCommunication volume in disk.Volumes)
+                foreach (VolumeInfoCommunication volume in disk.Volumes.Where(v => v.Enabled))
                 {
                     restoreDisk.RestoreVolumes.Add(new RestoreDisk.RestoreVolume
                     {

@@ -56,6 +56,7 @@ namespace TorbeRo.Backup.Engine.Status
             }
             // The file systems a disk may hold, for FileSystemManager to detect.
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly);
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Fat.FatFileSystem).Assembly);
             Stream stored = locator.Connection.OpenStoredVersion(version.CloudPath);
             if (diskName.EndsWith(".vhd", StringComparison.OrdinalIgnoreCase))
             {

@@ -7,8 +7,8 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// Restores one stored version to a local file, following the queue's overwrite options: an
     /// existing file is skipped (SkipExistingFiles), kept when it is not older than the version
-    /// (OnlyNewFiles), renamed first (RenameExistingFilesBeforeOverride) or overwritten. The file
-    /// gets the version's modify time.
+    /// (OnlyNewFiles), renamed first (RenameExistingFilesBeforeOverride) or overwritten. A block-level
+    /// version is rebuilt from its chain of stored blocks. The file gets the version's modify time.
     /// </summary>
     public class FileRestoreItem : BackupItem
     {
@@ -52,7 +52,14 @@ namespace TorbeRo.Backup.Engine.Status
             using (Stream source = session.GetStream(null))
             using (Stream target = System.IO.File.Create(Name + ".part"))
             {
-                source.CopyTo(target);
+                if (Version.IsBlockLevel2)
+                {
+                    new BlockLevelDownload(null, null, HistoryPath, target, null, Version).Execute();
+                }
+                else
+                {
+                    source.CopyTo(target);
+                }
             }
             System.IO.File.Delete(Name);
             System.IO.File.Move(Name + ".part", Name);
