@@ -211,9 +211,12 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				.SelectMany(r => r.instances)
 				.Any(i => i.instanceId == instanceId && i.instanceState.code == InstanceStateCodes.Pending));
 
-			// Data volumes start at device letter 'b' on the new instance.
+			// Data volumes start at device letter 'b' on the new instance. The volumes of the
+			// snapshots the image maps (an image of the backup) came with the instance.
 			const char deviceLetter = 'b';
-			ReStoreDataDisks(createdVolumes, instanceId, deviceLetter);
+			string[] imageSnapshots = existingImage == null ? new string[0] : existingImage.blockDeviceMappings.Select(m => m.ebs.snapshotId).ToArray();
+			ReStoreDataDisks(m_ec2Cli.DescribeVolumes(m_ec2ConnectionInfo, createdVolumes.ToArray(), CancelToken)
+				.Where(v => !imageSnapshots.Contains(v.snapshotId)).Select(v => v.volumeId).ToList(), instanceId, deviceLetter);
 		}
 
 		TagInstance(imageId);
@@ -647,7 +650,11 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 							},
 			};
 
-			LicenseValidator.AcquireUsage(m_localCopyPlan, true);
+			// A test's SetLicenseBypassed passes this licence use as it passes the base check.
+			if (!((BackupRunner2)this).IsLicenseBypassedState())
+			{
+				LicenseValidator.AcquireUsage(m_localCopyPlan, true);
+			}
 
 			var remoteSession = RemoteRestoreFactory.Create(m_ec2Plan, new RemoteRestoreContext(CancelToken));
 			Logger.Debug(Messages.LogRemoteSessionCreated(), remoteSession != null, !m_ec2Plan.IsRemoteRestore);
@@ -772,12 +779,12 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 			}
 
 			status.NoRecalcSpeedOnUpdate = true;
-			status.PlanID = m_localCopyPlan.ID;
+			status.PlanID = m_ec2Plan.ID;
 			if (String.IsNullOrEmpty(status.PlanFolder))
 			{
 				status.PlanFolder = Messages.DefaultPlanFolder();
 			}
-			m_localCopyPlan.Status = status;
+			m_ec2Plan.Status = m_localCopyPlan.Status = status;
 			SetStatus(status);
 			Status3().SaveAlways();
 

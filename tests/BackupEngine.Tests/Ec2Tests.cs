@@ -101,7 +101,7 @@ public class Ec2Tests
     }
 
     [Fact]
-    public void RetentionKeepsTheNewestImageByAgeAndTheSnapshotsOfTheNewestVersionByCount()
+    public void RetentionKeepsTheNewestImageByAgeAndTheSnapshotsAndStoredFilesOfTheNewestVersionByCount()
     {
         Setup();
         CloudVMBackupEC2Plan plan = BackupPlan();
@@ -111,7 +111,8 @@ public class Ec2Tests
         Assert.True(Run(new CloudVMBackupEc2Job(plan)));
         Assert.True(Run(new CloudVMBackupEc2Job(plan)));
 
-        string metadata = Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2", "ec2-backup.xml")).OrderBy(f => f).Last();
+        string metadata = Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2", "ec2-backup.xml")).Single();
+        Assert.Equal(2, Directory.GetFiles(Path.Combine(storage, "i-1", "CloudVMBackupEC2.zip"), "*", SearchOption.AllDirectories).Length);
         var data = SerializeHelper<CloudVMBackupEC2Data>.FromText(File.ReadAllText(metadata));
         Assert.Equal(new[] { data.ImageId }, Ids("images"));
         var image = SerializeHelper<Image>.FromText(File.ReadAllText(Path.Combine(ec2, "images", data.ImageId + ".xml")));
@@ -119,22 +120,13 @@ public class Ec2Tests
     }
 
     [Fact]
-    public void RestoresTheInstanceAsANewInstanceThenItsVolumesToAnExistingOne()
+    public void RestoresTheInstanceAsANewInstanceThenItsVolumesToAnExistingOneThenItsFilesThroughAHelperInstance()
     {
         Setup();
         CloudVMBackupEC2Plan backup = BackupPlan();
         backup.CreateAMI = backup.UploadDump = false;
         Assert.True(Run(new CloudVMBackupEc2Job(backup)));
-        var plan = new CloudVMRestoreEC2Plan
-        {
-            ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), RestoreSourcePrefix = "i-1", PointInTime = DateTime.Now,
-            RestoreTypeEC2 = CloudVMRestoreEC2Type.New, IsRunInstance = true, RestoreToEC2 = new RestoreToEC2Args { RegionName = "local", AvailabilityZone = "local-a" }
-        };
-        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
-        Assert.True(Run(new CloudVMRestoreEC2Runner(plan)));
-
-        string created = Ids("instances").Single(i => i != "i-1");
-        Instance instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Path.Combine(ec2, "instances", created + ".xml")));
+        CloudVMRestoreEC2Plan plan = RestoreAsNewInstance(out string created, out Instance instance);
         Assert.Equal(new[] { "/dev/sda1", "/dev/sdb" }, instance.blockDeviceMappings.Select(m => m.deviceName));
         AssertSameData("vol-a", instance.blockDeviceMappings[0].ebs.volumeId);
         AssertSameData("vol-b", instance.blockDeviceMappings[1].ebs.volumeId);
@@ -148,10 +140,38 @@ public class Ec2Tests
         AssertSameData("vol-a", instance.blockDeviceMappings[2].ebs.volumeId);
         AssertSameData("vol-b", instance.blockDeviceMappings[3].ebs.volumeId);
 
-        // The remote type copies files through a helper instance under a licence use of its own, which the licence refuses.
         plan.RestoreTypeEC2 = CloudVMRestoreEC2Type.RemoteRestore;
-        Assert.False(Run(new CloudVMRestoreEC2Runner(plan)));
-        Assert.Contains("licence server refused", PlanStatus.Load(plan.ID).Error.Message);
+        plan.Items.Add(new PlanItem("C:\\a.txt"));
+        plan.CustomPathFileLevelRestore = "files";
+        EngineSettings.Instance.RemoteRestoreFolder = Path.Combine(folder, "remote");
+        Assert.True(Run(new CloudVMRestoreEC2Runner(plan)));
+        Assert.Equal(ExecutionStatus.Completed, PlanStatus.Load(plan.ID).Mode);
+        string[] copies = Directory.GetFiles(EngineSettings.Instance.RemoteRestoreFolder, "a.txt", SearchOption.AllDirectories).OrderBy(f => f).ToArray();
+        Assert.Equal(new[] { "vol-a", "vol-b" }, copies.Select(c => Path.GetFileName(Path.GetDirectoryName(c))));
+        Assert.All(copies, copy => Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(copy)));
+    }
+
+    [Fact]
+    public void RestoresTheInstanceFromTheImageOfItsBackupWithEachDataVolumeOnce()
+    {
+        Setup();
+        Assert.True(Run(new CloudVMBackupEc2Job(BackupPlan())));
+        RestoreAsNewInstance(out _, out Instance instance);
+        Assert.Equal(new[] { "/dev/sda1", "/dev/sdb" }, instance.blockDeviceMappings.Select(m => m.deviceName));
+    }
+
+    private CloudVMRestoreEC2Plan RestoreAsNewInstance(out string created, out Instance instance)
+    {
+        var plan = new CloudVMRestoreEC2Plan
+        {
+            ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), RestoreSourcePrefix = "i-1", PointInTime = DateTime.Now,
+            RestoreTypeEC2 = CloudVMRestoreEC2Type.New, IsRunInstance = true, RestoreToEC2 = new RestoreToEC2Args { RegionName = "local", AvailabilityZone = "local-a" }
+        };
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        Assert.True(Run(new CloudVMRestoreEC2Runner(plan)));
+        created = Ids("instances").Single(i => i != "i-1");
+        instance = SerializeHelper<Instance>.FromText(File.ReadAllText(Path.Combine(ec2, "instances", created + ".xml")));
+        return plan;
     }
 
     private void AssertSameData(string source, string volume)

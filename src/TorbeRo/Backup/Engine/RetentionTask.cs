@@ -24,7 +24,14 @@ namespace TorbeRo.Backup.Engine
             History = history;
             Counters = counters;
             HybridDeleteFileSettings hybrid = settings as HybridDeleteFileSettings;
-            Plan = (hybrid != null ? hybrid.DeleteLocalSettings : settings) as BaseBackupPlan;
+            SettingsBase own = hybrid != null ? hybrid.DeleteLocalSettings : settings;
+            // A BackupPlanSettings (an EC2 backup's stored files) holds the same retention values as a plan.
+            BackupPlanSettings values = own as BackupPlanSettings;
+            Plan = values == null ? own as BaseBackupPlan : new BaseBackupPlan
+            {
+                RetentionUseDefaultSettings = values.RetentionUseDefaultSettings, RetentionDeleteLastVersion = values.RetentionDeleteLastVersion,
+                RetentionDelay = values.RetentionDelay, RetentionTime = values.RetentionTime, RetentionNumberOfVersions = values.RetentionNumberOfVersions
+            };
             if (Plan != null && !Plan.RetentionUseDefaultSettings && Plan.RetentionDelay > TimeSpan.Zero)
             {
                 DeletionDelay = Plan.ActualRetentionDelay;

@@ -121,6 +121,10 @@ namespace TorbeRo.Backup.Engine
         public VolumeAttachment AttachVolume(Ec2Connection connection, string deviceName, string instanceId, string volumeId, abh cancel)
         {
             Instance instance = Load<Instance>("instances", instanceId);
+            if (instance.blockDeviceMappings.Any(m => m.deviceName == deviceName))
+            {
+                throw new InvalidOperationException("InvalidParameterValue: Attachment point " + deviceName + " is already in use");
+            }
             instance.blockDeviceMappings = instance.blockDeviceMappings.Concat(new[] { new BlockDeviceMapping { deviceName = deviceName, ebs = new Ebs { volumeId = volumeId } } }).ToArray();
             Save("instances", instanceId, instance);
             Volume volume = Load<Volume>("volumes", volumeId);

@@ -1,9 +1,10 @@
-// Stand-in for the remote-restore helper VM: a helper VM is a folder under the RemoteRestoreFolder setting's folder; its restore runs on a thread of this process, writing each restored disk (of the plan's disk image backup, or the VHD disks of its VM backup) there as a raw image (disk0.img, ...) and its status as status.xml.
+// Stand-in for the remote-restore helper VM: a helper VM is a folder under the RemoteRestoreFolder setting's folder; its restore runs on a thread of this process, writing each restored disk (of the plan's disk image backup, or the VHD disks of its VM backup) there as a raw image (disk0.img, ...), or, for an EC2 instance backup, copying the copy plan's items from the file systems of the snapshots (the EC2 stand-in's snapshots/<id>.img) to the plan's CustomPath (under the helper's folder when relative) in a folder per source volume; its status is status.xml.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using DiscUtils;
 using DiscUtils.Streams;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
@@ -13,11 +14,13 @@ using TorbeRo.Backup.Engine.Utils;
 
 namespace TorbeRo.Backup.Engine
 {
-    internal class HelperVmSession : IRemoteRestoreSession
+    internal class HelperVmSession : IRemoteRestoreSession, IRemoteRestoreExecutor
     {
         private readonly RestoreDiskImagePlanBase plan;
         private readonly RemoteRestoreContext context;
         private volatile bool stopped;
+        private List<CloudVMBackupEC2SnapshotData> snapshots;
+        private TorbeRo.Backup.Engine.Plan.Plan copyPlan;
 
         public HelperVmSession(RestoreDiskImagePlanBase plan, RemoteRestoreContext context)
         {
@@ -32,11 +35,16 @@ namespace TorbeRo.Backup.Engine
 
         public RemoteExecParams StartRemoteRestore()
         {
-            var execParams = new RemoteExecParams { InstanceId = plan.RemoteRestorePrefix + Guid.NewGuid().ToString("N") };
+            return Start(plan.RemoteRestorePrefix, WriteDisks);
+        }
+
+        private RemoteExecParams Start(string prefix, Action<RemoteExecParams, PlanStatus> work)
+        {
+            var execParams = new RemoteExecParams { InstanceId = prefix + Guid.NewGuid().ToString("N") };
             Directory.CreateDirectory(Folder(execParams));
             var status = new PlanStatus { Mode = ExecutionStatus.Running };
             Save(execParams, status);
-            new Thread(() => Restore(execParams, status)) { IsBackground = true }.Start();
+            new Thread(() => Restore(execParams, status, work)) { IsBackground = true }.Start();
             return execParams;
         }
 
@@ -48,26 +56,11 @@ namespace TorbeRo.Backup.Engine
             File.Move(path + ".tmp", path);
         }
 
-        /// <summary>Restores the disks of the plan's VM version, or every disk of its disk configuration from the disk image backup at its point in time.</summary>
-        private void Restore(RemoteExecParams execParams, PlanStatus status)
+        private void Restore(RemoteExecParams execParams, PlanStatus status, Action<RemoteExecParams, PlanStatus> work)
         {
             try
             {
-                int index = 0;
-                foreach (SparseStream disk in Disks(plan.GetActualConnection()))
-                {
-                    if (stopped)
-                    {
-                        break;
-                    }
-                    using (var file = File.Create(Path.Combine(Folder(execParams), "disk" + index++ + ".img")))
-                    {
-                        disk.CopyTo(file);
-                        status.BytesSent = status.UploadedFileSize += file.Length;
-                        status.UploadedFileCount++;
-                    }
-                    Save(execParams, status);
-                }
+                work(execParams, status);
                 status.Mode = stopped ? ExecutionStatus.Canceled : ExecutionStatus.Completed;
             }
             catch (Exception ex)
@@ -76,6 +69,77 @@ namespace TorbeRo.Backup.Engine
                 status.Mode = ExecutionStatus.Error;
             }
             Save(execParams, status);
+        }
+
+        /// <summary>Restores the disks of the plan's VM version, or every disk of its disk configuration from the disk image backup at its point in time.</summary>
+        private void WriteDisks(RemoteExecParams execParams, PlanStatus status)
+        {
+            int index = 0;
+            foreach (SparseStream disk in Disks(plan.GetActualConnection()))
+            {
+                if (stopped)
+                {
+                    break;
+                }
+                using (var file = File.Create(Path.Combine(Folder(execParams), "disk" + index++ + ".img")))
+                {
+                    disk.CopyTo(file);
+                    Count(status, file.Length);
+                }
+                Save(execParams, status);
+            }
+        }
+
+        private static void Count(PlanStatus status, long length)
+        {
+            status.BytesSent = status.UploadedFileSize += length;
+            status.UploadedFileCount++;
+        }
+
+        /// <summary>Copies the items of the copy plan, but its excluded items, from the first file system of each snapshot that holds any.</summary>
+        private void CopyItems(RemoteExecParams execParams, PlanStatus status)
+        {
+            foreach (CloudVMBackupEC2SnapshotData snapshot in snapshots)
+            {
+                if (stopped)
+                {
+                    break;
+                }
+                string target = Path.Combine(Folder(execParams), copyPlan.CustomPath ?? string.Empty, snapshot.VolumeId);
+                using (var disk = new DiscUtils.Raw.Disk(Path.Combine(EngineSettings.Instance.Ec2Folder, "snapshots", snapshot.SnapshotId + ".img"), FileAccess.Read))
+                {
+                    ResultHelper.FindInFileSystems(disk, fileSystem => CopyItems(fileSystem, target, status), false);
+                }
+                Save(execParams, status);
+            }
+        }
+
+        private ResultHelper.ExistsResult<bool> CopyItems(DiscFileSystem fileSystem, string target, PlanStatus status)
+        {
+            bool found = false;
+            foreach (string path in copyPlan.Items.Select(i => VolumePath(i.Path)))
+            {
+                IEnumerable<string> files = fileSystem.FileExists(path) ? new[] { path } : fileSystem.DirectoryExists(path) ? fileSystem.GetFiles(path, "*", SearchOption.AllDirectories) : new string[0];
+                foreach (string file in files.Where(f => !copyPlan.ExcludedItems.Any(e => (f + "\\").StartsWith(VolumePath(e.Path) + "\\", StringComparison.OrdinalIgnoreCase))))
+                {
+                    string copy = Path.Combine(target, file.Replace('\\', Path.DirectorySeparatorChar));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    using (Stream source = fileSystem.OpenFile(file, FileMode.Open, FileAccess.Read))
+                    using (var destination = File.Create(copy))
+                    {
+                        source.CopyTo(destination);
+                        Count(status, destination.Length);
+                    }
+                    found = true;
+                }
+            }
+            return new ResultHelper.ExistsResult<bool>(found, found);
+        }
+
+        /// <summary>A path of the instance (C:\dir\file) as a path on its volume (dir\file).</summary>
+        private static string VolumePath(string path)
+        {
+            return path.Substring(path.IndexOf(':') + 1).Trim('\\', '/');
         }
 
         private IEnumerable<SparseStream> Disks(BaseConnection connection)
@@ -141,39 +205,50 @@ namespace TorbeRo.Backup.Engine
             File.Delete(Path.Combine(Folder(execParams), "status.xml"));
         }
 
+        public void SetSnapshots(List<CloudVMBackupEC2SnapshotData> snapshots)
+        {
+            this.snapshots = snapshots;
+        }
+
+        public void SetPlan(TorbeRo.Backup.Engine.Plan.Plan plan)
+        {
+            copyPlan = plan;
+        }
+
         public RemoteExecParams CreateRemoteExecVm()
         {
-            throw new NotImplementedException();
+            return Start("i-", CopyItems);
         }
 
         public bool IsVmAvailable(RemoteExecParams execParams)
         {
-            throw new NotImplementedException();
+            return IsInstanceAlive(execParams);
         }
 
         public PlanStatus GetStatus(RemoteExecParams execParams)
         {
-            throw new NotImplementedException();
+            return GetPreciseRestoreStatus(execParams);
         }
 
         public int StatusCheckInterval()
         {
-            throw new NotImplementedException();
+            return GetDelay();
         }
 
         public void StopBackup(RemoteExecParams execParams)
         {
-            throw new NotImplementedException();
+            StopRestore(execParams);
         }
 
+        /// <summary>Removes the helper VM of a cancelled copy with what it copied.</summary>
         public void DeleteRemoteExecVm(RemoteExecParams execParams)
         {
-            throw new NotImplementedException();
+            Directory.Delete(Folder(execParams), true);
         }
 
         public void KillRemoteRestoreVm(RemoteExecParams execParams)
         {
-            throw new NotImplementedException();
+            CompleteRestore(execParams);
         }
     }
 }
