@@ -119,6 +119,7 @@ public class FileBackupTests
             && history.GetFile(a).DeletedDateUTC.HasValue, 30000));
         worker.Interrupt(EngineInterruptedReason.Manual);
         Assert.True(run.Wait(30000));
+        worker.Dispose(); // drops its progress handler, which would cancel later runs of this process
         Assert.Equal(new[] { "bee", "first" }, StoredContents(Path.Combine(folder, "storage", source.TrimStart('/'))));
     }
 
