@@ -173,7 +173,7 @@ abstract class CloudRestoreEngine : BackupRunner2
             if (string.IsNullOrEmpty(errorMessage))
                 errorMessage = string.Format(Resources.strRestoreError, errCount);
 
-            bool invalidDecKey = jobs.Any(HasInvalidPasswordError);
+            bool invalidDecKey = jobs.Concat(Runner.GetFailedJobs()).Any(HasInvalidPasswordError);
 
             IJob ntfsError = jobs.FirstOrDefault(x => x != null && ((BackupItem)x).Error is WindowsNTFSResizeException);
             IJob desktopOsError = jobs.FirstOrDefault(x => x != null && ((BackupItem)x).Error is GceDesktopOSNonSupportedException);

@@ -30,8 +30,7 @@ public class CloudToLocalTests
 
         var plan = new BaseCloudBackupPlan
         {
-            ID = Guid.NewGuid(), Name = "Copy", ConnectionID = destination.ID.ToString(), SourceConnectionID = sourceAccount.ID.ToString(),
-            UseCompression = true
+            ID = Guid.NewGuid(), Name = "Copy", ConnectionID = destination.ID.ToString(), SourceConnectionID = sourceAccount.ID.ToString()
         };
         Assert.True(Run(plan));
         string stored = Path.Combine(sourceAccount.RootPath, source.TrimStart('/'));
@@ -41,11 +40,13 @@ public class CloudToLocalTests
         Assert.Equal(2, PlanStatus.Load(plan.ID).UploadedFileCount);
         Assert.Single(new HistoryComparer(destination, true, false).B().GetFile(Path.Combine(source, "a.txt").Replace('\\', '/')).Versions);
 
-        // A second run copies nothing; a run asking for decryption of the new version cannot decrypt it.
+        // A second run copies nothing; a new encrypted version is not copied with a wrong password.
         Assert.True(Run(plan));
         Assert.Equal(0, PlanStatus.Load(plan.ID).UploadedFileCount);
         File.WriteAllText(Path.Combine(source, "a.txt"), "second");
         File.SetLastWriteTimeUtc(Path.Combine(source, "a.txt"), DateTime.UtcNow.AddMinutes(1));
+        backup.UseEncryption = true;
+        backup.EncryptionPassword = "right";
         Assert.True(worker.Run2());
         plan.DecryptionPassword = "secret";
         Assert.False(Run(plan));

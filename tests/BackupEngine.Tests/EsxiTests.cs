@@ -120,18 +120,6 @@ public class EsxiTests
     }
 
     [Fact]
-    public void RefusesToStoreAVmOfAnEncryptedPlanAsPlainCopiesAndRemovesTheSnapshot()
-    {
-        string disk = AddVm("vm1", true);
-        var plan = BackupPlan(VMBackupTypes.All);
-        plan.UseEncryption = true;
-        plan.EncryptionPassword = "secret";
-        Assert.False(Backup(plan));
-        Assert.False(Directory.Exists(Path.Combine(folder, "storage", "VMware")));
-        Assert.Empty(Directory.GetDirectories(Path.Combine(Path.GetDirectoryName(disk), "snapshots")));
-    }
-
-    [Fact]
     public void RestoreOverARunningVmOfTheSameNameUnregistersItAndCreatesTheNewOneBeside()
     {
         string disk = AddVm("vm1", true);

@@ -3,6 +3,7 @@ using System.IO;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Properties;
 using TorbeRo.Backup.Engine.Status;
 using Xunit;
 
@@ -82,6 +83,27 @@ public class RestoreTests
         Assert.Equal(1, PlanStatus.Load(version.ID).ExistingFilesSkipCount);
     }
 
+    [Fact]
+    public void RestoresAnEncryptedCompressedBackupWithItsPasswordAndRefusesAWrongOne()
+    {
+        var s = new Setup();
+        s.Plan.UseEncryption = s.Plan.UseCompression = true;
+        s.Plan.EncryptionPassword = "right";
+        File.WriteAllText(Path.Combine(s.Source, "a.txt"), "secret text, secret text");
+        Assert.True(s.Backup());
+        Assert.DoesNotContain("secret", File.ReadAllText(Directory.GetFiles(s.Stored("a.txt"))[0]));
+
+        RestorePlan restore = s.RestorePlan();
+        restore.Items.Add(new PlanItem(s.Source));
+        restore.EncryptionPassword = "wrong";
+        Assert.False(Run(restore, false));
+        Assert.StartsWith(Resources.strInvalidDecryptionPassword, PlanStatus.Load(restore.ID).Error.Message);
+        Assert.False(File.Exists(s.Restored("a.txt")));
+        restore.EncryptionPassword = "right";
+        Assert.True(Run(restore, false));
+        Assert.Equal("secret text, secret text", File.ReadAllText(s.Restored("a.txt")));
+    }
+
     private static bool Run(RestorePlan plan, bool restartFailed)
     {
         var executor = new RestoreExecutor(plan);
@@ -96,7 +118,7 @@ public class RestoreTests
         public readonly string Destination;
         private readonly string storage;
         private readonly FileSystemConnection connection;
-        private readonly Plan plan;
+        public readonly Plan Plan;
 
         public Setup()
         {
@@ -108,14 +130,14 @@ public class RestoreTests
             storage = Path.Combine(folder, "storage");
             connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = storage };
             EngineSettings.Instance.Accounts.Add(connection);
-            plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
-            plan.Items.Add(new PlanItem(Source));
-            TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+            Plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+            Plan.Items.Add(new PlanItem(Source));
+            TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(Plan);
         }
 
         public bool Backup()
         {
-            var worker = new FileBackupWorker(plan);
+            var worker = new FileBackupWorker(Plan);
             worker.SetLicenseBypassed(true);
             return worker.Run2();
         }

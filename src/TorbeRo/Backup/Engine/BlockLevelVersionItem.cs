@@ -127,11 +127,11 @@ namespace TorbeRo.Backup.Engine
                     HistoryPath = HistoryPath,
                     ModifyDateUTC = creationDateUtc,
                     BackupDateUTC = creationDateUtc,
-                    CompressedSize = new FileInfo(temp).Length,
                     OriginalSize = source.Length,
                     CloudPath = connection.StoreVersion(temp, HistoryPath, creationDateUtc),
                     IsBlockLevelFullVersion = previous == null
                 };
+                uploadedVersion.CompressedSize = new FileInfo(connection.GetCloudDestinationFolder(uploadedVersion.CloudPath)).Length;
                 counter.AddVersion(uploadedVersion);
                 // Block-level items report Succeed, which the disk-image run checks before writing its metadata.
                 Complete(OperationStatus.Succeed);

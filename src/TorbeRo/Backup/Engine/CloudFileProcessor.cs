@@ -53,8 +53,7 @@ namespace TorbeRo.Backup.Engine
                         Status.FileCount++;
                         Status.DataSize += version.CompressedSize;
                     }
-                    Raise(new EventArgs<BackupItem>(new StoredVersionCopy(source, GetConnection(), history, version,
-                        Plan.UseCompression, !string.IsNullOrEmpty(Plan.DecryptionPassword))), false, true);
+                    Raise(new EventArgs<BackupItem>(new StoredVersionCopy(source, GetConnection(), history, version)), false, true);
                 }
             }
             OnCompleted();

@@ -80,6 +80,7 @@ namespace TorbeRo.Backup.Engine
 
         private IEnumerable<SparseStream> Disks(BaseConnection connection)
         {
+            AdvancedOptions.Instance.DecryptionPassword = plan.EncryptionPassword;
             var vmPlan = plan as RestoreVirtualMachinesToCloudPlan;
             if (vmPlan != null)
             {

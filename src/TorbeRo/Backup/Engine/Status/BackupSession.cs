@@ -170,7 +170,6 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public override void Scan(PlanItems items, PlanItems excludedItems, Guid planId)
         {
-            ThrowIfEncrypted();
             HistoryDatabase history = Context.GetDatabase();
             Dictionary<string, TorbeRo.Backup.Engine.PlanHistory.File> known = history.GetFiles().ToDictionary(f => f.HistoryPath);
             List<string> excluded = excludedItems.Select(i => GetDestination(i.Path).TrimEnd('/')).ToList();
@@ -342,20 +341,10 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Hands one local file to the upload handlers (a processed item) and returns its writer.</summary>
         public override BackupFileWriter A(FileRequest request, uR options)
         {
-            ThrowIfEncrypted();
             var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
                 HistoryComparer.StoredForm(request.HistoryPath), BackupTime);
             Raise(new EventArgs<BackupItem>(writer), false, true);
             return writer;
-        }
-
-        private void ThrowIfEncrypted()
-        {
-            if (Settings.GetEncryptionSettings().Enabled)
-            {
-                // Versions are stored as plain copies; never store a plan's files unencrypted.
-                throw new NotSupportedException("Encrypted backups are not supported yet: versions are stored as plain copies.");
-            }
         }
 
         public void AddPathOrState(IFileUploadItem item, bool isNew)
@@ -408,7 +397,6 @@ namespace TorbeRo.Backup.Engine.Status
         public BackupFileWriter Upload(Stream source, string historyPath, string name, DateTime createdUtc, long length,
             UploadOptions options, long capacity)
         {
-            ThrowIfEncrypted();
             string path = HistoryComparer.StoredForm(historyPath);
             HistoryDatabase history = Context.GetDatabase();
             FileVersion last = history.GetFile(path)?.Versions.LastOrDefault();
@@ -421,7 +409,6 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>Hands one local file to the upload manager under the request's history path and returns its writer.</summary>
         public override BackupFileWriter A(IFileRequest request, bool wait)
         {
-            ThrowIfEncrypted();
             var item = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
                 HistoryComparer.StoredForm(request.HistoryPath), BackupTime);
             Raise(new EventArgs<BackupItem>(item), true, false);

@@ -37,14 +37,14 @@ namespace TorbeRo.Backup.Engine.Status
             {
                 HistoryPath = HistoryPath,
                 ModifyDateUTC = ModifiedDateUtc,
-                CompressedSize = FileSize,
                 OriginalSize = OriginalSize,
                 BackupDateUTC = BackupTime,
                 CloudPath = Connection.StoreVersion(localPath, HistoryPath, BackupTime)
             };
-            history.AddVersion(FileVersion);
             // From here the item's full name is where the version is stored.
             FullName = Connection.GetCloudDestinationFolder(FileVersion.CloudPath);
+            FileVersion.CompressedSize = new FileInfo(FullName).Length;
+            history.AddVersion(FileVersion);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Oracle RMAN: backs up, restores and purges the database kept as the folder of data files EngineSettings.OracleFolder names; backup sets go to the plan's account (the settings' Storage), each file a version stored at the set's time beside the set's description (backupset.xml).
+// Stand-in for Oracle RMAN: backs up, restores and purges the database kept as the folder of data files EngineSettings.OracleFolder names; backup sets go to the plan's account (the settings' Storage), each file a version stored at the set's time beside the set's description (backupset.xml), compressed and encrypted as the plan asks; a restore reads them with its password.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +20,6 @@ namespace TorbeRo.Backup.Engine.Status
         public OracleBackupResult StartBackup(OracleDatabaseSettings settings, OracleBackupOptions options,
             OperationContext context, abh cancel)
         {
-            if (options.UseEncryption)
-            {
-                throw new NotSupportedException("Encrypted Oracle backups are not supported yet: backup sets are stored as plain copies.");
-            }
             List<BackupSet> sets = ReadSets(settings);
             BackupSet parent = options.OracleBackupType == OracleBackupType.DIFFERENTIAL ? sets.LastOrDefault(IsBase)
                 : options.OracleBackupType == OracleBackupType.LV1 ? sets.LastOrDefault() : null;
@@ -73,6 +69,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// </summary>
         public void Restore(OracleDatabaseSettings settings, OracleRestoreStatus restore, abh cancel)
         {
+            AdvancedOptions.Instance.DecryptionPassword = restore.Password;
             List<BackupSet> sets = ReadSets(settings).Where(s => s.CreatedUtc <= restore.PointInTime.ToUniversalTime()).ToList();
             int start = sets.FindLastIndex(IsBase);
             if (start < 0)

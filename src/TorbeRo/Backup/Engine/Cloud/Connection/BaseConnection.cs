@@ -34,7 +34,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             Weak
         }
 
-        protected BackupFileSettings BackupSettings;
+        protected IBackupFileSettings BackupSettings;
         protected bool UseAdvancedMode;
         protected bool RestoreLimited;
         protected GlacierRestoreTiers RestoreTier;
@@ -126,7 +126,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         public virtual void SetBackupOptions(bool advancedMode, IBackupFileSettings settings)
         {
             UseAdvancedMode = advancedMode;
-            BackupSettings = settings as BackupFileSettings;
+            BackupSettings = settings;
         }
 
         public virtual void SetRestoreOptions(bool limitRestore, GlacierRestoreTiers tier)

@@ -1,14 +1,16 @@
 using System;
 using System.IO;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Base.Encryption;
 using CBackupCloudStorageProvider = TorbeRo.Backup.Engine.WebService.CloudStorageProvider;
 
 namespace TorbeRo.Backup.Engine.Cloud.Connection
 {
     /// <summary>
-    /// A local (or mounted network) folder used as a backup destination. Each version is a plain
-    /// copy of the file at root/history path/backup time, e.g. root/home/me/a.txt/20261219-030512-123
-    /// (the history path becomes a folder holding the file's versions).
+    /// A local (or mounted network) folder used as a backup destination. Each version is the file
+    /// in its stored form (StoredVersionStream: compressed and encrypted as the backup options ask)
+    /// at root/history path/backup time, e.g. root/home/me/a.txt/20261219-030512-123 (the history
+    /// path becomes a folder holding the file's versions).
     /// </summary>
     public class FileSystemConnection : BaseConnection
     {
@@ -43,15 +45,21 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             string cloudPath = historyPath.TrimEnd('/') + "/" + backupTimeUtc.ToString("yyyyMMdd-HHmmss-fff");
             string target = GetCloudDestinationFolder(cloudPath);
             Directory.CreateDirectory(Path.GetDirectoryName(target));
-            System.IO.File.Copy(localPath, target + ".part", true);
+            StoredVersionStream.Write(localPath, target + ".part", BackupSettings);
             System.IO.File.Delete(target);
             System.IO.File.Move(target + ".part", target);
             return cloudPath;
         }
 
+        /// <summary>
+        /// The data of a stored version, decrypted with the run's decryption password (a backup's own
+        /// when none is set) unless the run moves stored data as it is.
+        /// </summary>
         public override System.IO.Stream OpenStoredVersion(string cloudPath)
         {
-            return System.IO.File.OpenRead(GetCloudDestinationFolder(cloudPath));
+            string path = GetCloudDestinationFolder(cloudPath);
+            return AdvancedOptions.Instance.DoNotDecompressDecrypt ? System.IO.File.OpenRead(path)
+                : StoredVersionStream.Read(path, AdvancedOptions.Instance.DecryptionPassword ?? BackupSettings?.GetEncryptionSettings().Password);
         }
 
         /// <summary>Deletes a stored version, and the file's folder when it was the last one.</summary>
