@@ -582,6 +582,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
     /// </summary>
     protected override void RunBackupWork()
     {
+        AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
         var databasePlan = Backuper as RestoreDatabasePlan;
         InstanceHistory history = HistoryStore.Create(Connection2, true).GetInstanceHistory(Backuper.InstanceName);
         HistoryDatabase versions = SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, false);
