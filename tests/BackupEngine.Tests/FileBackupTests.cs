@@ -140,6 +140,7 @@ public class FileBackupTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
 
         Assert.True(Run(plan));
+        AdvancedOptions.Instance.DoNotDecompressDecrypt = false; // the copy pass sets it for the rest of the process
         Assert.Equal(new[] { "first" }, StoredContents(Path.Combine(local.RootPath, source.TrimStart('/'))));
         Assert.Equal(new[] { "first" }, StoredContents(Path.Combine(cloud.RootPath, source.TrimStart('/'))));
     }

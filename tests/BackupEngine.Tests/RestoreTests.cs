@@ -3,6 +3,7 @@ using System.IO;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
+using TorbeRo.Backup.Engine.Properties;
 using TorbeRo.Backup.Engine.Status;
 using Xunit;
 
@@ -126,6 +127,27 @@ public class RestoreTests
         Assert.Equal(ExecutionStatus.Error, PlanStatus.Load(version.ID).Mode);
     }
 
+    [Fact]
+    public void RestoresAnEncryptedCompressedBackupWithItsPasswordAndRefusesAWrongOne()
+    {
+        var s = new Setup();
+        s.Plan.UseEncryption = s.Plan.UseCompression = true;
+        s.Plan.EncryptionPassword = "right";
+        File.WriteAllText(Path.Combine(s.Source, "a.txt"), "secret text, secret text");
+        Assert.True(s.Backup());
+        Assert.DoesNotContain("secret", File.ReadAllText(Directory.GetFiles(s.Stored("a.txt"))[0]));
+
+        RestorePlan restore = s.RestorePlan();
+        restore.Items.Add(new PlanItem(s.Source));
+        restore.EncryptionPassword = "wrong";
+        Assert.False(Run(restore, false));
+        Assert.StartsWith(Resources.strInvalidDecryptionPassword, PlanStatus.Load(restore.ID).Error.Message);
+        Assert.False(File.Exists(s.Restored("a.txt")));
+        restore.EncryptionPassword = "right";
+        Assert.True(Run(restore, false));
+        Assert.Equal("secret text, secret text", File.ReadAllText(s.Restored("a.txt")));
+    }
+
     private static bool Run(RestorePlan plan, bool restartFailed)
     {
         var executor = new RestoreExecutor(plan);
@@ -140,7 +162,7 @@ public class RestoreTests
         public readonly string Destination;
         private readonly string storage;
         private readonly BaseConnection connection;
-        private readonly Plan plan;
+        public readonly Plan Plan;
 
         /// <summary>The account is a local folder, or the given cloud account whose bucket "storage" is the same folder.</summary>
         public Setup(BaseConnection account = null, bool archive = false)
@@ -155,14 +177,14 @@ public class RestoreTests
             connection = account ?? new FileSystemConnection { RootPath = storage };
             connection.ID = Guid.NewGuid();
             EngineSettings.Instance.Accounts.Add(connection);
-            plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString(), IsArchive = archive };
-            plan.Items.Add(new PlanItem(Source));
-            TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+            Plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString(), IsArchive = archive };
+            Plan.Items.Add(new PlanItem(Source));
+            TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(Plan);
         }
 
         public bool Backup()
         {
-            var worker = new FileBackupWorker(plan);
+            var worker = new FileBackupWorker(Plan);
             worker.SetLicenseBypassed(true);
             return worker.Run2();
         }

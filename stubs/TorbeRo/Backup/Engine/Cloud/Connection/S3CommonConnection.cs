@@ -14,10 +14,15 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
 
         public bool UseSSL { get; set; }
 
-        /// <summary>The bucket's folder, as a local folder account with this account's backup path.</summary>
+        /// <summary>The bucket's folder, as a local folder account with this account's backup path and backup options.</summary>
         private FileSystemConnection Storage
         {
-            get { return new FileSystemConnection { ID = ID, RootPath = Path.Combine(EngineSettings.Instance.CloudStorageFolder, Bucket), BackupPath = BackupPath }; }
+            get
+            {
+                var storage = new FileSystemConnection { ID = ID, RootPath = Path.Combine(EngineSettings.Instance.CloudStorageFolder, Bucket), BackupPath = BackupPath };
+                storage.SetBackupOptions(UseAdvancedMode, BackupSettings);
+                return storage;
+            }
         }
 
         public override CBackupCloudStorageProvider GetCloudStorageProviderType
