@@ -34,6 +34,7 @@ public class CloudToLocalTests
         Assert.Equal(0, PlanStatus.Load(plan.ID).UploadedFileCount);
         File.WriteAllText(Path.Combine(source, "a.txt"), "second");
         File.SetLastWriteTimeUtc(Path.Combine(source, "a.txt"), DateTime.UtcNow.AddMinutes(1));
+        var backup = (Plan)worker.Plan();
         backup.UseEncryption = true;
         backup.EncryptionPassword = "right";
         Assert.True(worker.Run2());

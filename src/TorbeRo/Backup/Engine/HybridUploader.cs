@@ -78,7 +78,7 @@ namespace TorbeRo.Backup.Engine
         {
             WaitIfPaused();
             Raise(new EventArgs<BackupItem>(new StoredVersionCopy(Context.GetConnection(), connection,
-                SqliteDatabaseAccessor.GetDatabaseUtil(connection, false), version, false, false)), true, false);
+                SqliteDatabaseAccessor.GetDatabaseUtil(connection, false), version)), true, false);
         }
     }
 }
