@@ -44,7 +44,7 @@ public class CloudToLocalTests
         Assert.Single(Directory.GetFiles(Path.Combine(copied, "a.txt")));
 
         // With retention keeping one version, the version it purged is not copied again.
-        plan.DecryptionPassword = null;
+        plan.DecryptionPassword = "right";
         plan.RetentionNumberOfVersions = 1;
         Assert.True(Run(plan));
         Assert.True(Run(plan));
