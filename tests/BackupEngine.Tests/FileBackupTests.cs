@@ -94,11 +94,7 @@ public class FileBackupTests
     [Fact]
     public void RealTimeRunStoresNewFilesAndMarksDeletedOnesUntilStopped()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
-        string source = Path.Combine(folder, "source"), a = Path.Combine(source, "a.txt");
-        Directory.CreateDirectory(source);
-        File.WriteAllText(a, "first");
-        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        string folder, source = NewSource(out folder), a = Path.Combine(source, "a.txt");
         EngineSettings.Instance.InstantBackupInterval = TimeSpan.FromSeconds(1);
         var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
         EngineSettings.Instance.Accounts.Add(connection);
@@ -126,11 +122,7 @@ public class FileBackupTests
     [Fact]
     public void HybridRunStoresTheFilesOnBothAccounts()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
-        string source = Path.Combine(folder, "source");
-        Directory.CreateDirectory(source);
-        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
-        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        string folder, source = NewSource(out folder);
         var local = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
         var cloud = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
         EngineSettings.Instance.Accounts.Add(local);
@@ -149,11 +141,7 @@ public class FileBackupTests
     [Fact]
     public void GfsJobKeepsItsCopiesOnItsConnection()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
-        string source = Path.Combine(folder, "source"), file = Path.Combine(source, "a.txt");
-        Directory.CreateDirectory(source);
-        File.WriteAllText(file, "first");
-        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        string folder, source = NewSource(out folder), file = Path.Combine(source, "a.txt");
         var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", IsGFS = true, RetentionNumberOfVersions = 1 };
         foreach (string job in new[] { "plan", "weekly", "monthly" })
         {
@@ -180,6 +168,17 @@ public class FileBackupTests
         var worker = new FileBackupWorker(plan) { GfsJobName = gfsJob };
         worker.SetLicenseBypassed(true);
         return worker.Run2();
+    }
+
+    /// <summary>A new folder holding a source folder with a.txt ("first") and the settings folder; returns the source.</summary>
+    private static string NewSource(out string folder)
+    {
+        folder = Path.Combine(Path.GetTempPath(), "filebackup-" + Guid.NewGuid().ToString("N"));
+        string source = Path.Combine(folder, "source");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+        EngineSettings.DefaultSettingsFolder = Path.Combine(folder, "settings");
+        return source;
     }
 
     private static bool Run(Plan plan)
