@@ -231,7 +231,7 @@ public class BackupServiceHost
 
     /// <summary>
     /// Takes the Exchange snapshot: each file (the data files) and each folder's files (the log
-    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/&lt;guid&gt;.
+    /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/&lt;guid&gt;; a path that does not exist gets no copy.
     /// </summary>
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
         VssSnapshotTarget target, abh cancel)
@@ -239,6 +239,10 @@ public class BackupServiceHost
         foreach (string folder in folders)
         {
             string source = folder.TrimEnd(Path.DirectorySeparatorChar);
+            if (!File.Exists(source) && !Directory.Exists(source))
+            {
+                continue;
+            }
             shadowRoot = Path.Combine(EngineSettings.Instance.ExchangeFolder, ".shadow");
             string shadow = Path.Combine(shadowRoot, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(shadow);

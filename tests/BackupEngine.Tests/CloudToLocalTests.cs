@@ -59,6 +59,7 @@ public class CloudToLocalTests
         string folder = Path.Combine(Path.GetTempPath(), "cloudtolocal-" + Guid.NewGuid().ToString("N")), source;
         FileSystemConnection destination;
         var glacier = new GlacierConnection { Bucket = "vault" };
+        Directory.CreateDirectory(Path.Combine(folder, "vault"));
         BackUp(glacier, folder, out source, out destination);
         Assert.Single(Directory.GetFiles(Path.Combine(folder, "vault", source.TrimStart('/'), "a.txt")));
 

@@ -145,6 +145,15 @@ public class DatabaseTests
         Assert.False(engine.Run2());
         Assert.Equal(ExecutionStatus.BackupFailed, PlanStatus.Load(plan.ID).Mode);
         Assert.EndsWith(" DB2 failed", File.ReadAllLines(Path.Combine(exchange, "writer.log")).Last());
+
+        plan.Databases.RemoveAt(1);
+        plan.Databases[0].StorageGroupName = "SG1";
+        plan.StorageGroups.Add(new StorageGroup { Name = "SG1", LogPath = Path.Combine(exchange, "SG1", "logs") });
+        engine = new ExchangeBackupEngine(plan);
+        engine.SetLicenseBypassed(true);
+        Assert.False(engine.Run2());
+        Assert.Equal(ExecutionStatus.BackupFailed, PlanStatus.Load(plan.ID).Mode);
+        Assert.Contains(" SG1 DB1 failed", File.ReadAllText(Path.Combine(exchange, "writer.log")));
     }
 
     private static void BackUpPageChange(string folder, BackupDatabasePlan plan, int page, BackupType type)

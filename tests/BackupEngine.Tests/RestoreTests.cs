@@ -5,6 +5,7 @@ using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Properties;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.Status.Error;
 using Xunit;
 
 public class RestoreTests
@@ -105,6 +106,9 @@ public class RestoreTests
     {
         var s = new Setup(new S3Connection { Bucket = "storage" });
         File.WriteAllText(Path.Combine(s.Source, "sub", "b.txt"), "bee");
+        Assert.False(s.Backup());
+        Assert.IsType<NoBucketError>(PlanStatus.Load(s.Plan.ID).Error);
+        Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(s.Source), "storage"));
         Assert.True(s.Backup());
         Assert.Single(Directory.GetFiles(s.Stored("sub", "b.txt")));
 

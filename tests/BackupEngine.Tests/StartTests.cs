@@ -49,15 +49,20 @@ public class StartTests
     }
 
     [Fact]
-    public void PlanDurationsLoadFromThePlanFile()
+    public void DurationsLoadFromThePlanFileAndEngineXml()
     {
         Guid planId = Guid.NewGuid();
-        EngineSettings.DefaultSettingsFolder = MakeSettings(planId, AccountId);
+        string folder = MakeSettings(planId, AccountId);
+        File.WriteAllText(Path.Combine(folder, "engine.xml"),
+            "<EngineSettings><InstantBackupInterval>PT5M</InstantBackupInterval><InstantBackupNotificationInterval>P1D</InstantBackupNotificationInterval></EngineSettings>");
+        EngineSettings.DefaultSettingsFolder = folder;
         File.WriteAllText(LicenseValidator.GetSettingsFile(new Plan { ID = planId }),
             "<RestoreDiskImageTestPlan><CheckTime>PT20M</CheckTime><Schedule><StopAfter>PT2H</StopAfter></Schedule></RestoreDiskImageTestPlan>");
         var plan = (RestoreDiskImageTestPlan)LicenseValidator.LoadPlan(planId.ToString());
         Assert.Equal(TimeSpan.FromMinutes(20), plan.CheckTime);
         Assert.Equal(TimeSpan.FromHours(2), plan.Schedule.StopAfter);
+        Assert.Equal(TimeSpan.FromMinutes(5), EngineSettings.Instance.InstantBackupInterval);
+        Assert.Equal(TimeSpan.FromDays(1), EngineSettings.Instance.InstantBackupNotificationInterval);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Xml;
 using System.Xml.Serialization;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
@@ -251,8 +252,14 @@ namespace TorbeRo.Backup.Engine
         [XmlIgnore]
         public TimeSpan InstantBackupInterval { get; set; }
 
+        [XmlElement("InstantBackupInterval")]
+        public string InstantBackupIntervalValue { get { return XmlConvert.ToString(InstantBackupInterval); } set { InstantBackupInterval = XmlConvert.ToTimeSpan(value); } }
+
         [XmlIgnore]
         public TimeSpan InstantBackupNotificationInterval { get; set; }
+
+        [XmlElement("InstantBackupNotificationInterval")]
+        public string InstantBackupNotificationIntervalValue { get { return XmlConvert.ToString(InstantBackupNotificationInterval); } set { InstantBackupNotificationInterval = XmlConvert.ToTimeSpan(value); } }
 
         public int VMBufferSize { get; set; }
 

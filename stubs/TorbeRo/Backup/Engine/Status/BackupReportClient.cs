@@ -48,7 +48,7 @@ namespace TorbeRo.Backup.Engine.Status
         public void J(string lastRun) { Set("RunOn", lastRun); }
         public void A(bool successful) { Set("Successful", successful); }
         public void j(string subject) { Set("Subject", subject); }
-        public void a(bool realTime) { Set("RealTime", realTime); }
+        public void a(bool enabled) { Set("Enabled", enabled); }
 
         public void SetDelayPurgeFiles(int count) { Set("DelayPurgeFiles", count); }
         public void SetDaysLeftToPurge(int days) { Set("DaysLeftToPurge", days); }

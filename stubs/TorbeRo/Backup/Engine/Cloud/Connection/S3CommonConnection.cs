@@ -1,6 +1,7 @@
 // Stand-in for an S3-compatible cloud storage account (S3, Glacier, Backblaze B2, the storage gateway): the
 // account's bucket is a folder under EngineSettings.CloudStorageFolder, holding the stored versions as a local
-// folder account (FileSystemConnection) keeps them; each storage member is that account's.
+// folder account (FileSystemConnection) keeps them; each storage member is that account's. An empty bucket name
+// or a bucket folder that does not exist is refused, as the storage refuses them.
 using System;
 using System.IO;
 using TorbeRo.Backup.Engine.Status;
@@ -19,7 +20,18 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         {
             get
             {
-                var storage = new FileSystemConnection { ID = ID, RootPath = Path.Combine(EngineSettings.Instance.CloudStorageFolder, Bucket), BackupPath = BackupPath };
+                if (string.IsNullOrEmpty(Bucket))
+                {
+                    throw new InvalidBucketNameException("The bucket name is empty.");
+                }
+
+                string bucketFolder = Path.Combine(EngineSettings.Instance.CloudStorageFolder, Bucket);
+                if (!Directory.Exists(bucketFolder))
+                {
+                    throw new ContainerDoesNotExistException("The bucket '" + Bucket + "' does not exist.");
+                }
+
+                var storage = new FileSystemConnection { ID = ID, RootPath = bucketFolder, BackupPath = BackupPath };
                 storage.SetBackupOptions(UseAdvancedMode, BackupSettings);
                 return storage;
             }
