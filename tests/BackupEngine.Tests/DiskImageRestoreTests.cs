@@ -44,6 +44,30 @@ public class DiskImageRestoreTests
         }
     }
 
+    // The disk made again with two inactive volumes and backed up; the restore chooses the second, both are damaged (0xEE) before it.
+    [Fact]
+    public void RestoresTheChosenVolumeOntoItsDiskAndLeavesTheOtherVolume()
+    {
+        var plan = BackUp<RestoreDiskImagePlan>();
+        File.WriteAllBytes(image, Enumerable.Repeat((byte)7, 16 * 1024 * 1024).ToArray());
+        using (var disk = new DiscUtils.Raw.Disk(image, FileAccess.ReadWrite))
+        {
+            BiosPartitionTable table = BiosPartitionTable.Initialize(disk);
+            table.Create(8 * 1024 * 1024, WellKnownPartitionType.WindowsNtfs, false);
+            table.Create(4 * 1024 * 1024, WellKnownPartitionType.WindowsNtfs, false);
+        }
+        RunBackup();
+        plan.RestoreDiskConfiguration = RestoreDiskImagePlan.CreateOneToOneRestoreDisks(new[] { DiskImageDisk.Open(image, 0).GetDiskInfo() });
+        var volumes = plan.RestoreDiskConfiguration[0].SourceDisk.Volumes;
+        plan.RestoreDiskConfiguration[0].RestoreVolumes.RemoveAt(0);
+        byte[] source = File.ReadAllBytes(image);
+        File.WriteAllBytes(image, source.Take((int)volumes[0].Offset).Concat(Enumerable.Repeat((byte)0xEE, source.Length - (int)volumes[0].Offset)).ToArray());
+        Assert.True(Run(plan));
+        byte[] restored = File.ReadAllBytes(image);
+        Assert.True(restored.Skip((int)volumes[0].Offset).Take((int)volumes[0].Length).All(b => b == 0xEE));
+        Assert.Equal(source.Skip((int)volumes[1].Offset).Take((int)volumes[1].Length), restored.Skip((int)volumes[1].Offset).Take((int)volumes[1].Length));
+    }
+
     [Fact]
     public void RestoresTheVolumeOntoAVolumeOfAnotherDisk()
     {

@@ -1,5 +1,6 @@
-// Stand-in for writing a restored disk onto a physical disk: the disk is the image file of the given number in the disk folder.
+// Stand-in for writing a restored disk onto a physical disk: the disk is the image file of the given number in the disk folder; the content's extents (the boot record and the restored volumes) are written at their offsets, the rest of the disk is left as it was.
 using System.IO;
+using DiscUtils.Streams;
 
 namespace TorbeRo.Backup.Engine
 {
@@ -20,7 +21,12 @@ namespace TorbeRo.Backup.Engine
         {
             using (var disk = new FileStream(DiskInfoProvider.ImagePath(diskNumber), FileMode.Open, FileAccess.ReadWrite))
             {
-                source.Content.CopyTo(disk);
+                SparseStream content = source.Content;
+                foreach (StreamExtent extent in content.Extents)
+                {
+                    disk.Position = extent.Start;
+                    new SubStream(content, extent.Start, extent.Length).CopyTo(disk);
+                }
             }
         }
     }
