@@ -57,7 +57,10 @@ namespace TorbeRo.Backup.Engine.Status
             // The file systems a disk may hold, for FileSystemManager to detect.
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly);
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Fat.FatFileSystem).Assembly);
-            Stream stored = locator.Connection.OpenStoredVersion(version.CloudPath);
+            // A block-level version (an ESXi disk) is read as its bytes rebuilt from the block chain up to it.
+            Stream stored = version.IsBlockLevel2
+                ? new BlockLevelStream(locator.Connection, entry.Versions.Take(entry.Versions.IndexOf(version) + 1).Select(v => v.CloudPath).ToList())
+                : locator.Connection.OpenStoredVersion(version.CloudPath);
             if (diskName.EndsWith(".vhd", StringComparison.OrdinalIgnoreCase))
             {
                 return new DiscUtils.Vhd.Disk(stored, DiscUtils.Streams.Ownership.Dispose);
