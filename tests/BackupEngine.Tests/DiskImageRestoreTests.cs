@@ -98,10 +98,12 @@ public class DiskImageRestoreTests
         string test = Directory.GetDirectories(EngineSettings.Instance.MemoryManagerTemporaryFolder).Single();
         Assert.Equal(new[] { "Thumbnails" }, Directory.GetDirectories(test).Select(Path.GetFileName));
         Assert.Equal(2, Directory.GetFiles(Path.Combine(test, "Thumbnails"), "*.png").Length);
-        // The guest started, but a check shorter than the boot rule's 15 minutes reports a warning; it is read back from the saved history.
+        // The guest started and its SSH service answered, which is reported as a success; the check, shorter than the boot
+        // rule's 15 minutes and the SSH rule's 2, then reports a warning. Both are read back from the saved history.
         ErrorReporter.B();
-        OperationReport report = ErrorReporter.GetHistory(plan.ID, OperationTypes.ConsistencyCheck, false, true, false, DateTime.MinValue, null).Single();
-        Assert.Equal(OperationStatus2.Warning, report.ErrorType);
+        var reports = ErrorReporter.GetHistory(plan.ID, OperationTypes.ConsistencyCheck, false, true, false, DateTime.MinValue, null);
+        Assert.Contains(reports, r => r.ErrorType == OperationStatus2.Success);
+        OperationReport report = reports.Single(r => r.ErrorType == OperationStatus2.Warning);
         Assert.True(File.Exists(EngineSettings.GetThumbnailsArchivePath(report.Artifacts.Single())));
     }
 

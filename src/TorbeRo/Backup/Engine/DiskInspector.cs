@@ -10,12 +10,21 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public class DiskInspector
     {
-        /// <summary>The boot volume's file system (label as the key), or null when the disk has none.</summary>
+        /// <summary>Where a started SSH service leaves its sign on the boot volume.</summary>
+        public const string SshSignPath = @"ProgramData\ssh\sshd.pid";
+
+        /// <summary>The boot volume's file system (label as the key, SSH alive when its sign is there), or null when the disk has none.</summary>
         public DiskInspectionResult Inspect(VirtualDisk disk)
         {
             using (DiscFileSystem fs = OpenBootVolume(disk))
             {
-                return fs == null ? null : new DiskInspectionResult { BackupKey = fs.VolumeLabel };
+                if (fs == null)
+                {
+                    return null;
+                }
+                var result = new DiskInspectionResult { BackupKey = fs.VolumeLabel };
+                result.SetSshAlive(fs.FileExists(SshSignPath));
+                return result;
             }
         }
 
@@ -55,6 +64,11 @@ namespace TorbeRo.Backup.Engine
             public void SetWin10Detected(bool value)
             {
                 win10Detected = value;
+            }
+
+            public void SetSshAlive(bool value)
+            {
+                sshAlive = value;
             }
 
             public bool IsOsLoaded()

@@ -1,7 +1,8 @@
 // Stand-in for the Hyper-V host that boots restored disks and lists VM configuration files: a VM is a folder with a config and disk files.
 // A VM is a folder of the HyperVHostFolder setting holding <name>.vmcx (firmware line, then one disk path a line) and a console file.
 // Starting it boots the first disk when it has the boot signature and an active volume DiscUtils reads: the guest (taken as
-// Windows 10) leaves its boot marker (3855) on that volume, written into the VM's own (differencing) disk; else the console says no boot device.
+// Windows 10) leaves its boot marker (3855) and its started SSH service's sign (sshd.pid) on that volume, written into the VM's own
+// (differencing) disk; else the console says no boot device.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -40,6 +41,8 @@ namespace TorbeRo.Backup.Engine.Utils.Report
                     {
                         marker.Write(BitConverter.GetBytes(GuestBootMarker), 0, 8);
                     }
+                    fs.CreateDirectory(Path.GetDirectoryName(DiskInspector.SshSignPath));
+                    fs.OpenFile(DiskInspector.SshSignPath, FileMode.Create).Dispose();
                     console = "Started from volume " + fs.VolumeLabel;
                 }
             }
