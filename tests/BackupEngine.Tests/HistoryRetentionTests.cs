@@ -64,6 +64,8 @@ public class HistoryRetentionTests
 
         Assert.Equal(new[] { "/docs/a.txt@40", "/docs/a.txt@60" },
             VersionsToDelete(p => p.RetentionTime = TimeSpan.FromDays(30)));
+        // The longest retention time (no limit) deletes nothing.
+        Assert.Empty(VersionsToDelete(p => p.RetentionTime = TimeSpan.MaxValue));
     }
 
     [Fact]

@@ -89,7 +89,7 @@ namespace TorbeRo.Backup.Engine
             return newestFirst
                 .Where((v, index) => (index > 0 || !keepLastVersion) &&
                     ((Plan.RetentionNumberOfVersions > 0 && index >= Plan.RetentionNumberOfVersions) ||
-                     (Plan.RetentionTime > TimeSpan.Zero && v.BackupDateUTC < now - Plan.RetentionTime)))
+                     (Plan.RetentionTime > TimeSpan.Zero && now - v.BackupDateUTC > Plan.RetentionTime)))
                 .Select(ToItem)
                 .ToList();
         }
