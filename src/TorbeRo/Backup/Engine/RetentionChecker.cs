@@ -51,7 +51,7 @@ namespace TorbeRo.Backup.Engine
             {
                 DateTime last = newestFirst[i].Versions.Max(v => v.BackupTime).ToUniversalTime();
                 if ((plan.RetentionNumberOfVersions > 0 && i >= plan.RetentionNumberOfVersions) ||
-                    (plan.RetentionTime > TimeSpan.Zero && last < DateTime.UtcNow - plan.RetentionTime))
+                    (plan.RetentionTime > TimeSpan.Zero && DateTime.UtcNow - last > plan.RetentionTime))
                 {
                     foreach (BackupFileInfo file in newestFirst[i].Versions)
                     {
