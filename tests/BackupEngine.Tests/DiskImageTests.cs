@@ -65,6 +65,13 @@ public class DiskImageTests
             disk.Partitions[0].Open().CopyTo(source);
             Assert.True(source.ToArray().SequenceEqual(restored.ToArray()));
         }
+
+        // A full run after the password changed stores all blocks anew without opening the previous version.
+        plan.UseEncryption = true;
+        plan.EncryptionPassword = "old";
+        Assert.True(Run(plan));
+        plan.EncryptionPassword = "new";
+        Assert.True(Run(plan, full: true));
     }
 
     // The system-disk mode keeps the active partition only; the chosen-volumes mode keeps the plan's enabled volumes only;
@@ -120,9 +127,9 @@ public class DiskImageTests
         }
     }
 
-    private static bool Run(BackupDiskImagePlan plan)
+    private static bool Run(BackupDiskImagePlan plan, bool full = false)
     {
-        var task = new DiskImageBackupTask(plan);
+        var task = new DiskImageBackupTask(plan) { IsGfsJobSelected = full };
         task.SetLicenseBypassed(true);
         return task.Run2();
     }

@@ -70,6 +70,9 @@ public class RestoreTests
         restore.PointInTime = new DateTime(2020, 6, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
         Assert.True(Run(restore, false));
         Assert.Equal("old", File.ReadAllText(s.Restored("a.txt")));
+        restore.PointInTime = new DateTime(2019, 6, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
+        Assert.False(Run(restore, false));
+        Assert.Equal(ExecutionStatus.Error, PlanStatus.Load(restore.ID).Mode);
 
         RestorePlan version = s.RestorePlan();
         version.Versions.Add(new RestoreVersionItem { Path = file, ModifyDate = new DateTime(2021, 1, 1, 0, 0, 0, DateTimeKind.Utc) });
@@ -146,6 +149,15 @@ public class RestoreTests
         restore.EncryptionPassword = "right";
         Assert.True(Run(restore, false));
         Assert.Equal("secret text, secret text", File.ReadAllText(s.Restored("a.txt")));
+
+        // A plain plan backing up that stored version restores its bytes as they are.
+        var plain = new Setup();
+        File.Copy(Directory.GetFiles(s.Stored("a.txt"))[0], Path.Combine(plain.Source, "a.txt"));
+        Assert.True(plain.Backup());
+        RestorePlan copy = plain.RestorePlan();
+        copy.Items.Add(new PlanItem(plain.Source));
+        Assert.True(Run(copy, false));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(plain.Source, "a.txt")), File.ReadAllBytes(plain.Restored("a.txt")));
     }
 
     private static bool Run(RestorePlan plan, bool restartFailed)

@@ -13,7 +13,8 @@ namespace TorbeRo.Base.Encryption
     /// The stored form of a version. A version stored compressed (GZip) and/or encrypted starts with
     /// a header: a marker, the flags and, when encrypted, the algorithm (the plan's, AES by default),
     /// key size, salt, IV and a password check; the key comes from the password by PBKDF2. A version
-    /// stored with neither is a plain copy.
+    /// stored with neither is a plain copy, unless it begins with the marker: then it gets the header
+    /// with no flags, so that it reads back as it is (stored data moved as it is stays as it is).
     /// </summary>
     public static class StoredVersionStream
     {
@@ -27,7 +28,7 @@ namespace TorbeRo.Base.Encryption
             EncryptionSettings encryption = settings?.GetEncryptionSettings();
             bool encrypt = encryption != null && encryption.Enabled;
             bool compress = settings != null && settings.UseCompression;
-            if (!encrypt && !compress)
+            if (!encrypt && !compress && (AdvancedOptions.Instance.DoNotDecompressDecrypt || !BeginsWithMarker(localPath)))
             {
                 File.Copy(localPath, target, true);
                 return;
@@ -69,6 +70,15 @@ namespace TorbeRo.Base.Encryption
                 }
                 temp.Position = 0;
                 return temp;
+            }
+        }
+
+        private static bool BeginsWithMarker(string path)
+        {
+            var head = new byte[Marker.Length];
+            using (Stream input = File.OpenRead(path))
+            {
+                return input.Read(head, 0, head.Length) == head.Length && head.SequenceEqual(Marker);
             }
         }
 

@@ -123,7 +123,8 @@ namespace TorbeRo.Backup.Engine.Status
         /// Queues the restore of the files at or under each selected path: of each file the version
         /// of the point in time (by backup date with UseBackupDate, else by modify date) when
         /// RestoreFromPointInTime, else the latest. A file deleted by then is left out unless
-        /// RestoreDeletedFiles; a path with no files in the history marks the file missing.
+        /// RestoreDeletedFiles; a path with no files in the history marks the file missing, one with
+        /// no version at or before the point in time the restore point missing.
         /// </summary>
         public void Add(PathSelection selection)
         {
@@ -135,6 +136,10 @@ namespace TorbeRo.Backup.Engine.Status
                 if (files.Count == 0)
                 {
                     Missing(path);
+                }
+                else if (at != null && !files.Any(f => f.Versions.Any(v => date(v) <= at)))
+                {
+                    RestorePointMissingError = string.Format(LocalizedStrings.Messages.RestorePointNotFound, path);
                 }
                 foreach (BackupFileEntry file in files)
                 {

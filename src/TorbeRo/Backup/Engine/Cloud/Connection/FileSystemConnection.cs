@@ -45,7 +45,15 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             string cloudPath = historyPath.TrimEnd('/') + "/" + backupTimeUtc.ToString("yyyyMMdd-HHmmss-fff");
             string target = GetCloudDestinationFolder(cloudPath);
             Directory.CreateDirectory(Path.GetDirectoryName(target));
-            StoredVersionStream.Write(localPath, target + ".part", BackupSettings);
+            try
+            {
+                StoredVersionStream.Write(localPath, target + ".part", BackupSettings);
+            }
+            catch
+            {
+                System.IO.File.Delete(target + ".part");
+                throw;
+            }
             System.IO.File.Delete(target);
             System.IO.File.Move(target + ".part", target);
             return cloudPath;
