@@ -143,21 +143,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 			return;
 		}
 
-		// Because && binds tighter than ||, all disks are restored when no list exists, or when
-		// the list is empty and the plan is not consistent. An empty list on the consistent path
-		// is kept as it is.
-		if (createdVolumes == null || !createdVolumes.Any() && !m_ec2Plan.IsConsistentVssSnapshot)
-		{
-			createdVolumes = ReStoreAllDisks(snapshotDatas, systemBlockDeviceMapping);
-		}
-
-		if (systemSnapshotData == null)
-		{
-			return;
-		}
-
 		Image existingImage = null;
-		if (!String.IsNullOrEmpty(m_ec2RestoreData.ImageId))
+		if (systemSnapshotData != null && !String.IsNullOrEmpty(m_ec2RestoreData.ImageId))
 		{
 			// Up to five lookups, three minutes apart, for an image id recorded in the backup data
 			// or imported just above. That adds up to roughly fifteen minutes before falling back
@@ -173,6 +160,22 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				}
 				Thread.Sleep(TimeSpan.FromMinutes(3));
 			}
+		}
+
+		// The volumes of the snapshots the image maps (an image of the backup) come with the instance.
+		string[] imageSnapshots = existingImage == null ? new string[0] : existingImage.blockDeviceMappings.Select(m => m.ebs.snapshotId).ToArray();
+
+		// Because && binds tighter than ||, all disks are restored when no list exists, or when
+		// the list is empty and the plan is not consistent. An empty list on the consistent path
+		// is kept as it is.
+		if (createdVolumes == null || !createdVolumes.Any() && !m_ec2Plan.IsConsistentVssSnapshot)
+		{
+			createdVolumes = ReStoreAllDisks(snapshotDatas.Where(p => !imageSnapshots.Contains(p.SnapshotId)).ToList(), systemBlockDeviceMapping);
+		}
+
+		if (systemSnapshotData == null)
+		{
+			return;
 		}
 
 		string imageId;
@@ -211,10 +214,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				.SelectMany(r => r.instances)
 				.Any(i => i.instanceId == instanceId && i.instanceState.code == InstanceStateCodes.Pending));
 
-			// Data volumes start at device letter 'b' on the new instance. The volumes of the
-			// snapshots the image maps (an image of the backup) came with the instance.
+			// Data volumes start at device letter 'b' on the new instance.
 			const char deviceLetter = 'b';
-			string[] imageSnapshots = existingImage == null ? new string[0] : existingImage.blockDeviceMappings.Select(m => m.ebs.snapshotId).ToArray();
 			ReStoreDataDisks(m_ec2Cli.DescribeVolumes(m_ec2ConnectionInfo, createdVolumes.ToArray(), CancelToken)
 				.Where(v => !imageSnapshots.Contains(v.snapshotId)).Select(v => v.volumeId).ToList(), instanceId, deviceLetter);
 		}

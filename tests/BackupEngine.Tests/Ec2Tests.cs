@@ -131,6 +131,7 @@ public class Ec2Tests
         AssertSameData("vol-a", instance.blockDeviceMappings[0].ebs.volumeId);
         AssertSameData("vol-b", instance.blockDeviceMappings[1].ebs.volumeId);
         Assert.Contains(instance.tags, t => t.key == "Name" && t.value == "i-1-ec2-restore");
+        Assert.Equal("Image created: " + Ids("images").Single() + ". Volumes created: " + instance.blockDeviceMappings[1].ebs.volumeId, PlanStatus.Load(plan.ID).Description);
 
         plan.RestoreTypeEC2 = CloudVMRestoreEC2Type.ExistedEcs;
         plan.TargetInstanceId = created;
@@ -156,8 +157,11 @@ public class Ec2Tests
     {
         Setup();
         Assert.True(Run(new CloudVMBackupEc2Job(BackupPlan())));
-        RestoreAsNewInstance(out _, out Instance instance);
+        CloudVMRestoreEC2Plan plan = RestoreAsNewInstance(out _, out Instance instance);
         Assert.Equal(new[] { "/dev/sda1", "/dev/sdb" }, instance.blockDeviceMappings.Select(m => m.deviceName));
+        var attached = Ids("instances").SelectMany(i => SerializeHelper<Instance>.FromText(File.ReadAllText(Path.Combine(ec2, "instances", i + ".xml"))).blockDeviceMappings).Select(m => m.ebs.volumeId);
+        Assert.All(Ids("volumes"), v => Assert.Contains(v, attached));
+        Assert.Matches("^Image created: ami-[^ ]+$", PlanStatus.Load(plan.ID).Description);
     }
 
     private CloudVMRestoreEC2Plan RestoreAsNewInstance(out string created, out Instance instance)

@@ -120,7 +120,7 @@ namespace TorbeRo.Backup.Engine
             foreach (string path in copyPlan.Items.Select(i => VolumePath(i.Path)))
             {
                 IEnumerable<string> files = fileSystem.FileExists(path) ? new[] { path } : fileSystem.DirectoryExists(path) ? fileSystem.GetFiles(path, "*", SearchOption.AllDirectories) : new string[0];
-                foreach (string file in files.Where(f => !copyPlan.ExcludedItems.Any(e => (f + "\\").StartsWith(VolumePath(e.Path) + "\\", StringComparison.OrdinalIgnoreCase))))
+                foreach (string file in files.Where(f => !copyPlan.ExcludedItems.Any(e => (f.Replace('\\', '/') + "/").StartsWith(VolumePath(e.Path).Replace('\\', '/') + "/", StringComparison.OrdinalIgnoreCase))))
                 {
                     string copy = Path.Combine(target, file.Replace('\\', Path.DirectorySeparatorChar));
                     Directory.CreateDirectory(Path.GetDirectoryName(copy));

@@ -10,6 +10,7 @@ namespace TorbeRo.Backup.Engine.Status
         static ResultHelper()
         {
             FileSystemManager.RegisterFileSystems(typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly);
+            FileSystemManager.RegisterFileSystems(typeof(DiscUtils.Fat.FatFileSystem).Assembly);
         }
 
         public class ExistsResult<T>
