@@ -54,17 +54,17 @@ namespace TorbeRo.Base.Encryption
         public static Stream Read(string path, string password)
         {
             Stream stored = File.OpenRead(path);
-            var head = new byte[Marker.Length + 1];
-            if (stored.Read(head, 0, head.Length) < head.Length || !head.Take(Marker.Length).SequenceEqual(Marker))
+            if (!BeginsWithMarker(stored))
             {
                 stored.Position = 0;
                 return stored;
             }
             using (stored)
             {
-                Stream data = (head[Marker.Length] & Encrypted) != 0 ? new CryptoStream(stored, Decryptor(stored, password), CryptoStreamMode.Read) : stored;
+                int flags = stored.ReadByte();
+                Stream data = (flags & Encrypted) != 0 ? new CryptoStream(stored, Decryptor(stored, password), CryptoStreamMode.Read) : stored;
                 var temp = new FileStream(Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose);
-                using (Stream decoded = (head[Marker.Length] & Compressed) != 0 ? new GZipStream(data, CompressionMode.Decompress) : data)
+                using (Stream decoded = (flags & Compressed) != 0 ? new GZipStream(data, CompressionMode.Decompress) : data)
                 {
                     decoded.CopyTo(temp);
                 }
@@ -75,11 +75,16 @@ namespace TorbeRo.Base.Encryption
 
         private static bool BeginsWithMarker(string path)
         {
-            var head = new byte[Marker.Length];
             using (Stream input = File.OpenRead(path))
             {
-                return input.Read(head, 0, head.Length) == head.Length && head.SequenceEqual(Marker);
+                return BeginsWithMarker(input);
             }
+        }
+
+        private static bool BeginsWithMarker(Stream stream)
+        {
+            var head = new byte[Marker.Length];
+            return stream.Read(head, 0, head.Length) == head.Length && head.SequenceEqual(Marker);
         }
 
         private static ICryptoTransform Encryptor(Stream output, EncryptionSettings encryption)
