@@ -48,7 +48,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     /// <returns>number of restored machines</returns>
     private Int32 CalculateProcessedMachinesNumber(IEsxiSessionCore virtualDeviceSearcher)
     {
-        List<String> processedMachines = new List<String>();
+        var processedMachines = new List<RestoredVirtualMachine>();
         while (GetProcessingVM(virtualDeviceSearcher, processedMachines) != null) ;
 
         // The count is taken against a scratch list, so it does not mark any machine as restored
@@ -62,14 +62,14 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     /// <param name="virtualDeviceSearcher">configuration search accessor</param>
     /// <param name="processedMachines">list of already restored machines</param>
     /// <returns></returns>
-    private RestoredVirtualMachine GetProcessingVM(IEsxiSessionCore virtualDeviceSearcher, List<String> processedMachines)
+    private RestoredVirtualMachine GetProcessingVM(IEsxiSessionCore virtualDeviceSearcher, List<RestoredVirtualMachine> processedMachines)
     {
         var machinesConfig = (EsxiDatacenter)virtualDeviceSearcher.GetDatacenter(m_Plan.GetMachineFilter(), CancelToken);
         var currentMachines = new List<VirtualMachine>(machinesConfig.GetVirtualMachines(CancelToken));
         foreach (RestoredVirtualMachine vm in m_Plan.VirtualMachines)
         {
-            // The match is made on the target name NewVMName, but the processed list below tracks
-            // the source name VMName.
+            // The match is made on the target name NewVMName, and the processed list below tracks
+            // the plan entry itself, so entries sharing a source name are each restored.
             var @current = currentMachines.Find(vmConfig => vmConfig.Name == vm.NewVMName);
 
             bool shouldBeRestored = false;
@@ -90,11 +90,11 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                 shouldBeRestored = true;
             }
 
-            // Each source name is returned at most once per list, which is what ends both the
+            // Each plan entry is returned at most once per list, which is what ends both the
             // counting loop and the main restore loop.
-            if (shouldBeRestored && !processedMachines.Contains(vm.VMName))
+            if (shouldBeRestored && !processedMachines.Contains(vm))
             {
-                processedMachines.Add(vm.VMName);
+                processedMachines.Add(vm);
                 return vm;
             }
         }
@@ -127,7 +127,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         m_Dispatcher = HostConnection.Create(Connection2, true);
 
-        var restoredMachines = new List<String>();
+        var restoredMachines = new List<RestoredVirtualMachine>();
 
         while (true)
         {
@@ -135,7 +135,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
             // in the finally below, even when a restore throws.
             var searchAccessor = new EsxiClient();
             var vmConfiguration = GetVirtualMachineConfiguration(searchAccessor);
-            var virtualDeviceSearcher = searchAccessor.OpenSession(vmConfiguration);
+            var virtualDeviceSearcher = (EsxiSession)searchAccessor.OpenSession(vmConfiguration);
             try
             {
                 // The total is computed only on the first pass, before any machine is processed.
@@ -173,7 +173,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                     throw new Exception(LocalizedStrings.Messages.NoDatastoreFound + m_Plan.Datastore);
                 }
 
-                ApplyForVM(Connection2, processingVM, (EsxiSession)virtualDeviceSearcher, globalSettings,
+                ApplyForVM(Connection2, processingVM, ref virtualDeviceSearcher, globalSettings,
                     targetDatastore);
             }
             finally
@@ -195,20 +195,20 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     /// <param name="virtualDeviceSearcher">configuration search access</param>
     /// <param name="globalSettings">description of global ESXi settings which can be used for all restored machines</param>
     /// <param name="datastore">target datastore for restore</param>
-    private void ApplyForVM(BaseConnection connection, RestoredVirtualMachine machineEntry, EsxiSession virtualDeviceSearcher, EsxiDatacenter globalSettings, EsxiDatastore datastore)
+    private void ApplyForVM(BaseConnection connection, RestoredVirtualMachine machineEntry, ref EsxiSession virtualDeviceSearcher, EsxiDatacenter globalSettings, EsxiDatastore datastore)
     {
         try
         {
             // The plan's password is set globally before each machine's restore. The downloads
             // read it from there.
             AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = m_Plan.EncryptionPassword;
-            RestoreVM(connection, machineEntry, virtualDeviceSearcher, globalSettings, datastore);
+            RestoreVM(connection, machineEntry, ref virtualDeviceSearcher, globalSettings, datastore);
         }
         catch (Exception e)
         {
             Logger.LogErrorWithReport(string.Format(LocalizedStrings.Messages.VmApplyError, machineEntry.NewVMName), e);
             var report = new OperationReport(Connection2, e.Message, OperationTypes.ApplyVM,
-                string.Format(LocalizedStrings.Messages.ApplyProcessingVm, virtualDeviceSearcher.HostName,
+                string.Format(LocalizedStrings.Messages.ApplyProcessingVm, virtualDeviceSearcher?.HostName,
                     machineEntry.VMName),
                 0L, Plan().ID, DateTime.UtcNow, 0);
             ErrorReporter.Add(report);
@@ -320,7 +320,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     /// <param name="virtualDeviceSearcher">configuration search access</param>
     /// <param name="globalSettings">description of global ESXi settings which can be used for all restored machines</param>
     /// <param name="datastore">target datastore for restore</param>
-    private void RestoreVM(BaseConnection connection, RestoredVirtualMachine machine, EsxiSession virtualDeviceSearcher, EsxiDatacenter globalSettings, EsxiDatastore datastore)
+    private void RestoreVM(BaseConnection connection, RestoredVirtualMachine machine, ref EsxiSession virtualDeviceSearcher, EsxiDatacenter globalSettings, EsxiDatastore datastore)
     {
         //we need to get source vm info and select config and location of vmdks
         var host = m_Dispatcher.FindHost(machine.HostName);
@@ -372,8 +372,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                 virtualDeviceSearcher.FlushChangesToServer();
                 virtualDeviceSearcher.Dispose();
 
-                // Only the local reference is replaced. RunBackupWork still disposes its own
-                // original session in its finally.
+                // The reference is replaced for the caller too, so RunBackupWork disposes the new
+                // session in its finally.
                 virtualDeviceSearcher = null;
                 var searchAccessor = new EsxiClient();
                 var vmConfiguration = GetVirtualMachineConfiguration(searchAccessor);
@@ -409,9 +409,17 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         var allVMs = new List<VirtualMachine>(globalSettings.GetVirtualMachines(CancelToken));
         var vmToBeRestored = (EsxiVirtualMachine)allVMs.Find(vmFromConfig =>
             vmFromConfig.Name == machine.NewVMName);
-        // An existing machine with the target name is shut down if it is running and then
-        // unconfigured before the new one is created.
-        if (vmToBeRestored != null)
+        // Under the rename-new behavior an existing machine with the target name is kept, and the
+        // restored one takes the first free name of the form name_N beside it. Otherwise the
+        // existing machine is shut down if it is running and then unconfigured before the new one
+        // is created.
+        string newVMName = machine.NewVMName;
+        if (vmToBeRestored != null && m_Plan.BehaviorOnCoincidence == VMRestoreBehavior.RenameNew)
+        {
+            for (int n = 1; allVMs.Exists(vmFromConfig => vmFromConfig.Name == newVMName); n++)
+                newVMName = machine.NewVMName + "_" + n;
+        }
+        else if (vmToBeRestored != null)
         {
             if (vmToBeRestored.GetPowerState() == VMPowerStates.PoweredOn)
             {
@@ -421,7 +429,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         }
 
         var createdVM =
-            virtualDeviceSearcher.CreateVirtualMachine(newVMConfig, machine.NewVMName, globalSettings, datastore, true, CancelToken);
+            virtualDeviceSearcher.CreateVirtualMachine(newVMConfig, newVMName, globalSettings, datastore, true, CancelToken);
 
         Version version = virtualDeviceSearcher.Provider.Version;
         String newMachineName = createdVM.Identifier;

@@ -29,7 +29,7 @@ internal class HyperVBackupTask : VmBackupTask2
 
     /// <summary>
     /// Block-level files opened for change tracking during a rebuild; each is closed in
-    /// DisposeSnapshots whatever the outcome of the backup.
+    /// DisposeSnapshots whatever the outcome of the backup, and the list is then emptied.
     /// </summary>
     private List<BackupSession2> trackedBlockFiles = new List<BackupSession2>();
 
@@ -167,7 +167,7 @@ internal class HyperVBackupTask : VmBackupTask2
                 if (retried)
                 {
                     base.IsGfsJobSelected();
-                    UpdateBlockLevelDatabase(files, hyperVVm.SM(), vssSession);
+                    UpdateBlockLevelDatabase(files, hyperVVm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu()), vssSession);
                 }
 
                 foreach (string file in files)
@@ -441,6 +441,7 @@ internal class HyperVBackupTask : VmBackupTask2
                     Logger.a(LocalizedStrings.Messages.EW(), ex.Message);
                 }
             }
+        trackedBlockFiles.Clear();
     }
 
     /// <summary>

@@ -178,7 +178,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
 
             var hvSnapshot = hvBackupData.Snapshots.FindSnapshot(snapshotId);
           
-            if (string.IsNullOrEmpty(snapshotId)) {
+            if (string.IsNullOrEmpty(snapshotId) || hvSnapshot == null) {
                 throw new Exception(Resource.strNoSnapshotForHVVMVersion);
             }
 

@@ -306,7 +306,7 @@ internal class VmBackupTask : VmBackupTask2 {
             // matching UUID. ShouldSkipDisk uses the same rule, so both pick the same entry.
             var virtualMachine = ESXiPlan.VirtualMachinesEx.FirstOrDefault(vmt => !string.IsNullOrEmpty(vmt.UUID) && vmt.UUID.Equals(esxiVm.GetUuid()))
                 ?? ESXiPlan.VirtualMachinesEx.FirstOrDefault(vmt => !string.IsNullOrEmpty(vmt.VMName) && vmt.VMName.Equals(esxiVm.GetName()));
-            if (virtualMachine != null) {
+            if (virtualMachine != null && virtualMachine.DiskInfo != null) {
                 diskInfoCommunication = virtualMachine.DiskInfo.FirstOrDefault(disk => disk.DiskId == diskItem.GetDiskId());
             }
         }
@@ -346,13 +346,13 @@ internal class VmBackupTask : VmBackupTask2 {
             var vitrualMachineDisks =
                 ESXiPlan.VirtualMachinesEx.FirstOrDefault(vmt => !string.IsNullOrEmpty(vmt.UUID) && vmt.UUID.Equals(esxiVm.GetUuid())) ??
                 ESXiPlan.VirtualMachinesEx.FirstOrDefault(vmt => !string.IsNullOrEmpty(vmt.VMName) && vmt.VMName.Equals(esxiVm.GetName()));
-            if (vitrualMachineDisks != null) {
+            if (vitrualMachineDisks != null && vitrualMachineDisks.DiskInfo != null) {
                 var diskInfoCommunication = vitrualMachineDisks.DiskInfo.FirstOrDefault(disk => disk.DiskId == diskInfo.GetDiskId());
 
                 // A disk is skipped when its entry is disabled, or when it lists volumes and none
                 // is enabled. It is also skipped when it has no entry but the machine lists other
-                // disks. A machine with an empty DiskInfo list keeps all its disks. Skipped disks
-                // are recorded on the snapshot so the saved config shows them.
+                // disks. A machine with an empty or null DiskInfo list keeps all its disks. Skipped
+                // disks are recorded on the snapshot so the saved config shows them.
                 if ((diskInfoCommunication != null && (!diskInfoCommunication.Enabled ||
                         (diskInfoCommunication.Volumes != null && !diskInfoCommunication.Volumes.Any(vol => vol.Enabled))))
                             || (diskInfoCommunication == null && vitrualMachineDisks.DiskInfo.Any())) {
@@ -467,6 +467,7 @@ internal class VmBackupTask : VmBackupTask2 {
                 }
             }
         }
+        pendingSessions.Clear();
     }
 
     /// <summary>

@@ -757,8 +757,12 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
         public long GetTotalSize()
         {
-            // Includes BaseBytes, so a VM with no streams yet still reports its starting size.
-            return streams.Sum(entry => entry.Value.GetTotalBytes()) + BaseBytes;
+            // Includes BaseBytes, so a VM with no streams yet still reports its starting size. The
+            // sum takes the same lock as RecordChunk, so a stream added meanwhile is not enumerated.
+            lock (((ICollection)this.streams).SyncRoot)
+            {
+                return streams.Sum(entry => entry.Value.GetTotalBytes()) + BaseBytes;
+            }
         }
 
         public Dictionary<string, StreamUsage> GetStreams()

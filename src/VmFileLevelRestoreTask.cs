@@ -59,7 +59,8 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         // The locator reads disk blocks from the chosen restore point's nodes, decrypting them
         // with the plan password.
         DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.e().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
-        VirtualDisk virtualDisk = BlockUploadStreamFactory.a(diskName, fileLocator);
+        // The disk owns its block reader, and both are released when the run ends or throws.
+        using VirtualDisk virtualDisk = BlockUploadStreamFactory.a(diskName, fileLocator);
         if (virtualDisk == null)
         {
             throw new DiskImageFatalException(string.Format(LocalizedStrings.Messages.fZ(), diskName));

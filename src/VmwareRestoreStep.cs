@@ -92,9 +92,13 @@ internal class VmwareRestoreStep : DiskImageRestore
             _thumbprint = client.GetSslThumbprint();
             _esxiVersion = session.GetServerInfo().GetVersion();
             var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
-            // Find yields null when the datastore name does not match, and the next use of
-            // dataStore then fails.
+            // Find yields null when the datastore name does not match, and the restore then stops
+            // here, before any machine of the same name is removed.
             var dataStore = host.GetDatastores().Find(d => d.GetName() == _restoreToVmWareConfig.Datastore);
+            if (dataStore == null)
+            {
+                throw new Exception(LocalizedStrings.Messages.NoDatastoreFound + _restoreToVmWareConfig.Datastore);
+            }
 
             string guestId = String.IsNullOrEmpty(_restoreToVmWareConfig.GuestId)
                                  ? LocalizedStrings.Messages.DefaultGuestId()

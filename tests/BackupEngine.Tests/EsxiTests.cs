@@ -64,6 +64,8 @@ public class EsxiTests
     {
         string disk = AddVm("vm1", true);
         var plan = BackupPlan(VMBackupTypes.All);
+        // An entry for the machine with no disk list keeps all its disks.
+        plan.VirtualMachinesEx.Add(new VirtualMachineDisks { VMName = "vm1", DiskInfo = null });
         Assert.True(Backup(plan));
         string stored = Path.Combine(folder, "storage", "VMware", "esxi1", "vm1");
         Assert.True(Directory.Exists(Path.Combine(stored, "vm1.vmdk")));
@@ -97,13 +99,17 @@ public class EsxiTests
         var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
             Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), PoweronVMAfterRestore = true };
         plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm2" });
+        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm3" });
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var task = new EsxiVmRestoreTask(plan);
         task.SetLicenseBypassed(true);
         Assert.True(task.Run2());
-        string restored = Path.Combine(folder, "host", "datastore1", "vm2");
-        Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(restored, "vm1.vmdk")));
-        Assert.Contains("powerState = \"poweredOn\"", File.ReadAllText(Path.Combine(restored, "vm2.vmx")));
+        foreach (string name in new[] { "vm2", "vm3" })
+        {
+            string restored = Path.Combine(folder, "host", "datastore1", name);
+            Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(restored, "vm1.vmdk")));
+            Assert.Contains("powerState = \"poweredOn\"", File.ReadAllText(Path.Combine(restored, name + ".vmx")));
+        }
     }
 
     [Fact]
@@ -137,6 +143,24 @@ public class EsxiTests
         string created = Path.Combine(folder, "host", "datastore1", "vm1_1");
         Assert.Equal(original, File.ReadAllBytes(Path.Combine(created, "vm1.vmdk")));
         Assert.Contains("poweredOff", File.ReadAllText(Path.Combine(created, "vm1.vmx")));
+    }
+
+    [Fact]
+    public void RestoreBesideARunningVmOfTheSameNameKeepsItAndRenamesTheNewOne()
+    {
+        string disk = AddVm("vm1", true);
+        Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
+        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
+            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), BehaviorOnCoincidence = VMRestoreBehavior.RenameNew };
+        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm1" });
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var task = new EsxiVmRestoreTask(plan);
+        task.SetLicenseBypassed(true);
+        Assert.True(task.Run2());
+        Assert.Contains("poweredOn", File.ReadAllText(disk.Replace(".vmdk", ".vmx")));
+        string created = Path.Combine(folder, "host", "datastore1", "vm1_1");
+        Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(created, "vm1.vmdk")));
+        Assert.Contains("displayName = \"vm1_1\"", File.ReadAllText(Path.Combine(created, "vm1_1.vmx")));
     }
 
     [Fact]
@@ -189,6 +213,16 @@ public class EsxiTests
         plan.RestoreToVMware = new RestoreToVMwareArgs { Host = "esxi1", RestoreToHost = "esxi1", Datastore = "datastore1", VmName = "imaged", MemoryMB = 1024, NumCPUs = 2, PowerOnAfterRestore = true };
         HostFolder(source.folder);
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        // A datastore the host lacks fails the restore and keeps the machine of the same name.
+        string existing = Path.Combine(source.folder, "host", "datastore1", "imaged", "imaged.vmx");
+        Directory.CreateDirectory(Path.GetDirectoryName(existing));
+        File.WriteAllLines(existing, new[] { "displayName = \"imaged\"", "powerState = \"poweredOn\"" });
+        plan.RestoreToVMware.Datastore = "datastore2";
+        var failing = new VmwareRestoreStep(plan);
+        failing.SetLicenseBypassed(true);
+        Assert.False(failing.Run2());
+        Assert.True(File.Exists(existing));
+        plan.RestoreToVMware.Datastore = "datastore1";
         var step = new VmwareRestoreStep(plan);
         step.SetLicenseBypassed(true);
         Assert.True(step.Run2());
