@@ -185,6 +185,12 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                     Logger.A((object)LocalizedStrings.Messages.Eq());
 
                     preparingRequired = true;
+
+                    // The retry opens the volume streams again, so those of this attempt are closed.
+                    foreach (var restoreDisk in DiskImagePlan.RestoreDiskConfiguration)
+                    {
+                        CloseVolumeStreams(restoreDisk);
+                    }
                 }
             }
             // The second pass prepares source disks and runs the queued work. It also gets one
@@ -321,7 +327,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         foreach (var version in versions)
         {
-            var restoreFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Backup);
+            var restoreFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Restore);
 
             entries.Add(new RestoreFileEntry { RestoreFile = restoreFile, Version = version });
         }
@@ -449,9 +455,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         {
             var memoryStream = new MemoryStream();
             DownloadMetafile(DiskImageBackupData.GetDiskImageMetadataPath(), version, memoryStream);
-            // GetBuffer returns the whole internal buffer, which can be longer than the written
-            // data, so the deserializer may see trailing zero bytes.
-            data = SerializeHelper<DiskImageBackupData>.FromStream(new MemoryStream(memoryStream.GetBuffer()));
+            data = SerializeHelper<DiskImageBackupData>.FromStream(new MemoryStream(memoryStream.ToArray()));
         }
 
         return data;

@@ -78,14 +78,20 @@ internal class RestoreDiskImageTest : DiskImageRestore
                 _testPlan.RestoreDiskConfiguration.First().SourceDisk.PartitionTableType == PartitionTableType.GPT, diskPaths);
             Update(String.Format(LocalizedStrings.Messages.StartingVirtualMachine(), virtualMachineName), null);
             BootVerifier.StartVm(LocalizedStrings.Messages.VerifierHostName(), virtualMachineName);
-            Update(String.Format(LocalizedStrings.Messages.StartingRestoredVirtualMachineForIntegrityCheck(), virtualMachineName), null);
-            Tuple<string, bool> test = CheckVirtualMachine(outputDirectory, virtualMachineName, diskPaths);
-            thumbnailsArchivePath = test.Item1;
-            isConsistencyCheckSucceeded = test.Item2;
-            Update(String.Format(LocalizedStrings.Messages.StoppingVM(), virtualMachineName), null);
-            BootVerifier.StopVm(LocalizedStrings.Messages.VerifierHostName(), virtualMachineName);
-            Update(String.Format(LocalizedStrings.Messages.DeletingMachine(), virtualMachineName), null);
-            BootVerifier.DeleteVm(LocalizedStrings.Messages.VerifierHostName(), virtualMachineName);
+            try
+            {
+                Update(String.Format(LocalizedStrings.Messages.StartingRestoredVirtualMachineForIntegrityCheck(), virtualMachineName), null);
+                Tuple<string, bool> test = CheckVirtualMachine(outputDirectory, virtualMachineName, diskPaths);
+                thumbnailsArchivePath = test.Item1;
+                isConsistencyCheckSucceeded = test.Item2;
+            }
+            finally
+            {
+                Update(String.Format(LocalizedStrings.Messages.StoppingVM(), virtualMachineName), null);
+                BootVerifier.StopVm(LocalizedStrings.Messages.VerifierHostName(), virtualMachineName);
+                Update(String.Format(LocalizedStrings.Messages.DeletingMachine(), virtualMachineName), null);
+                BootVerifier.DeleteVm(LocalizedStrings.Messages.VerifierHostName(), virtualMachineName);
+            }
             Update(String.Format(LocalizedStrings.Messages.UnmountingDisks(), BackupPathHelper.Combine(outputDirectory, LocalizedStrings.Messages.MountFolderName())), null);
             // The VM is stopped and deleted before unmounting, because its differencing disks
             // still reference the mounted parents.

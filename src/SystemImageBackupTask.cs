@@ -27,6 +27,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   private BackupSession _remoteTargetManager;
   private Exception _error;
   private Mutex _singleInstanceMutex;
+  private bool _singleInstanceMutexOwned;
   private readonly CancellationState _internalCTS = new CancelableHandle();
   private SystemImageBackupData _systemImageBackupData = new SystemImageBackupData();
   private string _lastTransferStatus = string.Empty;
@@ -110,6 +111,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
       _singleInstanceMutex = MutexHelper.Create(Messages.SystemImagePlanMutexName());
       if (!MutexHelper.TryAcquire(_singleInstanceMutex, 0))
         throw new StoreException(Resources.errorAnotherSystemImageBackupPlanIsRunning);
+      _singleInstanceMutexOwned = true;
 
       var needRecreateFullIndex = false;
       var recreateFullIndex = false;
@@ -444,8 +446,8 @@ internal class SystemImageBackupTask : CloudBackupEngine
   #region IDisposable Members
 
   /// <summary>
-  /// The mutex is released only if it was created. ReleaseMutex throws if this thread does not own
-  /// it, which is the case when TryAcquire failed.
+  /// The mutex is released only if TryAcquire took it, since ReleaseMutex throws on a mutex this
+  /// thread does not own; it is closed in either case.
   /// </summary>
   public override void Dispose()
   {
@@ -453,7 +455,9 @@ internal class SystemImageBackupTask : CloudBackupEngine
     BackupServiceHost.GetInstance().Reset();
     if (_singleInstanceMutex != null)
     {
-      _singleInstanceMutex.ReleaseMutex();
+      if (_singleInstanceMutexOwned)
+        _singleInstanceMutex.ReleaseMutex();
+      _singleInstanceMutex.Dispose();
     }
     if (_remoteTargetManager != null)
     {

@@ -105,6 +105,11 @@ public class DiskImageRestoreTests
         Assert.Contains(reports, r => r.ErrorType == OperationStatus2.Success);
         OperationReport report = reports.Single(r => r.ErrorType == OperationStatus2.Warning);
         Assert.True(File.Exists(EngineSettings.GetThumbnailsArchivePath(report.Artifacts.Single())));
+        // A check that fails once the VM runs (here a file stands where the thumbnails archive folder goes) still stops and deletes the VM.
+        Directory.Delete(Path.Combine(folder, "settings", "thumbnails"), true);
+        File.WriteAllText(Path.Combine(folder, "settings", "thumbnails"), "");
+        Assert.False(Run(plan));
+        Assert.Empty(Directory.GetDirectories(EngineSettings.Instance.HyperVHostFolder));
     }
 
     [Fact]

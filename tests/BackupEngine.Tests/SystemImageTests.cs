@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
@@ -28,6 +29,15 @@ public class SystemImageTests
         var task = new SystemImageBackupTask(plan);
         task.SetLicenseBypassed(true);
         Assert.True(task.Run2());
+        // A second run while the first still holds the single-instance mutex is refused; disposing it must not throw.
+        var second = new SystemImageBackupTask(plan);
+        second.SetLicenseBypassed(true);
+        Exception refused = null;
+        var other = new Thread(() => { try { Assert.False(second.Run2()); second.Dispose(); } catch (Exception e) { refused = e; } });
+        other.Start();
+        other.Join();
+        Assert.Null(refused);
+        task.Dispose();
 
         string[] stored = Directory.GetFiles(storage, "*", SearchOption.AllDirectories);
         Assert.Contains(stored, f => File.ReadAllText(f) == "disk bytes");
