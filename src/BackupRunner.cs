@@ -212,8 +212,18 @@ class BackupRunner
             TordaFenLogger.SetMaxSizeRollBackups(-1);
             TordaFenLogger.LoggingLevel = EngineSettings.Instance.LoggingLevel;
 
-            // The STARTING status is saved before the connection and lock checks, so even runs
-            // rejected below leave a status record.
+            // If another process holds this plan's running mutex, the run stops without error.
+            // This is checked before the status is saved, the flag is set and the mutex is
+            // acquired, so the other run's state is left alone.
+            if (MutexHelper.IsLocked(ez.GetPlanIsRunningMutexPath()))
+            {
+                Logger.Warn(LocalResource.VALUE__ID7);
+
+                return false;
+            }
+
+            // The STARTING status is saved before the connection check, so a run rejected there
+            // still leaves a status record.
             FA = new PlanStatus(ez.ID);
             FA.SetEngineMode();
             FA.Save(ExecutionStatus.STARTING);
@@ -264,16 +274,6 @@ class BackupRunner
             }
 
             Logger.Debug(LocalResource.VALUE__ID6, Thread.CurrentThread.CurrentUICulture, Thread.CurrentThread.CurrentCulture);
-
-            // If another process holds this plan's running mutex, the run stops without error.
-            // This is checked before the flag is set and before the mutex is acquired, so the
-            // other run's state is left alone.
-            if (MutexHelper.IsLocked(ez.GetPlanIsRunningMutexPath()))
-            {
-                Logger.Warn(LocalResource.VALUE__ID7);
-
-                return false;
-            }
 
             BackupRunner2.SetPlanFlag(ez);
 

@@ -759,7 +759,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected CActionCommandInfo GetWebPreActionCommand()
     {
-        if (this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Enabled)
+        if (this.Plan().Actions != null && this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Enabled)
         {
             return this.CreateWebActionInfo(this.Plan().Actions.Pre);
         }
@@ -768,7 +768,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected ActionCommandInfo GetClientPreActionCommand()
     {
-        if (this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Enabled)
+        if (this.Plan().Actions != null && this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Enabled)
         {
             return this.CreateClientActionInfo(this.Plan().Actions.Pre);
         }
@@ -777,7 +777,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected CActionCommandInfo GetWebPostActionCommand()
     {
-        if (this.Plan().Actions.Post != null && this.Plan().Actions.Post.Enabled)
+        if (this.Plan().Actions != null && this.Plan().Actions.Post != null && this.Plan().Actions.Post.Enabled)
         {
             return this.CreateWebActionInfo(this.Plan().Actions.Post);
         }
@@ -786,7 +786,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected ActionCommandInfo GetClientPostActionCommand()
     {
-        if (this.Plan().Actions.Post != null && this.Plan().Actions.Post.Enabled)
+        if (this.Plan().Actions != null && this.Plan().Actions.Post != null && this.Plan().Actions.Post.Enabled)
         {
             return this.CreateClientActionInfo(this.Plan().Actions.Post);
         }
@@ -1515,6 +1515,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.Status3().PauseResumeInProgress = false;
                 this.Status3().StopPauseTimer();
                 this.SetPaused(false);
+                this.CreateBackupOptions();
                 Logger.B(LocalizedStrings.Messages.ac());
                 this.Interrupt(EngineInterruptedReason.Manual);
             }
@@ -1523,6 +1524,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.Status3().PauseResumeInProgress = false;
                 this.Status3().StopPauseTimer();
                 this.SetPaused(false);
+                this.CreateBackupOptions();
                 Logger.B(LocalizedStrings.Messages.aD());
                 this.Interrupt(EngineInterruptedReason.Schedule);
             }
@@ -1608,15 +1610,16 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 {
                     try
                     {
-                        var registryKey = Registry.LocalMachine.OpenSubKey(LocalizedStrings.Messages.aG());
+                        var registryKey = Registry.LocalMachine.OpenSubKey(LocalizedStrings.Messages.aG(), true);
                         if (registryKey != null)
                         {
                             var value = LocalizedStrings.Messages.ag();
                             var value2 = registryKey.GetValue(value) as string;
                             if (value2 == null)
                             {
-                                registryKey.DeleteValue(value);
+                                registryKey.DeleteValue(value, false);
                             }
+                            registryKey.Close();
                         }
                         DiskFileManager.b(text);
                     }
@@ -1947,7 +1950,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             error = new GeneralError(string.Format(Resources.errorOccurred, this.FatalException.Message));
             return ExecutionStatus.Error;
         }
-        if (this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Executed && this.Plan().Actions.Pre.Failed &&
+        if (this.Plan().Actions != null && this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Executed && this.Plan().Actions.Pre.Failed &&
             !this.Plan().Actions.Pre.TerminateOnFailure)
         {
             error = new ExpectedError(this.Plan().Actions.Pre.ErrorMessage);
@@ -2029,10 +2032,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             {
                 if (driveInfo.DriveType == DriveType.Fixed)
                 {
-                    var error = CheckDriveSpace(driveInfo.Name, outOfSpaceWarningsOnBackup);
-                    if (error != null)
+                    this.spaceWarning = CheckDriveSpace(driveInfo.Name, outOfSpaceWarningsOnBackup);
+                    if (this.spaceWarning != null)
                     {
-                        return error;
+                        return this.spaceWarning;
                     }
                 }
             }

@@ -447,7 +447,8 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
 
         FinishImport();
-        if (base.Plan().IsHybrid())
+        // A run stopped before RunBackup made its upload manager has nothing to copy.
+        if (base.Plan().IsHybrid() && UploadManager != null)
         {
             // The ids are copied first because the list is cleared and nulled right after. The
             // hybrid search receives this copy plus the scanner's own ids.
@@ -950,12 +951,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         if (base.Plan().Notification.GenerateReport
             && connection.IsSupportDetailedReport)
         {
+            string tempFile = string.Empty;
             try
             {
                 try
                 {
-                    string tempFile = string.Empty;
-
                     if (!Plan.UseFileNameEncryption && Status3() != null && Transfer != null)
                     {
                         BackupFileWriter reportItem = null;
@@ -1065,11 +1065,6 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                                 UploadManager.GetOperations().Add(reportItem);
                             }
                         }
-
-                        if (DiskFileManager.Exists(tempFile))
-                        {
-                            DiskFileManager.SafeDelete(tempFile);
-                        }
                     }
                 }
                 catch (Exception e)
@@ -1079,6 +1074,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
             finally
             {
+                if (DiskFileManager.Exists(tempFile))
+                {
+                    DiskFileManager.SafeDelete(tempFile);
+                }
+
                 if (connection != null)
                 {
                     connection.SetBackupOptions(!Plan.IsSimple, (IBackupFileSettings)Plan);

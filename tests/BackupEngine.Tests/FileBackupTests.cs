@@ -8,6 +8,7 @@ using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
+using TorbeRo.Backup.Engine.WebService;
 using Xunit;
 
 public class FileBackupTests
@@ -90,6 +91,51 @@ public class FileBackupTests
         Assert.Equal(failed, status.FailedFileCount);
     }
 
+    // A plan with no pre/post actions completes and, in managed mode, its finished notice reaches the server.
+    [Fact]
+    public void PlanWithoutActionsCompletesAndSendsItsFinishedNotice()
+    {
+        string folder, source = NewSource(out folder);
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString(), Actions = null };
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        WebServiceOutbox.Folder = Path.Combine(folder, "outbox");
+        EnvironmentInfo.A(true);
+        try
+        {
+            Assert.True(Run(plan));
+        }
+        finally
+        {
+            EnvironmentInfo.A(false);
+            WebServiceOutbox.Folder = null;
+        }
+        Assert.Equal(ExecutionStatus.Completed, PlanStatus.Load(plan.ID).Mode);
+        Assert.Single(Directory.GetFiles(Path.Combine(folder, "outbox"), "*_Files_*.xml"));
+    }
+
+    // A fixed drive low on space makes the run a Warning, also when a post command resolved the status first.
+    [Fact]
+    public void LowSpaceOnAFixedDriveStaysAWarningAfterThePostCommandCheck()
+    {
+        string folder, source = NewSource(out folder);
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        EngineSettings.Instance.OutOfSpaceWarningsOnBackup = new OutOfSpaceWarnings
+        {
+            Enabled = true, Threshold = 100, Excluded = new System.Collections.Generic.List<string> { connection.RootPath }
+        };
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+        plan.Actions.Post = new BackupAction { Enabled = true, CommandLine = "true" };
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+
+        Assert.False(Run(plan));
+        Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
+    }
+
     // A real-time run stores a file written while it watches and marks a deleted one, until the engine is stopped.
     [Fact]
     public void RealTimeRunStoresNewFilesAndMarksDeletedOnesUntilStopped()
@@ -119,6 +165,27 @@ public class FileBackupTests
         Assert.Equal(new[] { "bee", "first" }, StoredContents(Path.Combine(folder, "storage", source.TrimStart('/'))));
     }
 
+    // A stop or schedule stop that arrives while the plan is paused releases the workers waiting for the resume.
+    [Theory]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void StopWhilePausedReleasesTheWaitingWorkers(bool forceInterrupt, bool bySchedule)
+    {
+        string folder, source = NewSource(out folder);
+        var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
+        EngineSettings.Instance.Accounts.Add(connection);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = connection.ID.ToString() };
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var worker = new HookedWorker(plan);
+
+        worker.Flag(new PlanFlag(plan.ID) { PlanFolder = EngineSettings.DefaultSettingsFolder, Paused = true });
+        Task waiting = Task.Run(() => worker.WaitIfPaused(null));
+        Assert.False(waiting.Wait(500));
+        worker.Flag(new PlanFlag(plan.ID) { PlanFolder = EngineSettings.DefaultSettingsFolder, ForceInterrupt = forceInterrupt, InterruptBySchedule = bySchedule });
+        Assert.True(waiting.Wait(10000));
+    }
+
     [Fact]
     public void HybridRunStoresTheFilesOnBothAccounts()
     {
@@ -135,6 +202,26 @@ public class FileBackupTests
         AdvancedOptions.Instance.DoNotDecompressDecrypt = false; // the copy pass sets it for the rest of the process
         Assert.Equal(new[] { "first" }, StoredContents(Path.Combine(local.RootPath, source.TrimStart('/'))));
         Assert.Equal(new[] { "first" }, StoredContents(Path.Combine(cloud.RootPath, source.TrimStart('/'))));
+    }
+
+    // A hybrid run stopped by hand before its upload manager exists ends as Canceled, not as an error.
+    [Fact]
+    public void HybridRunStoppedWhilePreparingEndsCanceled()
+    {
+        string folder, source = NewSource(out folder);
+        var local = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
+        var cloud = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
+        EngineSettings.Instance.Accounts.Add(local);
+        EngineSettings.Instance.Accounts.Add(cloud);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = local.ID.ToString(), HybridID = cloud.ID.ToString() };
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var worker = new HookedWorker(plan);
+        worker.Prepared = () => worker.Interrupt(EngineInterruptedReason.Manual);
+        worker.SetLicenseBypassed(true);
+
+        Assert.False(worker.Run2());
+        Assert.Equal(ExecutionStatus.Canceled, PlanStatus.Load(plan.ID).Mode);
     }
 
     // A GFS run stores into its job's connection, and keeps the copies the plan's version retention would drop.
@@ -161,6 +248,30 @@ public class FileBackupTests
         Assert.Equal(new[] { "first", "second" }, StoredContents(Path.Combine(folder, "weekly", source.TrimStart('/'))));
         Assert.Equal(new[] { "second" }, StoredContents(Path.Combine(folder, "monthly", source.TrimStart('/'))));
         Assert.False(Directory.Exists(Path.Combine(folder, "plan")));
+    }
+
+    /// <summary>A file backup whose plan flags can be sent by the test, and that runs Prepared after PrepareBackup.</summary>
+    private class HookedWorker : FileBackupWorker
+    {
+        public Action Prepared;
+
+        public HookedWorker(Plan plan) : base(plan)
+        {
+        }
+
+        public void Flag(PlanFlag flag)
+        {
+            OnPlanFlagChanged(null, new Td(flag));
+        }
+
+        protected override void PrepareBackup()
+        {
+            base.PrepareBackup();
+            if (Prepared != null)
+            {
+                Prepared();
+            }
+        }
     }
 
     private static bool Run(Plan plan, string gfsJob)
