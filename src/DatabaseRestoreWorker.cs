@@ -530,7 +530,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         body.Append(Environment.NewLine);
         
         body.Append(LocalizedStrings.Messages.strDatabasesFailed);
-        body.Append(Status3().TotalFailedFileCount);
+        body.Append(failedRestores);
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strFilesDeleted);

@@ -433,46 +433,51 @@ class ExchangeBackupEngine : CloudBackupEngine
             // SaveMetaData returns true only when it queued a new metadata upload. In that case a
             // second Flush and CompleteBackup are needed to send those uploads. If nothing was
             // queued, that second round is skipped.
-            bool needRestart = false;
-            UploadManager.BeginCommit();
-            foreach (var backupData in _backupDatas)
+            try
             {
-                needRestart |= SaveMetaData(backupData);
-            }
-            if (needRestart)
-            {
-                UploadManager.Flush();
-                UploadManager.CompleteBackup();
-            }
-
-            // Only successful databases get a metadata history file and are saved to the local
-            // counters.
-            foreach (var backupData in _backupDatas)
-            {
-                if (backupData.Success)
+                bool needRestart = false;
+                UploadManager.BeginCommit();
+                foreach (var backupData in _backupDatas)
                 {
-                    var historyFile = new ExchangeFile();
-                    historyFile.DateModifiedUTC = backupData.CreateDateUTC;
-                    historyFile.HistoryPath = LocalBackupUtils.ConstructMetadataHistoryPath(true,
-                                                                                            HostNameProvider.GetHostName(),
-                                                                                            backupData.StorageGroupName,
-                                                                                            backupData.DatabaseName);
-                    backupData.Files.Add(historyFile);
-                    Counter.AddBackupData(backupData, true);
-                    Counter.SaveDatabaseBackupData(backupData);
+                    needRestart |= SaveMetaData(backupData);
+                }
+                if (needRestart)
+                {
+                    UploadManager.Flush();
+                    UploadManager.CompleteBackup();
+                }
+
+                // Only successful databases get a metadata history file and are saved to the local
+                // counters.
+                foreach (var backupData in _backupDatas)
+                {
+                    if (backupData.Success)
+                    {
+                        var historyFile = new ExchangeFile();
+                        historyFile.DateModifiedUTC = backupData.CreateDateUTC;
+                        historyFile.HistoryPath = LocalBackupUtils.ConstructMetadataHistoryPath(true,
+                                                                                                HostNameProvider.GetHostName(),
+                                                                                                backupData.StorageGroupName,
+                                                                                                backupData.DatabaseName);
+                        backupData.Files.Add(historyFile);
+                        Counter.AddBackupData(backupData, true);
+                        Counter.SaveDatabaseBackupData(backupData);
+                    }
                 }
             }
-
-            // A failed delete is logged and the loop moves on to the remaining temp files.
-            foreach (var filename in this._tempFilesToDelete)
+            finally
             {
-                try
+                // A failed delete is logged and the loop moves on to the remaining temp files.
+                foreach (var filename in this._tempFilesToDelete)
                 {
-                    DiskFileManager.DeleteFile(filename);
-                }
-                catch (Exception e)
-                {
-                    Logger.Error((object)LocalizedStrings.Messages.DeleteError(), e);
+                    try
+                    {
+                        DiskFileManager.DeleteFile(filename);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Error((object)LocalizedStrings.Messages.DeleteError(), e);
+                    }
                 }
             }
         }
@@ -527,7 +532,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                                 CancelToken);
             ((BackupFileUploader)FileSearch).Accept(metaDataRequest, false);
             // The temp file is deleted only after the whole commit, once the upload has been
-            // queued and flushed.
+            // queued and flushed, or when the commit fails.
             _tempFilesToDelete.Add(tempFileName);
             backupData.MetadataIsBackedUp = true;
         }
@@ -561,6 +566,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     {
         base.Dispose();
         BackupServiceHost.GetInstance().DisposeVss();
+        BackupServiceHost.GetInstance().DisposeObservers();
     }
 
     internal override void Interrupt(EngineInterruptedReason eReason)

@@ -148,7 +148,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
             var backupResult = service.StartBackup(settings, backupOptions, directory, CancelToken);
 
             // History and a success report are written for both Complete and CompleteWithErrors.
-            // Any other status writes neither and does not throw.
+            // Any other status writes neither and fails the run through the catch below.
             if (backupResult.GetStatus() == OracleProcessStatus.Complete
                 || backupResult.GetStatus() == OracleProcessStatus.CompleteWithErrors) {
                 new BackupHistoryRecorder(Counter).SaveBackupHistory(
@@ -160,9 +160,12 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
                     operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: GfsJobName.ID, eventTime: DateTime.Now,
                     durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             }
+            else {
+                throw new InvalidOperationException(LocalizedStrings.Messages.BackupFailed() + " " + backupResult.GetStatus());
+            }
 
-            // Retention runs whatever the backup status was, as long as the engine call did not
-            // throw, and then trims the local history database as well.
+            // Retention runs after either of those statuses, and then trims the local history
+            // database as well.
             if (GfsJobName.UseServerRetentionPolicy) {
                 var deleteProcess = new RetentionPolicy2();
                 service.StartDeleteObsolete(settings, deleteProcess, CancelToken);

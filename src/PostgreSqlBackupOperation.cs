@@ -57,6 +57,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void RunBackupWork()
 	{
+		BackupServiceHost xlogdirPath = null;
 		try
 		{
 			if (!MetaDataUtils.IsValidDataFolder(IsGfsJobSelected.DataDirectory))
@@ -117,7 +118,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidServerAdress);
 				}
 
-				if (IsGfsJobSelected.PgPort < 0 && IsGfsJobSelected.PgPort > 65535)
+				if (IsGfsJobSelected.PgPort < 0 || IsGfsJobSelected.PgPort > 65535)
 				{
 					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
 					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
@@ -156,7 +157,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 							while ((line = sr.ReadLine()) != null)
 							{
-								if (line.StartsWith("12345", StringComparison.InvariantCultureIgnoreCase))
+								if (firstLine == null)
 								{
 									firstLine = line;
 								}
@@ -199,7 +200,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			// With the service off, the log directory gets no listing; the later log upload is
 			// skipped on that path too.
-			var xlogdirPath = isServiceOff ? null : GetFilesAndCreateFoldersList(xlogdir);
+			xlogdirPath = isServiceOff ? null : GetFilesAndCreateFoldersList(xlogdir);
 
 			// The marker file is removed only after the stop command and the log directory listing
 			// have run, so a failure in between leaves it on disk and the next run stops at the
@@ -288,34 +289,37 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 				}
 
-				// The description file is written only after every upload pass succeeded, so its
-				// file list and sizes match what reached storage.
-				var backupFileName = BackupPathHelper.OpenOrCreateBackupFileName();
-
-				SerializeHelper<PostgreSQLBackupData>.ToXml(backupFileName, _backupData);
-
-				var blFile = new BackupMetadataFile(backupFileName);
-
-				blFile.SetDate(_backupData.CreateDateUTC);
-
-				// Encryption is turned off for the description file only, after the data uploads.
-				// The settings object is changed in place, so nothing after this line can rely on
-				// the earlier encryption value.
-				settings.UseEncryption = false;
-				Connection2.SetBackupOptions(true, settings);
-				_metadataConnection.BackupFile(new FileRequest(backupFileName, PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()), CancelToken), false);
-
-				UploadManager.ReopenMetadataConnection();
-
-				// The description file has been uploaded, so a failed local delete is only logged
-				// and the run goes on.
-				try
+				if (needToSaveMetadataConnection)
 				{
-					DiskFileManager.Delete(backupFileName);
-				}
-				catch (Exception ex)
-				{
-					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_DelBckpConfig, ex);
+					// The description file is written only after every upload pass succeeded, so its
+					// file list and sizes match what reached storage.
+					var backupFileName = BackupPathHelper.OpenOrCreateBackupFileName();
+
+					SerializeHelper<PostgreSQLBackupData>.ToXml(backupFileName, _backupData);
+
+					var blFile = new BackupMetadataFile(backupFileName);
+
+					blFile.SetDate(_backupData.CreateDateUTC);
+
+					// Encryption is turned off for the description file only, after the data uploads.
+					// The settings object is changed in place, so nothing after this line can rely on
+					// the earlier encryption value.
+					settings.UseEncryption = false;
+					Connection2.SetBackupOptions(true, settings);
+					_metadataConnection.BackupFile(new FileRequest(backupFileName, PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()), CancelToken), false);
+
+					UploadManager.ReopenMetadataConnection();
+
+					// The description file has been uploaded, so a failed local delete is only logged
+					// and the run goes on.
+					try
+					{
+						DiskFileManager.Delete(backupFileName);
+					}
+					catch (Exception ex)
+					{
+						Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_DelBckpConfig, ex);
+					}
 				}
 			}
 
@@ -367,12 +371,17 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		{
 			// do nothing
 		}
+		finally
+		{
+			// The log directory listing is released here too when the log pass did not run.
+			BackupServiceHost.Dispose(xlogdirPath);
+		}
 	}
 
 	/// <summary>
 	/// Yields only directories that are symbolic links, as their resolved targets, and then the
-	/// linked directories found under each target. Plain subdirectories are passed over and not
-	/// searched.
+	/// linked directories found under each target. Plain subdirectories are searched the same way
+	/// but not yielded.
 	/// </summary>
 	private IEnumerable<string> SafeGetDirectories(string folder)
 	{
@@ -383,6 +392,13 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				string descentTarget = LogHelper.ResolveLinkTargetSafe(dir);
 				yield return descentTarget;
 				foreach (var f in SafeGetDirectories(descentTarget))
+				{
+					yield return f;
+				}
+			}
+			else
+			{
+				foreach (var f in SafeGetDirectories(dir))
 				{
 					yield return f;
 				}
@@ -441,7 +457,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		}
 
 		// True only while scanning the log folder itself, where the stored name is taken from the
-		// file name with the trimmed characters removed.
+		// file name with a ".whole_file" suffix removed.
 		bool excudeWals = root.TrimEnd('\\').Equals(this.IsGfsJobSelected.xlogdir, StringComparison.InvariantCultureIgnoreCase);
 
 		foreach (string file in ArchiveStore.GetFiles(folderPath))
@@ -465,7 +481,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			if (excudeWals)
 			{
-				historyName = file.TrimEnd(".whole_file".ToCharArray());
+				historyName = file.EndsWith(".whole_file") ? file.Substring(0, file.Length - ".whole_file".Length) : file;
 			}
 
 			_metadataConnection.BackupFile(new FileRequest(file, PostgreSqlFileNames.BuildEngineFileInfo(true, root, BackupPathHelper.GetFileName(historyName)), CancelToken), false);

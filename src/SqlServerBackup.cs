@@ -312,7 +312,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                         try {
                             // Counted before the work so the scanned total also covers databases
                             // that fail; undone on re-backup so a retry is not counted twice.
-                            dbScannedCount++;
+                            Interlocked.Increment(ref dbScannedCount);
 
                             // Missed backups are checked only in the main run; entries with status
                             // MSSQLServer are versions recorded locally but not yet uploaded.
@@ -425,7 +425,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                                     var fileSize = new BackupMetadataFile(backupPath).Length;
                                     var dbId = Counter.AddBackupVersion(backupPath, iType, database.Name, localCreationTime, mBackupDatabasePlan.InstanceName);
 
-                                    mBackedUpCount++;
+                                    Interlocked.Increment(ref mBackedUpCount);
                                     lock (progressLock) {
                                         for (var iii = 0; iii < inProgressFiles.Count; iii++) {
                                             if (inProgressFiles[iii].FiniName == LocalizedStrings.Messages.BackupDatabasePrefix() + database.Name) {
@@ -456,7 +456,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                         }
                         catch (SqlReBackupException) {
                             Logger.Info(LocalizedStrings.Messages.DatabaseRebackupFormat(), database.Name, iType);
-                            dbScannedCount--;
+                            Interlocked.Decrement(ref dbScannedCount);
                             // Released here for the old type, because the finally below only
                             // releases iType after it has been changed to Full.
                             sqlOpStatuses.Release(database, iType);
@@ -486,19 +486,18 @@ internal class SqlServerBackup : CloudBackupEngine {
                     }
                     else {
                         // A database in a recovery model that does not allow the requested type is
-                        // skipped quietly, with no failed operation reported.
+                        // logged only at debug level and not counted in mErrorCount; its failed
+                        // operation below makes ErrorCounter report it as a warning.
                         if (ex is InvalidRecoveryModelException) {
                             Logger.Debug((object)ex.Message);
-                            continue;
                         }
-
                         // Disk-full and temp-space failures are logged only at debug level and are
                         // not counted in mErrorCount; ErrorCounter reports them as a warning.
-                        if (ex is System.IO.IOException && hr == ER_DISK_FULL || ex is SqlNotEnoughSpaceInTempException) {
+                        else if (ex is System.IO.IOException && hr == ER_DISK_FULL || ex is SqlNotEnoughSpaceInTempException) {
                             Logger.Debug((object)ex.Message);
                         }
                         else {
-                            mErrorCount++;
+                            Interlocked.Increment(ref mErrorCount);
                             mErrorMessage = ex.Message;
                             Logger.Error((object)string.Format(LocalizedStrings.Messages.BackupDatabaseErrorFormat(), database.Name), ex);
                         }
@@ -633,10 +632,14 @@ internal class SqlServerBackup : CloudBackupEngine {
     /// </summary>
     private void UploadPendingFiles(bool useCompression, bool parallelJob = false) {
         var uploaded = new List<SqlBackupFile>();
-        Logger.Trace(LocalizedStrings.Messages.UploadingFilesFormat(), sqlOperations.Count, parallelJob);
-        // The list is read without a lock while CheckFileSizeLimit may still add to it from other
-        // tasks.
-        Parallel.ForEach(sqlOperations, file => {
+        SqlBackupFile[] pending;
+        // A copy taken under the lock is walked, since CheckFileSizeLimit may still add to the
+        // list from the other job's task.
+        lock (sqlOperations) {
+            pending = sqlOperations.ToArray();
+        }
+        Logger.Trace(LocalizedStrings.Messages.UploadingFilesFormat(), pending.Length, parallelJob);
+        Parallel.ForEach(pending, file => {
             try {
                 if (file.IsParallel == parallelJob) {
                     file.Upload(Counter, useCompression);
@@ -650,10 +653,11 @@ internal class SqlServerBackup : CloudBackupEngine {
             }
         });
         Logger.Trace(LocalizedStrings.Messages.UploadedFilesFormat(), uploaded.Count);
-        // Removed after the parallel loop, since a List cannot change while Parallel.ForEach walks
-        // it.
-        for (var i = 0; i < uploaded.Count; i++) {
-            sqlOperations.Remove(uploaded[i]);
+        // Removed after the parallel loop, under the same lock as the adds.
+        lock (sqlOperations) {
+            for (var i = 0; i < uploaded.Count; i++) {
+                sqlOperations.Remove(uploaded[i]);
+            }
         }
     }
 
@@ -777,7 +781,9 @@ internal class SqlServerBackup : CloudBackupEngine {
             if (operation is BackupFileWriter && !String.IsNullOrEmpty(desirableResult))
                 ((BackupFileWriter)operation).DesirableResult = desirableResult;
 
-            sqlOperations.Add(operation as SqlBackupFile);
+            lock (sqlOperations) {
+                sqlOperations.Add(operation as SqlBackupFile);
+            }
         }
         base.CheckFileSizeLimit(operation);
     }

@@ -49,6 +49,17 @@ public class DatabaseTests
     }
 
     [Fact]
+    public void LogBackupRefusedByTheRecoveryModelEndsWithAWarning()
+    {
+        string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);
+        Assert.True(Run(plan, BackupType.Full));
+        File.WriteAllText(Path.Combine(folder, "servers", "SQL1", "sales.simple"), string.Empty);
+
+        Assert.False(Run(plan, BackupType.LogTransaction));
+        Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
+    }
+
+    [Fact]
     public void VerifiedDifferentialAndLogRunsAreStored()
     {
         string folder = Setup(out FileSystemConnection connection, out BackupDatabasePlan plan);

@@ -28,6 +28,12 @@ public class PostgreSqlTests
             Assert.Equal("15\n", new StreamReader(s.Connection.OpenStoredVersion(history.GetFile("/PostgreSQL/PG_VERSION").Versions[0].CloudPath)).ReadToEnd());
             Assert.Contains(history.GetFiles(), f => f.HistoryPath.StartsWith("/PostgreSQL/pg_wal/0000"));
             Assert.DoesNotContain(history.GetFiles(), f => f.HistoryPath.EndsWith("postmaster.pid"));
+
+            // A log file that fails to upload leaves the backup with no description file.
+            File.WriteAllText(Path.Combine(s.Data, "pg_wal", "blocked"), "log");
+            File.WriteAllText(Path.Combine(s.Storage, "PostgreSQL", "pg_wal", "blocked"), "not a folder");
+            Assert.False(s.Backup());
+            Assert.Single(Directory.GetFiles(Path.Combine(s.Storage, "PostgreSQL", "$service$", "backup.xml")));
         }
         finally
         {

@@ -1,4 +1,4 @@
-// Stand-in for a SQL Server database: the database is one file of the instance folder; a backup file holds its 8 KB pages (full: all; differential: changed since the last full; log: changed since the last backup), the last full and last backup kept in the instance's .backups folder.
+// Stand-in for a SQL Server database: the database is one file of the instance folder; a backup file holds its 8 KB pages (full: all; differential: changed since the last full; log: changed since the last backup), the last full and last backup kept in the instance's .backups folder; a <name>.simple file marks a database in the simple recovery model.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,8 +41,9 @@ namespace TorbeRo.Backup.Engine
         /// <summary>
         /// Writes a backup of the database to backupPath: the type, the database length, then
         /// (page index, page) for each page the type takes. A differential or log with no base
-        /// throws SqlReBackupException, as the server asks for a full then. A copy-only backup
-        /// leaves the bases as they were.
+        /// throws SqlReBackupException, as the server asks for a full then; a log backup of a
+        /// database in the simple recovery model (a &lt;name&gt;.simple file beside it) throws
+        /// InvalidRecoveryModelException. A copy-only backup leaves the bases as they were.
         /// </summary>
         public void Backup(BackupType type, string backupPath, bool useCompression, bool verify, bool copyOnly,
             CancellationState cancellation)
@@ -50,6 +51,10 @@ namespace TorbeRo.Backup.Engine
             if (!System.IO.File.Exists(FilePath))
             {
                 throw new InvalidDatabaseStateException(string.Format("Database '{0}' is not available.", Name));
+            }
+            if (type == BackupType.LogTransaction && System.IO.File.Exists(Path.ChangeExtension(FilePath, ".simple")))
+            {
+                throw new InvalidRecoveryModelException(string.Format("Database '{0}' uses the simple recovery model, which allows no log backup.", Name));
             }
             string track = Path.Combine(Path.GetDirectoryName(FilePath), ".backups", Name);
             byte[] data = System.IO.File.ReadAllBytes(FilePath);
