@@ -866,6 +866,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		{
 			removeListing = new CancelableHandle();
 			removeListing.WasCancelled += (sender, args) => CancelToken.Cancel();
+			CancelToken.WasCancelled += (sender, args) => removeListing.Cancel();
 		}
 
 		listing = client.ListFiles(actualConnection.Bucket, actualConnection.BackupPrefix, Messages.EmptyText(), (ListingFilter)null, new ListingOptions(null, SearchType.Recursive), removeListing);
@@ -1018,8 +1019,6 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		{
 			Logger.Debug(Messages.UpdateSnowballStatus(), Status3().Progress, status.LastOperation);
 
-			Status3().Save(ExecutionStatus.Processing);
-
 			Status3().Progress = (int)status.ProgressCalculated;
 			Status3().UploadedFileCount = status.SucceededCount;
 			Status3().FileCount = (int)status.TotalCount;
@@ -1027,6 +1026,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			Status3().FailedFileCount = status.FailedCount;
 
 			Status3().Description = Resources.strSnowballRenamingFiles;
+
+			Status3().Save(ExecutionStatus.Processing);
 		}
 	}
 
@@ -1139,7 +1140,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				Status3().ClearTotalCounters();
 				Status3().Progress = 0;
 
-				UploadManager.Reset();
+				// A copy pass that starts before the backup made a manager gets a new one below.
+				if (UploadManager != null)
+				{
+					UploadManager.Reset();
+				}
 
 				BandwidthPlanSettings bandSettingsMonitoring = new BandwidthPlanSettings()
 				{
@@ -1753,6 +1758,14 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					Logger.Error(ex.Message, ex);
 				}
 			}
+			else if (overflowDeleteTasks != null && overflowDeleteTasks.Count > 0)
+			{
+				// The end of input takes the overflow of the last item as the closing batch.
+				pendingDeleteTasks = new List<FileRestoreTask>(overflowDeleteTasks);
+				overflowDeleteTasks.Clear();
+				pendingDeleteItems = new List<BackupItem>(overflowDeleteItems);
+				overflowDeleteItems.Clear();
+			}
 
 			if (pendingDeleteTasks != null && overflowDeleteTasks != null && pendingDeleteItems != null && overflowDeleteItems != null)
 			{
@@ -1819,8 +1832,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			base.WaitIfPaused(Messages.DeletingFiles());
 		}
 
-		// The closing null call flushes whatever is still pending. Overflow tasks left from the
-		// last item are only moved into the batch on a later non-null call.
+		// The closing null call flushes whatever is still pending, with the overflow tasks left
+		// from the last item.
 		AddToDeleteQueue(aArgs, null);
 		base.WaitIfPaused(Messages.DeletingFiles());
 	}

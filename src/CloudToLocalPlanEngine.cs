@@ -113,7 +113,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         _cloud2LocalPlan = plan;
         _sourceConnection = EngineSettings.Instance.GetAccountByID(_cloud2LocalPlan.SourceConnectionID);
         // Only these connection types get the poll timer; it first fires after 10 seconds and then
-        // every 10 seconds.
+        // every 10 seconds until the run ends (OnRunCompleted).
         if (_sourceConnection is S3Connection || _sourceConnection is GlacierConnection)
         {
             _nextCheckTimer = new Timer(_onNextCheckTimerCallback, null, 10000, 10000);
@@ -145,11 +145,11 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         {
             Logger.b((object)LocalizedStrings.Messages.EB(), ex);
             // Any failure stops the timer for the rest of the run so the same error is not logged
-            // every 10 seconds.
-            if (_nextCheckTimer != null)
+            // every 10 seconds. The field is taken once, so overlapping callbacks dispose it once.
+            Timer timer = Interlocked.Exchange(ref _nextCheckTimer, null);
+            if (timer != null)
             {
-                _nextCheckTimer.Dispose();
-                _nextCheckTimer = null;
+                timer.Dispose();
             }
             Status3().Description = string.Empty;
         }
@@ -256,6 +256,17 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         }
 
         base.InitializeRun();
+    }
+
+    protected override void OnRunCompleted()
+    {
+        // The poll timer stops with the run, as the base stops its status timer.
+        Timer timer = Interlocked.Exchange(ref _nextCheckTimer, null);
+        if (timer != null)
+        {
+            timer.Dispose();
+        }
+        base.OnRunCompleted();
     }
 
     private void copyExecutionProcessor_OptimizationComplete(object in_sender, EventArgs in_rrEvent)

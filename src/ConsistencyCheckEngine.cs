@@ -480,6 +480,13 @@ internal class ConsistencyCheckEngine:
                     _checkedFileCount++;
                 }
             }
+            else
+            {
+                checked
+                {
+                    _checkedFileCount++;
+                }
+            }
         }
 
         if (previousErrorFile != null)
@@ -534,8 +541,8 @@ internal class ConsistencyCheckEngine:
             var fileInCompareFolder = in_compareFolder.A(((BackupVersionBase)fileInfo).B());
             if (fileInCompareFolder == null)
                 currentResultType.Add(fileInfo);
-            else if (in_mixedType)
-                in_results.Pairs.Add(new Tuple<BackupFileEntry, BackupFileEntry>(fileInfo, fileInCompareFolder));
+            else if (in_mixedType) // only the pass over the history folder pairs: (storage, history)
+                in_results.Pairs.Add(new Tuple<BackupFileEntry, BackupFileEntry>(fileInCompareFolder, fileInfo));
         }
     }
 

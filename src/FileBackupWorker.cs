@@ -318,11 +318,12 @@ class FileBackupWorker : BaseBackupTask
 
             bool skipFolder = false;
 
-            List<string> sortedPaths = paths.Keys.OrderBy(p => p).ToList();
+            List<string> sortedPaths = paths.Keys.OrderBy(p => p.Replace(Path.DirectorySeparatorChar, '\0'), StringComparer.Ordinal).ToList();
 
-            // Paths are visited in ordinal-sorted order, so every folder comes before the paths
-            // beneath it; the "lastFolder" prefix test below depends on this ordering to skip
-            // whole subtrees.
+            // Paths are visited in ordinal-sorted order with the separator sorting first, so every
+            // folder is followed directly by the paths beneath it (before a sibling such as
+            // "C:\a.txt" or "C:\a-b"); the "lastFolder" prefix test below depends on this ordering
+            // to skip whole subtrees.
             for (int i = 0; i < sortedPaths.Count; i++)
             {
                 var path = sortedPaths[i];

@@ -132,9 +132,9 @@ public class SqliteCache : CacheBase, IDisposable
     {
         if (_db != null)
         {
-            // _db is not reset to null here, so a later call to GetDatabase returns the same
-            // closed connection.
+            // _db is reset to null, so a later call to GetDatabase opens a new connection.
             _db.Close();
+            _db = null;
         }
     }
 

@@ -49,6 +49,8 @@ public class ConsistencyCheckTests
             source + "/a.txt: " + Resources.error_Missing_file_in_backup_storage,
             source + "/sub/b.txt: " + Resources.error_InconsistencyFound__Details_Size
         }, errors);
+        // The size mismatch reports the size the history recorded ("bee"), not the stored one.
+        Assert.Equal(3, Rows(check).Single(r => r.ErrorMessage == Resources.error_InconsistencyFound__Details_Size).FileSize);
     }
 
     private static void BackUp(out FileSystemConnection connection, out string source)

@@ -95,6 +95,8 @@ public class FileBackupTests
     public void RealTimeRunStoresNewFilesAndMarksDeletedOnesUntilStopped()
     {
         string folder, source = NewSource(out folder), a = Path.Combine(source, "a.txt");
+        Directory.CreateDirectory(Path.Combine(source, "d"));
+        File.WriteAllText(Path.Combine(source, "d", "x.txt"), "x");
         EngineSettings.Instance.InstantBackupInterval = TimeSpan.FromSeconds(1);
         var connection = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "storage") };
         EngineSettings.Instance.Accounts.Add(connection);
@@ -113,10 +115,19 @@ public class FileBackupTests
         File.Delete(a);
         Assert.True(SpinWait.SpinUntil(() => history.GetFile(Path.Combine(source, "b.txt")) != null
             && history.GetFile(a).DeletedDateUTC.HasValue, 30000));
+        // A changed folder scans its files once, though "d.txt" comes between "d" and "d/y.txt" in plain string order.
+        int scanned = PlanStatus.Load(plan.ID).ScannedFileCount;
+        string d = Path.Combine(source, "d");
+        File.WriteAllText(Path.Combine(d, "y.txt"), "y");
+        File.WriteAllText(Path.Combine(source, "d.txt"), "dot");
+        Directory.SetLastWriteTimeUtc(d, DateTime.UtcNow);
+        Assert.True(SpinWait.SpinUntil(() => history.GetFile(Path.Combine(d, "y.txt")) != null
+            && history.GetFile(Path.Combine(source, "d.txt")) != null, 30000));
         worker.Interrupt(EngineInterruptedReason.Manual);
         Assert.True(run.Wait(30000));
         worker.Dispose(); // drops its progress handler, which would cancel later runs of this process
-        Assert.Equal(new[] { "bee", "first" }, StoredContents(Path.Combine(folder, "storage", source.TrimStart('/'))));
+        Assert.Equal(scanned + 3, PlanStatus.Load(plan.ID).ScannedFileCount);
+        Assert.Equal(new[] { "bee", "dot", "first", "x", "y" }, StoredContents(Path.Combine(folder, "storage", source.TrimStart('/'))));
     }
 
     [Fact]

@@ -56,6 +56,20 @@ public class HistoryRetentionTests
         return items.Select(i => i.HistoryPath + "@" + i.FileSize).OrderBy(s => s).ToList();
     }
 
+    /// <summary>A folder account that batches its deletes as a cloud one does: each version is 600 delete tasks.</summary>
+    private class BatchingConnection : FileSystemConnection
+    {
+        public override bool IsSupportMultiDelete
+        {
+            get { return true; }
+        }
+
+        public override CommandArgs GetDeleteCommandEventArgs(BrowseItem item)
+        {
+            return new CommandArgs(item, CommandType.Copy, Enumerable.Range(0, 600).Select(i => new FileRestoreTask(this, item.HistoryPath + i)).ToList());
+        }
+    }
+
     [Fact]
     public void DeletesVersionsOlderThanTheRetentionTimeButKeepsTheLastOne()
     {
@@ -66,6 +80,25 @@ public class HistoryRetentionTests
             VersionsToDelete(p => p.RetentionTime = TimeSpan.FromDays(30)));
         // The longest retention time (no limit) deletes nothing.
         Assert.Empty(VersionsToDelete(p => p.RetentionTime = TimeSpan.MaxValue));
+    }
+
+    // Two versions of 600 tasks each overflow the 1000-task batch: the second is sent in a batch of its own.
+    [Fact]
+    public void BatchedDeletesSendTheOverflowOfTheLastVersion()
+    {
+        var batching = new BatchingConnection { ID = Guid.NewGuid(), RootPath = connection.RootPath + "-batching" };
+        var batchingHistory = new HistoryComparer(batching, true, false);
+        foreach (int days in new[] { 60, 40, 10 })
+        {
+            batchingHistory.B().AddVersion(new FileVersion { HistoryPath = "/docs/a.txt", BackupDateUTC = DateTime.UtcNow.AddDays(-days), CloudPath = "/docs/a.txt/" + days });
+        }
+        Plan plan = MakePlan(p => p.RetentionTime = TimeSpan.FromDays(30));
+        using (var args = new ProcessingArgs(batchingHistory.B()))
+        {
+            typeof(BaseBackupTask).GetMethod("EnqueueDeletes", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(new FileBackupWorker(plan), new object[] { args, batchingHistory, plan });
+            Assert.Equal(2, args.DeleteCount);
+        }
     }
 
     [Fact]
