@@ -44,6 +44,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         backupPlanMutex = MutexHelper.CreateGlobalMutex(Engine.BackupPlanMutexName);
         if (!MutexHelper.TryAcquireMutexOwnership(backupPlanMutex, 0))
         {
+            // Not owned, so not released at Dispose.
+            backupPlanMutex = null;
             throw new StoreException(Resources.errorAnotherSystemImageBackupPlanIsRunning);
         }
 
@@ -99,6 +101,11 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         if (restoreClient != null)
         {
             restoreClient.Dispose();
+        }
+        if (backupPlanMutex != null)
+        {
+            backupPlanMutex.ReleaseMutex();
+            backupPlanMutex.Dispose();
         }
     }
 
@@ -344,9 +351,9 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         Status3().Description = "Waiting for snapshot creation";
         Status3().Save(ExecutionStatus.Compressing);
 
-        // The loop polls once a minute with no timeout or cancel check, so a snapshot stuck short
-        // of "completed" keeps the job waiting. An empty snapshot array leaves All true and exits
-        // after one pass.
+        // The loop polls once a minute with no timeout, so a snapshot stuck short of "completed"
+        // keeps the job waiting until it is cancelled. An empty snapshot array leaves All true and
+        // exits after one pass.
         bool allCompleted = false;
 
         do
@@ -378,7 +385,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
             Thread.Sleep(TimeSpan.FromMinutes(1));
         }
-        while (!allCompleted);
+        while (!allCompleted && !CancelToken.Cancelled);
+        if (CancelToken.Cancelled) throw new DiskImageFatalException(Resources.errorBackupImageStopped);
 
         Status3().Description = string.Empty;
         Status3().Save(ExecutionStatus.Compressing);
@@ -732,9 +740,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                 {
                     MemoryStream tempMetadatastream = new MemoryStream();
                     DownloadEntry(metafilePath, fileInfo, tempMetadatastream);
-                    // GetBuffer returns the whole internal buffer, which can be longer than the
-                    // bytes written, so the parser may see trailing zero bytes past the record.
-                    CloudVMBackupEC2Data backupData = SerializeHelper<CloudVMBackupEC2Data>.FromStream(new MemoryStream(tempMetadatastream.GetBuffer()));
+                    // ToArray holds only the bytes written, not the unused rest of the buffer.
+                    CloudVMBackupEC2Data backupData = SerializeHelper<CloudVMBackupEC2Data>.FromStream(new MemoryStream(tempMetadatastream.ToArray()));
                     if (backupData != null)
                     {
                         if (!string.IsNullOrEmpty(backupData.ImageId))
@@ -839,7 +846,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                 {
                     MemoryStream tempMetadatastream = new MemoryStream();
                     DownloadEntry(metafilePath, item, tempMetadatastream);
-                    CloudVMBackupEC2Data backupData = SerializeHelper<CloudVMBackupEC2Data>.FromStream(new MemoryStream(tempMetadatastream.GetBuffer()));
+                    CloudVMBackupEC2Data backupData = SerializeHelper<CloudVMBackupEC2Data>.FromStream(new MemoryStream(tempMetadatastream.ToArray()));
                     if (backupData != null)
                     {
                         // Each snapshot delete has its own try block, so one failure is logged and
@@ -926,14 +933,14 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         path.Append(Environment.NewLine);
 
         path.Append("Snapshots created: ");
-        // This throws if Snapshots was never set, for example when the run failed before snapshots
-        // were made. "Files Uploaded" follows the image line with no line break.
-        path.Append(cloudVMBackupEC2Data.Snapshots.Length);
-        if (!string.IsNullOrEmpty(cloudVMBackupEC2Data.ImageId))
+        // A run that failed before snapshots were made (or before its data was set) counts none.
+        path.Append(cloudVMBackupEC2Data == null || cloudVMBackupEC2Data.Snapshots == null ? 0 : cloudVMBackupEC2Data.Snapshots.Length);
+        path.Append(Environment.NewLine);
+        if (cloudVMBackupEC2Data != null && !string.IsNullOrEmpty(cloudVMBackupEC2Data.ImageId))
         {
-            path.Append(Environment.NewLine);
             path.Append("Image created: ");
             path.Append(cloudVMBackupEC2Data.ImageId);
+            path.Append(Environment.NewLine);
         }
 
         path.Append("Files Uploaded: ");

@@ -511,9 +511,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 		var stream = new MemoryStream();
 		DownloadWithConfiguredRetryPolicy(strMetaFile, objFile, stream);
-		// GetBuffer returns the whole internal buffer, which can be longer than the written data.
-		// The deserializer therefore sees trailing zero bytes past the stream length.
-		m_ec2RestoreData = SerializeHelper<CloudVMBackupEC2Data>.FromStream(new MemoryStream(stream.GetBuffer()));
+		// ToArray holds only the written data, not the unused rest of the internal buffer.
+		m_ec2RestoreData = SerializeHelper<CloudVMBackupEC2Data>.FromStream(new MemoryStream(stream.ToArray()));
 
 		return m_ec2RestoreData;
 	}
@@ -767,7 +766,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// </summary>
 	private bool ExecFileLevelRestore(IRemoteRestoreSession wmClient, RemoteExecParams execParams)
 	{
-		var loopState = true;
+		var loopState = false;
 		var status = wmClient.GetStatus(execParams);
 
 		if (status != null)

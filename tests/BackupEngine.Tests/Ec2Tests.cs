@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DiscUtils;
 using DiscUtils.Ntfs;
 using DiscUtils.Partitions;
@@ -100,6 +101,27 @@ public class Ec2Tests
         Assert.All(dumps, dump => Assert.Contains("FILE0", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(dump))));
     }
 
+    // Without its instance id the run fails before any snapshot is made.
+    [Fact]
+    public void ABackupThatFailsBeforeItsSnapshotsStillWritesItsEventLogEntry()
+    {
+        Setup();
+        CloudVMBackupEC2Plan plan = BackupPlan();
+        plan.WindowsEventLogNotification.SendNotification = true;
+        File.Delete(Path.Combine(ec2, "instance-id"));
+        string log = Path.Combine(folder, "eventlog"), type = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + log);
+        try
+        {
+            Assert.False(Run(new CloudVMBackupEc2Job(plan)));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", type);
+        }
+        Assert.Contains(Directory.GetFiles(log, "*.log", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains("Snapshots created: 0"));
+    }
+
     [Fact]
     public void RetentionKeepsTheNewestImageByAgeAndTheSnapshotsAndStoredFilesOfTheNewestVersionByCount()
     {
@@ -162,6 +184,34 @@ public class Ec2Tests
         var attached = Ids("instances").SelectMany(i => SerializeHelper<Instance>.FromText(File.ReadAllText(Path.Combine(ec2, "instances", i + ".xml"))).blockDeviceMappings).Select(m => m.ebs.volumeId);
         Assert.All(Ids("volumes"), v => Assert.Contains(v, attached));
         Assert.Matches("^Image created: ami-[^ ]+$", PlanStatus.Load(plan.ID).Description);
+    }
+
+    // A helper instance whose folder holds no status runs no file-level restore.
+    [Fact]
+    public void PollingAHelperInstanceEndsWhenItReportsNoStatus()
+    {
+        Setup();
+        EngineSettings.Instance.RemoteRestoreFolder = Path.Combine(folder, "remote");
+        var execParams = new RemoteExecParams { InstanceId = "i-idle" };
+        string helper = Directory.CreateDirectory(Path.Combine(EngineSettings.Instance.RemoteRestoreFolder, execParams.InstanceId)).FullName;
+        var plan = new CloudVMRestoreEC2Plan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), RestoreToEC2 = new RestoreToEC2Args { RegionName = "local" } };
+        var poll = Task.Run(() => new PollingRunner(plan).Poll(RemoteRestoreFactory.Create(plan, new RemoteRestoreContext(null)), execParams));
+        bool ended = poll.Wait(TimeSpan.FromSeconds(10));
+        Directory.Delete(helper); // a poll still going on ends as failed
+        Assert.True(ended);
+        Assert.Equal(RemoteDiskImageRestoreJob.PollOutcome.Completed, poll.Result);
+    }
+
+    private class PollingRunner : CloudVMRestoreEC2Runner
+    {
+        internal PollingRunner(CloudVMRestoreEC2Plan plan) : base(plan)
+        {
+        }
+
+        internal RemoteDiskImageRestoreJob.PollOutcome Poll(IRemoteRestoreSession session, RemoteExecParams execParams)
+        {
+            return WaitForRemoteExecution(session, execParams);
+        }
     }
 
     private CloudVMRestoreEC2Plan RestoreAsNewInstance(out string created, out Instance instance)
