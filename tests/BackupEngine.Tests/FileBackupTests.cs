@@ -232,6 +232,7 @@ public class FileBackupTests
         worker.SetLicenseBypassed(true);
 
         Assert.False(worker.Run2());
+        worker.Dispose(); // drops its progress handler, which would cancel later runs of this process
         Assert.Equal(ExecutionStatus.Canceled, PlanStatus.Load(plan.ID).Mode);
     }
 
