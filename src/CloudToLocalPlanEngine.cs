@@ -146,11 +146,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             Logger.b((object)LocalizedStrings.Messages.EB(), ex);
             // Any failure stops the timer for the rest of the run so the same error is not logged
             // every 10 seconds. The field is taken once, so overlapping callbacks dispose it once.
-            Timer timer = Interlocked.Exchange(ref _nextCheckTimer, null);
-            if (timer != null)
-            {
-                timer.Dispose();
-            }
+            Interlocked.Exchange(ref _nextCheckTimer, null)?.Dispose();
             Status3().Description = string.Empty;
         }
     }
@@ -261,11 +257,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
     protected override void OnRunCompleted()
     {
         // The poll timer stops with the run, as the base stops its status timer.
-        Timer timer = Interlocked.Exchange(ref _nextCheckTimer, null);
-        if (timer != null)
-        {
-            timer.Dispose();
-        }
+        Interlocked.Exchange(ref _nextCheckTimer, null)?.Dispose();
         base.OnRunCompleted();
     }
 

@@ -96,14 +96,9 @@ public class EsxiTests
     {
         string disk = AddVm("vm1", true);
         Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
-        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
-            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), PoweronVMAfterRestore = true };
-        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm2" });
-        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm3" });
-        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
-        var task = new EsxiVmRestoreTask(plan);
-        task.SetLicenseBypassed(true);
-        Assert.True(task.Run2());
+        var plan = RestorePlan("vm2", "vm3");
+        plan.PoweronVMAfterRestore = true;
+        Assert.True(Restore(plan));
         foreach (string name in new[] { "vm2", "vm3" })
         {
             string restored = Path.Combine(folder, "host", "datastore1", name);
@@ -132,13 +127,9 @@ public class EsxiTests
         Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
         byte[] original = File.ReadAllBytes(disk);
         File.WriteAllBytes(disk, new byte[4096]);
-        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
-            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), BehaviorOnCoincidence = VMRestoreBehavior.ReplaceExisting };
-        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm1" });
-        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
-        var task = new EsxiVmRestoreTask(plan);
-        task.SetLicenseBypassed(true);
-        Assert.True(task.Run2());
+        var plan = RestorePlan("vm1");
+        plan.BehaviorOnCoincidence = VMRestoreBehavior.ReplaceExisting;
+        Assert.True(Restore(plan));
         Assert.Contains("poweredOff", File.ReadAllText(disk.Replace(".vmdk", ".vmx.unregistered")));
         string created = Path.Combine(folder, "host", "datastore1", "vm1_1");
         Assert.Equal(original, File.ReadAllBytes(Path.Combine(created, "vm1.vmdk")));
@@ -150,13 +141,9 @@ public class EsxiTests
     {
         string disk = AddVm("vm1", true);
         Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
-        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
-            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1), BehaviorOnCoincidence = VMRestoreBehavior.RenameNew };
-        plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = "vm1" });
-        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
-        var task = new EsxiVmRestoreTask(plan);
-        task.SetLicenseBypassed(true);
-        Assert.True(task.Run2());
+        var plan = RestorePlan("vm1");
+        plan.BehaviorOnCoincidence = VMRestoreBehavior.RenameNew;
+        Assert.True(Restore(plan));
         Assert.Contains("poweredOn", File.ReadAllText(disk.Replace(".vmdk", ".vmx")));
         string created = Path.Combine(folder, "host", "datastore1", "vm1_1");
         Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(created, "vm1.vmdk")));
@@ -185,6 +172,26 @@ public class EsxiTests
         Assert.True(Backup(BackupPlan(VMBackupTypes.All)));
         Assert.True(RestoreSnapshot("\\VMware\\esxi1\\vm1\\vm1.vmdk", Path.Combine(folder, "restored"), DateTime.UtcNow.AddMinutes(1), RestorePlanType.VM));
         Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(folder, "restored", "vm1.vmdk")));
+    }
+
+    /// <summary>A restore of vm1 of esxi1 onto datastore1, once under each new name.</summary>
+    private RestoreVirtualMachinesESXiPlan RestorePlan(params string[] newNames)
+    {
+        var plan = new RestoreVirtualMachinesESXiPlan { ID = Guid.NewGuid(), Name = "Restore", ConnectionID = connection.ID.ToString(), ConnectionHost = "esxi1",
+            Datastore = "datastore1", PointInTime = DateTime.UtcNow.AddMinutes(1) };
+        foreach (string name in newNames)
+        {
+            plan.VirtualMachines.Add(new RestoredVirtualMachine { HostName = "esxi1", VMName = "vm1", NewVMName = name });
+        }
+        return plan;
+    }
+
+    private static bool Restore(RestoreVirtualMachinesESXiPlan plan)
+    {
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        var task = new EsxiVmRestoreTask(plan);
+        task.SetLicenseBypassed(true);
+        return task.Run2();
     }
 
     private bool RestoreSnapshot(string item, string destination, DateTime point, RestorePlanType type = RestorePlanType.Esx)

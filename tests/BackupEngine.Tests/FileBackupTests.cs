@@ -200,14 +200,9 @@ public class FileBackupTests
     [Fact]
     public void HybridRunStoresTheFilesOnBothAccounts()
     {
-        string folder, source = NewSource(out folder);
-        var local = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
-        var cloud = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
-        EngineSettings.Instance.Accounts.Add(local);
-        EngineSettings.Instance.Accounts.Add(cloud);
-        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = local.ID.ToString(), HybridID = cloud.ID.ToString() };
-        plan.Items.Add(new PlanItem(source));
-        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        string source;
+        FileSystemConnection local, cloud;
+        Plan plan = HybridPlan(out source, out local, out cloud);
 
         Assert.True(Run(plan));
         AdvancedOptions.Instance.DoNotDecompressDecrypt = false; // the copy pass sets it for the rest of the process
@@ -219,14 +214,7 @@ public class FileBackupTests
     [Fact]
     public void HybridRunStoppedWhilePreparingEndsCanceled()
     {
-        string folder, source = NewSource(out folder);
-        var local = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
-        var cloud = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
-        EngineSettings.Instance.Accounts.Add(local);
-        EngineSettings.Instance.Accounts.Add(cloud);
-        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = local.ID.ToString(), HybridID = cloud.ID.ToString() };
-        plan.Items.Add(new PlanItem(source));
-        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        Plan plan = HybridPlan(out _, out _, out _);
         var worker = new HookedWorker(plan);
         worker.Prepared = () => worker.Interrupt(EngineInterruptedReason.Manual);
         worker.SetLicenseBypassed(true);
@@ -260,6 +248,21 @@ public class FileBackupTests
         Assert.Equal(new[] { "first", "second" }, StoredContents(Path.Combine(folder, "weekly", source.TrimStart('/'))));
         Assert.Equal(new[] { "second" }, StoredContents(Path.Combine(folder, "monthly", source.TrimStart('/'))));
         Assert.False(Directory.Exists(Path.Combine(folder, "plan")));
+    }
+
+    /// <summary>A plan of a new source folder stored on a local folder account, with a second one as its hybrid copy.</summary>
+    private static Plan HybridPlan(out string source, out FileSystemConnection local, out FileSystemConnection cloud)
+    {
+        string folder;
+        source = NewSource(out folder);
+        local = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "local") };
+        cloud = new FileSystemConnection { ID = Guid.NewGuid(), RootPath = Path.Combine(folder, "cloud") };
+        EngineSettings.Instance.Accounts.Add(local);
+        EngineSettings.Instance.Accounts.Add(cloud);
+        var plan = new Plan { ID = Guid.NewGuid(), Name = "Files", ConnectionID = local.ID.ToString(), HybridID = cloud.ID.ToString() };
+        plan.Items.Add(new PlanItem(source));
+        TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
+        return plan;
     }
 
     /// <summary>A file backup whose plan flags can be sent by the test, and that runs Prepared after PrepareBackup.</summary>
