@@ -57,7 +57,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     public PlanStatus Status3()
     {
-        if (this.AllFilesUploaded() && this.status.Mode != ExecutionStatus.Paused)
+        if (this.IsPaused() && this.status.Mode != ExecutionStatus.Paused)
         {
             this.status.Save(ExecutionStatus.Paused);
         }
@@ -122,9 +122,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     /// <summary>
     /// Clearing the event makes every thread that reaches WaitIfPaused block until
-    /// CreateBackupOptions sets it again.
+    /// ResumeWorkers sets it again.
     /// </summary>
-    public void GfsJobName()
+    public void PauseWorkers()
     {
         this.pauseEvent.Reset();
     }
@@ -133,7 +133,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// Setting the event releases all threads waiting in WaitIfPaused. The event starts out set, so
     /// a run begins unpaused.
     /// </summary>
-    public void CreateBackupOptions()
+    public void ResumeWorkers()
     {
         this.pauseEvent.Set();
     }
@@ -234,7 +234,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         while (current != previous);
     }
     
-    public bool AllFilesUploaded()
+    public bool IsPaused()
     {
         return this.isPaused;
     }
@@ -1515,7 +1515,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.Status3().PauseResumeInProgress = false;
                 this.Status3().StopPauseTimer();
                 this.SetPaused(false);
-                this.CreateBackupOptions();
+                this.ResumeWorkers();
                 Logger.B(LocalizedStrings.Messages.ac());
                 this.Interrupt(EngineInterruptedReason.Manual);
             }
@@ -1524,29 +1524,29 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.Status3().PauseResumeInProgress = false;
                 this.Status3().StopPauseTimer();
                 this.SetPaused(false);
-                this.CreateBackupOptions();
+                this.ResumeWorkers();
                 Logger.B(LocalizedStrings.Messages.aD());
                 this.Interrupt(EngineInterruptedReason.Schedule);
             }
-            else if (planFlag.Paused && !this.AllFilesUploaded() && !this.Status3().PauseResumeInProgress)
+            else if (planFlag.Paused && !this.IsPaused() && !this.Status3().PauseResumeInProgress)
             {
                 this.SetPaused(true);
                 Logger.a(LocalizedStrings.Messages.ad());
                 this.Status3().PauseResumeInProgress = true;
                 this.Status3().StartPauseTimer();
-                this.GfsJobName();
+                this.PauseWorkers();
                 if (this.pausedHandlers != null)
                 {
                     this.pausedHandlers(this, EventArgs.Empty);
                 }
             }
-            else if (!planFlag.Paused && this.AllFilesUploaded() && !this.Status3().PauseResumeInProgress)
+            else if (!planFlag.Paused && this.IsPaused() && !this.Status3().PauseResumeInProgress)
             {
                 this.SetPaused(false);
                 Logger.a(LocalizedStrings.Messages.aE());
                 this.Status3().PauseResumeInProgress = true;
                 this.Status3().StopPauseTimer();
-                this.CreateBackupOptions();
+                this.ResumeWorkers();
                 if (this.resumedHandlers != null)
                 {
                     this.resumedHandlers(this, EventArgs.Empty);
