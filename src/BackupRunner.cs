@@ -507,7 +507,7 @@ class BackupRunner
             // The restart-failed switch makes the job start deferred.
             eZ.SetStartDeferred(i);
 
-            return eZ.Run2();
+            return eZ.Run();
         }
         catch (Exception q)
         {

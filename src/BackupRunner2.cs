@@ -66,7 +66,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     /// <summary>
     /// The status timer is created only once, on the first status set, and saves every second until
-    /// Run2 disposes it.
+    /// Run disposes it.
     /// </summary>
     public void SetStatus(PlanStatus planStatus)
     {
@@ -151,7 +151,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         return MutexHelper.a(this.GetMutexName());
     }
     
-    public void IgnoresPathNotFound()
+    public void SetPlanFlag()
     {
         SetPlanFlag(this.Plan());
     }
@@ -264,7 +264,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.startDeferred = value;
     }
     
-    public StartOptions UploadHistoryVersions()
+    public StartOptions GetRunContext()
     {
         return this.runContext;
     }
@@ -616,7 +616,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             Logger.a(LocalizedStrings.Messages.m(), this.Connection2.Bucket, this.Connection2.BackupPath);
         }
-        Logger.a(LocalizedStrings.Messages.N(), this.UploadHistoryVersions().A(), string.IsNullOrEmpty(this.UploadHistoryVersions().a()) ? string.Empty : string.Format(LocalizedStrings.Messages.n(), this.UploadHistoryVersions().a()));
+        Logger.a(LocalizedStrings.Messages.N(), this.GetRunContext().A(), string.IsNullOrEmpty(this.GetRunContext().a()) ? string.Empty : string.Format(LocalizedStrings.Messages.n(), this.GetRunContext().a()));
         Logger.a(LocalizedStrings.Messages.O(), this.Plan().UseEncryption);
     }
     
@@ -1474,7 +1474,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         this.EnsureConnection();
         this.Connection2.SetCloudOptions();
-        this.IgnoresPathNotFound();
+        this.SetPlanFlag();
         BandwidthMonitor.A(new EventHandler<Td>(this.OnPlanFlagChanged));
         EngineSettings.Instance.EnableBandwidthWatcher();
         ErrorReporter.A(this.Connection2);
@@ -1599,7 +1599,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// environment, pre command, work, post command, final status, then notifications. Returns true
     /// only when the final mode is Completed.
     /// </summary>
-    public bool Run2()
+    public bool Run()
     {
         try
         {
@@ -1978,7 +1978,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             {
                 Logger.B(LocalizedStrings.Messages.aR());
             }
-            var timeSpan = this.Plan().GetStopAfter(this.UploadHistoryVersions());
+            var timeSpan = this.Plan().GetStopAfter(this.GetRunContext());
             error =
                 new
                     ExpectedError(string.Format(Resources.planStatusDescription_InterruptedByStopAfter,

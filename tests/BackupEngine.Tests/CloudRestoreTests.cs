@@ -139,6 +139,6 @@ public class CloudRestoreTests
     {
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(engine.Plan());
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 }

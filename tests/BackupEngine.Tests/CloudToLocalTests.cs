@@ -37,7 +37,7 @@ public class CloudToLocalTests
         var backup = (Plan)worker.Plan();
         backup.UseEncryption = true;
         backup.EncryptionPassword = "right";
-        Assert.True(worker.Run2());
+        Assert.True(worker.Run());
         plan.DecryptionPassword = "secret";
         Assert.False(Run(plan));
         Assert.Equal(ExecutionStatus.Warning, PlanStatus.Load(plan.ID).Mode);
@@ -84,7 +84,7 @@ public class CloudToLocalTests
         backup.Items.Add(new PlanItem(source));
         var worker = new FileBackupWorker(backup);
         worker.SetLicenseBypassed(true);
-        Assert.True(worker.Run2());
+        Assert.True(worker.Run());
         return worker;
     }
 
@@ -92,7 +92,7 @@ public class CloudToLocalTests
     {
         var engine = new CloudToLocalPlanEngine(plan);
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 
     private static string[] Relative(string folder)

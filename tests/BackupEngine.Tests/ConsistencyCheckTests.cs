@@ -69,7 +69,7 @@ public class ConsistencyCheckTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var worker = new FileBackupWorker(plan);
         worker.SetLicenseBypassed(true);
-        Assert.True(worker.Run2());
+        Assert.True(worker.Run());
     }
 
     private static ConsistencyCheckPlan NewCheck(FileSystemConnection connection)
@@ -83,7 +83,7 @@ public class ConsistencyCheckTests
     {
         var engine = new ConsistencyCheckEngine(check);
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 
     private static System.Collections.Generic.IList<OperationReport> Rows(ConsistencyCheckPlan check)

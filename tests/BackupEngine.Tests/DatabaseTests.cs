@@ -141,7 +141,7 @@ public class DatabaseTests
         var engine = new ExchangeBackupEngine(plan);
         engine.SetLicenseBypassed(true);
 
-        Assert.True(engine.Run2());
+        Assert.True(engine.Run());
 
         string stored = Path.Combine(connection.RootPath, "Exchange", Environment.MachineName, "DB1");
         Assert.Equal(new[] { Path.Combine("Logs", "E0000000001.log"), Path.Combine("Logs", "E00.chk") }, Directory.GetDirectories(stored, "E*", SearchOption.AllDirectories).Select(d => d.Substring(stored.Length + 1)).OrderByDescending(n => n.Length).ToArray());
@@ -153,7 +153,7 @@ public class DatabaseTests
         plan.Databases.Add(new Database { Name = "DB2", DataFilePath = Path.Combine(exchange, "DB2", "DB2.edb") });
         engine = new ExchangeBackupEngine(plan);
         engine.SetLicenseBypassed(true);
-        Assert.False(engine.Run2());
+        Assert.False(engine.Run());
         Assert.Equal(ExecutionStatus.BackupFailed, PlanStatus.Load(plan.ID).Mode);
         Assert.EndsWith(" DB2 failed", File.ReadAllLines(Path.Combine(exchange, "writer.log")).Last());
 
@@ -162,7 +162,7 @@ public class DatabaseTests
         plan.StorageGroups.Add(new StorageGroup { Name = "SG1", LogPath = Path.Combine(exchange, "SG1", "logs") });
         engine = new ExchangeBackupEngine(plan);
         engine.SetLicenseBypassed(true);
-        Assert.False(engine.Run2());
+        Assert.False(engine.Run());
         Assert.Equal(ExecutionStatus.BackupFailed, PlanStatus.Load(plan.ID).Mode);
         Assert.Contains(" SG1 DB1 failed", File.ReadAllText(Path.Combine(exchange, "writer.log")));
     }
@@ -178,7 +178,7 @@ public class DatabaseTests
     {
         var engine = new DatabaseRestoreWorker(plan);
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 
     private static string Setup(out FileSystemConnection connection, out BackupDatabasePlan plan)
@@ -215,6 +215,6 @@ public class DatabaseTests
     {
         var engine = new SqlServerBackup(plan) { BackupType = type };
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 }

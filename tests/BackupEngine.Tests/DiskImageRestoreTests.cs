@@ -208,7 +208,7 @@ public class DiskImageRestoreTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(backup);
         var task = new DiskImageBackupTask(backup);
         task.SetLicenseBypassed(true);
-        Assert.True(task.Run2());
+        Assert.True(task.Run());
     }
 
     internal void WriteFile(params byte[] content)
@@ -227,6 +227,6 @@ public class DiskImageRestoreTests
         BackupRunner2 engine = plan is RestoreDiskImageTestPlan ? new RestoreDiskImageTest((RestoreDiskImageTestPlan)plan)
             : plan.DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD ? (BackupRunner2)new DiskImageRestore2(plan) : new DiskImageRestoreTask(plan);
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 }

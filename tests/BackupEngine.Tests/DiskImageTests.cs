@@ -131,6 +131,6 @@ public class DiskImageTests
     {
         var task = new DiskImageBackupTask(plan) { IsGfsJobSelected = full };
         task.SetLicenseBypassed(true);
-        return task.Run2();
+        return task.Run();
     }
 }

@@ -75,7 +75,7 @@ public class Ec2Tests
     private static bool Run(BackupRunner2 engine)
     {
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 
     private string[] Ids(string kind, string pattern = "*.xml")

@@ -56,7 +56,7 @@ public class EsxiTests
     {
         var task = new VmBackupTask(plan);
         task.SetLicenseBypassed(true);
-        return task.Run2();
+        return task.Run();
     }
 
     [Fact]
@@ -191,7 +191,7 @@ public class EsxiTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var task = new EsxiVmRestoreTask(plan);
         task.SetLicenseBypassed(true);
-        return task.Run2();
+        return task.Run();
     }
 
     private bool RestoreSnapshot(string item, string destination, DateTime point, RestorePlanType type = RestorePlanType.Esx)
@@ -201,7 +201,7 @@ public class EsxiTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var executor = new RestoreExecutor(plan);
         executor.SetLicenseBypassed(true);
-        return executor.Run2();
+        return executor.Run();
     }
 
     // Two disks of one capacity: each goes to its own disk of the new machine.
@@ -227,12 +227,12 @@ public class EsxiTests
         plan.RestoreToVMware.Datastore = "datastore2";
         var failing = new VmwareRestoreStep(plan);
         failing.SetLicenseBypassed(true);
-        Assert.False(failing.Run2());
+        Assert.False(failing.Run());
         Assert.True(File.Exists(existing));
         plan.RestoreToVMware.Datastore = "datastore1";
         var step = new VmwareRestoreStep(plan);
         step.SetLicenseBypassed(true);
-        Assert.True(step.Run2());
+        Assert.True(step.Run());
         string vm = Path.Combine(source.folder, "host", "datastore1", "imaged");
         Assert.Equal(File.ReadAllBytes(source.image), File.ReadAllBytes(Path.Combine(vm, "Disk1.vmdk")));
         Assert.Equal(File.ReadAllBytes(second), File.ReadAllBytes(Path.Combine(vm, "Disk2.vmdk")));

@@ -153,7 +153,7 @@ public class FileBackupTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var worker = new FileBackupWorker(plan);
         worker.SetLicenseBypassed(true);
-        Task<bool> run = Task.Run(() => worker.Run2());
+        Task<bool> run = Task.Run(() => worker.Run());
         HistoryDatabase history = new HistoryComparer(connection, true, false).B();
 
         Assert.True(SpinWait.SpinUntil(() => history.GetFile(a) != null, 30000));
@@ -219,7 +219,7 @@ public class FileBackupTests
         worker.Prepared = () => worker.Interrupt(EngineInterruptedReason.Manual);
         worker.SetLicenseBypassed(true);
 
-        Assert.False(worker.Run2());
+        Assert.False(worker.Run());
         worker.Dispose(); // drops its progress handler, which would cancel later runs of this process
         Assert.Equal(ExecutionStatus.Canceled, PlanStatus.Load(plan.ID).Mode);
     }
@@ -293,7 +293,7 @@ public class FileBackupTests
     {
         var worker = new FileBackupWorker(plan) { GfsJobName = gfsJob };
         worker.SetLicenseBypassed(true);
-        return worker.Run2();
+        return worker.Run();
     }
 
     /// <summary>A new folder holding a source folder with a.txt ("first") and the settings folder; returns the source.</summary>
@@ -311,7 +311,7 @@ public class FileBackupTests
     {
         var worker = new FileBackupWorker(plan);
         worker.SetLicenseBypassed(true);
-        return worker.Run2();
+        return worker.Run();
     }
 
     private static string[] StoredContents(string storage)

@@ -81,7 +81,7 @@ public class HyperVTests
         task.SetLicenseBypassed(true);
         // The item is found in the stored disk's volume; the copy then cuts the item's start with a pattern joined by a
         // hidden separator (II), which decides where, and whether, the file lands, so only the collection is asserted.
-        task.Run2();
+        task.Run();
         Assert.Equal("a.txt", task.EnsureRunner.Single().Item2.Name);
     }
 
@@ -94,7 +94,7 @@ public class HyperVTests
         plan.Items.Add(new PlanItem("\\HyperV\\hv1\\vm1\\disk0.vhd"));
         var executor = new RestoreExecutor(plan);
         executor.SetLicenseBypassed(true);
-        Assert.True(executor.Run2());
+        Assert.True(executor.Run());
         Assert.True(File.ReadAllBytes(Path.Combine(folder, "restored", "disk0.vhd")).SequenceEqual(File.ReadAllBytes(Path.Combine(folder, "hv1", "vm1", "disk0.vhd"))));
     }
 
@@ -104,6 +104,6 @@ public class HyperVTests
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         var task = new HyperVBackupTask(plan);
         task.SetLicenseBypassed(true);
-        Assert.True(task.Run2());
+        Assert.True(task.Run());
     }
 }

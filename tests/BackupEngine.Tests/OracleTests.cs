@@ -80,7 +80,7 @@ public class OracleTests
     {
         var engine = new OracleDatabaseBackup(plan) { BackupType = type };
         engine.SetLicenseBypassed(true);
-        return engine.Run2();
+        return engine.Run();
     }
 
     private bool Restore(RestoreType type, DateTime pointInTime)
@@ -88,7 +88,7 @@ public class OracleTests
         var restore = new OracleRmanPlan { ID = Guid.NewGuid(), Name = "Oracle restore", ConnectionID = connection.ID.ToString(), RestoreType = type, PointInTime = pointInTime };
         var task = new OracleRestoreTask(restore);
         task.SetLicenseBypassed(true);
-        return task.Run2();
+        return task.Run();
     }
 
     private void Write(string name, string text)

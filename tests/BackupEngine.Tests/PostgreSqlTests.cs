@@ -62,7 +62,7 @@ public class PostgreSqlTests
             Destination = Path.Combine(s.Folder, "restored"), RestorePlanType = RestorePlanType.PostgreSQL, RestoreType = RestoreType.Restore, PointInTime = between };
         var executor = new RestoreExecutor(restore);
         executor.SetLicenseBypassed(true);
-        Assert.True(executor.Run2());
+        Assert.True(executor.Run());
         string restored = Path.Combine(s.Folder, "restored", "15.0");
         Run("chmod", "700 " + restored);
         int port = FreePort();
@@ -116,7 +116,7 @@ public class PostgreSqlTests
         {
             var engine = new PostgreSqlBackupOperation(plan);
             engine.SetLicenseBypassed(true);
-            return engine.Run2();
+            return engine.Run();
         }
 
         public void Stop()

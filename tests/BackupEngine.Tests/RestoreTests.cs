@@ -169,7 +169,7 @@ public class RestoreTests
         var executor = new RestoreExecutor(plan);
         executor.SetLicenseBypassed(true);
         executor.SetStartDeferred(restartFailed);
-        return executor.Run2();
+        return executor.Run();
     }
 
     private class Setup
@@ -202,7 +202,7 @@ public class RestoreTests
         {
             var worker = new FileBackupWorker(Plan);
             worker.SetLicenseBypassed(true);
-            return worker.Run2();
+            return worker.Run();
         }
 
         public RestorePlan RestorePlan()

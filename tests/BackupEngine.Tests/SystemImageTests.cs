@@ -28,12 +28,12 @@ public class SystemImageTests
 
         var task = new SystemImageBackupTask(plan);
         task.SetLicenseBypassed(true);
-        Assert.True(task.Run2());
+        Assert.True(task.Run());
         // A second run while the first still holds the single-instance mutex is refused; disposing it must not throw.
         var second = new SystemImageBackupTask(plan);
         second.SetLicenseBypassed(true);
         Exception refused = null;
-        var other = new Thread(() => { try { Assert.False(second.Run2()); second.Dispose(); } catch (Exception e) { refused = e; } });
+        var other = new Thread(() => { try { Assert.False(second.Run()); second.Dispose(); } catch (Exception e) { refused = e; } });
         other.Start();
         other.Join();
         Assert.Null(refused);
@@ -50,7 +50,7 @@ public class SystemImageTests
             RestorePlanType = RestorePlanType.WindowsImage, PointInTime = DateTime.Now.AddMinutes(1) };
         var executor = new RestoreExecutor(restore);
         executor.SetLicenseBypassed(true);
-        Assert.True(executor.Run2());
+        Assert.True(executor.Run());
         Assert.Equal(new[] { "catalog", "disk bytes" }, Directory.GetFiles(restored, "*", SearchOption.AllDirectories)
             .Select(File.ReadAllText).OrderBy(t => t));
         Assert.Equal("Catalog", Path.GetFileName(Path.GetDirectoryName(Directory.GetFiles(restored, "BackupGlobalCatalog", SearchOption.AllDirectories)[0])));
