@@ -23,25 +23,25 @@ using LocalResource = LocalizedStrings.Messages;
 /// </summary>
 class BackupRunner
 {
-    private BackupRunner2 eZ;
+    private BackupRunner2 job;
     private BasePlan ez;
-    private PlanStatus FA;
+    private PlanStatus planStatus;
 
     /// <summary>
     /// Builds a readable start mode for the start log line. A failed-restart mode wins for every
     /// plan type. The type checks run from more specific to less, so Oracle plans are tested before
     /// the general BaseBackupPlan. Any unmapped mode falls back to the enum name.
     /// </summary>
-    private string GetStartModeDescription(BasePlan c, PlanStartMode d)
+    private string GetStartModeDescription(BasePlan plan, PlanStartMode mode)
     {
-        if (d == PlanStartMode.TAKE_FAILED_BACKUP_NOW)
+        if (mode == PlanStartMode.TAKE_FAILED_BACKUP_NOW)
         {
             return LocalResource.VALUE__ID23;
         }
 
-        if (c is BackupDatabasePlan)
+        if (plan is BackupDatabasePlan)
         {
-            switch (d)
+            switch (mode)
             {
                 case PlanStartMode.UPDATE_BY_SCHEDULE:
                     return LocalResource.VALUE__ID24;
@@ -50,98 +50,98 @@ class BackupRunner
                 case PlanStartMode.START_LOG_BACKUP_NOW:
                     return LocalResource.VALUE__ID26;
                 default:
-                    return d.ToString();
+                    return mode.ToString();
             }
         }
 
-        if (c is global::TorbeRo.Backup.Engine.Plan.Plan)
+        if (plan is global::TorbeRo.Backup.Engine.Plan.Plan)
         {
-            switch (d)
+            switch (mode)
             {
                 case PlanStartMode.UPDATE_BY_SCHEDULE:
                     // For file plans, a scheduled run is described by whether the plan uses
                     // differential upload.
-                    return ((global::TorbeRo.Backup.Engine.Plan.Plan)c).UseDifferentialUpload 
+                    return ((global::TorbeRo.Backup.Engine.Plan.Plan)plan).UseDifferentialUpload 
                         ? LocalResource.VALUE__ID27 
                         : LocalResource.VALUE__ID28;
 
                 case PlanStartMode.TAKE_FULL_BACKUP_NOW:
                     return LocalResource.VALUE__ID28;
                 default:
-                    return d.ToString();
+                    return mode.ToString();
             }
         }
 
-        if (c is OracleDatabaseBackupPlan)
+        if (plan is OracleDatabaseBackupPlan)
         {
-            return d.ToString();
+            return mode.ToString();
         }
 
-        if (c is BaseBackupPlan)
+        if (plan is BaseBackupPlan)
         {
-            switch (d)
+            switch (mode)
             {
                 case PlanStartMode.UPDATE_BY_SCHEDULE:
                     return LocalResource.VALUE__ID27;
                 case PlanStartMode.TAKE_FULL_BACKUP_NOW:
                     return LocalResource.VALUE__ID24;
                 default:
-                    return d.ToString();
+                    return mode.ToString();
             }
         }
 
-        if (d == PlanStartMode.UPDATE_BY_SCHEDULE)
+        if (mode == PlanStartMode.UPDATE_BY_SCHEDULE)
         {
             return LocalResource.VALUE__ID29;
         }
 
-        return d.ToString();
+        return mode.ToString();
     }
 
-    public bool RunPlan(string[] c)
+    public bool RunPlan(string[] args)
     {
         try
         {
-            var d = false;
+            var isFullBackup = false;
             // A run with no switches is a scheduled update. Each switch found below replaces the
             // start options, so when several are given the last block checked wins, and a GFS job
             // overrides all the others. The full flag, the restart flag and the two backup types
             // are kept apart and survive later overrides.
-            var e = new StartOptions(PlanStartMode.UPDATE_BY_SCHEDULE);
-            var f = BackupType.FULL;
-            var h = OracleBackupType.FULL;
-            bool i = false;
-            var j = new List<string>(c);
+            var startOptions = new StartOptions(PlanStartMode.UPDATE_BY_SCHEDULE);
+            var backupType = BackupType.FULL;
+            var oracleBackupType = OracleBackupType.FULL;
+            bool restartFailed = false;
+            var j = new List<string>(args);
 
             // Each switch is removed once found, so that only positional arguments remain: the
             // plan id, then an optional settings folder.
             if (j.Contains(BasePlan.FullParameterSwitch))
             {
                 j.Remove(BasePlan.FullParameterSwitch);
-                d = true;
-                e = new StartOptions(PlanStartMode.TAKE_FULL_BACKUP_NOW);
+                isFullBackup = true;
+                startOptions = new StartOptions(PlanStartMode.TAKE_FULL_BACKUP_NOW);
             }
 
             if (j.Contains(BasePlan.RestartFailedSwitch))
             {
                 j.Remove(BasePlan.RestartFailedSwitch);
-                i = true;
-                e = new StartOptions(PlanStartMode.TAKE_FAILED_BACKUP_NOW);
+                restartFailed = true;
+                startOptions = new StartOptions(PlanStartMode.TAKE_FAILED_BACKUP_NOW);
             }
 
             if (j.Contains(BasePlan.Incremental0BackupSwitch))
             {
                 j.Remove(BasePlan.Incremental0BackupSwitch);
-                h = OracleBackupType.LV0_INCREMENTAL;
-                e = new StartOptions(PlanStartMode.START_INCREMENTAL_BACKUP_0_NOW);
+                oracleBackupType = OracleBackupType.LV0_INCREMENTAL;
+                startOptions = new StartOptions(PlanStartMode.START_INCREMENTAL_BACKUP_0_NOW);
             }
 
             if (j.Contains(BasePlan.DiffBackupSwitch))
             {
                 j.Remove(BasePlan.DiffBackupSwitch);
-                f = BackupType.DIFFERENTIAL;
-                h = OracleBackupType.DIFFERENTIAL;
-                e = new StartOptions(PlanStartMode.START_DIFFERENTIAL_UPLOAD_NOW);
+                backupType = BackupType.DIFFERENTIAL;
+                oracleBackupType = OracleBackupType.DIFFERENTIAL;
+                startOptions = new StartOptions(PlanStartMode.START_DIFFERENTIAL_UPLOAD_NOW);
             }
 
             if (j.Contains(BasePlan.TLogBackupSwitch))
@@ -149,9 +149,9 @@ class BackupRunner
                 j.Remove(BasePlan.TLogBackupSwitch);
                 // A log-backup switch also sets the Oracle type to LV1, overriding an earlier
                 // incremental-0 or differential choice.
-                f = BackupType.TLOG;
-                h = OracleBackupType.LV1;
-                e = new StartOptions(PlanStartMode.START_LOG_BACKUP_NOW);
+                backupType = BackupType.TLOG;
+                oracleBackupType = OracleBackupType.LV1;
+                startOptions = new StartOptions(PlanStartMode.START_LOG_BACKUP_NOW);
             }
 
             if (j.Contains(BasePlan.GFSJobBackupSwitch))
@@ -167,8 +167,8 @@ class BackupRunner
                     j.RemoveAt(index + 1);
                 }
                 j.RemoveAt(index);
-                e = new StartOptions(PlanStartMode.RUN_GFS_JOB);
-                e.SetGfsValue(gfsJobType);
+                startOptions = new StartOptions(PlanStartMode.RUN_GFS_JOB);
+                startOptions.SetGfsValue(gfsJobType);
             }
 
             // With no plan id left there is nothing to load. This returns before logging or status
@@ -224,30 +224,30 @@ class BackupRunner
 
             // The STARTING status is saved before the connection check, so a run rejected there
             // still leaves a status record.
-            FA = new PlanStatus(ez.ID);
-            FA.SetEngineMode();
-            FA.Save(ExecutionStatus.STARTING);
+            planStatus = new PlanStatus(ez.ID);
+            planStatus.SetEngineMode();
+            planStatus.Save(ExecutionStatus.STARTING);
 
             Logger.Info(LocalResource.VALUE__ID3);
             Logger.Info(LocalResource.VALUE__ID4, EngineSettings.ProductName, 
                 FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
             if (ez != null)
             {
-                Logger.Info(LocalResource.VALUE__ID5, ez.Name, ez.ID, ez.GetType().Name, GetStartModeDescription(ez, e.GetMode()));
+                Logger.Info(LocalResource.VALUE__ID5, ez.Name, ez.ID, ez.GetType().Name, GetStartModeDescription(ez, startOptions.GetMode()));
             }
 
             // A plan without a usable connection is marked FAILED with an account error. It then
             // throws, so the outer handler also writes an event log entry.
             if (ez.GetActualConnection() == null)
             {
-                FA = new PlanStatus(ez.ID);
-                FA.Error = new AccountNotDefinedError();
-                FA.Save(ExecutionStatus.FAILED);
+                planStatus = new PlanStatus(ez.ID);
+                planStatus.Error = new AccountNotDefinedError();
+                planStatus.Save(ExecutionStatus.FAILED);
 
                 throw new AccountNotDefinedException();
             }
 
-            var t = new BandwidthPlanSettings
+            var bandwidthSettings = new BandwidthPlanSettings
             {
                 PlanId = ez.ID.ToString(),
                 PlanConnectionType = PlanConnectionType.Cloud
@@ -258,15 +258,15 @@ class BackupRunner
             if (ez.IsHybrid() ||
                 ByteEncoder.IsIn(ez.GetActualConnection().CloudType, new object[] { LocalResource.VALUE__ID21 }))
             {
-                t.PlanConnectionType = PlanConnectionType.Local;
+                bandwidthSettings.PlanConnectionType = PlanConnectionType.Local;
             }
 
             // The limit returned at registration is applied at once; later changes arrive through
             // OnBandwidthChanged until the handler is removed in finally.
-            var r = BandwidthMonitor.RegisterPlan(t);
+            var bandwidthLimit = BandwidthMonitor.RegisterPlan(bandwidthSettings);
 
             BandwidthMonitor.AddBandwidthChangedHandler(OnBandwidthChanged);
-            EngineSettings.Instance.SetCurrentBandwidthLimit(r);
+            EngineSettings.Instance.SetCurrentBandwidthLimit(bandwidthLimit);
 
             if (!string.IsNullOrEmpty(EngineSettings.Instance.MBSEndpoint))
             {
@@ -291,7 +291,7 @@ class BackupRunner
             // disk image plans because of the relation noted on the next branch.
             if (ez is VmFileLevelRestorePlan)
             {
-                eZ = new VmFileLevelRestoreTask(ez as VmFileLevelRestorePlan);
+                job = new VmFileLevelRestoreTask(ez as VmFileLevelRestorePlan);
             }
             else if (ez is RestoreVirtualMachinesToCloudPlan) //Should be here due to RestoreDiskImageToCloudPlan
             {
@@ -299,49 +299,49 @@ class BackupRunner
                 {
                     if ((ez as RestoreVirtualMachinesToCloudPlan).IsRemoteRestore)
                     {
-                        eZ = new RemoteDiskImageRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
+                        job = new RemoteDiskImageRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
                     }
                     else
                     {
-                        eZ = new Ec2RestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
+                        job = new Ec2RestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
                     }
                 }
                 else if ((ez as RestoreVirtualMachinesToCloudPlan).IsRestoreToAzure())
                 {
                     if ((ez as RestoreVirtualMachinesToCloudPlan).IsRemoteRestore)
                     {
-                        eZ = new RemoteDiskImageRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
+                        job = new RemoteDiskImageRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
                     }
                     else
                     {
-                        eZ = new AzureRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
+                        job = new AzureRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
                     }
                 }
                 else if ((ez as RestoreVirtualMachinesToCloudPlan).IsRestoreToGoogleCloudEngine())
                 {
                     if ((ez as RestoreVirtualMachinesToCloudPlan).IsRemoteRestore)
                     {
-                        eZ = new RemoteDiskImageRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
+                        job = new RemoteDiskImageRestoreJob(ez as RestoreVirtualMachinesToCloudPlan);
                     }
                     else
                     {
-                        eZ = new VmGceRestoreTask(ez as RestoreVirtualMachinesToCloudPlan);
+                        job = new VmGceRestoreTask(ez as RestoreVirtualMachinesToCloudPlan);
                     }
                 }
                 else if ((ez as RestoreVirtualMachinesToCloudPlan).IsRestoreToVirtualDisk())
                 {
-                    eZ = new VmVirtualDiskRestoreTask(ez as RestoreVirtualMachinesToCloudPlan);
+                    job = new VmVirtualDiskRestoreTask(ez as RestoreVirtualMachinesToCloudPlan);
                 }
             }
             else if (ez is RestoreDiskImageTestPlan)
             {
                 if ((ez as RestoreDiskImageTestPlan).IsRemoteRestore)
                 {
-                    eZ = new RemoteDiskImageRestoreJob(ez as RestoreDiskImageTestPlan);
+                    job = new RemoteDiskImageRestoreJob(ez as RestoreDiskImageTestPlan);
                 }
                 else
                 {
-                    eZ = new RestoreDiskImageTest(ez as RestoreDiskImageTestPlan);
+                    job = new RestoreDiskImageTest(ez as RestoreDiskImageTestPlan);
                 }
             }
             else if (ez is RestoreDiskImagePlan)
@@ -350,122 +350,122 @@ class BackupRunner
                 // EC2, Azure or GCE jobs.
                 if ((ez as RestoreDiskImagePlan).DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD)
                 {
-                    eZ = new DiskImageRestore2(ez as RestoreDiskImagePlan);
+                    job = new DiskImageRestore2(ez as RestoreDiskImagePlan);
                 }
                 else if ((ez as RestoreDiskImagePlan).IsRestoreToEC2())
                 {
                     if ((ez as RestoreDiskImagePlan).IsRemoteRestore)
                     {
-                        eZ = new RemoteDiskImageRestoreJob(ez as RestoreDiskImagePlan);
+                        job = new RemoteDiskImageRestoreJob(ez as RestoreDiskImagePlan);
                     }
                     else
                     {
-                        eZ = new Ec2RestoreTask(ez as RestoreDiskImagePlan);
+                        job = new Ec2RestoreTask(ez as RestoreDiskImagePlan);
                     }
                 }
                 else if ((ez as RestoreDiskImagePlan).IsRestoreToAzure())
                 {
                     if ((ez as RestoreDiskImagePlan).IsRemoteRestore)
                     {
-                        eZ = new RemoteDiskImageRestoreJob(ez as RestoreDiskImagePlan);
+                        job = new RemoteDiskImageRestoreJob(ez as RestoreDiskImagePlan);
                     }
                     else
                     {
-                        eZ = new AzureRestoreStep(ez as RestoreDiskImagePlan);
+                        job = new AzureRestoreStep(ez as RestoreDiskImagePlan);
                     }
                 }
                 else if ((ez as RestoreDiskImagePlan).IsRestoreToGoogleCloudEngine())
                 {
                     if ((ez as RestoreDiskImagePlan).IsRemoteRestore)
                     {
-                        eZ = new RemoteDiskImageRestoreJob(ez as RestoreDiskImagePlan);
+                        job = new RemoteDiskImageRestoreJob(ez as RestoreDiskImagePlan);
                     }
                     else
                     {
-                        eZ = new GceRestoreStep(ez as RestoreDiskImagePlan);
+                        job = new GceRestoreStep(ez as RestoreDiskImagePlan);
                     }
                 }
                 else if ((int) (ez as RestoreDiskImagePlan).DiskImageRestoreType == (int) DiskImageRestoreTypeEnum.RESTORE_TO_DIRECTORY)
                 {
-                    eZ = new VmwareRestoreStep(ez as RestoreDiskImagePlan);
+                    job = new VmwareRestoreStep(ez as RestoreDiskImagePlan);
                 }
                 else
                 {
-                    eZ = new DiskImageRestoreTask(ez as RestoreDiskImagePlan);
+                    job = new DiskImageRestoreTask(ez as RestoreDiskImagePlan);
                 }
             }
             else if (ez is CloudVMRestoreEC2Plan)
             {
-                eZ = new CloudVMRestoreEC2Runner(ez as CloudVMRestoreEC2Plan);
+                job = new CloudVMRestoreEC2Runner(ez as CloudVMRestoreEC2Plan);
             }
             else if (ez is BaseCloudBackupPlan)
             {
-                eZ = new CloudToLocalPlanEngine(ez as BaseCloudBackupPlan);
+                job = new CloudToLocalPlanEngine(ez as BaseCloudBackupPlan);
             }
             else if (ez is BackupVirtualMachinesESXiPlan)
             {
-                eZ = new VmBackupTask(ez as BackupVirtualMachinesESXiPlan);
+                job = new VmBackupTask(ez as BackupVirtualMachinesESXiPlan);
             }
             else if (ez is BackupVirtualMachinesHyperVPlan)
             {
-                eZ = new HyperVBackupTask(ez as BackupVirtualMachinesHyperVPlan);
+                job = new HyperVBackupTask(ez as BackupVirtualMachinesHyperVPlan);
             }
             else if (ez is global::TorbeRo.Backup.Engine.Plan.Plan)
             {
-                eZ = new FileBackupWorker(ez as global::TorbeRo.Backup.Engine.Plan.Plan);
+                job = new FileBackupWorker(ez as global::TorbeRo.Backup.Engine.Plan.Plan);
             }
             else if (ez is BackupDatabasePlan)
             {
-                eZ = new SqlServerBackup(ez as BackupDatabasePlan);
-                (eZ as SqlServerBackup).BackupType = f;
+                job = new SqlServerBackup(ez as BackupDatabasePlan);
+                (job as SqlServerBackup).BackupType = backupType;
             }
             else if (ez is BackupPostgreSQLPlan)
             {
-                eZ = new PostgreSqlBackupOperation(ez as BackupPostgreSQLPlan);
+                job = new PostgreSqlBackupOperation(ez as BackupPostgreSQLPlan);
             }
             else if (ez is RestorePlan)
             {
-                eZ = new RestoreExecutor(ez as RestorePlan);
+                job = new RestoreExecutor(ez as RestorePlan);
             }
             else if (ez is BackupExchangePlan)
             {
-                eZ = new ExchangeBackupEngine(ez as BackupExchangePlan);
+                job = new ExchangeBackupEngine(ez as BackupExchangePlan);
             }
             else if (ez is BackupSystemImagePlan)
             {
-                eZ = new SystemImageBackupTask(ez as BackupSystemImagePlan);
+                job = new SystemImageBackupTask(ez as BackupSystemImagePlan);
             }
             else if (ez is RestoreDatabaseFilesPlan || ez is RestoreDatabasePlan)
             {
                 // Both restore plan kinds are passed as BackupPlan. The shared job handles either
                 // one.
-                eZ = new DatabaseRestoreWorker(ez as BackupPlan);
+                job = new DatabaseRestoreWorker(ez as BackupPlan);
             }
             else if (ez is RestoreVirtualMachinesESXiPlan)
             {
-                eZ = new EsxiVmRestoreTask(ez as RestoreVirtualMachinesESXiPlan);
+                job = new EsxiVmRestoreTask(ez as RestoreVirtualMachinesESXiPlan);
             }
             else if (ez is ConsistencyCheckPlan)
             {
-                eZ = new ConsistencyCheckEngine(ez as ConsistencyCheckPlan);
+                job = new ConsistencyCheckEngine(ez as ConsistencyCheckPlan);
             }
             else if (ez is BackupDiskImagePlan)
             {
-                eZ = new DiskImageBackupTask(ez as BackupDiskImagePlan);
+                job = new DiskImageBackupTask(ez as BackupDiskImagePlan);
             }
             else if (ez is OracleDatabaseBackupPlan)
             {
-                eZ = new OracleDatabaseBackup(ez as OracleDatabaseBackupPlan);
-                (eZ as OracleDatabaseBackup).BackupType = h;
+                job = new OracleDatabaseBackup(ez as OracleDatabaseBackupPlan);
+                (job as OracleDatabaseBackup).BackupType = oracleBackupType;
             }
             else if (ez is OracleRmanPlan)
             {
-                eZ = new OracleRestoreTask(ez as OracleRmanPlan);
-                (eZ as OracleRestoreTask).SetBackupType(h);
+                job = new OracleRestoreTask(ez as OracleRmanPlan);
+                (job as OracleRestoreTask).SetBackupType(oracleBackupType);
             }
             else if (ez is CloudVMBackupEC2Plan)
             {
-                eZ = new CloudVMBackupEc2Job(ez as CloudVMBackupEC2Plan);
+                job = new CloudVMBackupEc2Job(ez as CloudVMBackupEC2Plan);
             }
             else
             {
@@ -473,20 +473,20 @@ class BackupRunner
                 throw new NotImplementedException();
             }
 
-            eZ.SetRunContext(e);
+            job.SetRunContext(startOptions);
 
             // For a GFS run, jobs that are CloudBackupEngine take the GFS value as the job to run.
             // Other jobs only log it.
-            switch (e.GetMode())
+            switch (startOptions.GetMode())
             {
                 case PlanStartMode.RUN_GFS_JOB:
                     {
-                        var asGfsTask = eZ as CloudBackupEngine;
+                        var asGfsTask = job as CloudBackupEngine;
                         if (asGfsTask != null)
                         {
-                            asGfsTask.GfsJobName = e.GetGfsValue();
+                            asGfsTask.GfsJobName = startOptions.GetGfsValue();
                         }
-                        Logger.Info(LocalResource.VALUE__ID10, e.GetGfsValue());
+                        Logger.Info(LocalResource.VALUE__ID10, startOptions.GetGfsValue());
                     }
 
                     break;
@@ -494,9 +494,9 @@ class BackupRunner
 
             // The full switch only affects CloudBackupEngine jobs. For other jobs only the start
             // mode recorded earlier reflects it.
-            if (d)
+            if (isFullBackup)
             {
-                var asFullBackupTask = eZ as CloudBackupEngine;
+                var asFullBackupTask = job as CloudBackupEngine;
                 if (asFullBackupTask != null)
                 {
                     asFullBackupTask.IsGfsJobSelected = true;
@@ -505,33 +505,33 @@ class BackupRunner
             }
 
             // The restart-failed switch makes the job start deferred.
-            eZ.SetStartDeferred(i);
+            job.SetStartDeferred(restartFailed);
 
-            return eZ.Run();
+            return job.Run();
         }
-        catch (Exception q)
+        catch (Exception ex)
         {
             // Writing to the event log can itself fail, for example when the source cannot be
             // used. That failure is swallowed so the console and logger report still happen and
             // false is returned.
             try
             {
-                var r = new System.Text.StringBuilder();
-                r.AppendFormat(LocalResource.VALUE__ID17, String.Join(",", c));
-                r.AppendLine();
-                r.AppendFormat("{0}: {1}", q.GetType().ToString(), q.Message);
-                r.AppendLine();
-                r.AppendFormat("{0}", q.StackTrace);
-                r.AppendLine();
+                var message = new System.Text.StringBuilder();
+                message.AppendFormat(LocalResource.VALUE__ID17, String.Join(",", args));
+                message.AppendLine();
+                message.AppendFormat("{0}: {1}", ex.GetType().ToString(), ex.Message);
+                message.AppendLine();
+                message.AppendFormat("{0}", ex.StackTrace);
+                message.AppendLine();
 
-                EventLog.WriteEntry(EngineSettings.GetEventlogSource(), r.ToString(), EventLogEntryType.Error);
+                EventLog.WriteEntry(EngineSettings.GetEventlogSource(), message.ToString(), EventLogEntryType.Error);
             }
             catch
             {
             }
 
             Console.WriteLine(LocalResource.VALUE__ID18);
-            Logger.Error(LocalResource.VALUE__ID19, q);
+            Logger.Error(LocalResource.VALUE__ID19, ex);
 
             return false;
         }
@@ -539,9 +539,9 @@ class BackupRunner
         {
             // The job is disposed before the bandwidth handler is removed. Both steps run on
             // success, on failure and on an early return.
-            if (eZ != null)
+            if (job != null)
             {
-                eZ.Dispose();
+                job.Dispose();
             }
 
             // Unregistering is done only when a plan was loaded. Errors are logged as warnings so
@@ -554,9 +554,9 @@ class BackupRunner
                     BandwidthMonitor.RemoveBandwidthChangedHandler(OnBandwidthChanged);
                     BandwidthMonitor.UnregisterPlan(ez.ID.ToString());
                 }
-                catch (Exception s)
+                catch (Exception ex)
                 {
-                    Logger.Warn(LocalResource.VALUE__ID20, s);
+                    Logger.Warn(LocalResource.VALUE__ID20, ex);
                 }
             }
 
@@ -567,33 +567,33 @@ class BackupRunner
     /// <summary>
     /// Applies limit changes pushed for this plan to the engine settings while the run is active.
     /// </summary>
-    private void OnBandwidthChanged(object c, BandwidthChangedEventArgs d)
+    private void OnBandwidthChanged(object sender, BandwidthChangedEventArgs args)
     {
-        Logger.Info(LocalResource.VALUE__ID12, ez.ID, d.GetSettings().ToString());
-        EngineSettings.Instance.SetCurrentBandwidthLimit(d.GetSettings());
+        Logger.Info(LocalResource.VALUE__ID12, ez.ID, args.GetSettings().ToString());
+        EngineSettings.Instance.SetCurrentBandwidthLimit(args.GetSettings());
     }
 
     /// <summary>
     /// Records exceptions from any thread on the job so the run can end as failed. Non-Exception
     /// objects are wrapped with their text. Before a job exists, they are only logged.
     /// </summary>
-    private void OnUnhandledException(object c, UnhandledExceptionEventArgs d)
+    private void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
     {
         Exception ex;
-        if (d.ExceptionObject as Exception != null)
+        if (args.ExceptionObject as Exception != null)
         {
-            Logger.Error(string.Format(LocalResource.VALUE__ID13, d.IsTerminating), d.ExceptionObject as Exception);
-            ex = d.ExceptionObject as Exception;
+            Logger.Error(string.Format(LocalResource.VALUE__ID13, args.IsTerminating), args.ExceptionObject as Exception);
+            ex = args.ExceptionObject as Exception;
         }
         else
         {
-            Logger.Error(LocalResource.VALUE__ID14, d.ExceptionObject, d.IsTerminating);
-            ex = new Exception(d.ExceptionObject.ToString());
+            Logger.Error(LocalResource.VALUE__ID14, args.ExceptionObject, args.IsTerminating);
+            ex = new Exception(args.ExceptionObject.ToString());
         }
 
-        if (eZ != null)
+        if (job != null)
         {
-            eZ.SetFatalError(ex);
+            job.SetFatalError(ex);
         }
     }
 
@@ -601,13 +601,13 @@ class BackupRunner
     /// Windows Forms and registered thread errors go to the job in the same way as unhandled
     /// exceptions.
     /// </summary>
-    private void OnThreadException(object c, ThreadExceptionEventArgs d)
+    private void OnThreadException(object sender, ThreadExceptionEventArgs args)
     {
-        Logger.Error(LocalResource.VALUE__ID15, d.Exception);
+        Logger.Error(LocalResource.VALUE__ID15, args.Exception);
 
-        if (eZ != null)
+        if (job != null)
         {
-            eZ.SetFatalError(d.Exception);
+            job.SetFatalError(args.Exception);
         }
     }
 }

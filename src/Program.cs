@@ -8,26 +8,26 @@ using TorbeRo.Backup.Engine;
 /// </summary>
 class Program
 {
-    public static int Main(string[] c)
+    public static int Main(string[] args)
     {
         try
         {
-            var d = new BackupRunner();
-            return d.RunPlan(c) ? 0 : 1;
+            var runner = new BackupRunner();
+            return runner.RunPlan(args) ? 0 : 1;
         }
         catch (Exception e)
         {
-            var f = new System.Text.StringBuilder();
-            f.AppendFormat("An error occurred. Args=[{0}].", String.Join(",", c));
-            f.AppendLine();
-            f.AppendFormat("{0}: {1}", e.GetType().ToString(), e.Message);
-            f.AppendLine();
-            f.AppendFormat("{0}", e.StackTrace);
-            f.AppendLine();
+            var message = new System.Text.StringBuilder();
+            message.AppendFormat("An error occurred. Args=[{0}].", String.Join(",", args));
+            message.AppendLine();
+            message.AppendFormat("{0}: {1}", e.GetType().ToString(), e.Message);
+            message.AppendLine();
+            message.AppendFormat("{0}", e.StackTrace);
+            message.AppendLine();
 
             // Exceptions that escape RunPlan are written to the event log here, with the
             // arguments, type, message and stack trace.
-            EventLog.WriteEntry(EngineSettings.GetEventlogSource(), f.ToString(), EventLogEntryType.Error);
+            EventLog.WriteEntry(EngineSettings.GetEventlogSource(), message.ToString(), EventLogEntryType.Error);
 
             return 1;
         }
