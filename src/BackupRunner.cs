@@ -385,7 +385,7 @@ class BackupRunner
                         job = new GceRestoreStep(ez as RestoreDiskImagePlan);
                     }
                 }
-                else if ((int) (ez as RestoreDiskImagePlan).DiskImageRestoreType == (int) DiskImageRestoreTypeEnum.RESTORE_TO_DIRECTORY)
+                else if ((ez as RestoreDiskImagePlan).DiskImageRestoreType == DiskImageRestoreTypeEnum.RESTORE_TO_DIRECTORY)
                 {
                     job = new VmwareRestoreStep(ez as RestoreDiskImagePlan);
                 }
