@@ -160,8 +160,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         try
         {
-            var pf = new PlanFlag(plan.ID);
-            BandwidthMonitor.A(pf);
+            var planFlag = new PlanFlag(plan.ID);
+            BandwidthMonitor.A(planFlag);
         }
         catch (Exception ex)
         {
@@ -483,10 +483,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 Logger.b(LocalizedStrings.Messages.L(), ex2);
             }
         }
-        var num1 = EngineSettings.Instance.MemoryManagerMaxMemoryUsage;
-        var num2 = EngineSettings.Instance.MemoryManagerMaxDiskUsage;
+        var maxMemoryUsage = EngineSettings.Instance.MemoryManagerMaxMemoryUsage;
+        var maxDiskUsage = EngineSettings.Instance.MemoryManagerMaxDiskUsage;
         var memoryManagerTemporaryFolder = EngineSettings.Instance.MemoryManagerTemporaryFolder;
-        ExecutionCleanup.A().A(num1, num2, memoryManagerTemporaryFolder);
+        ExecutionCleanup.A().A(maxMemoryUsage, maxDiskUsage, memoryManagerTemporaryFolder);
         adR.A(EngineSettings.Instance.GetAllSortedNetworkShares());
         if (this.Connection2 != null)
         {
@@ -509,23 +509,23 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                     dedupConnection = this.Connection2 as DedupConnection;
                 }
                 // Pages through the failed files the dedup store reports. After each page,
-                // checkInterval becomes one past the largest id seen. The loop ends when a page
-                // adds nothing, which leaves num equal to checkInterval. An empty first page
+                // nextId becomes one past the largest id seen. The loop ends when a page
+                // adds nothing, which leaves startId equal to nextId. An empty first page
                 // therefore ends the loop at once.
                 if (dedupConnection != null && dedupConnection.DedupVersion >= new Version(2, 0, 0))
                 {
                     bool prepared = false;
-                    long checkInterval = -1L;
+                    long nextId = -1L;
                     int failedFilesCountInAttempt = 0;
-                    long num;
+                    long startId;
                     do
                     {
-                        num = checkInterval;
-                        var list = dedupConnection.GetFailedFailes(num);
+                        startId = nextId;
+                        var list = dedupConnection.GetFailedFailes(startId);
                         foreach (var failedFile in list)
                         {
                             failedFilesCountInAttempt++;
-                            checkInterval = Math.Max(failedFile.A(), checkInterval) + 1L;
+                            nextId = Math.Max(failedFile.A(), nextId) + 1L;
                             ErrorReporter.A(new OperationReport(dedupConnection, failedFile.C(), OperationTypes.DedupStatistics,
                                               failedFile.a(), failedFile.b(), this.Plan().ID, failedFile.B(), 0));
                             // PrepareBackup runs at most once, and only when at least one failed
@@ -544,10 +544,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         // every later pass also acknowledges its range, even an empty one.
                         if (failedFilesCountInAttempt > 0)
                         {
-                            dedupConnection.NotifyErrorsReported(num, checkInterval);
+                            dedupConnection.NotifyErrorsReported(startId, nextId);
                         }
                     }
-                    while (num != checkInterval);
+                    while (startId != nextId);
                 }
             }
         }
@@ -650,10 +650,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             return;
         }
-        var a = this.Plan().Actions.Pre.Failed ? this.Plan().Actions.Pre.ErrorMessage : null;
-        var sglog = new OperationReport(this.Plan().GetActualConnection(), a, OperationTypes.BackupPreAction,
+        var errorMessage = this.Plan().Actions.Pre.Failed ? this.Plan().Actions.Pre.ErrorMessage : null;
+        var report = new OperationReport(this.Plan().GetActualConnection(), errorMessage, OperationTypes.BackupPreAction,
                                  this.Plan().Actions.Pre.FullCommandLine, 0L, this.Plan().ID, DateTime.Now, (int)stopwatch.Elapsed.TotalSeconds);
-        ErrorReporter.A(sglog);
+        ErrorReporter.A(report);
         if (this.Plan().Actions.Pre.Failed && this.Plan().Actions.Pre.TerminateOnFailure)
         {
             this.InterruptedReason = EngineInterruptedReason.PreActionFailed;
@@ -877,19 +877,19 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         // starts at 90% of the threshold. Example: 500 GiB at 0.02 per GB costs 10.0. A threshold
         // of 10 gives a band starting at 9, so the cost has reached the threshold. A threshold of
         // 12 gives a band from 10.8, so no message is returned.
-        var num = this.GetCostEstimates().CurrentDataSize / 1024d / 1024d / 1024d;
-        var num2 = this.GetCostEstimates().PriceGB * num;
-        var num3 = 0.0;
-        // A threshold of zero or less leaves num3 at 0, and both checks below then return nothing.
+        var dataSizeGb = this.GetCostEstimates().CurrentDataSize / 1024d / 1024d / 1024d;
+        var cost = this.GetCostEstimates().PriceGB * dataSizeGb;
+        var warningCost = 0.0;
+        // A threshold of zero or less leaves warningCost at 0, and both checks below then return nothing.
         if (this.GetCostEstimates().ThresholdCost > 0.0)
         {
-            num3 = this.GetCostEstimates().ThresholdCost - this.GetCostEstimates().ThresholdCost * 0.1;
+            warningCost = this.GetCostEstimates().ThresholdCost - this.GetCostEstimates().ThresholdCost * 0.1;
         }
-        if (num3 != 0.0 && num2 != 0.0 && num2 >= num3 && num2 < this.GetCostEstimates().ThresholdCost)
+        if (warningCost != 0.0 && cost != 0.0 && cost >= warningCost && cost < this.GetCostEstimates().ThresholdCost)
         {
             return LocalizedStrings.Messages.q();
         }
-        if (num3 != 0.0 && num2 != 0.0 && num2 >= this.GetCostEstimates().ThresholdCost)
+        if (warningCost != 0.0 && cost != 0.0 && cost >= this.GetCostEstimates().ThresholdCost)
         {
             return LocalizedStrings.Messages.R();
         }
@@ -1172,13 +1172,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     public virtual bool ShouldSendNotification()
     {
-        var flag = this.Plan().Notification.SendNotification;
+        var send = this.Plan().Notification.SendNotification;
         if (this.Plan().Notification.OnlyOnFailure && this.Status3().Mode != ExecutionStatus.Error &&
             this.Status3().Mode != ExecutionStatus.Warning && this.Status3().Mode != ExecutionStatus.InterruptedBySchedule)
         {
-            flag = false;
+            send = false;
         }
-        return flag;
+        return send;
     }
     
     /// <summary>
@@ -1265,16 +1265,16 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 {
                     if (this.Connection2.CostThresholdEnabled && this.Connection2.CostShowEstimation)
                     {
-                        var num = this.Counter.A(true);
+                        var uploadedBytes = this.Counter.A(true);
                         try
                         {
                             // Converts the cost threshold into the bytes still affordable at the
                             // per-GB price, minus the bytes already counted. Example: a threshold
                             // of 10 at 0.02 per GB is 500 GiB, which is 536870912000 bytes, less
-                            // num. A price of zero gives infinity, and the checked cast then
+                            // uploadedBytes. A price of zero gives infinity, and the checked cast then
                             // throws.
                             this.SpaceAvailable = checked((long)(this.Connection2.CostThreshold * 1024.0 * 1024.0 *
-                                             1024.0 / this.Connection2.CostPriceGB - num));
+                                             1024.0 / this.Connection2.CostPriceGB - uploadedBytes));
                         }
                         catch (OverflowException)
                         {
@@ -1364,10 +1364,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.Status3().Save(ExecutionStatus.PostAction);
         Stopwatch stopwatch = Stopwatch.StartNew();
         this.Plan().Actions.Post.Run();
-        var a = this.Plan().Actions.Post.Failed ? this.Plan().Actions.Post.ErrorMessage : null;
-        var sglog = new OperationReport(this.Plan().GetActualConnection(), a, OperationTypes.BackupPostAction,
+        var errorMessage = this.Plan().Actions.Post.Failed ? this.Plan().Actions.Post.ErrorMessage : null;
+        var report = new OperationReport(this.Plan().GetActualConnection(), errorMessage, OperationTypes.BackupPostAction,
                                  this.Plan().Actions.Post.FullCommandLine, 0L, this.Plan().ID, DateTime.Now, (int)stopwatch.Elapsed.TotalSeconds);
-        ErrorReporter.A(sglog);
+        ErrorReporter.A(report);
     }
     
     public void SetFatalError(Exception exception)
@@ -1382,10 +1382,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     internal virtual void Interrupt(EngineInterruptedReason reason)
     {
-        var flag = false;
+        var lockTaken = false;
         try
         {
-            Monitor.Enter(this.StatusLock, ref flag);
+            Monitor.Enter(this.StatusLock, ref lockTaken);
             if (this.IsInterrupted)
             {
                 return;
@@ -1431,7 +1431,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         finally
         {
-            if (flag)
+            if (lockTaken)
             {
                 Monitor.Exit(this.StatusLock);
             }
@@ -1823,13 +1823,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         try
         {
-            var timeSpan = new TimeSpan(0L);
-            long num = 0L;
+            var processorTime = new TimeSpan(0L);
+            long peakMemory = 0L;
             try
             {
                 var currentProcess = Process.GetCurrentProcess();
-                timeSpan = currentProcess.TotalProcessorTime;
-                num = currentProcess.PeakPagedMemorySize64;
+                processorTime = currentProcess.TotalProcessorTime;
+                peakMemory = currentProcess.PeakPagedMemorySize64;
             }
             catch (Exception ex)
             {
@@ -1837,10 +1837,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             if (this.Plan() != null)
             {
-                ErrorReporter.A(this.Plan().ID, this.Status3(), timeSpan, num, this.Plan().Name);
+                ErrorReporter.A(this.Plan().ID, this.Status3(), processorTime, peakMemory, this.Plan().Name);
             }
             Logger.a(LocalizedStrings.Messages.al(), SizeFormatter.a(DateTime.UtcNow.Subtract(this.StartTime)),
-                          SizeFormatter.A(num), SizeFormatter.a(timeSpan), tm.A(),
+                          SizeFormatter.A(peakMemory), SizeFormatter.a(processorTime), tm.A(),
                           tm.a(), BandwidthMonitor.A());
             Logger.a(LocalizedStrings.Messages.aM(), EngineSettings.ProductName,
                           FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
@@ -2171,25 +2171,25 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             return;
         }
         var deletedFileCount = this.Status3().DeletedFileCount;
-        var num = 85;
+        var progress = 85;
         if (this.Status3().FilesToDeleteCount > 0)
         {
             // Deletion progress runs in the 85..99 band. With a known total the band scales
             // linearly: 50 of 100 deleted gives 85 + 7 = 92. Integer division truncates.
-            num += 14 * deletedFileCount / this.Status3().FilesToDeleteCount;
+            progress += 14 * deletedFileCount / this.Status3().FilesToDeleteCount;
         }
         else if (deletedFileCount > 0)
         {
             // With no known total, progress grows logarithmically. Example: 10 deleted gives 85 +
             // (int)ln(30) = 85 + 3 = 88.
-            num += (int)Math.Log(3 * deletedFileCount);
+            progress += (int)Math.Log(3 * deletedFileCount);
         }
         // The value is capped below 100, so deletion never reports the run as finished.
-        if (num > 99)
+        if (progress > 99)
         {
-            num = 99;
+            progress = 99;
         }
-        this.Status3().Progress = num;
+        this.Status3().Progress = progress;
         this.Status3().Save();
     }
     
@@ -2323,11 +2323,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     private void OnStatusTimer(object state)
     {
-        var flag = false;
+        var lockTaken = false;
         try
         {
-            flag = Monitor.TryEnter(this.statusTimer);
-            if (flag)
+            lockTaken = Monitor.TryEnter(this.statusTimer);
+            if (lockTaken)
             {
                 this.status.Save();
             }
@@ -2338,7 +2338,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         finally
         {
-            if (flag)
+            if (lockTaken)
             {
                 Monitor.Exit(this.statusTimer);
             }
