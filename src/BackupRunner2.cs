@@ -1496,13 +1496,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             Logger.C(LocalizedStrings.Messages.aC(), new object[0]);
             return;
         }
-        var text = EngineSettings.DefaultSettingsFolder;
-        char[] trimChars = {'\\'};
-        var text2 = text.TrimEnd(trimChars);
-        text = planFlag.PlanFolder;
-        char[] array2 = {'\\'};
-        var text3 = text.TrimEnd(array2);
-        if (planFlag.PlanID != this.Plan().ID || string.Compare(text2, text3, StringComparison.OrdinalIgnoreCase) != 0)
+        var settingsFolder = EngineSettings.DefaultSettingsFolder.TrimEnd('\\');
+        var planFolder = planFlag.PlanFolder.TrimEnd('\\');
+        if (planFlag.PlanID != this.Plan().ID || string.Compare(settingsFolder, planFolder, StringComparison.OrdinalIgnoreCase) != 0)
         {
             return;
         }
@@ -2159,8 +2155,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         ErrorReporter.A(new OperationReport(item));
         if (this.Status3() != null)
         {
-            var d = this.Status3();
-            d.DeletedFileCount += 1;
+            this.Status3().DeletedFileCount += 1;
         }
     }
     
