@@ -96,7 +96,7 @@ internal class EngineErrorTracker
                     _exceptions[in_operation.e().GetType()] = new NamedValue
                     {
                         Label = in_operation.F(),
-                        Index = 1
+                        Count = 1
                     };
                 }
                 else
@@ -107,7 +107,7 @@ internal class EngineErrorTracker
                         // NamedValue is changed in place through the stored reference, which
                         // requires it to be a class; if it were a struct the count would not
                         // update.
-                        current.Index += 1;
+                        current.Count += 1;
                     }
                 }
             }

@@ -1,10 +1,10 @@
 /// <summary>
-/// Label paired with an integer index; no rule ties the two together.
+/// Label paired with an integer count; no rule ties the two together.
 /// </summary>
 internal class NamedValue
 {
     private string label;
-    private int index;
+    private int count;
 
     public string Label
     {
@@ -12,9 +12,9 @@ internal class NamedValue
         set { label = value; }
     }
 
-    public int Index
+    public int Count
     {
-        get { return index; }
-        set { index = value; }
+        get { return count; }
+        set { count = value; }
     }
 }
