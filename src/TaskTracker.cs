@@ -9,7 +9,7 @@ using TorbeRo.Base.StreamImpl;
 /// </summary>
 internal class TaskTracker
 {
-	private List<Task> Threads = new List<Task>();
+	private List<Task> tasks = new List<Task>();
 
 	public TaskTracker()
 	{
@@ -17,15 +17,15 @@ internal class TaskTracker
 
 	public void StartTask(Action action, ICancelable flag)
 	{
-		Task thread;
+		Task task;
 		// Adding inside the lock keeps the list consistent with WaitForAll, which scans it under
 		// the same lock.
-		lock (Threads)
+		lock (tasks)
 		{
-			thread = Task.Factory.StartNew(action);
+			task = Task.Factory.StartNew(action);
 			// Every task pulses the waiter on finish, including after a fault or cancellation.
-			thread.ContinueWith(HandleFinish);
-			Threads.Add(thread);
+			task.ContinueWith(HandleFinish);
+			tasks.Add(task);
 		}
 	}
 
@@ -34,33 +34,33 @@ internal class TaskTracker
 	/// </summary>
 	public void WaitForAll()
 	{
-		int cnt;
-		lock (Threads)
+		int unfinished;
+		lock (tasks)
 		{
 			do
 			{
-				cnt = 0;
+				unfinished = 0;
 				List<Task> remove = new List<Task>();
-				foreach (Task thread in Threads)
+				foreach (Task task in tasks)
 				{
-					if (thread.IsCompleted)
+					if (task.IsCompleted)
 					{
-						remove.Add(thread);
+						remove.Add(task);
 					}
 					else
 					{
-						cnt++;
+						unfinished++;
 						// Monitor.Wait releases the lock, so HandleFinish can pulse and StartTask
 						// can add tasks during the wait.
-						Monitor.Wait(Threads);
+						Monitor.Wait(tasks);
 						break;
 					}
 				}
-				foreach (Task thread in remove)
+				foreach (Task task in remove)
 				{
-					Threads.Remove(thread);
+					tasks.Remove(task);
 				}
-			} while (cnt != 0);
+			} while (unfinished != 0);
 		}
 	}
 
@@ -72,9 +72,9 @@ internal class TaskTracker
 	{
 		try
 		{
-			lock (Threads)
+			lock (tasks)
 			{
-				Monitor.Pulse(Threads);
+				Monitor.Pulse(tasks);
 			}
 		}
 		catch (Exception ex)
