@@ -12,10 +12,9 @@ public class CancelLink: IDisposable
 
     public CancelLink(ICancelable settingsCancelable, ICancelable canceller)
     {
-        var tempCancelable = settingsCancelable;
         // The lambda captures the settings cancelable, so cancelling the secondary always cancels
         // the primary; the reverse direction is not wired.
-        _wasCanceledHandler = (s, e) => tempCancelable.Cancel();
+        _wasCanceledHandler = (s, e) => settingsCancelable.Cancel();
 
         Primary = settingsCancelable;
         Secondary = canceller;
