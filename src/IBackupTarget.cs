@@ -28,7 +28,7 @@ interface IBackupTarget
 
 internal interface IOracleBackupJob : IBackupTarget
 {
-    void Notify(BackupNotificationBase p0);
+    void Notify(BackupNotificationBase notification);
 
     [SpecialName]
     OracleBackupType BackupType { get; }
