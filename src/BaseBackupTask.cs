@@ -201,7 +201,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             foreach (string settingsFile in GetBackupIgnoreNames())
             {
-                ((BackupRunner2)this).WaitIfPaused(Messages.CollectingSettingsVersions());
+                WaitIfPaused(Messages.CollectingSettingsVersions());
                 string historyPath = string.Format(Messages.ConfigurationFilePathFormat(),
                     HistoryPathHelper.ConfigurationFolderName, BackupPathHelper.GetRelativeName(settingsFile));
                 TorbeRo.Backup.Engine.PlanHistory.File file =
@@ -549,8 +549,8 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             UploadManager.AddProcessHandler(new ProcessEventHandler(OnBackupServiceInformationMessage));
             UploadManager.AddItemHandler(OnSearchItem);
             UploadManager.AddStateHandler(OnOperationStateChanged);
-            ((BackupRunner2)this).AddPausedHandler(OnPaused);
-            ((BackupRunner2)this).AddResumedHandler(OnResumed);
+            AddPausedHandler(OnPaused);
+            AddResumedHandler(OnResumed);
             PrepareGfsBackup((IBackupFileSettings)Plan);
 
             try
@@ -777,7 +777,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                     }
                     Thread.Sleep(1000);
                     ThrowIfInterrupted();
-                    ((BackupRunner2)this).WaitIfPaused(Messages.WaitingForDeleteQueue());
+                    WaitIfPaused(Messages.WaitingForDeleteQueue());
                 }
             }
 
@@ -790,12 +790,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
 
             base.AddToDeleteQueue(args, backupItem);
-            ((BackupRunner2)this).WaitIfPaused(Messages.CollectingFilesToDelete());
+            WaitIfPaused(Messages.CollectingFilesToDelete());
         }
 
         // A null entry is always queued after the last item, even when no item was found.
         base.AddToDeleteQueue(args, null);
-        ((BackupRunner2)this).WaitIfPaused(Messages.CollectingFilesToDelete());
+        WaitIfPaused(Messages.CollectingFilesToDelete());
     }
 
     private void OnItemFound(object sender, EventArgs<BackupItem> e)
@@ -1383,7 +1383,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         TorbeRo.Client.SG.MBS.BackupNotificationFiles request =
             new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
-        ((BackupRunner2)this).FillClientNotification(request);
+        FillClientNotification(request);
 
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
@@ -1714,17 +1714,17 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     private void OnRetentionProgress(object sender, EventArgs e)
     {
-        ((BackupRunner2)this).WaitIfPaused(Messages.RetentionInProgress());
+        WaitIfPaused(Messages.RetentionInProgress());
     }
 
     private void OnUploadIdle(object sender, EventArgs e)
     {
-        ((BackupRunner2)this).WaitIfPaused(Messages.UploadInProgress());
+        WaitIfPaused(Messages.UploadInProgress());
     }
 
     private void OnSettingsUploaded(object sender, EventArgs e)
     {
-        ((BackupRunner2)this).WaitIfPaused(Messages.SettingsUploadInProgress());
+        WaitIfPaused(Messages.SettingsUploadInProgress());
     }
 
     /// <summary>

@@ -79,7 +79,7 @@ abstract class CloudRestoreEngine : BackupRunner2
                 return;
             }
             base.Interrupt(reason);
-            ((CancelableState)CancelSource).Cancel();
+            CancelSource.Cancel();
             // The runner is created lazily and may still be null if the interrupt arrives before
             // the restore starts.
             if (Runner != null)
