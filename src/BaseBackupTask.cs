@@ -149,7 +149,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// Settings files whose stored versions are pruned along with the plan's data.
     /// </summary>
-    private IEnumerable<string> GetBackupIgnoreNames()
+    private IEnumerable<string> GetSettingsFileNames()
     {
         List<string> names = new List<string>();
 
@@ -199,7 +199,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // the plan is saved in the cloud.
         if (((BasePlan)Plan).SavePlanInCloud)
         {
-            foreach (string settingsFile in GetBackupIgnoreNames())
+            foreach (string settingsFile in GetSettingsFileNames())
             {
                 WaitIfPaused(Messages.CollectingSettingsVersions());
                 string historyPath = string.Format(Messages.ConfigurationFilePathFormat(),
@@ -430,8 +430,6 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         PrepareBackup();
 
-        // This calls the base version. The UpdateTrackerPlan in this class hides it and builds the
-        // detailed report instead.
         if (updateTracker)
         {
             base.UpdateTrackerPlan();
@@ -895,7 +893,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// get number of failed files during backup operation
     /// </summary>
-    protected new int IgnoresPathNotFound()
+    protected int GetFailedFileCount()
     {
         int failedFiles = Status3().TotalFailedFileCount;
         if (ActiveScanner != null)
@@ -910,10 +908,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// Uploaded plus failed files. 90 uploaded and 10 failed give 100 files to back up.
     /// </summary>
-    protected new int AllFilesUploaded()
+    protected int GetFilesToBackupCount()
     {
         int processedFiles = Status3().TotalUploadedFileCount;
-        processedFiles += IgnoresPathNotFound();
+        processedFiles += GetFailedFileCount();
         return processedFiles;
     }
 
@@ -932,11 +930,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     }
 
     /// <summary>
-    /// Builds and uploads the detailed report. It hides the base member, and OnBeforeFinish calls
-    /// this version. A report is made only when generation is on, the connection supports detailed
-    /// reports, filename encryption is off, and a status and Transfer exist.
+    /// Builds and uploads the detailed report. OnBeforeFinish calls it. A report is made only when
+    /// generation is on, the connection supports detailed reports, filename encryption is off, and
+    /// a status and Transfer exist.
     /// </summary>
-    protected new void UpdateTrackerPlan()
+    protected void UploadDetailedReport()
     {
         // Cleared first so a URL from an earlier run is never reported.
         _detailedReportUrl = string.Empty;
@@ -1237,10 +1235,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             xml.WriteAttributeString(Messages.ReportFilesDeleted(), Status3().TotalDeletedFileCount.ToString());
             // Errors and FilesToBackup use the same sums as the notifications.
-            xml.WriteAttributeString(Messages.ReportErrors(), IgnoresPathNotFound().ToString());
+            xml.WriteAttributeString(Messages.ReportErrors(), GetFailedFileCount().ToString());
             xml.WriteAttributeString(Messages.ReportFilesScanned(), Status3().TotalScannedFileCount.ToString());
             xml.WriteAttributeString(Messages.ReportDataScanned(), Status3().TotalScannedFileSize.ToString());
-            xml.WriteAttributeString(Messages.ReportFilesToBackup(), AllFilesUploaded().ToString());
+            xml.WriteAttributeString(Messages.ReportFilesToBackup(), GetFilesToBackupCount().ToString());
             xml.WriteAttributeString(Messages.ReportDataToBackup(), Status3().TotalDataSize.ToString());
             xml.WriteAttributeString(Messages.ReportFilesCopied(), Status3().TotalUploadedFileCount.ToString());
             xml.WriteAttributeString(Messages.ReportDataCopied(), Status3().TotalUploadedFileSize.ToString());
@@ -1340,7 +1338,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// </summary>
     protected override void OnBeforeFinish()
     {
-        UpdateTrackerPlan();
+        UploadDetailedReport();
 
         if (UploadManager != null)
         {
@@ -1379,7 +1377,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
         }
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
 
         TorbeRo.Client.SG.MBS.BackupNotificationFiles request =
             new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
@@ -1388,7 +1386,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
         request.FilesScanned = Status3().TotalScannedFileCount;
-        request.FilesToBackup = AllFilesUploaded();
+        request.FilesToBackup = GetFilesToBackupCount();
         request.DataCopied = Status3().TotalUploadedFileSize;
         request.DataToBackup = Status3().TotalDataSize;
         request.DataScanned = Status3().TotalScannedFileSize;
@@ -1442,7 +1440,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
         }
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
 
         TorbeRo.Backup.Engine.WebService.BackupNotificationFiles request =
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
@@ -1451,7 +1449,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
         request.FilesScanned = Status3().TotalScannedFileCount;
-        request.FilesToBackup = AllFilesUploaded();
+        request.FilesToBackup = GetFilesToBackupCount();
         request.DataCopied = Status3().TotalUploadedFileSize;
         request.DataToBackup = Status3().TotalDataSize;
         request.DataScanned = Status3().TotalScannedFileSize;
@@ -1498,7 +1496,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
         }
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
 
         TorbeRo.Backup.Engine.WebService.BackupNotificationFiles request =
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
@@ -1507,7 +1505,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
         request.FilesScanned = Status3().TotalScannedFileCount;
-        request.FilesToBackup = AllFilesUploaded();
+        request.FilesToBackup = GetFilesToBackupCount();
         request.DataCopied = Status3().TotalUploadedFileSize;
         request.DataToBackup = Status3().TotalDataSize;
         request.DataScanned = Status3().TotalScannedFileSize;
@@ -1531,7 +1529,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         string importPlanStatus = string.Empty;
         string importJobId = string.Empty;
         string importJobCreatedOn = string.Empty;
-        string importLoacationStatus = string.Empty;
+        string importLocationStatus = string.Empty;
         string importJobProgress = string.Empty;
         if (ImportInfo != null)
         {
@@ -1543,7 +1541,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             importPlanStatus = ImportInfo.ImportBackupPlanStatus.ToString();
             importJobId = ImportInfo.JobID;
             importJobCreatedOn = ImportInfo.JobCreationDate.ToString();
-            importLoacationStatus = ImportInfo.ImportDeviceLocationStatus.ToString();
+            importLocationStatus = ImportInfo.ImportDeviceLocationStatus.ToString();
             importJobProgress = ImportInfo.ImportJobProgressStatus.ToString();
         }
 
@@ -1563,7 +1561,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             diffFileSize,
             importBackupToDisk, ImportBackupToDisk,
             importPlanStatus, importJobId, importJobCreatedOn,
-            importLoacationStatus,
+            importLocationStatus,
             importJobProgress,
             _detailedReportUrl);
     }
@@ -1617,14 +1615,14 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.FilesFoldersToBackup());
-        content.Append(AllFilesUploaded());
+        content.Append(GetFilesToBackupCount());
         content.Append(Environment.NewLine);
 
         content.Append(Messages.FilesFoldersBackedUp());
         content.Append(Status3().TotalUploadedFileCount);
         content.Append(Environment.NewLine);
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
         content.Append(Messages.FilesFoldersFailedToBackup());
         content.Append(failedFiles);
         content.Append(Environment.NewLine);
