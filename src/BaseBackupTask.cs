@@ -263,11 +263,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 }
             }
 
-            if (Scanner != null)
+            if (HybridWorker != null)
             {
                 try
                 {
-                    Scanner.Cancel();
+                    HybridWorker.Cancel();
                     Logger.Warn((object)Messages.HybridServiceStopping());
                 }
                 catch (Exception e)
@@ -285,7 +285,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
     }
 
-    protected override bool NotifyPlanStarted
+    protected override bool SkipsInUseFiles
     {
         get { return Plan.SkipInUseFiles; }
     }
@@ -330,7 +330,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             return ExecutionStatus.Error;
         }
 
-        if (Scanner != null && Scanner.IsAccessCountExceeded())
+        if (HybridWorker != null && HybridWorker.IsAccessCountExceeded())
         {
             er = BuildSpaceError(printOutput, Plan2.GetActualHybridConnection(), IsHybridLimited,
                 HybridRestoreAvailable);
@@ -673,12 +673,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     private void OnOperationStateChanged(object sender, OperationStateEventArgs e)
     {
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     private void OnSearchItem(object sender, ItemEventArgs e)
     {
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     /// <summary>
@@ -709,7 +709,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         BackupServiceHost.GetInstance().DisposeObservers();
     }
 
-    private void NotifyProgress()
+    private void ThrottleActiveScanner()
     {
         base.SaveSettingsFiles(ActiveScanner);
     }
@@ -726,7 +726,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             return;
         }
 
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     protected override void PrepareDeletes(ProcessingArgs args)
@@ -782,9 +782,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             BackupItem backupItem = (BackupItem)item;
             // The multi-delete connection comes from the first item whose connection supports it,
             // and only while none is set yet.
-            if (base.IsBackupSuccessful == null && backupItem.GetConnection().IsSupportMultiDelete)
+            if (MultiDeleteConnection == null && backupItem.GetConnection().IsSupportMultiDelete)
             {
-                base.IsBackupSuccessful = backupItem.GetConnection();
+                MultiDeleteConnection = backupItem.GetConnection();
             }
 
             base.AddToDeleteQueue(args, backupItem);
@@ -799,7 +799,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     private void OnItemFound(object sender, EventArgs<BackupItem> e)
     {
         UploadManager.Enqueue(e.Params);
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     /// <summary>

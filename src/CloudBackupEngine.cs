@@ -41,7 +41,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	protected bool SizeLimitExceeded;
 	protected readonly BaseBackupPlan Plan5;
 	protected BackupSession FileSearch;
-	protected BackupFileUploader Scanner;
+	protected BackupFileUploader HybridWorker;
 	protected ImportBackupPlanInfo ImportInfo;
 	private EngineErrorTracker errorTracker;
 	protected bool ImportBackupToDisk;
@@ -238,7 +238,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return errorTracker;
 	}
 
-	protected new virtual bool NotifyPlanStarted
+	protected virtual bool SkipsInUseFiles
 	{
 		get
 		{
@@ -293,13 +293,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			return ExecutionStatus.Error;
 		}
 
-		if (Scanner != null && Scanner.IsLimitExceeded)
+		if (HybridWorker != null && HybridWorker.IsLimitExceeded)
 		{
 			aError = BuildSpaceError(aWriteStatus, Plan2.GetActualHybridConnection(), IsHybridLimited, HybridRestoreAvailable);
 			return ExecutionStatus.Error;
 		}
 
-		if (Scanner != null && Scanner.MissingPaths.Count > 0)
+		if (HybridWorker != null && HybridWorker.MissingPaths.Count > 0)
 		{
 			if (aWriteStatus)
 			{
@@ -308,7 +308,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			if (!IgnoresPathNotFound())
 			{
-				aError = new PathNotExistsError(ErrorMessageFactory.PathNotExists(), Scanner.MissingPaths);
+				aError = new PathNotExistsError(ErrorMessageFactory.PathNotExists(), HybridWorker.MissingPaths);
 				return ExecutionStatus.Failed;
 			}
 		}
@@ -434,8 +434,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			return ExecutionStatus.Error;
 		}
 
-		// Transient I/O counts fail the run only for engines whose NotifyPlanStarted is false.
-		if (errorTracker.TransientIoCount > 0 && !NotifyPlanStarted)
+		// Transient I/O counts fail the run only for engines whose SkipsInUseFiles is false.
+		if (errorTracker.TransientIoCount > 0 && !SkipsInUseFiles)
 		{
 			if (aWriteStatus)
 			{
@@ -474,7 +474,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		{
 			string mbsLimitStr;
 
-			if (Scanner != null && Scanner.IsLimitExceeded && HybridLimits != null)
+			if (HybridWorker != null && HybridWorker.IsLimitExceeded && HybridLimits != null)
 			{
 				mbsLimitStr = SizeFormatter.Format(HybridLimits.SpaceLimit);
 			}
@@ -1085,12 +1085,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			HistoryDatabase util = SqliteDatabaseAccessor.GetDatabaseUtil(destConnection, false);
 
-			Scanner = CreateHybridCopyUploader(sourceConnection, destConnection);
-			Scanner.SetSpaceLimit(HybridSpaceAvailable);
-			Scanner.AddItemFoundHandler(hybridWorker_FileFound);
-			UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(Scanner));
+			HybridWorker = CreateHybridCopyUploader(sourceConnection, destConnection);
+			HybridWorker.SetSpaceLimit(HybridSpaceAvailable);
+			HybridWorker.AddItemFoundHandler(hybridWorker_FileFound);
+			UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(HybridWorker));
 
-			((HybridCopyUploader)Scanner).StartFailed(aHybridFailedList);
+			((HybridCopyUploader)HybridWorker).StartFailed(aHybridFailedList);
 
 			Status3().SearchFinished = true;
 			UploadManager.PopulateOperations();
@@ -1102,7 +1102,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			// The one-second pause before Finish follows the wait for the upload manager.
 			Thread.Sleep(1000);
 
-			((HybridUploader)Scanner).Finish(Plan(), 0, null, ((HybridCopyUploader)Scanner).DeletedEvents, ((HybridCopyUploader)Scanner).IgnoredVersions, util, aHybridRequest);
+			((HybridUploader)HybridWorker).Finish(Plan(), 0, null, ((HybridCopyUploader)HybridWorker).DeletedEvents, ((HybridCopyUploader)HybridWorker).IgnoredVersions, util, aHybridRequest);
 		}
 		finally
 		{
@@ -1393,12 +1393,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					UploadManager = new PlanUploadSession(Plan5.ID, Counter, Status3(), false);
 				}
 
-				Scanner = CreateHybridUploader(sourceConnection, items);
-				Scanner.SetSpaceLimit(HybridSpaceAvailable);
-				Scanner.AddItemFoundHandler(hybridWorker_FileFound);
-				UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(Scanner));
+				HybridWorker = CreateHybridUploader(sourceConnection, items);
+				HybridWorker.SetSpaceLimit(HybridSpaceAvailable);
+				HybridWorker.AddItemFoundHandler(hybridWorker_FileFound);
+				UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(HybridWorker));
 
-				Scanner.Start(items, new PlanItems(), Plan().ID);
+				HybridWorker.Start(items, new PlanItems(), Plan().ID);
 
 				Status3().SearchFinished = true;
 				UploadManager.PopulateOperations();
@@ -1409,7 +1409,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				Thread.Sleep(1000);
 
-				((HybridUploader)Scanner).Finish(Plan(), planRun, fileSets, ((HybridUploader)Scanner).DeletedItems, logs, util, null);
+				((HybridUploader)HybridWorker).Finish(Plan(), planRun, fileSets, ((HybridUploader)HybridWorker).DeletedItems, logs, util, null);
 			}
 			catch
 			{
@@ -1567,7 +1567,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 	}
 
-	private bool UseArchiving()
+	private bool IsNotArchivePlan()
 	{
 		Plan currentPlan = Plan() as Plan;
 		bool useArchive = currentPlan != null && currentPlan.IsArchive;
@@ -1610,7 +1610,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			{
 				Logger.Warning(Messages.RansomwareDetected());
 			}
-			else if (UploadManager.Error == null && UseArchiving())
+			else if (UploadManager.Error == null && IsNotArchivePlan())
 			{
 				object mode = Status3().Mode;
 				if (!ByteEncoder.IsOneOf(mode, new object[] { ExecutionStatus.Success, ExecutionStatus.Warning, ExecutionStatus.Interrupted, ExecutionStatus.Canceled }))
@@ -1653,7 +1653,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		base.WaitIfPaused(Messages.CheckProcessCompleted());
 	}
 
-	public new BaseConnection IsBackupSuccessful
+	public BaseConnection MultiDeleteConnection
 	{
 		get { return multiDeleteConnection; }
 		set { multiDeleteConnection = value; }
@@ -1781,7 +1781,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 						return;
 					}
 
-					MultiDeleteItem multiDelete = new MultiDeleteItem(pendingDeleteTasks, pendingDeleteItems, IsBackupSuccessful);
+					MultiDeleteItem multiDelete = new MultiDeleteItem(pendingDeleteTasks, pendingDeleteItems, MultiDeleteConnection);
 					multiDelete.SetItemType(pendingDeleteItems[0].GetType());
 
 					Logger.Debug(Messages.MultiDeleteRange(), pendingDeleteTasks[0].Key, pendingDeleteTasks[pendingDeleteTasks.Count - 1].Key);
@@ -1823,9 +1823,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			// The first connection seen that supports multi-delete becomes the connection for
 			// every batch built after it.
-			if (IsBackupSuccessful == null && item.Connection.IsSupportMultiDelete)
+			if (MultiDeleteConnection == null && item.Connection.IsSupportMultiDelete)
 			{
-				IsBackupSuccessful = item.Connection;
+				MultiDeleteConnection = item.Connection;
 			}
 
 			AddToDeleteQueue(aArgs, item);
