@@ -576,24 +576,24 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected new bool AllFilesUploaded()
 	{
-		bool wasSearched = false;
+		bool allSucceeded = false;
 		// True only for a run that was not interrupted, uploaded at least one file, and has every
 		// processed item Succeed or Done. Zero uploads gives false.
 		if (InterruptedReason == EngineInterruptedReason.None && Status3().UploadedFileCount > 0)
 		{
-			wasSearched = true;
+			allSucceeded = true;
 
 			foreach (BackupItem item in UploadManager.GetProcessedItems())
 			{
 				if (item.OperationStatus != OperationStatus.Succeed && item.OperationStatus != OperationStatus.Done)
 				{
-					wasSearched = false;
+					allSucceeded = false;
 					break;
 				}
 			}
 		}
 
-		return wasSearched;
+		return allSucceeded;
 	}
 
 	protected bool ProcessSnowballImport(ref bool isSearch, ref bool isUpload)
@@ -860,16 +860,16 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		StorageClient client = StorageClientFactory.Create(sourceConnection.GetServer());
 		ListingResult listing = null;
 
-		CancellationState removeListing = null;
+		CancellationState listingCancel = null;
 
 		if (CancelToken != null)
 		{
-			removeListing = new CancelableHandle();
-			removeListing.WasCancelled += (sender, args) => CancelToken.Cancel();
-			CancelToken.WasCancelled += (sender, args) => removeListing.Cancel();
+			listingCancel = new CancelableHandle();
+			listingCancel.WasCancelled += (sender, args) => CancelToken.Cancel();
+			CancelToken.WasCancelled += (sender, args) => listingCancel.Cancel();
 		}
 
-		listing = client.ListFiles(actualConnection.Bucket, actualConnection.BackupPrefix, Messages.EmptyText(), (ListingFilter)null, new ListingOptions(null, SearchType.Recursive), removeListing);
+		listing = client.ListFiles(actualConnection.Bucket, actualConnection.BackupPrefix, Messages.EmptyText(), (ListingFilter)null, new ListingOptions(null, SearchType.Recursive), listingCancel);
 
 		CommandQueue runningCommands = new CommandQueue();
 		runningCommands.SetJobTimestamp(jobCreationTime);
@@ -893,19 +893,19 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					if (TryRemoveBlockLevelFileSearchPrefix(ref removePath, sourceConnection.Bucket))
 					{
 						string destDeleteFileName = UpdateSnowballFileName(removePath, oldPrefix, newPrefix);
-						ListingEntry co = null;
+						ListingEntry listedEntry = null;
 						if (listing != null)
 						{
-							co = listing.Items[destDeleteFileName];
+							listedEntry = listing.Items[destDeleteFileName];
 						}
 
-						if (co == null)
+						if (listedEntry == null)
 						{
 							Logger.Debug(Messages.NotSnowballed(), destDeleteFileName, removePath);
 						}
 						else
 						{
-							FileVersion dummyVersion = new FileVersion(null, DateTime.Now, co.Size);
+							FileVersion dummyVersion = new FileVersion(null, DateTime.Now, listedEntry.Size);
 
 							SnowballRenameFile(client, sourceConnection, destDeleteFileName, removePath, dummyVersion, runningCommands);
 						}
@@ -946,13 +946,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				{
 					// For block-level versions the listed manifest size replaces CompressedSize
 					// before copying.
-					ListingEntry centralDirectoryFile = listing.Items[destFileName];
-					if (centralDirectoryFile == null)
+					ListingEntry manifestEntry = listing.Items[destFileName];
+					if (manifestEntry == null)
 					{
 						Logger.Debug(Messages.SnowballManifestNotFound(), destFileName);
 						continue;
 					}
-					version.CompressedSize = centralDirectoryFile.Size;
+					version.CompressedSize = manifestEntry.Size;
 				}
 				SnowballRenameFile(client, sourceConnection, destFileName, cloudPath, version, runningCommands);
 			}
@@ -1110,13 +1110,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			// early.
 			Logger.Debug(Messages.EnumerationCanceled(), CancelToken != null ? CancelToken.Cancelled : false);
 
-			int SegmentLimitLocal = Counter.GetMaxConnection(Transfer.GetConnection());
+			int maxConnections = Counter.GetMaxConnection(Transfer.GetConnection());
 
-			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, SegmentLimitLocal);
+			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, maxConnections);
 
-			if (SegmentLimitLocal != Counter.MaxConnectionNumber)
+			if (maxConnections != Counter.MaxConnectionNumber)
 			{
-				Counter.SetMaxConnectionNumber(SegmentLimitLocal);
+				Counter.SetMaxConnectionNumber(maxConnections);
 			}
 		}
 	}
@@ -1418,13 +1418,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		}
 		finally
 		{
-			int SegmentLimitLocal = Counter.GetMaxConnection(Transfer.GetConnection());
+			int maxConnections = Counter.GetMaxConnection(Transfer.GetConnection());
 
-			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, SegmentLimitLocal);
+			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, maxConnections);
 
-			if (SegmentLimitLocal != Counter.MaxConnectionNumber)
+			if (maxConnections != Counter.MaxConnectionNumber)
 			{
-				Counter.SetMaxConnectionNumber(SegmentLimitLocal);
+				Counter.SetMaxConnectionNumber(maxConnections);
 			}
 		}
 	}
