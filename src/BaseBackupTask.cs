@@ -80,7 +80,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // The key store password is set from the plan only when filename encryption is on.
         if (Plan.UseFileNameEncryption)
         {
-            EncryptionKeyStore.SetPassword(((BasePlan)Plan).EncryptionPassword);
+            EncryptionKeyStore.SetPassword(Plan.EncryptionPassword);
         }
 
         bool useBackupOperator = false;
@@ -118,7 +118,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     {
         base.LogConnectionInfo();
 
-        Logger.Info(Messages.BackupCompression(), ((BaseBackupPlan)Plan).UseCompression);
+        Logger.Info(Messages.BackupCompression(), Plan.UseCompression);
     }
 
     protected override void LogRunSummary()
@@ -197,7 +197,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         // Versions of the plan's own settings files are pruned after the plan items, and only when
         // the plan is saved in the cloud.
-        if (((BasePlan)Plan).SavePlanInCloud)
+        if (Plan.SavePlanInCloud)
         {
             foreach (string settingsFile in GetSettingsFileNames())
             {
@@ -394,7 +394,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         if (executionResult == ExecutionStatus.Done
             && UploadManager != null
             && UploadManager is ResultWriter
-            && ((BaseBackupPlan)Plan).UseRansomwareDetection
+            && Plan.UseRansomwareDetection
             && Status3().IsRansomwareDetected)
         {
             if (printOutput)
@@ -541,7 +541,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             // Handlers are attached before Scan, so items found during the scan reach
             // UploadManager through OnItemFound.
-            UploadManager = new ResultWriter(((BasePlan)Plan).ID, Counter, Status3(), base.Plan().IsHybrid());
+            UploadManager = new ResultWriter(Plan.ID, Counter, Status3(), base.Plan().IsHybrid());
             UploadManager.SetProcessInUseFiles(!Plan.SkipInUseFiles);
             UploadManager.AddIdleHandler(OnUploadIdle);
             UploadManager.AddProcessHandler(new ProcessEventHandler(OnBackupServiceInformationMessage));
@@ -557,11 +557,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 ActiveScanner = CreateScanner();
                 ActiveScanner.SetSpaceAvailable(SpaceAvailable);
                 ActiveScanner.AddItemProcessedHandler(OnItemFound);
-                if (((BaseBackupPlan)Plan).UseRansomwareDetection)
+                if (Plan.UseRansomwareDetection)
                 {
                     ActiveScanner.AddRansomwareHandler(OnRansomwareFound);
                 }
-                ActiveScanner.Scan(Plan.Items, Plan.ExcludedItems, ((BasePlan)Plan).ID);
+                ActiveScanner.Scan(Plan.Items, Plan.ExcludedItems, Plan.ID);
                 // Items the scanner skipped are counted as failed files.
                 Status3().FailedFileCount += ActiveScanner.GetSkippedCount();
                 // The constructor cleared SearchFinished; it becomes true only after Scan returns.
@@ -577,11 +577,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                         CancelToken);
                     using (BackupFileUploader settingsUploader = BackupSession.Create((IBackupFileSettings)Plan,
                         Transfer, engine, base.Plan().ID, base.IsGfsJobSelected, CancelToken,
-                        base.GetImportStatus((BaseBackupPlan)Plan), null, null))
+                        base.GetImportStatus(Plan), null, null))
                     {
                         settingsUploader.Completed += OnSettingsUploaded;
                         settingsUploader.AddItemProcessedHandler(OnSettingsItemProcessed);
-                        if (((BaseBackupPlan)Plan).UseRansomwareDetection)
+                        if (Plan.UseRansomwareDetection)
                         {
                             settingsUploader.AddRansomwareHandler(OnRansomwareFound);
                         }
@@ -733,7 +733,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     {
         Connection2.SetBackupOptions(true, (IBackupFileSettings)Plan);
 
-        SettingsBase retention = ((BaseBackupPlan)Plan).GetRetentionPolicy() as SettingsBase;
+        SettingsBase retention = Plan.GetRetentionPolicy() as SettingsBase;
         if (retention is HybridDeleteFileSettings)
         {
             ((HybridDeleteFileSettings)retention).DeleteLocalSettings = (SettingsBase)Plan;
@@ -1093,9 +1093,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         report.PlanName = base.Plan().Name;
         report.ComputerName = Environment.MachineName;
         report.BuildVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-        report.Encryption = ((BasePlan)Plan).UseEncryption ? Messages.ReportYes() : Messages.ReportNo();
+        report.Encryption = Plan.UseEncryption ? Messages.ReportYes() : Messages.ReportNo();
         report.FileNameEncryption = Plan.UseFileNameEncryption ? Messages.ReportYes() : Messages.ReportNo();
-        report.Compression = ((BaseBackupPlan)Plan).UseCompression ? Messages.ReportYes() : Messages.ReportNo();
+        report.Compression = Plan.UseCompression ? Messages.ReportYes() : Messages.ReportNo();
         report.DateStart = SizeFormatter.FormatDateTime(((BackupRunner2)this).UpdateTrackerPlan());
         report.Duration = SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(((BackupRunner2)this).UpdateTrackerPlan()));
         // The error is written as its ToString output, or empty when there is none.
@@ -1117,10 +1117,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             ((BackupRunner2)this).UpdateTrackerPlan(),
             null);
 
-        string accountName = ((BasePlan)Plan).GetActualConnection().DisplayName;
-        if (((BasePlan)Plan).IsHybrid() && ((BasePlan)Plan).GetActualHybridConnection() != null)
+        string accountName = Plan.GetActualConnection().DisplayName;
+        if (Plan.IsHybrid() && Plan.GetActualHybridConnection() != null)
         {
-            accountName = ((BasePlan)Plan).GetActualHybridConnection().DisplayName;
+            accountName = Plan.GetActualHybridConnection().DisplayName;
             HistoryDatabase db;
             if (ErrorReporter.GetDatabaseAccessor() is HistoryDatabase)
             {
@@ -1204,14 +1204,14 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             xml.WriteAttributeString(Messages.ReportPlan(), base.Plan().Name);
             xml.WriteAttributeString(Messages.ReportFull(), Plan.IsSimple ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
             xml.WriteAttributeString(Messages.ReportDiff(), Plan.UseDifferentialUpload ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
-            xml.WriteAttributeString(Messages.ReportEncryption(), ((BasePlan)Plan).UseEncryption ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
+            xml.WriteAttributeString(Messages.ReportEncryption(), Plan.UseEncryption ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
             xml.WriteAttributeString(Messages.ReportFileNameEncryption(), Plan.UseFileNameEncryption ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
-            xml.WriteAttributeString(Messages.ReportCompression(), ((BaseBackupPlan)Plan).UseCompression ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
+            xml.WriteAttributeString(Messages.ReportCompression(), Plan.UseCompression ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
 
-            string accountName = ((BasePlan)Plan).GetActualConnection().DisplayName;
-            if (((BasePlan)Plan).IsHybrid() && ((BasePlan)Plan).GetActualHybridConnection() != null)
+            string accountName = Plan.GetActualConnection().DisplayName;
+            if (Plan.IsHybrid() && Plan.GetActualHybridConnection() != null)
             {
-                accountName = ((BasePlan)Plan).GetActualHybridConnection().DisplayName;
+                accountName = Plan.GetActualHybridConnection().DisplayName;
                 HistoryDatabase db;
                 if (ErrorReporter.GetDatabaseAccessor() is HistoryDatabase)
                 {
@@ -1291,7 +1291,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                     xml.WriteStartElement(Messages.ReportAttrDays());
                     xml.WriteAttributeString(Messages.ReportAttrSize(), file.GetSize().ToString());
                     xml.WriteAttributeString(Messages.ReportAttrDays(),
-                        file.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay).ToString());
+                        file.DaysLeft(Plan.ActualRetentionDelay).ToString());
                     xml.WriteCData(file.GetPath());
                     xml.WriteEndElement();
                 }
@@ -1403,7 +1403,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             request.DelayPurgeFiles = _resultDeletings.Count;
             // Sends the earliest days left among delayed files, raised to at least 1. A minimum of
             // 0 or -2 is sent as 1.
-            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay));
+            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(Plan.ActualRetentionDelay));
             if (request.DaysLeftToPurge < 1)
             {
                 request.DaysLeftToPurge = 1;
@@ -1464,7 +1464,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             request.DelayPurgeFiles = _resultDeletings.Count;
             // Same clamp to at least 1 day.
-            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay));
+            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(Plan.ActualRetentionDelay));
             if (request.DaysLeftToPurge < 1)
             {
                 request.DaysLeftToPurge = 1;
@@ -1518,7 +1518,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             request.DelayPurgeFiles = _resultDeletings.Count;
             // Same clamp to at least 1 day.
-            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay));
+            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(Plan.ActualRetentionDelay));
             if (request.DaysLeftToPurge < 1)
             {
                 request.DaysLeftToPurge = 1;
