@@ -121,11 +121,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		options.UseAzureArchive = Plan5.UseAzureArchive;
 		options.UseAzureCool = Plan5.UseAzureCool;
 
-		var hybridPlan = Plan5 as IFullSchedule;
-		if (hybridPlan != null)
+		var fullSchedule = Plan5 as IFullSchedule;
+		if (fullSchedule != null)
 		{
-			options.ForceFullApplyDiffSizeCondition = hybridPlan.ForceFullApplyDiffSizeCondition;
-			options.ForceFullDiffSizeCondition = hybridPlan.ForceFullDiffSizeCondition;
+			options.ForceFullApplyDiffSizeCondition = fullSchedule.ForceFullApplyDiffSizeCondition;
+			options.ForceFullDiffSizeCondition = fullSchedule.ForceFullDiffSizeCondition;
 		}
 
 		return options;
@@ -889,25 +889,25 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				BackupSession2 blockLevel2File = actualConnection.GetBlockLevel2File(version, BaseConnection.ProcessDeleteFlags.ProcessTargetOnly);
 				if (blockLevel2File != null)
 				{
-					string removePath = blockLevel2File.CloudPath;
-					if (TryRemoveBlockLevelFileSearchPrefix(ref removePath, sourceConnection.Bucket))
+					string blockFilePath = blockLevel2File.CloudPath;
+					if (TryRemoveBucketPrefix(ref blockFilePath, sourceConnection.Bucket))
 					{
-						string destDeleteFileName = UpdateSnowballFileName(removePath, oldPrefix, newPrefix);
+						string destBlockFileName = UpdateSnowballFileName(blockFilePath, oldPrefix, newPrefix);
 						ListingEntry listedEntry = null;
 						if (listing != null)
 						{
-							listedEntry = listing.Items[destDeleteFileName];
+							listedEntry = listing.Items[destBlockFileName];
 						}
 
 						if (listedEntry == null)
 						{
-							Logger.Debug(Messages.NotSnowballed(), destDeleteFileName, removePath);
+							Logger.Debug(Messages.NotSnowballed(), destBlockFileName, blockFilePath);
 						}
 						else
 						{
 							FileVersion dummyVersion = new FileVersion(null, DateTime.Now, listedEntry.Size);
 
-							SnowballRenameFile(client, sourceConnection, destDeleteFileName, removePath, dummyVersion, runningCommands);
+							SnowballRenameFile(client, sourceConnection, destBlockFileName, blockFilePath, dummyVersion, runningCommands);
 						}
 					}
 				}
@@ -938,7 +938,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			string cloudPath = actualConnection.GetCloudPath(file).GetFullPath();
 
-			if (TryRemoveBlockLevelFileSearchPrefix(ref cloudPath, sourceConnection.Bucket))
+			if (TryRemoveBucketPrefix(ref cloudPath, sourceConnection.Bucket))
 			{
 				string destFileName = UpdateSnowballFileName(cloudPath, oldPrefix, newPrefix);
 
@@ -973,7 +973,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		Status3().Description = Messages.EmptyText();
 	}
 
-	bool TryRemoveBlockLevelFileSearchPrefix(ref string candidate, string bucket)
+	bool TryRemoveBucketPrefix(ref string candidate, string bucket)
 	{
 		int index = candidate.IndexOf(bucket);
 		if (index == -1)
