@@ -80,7 +80,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // The key store password is set from the plan only when filename encryption is on.
         if (Plan.UseFileNameEncryption)
         {
-            EncryptionKeyStore.SetPassword(((BasePlan)Plan).EncryptionPassword);
+            EncryptionKeyStore.SetPassword(Plan.EncryptionPassword);
         }
 
         bool useBackupOperator = false;
@@ -118,7 +118,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     {
         base.LogConnectionInfo();
 
-        Logger.Info(Messages.BackupCompression(), ((BaseBackupPlan)Plan).UseCompression);
+        Logger.Info(Messages.BackupCompression(), Plan.UseCompression);
     }
 
     protected override void LogRunSummary()
@@ -149,7 +149,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// Settings files whose stored versions are pruned along with the plan's data.
     /// </summary>
-    private IEnumerable<string> GetBackupIgnoreNames()
+    private IEnumerable<string> GetSettingsFileNames()
     {
         List<string> names = new List<string>();
 
@@ -197,11 +197,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         // Versions of the plan's own settings files are pruned after the plan items, and only when
         // the plan is saved in the cloud.
-        if (((BasePlan)Plan).SavePlanInCloud)
+        if (Plan.SavePlanInCloud)
         {
-            foreach (string settingsFile in GetBackupIgnoreNames())
+            foreach (string settingsFile in GetSettingsFileNames())
             {
-                ((BackupRunner2)this).WaitIfPaused(Messages.CollectingSettingsVersions());
+                WaitIfPaused(Messages.CollectingSettingsVersions());
                 string historyPath = string.Format(Messages.ConfigurationFilePathFormat(),
                     HistoryPathHelper.ConfigurationFolderName, BackupPathHelper.GetRelativeName(settingsFile));
                 TorbeRo.Backup.Engine.PlanHistory.File file =
@@ -263,11 +263,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 }
             }
 
-            if (Scanner != null)
+            if (HybridWorker != null)
             {
                 try
                 {
-                    Scanner.Cancel();
+                    HybridWorker.Cancel();
                     Logger.Warn((object)Messages.HybridServiceStopping());
                 }
                 catch (Exception e)
@@ -285,7 +285,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
     }
 
-    protected override bool NotifyPlanStarted
+    protected override bool SkipsInUseFiles
     {
         get { return Plan.SkipInUseFiles; }
     }
@@ -330,7 +330,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             return ExecutionStatus.Error;
         }
 
-        if (Scanner != null && Scanner.IsAccessCountExceeded())
+        if (HybridWorker != null && HybridWorker.IsAccessCountExceeded())
         {
             er = BuildSpaceError(printOutput, Plan2.GetActualHybridConnection(), IsHybridLimited,
                 HybridRestoreAvailable);
@@ -394,7 +394,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         if (executionResult == ExecutionStatus.Done
             && UploadManager != null
             && UploadManager is ResultWriter
-            && ((BaseBackupPlan)Plan).UseRansomwareDetection
+            && Plan.UseRansomwareDetection
             && Status3().IsRansomwareDetected)
         {
             if (printOutput)
@@ -430,8 +430,6 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         PrepareBackup();
 
-        // This calls the base version. The UpdateTrackerPlan in this class hides it and builds the
-        // detailed report instead.
         if (updateTracker)
         {
             base.UpdateTrackerPlan();
@@ -543,14 +541,14 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             // Handlers are attached before Scan, so items found during the scan reach
             // UploadManager through OnItemFound.
-            UploadManager = new ResultWriter(((BasePlan)Plan).ID, Counter, Status3(), base.Plan().IsHybrid());
+            UploadManager = new ResultWriter(Plan.ID, Counter, Status3(), base.Plan().IsHybrid());
             UploadManager.SetProcessInUseFiles(!Plan.SkipInUseFiles);
             UploadManager.AddIdleHandler(OnUploadIdle);
             UploadManager.AddProcessHandler(new ProcessEventHandler(OnBackupServiceInformationMessage));
             UploadManager.AddItemHandler(OnSearchItem);
             UploadManager.AddStateHandler(OnOperationStateChanged);
-            ((BackupRunner2)this).AddPausedHandler(OnPaused);
-            ((BackupRunner2)this).AddResumedHandler(OnResumed);
+            AddPausedHandler(OnPaused);
+            AddResumedHandler(OnResumed);
             PrepareGfsBackup((IBackupFileSettings)Plan);
 
             try
@@ -559,11 +557,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 ActiveScanner = CreateScanner();
                 ActiveScanner.SetSpaceAvailable(SpaceAvailable);
                 ActiveScanner.AddItemProcessedHandler(OnItemFound);
-                if (((BaseBackupPlan)Plan).UseRansomwareDetection)
+                if (Plan.UseRansomwareDetection)
                 {
                     ActiveScanner.AddRansomwareHandler(OnRansomwareFound);
                 }
-                ActiveScanner.Scan(Plan.Items, Plan.ExcludedItems, ((BasePlan)Plan).ID);
+                ActiveScanner.Scan(Plan.Items, Plan.ExcludedItems, Plan.ID);
                 // Items the scanner skipped are counted as failed files.
                 Status3().FailedFileCount += ActiveScanner.GetSkippedCount();
                 // The constructor cleared SearchFinished; it becomes true only after Scan returns.
@@ -579,11 +577,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                         CancelToken);
                     using (BackupFileUploader settingsUploader = BackupSession.Create((IBackupFileSettings)Plan,
                         Transfer, engine, base.Plan().ID, base.IsGfsJobSelected, CancelToken,
-                        base.GetImportStatus((BaseBackupPlan)Plan), null, null))
+                        base.GetImportStatus(Plan), null, null))
                     {
                         settingsUploader.Completed += OnSettingsUploaded;
                         settingsUploader.AddItemProcessedHandler(OnSettingsItemProcessed);
-                        if (((BaseBackupPlan)Plan).UseRansomwareDetection)
+                        if (Plan.UseRansomwareDetection)
                         {
                             settingsUploader.AddRansomwareHandler(OnRansomwareFound);
                         }
@@ -675,12 +673,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     private void OnOperationStateChanged(object sender, OperationStateEventArgs e)
     {
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     private void OnSearchItem(object sender, ItemEventArgs e)
     {
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     /// <summary>
@@ -711,7 +709,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         BackupServiceHost.GetInstance().DisposeObservers();
     }
 
-    private void NotifyProgress()
+    private void ThrottleActiveScanner()
     {
         base.SaveSettingsFiles(ActiveScanner);
     }
@@ -728,14 +726,14 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             return;
         }
 
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     protected override void PrepareDeletes(ProcessingArgs args)
     {
         Connection2.SetBackupOptions(true, (IBackupFileSettings)Plan);
 
-        SettingsBase retention = ((BaseBackupPlan)Plan).GetRetentionPolicy() as SettingsBase;
+        SettingsBase retention = Plan.GetRetentionPolicy() as SettingsBase;
         if (retention is HybridDeleteFileSettings)
         {
             ((HybridDeleteFileSettings)retention).DeleteLocalSettings = (SettingsBase)Plan;
@@ -777,31 +775,31 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                     }
                     Thread.Sleep(1000);
                     ThrowIfInterrupted();
-                    ((BackupRunner2)this).WaitIfPaused(Messages.WaitingForDeleteQueue());
+                    WaitIfPaused(Messages.WaitingForDeleteQueue());
                 }
             }
 
             BackupItem backupItem = (BackupItem)item;
             // The multi-delete connection comes from the first item whose connection supports it,
             // and only while none is set yet.
-            if (base.IsBackupSuccessful == null && backupItem.GetConnection().IsSupportMultiDelete)
+            if (MultiDeleteConnection == null && backupItem.GetConnection().IsSupportMultiDelete)
             {
-                base.IsBackupSuccessful = backupItem.GetConnection();
+                MultiDeleteConnection = backupItem.GetConnection();
             }
 
             base.AddToDeleteQueue(args, backupItem);
-            ((BackupRunner2)this).WaitIfPaused(Messages.CollectingFilesToDelete());
+            WaitIfPaused(Messages.CollectingFilesToDelete());
         }
 
         // A null entry is always queued after the last item, even when no item was found.
         base.AddToDeleteQueue(args, null);
-        ((BackupRunner2)this).WaitIfPaused(Messages.CollectingFilesToDelete());
+        WaitIfPaused(Messages.CollectingFilesToDelete());
     }
 
     private void OnItemFound(object sender, EventArgs<BackupItem> e)
     {
         UploadManager.Enqueue(e.Params);
-        NotifyProgress();
+        ThrottleActiveScanner();
     }
 
     /// <summary>
@@ -895,7 +893,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// get number of failed files during backup operation
     /// </summary>
-    protected new int IgnoresPathNotFound()
+    protected int GetFailedFileCount()
     {
         int failedFiles = Status3().TotalFailedFileCount;
         if (ActiveScanner != null)
@@ -910,10 +908,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// Uploaded plus failed files. 90 uploaded and 10 failed give 100 files to back up.
     /// </summary>
-    protected new int AllFilesUploaded()
+    protected int GetFilesToBackupCount()
     {
         int processedFiles = Status3().TotalUploadedFileCount;
-        processedFiles += IgnoresPathNotFound();
+        processedFiles += GetFailedFileCount();
         return processedFiles;
     }
 
@@ -932,11 +930,11 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     }
 
     /// <summary>
-    /// Builds and uploads the detailed report. It hides the base member, and OnBeforeFinish calls
-    /// this version. A report is made only when generation is on, the connection supports detailed
-    /// reports, filename encryption is off, and a status and Transfer exist.
+    /// Builds and uploads the detailed report. OnBeforeFinish calls it. A report is made only when
+    /// generation is on, the connection supports detailed reports, filename encryption is off, and
+    /// a status and Transfer exist.
     /// </summary>
-    protected new void UpdateTrackerPlan()
+    protected void UploadDetailedReport()
     {
         // Cleared first so a URL from an earlier run is never reported.
         _detailedReportUrl = string.Empty;
@@ -1095,9 +1093,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         report.PlanName = base.Plan().Name;
         report.ComputerName = Environment.MachineName;
         report.BuildVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-        report.Encryption = ((BasePlan)Plan).UseEncryption ? Messages.ReportYes() : Messages.ReportNo();
+        report.Encryption = Plan.UseEncryption ? Messages.ReportYes() : Messages.ReportNo();
         report.FileNameEncryption = Plan.UseFileNameEncryption ? Messages.ReportYes() : Messages.ReportNo();
-        report.Compression = ((BaseBackupPlan)Plan).UseCompression ? Messages.ReportYes() : Messages.ReportNo();
+        report.Compression = Plan.UseCompression ? Messages.ReportYes() : Messages.ReportNo();
         report.DateStart = SizeFormatter.FormatDateTime(((BackupRunner2)this).UpdateTrackerPlan());
         report.Duration = SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(((BackupRunner2)this).UpdateTrackerPlan()));
         // The error is written as its ToString output, or empty when there is none.
@@ -1119,10 +1117,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             ((BackupRunner2)this).UpdateTrackerPlan(),
             null);
 
-        string accountName = ((BasePlan)Plan).GetActualConnection().DisplayName;
-        if (((BasePlan)Plan).IsHybrid() && ((BasePlan)Plan).GetActualHybridConnection() != null)
+        string accountName = Plan.GetActualConnection().DisplayName;
+        if (Plan.IsHybrid() && Plan.GetActualHybridConnection() != null)
         {
-            accountName = ((BasePlan)Plan).GetActualHybridConnection().DisplayName;
+            accountName = Plan.GetActualHybridConnection().DisplayName;
             HistoryDatabase db;
             if (ErrorReporter.GetDatabaseAccessor() is HistoryDatabase)
             {
@@ -1206,14 +1204,14 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             xml.WriteAttributeString(Messages.ReportPlan(), base.Plan().Name);
             xml.WriteAttributeString(Messages.ReportFull(), Plan.IsSimple ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
             xml.WriteAttributeString(Messages.ReportDiff(), Plan.UseDifferentialUpload ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
-            xml.WriteAttributeString(Messages.ReportEncryption(), ((BasePlan)Plan).UseEncryption ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
+            xml.WriteAttributeString(Messages.ReportEncryption(), Plan.UseEncryption ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
             xml.WriteAttributeString(Messages.ReportFileNameEncryption(), Plan.UseFileNameEncryption ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
-            xml.WriteAttributeString(Messages.ReportCompression(), ((BaseBackupPlan)Plan).UseCompression ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
+            xml.WriteAttributeString(Messages.ReportCompression(), Plan.UseCompression ? Messages.ReportAttrYes() : Messages.ReportAttrNo());
 
-            string accountName = ((BasePlan)Plan).GetActualConnection().DisplayName;
-            if (((BasePlan)Plan).IsHybrid() && ((BasePlan)Plan).GetActualHybridConnection() != null)
+            string accountName = Plan.GetActualConnection().DisplayName;
+            if (Plan.IsHybrid() && Plan.GetActualHybridConnection() != null)
             {
-                accountName = ((BasePlan)Plan).GetActualHybridConnection().DisplayName;
+                accountName = Plan.GetActualHybridConnection().DisplayName;
                 HistoryDatabase db;
                 if (ErrorReporter.GetDatabaseAccessor() is HistoryDatabase)
                 {
@@ -1237,10 +1235,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             xml.WriteAttributeString(Messages.ReportFilesDeleted(), Status3().TotalDeletedFileCount.ToString());
             // Errors and FilesToBackup use the same sums as the notifications.
-            xml.WriteAttributeString(Messages.ReportErrors(), IgnoresPathNotFound().ToString());
+            xml.WriteAttributeString(Messages.ReportErrors(), GetFailedFileCount().ToString());
             xml.WriteAttributeString(Messages.ReportFilesScanned(), Status3().TotalScannedFileCount.ToString());
             xml.WriteAttributeString(Messages.ReportDataScanned(), Status3().TotalScannedFileSize.ToString());
-            xml.WriteAttributeString(Messages.ReportFilesToBackup(), AllFilesUploaded().ToString());
+            xml.WriteAttributeString(Messages.ReportFilesToBackup(), GetFilesToBackupCount().ToString());
             xml.WriteAttributeString(Messages.ReportDataToBackup(), Status3().TotalDataSize.ToString());
             xml.WriteAttributeString(Messages.ReportFilesCopied(), Status3().TotalUploadedFileCount.ToString());
             xml.WriteAttributeString(Messages.ReportDataCopied(), Status3().TotalUploadedFileSize.ToString());
@@ -1293,7 +1291,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                     xml.WriteStartElement(Messages.ReportAttrDays());
                     xml.WriteAttributeString(Messages.ReportAttrSize(), file.GetSize().ToString());
                     xml.WriteAttributeString(Messages.ReportAttrDays(),
-                        file.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay).ToString());
+                        file.DaysLeft(Plan.ActualRetentionDelay).ToString());
                     xml.WriteCData(file.GetPath());
                     xml.WriteEndElement();
                 }
@@ -1340,7 +1338,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// </summary>
     protected override void OnBeforeFinish()
     {
-        UpdateTrackerPlan();
+        UploadDetailedReport();
 
         if (UploadManager != null)
         {
@@ -1379,16 +1377,16 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
         }
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
 
         TorbeRo.Client.SG.MBS.BackupNotificationFiles request =
             new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
-        ((BackupRunner2)this).FillClientNotification(request);
+        FillClientNotification(request);
 
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
         request.FilesScanned = Status3().TotalScannedFileCount;
-        request.FilesToBackup = AllFilesUploaded();
+        request.FilesToBackup = GetFilesToBackupCount();
         request.DataCopied = Status3().TotalUploadedFileSize;
         request.DataToBackup = Status3().TotalDataSize;
         request.DataScanned = Status3().TotalScannedFileSize;
@@ -1405,7 +1403,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             request.DelayPurgeFiles = _resultDeletings.Count;
             // Sends the earliest days left among delayed files, raised to at least 1. A minimum of
             // 0 or -2 is sent as 1.
-            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay));
+            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(Plan.ActualRetentionDelay));
             if (request.DaysLeftToPurge < 1)
             {
                 request.DaysLeftToPurge = 1;
@@ -1442,7 +1440,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
         }
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
 
         TorbeRo.Backup.Engine.WebService.BackupNotificationFiles request =
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
@@ -1451,7 +1449,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
         request.FilesScanned = Status3().TotalScannedFileCount;
-        request.FilesToBackup = AllFilesUploaded();
+        request.FilesToBackup = GetFilesToBackupCount();
         request.DataCopied = Status3().TotalUploadedFileSize;
         request.DataToBackup = Status3().TotalDataSize;
         request.DataScanned = Status3().TotalScannedFileSize;
@@ -1466,7 +1464,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             request.DelayPurgeFiles = _resultDeletings.Count;
             // Same clamp to at least 1 day.
-            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay));
+            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(Plan.ActualRetentionDelay));
             if (request.DaysLeftToPurge < 1)
             {
                 request.DaysLeftToPurge = 1;
@@ -1498,7 +1496,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
         }
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
 
         TorbeRo.Backup.Engine.WebService.BackupNotificationFiles request =
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
@@ -1507,7 +1505,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
         request.FilesScanned = Status3().TotalScannedFileCount;
-        request.FilesToBackup = AllFilesUploaded();
+        request.FilesToBackup = GetFilesToBackupCount();
         request.DataCopied = Status3().TotalUploadedFileSize;
         request.DataToBackup = Status3().TotalDataSize;
         request.DataScanned = Status3().TotalScannedFileSize;
@@ -1520,7 +1518,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             request.DelayPurgeFiles = _resultDeletings.Count;
             // Same clamp to at least 1 day.
-            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(((BaseBackupPlan)Plan).ActualRetentionDelay));
+            request.DaysLeftToPurge = _resultDeletings.Min(n => n.DaysLeft(Plan.ActualRetentionDelay));
             if (request.DaysLeftToPurge < 1)
             {
                 request.DaysLeftToPurge = 1;
@@ -1531,7 +1529,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         string importPlanStatus = string.Empty;
         string importJobId = string.Empty;
         string importJobCreatedOn = string.Empty;
-        string importLoacationStatus = string.Empty;
+        string importLocationStatus = string.Empty;
         string importJobProgress = string.Empty;
         if (ImportInfo != null)
         {
@@ -1543,7 +1541,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             importPlanStatus = ImportInfo.ImportBackupPlanStatus.ToString();
             importJobId = ImportInfo.JobID;
             importJobCreatedOn = ImportInfo.JobCreationDate.ToString();
-            importLoacationStatus = ImportInfo.ImportDeviceLocationStatus.ToString();
+            importLocationStatus = ImportInfo.ImportDeviceLocationStatus.ToString();
             importJobProgress = ImportInfo.ImportJobProgressStatus.ToString();
         }
 
@@ -1563,7 +1561,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             diffFileSize,
             importBackupToDisk, ImportBackupToDisk,
             importPlanStatus, importJobId, importJobCreatedOn,
-            importLoacationStatus,
+            importLocationStatus,
             importJobProgress,
             _detailedReportUrl);
     }
@@ -1617,14 +1615,14 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.FilesFoldersToBackup());
-        content.Append(AllFilesUploaded());
+        content.Append(GetFilesToBackupCount());
         content.Append(Environment.NewLine);
 
         content.Append(Messages.FilesFoldersBackedUp());
         content.Append(Status3().TotalUploadedFileCount);
         content.Append(Environment.NewLine);
 
-        int failedFiles = IgnoresPathNotFound();
+        int failedFiles = GetFailedFileCount();
         content.Append(Messages.FilesFoldersFailedToBackup());
         content.Append(failedFiles);
         content.Append(Environment.NewLine);
@@ -1714,17 +1712,17 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     private void OnRetentionProgress(object sender, EventArgs e)
     {
-        ((BackupRunner2)this).WaitIfPaused(Messages.RetentionInProgress());
+        WaitIfPaused(Messages.RetentionInProgress());
     }
 
     private void OnUploadIdle(object sender, EventArgs e)
     {
-        ((BackupRunner2)this).WaitIfPaused(Messages.UploadInProgress());
+        WaitIfPaused(Messages.UploadInProgress());
     }
 
     private void OnSettingsUploaded(object sender, EventArgs e)
     {
-        ((BackupRunner2)this).WaitIfPaused(Messages.SettingsUploadInProgress());
+        WaitIfPaused(Messages.SettingsUploadInProgress());
     }
 
     /// <summary>

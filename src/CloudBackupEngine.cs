@@ -41,7 +41,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	protected bool SizeLimitExceeded;
 	protected readonly BaseBackupPlan Plan5;
 	protected BackupSession FileSearch;
-	protected BackupFileUploader Scanner;
+	protected BackupFileUploader HybridWorker;
 	protected ImportBackupPlanInfo ImportInfo;
 	private EngineErrorTracker errorTracker;
 	protected bool ImportBackupToDisk;
@@ -121,11 +121,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		options.UseAzureArchive = Plan5.UseAzureArchive;
 		options.UseAzureCool = Plan5.UseAzureCool;
 
-		var hybridPlan = Plan5 as IFullSchedule;
-		if (hybridPlan != null)
+		var fullSchedule = Plan5 as IFullSchedule;
+		if (fullSchedule != null)
 		{
-			options.ForceFullApplyDiffSizeCondition = hybridPlan.ForceFullApplyDiffSizeCondition;
-			options.ForceFullDiffSizeCondition = hybridPlan.ForceFullDiffSizeCondition;
+			options.ForceFullApplyDiffSizeCondition = fullSchedule.ForceFullApplyDiffSizeCondition;
+			options.ForceFullDiffSizeCondition = fullSchedule.ForceFullDiffSizeCondition;
 		}
 
 		return options;
@@ -238,7 +238,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return errorTracker;
 	}
 
-	protected new virtual bool NotifyPlanStarted
+	protected virtual bool SkipsInUseFiles
 	{
 		get
 		{
@@ -293,13 +293,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			return ExecutionStatus.Error;
 		}
 
-		if (Scanner != null && Scanner.IsLimitExceeded)
+		if (HybridWorker != null && HybridWorker.IsLimitExceeded)
 		{
 			aError = BuildSpaceError(aWriteStatus, Plan2.GetActualHybridConnection(), IsHybridLimited, HybridRestoreAvailable);
 			return ExecutionStatus.Error;
 		}
 
-		if (Scanner != null && Scanner.MissingPaths.Count > 0)
+		if (HybridWorker != null && HybridWorker.MissingPaths.Count > 0)
 		{
 			if (aWriteStatus)
 			{
@@ -308,7 +308,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			if (!IgnoresPathNotFound())
 			{
-				aError = new PathNotExistsError(ErrorMessageFactory.PathNotExists(), Scanner.MissingPaths);
+				aError = new PathNotExistsError(ErrorMessageFactory.PathNotExists(), HybridWorker.MissingPaths);
 				return ExecutionStatus.Failed;
 			}
 		}
@@ -434,8 +434,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			return ExecutionStatus.Error;
 		}
 
-		// Transient I/O counts fail the run only for engines whose NotifyPlanStarted is false.
-		if (errorTracker.TransientIoCount > 0 && !NotifyPlanStarted)
+		// Transient I/O counts fail the run only for engines whose SkipsInUseFiles is false.
+		if (errorTracker.TransientIoCount > 0 && !SkipsInUseFiles)
 		{
 			if (aWriteStatus)
 			{
@@ -474,7 +474,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		{
 			string mbsLimitStr;
 
-			if (Scanner != null && Scanner.IsLimitExceeded && HybridLimits != null)
+			if (HybridWorker != null && HybridWorker.IsLimitExceeded && HybridLimits != null)
 			{
 				mbsLimitStr = SizeFormatter.Format(HybridLimits.SpaceLimit);
 			}
@@ -576,24 +576,24 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected new bool AllFilesUploaded()
 	{
-		bool wasSearched = false;
+		bool allSucceeded = false;
 		// True only for a run that was not interrupted, uploaded at least one file, and has every
 		// processed item Succeed or Done. Zero uploads gives false.
 		if (InterruptedReason == EngineInterruptedReason.None && Status3().UploadedFileCount > 0)
 		{
-			wasSearched = true;
+			allSucceeded = true;
 
 			foreach (BackupItem item in UploadManager.GetProcessedItems())
 			{
 				if (item.OperationStatus != OperationStatus.Succeed && item.OperationStatus != OperationStatus.Done)
 				{
-					wasSearched = false;
+					allSucceeded = false;
 					break;
 				}
 			}
 		}
 
-		return wasSearched;
+		return allSucceeded;
 	}
 
 	protected bool ProcessSnowballImport(ref bool isSearch, ref bool isUpload)
@@ -860,16 +860,16 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		StorageClient client = StorageClientFactory.Create(sourceConnection.GetServer());
 		ListingResult listing = null;
 
-		CancellationState removeListing = null;
+		CancellationState listingCancel = null;
 
 		if (CancelToken != null)
 		{
-			removeListing = new CancelableHandle();
-			removeListing.WasCancelled += (sender, args) => CancelToken.Cancel();
-			CancelToken.WasCancelled += (sender, args) => removeListing.Cancel();
+			listingCancel = new CancelableHandle();
+			listingCancel.WasCancelled += (sender, args) => CancelToken.Cancel();
+			CancelToken.WasCancelled += (sender, args) => listingCancel.Cancel();
 		}
 
-		listing = client.ListFiles(actualConnection.Bucket, actualConnection.BackupPrefix, Messages.EmptyText(), (ListingFilter)null, new ListingOptions(null, SearchType.Recursive), removeListing);
+		listing = client.ListFiles(actualConnection.Bucket, actualConnection.BackupPrefix, Messages.EmptyText(), (ListingFilter)null, new ListingOptions(null, SearchType.Recursive), listingCancel);
 
 		CommandQueue runningCommands = new CommandQueue();
 		runningCommands.SetJobTimestamp(jobCreationTime);
@@ -889,25 +889,25 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				BackupSession2 blockLevel2File = actualConnection.GetBlockLevel2File(version, BaseConnection.ProcessDeleteFlags.ProcessTargetOnly);
 				if (blockLevel2File != null)
 				{
-					string removePath = blockLevel2File.CloudPath;
-					if (TryRemoveBlockLevelFileSearchPrefix(ref removePath, sourceConnection.Bucket))
+					string blockFilePath = blockLevel2File.CloudPath;
+					if (TryRemoveBucketPrefix(ref blockFilePath, sourceConnection.Bucket))
 					{
-						string destDeleteFileName = UpdateSnowballFileName(removePath, oldPrefix, newPrefix);
-						ListingEntry co = null;
+						string destBlockFileName = UpdateSnowballFileName(blockFilePath, oldPrefix, newPrefix);
+						ListingEntry listedEntry = null;
 						if (listing != null)
 						{
-							co = listing.Items[destDeleteFileName];
+							listedEntry = listing.Items[destBlockFileName];
 						}
 
-						if (co == null)
+						if (listedEntry == null)
 						{
-							Logger.Debug(Messages.NotSnowballed(), destDeleteFileName, removePath);
+							Logger.Debug(Messages.NotSnowballed(), destBlockFileName, blockFilePath);
 						}
 						else
 						{
-							FileVersion dummyVersion = new FileVersion(null, DateTime.Now, co.Size);
+							FileVersion dummyVersion = new FileVersion(null, DateTime.Now, listedEntry.Size);
 
-							SnowballRenameFile(client, sourceConnection, destDeleteFileName, removePath, dummyVersion, runningCommands);
+							SnowballRenameFile(client, sourceConnection, destBlockFileName, blockFilePath, dummyVersion, runningCommands);
 						}
 					}
 				}
@@ -938,7 +938,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			string cloudPath = actualConnection.GetCloudPath(file).GetFullPath();
 
-			if (TryRemoveBlockLevelFileSearchPrefix(ref cloudPath, sourceConnection.Bucket))
+			if (TryRemoveBucketPrefix(ref cloudPath, sourceConnection.Bucket))
 			{
 				string destFileName = UpdateSnowballFileName(cloudPath, oldPrefix, newPrefix);
 
@@ -946,13 +946,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				{
 					// For block-level versions the listed manifest size replaces CompressedSize
 					// before copying.
-					ListingEntry centralDirectoryFile = listing.Items[destFileName];
-					if (centralDirectoryFile == null)
+					ListingEntry manifestEntry = listing.Items[destFileName];
+					if (manifestEntry == null)
 					{
 						Logger.Debug(Messages.SnowballManifestNotFound(), destFileName);
 						continue;
 					}
-					version.CompressedSize = centralDirectoryFile.Size;
+					version.CompressedSize = manifestEntry.Size;
 				}
 				SnowballRenameFile(client, sourceConnection, destFileName, cloudPath, version, runningCommands);
 			}
@@ -973,7 +973,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		Status3().Description = Messages.EmptyText();
 	}
 
-	bool TryRemoveBlockLevelFileSearchPrefix(ref string candidate, string bucket)
+	bool TryRemoveBucketPrefix(ref string candidate, string bucket)
 	{
 		int index = candidate.IndexOf(bucket);
 		if (index == -1)
@@ -1085,12 +1085,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			HistoryDatabase util = SqliteDatabaseAccessor.GetDatabaseUtil(destConnection, false);
 
-			Scanner = CreateHybridCopyUploader(sourceConnection, destConnection);
-			Scanner.SetSpaceLimit(HybridSpaceAvailable);
-			Scanner.AddItemFoundHandler(hybridWorker_FileFound);
-			UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(Scanner));
+			HybridWorker = CreateHybridCopyUploader(sourceConnection, destConnection);
+			HybridWorker.SetSpaceLimit(HybridSpaceAvailable);
+			HybridWorker.AddItemFoundHandler(hybridWorker_FileFound);
+			UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(HybridWorker));
 
-			((HybridCopyUploader)Scanner).StartFailed(aHybridFailedList);
+			((HybridCopyUploader)HybridWorker).StartFailed(aHybridFailedList);
 
 			Status3().SearchFinished = true;
 			UploadManager.PopulateOperations();
@@ -1102,7 +1102,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			// The one-second pause before Finish follows the wait for the upload manager.
 			Thread.Sleep(1000);
 
-			((HybridUploader)Scanner).Finish(Plan(), 0, null, ((HybridCopyUploader)Scanner).DeletedEvents, ((HybridCopyUploader)Scanner).IgnoredVersions, util, aHybridRequest);
+			((HybridUploader)HybridWorker).Finish(Plan(), 0, null, ((HybridCopyUploader)HybridWorker).DeletedEvents, ((HybridCopyUploader)HybridWorker).IgnoredVersions, util, aHybridRequest);
 		}
 		finally
 		{
@@ -1110,13 +1110,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			// early.
 			Logger.Debug(Messages.EnumerationCanceled(), CancelToken != null ? CancelToken.Cancelled : false);
 
-			int SegmentLimitLocal = Counter.GetMaxConnection(Transfer.GetConnection());
+			int maxConnections = Counter.GetMaxConnection(Transfer.GetConnection());
 
-			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, SegmentLimitLocal);
+			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, maxConnections);
 
-			if (SegmentLimitLocal != Counter.MaxConnectionNumber)
+			if (maxConnections != Counter.MaxConnectionNumber)
 			{
-				Counter.SetMaxConnectionNumber(SegmentLimitLocal);
+				Counter.SetMaxConnectionNumber(maxConnections);
 			}
 		}
 	}
@@ -1393,12 +1393,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					UploadManager = new PlanUploadSession(Plan5.ID, Counter, Status3(), false);
 				}
 
-				Scanner = CreateHybridUploader(sourceConnection, items);
-				Scanner.SetSpaceLimit(HybridSpaceAvailable);
-				Scanner.AddItemFoundHandler(hybridWorker_FileFound);
-				UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(Scanner));
+				HybridWorker = CreateHybridUploader(sourceConnection, items);
+				HybridWorker.SetSpaceLimit(HybridSpaceAvailable);
+				HybridWorker.AddItemFoundHandler(hybridWorker_FileFound);
+				UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(HybridWorker));
 
-				Scanner.Start(items, new PlanItems(), Plan().ID);
+				HybridWorker.Start(items, new PlanItems(), Plan().ID);
 
 				Status3().SearchFinished = true;
 				UploadManager.PopulateOperations();
@@ -1409,7 +1409,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				Thread.Sleep(1000);
 
-				((HybridUploader)Scanner).Finish(Plan(), planRun, fileSets, ((HybridUploader)Scanner).DeletedItems, logs, util, null);
+				((HybridUploader)HybridWorker).Finish(Plan(), planRun, fileSets, ((HybridUploader)HybridWorker).DeletedItems, logs, util, null);
 			}
 			catch
 			{
@@ -1418,13 +1418,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		}
 		finally
 		{
-			int SegmentLimitLocal = Counter.GetMaxConnection(Transfer.GetConnection());
+			int maxConnections = Counter.GetMaxConnection(Transfer.GetConnection());
 
-			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, SegmentLimitLocal);
+			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, maxConnections);
 
-			if (SegmentLimitLocal != Counter.MaxConnectionNumber)
+			if (maxConnections != Counter.MaxConnectionNumber)
 			{
-				Counter.SetMaxConnectionNumber(SegmentLimitLocal);
+				Counter.SetMaxConnectionNumber(maxConnections);
 			}
 		}
 	}
@@ -1567,7 +1567,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 	}
 
-	private bool UseArchiving()
+	private bool IsNotArchivePlan()
 	{
 		Plan currentPlan = Plan() as Plan;
 		bool useArchive = currentPlan != null && currentPlan.IsArchive;
@@ -1610,7 +1610,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			{
 				Logger.Warning(Messages.RansomwareDetected());
 			}
-			else if (UploadManager.Error == null && UseArchiving())
+			else if (UploadManager.Error == null && IsNotArchivePlan())
 			{
 				object mode = Status3().Mode;
 				if (!ByteEncoder.IsOneOf(mode, new object[] { ExecutionStatus.Success, ExecutionStatus.Warning, ExecutionStatus.Interrupted, ExecutionStatus.Canceled }))
@@ -1653,7 +1653,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		base.WaitIfPaused(Messages.CheckProcessCompleted());
 	}
 
-	public new BaseConnection IsBackupSuccessful
+	public BaseConnection MultiDeleteConnection
 	{
 		get { return multiDeleteConnection; }
 		set { multiDeleteConnection = value; }
@@ -1781,7 +1781,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 						return;
 					}
 
-					MultiDeleteItem multiDelete = new MultiDeleteItem(pendingDeleteTasks, pendingDeleteItems, IsBackupSuccessful);
+					MultiDeleteItem multiDelete = new MultiDeleteItem(pendingDeleteTasks, pendingDeleteItems, MultiDeleteConnection);
 					multiDelete.SetItemType(pendingDeleteItems[0].GetType());
 
 					Logger.Debug(Messages.MultiDeleteRange(), pendingDeleteTasks[0].Key, pendingDeleteTasks[pendingDeleteTasks.Count - 1].Key);
@@ -1823,9 +1823,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			// The first connection seen that supports multi-delete becomes the connection for
 			// every batch built after it.
-			if (IsBackupSuccessful == null && item.Connection.IsSupportMultiDelete)
+			if (MultiDeleteConnection == null && item.Connection.IsSupportMultiDelete)
 			{
-				IsBackupSuccessful = item.Connection;
+				MultiDeleteConnection = item.Connection;
 			}
 
 			AddToDeleteQueue(aArgs, item);
