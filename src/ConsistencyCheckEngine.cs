@@ -123,12 +123,12 @@ internal class ConsistencyCheckEngine:
         }
 
         // get not found files.
-        if (_historyDatabaseUtil != null && _historyDatabaseUtil.f().Count > 0)
+        if (_historyDatabaseUtil != null && _historyDatabaseUtil.GetIssues().Count > 0)
         {
             var currentDateTime = DateTime.Now;
-            foreach (ConsistencyIssue hashesFileNotFoundData in _historyDatabaseUtil.f())
+            foreach (ConsistencyIssue hashesFileNotFoundData in _historyDatabaseUtil.GetIssues())
             {
-                InsertLog(hashesFileNotFoundData.A(), hashesFileNotFoundData.a(), 0, hashesFileNotFoundData.B(), 0,
+                InsertLog(hashesFileNotFoundData.GetMessage(), hashesFileNotFoundData.GetPath(), 0, hashesFileNotFoundData.GetDate(), 0,
                     OperationStatus2.Warning, currentDateTime);
                 currentDateTime = currentDateTime.AddSeconds(1);
             }
@@ -149,8 +149,8 @@ internal class ConsistencyCheckEngine:
 
             if (_historyDatabaseUtil != null)
             {
-                _historyDatabaseUtil.e();
-                storageUsage = _historyDatabaseUtil.F();
+                _historyDatabaseUtil.GetFileCount();
+                storageUsage = _historyDatabaseUtil.GetDataSize();
             }
 
             InsertLog(_errorAfterWorkCompleted,
@@ -267,8 +267,8 @@ internal class ConsistencyCheckEngine:
 
         // The same file count fills every counter, so progress shows scanned equal to total during
         // collection.
-        Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.e());
-        Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.F();
+        Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.GetFileCount());
+        Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.GetDataSize();
         Status3().Description = e.C();
         Status3().Progress = e.B();
         Status3().Save();

@@ -16,17 +16,17 @@ namespace TorbeRo.Backup.Engine
             this.date = date;
         }
 
-        public string A()
+        public string GetMessage()
         {
             return message;
         }
 
-        public string a()
+        public string GetPath()
         {
             return path;
         }
 
-        public DateTime B()
+        public DateTime GetDate()
         {
             return date;
         }

@@ -156,7 +156,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// Files found in storage by the last rebuild.
         /// </summary>
-        public long e()
+        public long GetFileCount()
         {
             return fileCount;
         }
@@ -164,7 +164,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// Bytes found in storage by the last rebuild.
         /// </summary>
-        public long F()
+        public long GetDataSize()
         {
             return dataSize;
         }
@@ -172,7 +172,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// Problems found by the last rebuild (e.g. files listed but not found).
         /// </summary>
-        public List<ConsistencyIssue> f()
+        public List<ConsistencyIssue> GetIssues()
         {
             return issues;
         }
