@@ -226,8 +226,8 @@ internal class ConsistencyCheckEngine:
             databaseUtilFromHistory.F(true);
 
             // compare logs.
-            HistoryTree currentFiles = databaseUtil.J();
-            HistoryTree oldFiles = databaseUtilFromHistory.J();
+            HistoryTree currentFiles = databaseUtil.GetHistoryTree();
+            HistoryTree oldFiles = databaseUtilFromHistory.GetHistoryTree();
             Logger.a((object)LocalizedStrings.Messages.Eh());
             _compareHistoryData(currentFiles, oldFiles);
             return;
@@ -288,10 +288,10 @@ internal class ConsistencyCheckEngine:
         if (InterruptedReason != EngineInterruptedReason.None)
             throw new OperationCanceledException();
 
-        foreach (HistoryTree currentFolder in in_currentHistoryData.eW())
+        foreach (HistoryTree currentFolder in in_currentHistoryData.GetFolders())
         {
             // If the oldHistoryData has a folder with the same id as the currentDatabase, compare the files of these folders
-            var oldFolder = in_oldHistoryData.a(((BackupVersionBase)currentFolder).B());
+            var oldFolder = in_oldHistoryData.FindFolder(currentFolder.GetId());
             if (oldFolder != null)
             {
                 // Get all files from the current and the old folder
@@ -309,7 +309,7 @@ internal class ConsistencyCheckEngine:
                 continue;
             }
 
-            Logger.B((object)(LocalizedStrings.Messages.Ei() + currentFolder.a()));
+            Logger.B((object)(LocalizedStrings.Messages.Ei() + currentFolder.GetName()));
             // No Folder with current name in list of files from history.
             // Trigger error for all files and subfolders.
             var missingFiles = _getHistoryFolderElements(currentFolder);
@@ -323,12 +323,12 @@ internal class ConsistencyCheckEngine:
             }
         }
         
-        foreach (HistoryTree old_folder in in_oldHistoryData.eW())
+        foreach (HistoryTree old_folder in in_oldHistoryData.GetFolders())
         {
             // The report folder is excluded so its contents are never flagged as missing.
-            if (string.CompareOrdinal(old_folder.a(), HistoryPathHelper.ReportFolderName) != 0)
+            if (string.CompareOrdinal(old_folder.GetName(), HistoryPathHelper.ReportFolderName) != 0)
             {
-                var currentHistoryData = in_currentHistoryData.a(((BackupVersionBase)old_folder).B());
+                var currentHistoryData = in_currentHistoryData.FindFolder(old_folder.GetId());
                 if (currentHistoryData == null)
                 {
                     Logger.B((object)(LocalizedStrings.Messages.Ej() + old_folder.HistoryPath));
@@ -353,11 +353,11 @@ internal class ConsistencyCheckEngine:
         // One list is shared through the recursion so all nested files are collected into it.
         var returnList = in_current_list ?? new List<BackupFileEntry>();
         // Add files to list
-        foreach (BackupFileEntry currentFile in in_folder.ew())
+        foreach (BackupFileEntry currentFile in in_folder.GetFiles())
         {
             returnList.Add(currentFile);
         }
-        foreach (HistoryTree folder in in_folder.eW())
+        foreach (HistoryTree folder in in_folder.GetFolders())
         {
             _getHistoryFolderElements(folder, returnList);
         }
@@ -383,12 +383,12 @@ internal class ConsistencyCheckEngine:
                 {
                     InsertLog(Resources.error_Extra_file_was_found_in_backup_storage_, fileInfo.HistoryPath, 0, fileInfo.B().ModifyDateUTC, fileInfo.B().CompressedSize, OperationStatus2.Info);
 
-                    Logger.B(LocalizedStrings.Messages.EK() + fileInfo.a());
+                    Logger.B(LocalizedStrings.Messages.EK() + fileInfo.GetName());
                 }
                 else
                 {
                     InsertLog(Resources.error_Missing_file_in_backup_storage, fileInfo.HistoryPath, 0, fileInfo.B().ModifyDateUTC, fileInfo.B().CompressedSize, OperationStatus2.Error);
-                    Logger.B((object)(LocalizedStrings.Messages.Ek() + fileInfo.a()));
+                    Logger.B((object)(LocalizedStrings.Messages.Ek() + fileInfo.GetName()));
                     _addNonMatchedFilesToBackupStatistics();
                 }
             }
@@ -414,7 +414,7 @@ internal class ConsistencyCheckEngine:
             // the next pair, and again after the loop for the last file.
             if (previousErrorFile != null)
             {
-                var sameFilesDataInList = previousErrorFile.HP();
+                var sameFilesDataInList = previousErrorFile.GetDuplicateVersions();
                 if (sameFilesDataInList.Count > 1)
                 {
                     Logger.B((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
@@ -491,7 +491,7 @@ internal class ConsistencyCheckEngine:
 
         if (previousErrorFile != null)
         {
-            var sameFilesDataInList = previousErrorFile.HP();
+            var sameFilesDataInList = previousErrorFile.GetDuplicateVersions();
             if (sameFilesDataInList.Count > 1)
             {
                 Logger.B((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
@@ -536,9 +536,9 @@ internal class ConsistencyCheckEngine:
                 throw new ArgumentOutOfRangeException(LocalizedStrings.Messages.En());
         }
 
-        foreach (BackupFileEntry fileInfo in in_folder.ew())
+        foreach (BackupFileEntry fileInfo in in_folder.GetFiles())
         {
-            var fileInCompareFolder = in_compareFolder.A(((BackupVersionBase)fileInfo).B());
+            var fileInCompareFolder = in_compareFolder.FindFile(fileInfo.GetId());
             if (fileInCompareFolder == null)
                 currentResultType.Add(fileInfo);
             else if (in_mixedType) // only the pass over the history folder pairs: (storage, history)

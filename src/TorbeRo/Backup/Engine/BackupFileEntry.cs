@@ -30,7 +30,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>
         /// The latest version.
         /// </summary>
-        public new BackupVersion B()
+        public BackupVersion B()
         {
             return Versions.OrderBy(v => v.ModifyDateUTC).LastOrDefault();
         }
@@ -72,7 +72,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>
         /// The versions that share the latest version's modify date (duplicate records).
         /// </summary>
-        public IList<BackupVersion> HP()
+        public IList<BackupVersion> GetDuplicateVersions()
         {
             BackupVersion latest = B();
             if (latest == null)

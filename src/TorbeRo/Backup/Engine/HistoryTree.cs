@@ -19,22 +19,22 @@ namespace TorbeRo.Backup.Engine
 
         public List<BackupFileEntry> Files { get; private set; }
 
-        public IEnumerable<HistoryTree> eW()
+        public IEnumerable<HistoryTree> GetFolders()
         {
             return Folders;
         }
 
-        public IEnumerable<BackupFileEntry> ew()
+        public IEnumerable<BackupFileEntry> GetFiles()
         {
             return Files;
         }
 
-        public HistoryTree a(long id)
+        public HistoryTree FindFolder(long id)
         {
             return Folders.FirstOrDefault(f => f.Id == id);
         }
 
-        public BackupFileEntry A(long id)
+        public BackupFileEntry FindFile(long id)
         {
             return Files.FirstOrDefault(f => f.Id == id);
         }

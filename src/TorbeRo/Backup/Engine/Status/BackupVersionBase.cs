@@ -23,7 +23,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public HistoryComparer Owner { get; set; }
 
-        public long B()
+        public long GetId()
         {
             return Id;
         }
@@ -31,7 +31,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// Last element of the history path.
         /// </summary>
-        public string a()
+        public string GetName()
         {
             if (string.IsNullOrEmpty(HistoryPath))
             {

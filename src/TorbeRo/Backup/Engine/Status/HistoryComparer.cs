@@ -181,7 +181,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// The folder tree of the history: a root folder whose subfolders follow the history paths.
         /// </summary>
-        public HistoryTree J()
+        public HistoryTree GetHistoryTree()
         {
             var root = new HistoryTree { Owner = this, HistoryPath = string.Empty };
             foreach (File file in B().GetFiles())
