@@ -65,9 +65,9 @@ internal class ConsistencyCheckEngine:
         SetStatus(new PlanStatus(in_consistencCheckPlan.ID));
         Status3().SetEngineMode();
 
-        EncryptionKeyStore.A(true);
+        EncryptionKeyStore.SetIgnoreInvalidKey(true);
         if (!string.IsNullOrEmpty(in_consistencCheckPlan.EncryptionPassword))
-            EncryptionKeyStore.A(in_consistencCheckPlan.EncryptionPassword);
+            EncryptionKeyStore.SetPassword(in_consistencCheckPlan.EncryptionPassword);
     }
 
     protected override void RunBackupWork()
@@ -561,11 +561,11 @@ internal class ConsistencyCheckEngine:
         }
 
         var report = new OperationReport(Connection2, message, OperationTypes.ConsistencyCheck, path, size, Plan().ID, date, duration);
-        report.A(status);
+        report.SetResult(status);
         // MinValue means no explicit log time, so the report keeps its default.
         if (logTime > DateTime.MinValue)
         {
-            report.A(logTime);
+            report.OverrideDate = logTime;
         }
         ErrorReporter.A(report);
     }

@@ -99,16 +99,6 @@ public class OperationReport
         ErrorType = result;
     }
 
-    public void A(OperationStatus2 result)
-    {
-        SetResult(result);
-    }
-
-    public void A(DateTime logTime)
-    {
-        OverrideDate = logTime;
-    }
-
     public string GetError()
     {
         return ErrorMessage;

@@ -12,14 +12,9 @@ namespace TorbeRo.Backup.Engine.Status
             Password = password;
         }
 
-        public static void A(bool ignoreInvalidKey)
+        public static void SetIgnoreInvalidKey(bool ignoreInvalidKey)
         {
             IgnoreInvalidKey = ignoreInvalidKey;
-        }
-
-        public static void A(string password)
-        {
-            SetPassword(password);
         }
     }
 }
