@@ -135,7 +135,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             // Queries the next check time only while one is pending or no data is moving, and
             // passes the field in to be refreshed.
             if ((_nextCheckTime < DateTime.MaxValue || Status3().Speed == 0) 
-                && UploadManager.A(out _nextCheckTime))
+                && UploadManager.TryGetNextCheckTime(out _nextCheckTime))
             {
                 Status3().Description = string.Format(Resources.strNextRestoreStatusCheck);
                 Status3().Save();
@@ -194,7 +194,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         BackupFileUploader copyExecutionProcessor = new CloudFileProcessor(
             EngineSettings.Instance.GetAccountByID(_cloud2LocalPlan.SourceConnectionID), _cloud2LocalPlan,
             Transfer, backupEngine, Plan.ID, CancelToken, Status3());
-        copyExecutionProcessor.BdK += copyExecutionProcessor_OptimizationComplete;
+        copyExecutionProcessor.OptimizationComplete += copyExecutionProcessor_OptimizationComplete;
         return copyExecutionProcessor;
     }
 

@@ -47,7 +47,7 @@ namespace TorbeRo.Backup.Engine.Status
         public event EventHandler WaitRequested;
 
         /// <summary>Raised when a storage optimisation pass finished.</summary>
-        public event EventHandler BdK;
+        public event EventHandler OptimizationComplete;
 
         public event EventHandler<EventArgs<BackupItem>> UploadFileProgress;
 
@@ -298,7 +298,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected void OnOptimizationComplete()
         {
-            EventHandler handler = BdK;
+            EventHandler handler = OptimizationComplete;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);

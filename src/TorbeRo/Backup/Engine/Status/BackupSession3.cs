@@ -341,7 +341,7 @@ namespace TorbeRo.Backup.Engine.Status
             Stop();
         }
 
-        public bool A(out DateTime nextCheckTime)
+        public bool TryGetNextCheckTime(out DateTime nextCheckTime)
         {
             nextCheckTime = DateTime.MaxValue;
             return false;
