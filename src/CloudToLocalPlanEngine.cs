@@ -25,7 +25,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
     {
         #region private members
 
-        private int _corruptedFileCount;
+        private int _invalidKeyCount;
         private int _restoresRequired;
 
         #endregion
@@ -33,22 +33,22 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         #region counters
 
         /// <summary>
-        /// Hides the base dictionary of the same name with an int; code typed as EngineErrorTracker
-        /// still sees the base members, so callers must cast to read these counts.
+        /// Code typed as EngineErrorTracker does not see these counts, so callers must cast to read
+        /// them.
         /// </summary>
-        public new int ErrorsByType
+        public int InvalidKeyCount
         {
             get
             {
-                return _corruptedFileCount;
+                return _invalidKeyCount;
             }
             private set
             {
-                _corruptedFileCount = value;
+                _invalidKeyCount = value;
             }
         }
 
-        public new int SkippedCount
+        public int RestoreRequiredCount
         {
             get
             {
@@ -72,14 +72,14 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
                     {
                         checked
                         {
-                            ErrorsByType = ErrorsByType + 1;
+                            InvalidKeyCount = InvalidKeyCount + 1;
                         }
                     }
                     else if (in_operation.e() is PreparingRequiredException || in_operation.e() is RetrievalRateLimitExceededException)
                     {
                         checked
                         {
-                            SkippedCount = SkippedCount + 1;
+                            RestoreRequiredCount = RestoreRequiredCount + 1;
                         }
                     }
                     else
@@ -201,26 +201,26 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
     protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_rrProperty)
     {
         // The cast holds because CreateCounters always returns an ArchiveErrorCounter.
-        ArchiveErrorCounter ob = (ArchiveErrorCounter)EnsureCounters();
-        int numberOfSuccessUncryptedFiles = ob.ErrorsByType; 
-        int numberOfSuccessUnRestoredFilesFromGlacier = ob.SkippedCount;
+        ArchiveErrorCounter counter = (ArchiveErrorCounter)EnsureCounters();
+        int invalidKeyFileCount = counter.InvalidKeyCount; 
+        int restoreRequiredFileCount = counter.RestoreRequiredCount;
         
         // Encrypted files take precedence: when both counts are nonzero only the encryption
         // warning is reported.
-        if (numberOfSuccessUncryptedFiles > 0)
+        if (invalidKeyFileCount > 0)
         {
             if (catchErrors)
             {
-                Logger.B(LocalizedStrings.Messages.Eb(), numberOfSuccessUncryptedFiles);
+                Logger.B(LocalizedStrings.Messages.Eb(), invalidKeyFileCount);
             }
             out_rrProperty = new GeneralError(Resources.strWarningSomeFilesAreEncryptedOnStorage);
             return ExecutionStatus.Warning;
         }
-        else if (numberOfSuccessUnRestoredFilesFromGlacier > 0)
+        else if (restoreRequiredFileCount > 0)
         {
             if (catchErrors)
             {
-                Logger.B(LocalizedStrings.Messages.EC(), numberOfSuccessUnRestoredFilesFromGlacier);
+                Logger.B(LocalizedStrings.Messages.EC(), restoreRequiredFileCount);
             }
             out_rrProperty = new GeneralError(Resources.strWarningSomeFilesAreInGlacier);
             return ExecutionStatus.Warning;
