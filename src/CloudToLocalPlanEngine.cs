@@ -198,7 +198,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         return copyExecutionProcessor;
     }
 
-    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_rrProperty)
+    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_error)
     {
         // The cast holds because CreateCounters always returns an ArchiveErrorCounter.
         ArchiveErrorCounter counter = (ArchiveErrorCounter)EnsureCounters();
@@ -213,7 +213,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             {
                 Logger.B(LocalizedStrings.Messages.Eb(), invalidKeyFileCount);
             }
-            out_rrProperty = new GeneralError(Resources.strWarningSomeFilesAreEncryptedOnStorage);
+            out_error = new GeneralError(Resources.strWarningSomeFilesAreEncryptedOnStorage);
             return ExecutionStatus.Warning;
         }
         else if (restoreRequiredFileCount > 0)
@@ -222,12 +222,12 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             {
                 Logger.B(LocalizedStrings.Messages.EC(), restoreRequiredFileCount);
             }
-            out_rrProperty = new GeneralError(Resources.strWarningSomeFilesAreInGlacier);
+            out_error = new GeneralError(Resources.strWarningSomeFilesAreInGlacier);
             return ExecutionStatus.Warning;
         }
         else
         {
-            return base.ResolveFinalStatus(catchErrors, out out_rrProperty);
+            return base.ResolveFinalStatus(catchErrors, out out_error);
         }
     }
 
@@ -261,7 +261,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         base.OnRunCompleted();
     }
 
-    private void copyExecutionProcessor_OptimizationComplete(object in_sender, EventArgs in_rrEvent)
+    private void copyExecutionProcessor_OptimizationComplete(object in_sender, EventArgs in_event)
     {
         WaitIfPaused(LocalizedStrings.Messages.Ec());
     }

@@ -58,16 +58,16 @@ internal class ConsistencyCheckEngine:
     /// <summary>
     /// Constructor
     /// </summary>
-    /// <param name="in_consistencCheckPlan"></param>
-    public ConsistencyCheckEngine(ConsistencyCheckPlan in_consistencCheckPlan)
-        : base(in_consistencCheckPlan)
+    /// <param name="in_consistencyCheckPlan"></param>
+    public ConsistencyCheckEngine(ConsistencyCheckPlan in_consistencyCheckPlan)
+        : base(in_consistencyCheckPlan)
     {
-        SetStatus(new PlanStatus(in_consistencCheckPlan.ID));
+        SetStatus(new PlanStatus(in_consistencyCheckPlan.ID));
         Status3().SetEngineMode();
 
         EncryptionKeyStore.SetIgnoreInvalidKey(true);
-        if (!string.IsNullOrEmpty(in_consistencCheckPlan.EncryptionPassword))
-            EncryptionKeyStore.SetPassword(in_consistencCheckPlan.EncryptionPassword);
+        if (!string.IsNullOrEmpty(in_consistencyCheckPlan.EncryptionPassword))
+            EncryptionKeyStore.SetPassword(in_consistencyCheckPlan.EncryptionPassword);
     }
 
     protected override void RunBackupWork()
@@ -161,9 +161,9 @@ internal class ConsistencyCheckEngine:
         Logger.a((object)LocalizedStrings.Messages.EG());
     }
 
-    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_rrProperty)
+    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_error)
     {
-        ExecutionStatus ret = base.ResolveFinalStatus(catchErrors, out out_rrProperty);
+        ExecutionStatus ret = base.ResolveFinalStatus(catchErrors, out out_error);
         // An interrupted status is returned unchanged. Otherwise a stored message wins over failed
         // files, and both win over the concurrent-plan case.
         if (ExecutionStatus.backupIsInterrupted != ret)
@@ -172,7 +172,7 @@ internal class ConsistencyCheckEngine:
             {
                 ret = ExecutionStatus.Warning;
                 var errorMessage = _errorAfterWorkCompleted;
-                out_rrProperty = new GeneralError(errorMessage);
+                out_error = new GeneralError(errorMessage);
                 if (catchErrors)
                 {
                     Logger.b((object)errorMessage);
@@ -182,7 +182,7 @@ internal class ConsistencyCheckEngine:
             {
                 ret = ExecutionStatus.Warning;
                 var errorMessage = LocalizedStrings.Messages.Eg();
-                out_rrProperty = new GeneralError(errorMessage);
+                out_error = new GeneralError(errorMessage);
                 if (catchErrors)
                 {
                     Logger.b((object)errorMessage);
@@ -192,7 +192,7 @@ internal class ConsistencyCheckEngine:
             {
                 var expectedErrorMessage = LocalizedStrings.Messages.EH();
                 // Returns at once so this expected condition is never downgraded to a warning.
-                out_rrProperty = new ExpectedError(expectedErrorMessage);
+                out_error = new ExpectedError(expectedErrorMessage);
                 return ExecutionStatus.backupAasStoppedBecauseOfOtherReason;
             }
         }
