@@ -300,7 +300,7 @@ internal class ConsistencyCheckEngine:
                 // process error
                 _logExtraFiles(compareResult.LeftOnly, true);
                 _logExtraFiles(compareResult.RightOnly, false);
-                _fileHasSameTimeButDanamentTime(compareResult.Pairs);
+                _compareMatchedFiles(compareResult.Pairs);
 
                 // compare folders id-s
                 _compareHistoryData(currentFolder, oldFolder);
@@ -399,7 +399,7 @@ internal class ConsistencyCheckEngine:
     /// Pairs are (storage entry, history entry). A differing date logs an error but is not counted
     /// as failed; a differing size is.
     /// </summary>
-    private void _fileHasSameTimeButDanamentTime(IEnumerable<Tuple<BackupFileEntry, BackupFileEntry>> in_files)
+    private void _compareMatchedFiles(IEnumerable<Tuple<BackupFileEntry, BackupFileEntry>> in_files)
     {
         BackupFileEntry previousErrorFile = null;
         foreach (var infoPair in in_files)
