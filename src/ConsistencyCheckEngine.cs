@@ -106,13 +106,13 @@ internal class ConsistencyCheckEngine:
         {
             Logger.a((object)LocalizedStrings.Messages.y());
             // create database.
-            SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, (string)null, false);
-            _historyDatabaseUtil = new HistoryDatabaseUtil(Connection2, (string)null);
+            SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, null, false);
+            _historyDatabaseUtil = new HistoryDatabaseUtil(Connection2, null);
 
             // get all files.
             try
             {
-                _historyDatabaseUtil.A(new Action<HistoryDatabase>(_onGetAllFilesFileSafe), (IEnumerable<string>)null, false);
+                _historyDatabaseUtil.A(new Action<HistoryDatabase>(_onGetAllFilesFileSafe), null, false);
             }
             catch (Exception e)
             {

@@ -368,7 +368,7 @@ class FileBackupWorker : BaseBackupTask
                 if (md5path != null)
                 {
                     isCheckSum = true;
-                    var md5TimeStampPath = ((ChecksumStateEntry)(object)md5path).GetState() as TimestampState;
+                    var md5TimeStampPath = md5path.GetState() as TimestampState;
                     if (md5TimeStampPath != null && md5TimeStampPath.Date != DateTime.MaxValue)
                     {
                         isTimeStamp = true;

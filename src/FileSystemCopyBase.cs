@@ -67,7 +67,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 Logger.LogWarning(filePath);
 
                 var log = new OperationReport(Connection(), filePath, OperationTypes.Restore,
-                    file.FullName, (long)0, Plan2.ID, DateTime.UtcNow, (int)0);
+                    file.FullName, 0, Plan2.ID, DateTime.UtcNow, 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
@@ -105,7 +105,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllFilesFromDir, dir.FullName), ex);
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                    dir.FullName, (long)0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
+                    dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
@@ -123,7 +123,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllNestedDirs, dir.FullName), ex);
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                    dir.FullName, (long)0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
+                    dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
