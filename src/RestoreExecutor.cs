@@ -845,7 +845,7 @@ internal class RestoreExecutor : CloudRestoreEngine
     {
        // The report link is built before base finishing runs, so the notifications sent during
        // finishing can include it.
-       CreateBackupOptions();
+       CreateDetailedReportLink();
        base.OnBeforeFinish();
     }
 
@@ -854,7 +854,7 @@ internal class RestoreExecutor : CloudRestoreEngine
     /// detailedReportLink to a signed URL or a folder link. Any failure is logged and leaves the
     /// link empty, and the temp file is always deleted.
     /// </summary>
-    protected void CreateBackupOptions()
+    protected void CreateDetailedReportLink()
     {
         detailedReportLink = string.Empty;
         if (EnvironmentInfo.MBSMode)
