@@ -230,12 +230,12 @@ internal class RestoreExecutor : CloudRestoreEngine
                     
                     foreach (var part in snapshot.Items)
                     {
-                        var planItem = Transfer.GetBddf(part.HistoryPath);
-                        if (planItem == null)
+                        var historyPart = Transfer.GetBddf(part.HistoryPath);
+                        if (historyPart == null)
                             AddError(part.HistoryPath, part.DateModifiedUTC);
                         else
                         {
-                            var lastHistoryItem = planItem.GetLastBddf(part.DateModifiedUTC);
+                            var lastHistoryItem = historyPart.GetLastBddf(part.DateModifiedUTC);
                             if (lastHistoryItem == null)
                                 AddError(part.HistoryPath, part.DateModifiedUTC);
                             else
@@ -944,28 +944,28 @@ internal class RestoreExecutor : CloudRestoreEngine
             FilesFailed = new List<BaseBackupTask.ReportInfoErrorJson>()
         };
 
-        var errors = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
+        var results = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
 
         var accountInfo = Transfer.AccountConnection.DisplayName;
         reportDownload.AccountName = accountInfo;
 
-        foreach (var error in errors)
+        foreach (var result in results)
         {
-            if (error.OperationType == OperationTypes.Download && string.IsNullOrEmpty(error.ErrorMessage))
+            if (result.OperationType == OperationTypes.Download && string.IsNullOrEmpty(result.ErrorMessage))
             {
                 reportDownload.FilesCopied.Add(new BaseBackupTask.ReportInfoJson()
                 {
-                    FileName = error.FileName,
-                    Size = error.FileSize
+                    FileName = result.FileName,
+                    Size = result.FileSize
                 });
             }
-            else if (!String.IsNullOrEmpty(error.ErrorMessage))
+            else if (!String.IsNullOrEmpty(result.ErrorMessage))
             {
                 reportDownload.FilesFailed.Add(new BaseBackupTask.ReportInfoErrorJson()
                 {
-                    FileName = error.FileName,
-                    Size = error.FileSize,
-                    Error = error.ErrorMessage
+                    FileName = result.FileName,
+                    Size = result.FileSize,
+                    Error = result.ErrorMessage
                 });
             }
         }
