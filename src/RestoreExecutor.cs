@@ -865,9 +865,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                 sendJsonLog = Path.GetTempFileName();
 
                 SaveReport(sendJsonLog);
-                var is_simple = false;
-
-                var settings = new BackupFileSettings { IsSimple = is_simple };
+                var settings = new BackupFileSettings { IsSimple = false };
                 Transfer.AccountConnection.SetBackupOptions(false, settings);
 
                 BackupFileWriter notification = null;
