@@ -25,7 +25,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         _overrideFile = overrideFile;
     }
 
-    public new List<Tuple<PlanItem, DiscFileSystemInfo>> EnsureRunner
+    public List<Tuple<PlanItem, DiscFileSystemInfo>> CollectedItems
     {
         get { return _backupItems; }
     }

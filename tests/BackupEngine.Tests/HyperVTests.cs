@@ -82,7 +82,7 @@ public class HyperVTests
         // The item is found in the stored disk's volume; the copy then cuts the item's start with a pattern joined by a
         // hidden separator (II), which decides where, and whether, the file lands, so only the collection is asserted.
         task.Run2();
-        Assert.Equal("a.txt", task.EnsureRunner.Single().Item2.Name);
+        Assert.Equal("a.txt", task.CollectedItems.Single().Item2.Name);
     }
 
     [Fact]
