@@ -141,7 +141,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         if (_backupItems.Count == 0) {
             return;
         }
-        operationState.SetState(CacheAccessLevel.Prepared);
+        operationState.SetAccessLevel(CacheAccessLevel.Prepared);
         Logger.LogInfo(LocalizedStrings.Messages.InfoTotalFilesToBackup2, _backupItems.Count);
         var fileRgx = new Regex(GetPathPattern());
 

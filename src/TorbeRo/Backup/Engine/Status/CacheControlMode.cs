@@ -14,11 +14,6 @@ namespace TorbeRo.Backup.Engine.Status
             AccessLevel = level;
         }
 
-        public virtual void SetState(CacheAccessLevel level)
-        {
-            AccessLevel = level;
-        }
-
         public CacheAccessLevel Sx()
         {
             return AccessLevel;
