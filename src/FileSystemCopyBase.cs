@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Utils.Report;
@@ -146,7 +147,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         var fileRgx = new Regex(GetPathPattern());
 
         foreach (Tuple<PlanItem, DiscFileSystemInfo> t in _backupItems) {
-            if (InterruptedReason != 0) {
+            if (InterruptedReason != EngineInterruptedReason.None) {
                 Logger.LogInfo(LocalizedStrings.Messages.InfoBackupPlanCanceled);
                 Status3().Save(ExecutionStatus.Cancelled);
                 return;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Cloud.Operation;
@@ -42,13 +43,13 @@ internal class RestoreExecutor : CloudRestoreEngine
     protected override void RunBackupWork()
     {
         PrepareBackup();
-        if (InterruptedReason == 0)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             Status3().Description = string.Empty;
             Status3().Save(ExecutionStatus.Running);
         }
 
-        if (InterruptedReason == 0)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             try
             {
@@ -449,10 +450,10 @@ internal class RestoreExecutor : CloudRestoreEngine
 
                 }
 
-                if (InterruptedReason == 0)
+                if (InterruptedReason == EngineInterruptedReason.None)
                     Runner.Run();
 
-                if (InterruptedReason == 0 && this.RestorePlan.RestorePlanType == RestorePlanType.PostgreSQL && this.RestorePlan.RestoreType != RestoreType.Bmr)
+                if (InterruptedReason == EngineInterruptedReason.None && this.RestorePlan.RestorePlanType == RestorePlanType.PostgreSQL && this.RestorePlan.RestoreType != RestoreType.Bmr)
                 {
                     // After the download, these fixed service files are deleted from the restored
                     // database folder. The folder has to match the one GetDestination produced, so
