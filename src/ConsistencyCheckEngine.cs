@@ -58,16 +58,16 @@ internal class ConsistencyCheckEngine:
     /// <summary>
     /// Constructor
     /// </summary>
-    /// <param name="in_consistencCheckPlan"></param>
-    public ConsistencyCheckEngine(ConsistencyCheckPlan in_consistencCheckPlan)
-        : base(in_consistencCheckPlan)
+    /// <param name="in_consistencyCheckPlan"></param>
+    public ConsistencyCheckEngine(ConsistencyCheckPlan in_consistencyCheckPlan)
+        : base(in_consistencyCheckPlan)
     {
-        SetStatus(new PlanStatus(in_consistencCheckPlan.ID));
+        SetStatus(new PlanStatus(in_consistencyCheckPlan.ID));
         Status3().SetEngineMode();
 
-        EncryptionKeyStore.A(true);
-        if (!string.IsNullOrEmpty(in_consistencCheckPlan.EncryptionPassword))
-            EncryptionKeyStore.A(in_consistencCheckPlan.EncryptionPassword);
+        EncryptionKeyStore.SetIgnoreInvalidKey(true);
+        if (!string.IsNullOrEmpty(in_consistencyCheckPlan.EncryptionPassword))
+            EncryptionKeyStore.SetPassword(in_consistencyCheckPlan.EncryptionPassword);
     }
 
     protected override void RunBackupWork()
@@ -106,13 +106,13 @@ internal class ConsistencyCheckEngine:
         {
             Logger.a((object)LocalizedStrings.Messages.y());
             // create database.
-            SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, (string)null, false);
-            _historyDatabaseUtil = new HistoryDatabaseUtil(Connection2, (string)null);
+            SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, null, false);
+            _historyDatabaseUtil = new HistoryDatabaseUtil(Connection2, null);
 
             // get all files.
             try
             {
-                _historyDatabaseUtil.A(new Action<HistoryDatabase>(_onGetAllFilesFileSafe), (IEnumerable<string>)null, false);
+                _historyDatabaseUtil.A(new Action<HistoryDatabase>(_onGetAllFilesFileSafe), null, false);
             }
             catch (Exception e)
             {
@@ -123,12 +123,12 @@ internal class ConsistencyCheckEngine:
         }
 
         // get not found files.
-        if (_historyDatabaseUtil != null && _historyDatabaseUtil.f().Count > 0)
+        if (_historyDatabaseUtil != null && _historyDatabaseUtil.GetIssues().Count > 0)
         {
             var currentDateTime = DateTime.Now;
-            foreach (ConsistencyIssue hashesFileNotFoundData in _historyDatabaseUtil.f())
+            foreach (ConsistencyIssue hashesFileNotFoundData in _historyDatabaseUtil.GetIssues())
             {
-                InsertLog(hashesFileNotFoundData.A(), hashesFileNotFoundData.a(), 0, hashesFileNotFoundData.B(), 0,
+                InsertLog(hashesFileNotFoundData.GetMessage(), hashesFileNotFoundData.GetPath(), 0, hashesFileNotFoundData.GetDate(), 0,
                     OperationStatus2.Warning, currentDateTime);
                 currentDateTime = currentDateTime.AddSeconds(1);
             }
@@ -149,8 +149,8 @@ internal class ConsistencyCheckEngine:
 
             if (_historyDatabaseUtil != null)
             {
-                _historyDatabaseUtil.e();
-                storageUsage = _historyDatabaseUtil.F();
+                _historyDatabaseUtil.GetFileCount();
+                storageUsage = _historyDatabaseUtil.GetDataSize();
             }
 
             InsertLog(_errorAfterWorkCompleted,
@@ -161,9 +161,9 @@ internal class ConsistencyCheckEngine:
         Logger.a((object)LocalizedStrings.Messages.EG());
     }
 
-    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_rrProperty)
+    protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_error)
     {
-        ExecutionStatus ret = base.ResolveFinalStatus(catchErrors, out out_rrProperty);
+        ExecutionStatus ret = base.ResolveFinalStatus(catchErrors, out out_error);
         // An interrupted status is returned unchanged. Otherwise a stored message wins over failed
         // files, and both win over the concurrent-plan case.
         if (ExecutionStatus.backupIsInterrupted != ret)
@@ -172,7 +172,7 @@ internal class ConsistencyCheckEngine:
             {
                 ret = ExecutionStatus.Warning;
                 var errorMessage = _errorAfterWorkCompleted;
-                out_rrProperty = new GeneralError(errorMessage);
+                out_error = new GeneralError(errorMessage);
                 if (catchErrors)
                 {
                     Logger.b((object)errorMessage);
@@ -182,7 +182,7 @@ internal class ConsistencyCheckEngine:
             {
                 ret = ExecutionStatus.Warning;
                 var errorMessage = LocalizedStrings.Messages.Eg();
-                out_rrProperty = new GeneralError(errorMessage);
+                out_error = new GeneralError(errorMessage);
                 if (catchErrors)
                 {
                     Logger.b((object)errorMessage);
@@ -192,7 +192,7 @@ internal class ConsistencyCheckEngine:
             {
                 var expectedErrorMessage = LocalizedStrings.Messages.EH();
                 // Returns at once so this expected condition is never downgraded to a warning.
-                out_rrProperty = new ExpectedError(expectedErrorMessage);
+                out_error = new ExpectedError(expectedErrorMessage);
                 return ExecutionStatus.backupAasStoppedBecauseOfOtherReason;
             }
         }
@@ -226,8 +226,8 @@ internal class ConsistencyCheckEngine:
             databaseUtilFromHistory.F(true);
 
             // compare logs.
-            HistoryTree currentFiles = databaseUtil.J();
-            HistoryTree oldFiles = databaseUtilFromHistory.J();
+            HistoryTree currentFiles = databaseUtil.GetHistoryTree();
+            HistoryTree oldFiles = databaseUtilFromHistory.GetHistoryTree();
             Logger.a((object)LocalizedStrings.Messages.Eh());
             _compareHistoryData(currentFiles, oldFiles);
             return;
@@ -267,8 +267,8 @@ internal class ConsistencyCheckEngine:
 
         // The same file count fills every counter, so progress shows scanned equal to total during
         // collection.
-        Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.e());
-        Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.F();
+        Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.GetFileCount());
+        Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.GetDataSize();
         Status3().Description = e.C();
         Status3().Progress = e.B();
         Status3().Save();
@@ -288,10 +288,10 @@ internal class ConsistencyCheckEngine:
         if (InterruptedReason != EngineInterruptedReason.None)
             throw new OperationCanceledException();
 
-        foreach (HistoryTree currentFolder in in_currentHistoryData.eW())
+        foreach (HistoryTree currentFolder in in_currentHistoryData.GetFolders())
         {
             // If the oldHistoryData has a folder with the same id as the currentDatabase, compare the files of these folders
-            var oldFolder = in_oldHistoryData.a(((BackupVersionBase)currentFolder).B());
+            var oldFolder = in_oldHistoryData.FindFolder(currentFolder.GetId());
             if (oldFolder != null)
             {
                 // Get all files from the current and the old folder
@@ -300,7 +300,7 @@ internal class ConsistencyCheckEngine:
                 // process error
                 _logExtraFiles(compareResult.LeftOnly, true);
                 _logExtraFiles(compareResult.RightOnly, false);
-                _fileHasSameTimeButDanamentTime(compareResult.Pairs);
+                _compareMatchedFiles(compareResult.Pairs);
 
                 // compare folders id-s
                 _compareHistoryData(currentFolder, oldFolder);
@@ -309,7 +309,7 @@ internal class ConsistencyCheckEngine:
                 continue;
             }
 
-            Logger.B((object)(LocalizedStrings.Messages.Ei() + currentFolder.a()));
+            Logger.B((object)(LocalizedStrings.Messages.Ei() + currentFolder.GetName()));
             // No Folder with current name in list of files from history.
             // Trigger error for all files and subfolders.
             var missingFiles = _getHistoryFolderElements(currentFolder);
@@ -323,12 +323,12 @@ internal class ConsistencyCheckEngine:
             }
         }
         
-        foreach (HistoryTree old_folder in in_oldHistoryData.eW())
+        foreach (HistoryTree old_folder in in_oldHistoryData.GetFolders())
         {
             // The report folder is excluded so its contents are never flagged as missing.
-            if (string.CompareOrdinal(old_folder.a(), HistoryPathHelper.ReportFolderName) != 0)
+            if (string.CompareOrdinal(old_folder.GetName(), HistoryPathHelper.ReportFolderName) != 0)
             {
-                var currentHistoryData = in_currentHistoryData.a(((BackupVersionBase)old_folder).B());
+                var currentHistoryData = in_currentHistoryData.FindFolder(old_folder.GetId());
                 if (currentHistoryData == null)
                 {
                     Logger.B((object)(LocalizedStrings.Messages.Ej() + old_folder.HistoryPath));
@@ -353,11 +353,11 @@ internal class ConsistencyCheckEngine:
         // One list is shared through the recursion so all nested files are collected into it.
         var returnList = in_current_list ?? new List<BackupFileEntry>();
         // Add files to list
-        foreach (BackupFileEntry currentFile in in_folder.ew())
+        foreach (BackupFileEntry currentFile in in_folder.GetFiles())
         {
             returnList.Add(currentFile);
         }
-        foreach (HistoryTree folder in in_folder.eW())
+        foreach (HistoryTree folder in in_folder.GetFolders())
         {
             _getHistoryFolderElements(folder, returnList);
         }
@@ -383,12 +383,12 @@ internal class ConsistencyCheckEngine:
                 {
                     InsertLog(Resources.error_Extra_file_was_found_in_backup_storage_, fileInfo.HistoryPath, 0, fileInfo.B().ModifyDateUTC, fileInfo.B().CompressedSize, OperationStatus2.Info);
 
-                    Logger.B(LocalizedStrings.Messages.EK() + fileInfo.a());
+                    Logger.B(LocalizedStrings.Messages.EK() + fileInfo.GetName());
                 }
                 else
                 {
                     InsertLog(Resources.error_Missing_file_in_backup_storage, fileInfo.HistoryPath, 0, fileInfo.B().ModifyDateUTC, fileInfo.B().CompressedSize, OperationStatus2.Error);
-                    Logger.B((object)(LocalizedStrings.Messages.Ek() + fileInfo.a()));
+                    Logger.B((object)(LocalizedStrings.Messages.Ek() + fileInfo.GetName()));
                     _addNonMatchedFilesToBackupStatistics();
                 }
             }
@@ -399,7 +399,7 @@ internal class ConsistencyCheckEngine:
     /// Pairs are (storage entry, history entry). A differing date logs an error but is not counted
     /// as failed; a differing size is.
     /// </summary>
-    private void _fileHasSameTimeButDanamentTime(IEnumerable<Tuple<BackupFileEntry, BackupFileEntry>> in_files)
+    private void _compareMatchedFiles(IEnumerable<Tuple<BackupFileEntry, BackupFileEntry>> in_files)
     {
         BackupFileEntry previousErrorFile = null;
         foreach (var infoPair in in_files)
@@ -414,7 +414,7 @@ internal class ConsistencyCheckEngine:
             // the next pair, and again after the loop for the last file.
             if (previousErrorFile != null)
             {
-                var sameFilesDataInList = previousErrorFile.HP();
+                var sameFilesDataInList = previousErrorFile.GetDuplicateVersions();
                 if (sameFilesDataInList.Count > 1)
                 {
                     Logger.B((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
@@ -491,7 +491,7 @@ internal class ConsistencyCheckEngine:
 
         if (previousErrorFile != null)
         {
-            var sameFilesDataInList = previousErrorFile.HP();
+            var sameFilesDataInList = previousErrorFile.GetDuplicateVersions();
             if (sameFilesDataInList.Count > 1)
             {
                 Logger.B((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
@@ -536,9 +536,9 @@ internal class ConsistencyCheckEngine:
                 throw new ArgumentOutOfRangeException(LocalizedStrings.Messages.En());
         }
 
-        foreach (BackupFileEntry fileInfo in in_folder.ew())
+        foreach (BackupFileEntry fileInfo in in_folder.GetFiles())
         {
-            var fileInCompareFolder = in_compareFolder.A(((BackupVersionBase)fileInfo).B());
+            var fileInCompareFolder = in_compareFolder.FindFile(fileInfo.GetId());
             if (fileInCompareFolder == null)
                 currentResultType.Add(fileInfo);
             else if (in_mixedType) // only the pass over the history folder pairs: (storage, history)
@@ -561,11 +561,11 @@ internal class ConsistencyCheckEngine:
         }
 
         var report = new OperationReport(Connection2, message, OperationTypes.ConsistencyCheck, path, size, Plan().ID, date, duration);
-        report.A(status);
+        report.SetResult(status);
         // MinValue means no explicit log time, so the report keeps its default.
         if (logTime > DateTime.MinValue)
         {
-            report.A(logTime);
+            report.OverrideDate = logTime;
         }
         ErrorReporter.A(report);
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine.Plan;
 using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Utils.Report;
@@ -25,7 +26,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         _overrideFile = overrideFile;
     }
 
-    public new List<Tuple<PlanItem, DiscFileSystemInfo>> EnsureRunner
+    public List<Tuple<PlanItem, DiscFileSystemInfo>> CollectedItems
     {
         get { return _backupItems; }
     }
@@ -67,7 +68,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 Logger.LogWarning(filePath);
 
                 var log = new OperationReport(Connection(), filePath, OperationTypes.Restore,
-                    file.FullName, (long)0, Plan2.ID, DateTime.UtcNow, (int)0);
+                    file.FullName, 0, Plan2.ID, DateTime.UtcNow, 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
@@ -105,7 +106,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllFilesFromDir, dir.FullName), ex);
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                    dir.FullName, (long)0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
+                    dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
@@ -123,7 +124,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllNestedDirs, dir.FullName), ex);
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                    dir.FullName, (long)0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
+                    dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationStatus2.Failed;
                 ErrorReporter.AddLog(log);
@@ -141,12 +142,12 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         if (_backupItems.Count == 0) {
             return;
         }
-        operationState.SetState(CacheAccessLevel.Prepared);
+        operationState.SetAccessLevel(CacheAccessLevel.Prepared);
         Logger.LogInfo(LocalizedStrings.Messages.InfoTotalFilesToBackup2, _backupItems.Count);
         var fileRgx = new Regex(GetPathPattern());
 
         foreach (Tuple<PlanItem, DiscFileSystemInfo> t in _backupItems) {
-            if (InterruptedReason != 0) {
+            if (InterruptedReason != EngineInterruptedReason.None) {
                 Logger.LogInfo(LocalizedStrings.Messages.InfoBackupPlanCanceled);
                 Status3().Save(ExecutionStatus.Cancelled);
                 return;

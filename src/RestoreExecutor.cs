@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Cloud.Operation;
@@ -42,13 +43,13 @@ internal class RestoreExecutor : CloudRestoreEngine
     protected override void RunBackupWork()
     {
         PrepareBackup();
-        if (InterruptedReason == 0)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             Status3().Description = string.Empty;
             Status3().Save(ExecutionStatus.Running);
         }
 
-        if (InterruptedReason == 0)
+        if (InterruptedReason == EngineInterruptedReason.None)
         {
             try
             {
@@ -230,12 +231,12 @@ internal class RestoreExecutor : CloudRestoreEngine
                     
                     foreach (var part in snapshot.Items)
                     {
-                        var planItem = Transfer.GetBddf(part.HistoryPath);
-                        if (planItem == null)
+                        var historyPart = Transfer.GetBddf(part.HistoryPath);
+                        if (historyPart == null)
                             AddError(part.HistoryPath, part.DateModifiedUTC);
                         else
                         {
-                            var lastHistoryItem = planItem.GetLastBddf(part.DateModifiedUTC);
+                            var lastHistoryItem = historyPart.GetLastBddf(part.DateModifiedUTC);
                             if (lastHistoryItem == null)
                                 AddError(part.HistoryPath, part.DateModifiedUTC);
                             else
@@ -449,10 +450,10 @@ internal class RestoreExecutor : CloudRestoreEngine
 
                 }
 
-                if (InterruptedReason == 0)
+                if (InterruptedReason == EngineInterruptedReason.None)
                     Runner.Run();
 
-                if (InterruptedReason == 0 && this.RestorePlan.RestorePlanType == RestorePlanType.PostgreSQL && this.RestorePlan.RestoreType != RestoreType.Bmr)
+                if (InterruptedReason == EngineInterruptedReason.None && this.RestorePlan.RestorePlanType == RestorePlanType.PostgreSQL && this.RestorePlan.RestoreType != RestoreType.Bmr)
                 {
                     // After the download, these fixed service files are deleted from the restored
                     // database folder. The folder has to match the one GetDestination produced, so
@@ -845,7 +846,7 @@ internal class RestoreExecutor : CloudRestoreEngine
     {
        // The report link is built before base finishing runs, so the notifications sent during
        // finishing can include it.
-       CreateBackupOptions();
+       CreateDetailedReportLink();
        base.OnBeforeFinish();
     }
 
@@ -854,7 +855,7 @@ internal class RestoreExecutor : CloudRestoreEngine
     /// detailedReportLink to a signed URL or a folder link. Any failure is logged and leaves the
     /// link empty, and the temp file is always deleted.
     /// </summary>
-    protected void CreateBackupOptions()
+    protected void CreateDetailedReportLink()
     {
         detailedReportLink = string.Empty;
         if (EnvironmentInfo.MBSMode)
@@ -865,9 +866,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                 sendJsonLog = Path.GetTempFileName();
 
                 SaveReport(sendJsonLog);
-                var is_simple = false;
-
-                var settings = new BackupFileSettings { IsSimple = is_simple };
+                var settings = new BackupFileSettings { IsSimple = false };
                 Transfer.AccountConnection.SetBackupOptions(false, settings);
 
                 BackupFileWriter notification = null;
@@ -944,28 +943,28 @@ internal class RestoreExecutor : CloudRestoreEngine
             FilesFailed = new List<BaseBackupTask.ReportInfoErrorJson>()
         };
 
-        var errors = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
+        var results = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
 
         var accountInfo = Transfer.AccountConnection.DisplayName;
         reportDownload.AccountName = accountInfo;
 
-        foreach (var error in errors)
+        foreach (var result in results)
         {
-            if (error.OperationType == OperationTypes.Download && string.IsNullOrEmpty(error.ErrorMessage))
+            if (result.OperationType == OperationTypes.Download && string.IsNullOrEmpty(result.ErrorMessage))
             {
                 reportDownload.FilesCopied.Add(new BaseBackupTask.ReportInfoJson()
                 {
-                    FileName = error.FileName,
-                    Size = error.FileSize
+                    FileName = result.FileName,
+                    Size = result.FileSize
                 });
             }
-            else if (!String.IsNullOrEmpty(error.ErrorMessage))
+            else if (!String.IsNullOrEmpty(result.ErrorMessage))
             {
                 reportDownload.FilesFailed.Add(new BaseBackupTask.ReportInfoErrorJson()
                 {
-                    FileName = error.FileName,
-                    Size = error.FileSize,
-                    Error = error.ErrorMessage
+                    FileName = result.FileName,
+                    Size = result.FileSize,
+                    Error = result.ErrorMessage
                 });
             }
         }
