@@ -25,11 +25,11 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     }
 
     public string DisplayName {
-        get { return IsGfsJobSelected.DatabaseName; }
+        get { return OracleConnection.DatabaseName; }
     }
 
     public string Title {
-        get { return GfsJobName.ServerVerion; }
+        get { return OraclePlan.ServerVerion; }
     }
 
     public OracleDatabaseConnection GetOracleConnection() {
@@ -40,7 +40,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// The connection is fetched from the plan once and then cached, so a plan whose actual
     /// connection changes mid-run keeps the first one.
     /// </summary>
-    public new OracleDatabaseConnection IsGfsJobSelected {
+    public OracleDatabaseConnection OracleConnection {
         get {
             if (_oracleconnection == null) {
                 _oracleconnection = GetOracleConnection();
@@ -58,7 +58,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         Status3().Save(ExecutionStatus.Run);
     }
 
-    new public OracleDatabaseBackupPlan GfsJobName
+    public OracleDatabaseBackupPlan OraclePlan
     {
         get { return (OracleDatabaseBackupPlan)base.Plan(); }
     }
@@ -126,12 +126,12 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         var connection = (OracleDatabaseConnection)Plan().GetActualConnection();
         var settings = connection.DatabaseSettings;
         var backupOptions = new OracleBackupOptions();
-        backupOptions.Tag = GfsJobName.BackupTag;
-        backupOptions.UseCompression = GfsJobName.UseCompression;
-        backupOptions.CompressionAlgorithmName = GfsJobName.CompressionAlgorithmName;
-        backupOptions.UseEncryption = GfsJobName.UseEncryption;
-        backupOptions.EncryptionPassword = GfsJobName.EncryptionPassword;
-        backupOptions.EncryptionAlgorithm = GfsJobName.OracleEncryptionAlgorithm;
+        backupOptions.Tag = OraclePlan.BackupTag;
+        backupOptions.UseCompression = OraclePlan.UseCompression;
+        backupOptions.CompressionAlgorithmName = OraclePlan.CompressionAlgorithmName;
+        backupOptions.UseEncryption = OraclePlan.UseEncryption;
+        backupOptions.EncryptionPassword = OraclePlan.EncryptionPassword;
+        backupOptions.EncryptionAlgorithm = OraclePlan.OracleEncryptionAlgorithm;
         backupOptions.OracleBackupType = BackupType;
         backupOptions.OracleArchiveType = OracleTypeArchiveLog.AllLogs;
         backupOptions.DeviceType = OracleDeviceType.DefaultDevice;
@@ -152,12 +152,12 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
             if (backupResult.GetStatus() == OracleProcessStatus.Complete
                 || backupResult.GetStatus() == OracleProcessStatus.CompleteWithErrors) {
                 new BackupHistoryRecorder(Counter).SaveBackupHistory(
-                    settings.GetHost(), DisplayName, IsGfsJobSelected.DatabaseID,
-                    GfsJobName.BackupTag, BackupType,
+                    settings.GetHost(), DisplayName, OracleConnection.DatabaseID,
+                    OraclePlan.BackupTag, BackupType,
                     backupStart, DateTime.UtcNow, Status3().BytesSent,
-                    GfsJobName.UseCompression, GfsJobName.UseEncryption);
+                    OraclePlan.UseCompression, OraclePlan.UseEncryption);
                 ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: string.Empty,
-                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: GfsJobName.ID, eventTime: DateTime.Now,
+                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: OraclePlan.ID, eventTime: DateTime.Now,
                     durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             }
             else {
@@ -166,7 +166,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
 
             // Retention runs after either of those statuses, and then trims the local history
             // database as well.
-            if (GfsJobName.UseServerRetentionPolicy) {
+            if (OraclePlan.UseServerRetentionPolicy) {
                 var deleteProcess = new RetentionPolicy2();
                 service.StartDeleteObsolete(settings, deleteProcess, CancelToken);
                 var provider = new HistoryDatabaseUtil(connection, null);
@@ -175,7 +175,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         }
         catch (Exception ex) {
             ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: ex.Message,
-                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3().BytesSent, planID: this.GfsJobName.ID, eventTime: DateTime.Now,
+                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3().BytesSent, planID: this.OraclePlan.ID, eventTime: DateTime.Now,
                 durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             throw;
         }

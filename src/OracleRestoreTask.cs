@@ -25,7 +25,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     {
     }
 
-    protected new OracleRmanPlan EnsureRunner
+    protected OracleRmanPlan RmanPlan
     {
         get
         {
@@ -36,7 +36,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     /// <summary>
     /// The connection is looked up once and cached for the task's lifetime.
     /// </summary>
-    public new OracleDatabaseConnection GfsJobName
+    public OracleDatabaseConnection OracleConnection
     {
         get
         {
@@ -63,7 +63,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
         var oraStatus = new OracleRestoreStatus();
         // Only Restore and Recovery are supported; any other plan value stops the task before
         // anything is restored.
-        switch (EnsureRunner.RestoreType)
+        switch (RmanPlan.RestoreType)
         {
             case RestoreType.Restore:
                 oraStatus.Init(OracleRestoreType.Restore);
@@ -75,9 +75,9 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
                 throw new InvalidOperationException(LocalizedStrings.Messages.UnknownRestoreType());
         }
 
-        oraStatus.PointInTime = EnsureRunner.PointInTime;
-        oraStatus.UseEncription = EnsureRunner.UseEncryption;
-        oraStatus.Password = EnsureRunner.EncryptionPassword;
+        oraStatus.PointInTime = RmanPlan.PointInTime;
+        oraStatus.UseEncription = RmanPlan.UseEncryption;
+        oraStatus.Password = RmanPlan.EncryptionPassword;
 
         ((CopyStatus)Status3()).Save(ExecutionStatus.Uploading);
         // CancelToken lets a cancelled job stop the restore.
@@ -131,7 +131,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     {
         get
         {
-            return GfsJobName.DatabaseName;
+            return OracleConnection.DatabaseName;
         }
     }
 
@@ -139,7 +139,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     {
         get
         {
-            return EnsureRunner.GetSqlVersion();
+            return RmanPlan.GetSqlVersion();
         }
     }
 
