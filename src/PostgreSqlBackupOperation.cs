@@ -27,10 +27,10 @@ using TorbeRo.Backup.Engine.WebService.MBS;
 /// </summary>
 internal class PostgreSqlBackupOperation : CloudBackupEngine
 {
-	private BackupSession _metadataConnection;
+	private BackupSession _fileUploader;
 	private PsqlSession _psql;
 
-	protected new BackupPostgreSQLPlan IsGfsJobSelected
+	protected BackupPostgreSQLPlan PostgreSqlPlan
 	{
 		get
 		{
@@ -57,22 +57,22 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void RunBackupWork()
 	{
-		BackupServiceHost xlogdirPath = null;
+		BackupServiceHost xlogdirListing = null;
 		try
 		{
-			if (!MetaDataUtils.IsValidDataFolder(IsGfsJobSelected.DataDirectory))
+			if (!MetaDataUtils.IsValidDataFolder(PostgreSqlPlan.DataDirectory))
 			{
-				throw new Exception(string.Format("{0} contains invalid postgresql data folder.", IsGfsJobSelected.DataDirectory));
+				throw new Exception(string.Format("{0} contains invalid postgresql data folder.", PostgreSqlPlan.DataDirectory));
 			}
 
 			PrepareBackup();
 
 			AppHost.Instance.GetSettings().AdvancedOptions.UseSynchronousTransferForFiles = true;
 
-			_backupData.Compressed = IsGfsJobSelected.UseCompression;
-			_backupData.Encrypted = IsGfsJobSelected.UseEncryption;
+			_backupData.Compressed = PostgreSqlPlan.UseCompression;
+			_backupData.Encrypted = PostgreSqlPlan.UseEncryption;
 			_backupData.CreateDateUTC = DateTime.UtcNow;
-			_backupData.DedupDatabaseName = IsGfsJobSelected.PgDatabaseName;
+			_backupData.DedupDatabaseName = PostgreSqlPlan.PgDatabaseName;
 
 			var settings = base.CreateBackupOptions();
 
@@ -94,40 +94,40 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				UploadManager.FilesOnly = false;
 				UploadManager.FileBackedUp += OnFileBackedUp;
 
-				_metadataConnection = CreateSearch(settings, base.IsGfsJobSelected, Status3());
-				_metadataConnection.FileVersionAdded += BackupFacadeFileBackedUp;
+				_fileUploader = CreateSearch(settings, base.IsGfsJobSelected, Status3());
+				_fileUploader.FileVersionAdded += BackupFacadeFileBackedUp;
 			}
 
 			if (InterruptedReason == EngineInterruptedReason.None)
 			{
-				if (!ArchiveStore.DirectoryExists(IsGfsJobSelected.DataDirectory))
+				if (!ArchiveStore.DirectoryExists(PostgreSqlPlan.DataDirectory))
 				{
-					Logger.TraceErrorWithFormat(EngineLocalizedStrings.Error_PostgreSQLBckp_DirectoryNotExist, IsGfsJobSelected.DataDirectory);
-					throw new Exception(string.Format(EngineLocalizedStrings.TordaFen_PostgreSQLBckp_NotExistDir, IsGfsJobSelected.DataDirectory));
+					Logger.TraceErrorWithFormat(EngineLocalizedStrings.Error_PostgreSQLBckp_DirectoryNotExist, PostgreSqlPlan.DataDirectory);
+					throw new Exception(string.Format(EngineLocalizedStrings.TordaFen_PostgreSQLBckp_NotExistDir, PostgreSqlPlan.DataDirectory));
 				}
 
-				if (!ArchiveStore.DirectoryExists(IsGfsJobSelected.BaseDirectory))
+				if (!ArchiveStore.DirectoryExists(PostgreSqlPlan.BaseDirectory))
 				{
-					Logger.TraceErrorWithFormat(EngineLocalizedStrings.Error_PostgreSQLBckp_PgBaseDirectory, IsGfsJobSelected.BaseDirectory);
-					throw new Exception(string.Format(EngineLocalizedStrings.Error_PostgreSQLBckp_PgBaseDirectory_Message, IsGfsJobSelected.BaseDirectory));
+					Logger.TraceErrorWithFormat(EngineLocalizedStrings.Error_PostgreSQLBckp_PgBaseDirectory, PostgreSqlPlan.BaseDirectory);
+					throw new Exception(string.Format(EngineLocalizedStrings.Error_PostgreSQLBckp_PgBaseDirectory_Message, PostgreSqlPlan.BaseDirectory));
 				}
 
-				if (string.IsNullOrEmpty(IsGfsJobSelected.PgHostName))
+				if (string.IsNullOrEmpty(PostgreSqlPlan.PgHostName))
 				{
 					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidServerAdress);
 					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidServerAdress);
 				}
 
-				if (IsGfsJobSelected.PgPort < 0 || IsGfsJobSelected.PgPort > 65535)
+				if (PostgreSqlPlan.PgPort < 0 || PostgreSqlPlan.PgPort > 65535)
 				{
 					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
 					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
 				}
 			}
 
-			var isServiceOff = IsGfsJobSelected.CheckRepositoryServiceIsOff();
+			var isServiceOff = PostgreSqlPlan.CheckRepositoryServiceIsOff();
 
-			var marker = new PgBackupMarker() { DataDir = IsGfsJobSelected.DataDirectory };
+			var marker = new PgBackupMarker() { DataDir = PostgreSqlPlan.DataDirectory };
 
 			// An active marker means another run has not finished, or an earlier one failed before
 			// deleting it; the run stops here rather than overlap with it.
@@ -139,7 +139,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			if (!isServiceOff)
 			{
-				string postmaster = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, PostgreSqlBackupConst.PostmasterPidFileName);
+				string postmaster = BackupPathHelper.PathCombine(PostgreSqlPlan.DataDirectory, PostgreSqlBackupConst.PostmasterPidFileName);
 
 				// A leftover postmaster.pid (its process gone) stops the run. The matching lines are
 				// read only to fill the error text, and the exception is thrown even if reading the
@@ -163,7 +163,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 								}
 								else
 								{
-									if (line.StartsWith(IsGfsJobSelected.DataDirectory, StringComparison.InvariantCultureIgnoreCase))
+									if (line.StartsWith(PostgreSqlPlan.DataDirectory, StringComparison.InvariantCultureIgnoreCase))
 									{
 										fifthLine = line;
 									}
@@ -184,23 +184,23 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				// start commands are sent.
 				marker.StartTime = DateTime.UtcNow;
 
-				EnsureCounters();
+				StartServerBackup();
 			}
 
-			var dataDirectoryPath = GetFilesAndCreateFoldersList(IsGfsJobSelected.DataDirectory);
+			var dataDirectoryListing = GetFilesAndCreateFoldersList(PostgreSqlPlan.DataDirectory);
 
-			var xlogdir = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, this.IsGfsJobSelected.xlogdir);
+			var xlogdir = BackupPathHelper.PathCombine(PostgreSqlPlan.DataDirectory, this.PostgreSqlPlan.xlogdir);
 
 			// Sends the stop command for the live-server copy. It must follow the data directory
 			// listing above and come before the log directory is listed, so the logs cover the
 			// whole copy.
-			BackupDatabase();
+			StopAndRestartServerBackup();
 
 			marker.FinishTime = DateTime.UtcNow;
 
 			// With the service off, the log directory gets no listing; the later log upload is
 			// skipped on that path too.
-			xlogdirPath = isServiceOff ? null : GetFilesAndCreateFoldersList(xlogdir);
+			xlogdirListing = isServiceOff ? null : GetFilesAndCreateFoldersList(xlogdir);
 
 			// The marker file is removed only after the stop command and the log directory listing
 			// have run, so a failure in between leaves it on disk and the next run stops at the
@@ -209,11 +209,11 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			marker = null;
 
-			BackupServiceHost.Dispose(dataDirectoryPath);
+			BackupServiceHost.Dispose(dataDirectoryListing);
 
 			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 
-			var pgVersionFileName = BackupPathHelper.PathCombine(IsGfsJobSelected.DataDirectory, PostgreSqlBackupConst.PgVersionFileName);
+			var pgVersionFileName = BackupPathHelper.PathCombine(PostgreSqlPlan.DataDirectory, PostgreSqlBackupConst.PgVersionFileName);
 
 			if (System.IO.File.Exists(pgVersionFileName))
 			{
@@ -229,14 +229,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// relative to the data directory. The log folder is skipped inside ScanFiles unless
 			// skipPgControl is set.
 			ScanFiles(string.Empty, BackupServiceHost.Instance().MakeSnapshot(
-				IsGfsJobSelected.DataDirectory,
+				PostgreSqlPlan.DataDirectory,
 				CancelToken), out dataDirectorySize);
 
 			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 
 			if (ShouldSavePlanInCloud())
 			{
-				SaveSettingsFiles(_metadataConnection);
+				SaveSettingsFiles(_fileUploader);
 			}
 
 			UploadManager.SaveHistory();
@@ -249,11 +249,11 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// The log upload and the description file depend on every data directory file having
 			// uploaded. If any failed, the purge can still run, but this backup is not recorded in
 			// Counter.
-			var needToSaveMetadataConnection = AllFilesUploaded();
+			var allFilesUploaded = AllFilesUploaded();
 			
 			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 
-			if (needToSaveMetadataConnection)
+			if (allFilesUploaded)
 			{
 				if (!isServiceOff)
 				{
@@ -261,13 +261,13 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 					// tracked and checked on its own.
 					UploadManager.Reset();
 
-					BackupServiceHost.Dispose(xlogdirPath);
+					BackupServiceHost.Dispose(xlogdirListing);
 
 					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 
 					int xlogdirsize = 0;
 
-					ScanFiles(IsGfsJobSelected.xlogdir, BackupServiceHost.Instance().MakeSnapshot(
+					ScanFiles(PostgreSqlPlan.xlogdir, BackupServiceHost.Instance().MakeSnapshot(
 						xlogdir,
 						CancelToken),
 						out xlogdirsize);
@@ -285,11 +285,11 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 						UploadManager.ReopenMetadataConnection();
 					}
 
-					needToSaveMetadataConnection = AllFilesUploaded();
+					allFilesUploaded = AllFilesUploaded();
 					if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 				}
 
-				if (needToSaveMetadataConnection)
+				if (allFilesUploaded)
 				{
 					// The description file is written only after every upload pass succeeded, so its
 					// file list and sizes match what reached storage.
@@ -306,7 +306,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 					// the earlier encryption value.
 					settings.UseEncryption = false;
 					Connection2.SetBackupOptions(true, settings);
-					_metadataConnection.BackupFile(new FileRequest(backupFileName, PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()), CancelToken), false);
+					_fileUploader.BackupFile(new FileRequest(backupFileName, PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()), CancelToken), false);
 
 					UploadManager.ReopenMetadataConnection();
 
@@ -325,7 +325,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			if (InterruptedReason == EngineInterruptedReason.None)
 			{
-				if (needToSaveMetadataConnection)
+				if (allFilesUploaded)
 				{
 					Counter.AddPGBackupData(_backupData);
 				}
@@ -342,7 +342,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				Transfer.Close();
 				var list = new List<BrowseItem>();
 
-				IBackupRequest purger = new MBSPurger(IsGfsJobSelected, Counter, Transfer, base.EnsureCounters());
+				IBackupRequest purger = new MBSPurger(PostgreSqlPlan, Counter, Transfer, base.EnsureCounters());
 				purger.GetFilesList(CancelToken);
 				list.AddRange(purger.BackupHistoryFiles);
 
@@ -374,7 +374,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		finally
 		{
 			// The log directory listing is released here too when the log pass did not run.
-			BackupServiceHost.Dispose(xlogdirPath);
+			BackupServiceHost.Dispose(xlogdirListing);
 		}
 	}
 
@@ -414,7 +414,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	private void ScanFiles(string root, string folderPath, out int size)
 	{
 		size = 0;
-		int size2 = 0;
+		int folderCount = 0;
 
 		if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
 
@@ -432,9 +432,9 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// The log folder is left out of the data directory pass, because it gets its own pass
 			// after the stop command. When skipPgControl is set there is no such split, and the
 			// folder is copied here.
-			if (dirName.Equals(this.IsGfsJobSelected.xlogdir, StringComparison.InvariantCultureIgnoreCase) && !skipPgControl) continue;
+			if (dirName.Equals(this.PostgreSqlPlan.xlogdir, StringComparison.InvariantCultureIgnoreCase) && !skipPgControl) continue;
 
-			size2++;
+			folderCount++;
 
 			string longPath;
 
@@ -458,7 +458,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		// True only while scanning the log folder itself, where the stored name is taken from the
 		// file name with a ".whole_file" suffix removed.
-		bool excudeWals = root.TrimEnd('\\').Equals(this.IsGfsJobSelected.xlogdir, StringComparison.InvariantCultureIgnoreCase);
+		bool isLogFolder = root.TrimEnd('\\').Equals(this.PostgreSqlPlan.xlogdir, StringComparison.InvariantCultureIgnoreCase);
 
 		foreach (string file in ArchiveStore.GetFiles(folderPath))
 		{
@@ -476,19 +476,19 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// directory when a file exists there.
 			if (PostgreSqlBackupConst.DataDirectoryBackupLabelFileName.Equals(file, StringComparison.InvariantCultureIgnoreCase))
 			{
-				historyName = DiskFileManager.FileExists(MetaDataUtils.UpToOneLever(IsGfsJobSelected.DataDirectory)) ? MetaDataUtils.UpToOneLever(IsGfsJobSelected.DataDirectory) : file;
+				historyName = DiskFileManager.FileExists(MetaDataUtils.UpToOneLever(PostgreSqlPlan.DataDirectory)) ? MetaDataUtils.UpToOneLever(PostgreSqlPlan.DataDirectory) : file;
 			}
 
-			if (excudeWals)
+			if (isLogFolder)
 			{
 				historyName = file.EndsWith(".whole_file") ? file.Substring(0, file.Length - ".whole_file".Length) : file;
 			}
 
-			_metadataConnection.BackupFile(new FileRequest(file, PostgreSqlFileNames.BuildEngineFileInfo(true, root, BackupPathHelper.GetFileName(historyName)), CancelToken), false);
+			_fileUploader.BackupFile(new FileRequest(file, PostgreSqlFileNames.BuildEngineFileInfo(true, root, BackupPathHelper.GetFileName(historyName)), CancelToken), false);
 			size += 1;
 		}
 
-		size += size2;
+		size += folderCount;
 
 		// A folder is recorded as empty when size ends at zero, which includes cases where its
 		// subfolder scans set size and this folder added nothing.
@@ -526,27 +526,27 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	}
 
 	/// <summary>
-	/// Adds the status failures to the metadata connection's failed and skipped counts. Before the
-	/// connection exists, only the status count is returned.
+	/// Adds the status failures to the file uploader's failed and skipped counts. Before the
+	/// uploader exists, only the status count is returned.
 	/// </summary>
 	private int GetBackupSkippedFileCount()
 	{
 		int skippedFileCount = Status3().TotalFailedFileCount;
 
-		if (_metadataConnection != null)
+		if (_fileUploader != null)
 		{
-			skippedFileCount += _metadataConnection.FailedFileCount;
-			skippedFileCount += _metadataConnection.SkippedFileVersions.Count;
+			skippedFileCount += _fileUploader.FailedFileCount;
+			skippedFileCount += _fileUploader.SkippedFileVersions.Count;
 		}
 
 		return skippedFileCount;
 	}
 
 	/// <summary>
-	/// Hides the base method with a count: uploaded files plus skipped or failed ones, used as the
+	/// Uploaded files plus skipped or failed ones, used as the
 	/// number of files to back up in notifications and reports.
 	/// </summary>
-	protected new int CreateBackupOptions()
+	protected int GetFilesToBackupCount()
 	{
 		int fileCount = Status3().TotalUploadedFileCount;
 		fileCount += GetBackupSkippedFileCount();
@@ -600,7 +600,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
 		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
-		notificationFiles.FilesToBackup = CreateBackupOptions();
+		notificationFiles.FilesToBackup = GetFilesToBackupCount();
 
 		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
 		notificationFiles.DataToBackup = Status3().TotalDataSize;
@@ -639,7 +639,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
 		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
-		notificationFiles.FilesToBackup = CreateBackupOptions();
+		notificationFiles.FilesToBackup = GetFilesToBackupCount();
 
 		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
 		notificationFiles.DataToBackup = Status3().TotalDataSize;
@@ -670,7 +670,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
 		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
-		notificationFiles.FilesToBackup = CreateBackupOptions();
+		notificationFiles.FilesToBackup = GetFilesToBackupCount();
 
 		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
 		notificationFiles.DataToBackup = Status3().TotalDataSize;
@@ -755,7 +755,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		reportBuilder.Append(Status3().TotalScannedFileCount);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesToBeBacked);
-		reportBuilder.Append(CreateBackupOptions());
+		reportBuilder.Append(GetFilesToBackupCount());
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesBackedUp);
 		reportBuilder.Append(Status3().TotalUploadedFileCount);
@@ -830,8 +830,8 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		// One psql session for the whole run: PostgreSQL 15 stops a backup only in the session that started it.
 		if (_psql == null)
 		{
-			_psql = new PsqlSession(this.IsGfsJobSelected.GetPsqlPath(), this.IsGfsJobSelected.PgPort, this.IsGfsJobSelected.PgUser,
-				this.IsGfsJobSelected.PgPassword, this.IsGfsJobSelected.PgHostName, this.IsGfsJobSelected.PgDatabaseName);
+			_psql = new PsqlSession(this.PostgreSqlPlan.GetPsqlPath(), this.PostgreSqlPlan.PgPort, this.PostgreSqlPlan.PgUser,
+				this.PostgreSqlPlan.PgPassword, this.PostgreSqlPlan.PgHostName, this.PostgreSqlPlan.PgDatabaseName);
 		}
 		_psql.Execute(commandText);
 	}
@@ -852,20 +852,20 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			dismissing.Add(BackupServiceHost.InternalDismissPath(file));
 		}
 
-		var mf = new BackupServiceHost();
-		mf.InnerHashRestart += _backupFacadeInnerHashRestart;
-		mf.InnerHashProceed += _backupFacadeInnerHashProceed;
-		mf.ProgressChanged += _backupFacadeProgressChanged;
-		mf.ProcessDismissing(dismissing, new List<DismissRule>(0), ProcessObjects.ElementType.hash, CancelToken);
+		var listing = new BackupServiceHost();
+		listing.InnerHashRestart += _backupFacadeInnerHashRestart;
+		listing.InnerHashProceed += _backupFacadeInnerHashProceed;
+		listing.ProgressChanged += _backupFacadeProgressChanged;
+		listing.ProcessDismissing(dismissing, new List<DismissRule>(0), ProcessObjects.ElementType.hash, CancelToken);
 
-		return mf;
+		return listing;
 	}
 
 	/// <summary>
 	/// Sends the backup start commands, with a label built from the current UTC time. skipPgControl
 	/// turns off every server command in this class.
 	/// </summary>
-	public new void EnsureCounters()
+	public void StartServerBackup()
 	{
 		if (skipPgControl) return;
 
@@ -881,7 +881,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	/// <summary>
 	/// Sends the stop command, then the start command again.
 	/// </summary>
-	private void BackupDatabase()
+	private void StopAndRestartServerBackup()
 	{
 		if (skipPgControl) return;
 
