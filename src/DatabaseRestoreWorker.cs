@@ -31,16 +31,16 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
     #region Internals
 	private class DatabaseEntry
 	{
-		public DatabaseEntry(RestoreDatabase restoreDatabasePlan)
+		public DatabaseEntry(RestoreDatabase database)
 		{
-			RestorePlan2 = restoreDatabasePlan;
+			Database = database;
 			Files = new List<BackupFileInfo>();
 			Status = OperationStatus.Success;
 		}
 
 		public string NameTemplate { get; set; }
 
-		public RestoreDatabase RestorePlan2 { get; private set; }
+		public RestoreDatabase Database { get; private set; }
 
 		public List<BackupFileInfo> Files { get; private set; }
 
@@ -53,10 +53,10 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 		public string ResolveName(BackupFileInfo version)
 		{
 			if (string.IsNullOrEmpty(NameTemplate))
-				return PathResolver.GetMangledFilePath(RestorePlan2.DatabaseName, version.LastModifiedTime, version.Versions);
+				return PathResolver.GetMangledFilePath(Database.DatabaseName, version.LastModifiedTime, version.Versions);
 			var res = NameTemplate;
 
-			res = res.Replace(LocalizedStrings.Messages.strDatabaseName, RestorePlan2.DatabaseName);
+			res = res.Replace(LocalizedStrings.Messages.strDatabaseName, Database.DatabaseName);
 			res = res.Replace(LocalizedStrings.Messages.strTimestamp, PathResolver.GetFileTimestampString(version.LastModifiedTime));
 
 			// pos is the search start. A successful replacement leaves pos where it was, so the
@@ -113,7 +113,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 
 	#region Properties
 
-	private BackupPlan Backuper
+	private BackupPlan DatabaseRestorePlan
 	{
 		get { return (BackupPlan)Plan3; }
 	}
@@ -124,7 +124,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 	/// <summary>
 	/// The status is saved as soon as the worker is built, before any restore runs.
 	/// </summary>
-	public DatabaseRestoreWorker(BackupPlan backuper) : base(backuper)
+	public DatabaseRestoreWorker(BackupPlan plan) : base(plan)
 	{
 		Status3().Save(ExecutionStatus.Uploading);
 	}
@@ -200,7 +200,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         foreach (var db in DbRestoreTasks)
         {
             // The ?? only falls back on null. An empty NewDatabaseName is sent unchanged.
-            var destName = db.RestorePlan2.NewDatabaseName ?? db.RestorePlan2.DatabaseName;
+            var destName = db.Database.NewDatabaseName ?? db.Database.DatabaseName;
             var status = db.Status;
 
             var result = new DatabaseBackupResult()
@@ -225,8 +225,8 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         var destinationInstanceName = string.Empty;
         // The instance name is only filled for RestoreDatabasePlan. For other plans an empty
         // string is sent.
-        if (Backuper is TorbeRo.Backup.Engine.Plan.RestoreDatabasePlan)
-            destinationInstanceName = ((RestoreDatabasePlan)Backuper).DestinationInstanceName;
+        if (DatabaseRestorePlan is TorbeRo.Backup.Engine.Plan.RestoreDatabasePlan)
+            destinationInstanceName = ((RestoreDatabasePlan)DatabaseRestorePlan).DestinationInstanceName;
 
         var notification = new BackupNotificationSQLServer();
 		FillClientNotification(notification);
@@ -267,7 +267,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 
         foreach (var db in DbRestoreTasks)
         {
-            var destName = db.RestorePlan2.NewDatabaseName ?? db.RestorePlan2.DatabaseName;
+            var destName = db.Database.NewDatabaseName ?? db.Database.DatabaseName;
             var status = db.Status;
 
             var result = new DatabaseBackupResult()
@@ -290,12 +290,12 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         }
 
         var destinationInstanceName = string.Empty;
-        if (Backuper is TorbeRo.Backup.Engine.Plan.RestoreDatabasePlan)
-            destinationInstanceName = ((RestoreDatabasePlan)Backuper).DestinationInstanceName;
+        if (DatabaseRestorePlan is TorbeRo.Backup.Engine.Plan.RestoreDatabasePlan)
+            destinationInstanceName = ((RestoreDatabasePlan)DatabaseRestorePlan).DestinationInstanceName;
 
         var notification = new TorbeRo.Backup.Engine.WebService.BackupNotificationSQLServer();
 		Notify(notification);
-        notification.Databases = items.Select(CreateSQLDatabaseBackupInfo1).ToArray();
+        notification.Databases = items.Select(CreateWebServiceSQLDatabaseBackupInfo).ToArray();
         notification.DatabasesCopied = successfulRestores;
         notification.DatabasesFailed = failedRestores;
         notification.DatabasesScanned = items.Count;
@@ -319,7 +319,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 
         foreach (var db in DbRestoreTasks)
         {
-            var destName = db.RestorePlan2.NewDatabaseName ?? db.RestorePlan2.DatabaseName;
+            var destName = db.Database.NewDatabaseName ?? db.Database.DatabaseName;
             var status = db.Status;
 
             var result = new DatabaseBackupResult()
@@ -342,8 +342,8 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         }
 
         var destinationInstanceName = string.Empty;
-        if (Backuper is TorbeRo.Backup.Engine.Plan.RestoreDatabasePlan)
-            destinationInstanceName = ((RestoreDatabasePlan)Backuper).DestinationInstanceName;
+        if (DatabaseRestorePlan is TorbeRo.Backup.Engine.Plan.RestoreDatabasePlan)
+            destinationInstanceName = ((RestoreDatabasePlan)DatabaseRestorePlan).DestinationInstanceName;
 
         var report = BuildReport();
         report.SendDatabaseReport(destinationInstanceName, _sqlVersion, items.Count, successfulRestores, failedRestores, items);
@@ -402,7 +402,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
     /// Has the same mapping as CreateSQLDatabaseBackupInfo but targets the web-service contract
     /// types. Both methods must be kept in step.
     /// </summary>
-    private static TorbeRo.Backup.Engine.WebService.SQLDatabaseBackupInfo CreateSQLDatabaseBackupInfo1(DatabaseBackupResult dbRestoreStatusItem)
+    private static TorbeRo.Backup.Engine.WebService.SQLDatabaseBackupInfo CreateWebServiceSQLDatabaseBackupInfo(DatabaseBackupResult dbRestoreStatusItem)
 	{
         var item = new TorbeRo.Backup.Engine.WebService.SQLDatabaseBackupInfo();
 		switch (dbRestoreStatusItem.BackupType)
@@ -457,7 +457,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 
         foreach (var db in DbRestoreTasks)
         {
-            var destName = db.RestorePlan2.NewDatabaseName ?? db.RestorePlan2.DatabaseName;
+            var destName = db.Database.NewDatabaseName ?? db.Database.DatabaseName;
             var status = db.Status;
 
             var result = new DatabaseBackupResult()
@@ -585,15 +585,15 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
     protected override void RunBackupWork()
     {
         AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
-        var databasePlan = Backuper as RestoreDatabasePlan;
-        InstanceHistory history = HistoryStore.Create(Connection2, true).GetInstanceHistory(Backuper.InstanceName);
+        var databasePlan = DatabaseRestorePlan as RestoreDatabasePlan;
+        InstanceHistory history = HistoryStore.Create(Connection2, true).GetInstanceHistory(DatabaseRestorePlan.InstanceName);
         HistoryDatabase versions = SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, false);
-        foreach (RestoreDatabase database in Backuper.Databases)
+        foreach (RestoreDatabase database in DatabaseRestorePlan.Databases)
         {
             var entry = new DatabaseEntry(database)
             {
-                NameTemplate = Backuper.NameTemplate,
-                TargetLocation = databasePlan == null ? Backuper.TargetFolder : EngineSettings.Instance.GetMSSQLLocalFolder(databasePlan.DestinationInstanceName)
+                NameTemplate = DatabaseRestorePlan.NameTemplate,
+                TargetLocation = databasePlan == null ? DatabaseRestorePlan.TargetFolder : EngineSettings.Instance.GetMSSQLLocalFolder(databasePlan.DestinationInstanceName)
             };
             DbRestoreTasks.Add(entry);
             try
