@@ -373,14 +373,14 @@ internal class SqlServerBackup : CloudBackupEngine {
                                             var missedBackupMessage = string.Format(Resources.errorMissedDatabaseBackup, database.Name, missedDatabaseBackupPath);
 
                                             Logger.Error((object)missedBackupMessage);
-                                            var operatResult = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
+                                            var missedOperation = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
                                                 databaseName, localCreationTime, iType,
                                                 version.BackupTime, 0L, -1, string.Empty, Connection2, backupSettings);
-                                            operatResult.SetStatus(OperationStatus.Failed);
-                                            operatResult.SetError(new MissedBackupException(missedBackupMessage));
-                                            CheckFileSizeLimit(operatResult);
+                                            missedOperation.SetStatus(OperationStatus.Failed);
+                                            missedOperation.SetError(new MissedBackupException(missedBackupMessage));
+                                            CheckFileSizeLimit(missedOperation);
 
-                                            ErrorReporter.Report(new OperationReport(operatResult, missedBackupMessage));
+                                            ErrorReporter.Report(new OperationReport(missedOperation, missedBackupMessage));
                                             Counter.DeleteVersion(version.Id);
 
                                             // If the lost file belonged to the last full backup,
@@ -427,9 +427,9 @@ internal class SqlServerBackup : CloudBackupEngine {
 
                                     Interlocked.Increment(ref mBackedUpCount);
                                     lock (progressLock) {
-                                        for (var iii = 0; iii < inProgressFiles.Count; iii++) {
-                                            if (inProgressFiles[iii].FiniName == LocalizedStrings.Messages.BackupDatabasePrefix() + database.Name) {
-                                                inProgressFiles.Remove(inProgressFiles[iii]);
+                                        for (var i = 0; i < inProgressFiles.Count; i++) {
+                                            if (inProgressFiles[i].FiniName == LocalizedStrings.Messages.BackupDatabasePrefix() + database.Name) {
+                                                inProgressFiles.Remove(inProgressFiles[i]);
                                                 break;
                                             }
                                         }
@@ -505,13 +505,13 @@ internal class SqlServerBackup : CloudBackupEngine {
 
                     // Each failure becomes a failed operation so the notifications and final
                     // status see it.
-                    var operat = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
+                    var failedOperation = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
                         databaseName, localCreationTime, iType,
                         localCreationTime, 0L, -1, string.Empty, Connection2, backupSettings);
-                    operat.SetStatus(OperationStatus.Failed);
-                    operat.SetError(ex);
-                    CheckFileSizeLimit(operat);
-                    ErrorReporter.Report(new OperationReport(operat, ex.Message));
+                    failedOperation.SetStatus(OperationStatus.Failed);
+                    failedOperation.SetError(ex);
+                    CheckFileSizeLimit(failedOperation);
+                    ErrorReporter.Report(new OperationReport(failedOperation, ex.Message));
                 }
             }
         }
@@ -816,22 +816,22 @@ internal class SqlServerBackup : CloudBackupEngine {
             return ExecutionStatus.Failed;
         }
 
-        if (counters.RetriedCount > 0) {
+        if (counters.MissedBackupCount > 0) {
             error = new ExpectedError(ErrorMessageFactory.GetMessage());
             return ExecutionStatus.Warning;
         }
 
-        if (counters.SkippedCount > 0) {
-            error = new ExpectedError(string.Format(LocalizedStrings.Messages.InvalidRecoveryModelErrorFormat(), counters.SkippedCount));
+        if (counters.InvalidRecoveryModelCount > 0) {
+            error = new ExpectedError(string.Format(LocalizedStrings.Messages.InvalidRecoveryModelErrorFormat(), counters.InvalidRecoveryModelCount));
             return ExecutionStatus.Warning;
         }
 
-        if (counters.ErrorsByType > 0) {
-            error = new ExpectedError(string.Format(LocalizedStrings.Messages.InvalidDatabaseStateErrorFormat(), counters.ErrorsByType));
+        if (counters.InvalidDatabaseStateCount > 0) {
+            error = new ExpectedError(string.Format(LocalizedStrings.Messages.InvalidDatabaseStateErrorFormat(), counters.InvalidDatabaseStateCount));
             return ExecutionStatus.Warning;
         }
 
-        if (counters.FailedCount > 0) {
+        if (counters.NotEnoughSpaceCount > 0) {
             error = new NotEnoughSpaceInTempError(Resources.strErrorNotEnoughSpaceInTemp);
             return ExecutionStatus.Warning;
         }
@@ -872,22 +872,22 @@ internal class SqlServerBackup : CloudBackupEngine {
             }
         }
 
-        List<SG.SQLDatabaseBackupInfo> oh = new List<SG.SQLDatabaseBackupInfo>();
+        List<SG.SQLDatabaseBackupInfo> databaseInfos = new List<SG.SQLDatabaseBackupInfo>();
         foreach (DatabaseBackupResult v in list)
         {
-            oh.Add(SQLOperationInfoToSGOperationInfo(v));
+            databaseInfos.Add(SQLOperationInfoToSGOperationInfo(v));
         }
 
-        SG.BackupNotificationSQLServer b = new SG.BackupNotificationSQLServer();
-        FillClientNotification(b);
-        b.Databases = oh.ToArray();
-        b.DatabasesCopied = Status3().UploadedDatabaseCount;
-        b.DatabasesFailed = Status3().TotalFailedFileCount;
-        b.DatabasesScanned = dbScannedCount;
-        b.InstanceName = mBackupDatabasePlan.InstanceName;
-        b.SqlVersion = sqlVersion;
+        SG.BackupNotificationSQLServer notification = new SG.BackupNotificationSQLServer();
+        FillClientNotification(notification);
+        notification.Databases = databaseInfos.ToArray();
+        notification.DatabasesCopied = Status3().UploadedDatabaseCount;
+        notification.DatabasesFailed = Status3().TotalFailedFileCount;
+        notification.DatabasesScanned = dbScannedCount;
+        notification.InstanceName = mBackupDatabasePlan.InstanceName;
+        notification.SqlVersion = sqlVersion;
 
-        if (!TorbeRo.Backup.Engine.WebService.MBS.BackupNotification2Proxy.BackupSQLNotification(b, CancelToken) && b.SendNotificationToEndUser) {
+        if (!TorbeRo.Backup.Engine.WebService.MBS.BackupNotification2Proxy.BackupSQLNotification(notification, CancelToken) && notification.SendNotificationToEndUser) {
             Logger.Error(LocalizedStrings.Messages.EmailNotSent());
         }
     }
@@ -909,22 +909,22 @@ internal class SqlServerBackup : CloudBackupEngine {
             }
         }
 
-        List<WebService.SQLDatabaseBackupInfo> oh = new List<WebService.SQLDatabaseBackupInfo>();
+        List<WebService.SQLDatabaseBackupInfo> databaseInfos = new List<WebService.SQLDatabaseBackupInfo>();
         foreach (DatabaseBackupResult v in fileOperationData)
         {
-            oh.Add(SQLOperationInfoToWebServiceOperationInfo(v));
+            databaseInfos.Add(SQLOperationInfoToWebServiceOperationInfo(v));
         }
 
-        WebService.BackupNotificationSQLServer log2 = new WebService.BackupNotificationSQLServer();
-        this.Notify(log2);
-        log2.Databases = oh.ToArray();
-        log2.DatabasesCopied = Status3().UploadedDatabaseCount;
-        log2.DatabasesFailed = Status3().TotalFailedFileCount;
-        log2.DatabasesScanned = this.dbScannedCount;
-        log2.InstanceName = this.mBackupDatabasePlan.InstanceName;
-        log2.SqlVersion = this.sqlVersion;
-        log2.BackupObjectType = WebService.BackupObjectTypes.SQL;
-        Notification.BackupSQLNotification(log2);
+        WebService.BackupNotificationSQLServer notification = new WebService.BackupNotificationSQLServer();
+        this.Notify(notification);
+        notification.Databases = databaseInfos.ToArray();
+        notification.DatabasesCopied = Status3().UploadedDatabaseCount;
+        notification.DatabasesFailed = Status3().TotalFailedFileCount;
+        notification.DatabasesScanned = this.dbScannedCount;
+        notification.InstanceName = this.mBackupDatabasePlan.InstanceName;
+        notification.SqlVersion = this.sqlVersion;
+        notification.BackupObjectType = WebService.BackupObjectTypes.SQL;
+        Notification.BackupSQLNotification(notification);
     }
 
     protected override void SendSmtpNotification() {
@@ -1159,34 +1159,34 @@ internal class SqlServerBackup : CloudBackupEngine {
     /// </summary>
     private class ErrorCounter : EngineErrorTracker {
         /// <summary>
-        /// These hide the base members with new, so they only work when accessed through an
-        /// ErrorCounter, as ResolveFinalStatus does after its cast.
+        /// Kept apart from the base counters; ResolveFinalStatus reads them after its cast to
+        /// ErrorCounter.
         /// </summary>
-        public new int ErrorsByType { get; private set; }
+        public int InvalidDatabaseStateCount { get; private set; }
 
-        public new int SkippedCount { get; private set; }
+        public int InvalidRecoveryModelCount { get; private set; }
 
-        public new int RetriedCount { get; private set; }
+        public int MissedBackupCount { get; private set; }
 
-        public new int FailedCount { get; private set; }
+        public int NotEnoughSpaceCount { get; private set; }
 
         public override void HandleOperationResult(BackupItem item, EngineInterruptedReason reason) {
             if (item.Status == OperationStatus.Failed && item.Error != null) {
                 int hr = Marshal.GetHRForException(item.Error);
                 if (item.Error is InvalidDatabaseStateException) {
-                    ErrorsByType++;
+                    InvalidDatabaseStateCount++;
                     return;
                 }
                 if (item.Error is InvalidRecoveryModelException) {
-                    SkippedCount++;
+                    InvalidRecoveryModelCount++;
                     return;
                 }
                 if (item.Error is MissedBackupException) {
-                    RetriedCount++;
+                    MissedBackupCount++;
                     return;
                 }
                 if (item.Error is System.IO.IOException && hr == ER_DISK_FULL || item.Error is SqlNotEnoughSpaceInTempException) {
-                    FailedCount++;
+                    NotEnoughSpaceCount++;
                     return;
                 }
             }
