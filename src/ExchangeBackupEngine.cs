@@ -42,7 +42,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     public ExchangeBackupEngine(BackupExchangePlan backupPlan) : base(backupPlan)
     {
         _backupExchangePlan = backupPlan;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Scanning);
+        Status3().Save(ExecutionStatus.Scanning);
     }
 
     protected override void LogConnectionInfo()
@@ -97,7 +97,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             item.DateModifiedUTC = PathHelper.GetLastWriteTimeUTC(path);
             item.HistoryPath = string.Format(LocalizedStrings.Messages.LogFilesHistoryPathTemplate(), historyPath,
                                              BackupPathHelper.GetFileNameWithExtension(path));
-            ((BackupFileUploader)FileSearch).CheckMoveToFolder(path, item.HistoryPath, false);
+            FileSearch.CheckMoveToFolder(path, item.HistoryPath, false);
             list.Add(item);
         }
         return list;
@@ -111,8 +111,8 @@ class ExchangeBackupEngine : CloudBackupEngine
         if (SupportChecker.IsExchangeAccount(Connection2))
         {
             bool isMicrosoft = EnvironmentInfo.TargetIsMicrosoft();
-            if ((isMicrosoft && !((DedupConnection)new DedupConnectionAdapter((SGConnection)(object)Connection2)).IsSupportExchange) ||
-                (!isMicrosoft && !((DedupConnection)(object)Connection2).IsSupportExchange))
+            if ((isMicrosoft && !new DedupConnectionAdapter((SGConnection)Connection2).IsSupportExchange) ||
+                (!isMicrosoft && !((DedupConnection)Connection2).IsSupportExchange))
             {
                 throw new NotSupportedException(LocalizedStrings.Messages.ExchangeNotSupported());
             }
@@ -161,18 +161,12 @@ class ExchangeBackupEngine : CloudBackupEngine
     protected override void PrepareDeletes(ProcessingArgs args)
     {
         int filesToDeleteCount = 0;
-        var filesToDelete = new List<BackupItem>((IEnumerable<BackupItem>)GetDeleteCommands(Transfer, ((BaseBackupPlan)_backupExchangePlan).GetRetentionPolicy()));
+        var filesToDelete = new List<BackupItem>(GetDeleteCommands(Transfer, _backupExchangePlan.GetRetentionPolicy()));
         // Hybrid plans add the delete items from the parameterless GetDeleteCommands overload to
         // the retention-based ones. The reported count covers both sets.
         if (this.Plan().IsHybrid())
         {
-            List<BackupItem> fileItems2 = null;
-            fileItems2 = new List<BackupItem>((IEnumerable<BackupItem>)GetDeleteCommands());
-
-            if (fileItems2 != null)
-            {
-                filesToDelete.AddRange(fileItems2);
-            }
+            filesToDelete.AddRange(GetDeleteCommands());
         }
 
         filesToDeleteCount = filesToDelete.Count;
@@ -185,9 +179,9 @@ class ExchangeBackupEngine : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy policy)
     {
         ScanForExchange scaner =
-            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters());
-        ((IBackupRequest)scaner).SetCancelable(CancelToken);
-        List<BrowseItem> files = base.CollectDeleteItems((IBackupRequest)scaner);
+            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
+        scaner.SetCancelable(CancelToken);
+        List<BrowseItem> files = base.CollectDeleteItems(scaner);
         return files;
     }
 
@@ -212,23 +206,23 @@ class ExchangeBackupEngine : CloudBackupEngine
 
         // Setup transaction
         UploadManager =
-            new TransactionLogsScope(((BasePlan)_backupExchangePlan).ID, Counter, Status3());
+            new TransactionLogsScope(_backupExchangePlan.ID, Counter, Status3());
 
-        ((TransactionLogsScope)(object)UploadManager).AddCompletedHandler(OnTransactionCompleted);
+        ((TransactionLogsScope)UploadManager).AddCompletedHandler(OnTransactionCompleted);
 
         List<BackupFileWriter> currentOperations = null;
 
         if (InterruptedReason == EngineInterruptedReason.None)
         {
             BackupEngine backupEngine = new BackupEngine(newSettings, Transfer, this.Plan().ID, CancelToken);
-            FileSearch = new BackupSession(newSettings, Transfer, (FileIndex)backupEngine, this.Plan().ID, base.IsGfsJobSelected,
+            FileSearch = new BackupSession(newSettings, Transfer, backupEngine, this.Plan().ID, base.IsGfsJobSelected,
                                            CancelToken, Status3(), EngineSettings.Instance.ExchangeBlockSize);
 
             BackupServiceHost.GetInstance().AddDatabaseAttachedHandler(OnDatabaseAttached);
             BackupServiceHost.GetInstance().AddDatabaseScannedHandler(OnDatabaseScanned);
             BackupServiceHost.GetInstance().TransferStatusChanged += OnTransferStatusChanged;
 
-            ((BackupFileUploader)FileSearch).AddFileProcessedHandler((sender, e) =>
+            FileSearch.AddFileProcessedHandler((sender, e) =>
             {
                 // currentOperations decides which list receives each processed file. It points at
                 // the current database's list, or at a storage group's shared list while that
@@ -257,8 +251,8 @@ class ExchangeBackupEngine : CloudBackupEngine
                 };
                 backupData.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
                 backupData.HostName = HostNameProvider.GetHostName();
-                backupData.Compressed = ((BaseBackupPlan)_backupExchangePlan).UseCompression;
-                backupData.Encrypted = ((BasePlan)_backupExchangePlan).UseEncryption;
+                backupData.Compressed = _backupExchangePlan.UseCompression;
+                backupData.Encrypted = _backupExchangePlan.UseEncryption;
                 backupDataByDatabase[database] = backupData;
 
                 transactionLogFolders.Add(BackupServiceHost.ForceDirAppendSlash(database.DataFilePath));
@@ -404,11 +398,11 @@ class ExchangeBackupEngine : CloudBackupEngine
 
         if (InterruptedReason == EngineInterruptedReason.None && ShouldSavePlanInCloud())
         {
-            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
         }
 
-        ((CopyStatus)Status3()).Description = string.Empty;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.CommitingBackup);
+        Status3().Description = string.Empty;
+        Status3().Save(ExecutionStatus.CommitingBackup);
 
         // Cleared before Flush. Without this, uploads finished during commit would be appended to
         // whichever database list was last assigned.
@@ -421,7 +415,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             UploadManager.CompleteBackup();
         }
-        ((TransactionLogsScope)(object)UploadManager).RemoveCompletedHandler(OnTransactionCompleted);
+        ((TransactionLogsScope)UploadManager).RemoveCompletedHandler(OnTransactionCompleted);
 
         if (InterruptedReason == EngineInterruptedReason.None)
         {
@@ -520,8 +514,8 @@ class ExchangeBackupEngine : CloudBackupEngine
             });
             Counter.AddBackupData(backupData, true);
             var tempFileName = BackupPathHelper.GetTempFileName();
-            SerializeHelper<ExchangeBackupData>.ToXml(tempFileName, backupData, (Type[])null, false);
-            ((ChangeDateSetter)new BackupMetadataFile(tempFileName)).SetChangeDate(backupData.CreateDateUTC);
+            SerializeHelper<ExchangeBackupData>.ToXml(tempFileName, backupData, null, false);
+            new BackupMetadataFile(tempFileName).SetChangeDate(backupData.CreateDateUTC);
 
             IFileRequest metaDataRequest =
                 new FileRequest(tempFileName,
@@ -530,7 +524,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                                                                               backupData.StorageGroupName,
                                                                               backupData.DatabaseName),
                                 CancelToken);
-            ((BackupFileUploader)FileSearch).Accept(metaDataRequest, false);
+            FileSearch.Accept(metaDataRequest, false);
             // The temp file is deleted only after the whole commit, once the upload has been
             // queued and flushed, or when the commit fails.
             _tempFilesToDelete.Add(tempFileName);
@@ -619,7 +613,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         }
 
         BackupNotificationExchangeServer b = new BackupNotificationExchangeServer();
-        ((BackupRunner2)this).FillClientNotification(b);
+        FillClientNotification(b);
         b.Databases = dataBasesReport.ToArray();
         b.DatabasesCopied = _databasesDone;
         b.DatabasesFailed = _databasesFailed;
@@ -702,18 +696,18 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             if (string.IsNullOrEmpty(backupMessage))
             {
-                backupMessage = ((BackupItem)backupTask).GetUploadFilePath();
+                backupMessage = backupTask.GetUploadFilePath();
             }
 
             if (resultLastVersion != ActionCommandResult.Failed)
             {
-                if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_with_errors ||
-                ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Error)
+                if (backupTask.GetOperationResult() == OperationStatus.Done_with_errors ||
+                backupTask.GetOperationResult() == OperationStatus.Error)
                 {
                     resultLastVersion = ActionCommandResult.Failed;
                 }
-                else if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_without_action ||
-                         ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_successfully)
+                else if (backupTask.GetOperationResult() == OperationStatus.Done_without_action ||
+                         backupTask.GetOperationResult() == OperationStatus.Done_successfully)
                 {
                     resultLastVersion = ActionCommandResult.Success;
                 }
@@ -721,7 +715,7 @@ class ExchangeBackupEngine : CloudBackupEngine
 
             // Size adds up the source file sizes, while compressedSize adds up the bytes actually
             // uploaded in blocks.
-            size += ((BackupItem)backupTask).GetUploadFileSize();
+            size += backupTask.GetUploadFileSize();
             compressedSize += backupTask.GetUploadedBlocksSize();
         }
 
@@ -758,24 +752,24 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             if (string.IsNullOrEmpty(backupMessage))
             {
-                backupMessage = ((BackupItem)backupTask).GetUploadFilePath();
+                backupMessage = backupTask.GetUploadFilePath();
             }
 
             if (resultLastVersion != TorbeRo.Backup.Engine.WebService.ActionCommandResult.Failed)
             {
-                if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_with_errors ||
-                ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Error)
+                if (backupTask.GetOperationResult() == OperationStatus.Done_with_errors ||
+                backupTask.GetOperationResult() == OperationStatus.Error)
                 {
                     resultLastVersion = TorbeRo.Backup.Engine.WebService.ActionCommandResult.Failed;
                 }
-                else if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_without_action ||
-                         ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_successfully)
+                else if (backupTask.GetOperationResult() == OperationStatus.Done_without_action ||
+                         backupTask.GetOperationResult() == OperationStatus.Done_successfully)
                 {
                     resultLastVersion = TorbeRo.Backup.Engine.WebService.ActionCommandResult.Success;
                 }
             }
 
-            size += ((BackupItem)backupTask).GetUploadFileSize();
+            size += backupTask.GetUploadFileSize();
             compressedSize += backupTask.GetUploadedBlocksSize();
         }
 
@@ -806,7 +800,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         items.Append(LocalizedStrings.Messages.BucketLabel()); items.Append(this.Plan().GetActualConnection().Bucket);
         items.Append(Environment.NewLine);
         items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); items.Append(TordaFenLogger.TimeSpanToString(((CopyStatus)Status3()).ElapsedTime));
+        items.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); items.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
         items.Append(Environment.NewLine);
 
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -902,20 +896,20 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     void OnDatabaseAttached(object sender, VssEngineEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Backuping);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.Backuping);
     }
 
     void OnDatabaseScanned(object sender, VssEngineEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Scanning);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.Scanning);
     }
 
     void OnTransferStatusChanged(object sender, TransferStatusArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Backuping);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.Backuping);
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         FileSearch = new BackupSession(fileSettings, Transfer, engine, Plan().ID, base.IsGfsJobSelected, CancelToken,
                                        Status3(), null);
 
-        ((BackupFileUploader)FileSearch).UploadFileProgress += OnItemUploaded;
+        FileSearch.UploadFileProgress += OnItemUploaded;
         OracleBackupEngine service = new OracleBackupEngine();
         var connection = (OracleDatabaseConnection)Plan().GetActualConnection();
         var settings = connection.DatabaseSettings;
@@ -187,7 +187,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         // completed only on this path.
         if (ShouldSavePlanInCloud()) {
             UploadManager.BeginSettingsUpload();
-            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
             ThrowIfInterrupted();
             UploadManager.EndSettingsUpload();
             UploadManager.Complete();

@@ -19,22 +19,20 @@ public static class OracleNotificationHelper
         var backuplog = new BackupNotificationOracleServer();
         // common fields
         ora.Notify(backuplog);
-        var orabacuptype = ORABackupType.Export;
-        orabacuptype = ToWebBackupType(ora.BackupType);
-        backuplog.BackupType = orabacuptype;
+        backuplog.BackupType = ToWebBackupType(ora.BackupType);
         var oraConnection = ora.GetOracleConnection();
         backuplog.DatabaseName = ora.DisplayName;
         backuplog.InstanceName = oraConnection.DatabaseSettings.InstanceName;
         backuplog.SqlVersion = ora.Title;
-        backuplog.Size = ((CopyStatus)ora.Status3()).UploadedFileSize;
+        backuplog.Size = ora.Status3().UploadedFileSize;
         // Success needs the Uploaded mode or the final Completed one (the only mode a finished
         // backup has); Canceled maps to canceled and every other mode, including still running, to error.
-        if (((CopyStatus)ora.Status3()).Mode is ExecutionStatus.Uploaded or ExecutionStatus.Completed)
+        if (ora.Status3().Mode is ExecutionStatus.Uploaded or ExecutionStatus.Completed)
         {
             backuplog.Result = ActionCommandResult.Success;
         }
         else 
-            if (((CopyStatus)ora.Status3()).Mode == ExecutionStatus.Canceled)
+            if (ora.Status3().Mode == ExecutionStatus.Canceled)
             {
                 backuplog.Result = ActionCommandResult.Canceled;
             }
@@ -124,7 +122,7 @@ public static class OracleNotificationHelper
         builder.Append(Environment.NewLine);
 
         builder.Append(LocalizedStrings.Messages.ElapsedTime());
-        builder.Append(TordaFenLogger.TimeSpanToString(((CopyStatus)planStatus).ElapsedTime));
+        builder.Append(TordaFenLogger.TimeSpanToString(planStatus.ElapsedTime));
         builder.Append(Environment.NewLine);
 
         // User name and email lines appear only when set.

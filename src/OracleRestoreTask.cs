@@ -54,7 +54,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     /// </summary>
     protected override void RunBackupWork()
     {
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Restoring);
+        Status3().Save(ExecutionStatus.Restoring);
 
         var restoreSql = new OracleBackupEngine();
         OracleDatabaseSettings destination = GetOracleConnection().DatabaseSettings;
@@ -79,10 +79,10 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
         oraStatus.UseEncription = RmanPlan.UseEncryption;
         oraStatus.Password = RmanPlan.EncryptionPassword;
 
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Uploading);
+        Status3().Save(ExecutionStatus.Uploading);
         // CancelToken lets a cancelled job stop the restore.
         restoreSql.Restore(destination, oraStatus, CancelToken);
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Uploaded);
+        Status3().Save(ExecutionStatus.Uploaded);
     }
 
     /// <summary>

@@ -257,7 +257,7 @@ internal class SqlServerBackup : CloudBackupEngine {
             // time, so the file and its history entry agree.
             DateTime localCreationTime = SizeFormatter.ToBackupTime(DateTime.UtcNow);
 
-            if (((CancelableState)cancellation).Cancelled) {
+            if (cancellation.Cancelled) {
                 break;
             }
 
@@ -477,7 +477,7 @@ internal class SqlServerBackup : CloudBackupEngine {
             catch (Exception ex) {
                 // After cancellation failures are dropped without a report, since they come from
                 // the cancel itself.
-                if (!((CancelableState)cancellation).Cancelled) {
+                if (!cancellation.Cancelled) {
 
                     // Computed for every exception but used only for the disk-full check below.
                     int hr = Marshal.GetHRForException(ex);
@@ -737,7 +737,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                 var cloudInstance = cloudProvider.GetInstanceHistory(mBackupDatabasePlan.InstanceName);
                 var cloudDestination = Counter.GetDestinationId(cloudConnection);
                 Counter.SetDestinationId(cloudDestination);
-                var cloudResult = FindFilesForDelete(cloudInstance, mDatabases, cloudConnection, (RetentionPolicy)mBackupDatabasePlan);
+                var cloudResult = FindFilesForDelete(cloudInstance, mDatabases, cloudConnection, mBackupDatabasePlan);
                 result.AddRange(cloudResult);
             }
             finally {
