@@ -178,10 +178,10 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy policy)
     {
-        ScanForExchange scaner =
+        ScanForExchange retentionScan =
             new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
-        scaner.SetCancelable(CancelToken);
-        List<BrowseItem> files = base.CollectDeleteItems(scaner);
+        retentionScan.SetCancelable(CancelToken);
+        List<BrowseItem> files = base.CollectDeleteItems(retentionScan);
         return files;
     }
 
@@ -240,7 +240,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             // compare equal.
             HashSet<string> transactionLogFolders = new HashSet<string>();
             Dictionary<Database, ExchangeBackupData> backupDataByDatabase = new Dictionary<Database, ExchangeBackupData>();
-            List<ExchangeComponentInfo> exOVssInfos = new List<ExchangeComponentInfo>();
+            List<ExchangeComponentInfo> vssComponents = new List<ExchangeComponentInfo>();
 
             foreach (Database database in _backupExchangePlan.Databases)
             {
@@ -270,17 +270,17 @@ class ExchangeBackupEngine : CloudBackupEngine
                             _backupExchangePlan.GetStorageGroupByName(database.StorageGroupName).LogPath));
                 }
 
-                ExchangeComponentInfo exOInfo = new DatabaseComponentInfo(database.StorageGroupName, database.Name);
-                backupData.VSSComponents.Add(exOInfo);
+                ExchangeComponentInfo component = new DatabaseComponentInfo(database.StorageGroupName, database.Name);
+                backupData.VSSComponents.Add(component);
 
                 // Databases in a storage group register both the database component and the group
                 // component. Each one is completed separately in OnTransactionCompleted.
                 if (!String.IsNullOrEmpty(database.StorageGroupName))
                 {
-                    exOInfo = new StorageGroupComponentInfo(database.StorageGroupName);
-                    backupData.VSSComponents.Add(exOInfo);
+                    component = new StorageGroupComponentInfo(database.StorageGroupName);
+                    backupData.VSSComponents.Add(component);
                 }
-                exOVssInfos.AddRange(backupData.VSSComponents);
+                vssComponents.AddRange(backupData.VSSComponents);
             }
 
             foreach (StorageGroup storageGroup in _backupExchangePlan.StorageGroups)
@@ -290,10 +290,10 @@ class ExchangeBackupEngine : CloudBackupEngine
 
             // Filters must be registered before any GetSnapshotPath call below, because those
             // calls resolve paths inside the snapshot made for these folders and components.
-            BackupServiceHost.GetInstance().RegisterVssFilters(transactionLogFolders, exOVssInfos,
+            BackupServiceHost.GetInstance().RegisterVssFilters(transactionLogFolders, vssComponents,
                                                                VssSnapshotTarget.DatabaseLogFiles, CancelToken);
 
-            Dictionary<string, StorageGroupBackupState> temporaryStorageGroupTransactionDatas =
+            Dictionary<string, StorageGroupBackupState> storageGroupStates =
                 new Dictionary<string, StorageGroupBackupState>();
             foreach (Database exchangeDatabase in _backupExchangePlan.Databases)
             {
@@ -346,14 +346,14 @@ class ExchangeBackupEngine : CloudBackupEngine
                     // Each storage group's log folder is scanned only once per run. Every later
                     // database in the same group takes copies of the first scan's operations,
                     // files and path-not-found flag.
-                    if (!temporaryStorageGroupTransactionDatas.ContainsKey(exchangeDatabase.StorageGroupName))
+                    if (!storageGroupStates.ContainsKey(exchangeDatabase.StorageGroupName))
                     {
-                        StorageGroupBackupState backupStorageGroupTransactionData =
+                        StorageGroupBackupState storageGroupState =
                             new StorageGroupBackupState();
                         // The storage group's logs are collected into the group's own list rather
                         // than into the database's list. Other databases in the same group then
                         // reuse that list without scanning the folder again.
-                        currentOperations = backupStorageGroupTransactionData.GetOperations();
+                        currentOperations = storageGroupState.GetOperations();
 
                         string path =
                             BackupServiceHost.GetInstance().GetSnapshotPath(
@@ -367,24 +367,24 @@ class ExchangeBackupEngine : CloudBackupEngine
                         if (!ArchiveStore.DirectoryExists(path))
                         {
                             Logger.Error(LocalizedStrings.Messages.LogFolderError(), path);
-                            backupStorageGroupTransactionData.SetPathNotFound(true);
+                            storageGroupState.SetPathNotFound(true);
                         }
 
-                        backupStorageGroupTransactionData.SetFiles(GetExchangeFiles(
+                        storageGroupState.SetFiles(GetExchangeFiles(
                             path, storageGroupHistoryPath));
 
-                        temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName] =
-                            backupStorageGroupTransactionData;
+                        storageGroupStates[exchangeDatabase.StorageGroupName] =
+                            storageGroupState;
                     }
                     // AddRange copies the group's entries as they stand now. Every database in the
                     // group therefore reports the same log operations, and the log uploads count
                     // towards each of them.
                     backupData.Operations.AddRange(
-                        temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName].GetOperations());
+                        storageGroupStates[exchangeDatabase.StorageGroupName].GetOperations());
                     backupData.Files.AddRange(
-                        temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName].GetFiles());
+                        storageGroupStates[exchangeDatabase.StorageGroupName].GetFiles());
 
-                    if (temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName].GetPathNotFound())
+                    if (storageGroupStates[exchangeDatabase.StorageGroupName].GetPathNotFound())
                     {
                         backupData.PathNotFoundError = true;
                     }
@@ -533,7 +533,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         return true;
     }
 
-    protected override ExecutionStatus ResolveFinalStatus(bool scan, out BaseError lastError)
+    protected override ExecutionStatus ResolveFinalStatus(bool planIsCancelled, out BaseError lastError)
     {
         lastError = null;
         // Any failed database makes the run BackupFailed, ahead of a host error or the base
@@ -541,7 +541,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         // status is saved.
         if (_backupDatas.Any(d => !d.Success))
         {
-            if (scan)
+            if (planIsCancelled)
             {
                 Logger.Error(LocalizedStrings.Messages.DatabaseBackupError(), _backupDatas.Count(d => !d.Success));
             }
@@ -553,7 +553,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             lastError = new GeneralError(BackupServiceHost.GetInstance().LastError.Message);
             return ExecutionStatus.BackupError;
         }
-        return base.ResolveFinalStatus(scan, out lastError);
+        return base.ResolveFinalStatus(planIsCancelled, out lastError);
     }
 
     public override void Dispose()
@@ -612,17 +612,17 @@ class ExchangeBackupEngine : CloudBackupEngine
             }
         }
 
-        BackupNotificationExchangeServer b = new BackupNotificationExchangeServer();
-        FillClientNotification(b);
-        b.Databases = dataBasesReport.ToArray();
-        b.DatabasesCopied = _databasesDone;
-        b.DatabasesFailed = _databasesFailed;
-        b.DatabasesScanned = _databasesScanned;
+        BackupNotificationExchangeServer notification = new BackupNotificationExchangeServer();
+        FillClientNotification(notification);
+        notification.Databases = dataBasesReport.ToArray();
+        notification.DatabasesCopied = _databasesDone;
+        notification.DatabasesFailed = _databasesFailed;
+        notification.DatabasesScanned = _databasesScanned;
 
-        b.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
-        b.InstanceName = HostNameProvider.GetHostName();
+        notification.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
+        notification.InstanceName = HostNameProvider.GetHostName();
         // A failed report is logged only when the notification is meant for the end user.
-        if (!BackupNotification2Proxy.BackupExchangeNotification(b, CancelToken) && b.SendNotificationToEndUser)
+        if (!BackupNotification2Proxy.BackupExchangeNotification(notification, CancelToken) && notification.SendNotificationToEndUser)
         {
             Logger.Error(LocalizedStrings.Messages.BackupNotReported(), new object[0]);
         }
@@ -644,17 +644,17 @@ class ExchangeBackupEngine : CloudBackupEngine
             }
         }
 
-        var b = new TorbeRo.Backup.Engine.WebService.BackupNotificationExchangeServer();
-        Notify(b);
-        b.Databases = dataBasesReport.ToArray();
-        b.DatabasesCopied = _databasesDone;
-        b.DatabasesFailed = _databasesFailed;
-        b.DatabasesScanned = _databasesScanned;
+        var notification = new TorbeRo.Backup.Engine.WebService.BackupNotificationExchangeServer();
+        Notify(notification);
+        notification.Databases = dataBasesReport.ToArray();
+        notification.DatabasesCopied = _databasesDone;
+        notification.DatabasesFailed = _databasesFailed;
+        notification.DatabasesScanned = _databasesScanned;
 
-        b.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
-        b.InstanceName = HostNameProvider.GetHostName();
-        b.BackupObjectType = TorbeRo.Backup.Engine.WebService.BackupObjectTypes.Exchange;
-        Notification.BackupExchangeNotification(b);
+        notification.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
+        notification.InstanceName = HostNameProvider.GetHostName();
+        notification.BackupObjectType = TorbeRo.Backup.Engine.WebService.BackupObjectTypes.Exchange;
+        Notification.BackupExchangeNotification(notification);
     }
 
     protected override void SendSmtpNotification()
@@ -788,64 +788,64 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     protected override string GetEventLogMessage()
     {
-        StringBuilder items = new StringBuilder();
+        StringBuilder report = new StringBuilder();
 
-        items.Append(LocalizedStrings.Messages.ProductNameLabel()); items.Append(EngineSettings.ProductName); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.VersionLabel()); items.Append(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.PlanNameLabel()); items.Append(this.Plan().Name);
-        items.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.ProductNameLabel()); report.Append(EngineSettings.ProductName); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.VersionLabel()); report.Append(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.PlanNameLabel()); report.Append(this.Plan().Name);
+        report.Append(Environment.NewLine);
 
-        items.Append(LocalizedStrings.Messages.BackupPathLabel()); items.Append(this.Plan().GetActualConnection().BackupPath);
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.BucketLabel()); items.Append(this.Plan().GetActualConnection().Bucket);
-        items.Append(Environment.NewLine);
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); items.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
-        items.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BackupPathLabel()); report.Append(this.Plan().GetActualConnection().BackupPath);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BucketLabel()); report.Append(this.Plan().GetActualConnection().Bucket);
+        report.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); report.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        report.Append(Environment.NewLine);
 
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
-            items.Append(LocalizedStrings.Messages.UserNameLabel()); items.Append(EngineSettings.Instance.NotificationSettings.UserName); items.Append(Environment.NewLine);
+            report.Append(LocalizedStrings.Messages.UserNameLabel()); report.Append(EngineSettings.Instance.NotificationSettings.UserName); report.Append(Environment.NewLine);
         }
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.Email))
         {
-            items.Append(LocalizedStrings.Messages.EmailLabel()); items.Append(EngineSettings.Instance.NotificationSettings.Email); items.Append(Environment.NewLine);
+            report.Append(LocalizedStrings.Messages.EmailLabel()); report.Append(EngineSettings.Instance.NotificationSettings.Email); report.Append(Environment.NewLine);
         }
 
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.DatabasesCopiedLabel()); items.Append(_databasesDone); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.FilesUploadedLabel()); items.Append(Status3().TotalUploadedFileCount); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.DatabasesFailedLabel()); items.Append(_databasesFailed); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.FilesDeletedLabel()); items.Append(Status3().TotalDeletedFileCount); items.Append(Environment.NewLine);
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.BytesTransferredLabel()); items.Append(Status3().TotalUploadedFileSize); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.BytesFreedLabel()); items.Append(this.Label()); items.Append(Environment.NewLine);
-        items.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.DatabasesCopiedLabel()); report.Append(_databasesDone); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.FilesUploadedLabel()); report.Append(Status3().TotalUploadedFileCount); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.DatabasesFailedLabel()); report.Append(_databasesFailed); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.FilesDeletedLabel()); report.Append(Status3().TotalDeletedFileCount); report.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BytesTransferredLabel()); report.Append(Status3().TotalUploadedFileSize); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BytesFreedLabel()); report.Append(this.Label()); report.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
 
         if (this.Plan().Actions != null)
         {
             bool extraLine = false;
             if (this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Enabled && this.Plan().Actions.Pre.Executed)
             {
-                items.AppendFormat(LocalizedStrings.Messages.PreActionCommandLine(), this.Plan().Actions.Pre.CommandLine); items.Append(Environment.NewLine);
-                items.AppendFormat(LocalizedStrings.Messages.PreActionStatus(), (this.Plan().Actions.Pre.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); items.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PreActionCommandLine(), this.Plan().Actions.Pre.CommandLine); report.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PreActionStatus(), (this.Plan().Actions.Pre.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); report.Append(Environment.NewLine);
                 extraLine = true;
             }
             if (this.Plan().Actions.Post != null && this.Plan().Actions.Post.Enabled && this.Plan().Actions.Post.Executed)
             {
-                items.AppendFormat(LocalizedStrings.Messages.PostActionCommandLine(), this.Plan().Actions.Post.CommandLine); items.Append(Environment.NewLine);
-                items.AppendFormat(LocalizedStrings.Messages.PostActionStatus(), (this.Plan().Actions.Post.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); items.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PostActionCommandLine(), this.Plan().Actions.Post.CommandLine); report.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PostActionStatus(), (this.Plan().Actions.Post.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); report.Append(Environment.NewLine);
                 extraLine = true;
             }
             // A blank separator line is added only when at least one pre or post action was
             // written.
             if (extraLine)
             {
-                items.Append(Environment.NewLine);
+                report.Append(Environment.NewLine);
             }
         }
 
-        return items.ToString();
+        return report.ToString();
     }
 
     protected override void CheckFileSizeLimit(BackupItem item)

@@ -76,14 +76,14 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     }
 
     protected override void SendEmailNotification() {
-        BackupNotificationOracleServer d = OracleNotificationHelper.BuildBackupNotification(this);
-        Notification.BackupORANotification(d);
+        BackupNotificationOracleServer notification = OracleNotificationHelper.BuildBackupNotification(this);
+        Notification.BackupORANotification(notification);
     }
 
     protected override void SendSmtpNotification() {
-        BackupNotificationOracleServer d = OracleNotificationHelper.BuildBackupNotification(this);
-        BackupReportClient helper = BuildReport();
-        helper.SendBackupORAComplete(d);
+        BackupNotificationOracleServer notification = OracleNotificationHelper.BuildBackupNotification(this);
+        BackupReportClient report = BuildReport();
+        report.SendBackupORAComplete(notification);
     }
 
     protected override string GetEventLogMessage() {
@@ -136,16 +136,16 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         backupOptions.OracleArchiveType = OracleTypeArchiveLog.AllLogs;
         backupOptions.DeviceType = OracleDeviceType.DefaultDevice;
 
-        var directory = new OperationContext();
+        var context = new OperationContext();
         // The engine reports progress through UploadProgress every 5000 ms.
-        directory.PollingInterval = 5000;
-        directory.UploadFileProgress = UploadProgress;
+        context.PollingInterval = 5000;
+        context.UploadFileProgress = UploadProgress;
 
         try {
             // Taken in UTC before the engine runs, so the recorded history duration covers the
             // whole engine backup.
             var backupStart = DateTime.UtcNow;
-            var backupResult = service.StartBackup(settings, backupOptions, directory, CancelToken);
+            var backupResult = service.StartBackup(settings, backupOptions, context, CancelToken);
 
             // History and a success report are written for both Complete and CompleteWithErrors.
             // Any other status writes neither and fails the run through the catch below.

@@ -73,24 +73,24 @@ public static class OracleNotificationHelper
     /// </summary>
     public static String GetBackupTypeName(OracleBackupType backuptype)
     {
-        var dbName = String.Empty;
+        var typeName = String.Empty;
         switch (backuptype)
         {
             case OracleBackupType.ExpdpExport:
-                dbName = LocalizedStrings.Messages.ExpdpExport();
+                typeName = LocalizedStrings.Messages.ExpdpExport();
                 break;
             case OracleBackupType.RMANBackup:
-                dbName = LocalizedStrings.Messages.RMANBackup();
+                typeName = LocalizedStrings.Messages.RMANBackup();
                 break;
             case OracleBackupType.FULL:
             case OracleBackupType.Full:
-                dbName = LocalizedStrings.Messages.Full();
+                typeName = LocalizedStrings.Messages.Full();
                 break;
             case OracleBackupType.FullOffline:
-                dbName = LocalizedStrings.Messages.FullOffline();
+                typeName = LocalizedStrings.Messages.FullOffline();
                 break;
         }
-        return dbName;
+        return typeName;
     }
 
 
@@ -170,30 +170,30 @@ public static class OracleNotificationHelper
 
         builder.Append(Environment.NewLine);
 
-        Actions act = plan.Actions;
-        if (act != null)
+        Actions actions = plan.Actions;
+        if (actions != null)
         {
-            bool bPrinted = false;
+            bool actionPrinted = false;
             // An action is listed only when it exists, is enabled and actually ran.
-            if (act.Pre != null && act.Pre.Enabled && act.Pre.Executed)
+            if (actions.Pre != null && actions.Pre.Enabled && actions.Pre.Executed)
             {
-                builder.AppendFormat(LocalizedStrings.Messages.PreActionCommandFormat(), act.Pre.CommandLine);
+                builder.AppendFormat(LocalizedStrings.Messages.PreActionCommandFormat(), actions.Pre.CommandLine);
                 builder.Append(Environment.NewLine);
-                builder.AppendFormat(LocalizedStrings.Messages.ResultFormat(), act.Pre.Failed ? LocalizedStrings.Messages.ActionCommandResultFaled() : LocalizedStrings.Messages.ActionCommandResultSuccess());
+                builder.AppendFormat(LocalizedStrings.Messages.ResultFormat(), actions.Pre.Failed ? LocalizedStrings.Messages.ActionCommandResultFaled() : LocalizedStrings.Messages.ActionCommandResultSuccess());
                 builder.Append(Environment.NewLine);
-                bPrinted = true;
+                actionPrinted = true;
             }
 
-            if (act.Post != null && act.Post.Enabled && act.Post.Executed)
+            if (actions.Post != null && actions.Post.Enabled && actions.Post.Executed)
             {
-                builder.AppendFormat(LocalizedStrings.Messages.PostActionCommandFormat(), act.Post.CommandLine);
+                builder.AppendFormat(LocalizedStrings.Messages.PostActionCommandFormat(), actions.Post.CommandLine);
                 builder.Append(Environment.NewLine);
-                builder.AppendFormat(LocalizedStrings.Messages.PostResultFormat(), act.Post.Failed ? LocalizedStrings.Messages.ActionCommandResultFaled() : LocalizedStrings.Messages.ActionCommandResultSuccess());
+                builder.AppendFormat(LocalizedStrings.Messages.PostResultFormat(), actions.Post.Failed ? LocalizedStrings.Messages.ActionCommandResultFaled() : LocalizedStrings.Messages.ActionCommandResultSuccess());
                 builder.Append(Environment.NewLine);
-                bPrinted = true;
+                actionPrinted = true;
             }
             // A blank line follows the actions only when at least one was printed.
-            if (bPrinted)
+            if (actionPrinted)
             {
                 builder.Append(Environment.NewLine);
             }

@@ -56,7 +56,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     {
         Status3().Save(ExecutionStatus.Restoring);
 
-        var restoreSql = new OracleBackupEngine();
+        var engine = new OracleBackupEngine();
         OracleDatabaseSettings destination = GetOracleConnection().DatabaseSettings;
 
 
@@ -81,7 +81,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
 
         Status3().Save(ExecutionStatus.Uploading);
         // CancelToken lets a cancelled job stop the restore.
-        restoreSql.Restore(destination, oraStatus, CancelToken);
+        engine.Restore(destination, oraStatus, CancelToken);
         Status3().Save(ExecutionStatus.Uploaded);
     }
 
@@ -105,8 +105,8 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     protected override void SendSmtpNotification()
     {
         BackupNotificationOracleServer backuplog = OracleNotificationHelper.BuildBackupNotification(this);
-        BackupReportClient msg = BuildReport();
-        msg.EnqueueBackupInfo(backuplog);
+        BackupReportClient report = BuildReport();
+        report.EnqueueBackupInfo(backuplog);
     }
 
     protected override string GetEventLogMessage()
