@@ -118,7 +118,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidServerAdress);
 				}
 
-				if (PostgreSqlPlan.PgPort < 0 || PostgreSqlPlan.PgPort > 65535)
+				if (PostgreSqlPlan.PgPort < System.Net.IPEndPoint.MinPort || PostgreSqlPlan.PgPort > System.Net.IPEndPoint.MaxPort)
 				{
 					Logger.TraceError(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
 					throw new Exception(EngineLocalizedStrings.Error_PostgreSQLBckp_InvaidPort);
