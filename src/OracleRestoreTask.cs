@@ -106,7 +106,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     {
         BackupNotificationOracleServer backuplog = OracleNotificationHelper.BuildBackupNotification(this);
         BackupReportClient report = BuildReport();
-        report.EnqueueBackupInfo(backuplog);
+        report.SendBackupORAComplete(backuplog);
     }
 
     protected override string GetEventLogMessage()

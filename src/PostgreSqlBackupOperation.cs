@@ -685,12 +685,12 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		string destinationSnapshotNameOrTag = string.Empty;
 		string destinationSnapshotCreated = string.Empty;
 
-		var stat = BuildReport();
+		var report = BuildReport();
 
-		stat.ConvertToCommercialFormDelayDelete(notificationFiles.DelayPurgeFiles);
-		stat.UpdateMessageText(notificationFiles.DaysLeftToPurge);
+		report.SetDelayPurgeFiles(notificationFiles.DelayPurgeFiles);
+		report.SetDaysLeftToPurge(notificationFiles.DaysLeftToPurge);
 
-		stat.Update(
+		report.Send(
 			Status3().TotalUploadedFileCount,
 			failedFilesCount,
 			Status3().TotalScannedFileCount,

@@ -940,8 +940,8 @@ internal class SqlServerBackup : CloudBackupEngine {
             }
         }
 
-        BackupReportClient wrapper = BuildReport();
-        wrapper.SetParams(mBackupDatabasePlan.InstanceName, sqlVersion, dbScannedCount, Status3().UploadedDatabaseCount, Status3().TotalFailedFileCount, fileOperationData);
+        BackupReportClient report = BuildReport();
+        report.SendDatabaseReport(mBackupDatabasePlan.InstanceName, sqlVersion, dbScannedCount, Status3().UploadedDatabaseCount, Status3().TotalFailedFileCount, fileOperationData);
     }
 
     protected override string GetEventLogMessage() {

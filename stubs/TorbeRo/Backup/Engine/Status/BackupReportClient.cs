@@ -52,8 +52,6 @@ namespace TorbeRo.Backup.Engine.Status
 
         public void SetDelayPurgeFiles(int count) { Set("DelayPurgeFiles", count); }
         public void SetDaysLeftToPurge(int days) { Set("DaysLeftToPurge", days); }
-        public void ConvertToCommercialFormDelayDelete(int count) { SetDelayPurgeFiles(count); }
-        public void UpdateMessageText(int days) { SetDaysLeftToPurge(days); }
 
         public bool Send(long filesCopied, long filesFailed, long filesScanned, long filesToBackup,
             long dataCopied, long dataToBackup, long dataScanned, long threads, long daysLeftToDelete, long diffData,
@@ -80,14 +78,6 @@ namespace TorbeRo.Backup.Engine.Status
             return Write("Files");
         }
 
-        public bool Update(long filesCopied, long filesFailed, long filesScanned, long filesToBackup,
-            long dataCopied, long dataToBackup, long dataScanned, long threads, long daysLeftToDelete, long diffData,
-            bool flag1, bool flag2, string text1, string text2, string text3, string text4, string text5, string detailedReportUrl)
-        {
-            return Send(filesCopied, filesFailed, filesScanned, filesToBackup, dataCopied, dataToBackup, dataScanned,
-                threads, daysLeftToDelete, diffData, flag1, flag2, text1, text2, text3, text4, text5, detailedReportUrl);
-        }
-
         public bool BackupFilesDataNotification(long filesCopied, long filesFailed, long filesScanned, long filesToBackup,
             long dataCopied, long dataToBackup, long dataScanned, long threads, long daysLeftToDelete, long diffData,
             bool flag1, bool flag2, string text1, string text2, string text3, string text4, string text5, string detailedReportUrl)
@@ -105,11 +95,6 @@ namespace TorbeRo.Backup.Engine.Status
             Set("DatabasesFailed", failed);
             Set("Databases", results == null ? 0 : results.Count());
             return Write("Database");
-        }
-
-        public bool SetParams(string instanceName, string sqlVersion, long scanned, long copied, long failed, IEnumerable<DatabaseBackupResult> results)
-        {
-            return SendDatabaseReport(instanceName, sqlVersion, scanned, copied, failed, results);
         }
 
         public bool SetBackupSystemImage(string created, SystemImageBackupType type, long originalSize, long compressedSize, bool compressed, bool encrypted, long fileCount)
@@ -171,11 +156,6 @@ namespace TorbeRo.Backup.Engine.Status
             Set("Size", notification.Size);
             Set("Result", notification.Result);
             return Write("Oracle");
-        }
-
-        public bool EnqueueBackupInfo(BackupNotificationOracleServer notification)
-        {
-            return SendBackupORAComplete(notification);
         }
 
         private bool Write(string kind)
