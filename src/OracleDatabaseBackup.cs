@@ -67,7 +67,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// Only the percentage is taken from a file notification, and each event saves the status.
     /// </summary>
     protected void OnProgress(object sender, FileNotification e) {
-        Status3().Progress = e.ProgressPercetage;
+        Status3().Progress = e.Progress;
         Status3().Save();
     }
 
@@ -167,7 +167,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
             // Retention runs after either of those statuses, and then trims the local history
             // database as well.
             if (OraclePlan.UseServerRetentionPolicy) {
-                var deleteProcess = new RetentionPolicy2();
+                var deleteProcess = new DeleteObsoleteProcess();
                 service.StartDeleteObsolete(settings, deleteProcess, CancelToken);
                 var provider = new HistoryDatabaseUtil(connection, null);
                 provider.DeleteOldestHistory(null, null, false);

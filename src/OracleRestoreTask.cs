@@ -76,7 +76,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
         }
 
         oraStatus.PointInTime = RmanPlan.PointInTime;
-        oraStatus.UseEncription = RmanPlan.UseEncryption;
+        oraStatus.UseEncryption = RmanPlan.UseEncryption;
         oraStatus.Password = RmanPlan.EncryptionPassword;
 
         Status3().Save(ExecutionStatus.Uploading);

@@ -8,10 +8,5 @@ namespace TorbeRo.Backup.Engine.Status
     public class FileNotification : EventArgs
     {
         public int Progress { get; set; }
-
-        public int ProgressPercetage
-        {
-            get { return Progress; }
-        }
     }
 }

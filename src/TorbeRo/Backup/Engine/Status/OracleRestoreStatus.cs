@@ -9,7 +9,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public DateTime PointInTime { get; set; }
 
-        public bool UseEncription { get; set; }
+        public bool UseEncryption { get; set; }
 
         public string Password { get; set; }
 

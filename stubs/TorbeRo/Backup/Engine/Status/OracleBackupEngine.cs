@@ -50,7 +50,7 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>Deletes the backups the database's own retention policy (redundancy 1) marks obsolete: those before the newest full or level 0 backup.</summary>
-        public void StartDeleteObsolete(OracleDatabaseSettings settings, RetentionPolicy2 policy, abh cancel)
+        public void StartDeleteObsolete(OracleDatabaseSettings settings, DeleteObsoleteProcess policy, abh cancel)
         {
             List<BackupSet> sets = ReadSets(settings);
             foreach (BackupSet set in sets.Take(sets.FindLastIndex(IsBase)))
