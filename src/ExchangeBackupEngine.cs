@@ -75,7 +75,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             {
                 Logger.Info(LocalizedStrings.Messages.DatabasesFailedCount(), _databasesFailed);
             }
-            Logger.Info(LocalizedStrings.Messages.FilesDetails(), Status3().TotalUploadedFileCount, SizeFormatter.BytesToString(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
+            Logger.Info(LocalizedStrings.Messages.FilesDetails(), Status3().TotalUploadedFileCount, SizeFormatter.Format(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
         }
         catch (Exception e)
         {
