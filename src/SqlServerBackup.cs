@@ -590,7 +590,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                 Logger.Info((object)(LocalizedStrings.Messages.StartedBackupPrefix() + BackupType));
                 using (new CancelLink(cancelable, CancelToken)) {
                     RunBackup(mDatabases, backupOptions, useCompression, instance, BackupType, false, cancelable);
-                    ByteEncoder.Finish(cancelable);
+                    ByteEncoder.ThrowIfCancelled(cancelable);
                 }
                 Logger.Info((object)LocalizedStrings.Messages.BackupFinished());
             }
@@ -691,7 +691,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                     Logger.Info((object)(LocalizedStrings.Messages.StartedParallelBackupPrefix() + type));
                     using (new CancelLink(cancelable, CancelToken)) {
                         RunBackup(mDatabases, options, useCompression, instance, type, true, cancelable);
-                        ByteEncoder.Finish(cancelable);
+                        ByteEncoder.ThrowIfCancelled(cancelable);
                     }
                     // Short pause before uploading this job's files, which RunBackup queued into
                     // sqlOperations.
