@@ -315,7 +315,7 @@ class ExchangeBackupEngine : CloudBackupEngine
 
                 string dataFileName = BackupPathHelper.GetFileNameWithExtension(exchangeDatabase.DataFilePath);
                 string dataFilePath = BackupServiceHost.GetInstance().GetSnapshotPath(exchangeDatabase.DataFilePath, CancelToken);
-                backupData.DataFileHistoryPath = LocalBackupUtils.ConstructDataFileHistoryPath(true, HostNameProvider.GetHostName(),
+                backupData.DataFileHistoryPath = ExchangeHistoryPaths.ConstructDataFileHistoryPath(true, HostNameProvider.GetHostName(),
                                                                                                exchangeDatabase.StorageGroupName,
                                                                                                exchangeDatabase.Name, dataFileName);
                 BackupFileWriter dataUploadOperation = FileSearch.AddDataFile(dataFilePath, backupData.DataFileHistoryPath, backupData.CreateDateUTC);
@@ -335,7 +335,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                     if (!string.IsNullOrEmpty(exchangeDatabase.LogFolderPath))
                     {
                         string logPath = BackupServiceHost.GetInstance().GetSnapshotPath(exchangeDatabase.LogFolderPath, CancelToken);
-                        string logHistoryPath = LocalBackupUtils.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
+                        string logHistoryPath = ExchangeHistoryPaths.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
                                                                                           exchangeDatabase.Name, false, null);
                         List<ExchangeFile> logFiles = GetExchangeFiles(logPath, logHistoryPath);
                         backupData.Files.AddRange(logFiles);
@@ -359,7 +359,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                             BackupServiceHost.GetInstance().GetSnapshotPath(
                                 _backupExchangePlan.GetStorageGroupByName(exchangeDatabase.StorageGroupName).LogPath, CancelToken);
                         string storageGroupHistoryPath =
-                            LocalBackupUtils.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
+                            ExchangeHistoryPaths.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
                                                                       exchangeDatabase.StorageGroupName, false);
 
                         // A missing group log folder is flagged for every database in the group.
@@ -449,7 +449,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                     {
                         var historyFile = new ExchangeFile();
                         historyFile.DateModifiedUTC = backupData.CreateDateUTC;
-                        historyFile.HistoryPath = LocalBackupUtils.ConstructMetadataHistoryPath(true,
+                        historyFile.HistoryPath = ExchangeHistoryPaths.ConstructMetadataHistoryPath(true,
                                                                                                 HostNameProvider.GetHostName(),
                                                                                                 backupData.StorageGroupName,
                                                                                                 backupData.DatabaseName);
@@ -519,7 +519,7 @@ class ExchangeBackupEngine : CloudBackupEngine
 
             IFileRequest metaDataRequest =
                 new FileRequest(tempFileName,
-                                LocalBackupUtils.ConstructMetadataHistoryPath(true,
+                                ExchangeHistoryPaths.ConstructMetadataHistoryPath(true,
                                                                               HostNameProvider.GetHostName(),
                                                                               backupData.StorageGroupName,
                                                                               backupData.DatabaseName),

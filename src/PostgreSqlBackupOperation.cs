@@ -60,7 +60,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		BackupServiceHost xlogdirListing = null;
 		try
 		{
-			if (!MetaDataUtils.IsValidDataFolder(PostgreSqlPlan.DataDirectory))
+			if (!PostgreSqlDataFolder.IsValidDataFolder(PostgreSqlPlan.DataDirectory))
 			{
 				throw new Exception(string.Format("{0} contains invalid postgresql data folder.", PostgreSqlPlan.DataDirectory));
 			}
@@ -144,7 +144,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				// A leftover postmaster.pid (its process gone) stops the run. The matching lines are
 				// read only to fill the error text, and the exception is thrown even if reading the
 				// file fails.
-				if (DiskFileManager.FileExists(postmaster) && !MetaDataUtils.IsLiveLock(postmaster))
+				if (DiskFileManager.FileExists(postmaster) && !PostgreSqlDataFolder.IsLiveLock(postmaster))
 				{
 					string firstLine = null;
 					string fifthLine = null;
@@ -389,7 +389,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		{
 			if (new LinkInfo(dir).Attributes.HasFlag(FileAttributes.ReparsePoint)) //symbolic link
 			{
-				string descentTarget = LogHelper.ResolveLinkTargetSafe(dir);
+				string descentTarget = LinkHelper.ResolveLinkTargetSafe(dir);
 				yield return descentTarget;
 				foreach (var f in SafeGetDirectories(descentTarget))
 				{
@@ -442,7 +442,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// are stored under the link's own relative name.
 			if (new LinkInfo(folder).Attributes.HasFlag(FileAttributes.ReparsePoint))
 			{
-				longPath = LogHelper.ResolveLinkTargetSafe(folder);
+				longPath = LinkHelper.ResolveLinkTargetSafe(folder);
 				longPath = BackupServiceHost.Instance().MakeSnapshot(longPath,
 					CancelToken);
 			}
@@ -476,7 +476,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// directory when a file exists there.
 			if (PostgreSqlBackupConst.DataDirectoryBackupLabelFileName.Equals(file, StringComparison.InvariantCultureIgnoreCase))
 			{
-				historyName = DiskFileManager.FileExists(MetaDataUtils.UpToOneLever(PostgreSqlPlan.DataDirectory)) ? MetaDataUtils.UpToOneLever(PostgreSqlPlan.DataDirectory) : file;
+				historyName = DiskFileManager.FileExists(PostgreSqlDataFolder.UpToOneLevel(PostgreSqlPlan.DataDirectory)) ? PostgreSqlDataFolder.UpToOneLevel(PostgreSqlPlan.DataDirectory) : file;
 			}
 
 			if (isLogFolder)

@@ -31,7 +31,7 @@ namespace TorbeRo.Backup.Engine
         public override IEnumerable<BrowseItem> GetDeleteItems()
         {
             var retention = new RetentionTask((SettingsBase)policy, (HistoryComparer)account, countersMutex);
-            string root = "/" + LocalBackupUtils.ConstructDataFileHistoryPath(true, hostName, null, null, null).Replace('\\', '/') + "/";
+            string root = "/" + ExchangeHistoryPaths.ConstructDataFileHistoryPath(true, hostName, null, null, null).Replace('\\', '/') + "/";
             return counter.GetFiles().Where(f => f.HistoryPath.StartsWith(root, StringComparison.Ordinal))
                 .SelectMany(f => retention.GetVersionsToDelete(f, true)).ToList();
         }

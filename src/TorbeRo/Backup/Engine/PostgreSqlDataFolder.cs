@@ -8,7 +8,7 @@ namespace TorbeRo.Backup.Engine
     /// <summary>
     /// PostgreSQL data-folder and lock checks.
     /// </summary>
-    public static class MetaDataUtils
+    public static class PostgreSqlDataFolder
     {
         private const string VersionFileName = "PG_VERSION";
 
@@ -19,7 +19,7 @@ namespace TorbeRo.Backup.Engine
                 && File.Exists(Path.Combine(dataDirectory, VersionFileName));
         }
 
-        public static string UpToOneLever(string path)
+        public static string UpToOneLevel(string path)
         {
             return Path.GetDirectoryName(path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
         }

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace TorbeRo.Backup.Engine
 {
-    public static class LogHelper
+    public static class LinkHelper
     {
         /// <summary>
         /// The folder a symbolic link or junction points to, as a full path; the path itself when

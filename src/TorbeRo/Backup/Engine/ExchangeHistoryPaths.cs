@@ -3,7 +3,7 @@ namespace TorbeRo.Backup.Engine
     /// <summary>
     /// History paths of Exchange backups: Exchange\host\storage group\database\...
     /// </summary>
-    public static class LocalBackupUtils
+    public static class ExchangeHistoryPaths
     {
         private const string RootFolder = "Exchange";
         private const string LogsFolder = "Logs";
