@@ -11,7 +11,7 @@ using TorbeRo.Backup.Engine.WebService;
 /// every step writes to.
 /// </summary>
 class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget {
-    protected BackupSession transfer;
+    protected BackupSession search;
     protected BackupFileSettings fileSettings;
     protected string statusText = string.Empty;
     protected int retryCount;
@@ -111,7 +111,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
         UploadManager.AddMessageFile(false);
 
-        transfer = CreateSearch(fileSettings, false, null);
+        search = CreateSearch(fileSettings, false, null);
 
         Status3().Description = String.Empty;
 
