@@ -118,24 +118,24 @@ class ExchangeBackupEngine : CloudBackupEngine
             }
         }
 
-        bool scanResult = false;
-        bool backupResult = false;
+        bool importInUpload = false;
+        bool importStarted = false;
         // When this returns false the run stops before any preparation or backup.
-        if (!ProcessSnowballImport(ref scanResult, ref backupResult))
+        if (!ProcessSnowballImport(ref importInUpload, ref importStarted))
         {
             return;
         }
 
         PrepareBackup();
 
-        if (backupResult)
+        if (importStarted)
         {
             UpdateTrackerPlan();
         }
 
-        // A scan result means only history versions are uploaded. Otherwise a full database backup
-        // runs.
-        if (scanResult)
+        // An import in upload means only history versions are uploaded. Otherwise a full database
+        // backup runs.
+        if (importInUpload)
         {
             this.UploadHistoryVersions();
         }
@@ -151,8 +151,8 @@ class ExchangeBackupEngine : CloudBackupEngine
         }
 
         // All() returns true for an empty list, so an uninterrupted run with no databases still
-        // queries the web status. Scan-only runs never do.
-        if (InterruptedReason == EngineInterruptedReason.None && !scanResult && _backupDatas.All(i => i.Success))
+        // queries the web status. History-only runs never do.
+        if (InterruptedReason == EngineInterruptedReason.None && !importInUpload && _backupDatas.All(i => i.Success))
         {
             GetWebBackupStatus();
         }

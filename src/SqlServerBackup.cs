@@ -143,22 +143,22 @@ internal class SqlServerBackup : CloudBackupEngine {
 
     /// <summary>
     /// Order matters: history is prepared before any backup, the tracker plan is updated only when
-    /// sqlUp is set, and when sqlRunning is set only history versions are uploaded instead of a new
-    /// backup.
+    /// importStarted is set, and when importInUpload is set only history versions are uploaded
+    /// instead of a new backup.
     /// </summary>
     protected override void RunBackupWork() {
-        bool sqlRunning = false;
-        bool sqlUp = false;
-        if (!ProcessSnowballImport(ref sqlRunning, ref sqlUp)) {
+        bool importInUpload = false;
+        bool importStarted = false;
+        if (!ProcessSnowballImport(ref importInUpload, ref importStarted)) {
             return;
         }
 
         PrepareBackup();
-        if (sqlUp) {
+        if (importStarted) {
             UpdateTrackerPlan();
         }
 
-        if (sqlRunning) {
+        if (importInUpload) {
             UploadHistoryVersions();
         }
         else {
@@ -173,7 +173,7 @@ internal class SqlServerBackup : CloudBackupEngine {
 
         // Web status is queried only after a normal, uninterrupted backup run, not after a
         // history-only upload.
-        if (InterruptedReason == EngineInterruptedReason.None && !sqlRunning) {
+        if (InterruptedReason == EngineInterruptedReason.None && !importInUpload) {
             GetWebBackupStatus();
         }
     }
