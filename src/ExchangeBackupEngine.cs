@@ -42,7 +42,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     public ExchangeBackupEngine(BackupExchangePlan backupPlan) : base(backupPlan)
     {
         _backupExchangePlan = backupPlan;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Scanning);
+        Status3().Save(ExecutionStatus.Scanning);
     }
 
     protected override void LogConnectionInfo()
@@ -75,7 +75,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             {
                 Logger.Info(LocalizedStrings.Messages.DatabasesFailedCount(), _databasesFailed);
             }
-            Logger.Info(LocalizedStrings.Messages.FilesDetails(), Status3().TotalUploadedFileCount, SizeFormatter.BytesToString(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
+            Logger.Info(LocalizedStrings.Messages.FilesDetails(), Status3().TotalUploadedFileCount, SizeFormatter.Format(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
         }
         catch (Exception e)
         {
@@ -97,7 +97,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             item.DateModifiedUTC = PathHelper.GetLastWriteTimeUTC(path);
             item.HistoryPath = string.Format(LocalizedStrings.Messages.LogFilesHistoryPathTemplate(), historyPath,
                                              BackupPathHelper.GetFileNameWithExtension(path));
-            ((BackupFileUploader)FileSearch).CheckMoveToFolder(path, item.HistoryPath, false);
+            FileSearch.CheckMoveToFolder(path, item.HistoryPath, false);
             list.Add(item);
         }
         return list;
@@ -111,31 +111,31 @@ class ExchangeBackupEngine : CloudBackupEngine
         if (SupportChecker.IsExchangeAccount(Connection2))
         {
             bool isMicrosoft = EnvironmentInfo.TargetIsMicrosoft();
-            if ((isMicrosoft && !((DedupConnection)new DedupConnectionAdapter((SGConnection)(object)Connection2)).IsSupportExchange) ||
-                (!isMicrosoft && !((DedupConnection)(object)Connection2).IsSupportExchange))
+            if ((isMicrosoft && !new DedupConnectionAdapter((SGConnection)Connection2).IsSupportExchange) ||
+                (!isMicrosoft && !((DedupConnection)Connection2).IsSupportExchange))
             {
                 throw new NotSupportedException(LocalizedStrings.Messages.ExchangeNotSupported());
             }
         }
 
-        bool scanResult = false;
-        bool backupResult = false;
+        bool importInUpload = false;
+        bool importStarted = false;
         // When this returns false the run stops before any preparation or backup.
-        if (!ProcessSnowballImport(ref scanResult, ref backupResult))
+        if (!ProcessSnowballImport(ref importInUpload, ref importStarted))
         {
             return;
         }
 
         PrepareBackup();
 
-        if (backupResult)
+        if (importStarted)
         {
             UpdateTrackerPlan();
         }
 
-        // A scan result means only history versions are uploaded. Otherwise a full database backup
-        // runs.
-        if (scanResult)
+        // An import in upload means only history versions are uploaded. Otherwise a full database
+        // backup runs.
+        if (importInUpload)
         {
             this.UploadHistoryVersions();
         }
@@ -151,8 +151,8 @@ class ExchangeBackupEngine : CloudBackupEngine
         }
 
         // All() returns true for an empty list, so an uninterrupted run with no databases still
-        // queries the web status. Scan-only runs never do.
-        if (InterruptedReason == EngineInterruptedReason.None && !scanResult && _backupDatas.All(i => i.Success))
+        // queries the web status. History-only runs never do.
+        if (InterruptedReason == EngineInterruptedReason.None && !importInUpload && _backupDatas.All(i => i.Success))
         {
             GetWebBackupStatus();
         }
@@ -161,18 +161,12 @@ class ExchangeBackupEngine : CloudBackupEngine
     protected override void PrepareDeletes(ProcessingArgs args)
     {
         int filesToDeleteCount = 0;
-        var filesToDelete = new List<BackupItem>((IEnumerable<BackupItem>)GetDeleteCommands(Transfer, ((BaseBackupPlan)_backupExchangePlan).GetRetentionPolicy()));
+        var filesToDelete = new List<BackupItem>(GetDeleteCommands(Transfer, _backupExchangePlan.GetRetentionPolicy()));
         // Hybrid plans add the delete items from the parameterless GetDeleteCommands overload to
         // the retention-based ones. The reported count covers both sets.
         if (this.Plan().IsHybrid())
         {
-            List<BackupItem> fileItems2 = null;
-            fileItems2 = new List<BackupItem>((IEnumerable<BackupItem>)GetDeleteCommands());
-
-            if (fileItems2 != null)
-            {
-                filesToDelete.AddRange(fileItems2);
-            }
+            filesToDelete.AddRange(GetDeleteCommands());
         }
 
         filesToDeleteCount = filesToDelete.Count;
@@ -184,10 +178,10 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy policy)
     {
-        ScanForExchange scaner =
-            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters());
-        ((IBackupRequest)scaner).SetCancelable(CancelToken);
-        List<BrowseItem> files = base.CollectDeleteItems((IBackupRequest)scaner);
+        ScanForExchange retentionScan =
+            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
+        retentionScan.SetCancelable(CancelToken);
+        List<BrowseItem> files = base.CollectDeleteItems(retentionScan);
         return files;
     }
 
@@ -212,23 +206,23 @@ class ExchangeBackupEngine : CloudBackupEngine
 
         // Setup transaction
         UploadManager =
-            new TransactionLogsScope(((BasePlan)_backupExchangePlan).ID, Counter, Status3());
+            new TransactionLogsScope(_backupExchangePlan.ID, Counter, Status3());
 
-        ((TransactionLogsScope)(object)UploadManager).AddCompletedHandler(OnTransactionCompleted);
+        ((TransactionLogsScope)UploadManager).AddCompletedHandler(OnTransactionCompleted);
 
         List<BackupFileWriter> currentOperations = null;
 
         if (InterruptedReason == EngineInterruptedReason.None)
         {
             BackupEngine backupEngine = new BackupEngine(newSettings, Transfer, this.Plan().ID, CancelToken);
-            FileSearch = new BackupSession(newSettings, Transfer, (FileIndex)backupEngine, this.Plan().ID, base.IsGfsJobSelected,
+            FileSearch = new BackupSession(newSettings, Transfer, backupEngine, this.Plan().ID, base.IsGfsJobSelected,
                                            CancelToken, Status3(), EngineSettings.Instance.ExchangeBlockSize);
 
             BackupServiceHost.GetInstance().AddDatabaseAttachedHandler(OnDatabaseAttached);
             BackupServiceHost.GetInstance().AddDatabaseScannedHandler(OnDatabaseScanned);
             BackupServiceHost.GetInstance().TransferStatusChanged += OnTransferStatusChanged;
 
-            ((BackupFileUploader)FileSearch).AddFileProcessedHandler((sender, e) =>
+            FileSearch.AddFileProcessedHandler((sender, e) =>
             {
                 // currentOperations decides which list receives each processed file. It points at
                 // the current database's list, or at a storage group's shared list while that
@@ -246,7 +240,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             // compare equal.
             HashSet<string> transactionLogFolders = new HashSet<string>();
             Dictionary<Database, ExchangeBackupData> backupDataByDatabase = new Dictionary<Database, ExchangeBackupData>();
-            List<ExchangeComponentInfo> exOVssInfos = new List<ExchangeComponentInfo>();
+            List<ExchangeComponentInfo> vssComponents = new List<ExchangeComponentInfo>();
 
             foreach (Database database in _backupExchangePlan.Databases)
             {
@@ -257,8 +251,8 @@ class ExchangeBackupEngine : CloudBackupEngine
                 };
                 backupData.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
                 backupData.HostName = HostNameProvider.GetHostName();
-                backupData.Compressed = ((BaseBackupPlan)_backupExchangePlan).UseCompression;
-                backupData.Encrypted = ((BasePlan)_backupExchangePlan).UseEncryption;
+                backupData.Compressed = _backupExchangePlan.UseCompression;
+                backupData.Encrypted = _backupExchangePlan.UseEncryption;
                 backupDataByDatabase[database] = backupData;
 
                 transactionLogFolders.Add(BackupServiceHost.ForceDirAppendSlash(database.DataFilePath));
@@ -276,17 +270,17 @@ class ExchangeBackupEngine : CloudBackupEngine
                             _backupExchangePlan.GetStorageGroupByName(database.StorageGroupName).LogPath));
                 }
 
-                ExchangeComponentInfo exOInfo = new DatabaseComponentInfo(database.StorageGroupName, database.Name);
-                backupData.VSSComponents.Add(exOInfo);
+                ExchangeComponentInfo component = new DatabaseComponentInfo(database.StorageGroupName, database.Name);
+                backupData.VSSComponents.Add(component);
 
                 // Databases in a storage group register both the database component and the group
                 // component. Each one is completed separately in OnTransactionCompleted.
                 if (!String.IsNullOrEmpty(database.StorageGroupName))
                 {
-                    exOInfo = new StorageGroupComponentInfo(database.StorageGroupName);
-                    backupData.VSSComponents.Add(exOInfo);
+                    component = new StorageGroupComponentInfo(database.StorageGroupName);
+                    backupData.VSSComponents.Add(component);
                 }
-                exOVssInfos.AddRange(backupData.VSSComponents);
+                vssComponents.AddRange(backupData.VSSComponents);
             }
 
             foreach (StorageGroup storageGroup in _backupExchangePlan.StorageGroups)
@@ -296,10 +290,10 @@ class ExchangeBackupEngine : CloudBackupEngine
 
             // Filters must be registered before any GetSnapshotPath call below, because those
             // calls resolve paths inside the snapshot made for these folders and components.
-            BackupServiceHost.GetInstance().RegisterVssFilters(transactionLogFolders, exOVssInfos,
+            BackupServiceHost.GetInstance().RegisterVssFilters(transactionLogFolders, vssComponents,
                                                                VssSnapshotTarget.DatabaseLogFiles, CancelToken);
 
-            Dictionary<string, StorageGroupBackupState> temporaryStorageGroupTransactionDatas =
+            Dictionary<string, StorageGroupBackupState> storageGroupStates =
                 new Dictionary<string, StorageGroupBackupState>();
             foreach (Database exchangeDatabase in _backupExchangePlan.Databases)
             {
@@ -321,7 +315,7 @@ class ExchangeBackupEngine : CloudBackupEngine
 
                 string dataFileName = BackupPathHelper.GetFileNameWithExtension(exchangeDatabase.DataFilePath);
                 string dataFilePath = BackupServiceHost.GetInstance().GetSnapshotPath(exchangeDatabase.DataFilePath, CancelToken);
-                backupData.DataFileHistoryPath = LocalBackupUtils.ConstructDataFileHistoryPath(true, HostNameProvider.GetHostName(),
+                backupData.DataFileHistoryPath = ExchangeHistoryPaths.ConstructDataFileHistoryPath(true, HostNameProvider.GetHostName(),
                                                                                                exchangeDatabase.StorageGroupName,
                                                                                                exchangeDatabase.Name, dataFileName);
                 BackupFileWriter dataUploadOperation = FileSearch.AddDataFile(dataFilePath, backupData.DataFileHistoryPath, backupData.CreateDateUTC);
@@ -341,7 +335,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                     if (!string.IsNullOrEmpty(exchangeDatabase.LogFolderPath))
                     {
                         string logPath = BackupServiceHost.GetInstance().GetSnapshotPath(exchangeDatabase.LogFolderPath, CancelToken);
-                        string logHistoryPath = LocalBackupUtils.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
+                        string logHistoryPath = ExchangeHistoryPaths.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
                                                                                           exchangeDatabase.Name, false, null);
                         List<ExchangeFile> logFiles = GetExchangeFiles(logPath, logHistoryPath);
                         backupData.Files.AddRange(logFiles);
@@ -352,20 +346,20 @@ class ExchangeBackupEngine : CloudBackupEngine
                     // Each storage group's log folder is scanned only once per run. Every later
                     // database in the same group takes copies of the first scan's operations,
                     // files and path-not-found flag.
-                    if (!temporaryStorageGroupTransactionDatas.ContainsKey(exchangeDatabase.StorageGroupName))
+                    if (!storageGroupStates.ContainsKey(exchangeDatabase.StorageGroupName))
                     {
-                        StorageGroupBackupState backupStorageGroupTransactionData =
+                        StorageGroupBackupState storageGroupState =
                             new StorageGroupBackupState();
                         // The storage group's logs are collected into the group's own list rather
                         // than into the database's list. Other databases in the same group then
                         // reuse that list without scanning the folder again.
-                        currentOperations = backupStorageGroupTransactionData.GetOperations();
+                        currentOperations = storageGroupState.GetOperations();
 
                         string path =
                             BackupServiceHost.GetInstance().GetSnapshotPath(
                                 _backupExchangePlan.GetStorageGroupByName(exchangeDatabase.StorageGroupName).LogPath, CancelToken);
                         string storageGroupHistoryPath =
-                            LocalBackupUtils.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
+                            ExchangeHistoryPaths.ConstructLogsHistoryPath(true, HostNameProvider.GetHostName(),
                                                                       exchangeDatabase.StorageGroupName, false);
 
                         // A missing group log folder is flagged for every database in the group.
@@ -373,24 +367,24 @@ class ExchangeBackupEngine : CloudBackupEngine
                         if (!ArchiveStore.DirectoryExists(path))
                         {
                             Logger.Error(LocalizedStrings.Messages.LogFolderError(), path);
-                            backupStorageGroupTransactionData.SetPathNotFound(true);
+                            storageGroupState.SetPathNotFound(true);
                         }
 
-                        backupStorageGroupTransactionData.SetFiles(GetExchangeFiles(
+                        storageGroupState.SetFiles(GetExchangeFiles(
                             path, storageGroupHistoryPath));
 
-                        temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName] =
-                            backupStorageGroupTransactionData;
+                        storageGroupStates[exchangeDatabase.StorageGroupName] =
+                            storageGroupState;
                     }
                     // AddRange copies the group's entries as they stand now. Every database in the
                     // group therefore reports the same log operations, and the log uploads count
                     // towards each of them.
                     backupData.Operations.AddRange(
-                        temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName].GetOperations());
+                        storageGroupStates[exchangeDatabase.StorageGroupName].GetOperations());
                     backupData.Files.AddRange(
-                        temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName].GetFiles());
+                        storageGroupStates[exchangeDatabase.StorageGroupName].GetFiles());
 
-                    if (temporaryStorageGroupTransactionDatas[exchangeDatabase.StorageGroupName].GetPathNotFound())
+                    if (storageGroupStates[exchangeDatabase.StorageGroupName].GetPathNotFound())
                     {
                         backupData.PathNotFoundError = true;
                     }
@@ -404,11 +398,11 @@ class ExchangeBackupEngine : CloudBackupEngine
 
         if (InterruptedReason == EngineInterruptedReason.None && ShouldSavePlanInCloud())
         {
-            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
         }
 
-        ((CopyStatus)Status3()).Description = string.Empty;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.CommitingBackup);
+        Status3().Description = string.Empty;
+        Status3().Save(ExecutionStatus.CommitingBackup);
 
         // Cleared before Flush. Without this, uploads finished during commit would be appended to
         // whichever database list was last assigned.
@@ -421,7 +415,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             UploadManager.CompleteBackup();
         }
-        ((TransactionLogsScope)(object)UploadManager).RemoveCompletedHandler(OnTransactionCompleted);
+        ((TransactionLogsScope)UploadManager).RemoveCompletedHandler(OnTransactionCompleted);
 
         if (InterruptedReason == EngineInterruptedReason.None)
         {
@@ -455,7 +449,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                     {
                         var historyFile = new ExchangeFile();
                         historyFile.DateModifiedUTC = backupData.CreateDateUTC;
-                        historyFile.HistoryPath = LocalBackupUtils.ConstructMetadataHistoryPath(true,
+                        historyFile.HistoryPath = ExchangeHistoryPaths.ConstructMetadataHistoryPath(true,
                                                                                                 HostNameProvider.GetHostName(),
                                                                                                 backupData.StorageGroupName,
                                                                                                 backupData.DatabaseName);
@@ -520,17 +514,17 @@ class ExchangeBackupEngine : CloudBackupEngine
             });
             Counter.AddBackupData(backupData, true);
             var tempFileName = BackupPathHelper.GetTempFileName();
-            SerializeHelper<ExchangeBackupData>.ToXml(tempFileName, backupData, (Type[])null, false);
-            ((ChangeDateSetter)new BackupMetadataFile(tempFileName)).SetChangeDate(backupData.CreateDateUTC);
+            SerializeHelper<ExchangeBackupData>.ToXml(tempFileName, backupData, null, false);
+            new BackupMetadataFile(tempFileName).SetChangeDate(backupData.CreateDateUTC);
 
             IFileRequest metaDataRequest =
                 new FileRequest(tempFileName,
-                                LocalBackupUtils.ConstructMetadataHistoryPath(true,
+                                ExchangeHistoryPaths.ConstructMetadataHistoryPath(true,
                                                                               HostNameProvider.GetHostName(),
                                                                               backupData.StorageGroupName,
                                                                               backupData.DatabaseName),
                                 CancelToken);
-            ((BackupFileUploader)FileSearch).Accept(metaDataRequest, false);
+            FileSearch.Accept(metaDataRequest, false);
             // The temp file is deleted only after the whole commit, once the upload has been
             // queued and flushed, or when the commit fails.
             _tempFilesToDelete.Add(tempFileName);
@@ -539,7 +533,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         return true;
     }
 
-    protected override ExecutionStatus ResolveFinalStatus(bool scan, out BaseError lastError)
+    protected override ExecutionStatus ResolveFinalStatus(bool planIsCancelled, out BaseError lastError)
     {
         lastError = null;
         // Any failed database makes the run BackupFailed, ahead of a host error or the base
@@ -547,7 +541,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         // status is saved.
         if (_backupDatas.Any(d => !d.Success))
         {
-            if (scan)
+            if (planIsCancelled)
             {
                 Logger.Error(LocalizedStrings.Messages.DatabaseBackupError(), _backupDatas.Count(d => !d.Success));
             }
@@ -559,7 +553,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             lastError = new GeneralError(BackupServiceHost.GetInstance().LastError.Message);
             return ExecutionStatus.BackupError;
         }
-        return base.ResolveFinalStatus(scan, out lastError);
+        return base.ResolveFinalStatus(planIsCancelled, out lastError);
     }
 
     public override void Dispose()
@@ -618,17 +612,17 @@ class ExchangeBackupEngine : CloudBackupEngine
             }
         }
 
-        BackupNotificationExchangeServer b = new BackupNotificationExchangeServer();
-        ((BackupRunner2)this).FillClientNotification(b);
-        b.Databases = dataBasesReport.ToArray();
-        b.DatabasesCopied = _databasesDone;
-        b.DatabasesFailed = _databasesFailed;
-        b.DatabasesScanned = _databasesScanned;
+        BackupNotificationExchangeServer notification = new BackupNotificationExchangeServer();
+        FillClientNotification(notification);
+        notification.Databases = dataBasesReport.ToArray();
+        notification.DatabasesCopied = _databasesDone;
+        notification.DatabasesFailed = _databasesFailed;
+        notification.DatabasesScanned = _databasesScanned;
 
-        b.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
-        b.InstanceName = HostNameProvider.GetHostName();
+        notification.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
+        notification.InstanceName = HostNameProvider.GetHostName();
         // A failed report is logged only when the notification is meant for the end user.
-        if (!BackupNotification2Proxy.BackupExchangeNotification(b, CancelToken) && b.SendNotificationToEndUser)
+        if (!BackupNotification2Proxy.BackupExchangeNotification(notification, CancelToken) && notification.SendNotificationToEndUser)
         {
             Logger.Error(LocalizedStrings.Messages.BackupNotReported(), new object[0]);
         }
@@ -650,17 +644,17 @@ class ExchangeBackupEngine : CloudBackupEngine
             }
         }
 
-        var b = new TorbeRo.Backup.Engine.WebService.BackupNotificationExchangeServer();
-        Notify(b);
-        b.Databases = dataBasesReport.ToArray();
-        b.DatabasesCopied = _databasesDone;
-        b.DatabasesFailed = _databasesFailed;
-        b.DatabasesScanned = _databasesScanned;
+        var notification = new TorbeRo.Backup.Engine.WebService.BackupNotificationExchangeServer();
+        Notify(notification);
+        notification.Databases = dataBasesReport.ToArray();
+        notification.DatabasesCopied = _databasesDone;
+        notification.DatabasesFailed = _databasesFailed;
+        notification.DatabasesScanned = _databasesScanned;
 
-        b.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
-        b.InstanceName = HostNameProvider.GetHostName();
-        b.BackupObjectType = TorbeRo.Backup.Engine.WebService.BackupObjectTypes.Exchange;
-        Notification.BackupExchangeNotification(b);
+        notification.ExchangeVersion = _backupExchangePlan.ExchangeVersion;
+        notification.InstanceName = HostNameProvider.GetHostName();
+        notification.BackupObjectType = TorbeRo.Backup.Engine.WebService.BackupObjectTypes.Exchange;
+        Notification.BackupExchangeNotification(notification);
     }
 
     protected override void SendSmtpNotification()
@@ -702,18 +696,18 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             if (string.IsNullOrEmpty(backupMessage))
             {
-                backupMessage = ((BackupItem)backupTask).GetUploadFilePath();
+                backupMessage = backupTask.GetUploadFilePath();
             }
 
             if (resultLastVersion != ActionCommandResult.Failed)
             {
-                if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_with_errors ||
-                ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Error)
+                if (backupTask.GetOperationResult() == OperationStatus.Done_with_errors ||
+                backupTask.GetOperationResult() == OperationStatus.Error)
                 {
                     resultLastVersion = ActionCommandResult.Failed;
                 }
-                else if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_without_action ||
-                         ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_successfully)
+                else if (backupTask.GetOperationResult() == OperationStatus.Done_without_action ||
+                         backupTask.GetOperationResult() == OperationStatus.Done_successfully)
                 {
                     resultLastVersion = ActionCommandResult.Success;
                 }
@@ -721,7 +715,7 @@ class ExchangeBackupEngine : CloudBackupEngine
 
             // Size adds up the source file sizes, while compressedSize adds up the bytes actually
             // uploaded in blocks.
-            size += ((BackupItem)backupTask).GetUploadFileSize();
+            size += backupTask.GetUploadFileSize();
             compressedSize += backupTask.GetUploadedBlocksSize();
         }
 
@@ -758,24 +752,24 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             if (string.IsNullOrEmpty(backupMessage))
             {
-                backupMessage = ((BackupItem)backupTask).GetUploadFilePath();
+                backupMessage = backupTask.GetUploadFilePath();
             }
 
             if (resultLastVersion != TorbeRo.Backup.Engine.WebService.ActionCommandResult.Failed)
             {
-                if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_with_errors ||
-                ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Error)
+                if (backupTask.GetOperationResult() == OperationStatus.Done_with_errors ||
+                backupTask.GetOperationResult() == OperationStatus.Error)
                 {
                     resultLastVersion = TorbeRo.Backup.Engine.WebService.ActionCommandResult.Failed;
                 }
-                else if (((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_without_action ||
-                         ((BackupItem)backupTask).GetOperationResult() == OperationStatus.Done_successfully)
+                else if (backupTask.GetOperationResult() == OperationStatus.Done_without_action ||
+                         backupTask.GetOperationResult() == OperationStatus.Done_successfully)
                 {
                     resultLastVersion = TorbeRo.Backup.Engine.WebService.ActionCommandResult.Success;
                 }
             }
 
-            size += ((BackupItem)backupTask).GetUploadFileSize();
+            size += backupTask.GetUploadFileSize();
             compressedSize += backupTask.GetUploadedBlocksSize();
         }
 
@@ -794,64 +788,64 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     protected override string GetEventLogMessage()
     {
-        StringBuilder items = new StringBuilder();
+        StringBuilder report = new StringBuilder();
 
-        items.Append(LocalizedStrings.Messages.ProductNameLabel()); items.Append(EngineSettings.ProductName); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.VersionLabel()); items.Append(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.PlanNameLabel()); items.Append(this.Plan().Name);
-        items.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.ProductNameLabel()); report.Append(EngineSettings.ProductName); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.VersionLabel()); report.Append(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.PlanNameLabel()); report.Append(this.Plan().Name);
+        report.Append(Environment.NewLine);
 
-        items.Append(LocalizedStrings.Messages.BackupPathLabel()); items.Append(this.Plan().GetActualConnection().BackupPath);
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.BucketLabel()); items.Append(this.Plan().GetActualConnection().Bucket);
-        items.Append(Environment.NewLine);
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); items.Append(TordaFenLogger.TimeSpanToString(((CopyStatus)Status3()).ElapsedTime));
-        items.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BackupPathLabel()); report.Append(this.Plan().GetActualConnection().BackupPath);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BucketLabel()); report.Append(this.Plan().GetActualConnection().Bucket);
+        report.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); report.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        report.Append(Environment.NewLine);
 
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
-            items.Append(LocalizedStrings.Messages.UserNameLabel()); items.Append(EngineSettings.Instance.NotificationSettings.UserName); items.Append(Environment.NewLine);
+            report.Append(LocalizedStrings.Messages.UserNameLabel()); report.Append(EngineSettings.Instance.NotificationSettings.UserName); report.Append(Environment.NewLine);
         }
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.Email))
         {
-            items.Append(LocalizedStrings.Messages.EmailLabel()); items.Append(EngineSettings.Instance.NotificationSettings.Email); items.Append(Environment.NewLine);
+            report.Append(LocalizedStrings.Messages.EmailLabel()); report.Append(EngineSettings.Instance.NotificationSettings.Email); report.Append(Environment.NewLine);
         }
 
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.DatabasesCopiedLabel()); items.Append(_databasesDone); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.FilesUploadedLabel()); items.Append(Status3().TotalUploadedFileCount); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.DatabasesFailedLabel()); items.Append(_databasesFailed); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.FilesDeletedLabel()); items.Append(Status3().TotalDeletedFileCount); items.Append(Environment.NewLine);
-        items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.BytesTransferredLabel()); items.Append(Status3().TotalUploadedFileSize); items.Append(Environment.NewLine);
-        items.Append(LocalizedStrings.Messages.BytesFreedLabel()); items.Append(this.Label()); items.Append(Environment.NewLine);
-        items.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.DatabasesCopiedLabel()); report.Append(_databasesDone); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.FilesUploadedLabel()); report.Append(Status3().TotalUploadedFileCount); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.DatabasesFailedLabel()); report.Append(_databasesFailed); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.FilesDeletedLabel()); report.Append(Status3().TotalDeletedFileCount); report.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BytesTransferredLabel()); report.Append(Status3().TotalUploadedFileSize); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BytesFreedLabel()); report.Append(this.Label()); report.Append(Environment.NewLine);
+        report.Append(Environment.NewLine);
 
         if (this.Plan().Actions != null)
         {
             bool extraLine = false;
             if (this.Plan().Actions.Pre != null && this.Plan().Actions.Pre.Enabled && this.Plan().Actions.Pre.Executed)
             {
-                items.AppendFormat(LocalizedStrings.Messages.PreActionCommandLine(), this.Plan().Actions.Pre.CommandLine); items.Append(Environment.NewLine);
-                items.AppendFormat(LocalizedStrings.Messages.PreActionStatus(), (this.Plan().Actions.Pre.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); items.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PreActionCommandLine(), this.Plan().Actions.Pre.CommandLine); report.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PreActionStatus(), (this.Plan().Actions.Pre.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); report.Append(Environment.NewLine);
                 extraLine = true;
             }
             if (this.Plan().Actions.Post != null && this.Plan().Actions.Post.Enabled && this.Plan().Actions.Post.Executed)
             {
-                items.AppendFormat(LocalizedStrings.Messages.PostActionCommandLine(), this.Plan().Actions.Post.CommandLine); items.Append(Environment.NewLine);
-                items.AppendFormat(LocalizedStrings.Messages.PostActionStatus(), (this.Plan().Actions.Post.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); items.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PostActionCommandLine(), this.Plan().Actions.Post.CommandLine); report.Append(Environment.NewLine);
+                report.AppendFormat(LocalizedStrings.Messages.PostActionStatus(), (this.Plan().Actions.Post.Failed ? LocalizedStrings.Messages.ActionFailed() : LocalizedStrings.Messages.ActionSuccess())); report.Append(Environment.NewLine);
                 extraLine = true;
             }
             // A blank separator line is added only when at least one pre or post action was
             // written.
             if (extraLine)
             {
-                items.Append(Environment.NewLine);
+                report.Append(Environment.NewLine);
             }
         }
 
-        return items.ToString();
+        return report.ToString();
     }
 
     protected override void CheckFileSizeLimit(BackupItem item)
@@ -902,20 +896,20 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     void OnDatabaseAttached(object sender, VssEngineEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Backuping);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.Backuping);
     }
 
     void OnDatabaseScanned(object sender, VssEngineEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Scanning);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.Scanning);
     }
 
     void OnTransferStatusChanged(object sender, TransferStatusArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Backuping);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.Backuping);
     }
 
     /// <summary>

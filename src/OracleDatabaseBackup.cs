@@ -11,7 +11,7 @@ using TorbeRo.Backup.Engine.WebService;
 /// every step writes to.
 /// </summary>
 class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget {
-    protected BackupSession transfer;
+    protected BackupSession search;
     protected BackupFileSettings fileSettings;
     protected string statusText = string.Empty;
     protected int retryCount;
@@ -25,11 +25,11 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     }
 
     public string DisplayName {
-        get { return IsGfsJobSelected.DatabaseName; }
+        get { return OracleConnection.DatabaseName; }
     }
 
     public string Title {
-        get { return GfsJobName.ServerVerion; }
+        get { return OraclePlan.ServerVerion; }
     }
 
     public OracleDatabaseConnection GetOracleConnection() {
@@ -40,7 +40,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// The connection is fetched from the plan once and then cached, so a plan whose actual
     /// connection changes mid-run keeps the first one.
     /// </summary>
-    public new OracleDatabaseConnection IsGfsJobSelected {
+    public OracleDatabaseConnection OracleConnection {
         get {
             if (_oracleconnection == null) {
                 _oracleconnection = GetOracleConnection();
@@ -58,7 +58,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         Status3().Save(ExecutionStatus.Run);
     }
 
-    new public OracleDatabaseBackupPlan GfsJobName
+    public OracleDatabaseBackupPlan OraclePlan
     {
         get { return (OracleDatabaseBackupPlan)base.Plan(); }
     }
@@ -67,7 +67,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// Only the percentage is taken from a file notification, and each event saves the status.
     /// </summary>
     protected void OnProgress(object sender, FileNotification e) {
-        Status3().Progress = e.ProgressPercetage;
+        Status3().Progress = e.Progress;
         Status3().Save();
     }
 
@@ -76,14 +76,14 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     }
 
     protected override void SendEmailNotification() {
-        BackupNotificationOracleServer d = OracleNotificationHelper.BuildBackupNotification(this);
-        Notification.BackupORANotification(d);
+        BackupNotificationOracleServer notification = OracleNotificationHelper.BuildBackupNotification(this);
+        Notification.BackupORANotification(notification);
     }
 
     protected override void SendSmtpNotification() {
-        BackupNotificationOracleServer d = OracleNotificationHelper.BuildBackupNotification(this);
-        BackupReportClient helper = BuildReport();
-        helper.SendBackupORAComplete(d);
+        BackupNotificationOracleServer notification = OracleNotificationHelper.BuildBackupNotification(this);
+        BackupReportClient report = BuildReport();
+        report.SendBackupORAComplete(notification);
     }
 
     protected override string GetEventLogMessage() {
@@ -111,7 +111,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
         UploadManager.AddMessageFile(false);
 
-        transfer = CreateSearch(fileSettings, false, null);
+        search = CreateSearch(fileSettings, false, null);
 
         Status3().Description = String.Empty;
 
@@ -121,43 +121,43 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         FileSearch = new BackupSession(fileSettings, Transfer, engine, Plan().ID, base.IsGfsJobSelected, CancelToken,
                                        Status3(), null);
 
-        ((BackupFileUploader)FileSearch).UploadFileProgress += OnItemUploaded;
+        FileSearch.UploadFileProgress += OnItemUploaded;
         OracleBackupEngine service = new OracleBackupEngine();
         var connection = (OracleDatabaseConnection)Plan().GetActualConnection();
         var settings = connection.DatabaseSettings;
         var backupOptions = new OracleBackupOptions();
-        backupOptions.Tag = GfsJobName.BackupTag;
-        backupOptions.UseCompression = GfsJobName.UseCompression;
-        backupOptions.CompressionAlgorithmName = GfsJobName.CompressionAlgorithmName;
-        backupOptions.UseEncryption = GfsJobName.UseEncryption;
-        backupOptions.EncryptionPassword = GfsJobName.EncryptionPassword;
-        backupOptions.EncryptionAlgorithm = GfsJobName.OracleEncryptionAlgorithm;
+        backupOptions.Tag = OraclePlan.BackupTag;
+        backupOptions.UseCompression = OraclePlan.UseCompression;
+        backupOptions.CompressionAlgorithmName = OraclePlan.CompressionAlgorithmName;
+        backupOptions.UseEncryption = OraclePlan.UseEncryption;
+        backupOptions.EncryptionPassword = OraclePlan.EncryptionPassword;
+        backupOptions.EncryptionAlgorithm = OraclePlan.OracleEncryptionAlgorithm;
         backupOptions.OracleBackupType = BackupType;
         backupOptions.OracleArchiveType = OracleTypeArchiveLog.AllLogs;
         backupOptions.DeviceType = OracleDeviceType.DefaultDevice;
 
-        var directory = new OperationContext();
+        var context = new OperationContext();
         // The engine reports progress through UploadProgress every 5000 ms.
-        directory.PollingInterval = 5000;
-        directory.UploadFileProgress = UploadProgress;
+        context.PollingInterval = 5000;
+        context.UploadFileProgress = UploadProgress;
 
         try {
             // Taken in UTC before the engine runs, so the recorded history duration covers the
             // whole engine backup.
             var backupStart = DateTime.UtcNow;
-            var backupResult = service.StartBackup(settings, backupOptions, directory, CancelToken);
+            var backupResult = service.StartBackup(settings, backupOptions, context, CancelToken);
 
             // History and a success report are written for both Complete and CompleteWithErrors.
             // Any other status writes neither and fails the run through the catch below.
             if (backupResult.GetStatus() == OracleProcessStatus.Complete
                 || backupResult.GetStatus() == OracleProcessStatus.CompleteWithErrors) {
                 new BackupHistoryRecorder(Counter).SaveBackupHistory(
-                    settings.GetHost(), DisplayName, IsGfsJobSelected.DatabaseID,
-                    GfsJobName.BackupTag, BackupType,
+                    settings.GetHost(), DisplayName, OracleConnection.DatabaseID,
+                    OraclePlan.BackupTag, BackupType,
                     backupStart, DateTime.UtcNow, Status3().BytesSent,
-                    GfsJobName.UseCompression, GfsJobName.UseEncryption);
+                    OraclePlan.UseCompression, OraclePlan.UseEncryption);
                 ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: string.Empty,
-                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: GfsJobName.ID, eventTime: DateTime.Now,
+                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: OraclePlan.ID, eventTime: DateTime.Now,
                     durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             }
             else {
@@ -166,8 +166,8 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
 
             // Retention runs after either of those statuses, and then trims the local history
             // database as well.
-            if (GfsJobName.UseServerRetentionPolicy) {
-                var deleteProcess = new RetentionPolicy2();
+            if (OraclePlan.UseServerRetentionPolicy) {
+                var deleteProcess = new DeleteObsoleteProcess();
                 service.StartDeleteObsolete(settings, deleteProcess, CancelToken);
                 var provider = new HistoryDatabaseUtil(connection, null);
                 provider.DeleteOldestHistory(null, null, false);
@@ -175,7 +175,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         }
         catch (Exception ex) {
             ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: ex.Message,
-                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3().BytesSent, planID: this.GfsJobName.ID, eventTime: DateTime.Now,
+                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3().BytesSent, planID: this.OraclePlan.ID, eventTime: DateTime.Now,
                 durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
             throw;
         }
@@ -187,7 +187,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         // completed only on this path.
         if (ShouldSavePlanInCloud()) {
             UploadManager.BeginSettingsUpload();
-            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
             ThrowIfInterrupted();
             UploadManager.EndSettingsUpload();
             UploadManager.Complete();
