@@ -439,7 +439,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
     private DiskImageBackupData LoadBackupData()
     {
-        var version = GfsJobName();
+        var version = GetMetadataVersion();
 
         DiskImageBackupData data = null;
 
@@ -465,7 +465,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     /// This finds the metadata file's version for the plan's point in time. It throws when the file
     /// or a matching version is missing.
     /// </summary>
-    protected BackupVersion GfsJobName()
+    protected BackupVersion GetMetadataVersion()
     {
         var metadataPath = DiskImageBackupData.GetDiskImageMetadataPath();
 
