@@ -171,7 +171,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
                         Logger.B(LocalizedStrings.Messages.EQ());
 
-                        restoreDisk.BootsectorStream = restorer.gb(restoreDisk.SourceDisk);
+                        restoreDisk.BootsectorStream = restorer.OpenBootRecord(restoreDisk.SourceDisk);
                     }
                     break;
                 }
@@ -321,7 +321,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                     var stream = volume.Stream as BlockLevelStream;
                     return stream.B().Select(index => ((VersionSource)stream.a()).a(index));
                 })
-                .Concat(new[] { restorer.gC(restoreDisk.SourceDisk) })).Where(version => null != version).ToArray();
+                .Concat(new[] { restorer.GetBootRecordVersion(restoreDisk.SourceDisk) })).Where(version => null != version).ToArray();
 
         var entries = new List<RestoreFileEntry>();
 
@@ -344,8 +344,8 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         // This gathers the volume file versions and the boot sector version of each disk. Null
         // versions are dropped before their files are looked up.
         var versions = DiskImagePlan.RestoreDiskConfiguration.SelectMany(restoreDisk =>
-                restoreDisk.RestoreVolumes.Select(volume => restorer.gc(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), false))
-                    .Concat(new[] { restorer.gC(restoreDisk.SourceDisk) })).Where(version => null != version);
+                restoreDisk.RestoreVolumes.Select(volume => restorer.GetFileVersion(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), false))
+                    .Concat(new[] { restorer.GetBootRecordVersion(restoreDisk.SourceDisk) })).Where(version => null != version);
 
         var entries = new List<RestoreFileEntry>();
 
@@ -381,7 +381,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
             var volumeFileName = volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName);
 
-            volume.Stream = restorer.gB(volumeFileName, volume.SourceVolume, accessMode, restoreDisk.CacheControl);
+            volume.Stream = restorer.OpenVolume(volumeFileName, volume.SourceVolume, accessMode, restoreDisk.CacheControl);
         }
     }
 

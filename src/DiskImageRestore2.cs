@@ -196,7 +196,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		}
 		// The stream is opened with access mode 1 and cached before it is returned, so the finally
 		// block in RunBackupWork disposes it.
-		stream = restorer.gB(containerPath, volume, (AccessMode)1, operationState);
+		stream = restorer.OpenVolume(containerPath, volume, (AccessMode)1, operationState);
 		volumeStreams.Add(volume, stream);
 		return stream;
 	}

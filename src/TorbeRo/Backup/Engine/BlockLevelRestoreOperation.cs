@@ -35,23 +35,23 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>Reads the volume's image as the backup stored it.</summary>
-        public override SparseStream gB(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl)
+        public override SparseStream OpenVolume(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl)
         {
-            return new BlockLevelStream(keyProvider, new VersionSource(connection, null, gc(containerPath, true), counter, null), accessMode);
+            return new BlockLevelStream(keyProvider, new VersionSource(connection, null, GetFileVersion(containerPath, true), counter, null), accessMode);
         }
 
-        public override SparseStream gb(DiskInfoCommunication disk)
+        public override SparseStream OpenBootRecord(DiskInfoCommunication disk)
         {
-            return gB(VolumePathResolver.BootRecord(disk.DiskId, HistoryPathHelper.DiskImageFolderName), null, AccessMode.Read, null);
+            return OpenVolume(VolumePathResolver.BootRecord(disk.DiskId, HistoryPathHelper.DiskImageFolderName), null, AccessMode.Read, null);
         }
 
-        public override BackupVersion gC(DiskInfoCommunication disk)
+        public override BackupVersion GetBootRecordVersion(DiskInfoCommunication disk)
         {
-            return gc(VolumePathResolver.BootRecord(disk.DiskId, HistoryPathHelper.DiskImageFolderName), false);
+            return GetFileVersion(VolumePathResolver.BootRecord(disk.DiskId, HistoryPathHelper.DiskImageFolderName), false);
         }
 
         /// <summary>The version of a stored file that the backup's metadata lists.</summary>
-        public override BackupVersion gc(string historyPath, bool throwIfMissing)
+        public override BackupVersion GetFileVersion(string historyPath, bool throwIfMissing)
         {
             // Block-level parts are kept in the history under their path as given ("DiskImage/..."), which the comparer's lookup (a "/" form) does not find.
             DiskImageFile file = backupData.Files.FirstOrDefault(f => f.HistoryPath == historyPath);

@@ -19,15 +19,15 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>Opens the stored image of a volume.</summary>
-        public abstract SparseStream gB(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl);
+        public abstract SparseStream OpenVolume(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl);
 
         /// <summary>Opens the stored boot record of a disk.</summary>
-        public abstract SparseStream gb(DiskInfoCommunication disk);
+        public abstract SparseStream OpenBootRecord(DiskInfoCommunication disk);
 
         /// <summary>The stored version of a disk's boot record, or null.</summary>
-        public abstract BackupVersion gC(DiskInfoCommunication disk);
+        public abstract BackupVersion GetBootRecordVersion(DiskInfoCommunication disk);
 
         /// <summary>The stored version of a file, or null.</summary>
-        public abstract BackupVersion gc(string historyPath, bool throwIfMissing);
+        public abstract BackupVersion GetFileVersion(string historyPath, bool throwIfMissing);
     }
 }

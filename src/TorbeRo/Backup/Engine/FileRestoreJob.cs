@@ -19,9 +19,9 @@ namespace TorbeRo.Backup.Engine
             this.connection = connection;
         }
 
-        public override SparseStream gB(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl)
+        public override SparseStream OpenVolume(string containerPath, VolumeInfoCommunication volume, AccessMode accessMode, CacheControlMode cacheControl)
         {
-            return SparseStream.FromStream(connection.OpenStoredVersion(gc(containerPath, true).CloudPath), Ownership.Dispose);
+            return SparseStream.FromStream(connection.OpenStoredVersion(GetFileVersion(containerPath, true).CloudPath), Ownership.Dispose);
         }
     }
 }

@@ -161,10 +161,10 @@ namespace TorbeRo.Backup.Engine
             var restorer = new BlockLevelRestoreOperation(transfer, data, null, connection, new EncryptionKeyProvider(plan.EncryptionPassword), plan.SkipLostRevisions, null, false);
             foreach (RestoreDisk disk in ((RestoreDiskImagePlan)plan).RestoreDiskConfiguration)
             {
-                disk.BootsectorStream = restorer.gb(disk.SourceDisk);
+                disk.BootsectorStream = restorer.OpenBootRecord(disk.SourceDisk);
                 foreach (RestoreDisk.RestoreVolume volume in disk.RestoreVolumes)
                 {
-                    volume.Stream = restorer.gB(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), volume.SourceVolume, AccessMode.Read, null);
+                    volume.Stream = restorer.OpenVolume(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), volume.SourceVolume, AccessMode.Read, null);
                 }
                 yield return new DiskRestoreAdapter(disk).Content;
             }
