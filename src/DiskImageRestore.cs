@@ -377,7 +377,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         {
             // Volumes that are resized or excluded, or a cache that is not used, are opened
             // read-only. Otherwise the Archive access mode is used.
-            var accessMode = volume.IsNeedResizeOrExclude || restoreDisk.CacheControl.Sx() == CacheAccessLevel.NotUsed ? AccessMode.Read : AccessMode.Archive;
+            var accessMode = volume.IsNeedResizeOrExclude || restoreDisk.CacheControl.AccessLevel == CacheAccessLevel.NotUsed ? AccessMode.Read : AccessMode.Archive;
 
             var volumeFileName = volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName);
 

@@ -18,10 +18,5 @@ namespace TorbeRo.Backup.Engine.Status
         {
             AccessLevel = level;
         }
-
-        public CacheAccessLevel Sx()
-        {
-            return AccessLevel;
-        }
     }
 }
