@@ -448,7 +448,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         if (Counter != null && (version as FileVersionRecord) != null)
         {
             var record = (FileVersionRecord) version;
-            data = Counter.a(record.A());
+            data = Counter.GetBackupData(record.A());
         }
 
         if (data == null)

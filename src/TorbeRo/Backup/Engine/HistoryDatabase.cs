@@ -403,7 +403,7 @@ namespace TorbeRo.Backup.Engine
             });
         }
 
-        public DiskImageBackupData a(FileVersion version)
+        public DiskImageBackupData GetBackupData(FileVersion version)
         {
             throw new NotImplementedException();
         }
