@@ -319,7 +319,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
             restoreDisk.RestoreVolumes.SelectMany(volume =>
                 {
                     var stream = volume.Stream as BlockLevelStream;
-                    return stream.B().Select(index => ((VersionSource)stream.a()).a(index));
+                    return stream.GetVersions().Select(index => ((VersionSource)stream.GetSource()).GetVersion(index));
                 })
                 .Concat(new[] { restorer.GetBootRecordVersion(restoreDisk.SourceDisk) })).Where(version => null != version).ToArray();
 

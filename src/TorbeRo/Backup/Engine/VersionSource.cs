@@ -43,10 +43,5 @@ namespace TorbeRo.Backup.Engine
         {
             return Versions()[index];
         }
-
-        public BackupVersion a(int index)
-        {
-            return GetVersion(index);
-        }
     }
 }
