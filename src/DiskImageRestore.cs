@@ -474,7 +474,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         {
             throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), metadataPath, DiskImagePlan.PointInTimeUTC));
         }
-        var version = fileEntry.a(DiskImagePlan.PointInTimeUTC);
+        var version = fileEntry.FindVersion(DiskImagePlan.PointInTimeUTC);
         if (version == null)
         {
             throw new Exception(string.Format(LocalizedStrings.Messages.dq(), metadataPath, DiskImagePlan.PointInTimeUTC));

@@ -210,7 +210,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		}
 		// Picks the version that matches the plan's point in time. An entry without such a version
 		// is an error, not an empty download.
-		BackupVersion version = entry.a(((BaseRestorePlan)plan).PointInTimeUTC);
+		BackupVersion version = entry.FindVersion(((BaseRestorePlan)plan).PointInTimeUTC);
 		if ((object)version == null)
 		{
 			throw new Exception(string.Format(LocalizedStrings.Messages.dq(), (object)path, (object)((BaseRestorePlan)plan).PointInTimeUTC));

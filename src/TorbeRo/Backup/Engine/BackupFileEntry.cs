@@ -38,7 +38,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>
         /// The newest version modified at or before the given time.
         /// </summary>
-        public BackupVersion a(DateTime pointInTimeUtc)
+        public BackupVersion FindVersion(DateTime pointInTimeUtc)
         {
             return Versions.Where(v => v.ModifyDateUTC <= pointInTimeUtc).OrderBy(v => v.ModifyDateUTC).LastOrDefault();
         }
@@ -55,18 +55,12 @@ namespace TorbeRo.Backup.Engine
 
         public BackupVersion GetForPointInTime(DateTime pointInTimeUtc)
         {
-            return a(pointInTimeUtc);
-        }
-
-        /// <summary>The version a restore point stands for: the newest one at or before its time.</summary>
-        public BackupVersion FindVersion(DateTime restorePointUtc)
-        {
-            return a(restorePointUtc);
+            return FindVersion(pointInTimeUtc);
         }
 
         public BackupVersion GetLastBddf(DateTime modifyDateUtc)
         {
-            return a(modifyDateUtc);
+            return FindVersion(modifyDateUtc);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace TorbeRo.Backup.Engine.Status
         {
             VMFile file = locator.Files.FirstOrDefault(f => f.HistoryPath.Split('\\', '/').Last() == diskName || BackupPathHelper.Unslash(f.HistoryPath) == diskName);
             BackupFileEntry entry = file == null ? null : new HistoryComparer(locator.Connection, true, false).C(file.HistoryPath);
-            BackupVersion version = entry == null ? null : entry.a(file.DateModifiedUTC);
+            BackupVersion version = entry == null ? null : entry.FindVersion(file.DateModifiedUTC);
             if (version == null)
             {
                 return null;
