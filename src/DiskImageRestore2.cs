@@ -82,15 +82,15 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		{
 			foreach (PlanItem item in (List<PlanItem>)((RestorePlan)plan).Items)
 			{
-				Guid? diskKey = VolumePathResolver.A(item.Path, backupData.DiskInfo);
+				Guid? diskKey = VolumePathResolver.FindDiskId(item.Path, backupData.DiskInfo);
 				// A plan item whose path matches no disk in the metadata stops the whole restore
 				// instead of being skipped.
 				if (!diskKey.HasValue)
 				{
 					throw new Exception(string.Format(LocalizedStrings.Messages.Fc(), (object)item.Path));
 				}
-				VolumeInfoCommunication volume = VolumePathResolver.A(diskKey.Value, item.Path, backupData.DiskInfo);
-				string fsContainerDstPath = VolumePathResolver.A(diskKey.Value, HistoryPathHelper.DiskImageFolderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
+				VolumeInfoCommunication volume = VolumePathResolver.FindVolume(diskKey.Value, item.Path, backupData.DiskInfo);
+				string fsContainerDstPath = VolumePathResolver.VolumeImage(diskKey.Value, HistoryPathHelper.DiskImageFolderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
 				SparseStream sparseStream = OpenVolumeStream(volume, fsContainerDstPath, restorer);
 				DiscUtils.FileSystemInfo[] array = DiscUtils.FileSystemManager.DetectFileSystems(sparseStream as Stream).ToArray();
 				// A volume with no file system that DiscUtils can detect adds nothing for this
@@ -99,7 +99,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 				{
 					DiscUtils.FileSystemInfo fsInfo = array[0];
 					DiscFileSystem fileSystem = OpenFileSystem(sparseStream, fsInfo, volume);
-					string arg = VolumePathResolver.A(item.Path);
+					string arg = VolumePathResolver.PathInVolume(item.Path);
 					CollectPath(fileSystem, arg, item);
 				}
 				// Interruption is checked after each item, so a cancel takes effect only once the

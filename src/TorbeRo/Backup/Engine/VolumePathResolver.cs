@@ -14,7 +14,7 @@ namespace TorbeRo.Backup.Engine
     public static class VolumePathResolver
     {
         /// <summary>Id of the disk holding the volume that <paramref name="path"/> lies on.</summary>
-        public static Guid? A(string path, DiskInfoCommunication[] disks)
+        public static Guid? FindDiskId(string path, DiskInfoCommunication[] disks)
         {
             DiskInfoCommunication disk = (disks ?? new DiskInfoCommunication[0])
                 .Where(d => FindVolume(d, path) != null)
@@ -24,14 +24,14 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>The volume of disk <paramref name="diskId"/> that <paramref name="path"/> lies on.</summary>
-        public static VolumeInfoCommunication A(Guid diskId, string path, DiskInfoCommunication[] disks)
+        public static VolumeInfoCommunication FindVolume(Guid diskId, string path, DiskInfoCommunication[] disks)
         {
             DiskInfoCommunication disk = (disks ?? new DiskInfoCommunication[0]).FirstOrDefault(d => d.DiskId == diskId);
             return disk != null ? FindVolume(disk, path) : null;
         }
 
         /// <summary>History path of a volume image.</summary>
-        public static string A(Guid diskId, string folderName, FileSystemType fileSystemType, string identity, bool isBitLockerMode)
+        public static string VolumeImage(Guid diskId, string folderName, FileSystemType fileSystemType, string identity, bool isBitLockerMode)
         {
             var name = new StringBuilder();
             foreach (char c in identity ?? string.Empty)
@@ -53,7 +53,7 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>The part of <paramref name="path"/> below its volume root.</summary>
-        public static string A(string path)
+        public static string PathInVolume(string path)
         {
             // A drive path (C:\a) keeps its drive root where the platform's own root differs (Mono reads it as relative).
             string root = path.Length > 1 && path[1] == ':' ? path.Substring(0, 2) : Path.GetPathRoot(path) ?? string.Empty;

@@ -112,7 +112,7 @@ namespace TorbeRo.Backup.Engine
 
         public string GetVolumeCloudFolder(VolumeInfo volume, string folderName)
         {
-            return VolumePathResolver.A(info.DiskId, folderName, volume.FileSystemType, volume.Identity, false);
+            return VolumePathResolver.VolumeImage(info.DiskId, folderName, volume.FileSystemType, volume.Identity, false);
         }
 
         public string GetCloudSectorsBitmapName(PhysycalDiscInfo disc, string folderName)

@@ -49,7 +49,7 @@ namespace TorbeRo.Backup.DiskImage.data
 
         public string GetVolumeFileName(VolumeInfoCommunication volume, string folderName)
         {
-            return VolumePathResolver.A(DiskId, folderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
+            return VolumePathResolver.VolumeImage(DiskId, folderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
         }
     }
 }
