@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.DiskImage.blocklevel;
 using TorbeRo.Backup.DiskImage.data;
 using TorbeRo.Backup.Engine;
@@ -49,14 +50,14 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 
 	protected override BackupObjectTypes GetBackupObjectType()
 	{
-		return (BackupObjectTypes)3;
+		return BackupObjectTypes.DiskImageBackup;
 	}
 
 	protected override void RunBackupWork()
 	{
 		PrepareBackup();
 		((CloudRestoreEngine)this).EnsureRunner();
-		((CopyStatus)Status3()).Save((ExecutionStatus)19);
+		((CopyStatus)Status3()).Save(ExecutionStatus.Preparing);
 		if ((object)((AccountContext)Transfer).a() is FileSystemConnection)
 		{
 			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)(object)((AccountContext)Transfer).a()).PathForShareConnect);
@@ -77,7 +78,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(((BasePlan)Plan3).EncryptionPassword), ((RestoreDiskImagePlanBase)plan).SkipLostRevisions, (CancellationState)CancelToken, true);
 		}
 		((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FC();
-		((CopyStatus)Status3()).Save((ExecutionStatus)2);
+		((CopyStatus)Status3()).Save(ExecutionStatus.Running);
 		try
 		{
 			foreach (PlanItem item in (List<PlanItem>)((RestorePlan)plan).Items)
@@ -104,28 +105,28 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 				}
 				// Interruption is checked after each item, so a cancel takes effect only once the
 				// current item's collection has finished.
-				if ((int)InterruptedReason != 0)
+				if (InterruptedReason != EngineInterruptedReason.None)
 				{
 					Logger.a((object)LocalizedStrings.Messages.Fa());
-					((CopyStatus)Status3()).Save((ExecutionStatus)12);
+					((CopyStatus)Status3()).Save(ExecutionStatus.Interrupted);
 					return;
 				}
 				Status3().TotalFileCount = base.EnsureRunner().Count;
 				((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FC();
-				((CopyStatus)Status3()).Save((ExecutionStatus)2);
+				((CopyStatus)Status3()).Save(ExecutionStatus.Running);
 			}
 			// This check catches an interruption raised after the last item, before the copy phase
 			// starts.
-			if ((int)InterruptedReason != 0)
+			if (InterruptedReason != EngineInterruptedReason.None)
 			{
 				Logger.a((object)LocalizedStrings.Messages.Fa());
-				((CopyStatus)Status3()).Save((ExecutionStatus)12);
+				((CopyStatus)Status3()).Save(ExecutionStatus.Interrupted);
 				return;
 			}
 			EngineSettings.Instance.FindShareAndConnect(((RestorePlan)plan).Destination);
 			Status3().TotalScannedFileCount = base.EnsureRunner().Count;
 			((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FD();
-			((CopyStatus)Status3()).Save((ExecutionStatus)2);
+			((CopyStatus)Status3()).Save(ExecutionStatus.Running);
 			// The files are copied only in this step, after every item has been collected, and the
 			// destination share is connected just before it.
 			GfsJobName();
@@ -158,7 +159,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			}
 			ErrorReporter.B();
 		}
-		((CopyStatus)Status3()).Save((ExecutionStatus)6);
+		((CopyStatus)Status3()).Save(ExecutionStatus.Success);
 	}
 
 	private DiscFileSystem OpenFileSystem(SparseStream stream, DiscUtils.FileSystemInfo fsInfo, VolumeInfoCommunication volume)
@@ -194,9 +195,9 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			stream = volumeStreams[volume];
 			return stream;
 		}
-		// The stream is opened with access mode 1 and cached before it is returned, so the finally
+		// The stream is opened for reading and cached before it is returned, so the finally
 		// block in RunBackupWork disposes it.
-		stream = restorer.OpenVolume(containerPath, volume, (AccessMode)1, operationState);
+		stream = restorer.OpenVolume(containerPath, volume, AccessMode.Read, operationState);
 		volumeStreams.Add(volume, stream);
 		return stream;
 	}
