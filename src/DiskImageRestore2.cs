@@ -33,7 +33,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 	private Dictionary<VolumeInfoCommunication, SparseStream> volumeStreams = new Dictionary<VolumeInfoCommunication, SparseStream>();
 	private Dictionary<VolumeInfoCommunication, DiscFileSystem> fileSystems = new Dictionary<VolumeInfoCommunication, DiscFileSystem>();
 
-	public DiskImageRestore2(RestoreDiskImagePlan restorePlan) : base(restorePlan, ((RestorePlan)restorePlan).Destination, restorePlan.OverwriteExisting)
+	public DiskImageRestore2(RestoreDiskImagePlan restorePlan) : base(restorePlan, restorePlan.Destination, restorePlan.OverwriteExisting)
 	{
 		plan = restorePlan;
 	}
@@ -57,76 +57,75 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 	{
 		PrepareBackup();
 		((CloudRestoreEngine)this).EnsureRunner();
-		((CopyStatus)Status3()).Save(ExecutionStatus.Preparing);
-		if ((object)((AccountContext)Transfer).a() is FileSystemConnection)
+		Status3().Save(ExecutionStatus.Preparing);
+		if (((AccountContext)Transfer).a() is FileSystemConnection)
 		{
-			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)(object)((AccountContext)Transfer).a()).PathForShareConnect);
+			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)((AccountContext)Transfer).a()).PathForShareConnect);
 		}
 		ErrorReporter.a();
 		backupData = LoadDiskImageMetadata();
-		AppHost.A().a().AdvancedOptions.DecryptionPassword = ((BasePlan)Plan3).EncryptionPassword;
+		AppHost.A().a().AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
 		DiskRestorer restorer;
 		// The backup metadata decides how volume data is read back: a file-level job, or a
 		// block-level operation that also takes the encryption key and the lost-revision setting.
 		if (!backupData.BlockLevelBackup)
 		{
-			DiskRestorer fileRestorer = new FileRestoreJob(Transfer, backupData, Connection2, (CancellationState)CancelToken);
-			restorer = fileRestorer;
+			restorer = new FileRestoreJob(Transfer, backupData, Connection2, CancelToken);
 		}
 		else
 		{
-			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(((BasePlan)Plan3).EncryptionPassword), ((RestoreDiskImagePlanBase)plan).SkipLostRevisions, (CancellationState)CancelToken, true);
+			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(Plan3.EncryptionPassword), plan.SkipLostRevisions, CancelToken, true);
 		}
-		((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FC();
-		((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+		Status3().Description = LocalizedStrings.Messages.FC();
+		Status3().Save(ExecutionStatus.Running);
 		try
 		{
-			foreach (PlanItem item in (List<PlanItem>)((RestorePlan)plan).Items)
+			foreach (PlanItem item in plan.Items)
 			{
 				Guid? diskKey = VolumePathResolver.FindDiskId(item.Path, backupData.DiskInfo);
 				// A plan item whose path matches no disk in the metadata stops the whole restore
 				// instead of being skipped.
 				if (!diskKey.HasValue)
 				{
-					throw new Exception(string.Format(LocalizedStrings.Messages.Fc(), (object)item.Path));
+					throw new Exception(string.Format(LocalizedStrings.Messages.Fc(), item.Path));
 				}
 				VolumeInfoCommunication volume = VolumePathResolver.FindVolume(diskKey.Value, item.Path, backupData.DiskInfo);
 				string fsContainerDstPath = VolumePathResolver.VolumeImage(diskKey.Value, HistoryPathHelper.DiskImageFolderName, volume.FileSystemType, volume.Identity, volume.IsBitLockerMode);
 				SparseStream sparseStream = OpenVolumeStream(volume, fsContainerDstPath, restorer);
-				DiscUtils.FileSystemInfo[] array = DiscUtils.FileSystemManager.DetectFileSystems(sparseStream as Stream).ToArray();
+				DiscUtils.FileSystemInfo[] fileSystemInfos = DiscUtils.FileSystemManager.DetectFileSystems(sparseStream).ToArray();
 				// A volume with no file system that DiscUtils can detect adds nothing for this
 				// item, but its stream stays open and cached.
-				if (array.Length > 0)
+				if (fileSystemInfos.Length > 0)
 				{
-					DiscUtils.FileSystemInfo fsInfo = array[0];
+					DiscUtils.FileSystemInfo fsInfo = fileSystemInfos[0];
 					DiscFileSystem fileSystem = OpenFileSystem(sparseStream, fsInfo, volume);
-					string arg = VolumePathResolver.PathInVolume(item.Path);
-					CollectPath(fileSystem, arg, item);
+					string pathInVolume = VolumePathResolver.PathInVolume(item.Path);
+					CollectPath(fileSystem, pathInVolume, item);
 				}
 				// Interruption is checked after each item, so a cancel takes effect only once the
 				// current item's collection has finished.
 				if (InterruptedReason != EngineInterruptedReason.None)
 				{
 					Logger.a((object)LocalizedStrings.Messages.Fa());
-					((CopyStatus)Status3()).Save(ExecutionStatus.Interrupted);
+					Status3().Save(ExecutionStatus.Interrupted);
 					return;
 				}
 				Status3().TotalFileCount = base.EnsureRunner().Count;
-				((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FC();
-				((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+				Status3().Description = LocalizedStrings.Messages.FC();
+				Status3().Save(ExecutionStatus.Running);
 			}
 			// This check catches an interruption raised after the last item, before the copy phase
 			// starts.
 			if (InterruptedReason != EngineInterruptedReason.None)
 			{
 				Logger.a((object)LocalizedStrings.Messages.Fa());
-				((CopyStatus)Status3()).Save(ExecutionStatus.Interrupted);
+				Status3().Save(ExecutionStatus.Interrupted);
 				return;
 			}
-			EngineSettings.Instance.FindShareAndConnect(((RestorePlan)plan).Destination);
+			EngineSettings.Instance.FindShareAndConnect(plan.Destination);
 			Status3().TotalScannedFileCount = base.EnsureRunner().Count;
-			((CopyStatus)Status3()).Description = LocalizedStrings.Messages.FD();
-			((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+			Status3().Description = LocalizedStrings.Messages.FD();
+			Status3().Save(ExecutionStatus.Running);
 			// The files are copied only in this step, after every item has been collected, and the
 			// destination share is connected just before it.
 			GfsJobName();
@@ -150,7 +149,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			{
 				try
 				{
-					((Stream)value).Dispose();
+					value.Dispose();
 				}
 				catch (Exception ex2)
 				{
@@ -159,7 +158,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			}
 			ErrorReporter.B();
 		}
-		((CopyStatus)Status3()).Save(ExecutionStatus.Success);
+		Status3().Save(ExecutionStatus.Success);
 	}
 
 	private DiscFileSystem OpenFileSystem(SparseStream stream, DiscUtils.FileSystemInfo fsInfo, VolumeInfoCommunication volume)
@@ -167,9 +166,9 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		DiscFileSystem fileSystem = null;
 		// Reuses the mounted file system when an earlier item was on the same volume, because the
 		// same stream must not be mounted twice.
-		if (!Enumerable.Contains<VolumeInfoCommunication>((IEnumerable<VolumeInfoCommunication>)fileSystems.Keys, volume))
+		if (!fileSystems.Keys.Contains(volume))
 		{
-			fileSystem = fsInfo.Open((Stream)stream);
+			fileSystem = fsInfo.Open(stream);
 			NtfsOptions ntfsOptions = fileSystem.Options as NtfsOptions;
 			// For NTFS, hidden and system files are made visible so that a restore can collect
 			// them.
@@ -189,15 +188,13 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 
 	private SparseStream OpenVolumeStream(VolumeInfoCommunication volume, string containerPath, DiskRestorer restorer)
 	{
-		SparseStream stream;
 		if (volumeStreams.ContainsKey(volume))
 		{
-			stream = volumeStreams[volume];
-			return stream;
+			return volumeStreams[volume];
 		}
 		// The stream is opened for reading and cached before it is returned, so the finally
 		// block in RunBackupWork disposes it.
-		stream = restorer.OpenVolume(containerPath, volume, AccessMode.Read, operationState);
+		SparseStream stream = restorer.OpenVolume(containerPath, volume, AccessMode.Read, operationState);
 		volumeStreams.Add(volume, stream);
 		return stream;
 	}
@@ -205,16 +202,16 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 	private void DownloadFile(string path, Stream target)
 	{
 		BackupFileEntry entry = Transfer.C(path);
-		if ((object)entry == null)
+		if (entry == null)
 		{
-			throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), (object)path, (object)((BaseRestorePlan)plan).PointInTimeUTC));
+			throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), path, plan.PointInTimeUTC));
 		}
 		// Picks the version that matches the plan's point in time. An entry without such a version
 		// is an error, not an empty download.
-		BackupVersion version = entry.FindVersion(((BaseRestorePlan)plan).PointInTimeUTC);
-		if ((object)version == null)
+		BackupVersion version = entry.FindVersion(plan.PointInTimeUTC);
+		if (version == null)
 		{
-			throw new Exception(string.Format(LocalizedStrings.Messages.dq(), (object)path, (object)((BaseRestorePlan)plan).PointInTimeUTC));
+			throw new Exception(string.Format(LocalizedStrings.Messages.dq(), path, plan.PointInTimeUTC));
 		}
 		BackupMetafileDownload download = new BackupMetafileDownload(path, target, LocalizedStrings.Messages.Bn(), version, version.CompressedSize);
 		if (EnvironmentInfo.ad())
@@ -223,32 +220,31 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			Runner.a(Limits.RestoreLimit);
 			Runner.c(false);
 		}
-		Runner.A((IJob)download);
+		Runner.A(download);
 		Runner.n();
 		// If the job is still in the runner's list after it has run, the download failed. Its own
 		// error is rethrown when it has one, and otherwise a generic error is thrown.
-		if (Enumerable.Contains<IJob>((IEnumerable<IJob>)Runner.h(), (IJob)download))
+		if (Runner.h().Contains(download))
 		{
-			if (((BackupItem)download).e() != null)
+			if (download.e() != null)
 			{
-				throw ((BackupItem)download).e();
+				throw download.e();
 			}
-			throw new Exception(string.Format(LocalizedStrings.Messages.cS(), (object)path));
+			throw new Exception(string.Format(LocalizedStrings.Messages.cS(), path));
 		}
 		if (Runner.G() && EnvironmentInfo.ad())
 		{
-			throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, (object)SizeFormatter.A(Limits.RestoreLimit)));
+			throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, SizeFormatter.A(Limits.RestoreLimit)));
 		}
 	}
 
 	private DiskImageBackupData LoadDiskImageMetadata()
 	{
 		MemoryStream memoryStream = new MemoryStream();
-		DownloadFile(DiskImageBackupData.GetDiskImageMetadataPath(), (Stream)memoryStream);
+		DownloadFile(DiskImageBackupData.GetDiskImageMetadataPath(), memoryStream);
 		// GetBuffer returns the whole internal buffer, which can be longer than the data that was
 		// written, so the deserializer must stop at the end of its own content.
-		DiskImageBackupData result = SerializeHelper<DiskImageBackupData>.FromStream((Stream)new MemoryStream(memoryStream.GetBuffer()));
-		return result;
+		return SerializeHelper<DiskImageBackupData>.FromStream(new MemoryStream(memoryStream.GetBuffer()));
 	}
 
 	protected override string GetPathPattern()
