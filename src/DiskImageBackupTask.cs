@@ -42,7 +42,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 		: base(plan)
 	{
 		_plan = plan;
-		((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+		Status3().Save(ExecutionStatus.Running);
 	}
 
     protected override void LogConnectionInfo()
@@ -229,9 +229,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				try {
 					foreach (var diskImageBackupTask in diskImageBackupTasksList) {
 						Logger.Verbose (Messages.BackupTaskPreparationStarted(), diskImageBackupTask.GetDiskId ());
-                        ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
+                        Status3().Save(ExecutionStatus.PreparingBackup);
                         diskImageBackupTask.Prepare(!_plan.DisableVSS, _plan.DisableDASDIO, _plan.VSSProviderID, _plan.UsePersistentVss);
-                        ((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+                        Status3().Save(ExecutionStatus.Running);
 
                         // One timestamp per disk, shared by its boot record, volume and bitmap
                         // items so they belong to the same backup point.
@@ -244,7 +244,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 							var path = diskImageBackupTask.GetCloudMbrFileName(HistoryPathHelper.DiskImageFolderName);
 							// The previous version's ID, when one exists, lets the item upload
 							// relative to it; null means no earlier version and a full upload.
-							var previousFileVersion = ((FileIndex)versionLogger).GetFileVersionByPath(path);
+							var previousFileVersion = versionLogger.GetFileVersionByPath(path);
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, path, mbrImageReader, backupCreationDateUtc, Connection2, backupFileSettings, previousFileVersion != null ? previousFileVersion.GetID() : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
                                 , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
 						}
@@ -258,7 +258,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 							var cloudPath = diskImageBackupTask.GetVolumeCloudFolder (volume, HistoryPathHelper.DiskImageFolderName);
 
-							var fileChecker = ((FileIndex)versionLogger).GetFileVersionByPath(cloudPath);
+							var fileChecker = versionLogger.GetFileVersionByPath(cloudPath);
 
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask.GetVolumeFileStream(volume, volume.BackupOptions.ExcludeRules.ToList(), _plan.StreamReadOption),
 								backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
@@ -271,7 +271,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 							Logger.Verbose (Messages.BackupTaskPhysycalDiscBackuping(), physycalDiscInfo.DiskGuid, physycalDiscInfo.DiskId, cloudPath);
 
-							var fileChecker = ((FileIndex)versionLogger).GetFileVersionByPath(cloudPath);
+							var fileChecker = versionLogger.GetFileVersionByPath(cloudPath);
 						
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask
 								.GetSectorsBitmapStreamReader (physycalDiscInfo, _plan.StreamReadOption), backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
@@ -336,7 +336,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				// Uploads are stopped while settings files are queued, then restarted and awaited
 				// so they finish before the run ends.
 				UploadManager.Stop();
-				SaveSettingsFiles((BackupFileUploader)FileSearch);
+				SaveSettingsFiles(FileSearch);
 				ThrowIfInterrupted();
 				UploadManager.Start();
 				UploadManager.WaitForCompletion();
@@ -623,7 +623,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     protected override void PrepareDeletes(ProcessingArgs args)
     {
-        ((AccountContext)Transfer).Refresh();
+        Transfer.Refresh();
         int count = 0;
         List<BrowseItem> retentionItems = this.GetDeleteCommands(Transfer, _plan.GetRetentionPolicy());
         count = retentionItems.Count;
@@ -651,7 +651,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     {
         String erroredDisk = VolumePathResolver.GetDiskNames(_plan.DiskInfo);
         var rutu = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
-        ((IBackupRequest)rutu).SetCancellation(CancelToken);
+        rutu.SetCancellation(CancelToken);
         var res = base.CollectDeleteItems(rutu);
         return res;
     }
@@ -694,14 +694,14 @@ internal class DiskImageBackupTask : CloudBackupEngine
         AddPausedHandler(new EventHandler(VolumeMonitor_JobCompleted));
         AddResumedHandler(new EventHandler(VolumeMonitor_JobCompletedWithErrors));
 
-        ((CopyStatus)Status3()).Save(ExecutionStatus.CopyingToCloud);
+        Status3().Save(ExecutionStatus.CopyingToCloud);
 
         versionLogger = new BackupEngine(backupFileSettings, Transfer, Plan().ID, CancelToken);
 
         FileSearch = new BackupSession(backupFileSettings, Transfer, (FileIndex)versionLogger, Plan().ID, IsGfsJobSelected || !_plan.UseDifferentialUpload, CancelToken, Status3(), null);
-        ((BackupFileUploader)FileSearch).AddItemRequestedHandler(new EventHandler<EventArgs<BackupItem>>(FileSearch_ItemRequested));
+        FileSearch.AddItemRequestedHandler(new EventHandler<EventArgs<BackupItem>>(FileSearch_ItemRequested));
         UploadManager.AddItemCompletedHandler(new EventHandler<ItemEventArgs>(UploadManager_ItemCompleted));
-        ((BackupFileUploader)FileSearch).AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));
+        FileSearch.AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));
     }
 
     private void VolumeMonitor_JobCompleted(object sender, EventArgs e)
@@ -711,7 +711,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     private void VolumeMonitor_JobCompletedWithErrors(object sender, EventArgs e)
     {
-        ((CopyStatus)Status3()).Save(ExecutionStatus.CopyingToCloud);
+        Status3().Save(ExecutionStatus.CopyingToCloud);
         UploadManager.CancelJobRequestByException();
     }
 
@@ -767,7 +767,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             var file = BackupPathHelper.GetTempFileName();
             SerializeHelper<DiskImageBackupData>.ToXml(file, diskImageBackupData, null, false);
 
-            ((ChangeDateSetter)new BackupMetadataFile(file)).SetCreationTimeUtc(diskImageBackupData.CreateDateUTC);
+            new BackupMetadataFile(file).SetCreationTimeUtc(diskImageBackupData.CreateDateUTC);
 
             // The metadata file is uploaded as plain XML: compression, encryption and differential
             // upload are turned off for it.
@@ -777,7 +777,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
             Connection2.SetBackupOptions(true, backupFileSettings);
 
-            ((BackupFileUploader)FileSearch).Enqueue(new FileRequest(file, DiskImageBackupData.GetDiskImageMetadataPath(), CancelToken), false);
+            FileSearch.Enqueue(new FileRequest(file, DiskImageBackupData.GetDiskImageMetadataPath(), CancelToken), false);
 
             // The temporary file may be deleted only after the upload has finished.
             UploadManager.WaitForCompletion();
@@ -854,7 +854,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         sb.Append(Messages.MailReportPlanPath()); sb.Append(this.Plan().GetActualConnection().BackupPath); sb.Append(Environment.NewLine);
         sb.Append(Messages.MailReportPlanStorageAccount()); sb.Append(this.Plan().GetActualConnection().Bucket); sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
-        sb.Append(Messages.MailReportPlanRunDuration()); sb.Append(TordaFenLogger.TimeSpanToString(((CopyStatus)Status3()).ElapsedTime)); sb.Append(Environment.NewLine);
+        sb.Append(Messages.MailReportPlanRunDuration()); sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime)); sb.Append(Environment.NewLine);
         if (!String.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
             sb.Append(Messages.MailReportUserName()); sb.Append(EngineSettings.Instance.NotificationSettings.UserName); sb.Append(Environment.NewLine);

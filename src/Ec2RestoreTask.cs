@@ -50,14 +50,14 @@ internal class Ec2RestoreTask : DiskImageRestore
 
     protected override void OnCompleted()
     {
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Uploading); //re-set the status, since restore has set it to "Restoring." Need to be "Uploading" to revert it back properly
+        Status3().Save(ExecutionStatus.Uploading); //re-set the status, since restore has set it to "Restoring." Need to be "Uploading" to revert it back properly
         Logger.Log(LocalizedStrings.Messages.StartFinalizingEC2());
 
         // Joining runs only after all disks were uploaded; its progress text reaches the status
         // through SetStatusDescription.
         Runner.Execute(new JoinDisksCommand(ec2Tasks, ec2Provider, SetStatusDescription));
 
-        ((CopyStatus)Status3()).Description = LocalizedStrings.Messages.Canceled();
+        Status3().Description = LocalizedStrings.Messages.Canceled();
         // Blocks until the join finishes so the log line and later status changes follow it.
         Runner.Wait();
         Logger.Log(LocalizedStrings.Messages.FinishedFinalizingEC2());
@@ -74,7 +74,7 @@ internal class Ec2RestoreTask : DiskImageRestore
     /// </summary>
     private void SetStatusDescription(string description)
     {
-        ((CopyStatus)Status3()).Description = description;
-        ((CopyStatus)Status3()).SaveAlways();
+        Status3().Description = description;
+        Status3().SaveAlways();
     }
 }

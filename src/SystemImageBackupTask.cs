@@ -356,7 +356,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   /// </summary>
   protected override void PrepareDeletes(ProcessingArgs args)
   {
-    ((AccountContext)Transfer).DeleteHistoryNotInPendingFiles();
+    Transfer.DeleteHistoryNotInPendingFiles();
     int totalCount = 0;
     List<BrowseItem> fileVersionList = GetDeleteCommands(Transfer, _backupSystemImagePlan.GetRetentionPolicy());
 
@@ -381,7 +381,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
   {
     var historyCleaner = new RetentionListBuilder(retentionPolicy, Counter, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, ((BackupRunner2)this).EnsureCounters());
-    ((IBackupRequest)historyCleaner).SetCancelable(CancelToken);
+    historyCleaner.SetCancelable(CancelToken);
     var fileVersionList = base.CollectDeleteItems(historyCleaner);
     return fileVersionList;
   }
@@ -406,9 +406,9 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override void CheckFileSizeLimit(BackupItem item)
   {
     string importStatus = base.GetImportStatus(_backupSystemImagePlan);
-    if ((object)item is BackupFileWriter && !string.IsNullOrEmpty(importStatus))
+    if (item is BackupFileWriter && !string.IsNullOrEmpty(importStatus))
     {
-      ((BackupFileWriter)(object)item).SetImportStatus(importStatus);
+      ((BackupFileWriter)item).SetImportStatus(importStatus);
     }
     base.CheckFileSizeLimit(item);
   }
@@ -481,7 +481,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
         return;
 
       base.Interrupt(reason);
-      ((CancelableState)_internalCTS).Cancel();
+      _internalCTS.Cancel();
     }
     finally
     {
@@ -502,7 +502,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   {
     Mbs.BackupNotificationSystemImage notify = new Mbs.BackupNotificationSystemImage();
 
-    ((BackupRunner2)this).FillClientNotification(notify);
+    FillClientNotification(notify);
     // Only full and differential kinds can be mapped. Any other kind throws, and no notification
     // is sent.
     switch (_backupSystemImagePlan.SystemImageBackupKind)
@@ -679,7 +679,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   {
     // The processed item is assumed to be a BackupFileWriter; any other type makes this cast
     // throw.
-    RegisterFileVersion(((BackupFileWriter)(object)e.GetItem()).GetFileVersion());
+    RegisterFileVersion(((BackupFileWriter)e.GetItem()).GetFileVersion());
   }
 
   private void OnFileUploaded(object sender, EventArgs<FileVersionRecord> e)
