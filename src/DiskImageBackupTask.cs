@@ -690,9 +690,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
         UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
 		UploadManager.SaveAsLog(false);
-        UploadManager.AddTaskFinishedHandler(new EventHandler(VolumeMonitor_OnTaskFinished));
-        AddPausedHandler(new EventHandler(VolumeMonitor_JobCompleted));
-        AddResumedHandler(new EventHandler(VolumeMonitor_JobCompletedWithErrors));
+        UploadManager.AddTaskFinishedHandler(new EventHandler(UploadManager_TaskFinished));
+        AddPausedHandler(new EventHandler(OnPaused));
+        AddResumedHandler(new EventHandler(OnResumed));
 
         Status3().Save(ExecutionStatus.CopyingToCloud);
 
@@ -704,12 +704,12 @@ internal class DiskImageBackupTask : CloudBackupEngine
         FileSearch.AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));
     }
 
-    private void VolumeMonitor_JobCompleted(object sender, EventArgs e)
+    private void OnPaused(object sender, EventArgs e)
     {
         UploadManager.FinishJobRequest();
     }
 
-    private void VolumeMonitor_JobCompletedWithErrors(object sender, EventArgs e)
+    private void OnResumed(object sender, EventArgs e)
     {
         Status3().Save(ExecutionStatus.CopyingToCloud);
         UploadManager.CancelJobRequestByException();
@@ -936,7 +936,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         WaitIfPaused(Messages.ItemWaitingForResume());
     }
 
-    private void VolumeMonitor_OnTaskFinished(object sender, EventArgs e)
+    private void UploadManager_TaskFinished(object sender, EventArgs e)
     {
         WaitIfPaused(Messages.TaskFinishedWaitingForResume());
     }
