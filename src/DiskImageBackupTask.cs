@@ -34,7 +34,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected BlockLevelUploader blockLevelUploader;
     private string errorDiskNotFound = string.Empty;
     private string volumeErrorMessage = string.Empty;
-	private List<BackupSession2> localRestoreTemp = new List<BackupSession2>();
+	private List<BackupSession2> restoredConfigFiles = new List<BackupSession2>();
 	DiskImageBackupData diskImageBackupData = new DiskImageBackupData();
 
 
@@ -221,9 +221,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				// cloud metadata for every disk, volume and bitmap is fetched before items are
 				// built again.
 				if (metadataWereRecovered) {
-					EnsureCounters();
+					EnsureBlockLevelUploader();
 
-					CheckForConfigPlansAndCopyThemToCloud(diskImageBackupTasksList);
+					RestoreConfigsFromCloud(diskImageBackupTasksList);
 				}
 
 				try {
@@ -314,7 +314,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				diskImageBackupData.BlockLevelBackup = true;
 				diskImageBackupData.PlanId = _plan.ID.ToString ();
 
-				UploadPlan ();
+				UploadBackupMetadata ();
 			}
 			else
 			{
@@ -347,7 +347,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         {
             // Always runs: releases the restored config sessions and disposes every disk task,
             // even after an error.
-            this.CancelPendingUploads(CancelToken);
+            this.ReleaseRestoredConfigFiles(CancelToken);
             foreach (var t in diskImageBackupTasksList)
             {
                 t.Dispose();
@@ -487,11 +487,11 @@ internal class DiskImageBackupTask : CloudBackupEngine
         }
     }
 
-    private void CheckForConfigPlansAndCopyThemToCloud(List<DiskImageDisk> diskImageBackupTasks)
+    private void RestoreConfigsFromCloud(List<DiskImageDisk> diskImageBackupTasks)
     {
         Logger.Verbose(Messages.BackupTaskConfigBackuping());
 
-        var upList = new List<BlockBackupPair>();
+        var configFiles = new List<BlockBackupPair>();
         foreach (var diskImageBackupTask in diskImageBackupTasks)
         {
 			var cloudPath = diskImageBackupTask.GetCloudMbrFileName(HistoryPathHelper.DiskImageFolderName);
@@ -505,7 +505,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
             var versionInfo = file.GetVersion();
 			var metadataTask = Connection().GetBlockLevel2File(versionInfo, BaseConnection.CompareMode.Weak);
-            upList.Add(NewBlockBackupPair(metadataTask, versionInfo));
+            configFiles.Add(NewBlockBackupPair(metadataTask, versionInfo));
 
             foreach (var volume in diskImageBackupTask.GetVolumes().Where(v => v.Enabled))
             {
@@ -520,7 +520,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
                 versionInfo = file.GetVersion();
                 metadataTask = Connection().GetBlockLevel2File(versionInfo, BaseConnection.CompareMode.Weak);
 
-                upList.Add(NewBlockBackupPair(metadataTask, versionInfo));
+                configFiles.Add(NewBlockBackupPair(metadataTask, versionInfo));
             }
 
 
@@ -537,11 +537,11 @@ internal class DiskImageBackupTask : CloudBackupEngine
                 versionInfo = file.GetVersion();
                 metadataTask = Connection().GetBlockLevel2File(versionInfo, BaseConnection.CompareMode.Weak);
 
-                upList.Add(NewBlockBackupPair(metadataTask, versionInfo));
+                configFiles.Add(NewBlockBackupPair(metadataTask, versionInfo));
             }
         }
 
-        ExecuteConfigUpls(upList);
+        RestoreConfigFiles(configFiles);
 
         Logger.Verbose(Messages.BackupTaskConfigReadyToCopy());
 	}
@@ -555,25 +555,25 @@ internal class DiskImageBackupTask : CloudBackupEngine
     }
 
     /// <summary>
-    /// Only remote sessions are queued for download; each is remembered so CancelPendingUploads can
+    /// Only remote sessions are queued for download; each is remembered so ReleaseRestoredConfigFiles can
     /// clean it up later.
     /// </summary>
-    private void ExecuteConfigUpls(List<BlockBackupPair> upList)
+    private void RestoreConfigFiles(List<BlockBackupPair> configFiles)
     {
         var needToExec = false;
 
-        foreach (var upl in upList)
+        foreach (var configFile in configFiles)
         {
-            if (upl.GetBlockFile() is IRemoteSession)
+            if (configFile.GetBlockFile() is IRemoteSession)
             {
-                Logger.Verbose(Messages.BackupTaskConfigFileBackup(), ((FileRestoreTask)upl.GetBlockFile()).CloudPath());
+                Logger.Verbose(Messages.BackupTaskConfigFileBackup(), ((FileRestoreTask)configFile.GetBlockFile()).CloudPath());
 
-                var version = upl.GetVersion();
+                var version = configFile.GetVersion();
 
-                var newTask = new FileRestoreMessage(upl.GetBlockFile(), version, ((BackupVersionBase)version).GetStorage().GetConnectionProvider());
+                var newTask = new FileRestoreMessage(configFile.GetBlockFile(), version, ((BackupVersionBase)version).GetStorage().GetConnectionProvider());
                 blockLevelUploader.Add(newTask);
                 needToExec = true;
-                localRestoreTemp.Add(upl.GetBlockFile());
+                restoredConfigFiles.Add(configFile.GetBlockFile());
             }
         }
 
@@ -583,15 +583,15 @@ internal class DiskImageBackupTask : CloudBackupEngine
         }
     }
 
-    private void CancelPendingUploads(ICancelable cancelable)
+    private void ReleaseRestoredConfigFiles(ICancelable cancelable)
     {
-        if (localRestoreTemp.Count > 0)
+        if (restoredConfigFiles.Count > 0)
         {
-            for (int i = 0; i < localRestoreTemp.Count; i++)
+            for (int i = 0; i < restoredConfigFiles.Count; i++)
             {
                 try
                 {
-                    ((IRemoteSession)localRestoreTemp[i]).Cleanup(cancelable, null);
+                    ((IRemoteSession)restoredConfigFiles[i]).Cleanup(cancelable, null);
                 }
                 catch (Exception ex)
                 {
@@ -605,7 +605,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     /// Created once per run; later calls return the same uploader, and creating it also sets the
     /// global decryption password to the plan's.
     /// </summary>
-    protected BlockLevelUploader EnsureCounters()
+    protected BlockLevelUploader EnsureBlockLevelUploader()
     {
         if (blockLevelUploader == null)
         {
@@ -759,7 +759,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         diskImageBackupData.CreateDateUTC = DateTime.UtcNow;
     }
 
-    private void UploadPlan()
+    private void UploadBackupMetadata()
     {
         // Metadata is written only for uninterrupted runs.
         if (InterruptedReason == EngineInterruptedReason.None)
