@@ -650,9 +650,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
     {
         String erroredDisk = VolumePathResolver.GetDiskNames(_plan.DiskInfo);
-        var rutu = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
-        rutu.SetCancellation(CancelToken);
-        var res = base.CollectDeleteItems(rutu);
+        var retentionTask = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
+        retentionTask.SetCancellation(CancelToken);
+        var res = base.CollectDeleteItems(retentionTask);
         return res;
     }
 

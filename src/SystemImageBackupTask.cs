@@ -292,28 +292,28 @@ internal class SystemImageBackupTask : CloudBackupEngine
     // The image metadata file is uploaded only if every file went up. Clearing the source folder
     // and recording the current backup also depend on this flag, so a partial upload leaves the
     // share untouched.
-    bool mirannSaved = AllFilesUploaded();
+    bool allFilesUploaded = AllFilesUploaded();
     if (InterruptedReason == EngineInterruptedReason.None)
     {
-      if (mirannSaved)
+      if (allFilesUploaded)
       {
-        string mirannFile = BackupPathHelper.GetTempFileName();
-        SerializeHelper<SystemImageBackupData>.ToXml(mirannFile, _systemImageBackupData, null, false);
+        string metadataFile = BackupPathHelper.GetTempFileName();
+        SerializeHelper<SystemImageBackupData>.ToXml(metadataFile, _systemImageBackupData, null, false);
         // The metadata file's change date is set to the image creation time rather than the time
         // the temp file was written.
-        new BackupMetadataFile(mirannFile).SetChangeDate(_systemImageBackupData.CreateDateUTC);
+        new BackupMetadataFile(metadataFile).SetChangeDate(_systemImageBackupData.CreateDateUTC);
         // Encryption is turned off only for the metadata file, and the options are pushed again
         // before it is queued. The image data itself was already sent with the plan's own
         // encryption setting.
         settings.UseEncryption = false;
 
         Connection2.SetBackupOptions(true, settings);
-        _remoteTargetManager.AddUploadTask(new FileRequest(mirannFile, ItemFactory.Create(true, ItemFactory.SystemImageInfoName()), CancelToken), false);
+        _remoteTargetManager.AddUploadTask(new FileRequest(metadataFile, ItemFactory.Create(true, ItemFactory.SystemImageInfoName()), CancelToken), false);
         UploadManager.PrepareProcessTables();
 
         try
         {
-          DiskFileManager.DeleteFile(mirannFile);
+          DiskFileManager.DeleteFile(metadataFile);
         }
         catch (Exception er)
         {
@@ -324,7 +324,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
 
     if (InterruptedReason == EngineInterruptedReason.None)
     {
-      if (mirannSaved && _backupSystemImagePlan.RemoveFilesFromTarget)
+      if (allFilesUploaded && _backupSystemImagePlan.RemoveFilesFromTarget)
       {
         Logger.Info(Messages.LogDeleteOldContent(), backupTargetFolder);
         try
@@ -343,7 +343,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
 
     if (InterruptedReason == EngineInterruptedReason.None)
     {
-      if (mirannSaved)
+      if (allFilesUploaded)
       {
         Counter.SetCurrentBackup(_systemImageBackupData);
       }
