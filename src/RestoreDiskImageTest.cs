@@ -122,12 +122,12 @@ internal class RestoreDiskImageTest : DiskImageRestore
         return base.CreateError(exception);
     }
 
-    private void Update(string inf, byte[] imga = null)
+    private void Update(string description, byte[] picture = null)
     {
-        Status3().Description = inf;
-        Status3().Picture = imga;
+        Status3().Description = description;
+        Status3().Picture = picture;
         Status3().SaveAlways();
-        Logger.Trace(inf);
+        Logger.Trace(description);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ internal class RestoreDiskImageTest : DiskImageRestore
     /// does. Each disk is copied to a temporary file first so the running VM's own file is never
     /// opened.
     /// </summary>
-    private DiskInspector.DiskInspectionResult Update(string[] diskPaths)
+    private DiskInspector.DiskInspectionResult InspectDisks(string[] diskPaths)
     {
         DiskInspector.DiskInspectionResult info = null;
 
@@ -245,7 +245,7 @@ internal class RestoreDiskImageTest : DiskImageRestore
             _logger.InfoFormat(LocalizedStrings.Messages.AnalyzingVm(), virtualMachineName);
             // When no disk gives a result, an empty one is used so the checks below read as not
             // loaded and not alive.
-            DiskInspector.DiskInspectionResult info = Update(diskPaths) ?? new DiskInspector.DiskInspectionResult
+            DiskInspector.DiskInspectionResult info = InspectDisks(diskPaths) ?? new DiskInspector.DiskInspectionResult
                                                 {
                                                     BackupKey = _testPlan.GetActualConnection().BackupPath
                                                 };
