@@ -124,15 +124,15 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
     /// Polls until the remote restore stops running. throttleCount counts consecutive polls on
     /// which the instance is not alive and resets when it answers. The 21st consecutive dead poll
     /// returns Failed; with a 60 second delay that is about 21 minutes. A status check that throws
-    /// is only logged, and checkIt keeps its previous value.
+    /// is only logged, and isRunning keeps its previous value.
     /// </summary>
     protected internal PollOutcome WaitForRemoteCompletion(IRemoteRestoreSession agent, RemoteExecParams hostParams) {
-        bool checkIt = true;
+        bool isRunning = true;
 
         uint throttleCount = 0;
         do {
             try {
-                checkIt = RestoreStatus(agent, hostParams);
+                isRunning = UpdateRestoreStatus(agent, hostParams);
                 // Cancel seen after a status fetch also stops the remote restore before returning.
                 if (CancelToken != null && CancelToken.Cancelled) {
                     agent.StopRestore(hostParams);
@@ -143,7 +143,7 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
                 Logger.Error(Resource.strErrorCheckingPlanStatus, ex);
             }
 
-            if (checkIt) {
+            if (isRunning) {
                 if (false == agent.IsInstanceAlive(hostParams)) {
                     throttleCount++;
                     if (throttleCount > REBOOT_TIMEOUT_MINS) {
@@ -162,7 +162,7 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
             if (CancelToken != null && CancelToken.Cancelled) {
                 return PollOutcome.Cancelled;
             }
-        } while (checkIt);
+        } while (isRunning);
 
         return PollOutcome.Completed;
     }
@@ -171,8 +171,8 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
     /// Returns true while the remote restore is running. A null status counts as running, so
     /// polling goes on while the remote status cannot be read yet.
     /// </summary>
-    bool RestoreStatus(IRemoteRestoreSession agent, RemoteExecParams remoteParams) {
-        bool checkIt = true;
+    bool UpdateRestoreStatus(IRemoteRestoreSession agent, RemoteExecParams remoteParams) {
+        bool isRunning = true;
         var status = agent.GetPreciseRestoreStatus(remoteParams);
         if (status != null) {
             Logger.Info(Resource.strRestoreStarted, status.Mode, status.Description, status.Speed,
@@ -198,7 +198,7 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
             SetStatus(status);
 
             Status3().SaveAlways();
-            checkIt = status.IsRunning;
+            isRunning = status.IsRunning;
         }
         else {
             Status3().Mode = ExecutionStatus.Running;
@@ -206,7 +206,7 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
             Status3().SaveAlways();
             Logger.Info(Resource.strCheckingStatus);
         }
-        return checkIt;
+        return isRunning;
     }
 
     protected virtual int GfsJobName() {
