@@ -218,7 +218,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                         Status3().Description = LocalizedStrings.Messages.Bn();
                         Status3().SaveAlways(ExecutionStatus.CalculatingFileSize);
 
-                        ProcessPendingEvents();
+                        RunQueuedWork();
                     }
                     catch (PreparingRequiredException)
                     {
@@ -280,7 +280,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         }
     }
 
-    protected virtual void ProcessPendingEvents()
+    protected virtual void RunQueuedWork()
     {
         // Only the first PreparingRequiredException raised by queued work is kept. It is rethrown
         // after the runner finishes, so the retry loop in RunBackupWork can react to it.

@@ -44,12 +44,12 @@ internal class RestoreDiskImageTest : DiskImageRestore
         _logger.Info(LocalizedStrings.Messages.AddingPhysicalDiskStreamToExecutionQueue());
         var stream = new DiskSourceEntry(restoreDisk.SourceDiskId.ToString(),
                                         new DiskRestoreAdapter(restoreDisk));
-        // Streams are only collected here; they are opened later, when ProcessPendingEvents builds
+        // Streams are only collected here; they are opened later, when RunQueuedWork builds
         // the virtual disks.
         _physicalSourceStreams.Add(stream);
     }
 
-    protected override void ProcessPendingEvents()
+    protected override void RunQueuedWork()
     {
         var outputDirectory = GetVirtualBoxPath();
         var virtualMachineName = _testPlan.GetVmName();
