@@ -67,13 +67,13 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     protected override void CheckFileSizeLimit(BackupItem item)
     {
-        var dbt = item as BlockLevelVersionItem;
-        if (dbt != null)
+        var versionItem = item as BlockLevelVersionItem;
+        if (versionItem != null)
         {
-            dbt.AddUsingSyntheticHandler(new EventHandler<SyntheticSizeEventArgs>(dbt_UsingSynthetic));
-            dbt.AddMissingFilesHandler(new EventHandler<EventArgs>(dbt_MissingFilesEvents));
-            dbt.AddSyntheticNotSupportedHandler(new EventHandler<EventArgs>(dbt_SyntheticNotSupported));
-            dbt.WaitRequested += dbt_WaitRequested;
+            versionItem.AddUsingSyntheticHandler(new EventHandler<SyntheticSizeEventArgs>(VersionItem_UsingSynthetic));
+            versionItem.AddMissingFilesHandler(new EventHandler<EventArgs>(VersionItem_MissingFiles));
+            versionItem.AddSyntheticNotSupportedHandler(new EventHandler<EventArgs>(VersionItem_SyntheticNotSupported));
+            versionItem.WaitRequested += VersionItem_WaitRequested;
         }
 
         string importStatus = GetImportStatus(_plan);
@@ -87,7 +87,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         Status3().DataSize += item.FileSize;
     }
 
-    void dbt_UsingSynthetic(object sender, SyntheticSizeEventArgs e)
+    void VersionItem_UsingSynthetic(object sender, SyntheticSizeEventArgs e)
     {
         ((CopyStatus)Status3()).SyntheticSize += e.Size;
     }
@@ -96,7 +96,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     /// Marks the run as cancelled for missing cloud files, saves the final status first, and then
     /// raises a fatal error; ResolveFinalStatus reports this as Failed.
     /// </summary>
-    void dbt_MissingFilesEvents(object sender, EventArgs e)
+    void VersionItem_MissingFiles(object sender, EventArgs e)
     {
         cancelByMissngFilesException = true;
         SaveFinalStatus();
@@ -107,7 +107,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     /// Only records the flag; ResolveFinalStatus turns it into a Failed status with an expected
     /// error.
     /// </summary>
-    void dbt_SyntheticNotSupported(object sender, EventArgs e)
+    void VersionItem_SyntheticNotSupported(object sender, EventArgs e)
     {
         cancelByOperationCanceledException = true;
     }
@@ -931,7 +931,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         return base.ResolveFinalStatus(hasSomeFailed, out error);
     }
 
-    void dbt_WaitRequested(object sender, EventArgs e)
+    void VersionItem_WaitRequested(object sender, EventArgs e)
     {
         WaitIfPaused(Messages.ItemWaitingForResume());
     }
