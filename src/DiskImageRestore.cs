@@ -106,13 +106,13 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         Status3().Save(ExecutionStatus.Running);
 
-        Runner.a(DiskImagePlan.Destination);
+        Runner.SetDestination(DiskImagePlan.Destination);
 
         this.backupData = LoadBackupData();
 
         AppHost.A().a().AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
 
-        Runner.f(true);
+        Runner.SetDownloadWithRetry(true);
 
         // Block-level backups restore through BlockLevelRestoreOperation, which uses the
         // decryption password and the lost-revision policy. Other backups restore whole files.
@@ -264,13 +264,13 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         // status stays as set elsewhere.
         if (CancelToken == null || !CancelToken.Cancelled)
         {
-            if (!Runner.h().Any())
+            if (!Runner.GetFailedJobs().Any())
             {
                 OnCompleted();
 
                 // OnCompleted may add failed items to the runner, so the failures are checked
                 // again after it runs and can still turn the result into Error.
-                Status3().Save(Runner.h().Any() ? ExecutionStatus.Error :
+                Status3().Save(Runner.GetFailedJobs().Any() ? ExecutionStatus.Error :
                     !IsInterruptedState() ? ExecutionStatus.FinishedSuccessfully : ExecutionStatus.FinishedWithErrors);
             }
             else
@@ -416,7 +416,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         // A download still listed among the runner's failed items fails the load. Its own error is
         // thrown if it has one, otherwise a generic error naming the path is thrown.
-        if (Runner.h().Contains(download))
+        if (Runner.GetFailedJobs().Contains(download))
         {
             if (download.e() != null)
             {

@@ -224,7 +224,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		Runner.n();
 		// If the job is still in the runner's list after it has run, the download failed. Its own
 		// error is rethrown when it has one, and otherwise a generic error is thrown.
-		if (Runner.h().Contains(download))
+		if (Runner.GetFailedJobs().Contains(download))
 		{
 			if (download.e() != null)
 			{

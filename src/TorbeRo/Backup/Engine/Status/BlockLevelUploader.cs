@@ -377,11 +377,6 @@ namespace TorbeRo.Backup.Engine.Status
             }
         }
 
-        public IJob[] h()
-        {
-            return GetFailedJobs();
-        }
-
         public void A(EventHandler<ProgressEventArgs> handler)
         {
             _progress += handler;
@@ -407,7 +402,7 @@ namespace TorbeRo.Backup.Engine.Status
             PlanName = name;
         }
 
-        public void a(string destination)
+        public void SetDestination(string destination)
         {
             Destination = destination;
         }
@@ -435,11 +430,6 @@ namespace TorbeRo.Backup.Engine.Status
         public void SetDownloadWithRetry(bool value)
         {
             DownloadWithRetry = value;
-        }
-
-        public void f(bool value)
-        {
-            SetDownloadWithRetry(value);
         }
 
         public void SetRestoreAvailable(long available)
