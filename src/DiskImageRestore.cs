@@ -547,7 +547,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     {
         var report = BuildReport();
 
-        report.A(backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture), WebService.SystemImageBackupType.Restore, Status3().DataSize, backupData.CompressedSize, backupData.Compressed, backupData.Encrypted, Status3().TotalUploadedFileCount);
+        report.SetBackupSystemImage(backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture), WebService.SystemImageBackupType.Restore, Status3().DataSize, backupData.CompressedSize, backupData.Compressed, backupData.Encrypted, Status3().TotalUploadedFileCount);
     }
 
     protected override string GetEventLogMessage()

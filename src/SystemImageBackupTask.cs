@@ -571,7 +571,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override void SendSmtpNotification()
   {
     BackupReportClient report = BuildReport();
-    report.AddSystemImageInfo(_systemImageBackupData.CreateDateUTC.ToString(),
+    report.SetBackupSystemImage(_systemImageBackupData.CreateDateUTC.ToString(),
                               _backupSystemImagePlan.SystemImageBackupKind == SystemImageBackupKinds.FullBackup
                                 ? WebService.SystemImageBackupType.Full
                                 : WebService.SystemImageBackupType.Differential,

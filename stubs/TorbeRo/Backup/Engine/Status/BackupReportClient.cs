@@ -124,16 +124,6 @@ namespace TorbeRo.Backup.Engine.Status
             return Write("SystemImage");
         }
 
-        public bool AddSystemImageInfo(string created, SystemImageBackupType type, long originalSize, long compressedSize, bool compressed, bool encrypted, long fileCount)
-        {
-            return SetBackupSystemImage(created, type, originalSize, compressedSize, compressed, encrypted, fileCount);
-        }
-
-        public bool A(string created, SystemImageBackupType type, long originalSize, long compressedSize, bool compressed, bool encrypted, long fileCount)
-        {
-            return SetBackupSystemImage(created, type, originalSize, compressedSize, compressed, encrypted, fileCount);
-        }
-
         public bool A(string hostName, string vmwareVersion, long scanned, long copied, long failed, TorbeRo.Backup.Engine.VMWareVMBackupInfo[] machines)
         {
             Set("Host", hostName);
