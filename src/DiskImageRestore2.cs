@@ -58,9 +58,9 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		PrepareBackup();
 		((CloudRestoreEngine)this).EnsureRunner();
 		Status3().Save(ExecutionStatus.Preparing);
-		if (((AccountContext)Transfer).a() is FileSystemConnection)
+		if (Transfer.GetConnection() is FileSystemConnection)
 		{
-			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)((AccountContext)Transfer).a()).PathForShareConnect);
+			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)Transfer.GetConnection()).PathForShareConnect);
 		}
 		ErrorReporter.a();
 		backupData = LoadDiskImageMetadata();

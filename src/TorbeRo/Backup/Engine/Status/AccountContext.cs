@@ -20,11 +20,6 @@ namespace TorbeRo.Backup.Engine.Status
             throw new NotImplementedException();
         }
 
-        public BaseConnection a()
-        {
-            return GetConnection();
-        }
-
         public virtual void CreateFolders()
         {
             throw new NotImplementedException();
