@@ -624,9 +624,8 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected override void PrepareDeletes(ProcessingArgs args)
     {
         Transfer.Refresh();
-        int count = 0;
         List<BrowseItem> retentionItems = this.GetDeleteCommands(Transfer, _plan.GetRetentionPolicy());
-        count = retentionItems.Count;
+        int count = retentionItems.Count;
         List<BrowseItem> hybridItems = null;
         // Hybrid plans add a second set of delete commands; the count reported in the status is
         // the sum of both lists.
@@ -652,8 +651,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         String erroredDisk = VolumePathResolver.GetDiskNames(_plan.DiskInfo);
         var retentionTask = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
         retentionTask.SetCancellation(CancelToken);
-        var res = base.CollectDeleteItems(retentionTask);
-        return res;
+        return base.CollectDeleteItems(retentionTask);
     }
 
     private void InitializeBackupSettings()

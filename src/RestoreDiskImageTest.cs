@@ -213,10 +213,9 @@ internal class RestoreDiskImageTest : DiskImageRestore
     private static string GetVirtualBoxPath()
     {
         // Falls back to the system temp folder when no temporary folder is configured.
-        string virtualBoxPath = string.IsNullOrEmpty(EngineSettings.Instance.MemoryManagerTemporaryFolder)
+        return string.IsNullOrEmpty(EngineSettings.Instance.MemoryManagerTemporaryFolder)
                                     ? Path.GetTempPath()
                                     : EngineSettings.Instance.MemoryManagerTemporaryFolder;
-        return virtualBoxPath;
     }
 
     /// <summary>

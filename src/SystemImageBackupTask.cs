@@ -357,21 +357,19 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override void PrepareDeletes(ProcessingArgs args)
   {
     Transfer.DeleteHistoryNotInPendingFiles();
-    int totalCount = 0;
     List<BrowseItem> fileVersionList = GetDeleteCommands(Transfer, _backupSystemImagePlan.GetRetentionPolicy());
 
     // A null local list is treated as "nothing to delete", not as an error.
     if (Plan().IsHybrid())
     {
-      List<BrowseItem> localFileVersionList = null;
-      localFileVersionList = GetDeleteCommands();
+      List<BrowseItem> localFileVersionList = GetDeleteCommands();
 
       if (localFileVersionList != null)
       {
         fileVersionList.AddRange(localFileVersionList);
       }
     }
-    totalCount = fileVersionList.Count;
+    int totalCount = fileVersionList.Count;
 
     Logger.Info(Messages.LogTotalCountOfFilesForRetention(), totalCount);
 
@@ -382,8 +380,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   {
     var historyCleaner = new RetentionListBuilder(retentionPolicy, Counter, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, ((BackupRunner2)this).EnsureCounters());
     historyCleaner.SetCancelable(CancelToken);
-    var fileVersionList = base.CollectDeleteItems(historyCleaner);
-    return fileVersionList;
+    return base.CollectDeleteItems(historyCleaner);
   }
 
   /// <summary>
