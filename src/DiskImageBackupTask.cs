@@ -34,7 +34,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected BlockLevelUploader blockLevelUploader;
     private string errorDiskNotFound = string.Empty;
     private string volumeErrorMessage = string.Empty;
-	private List<BackupSession2> localRestoreTemp = new List<BackupSession2>();
+	private List<BackupSession2> restoredConfigFiles = new List<BackupSession2>();
 	DiskImageBackupData diskImageBackupData = new DiskImageBackupData();
 
 
@@ -42,7 +42,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 		: base(plan)
 	{
 		_plan = plan;
-		((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+		Status3().Save(ExecutionStatus.Running);
 	}
 
     protected override void LogConnectionInfo()
@@ -67,13 +67,13 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     protected override void CheckFileSizeLimit(BackupItem item)
     {
-        var dbt = item as BlockLevelVersionItem;
-        if (dbt != null)
+        var versionItem = item as BlockLevelVersionItem;
+        if (versionItem != null)
         {
-            dbt.AddUsingSyntheticHandler(new EventHandler<SyntheticSizeEventArgs>(dbt_UsingSynthetic));
-            dbt.AddMissingFilesHandler(new EventHandler<EventArgs>(dbt_MissingFilesEvents));
-            dbt.AddSyntheticNotSupportedHandler(new EventHandler<EventArgs>(dbt_SyntheticNotSupported));
-            dbt.WaitRequested += dbt_WaitRequested;
+            versionItem.AddUsingSyntheticHandler(new EventHandler<SyntheticSizeEventArgs>(VersionItem_UsingSynthetic));
+            versionItem.AddMissingFilesHandler(new EventHandler<EventArgs>(VersionItem_MissingFiles));
+            versionItem.AddSyntheticNotSupportedHandler(new EventHandler<EventArgs>(VersionItem_SyntheticNotSupported));
+            versionItem.WaitRequested += VersionItem_WaitRequested;
         }
 
         string importStatus = GetImportStatus(_plan);
@@ -87,7 +87,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         Status3().DataSize += item.FileSize;
     }
 
-    void dbt_UsingSynthetic(object sender, SyntheticSizeEventArgs e)
+    void VersionItem_UsingSynthetic(object sender, SyntheticSizeEventArgs e)
     {
         ((CopyStatus)Status3()).SyntheticSize += e.Size;
     }
@@ -96,7 +96,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     /// Marks the run as cancelled for missing cloud files, saves the final status first, and then
     /// raises a fatal error; ResolveFinalStatus reports this as Failed.
     /// </summary>
-    void dbt_MissingFilesEvents(object sender, EventArgs e)
+    void VersionItem_MissingFiles(object sender, EventArgs e)
     {
         cancelByMissngFilesException = true;
         SaveFinalStatus();
@@ -107,7 +107,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     /// Only records the flag; ResolveFinalStatus turns it into a Failed status with an expected
     /// error.
     /// </summary>
-    void dbt_SyntheticNotSupported(object sender, EventArgs e)
+    void VersionItem_SyntheticNotSupported(object sender, EventArgs e)
     {
         cancelByOperationCanceledException = true;
     }
@@ -221,17 +221,17 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				// cloud metadata for every disk, volume and bitmap is fetched before items are
 				// built again.
 				if (metadataWereRecovered) {
-					EnsureCounters();
+					EnsureBlockLevelUploader();
 
-					CheckForConfigPlansAndCopyThemToCloud(diskImageBackupTasksList);
+					RestoreConfigsFromCloud(diskImageBackupTasksList);
 				}
 
 				try {
 					foreach (var diskImageBackupTask in diskImageBackupTasksList) {
 						Logger.Verbose (Messages.BackupTaskPreparationStarted(), diskImageBackupTask.GetDiskId ());
-                        ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
+                        Status3().Save(ExecutionStatus.PreparingBackup);
                         diskImageBackupTask.Prepare(!_plan.DisableVSS, _plan.DisableDASDIO, _plan.VSSProviderID, _plan.UsePersistentVss);
-                        ((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+                        Status3().Save(ExecutionStatus.Running);
 
                         // One timestamp per disk, shared by its boot record, volume and bitmap
                         // items so they belong to the same backup point.
@@ -244,7 +244,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 							var path = diskImageBackupTask.GetCloudMbrFileName(HistoryPathHelper.DiskImageFolderName);
 							// The previous version's ID, when one exists, lets the item upload
 							// relative to it; null means no earlier version and a full upload.
-							var previousFileVersion = ((FileIndex)versionLogger).GetFileVersionByPath(path);
+							var previousFileVersion = versionLogger.GetFileVersionByPath(path);
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, path, mbrImageReader, backupCreationDateUtc, Connection2, backupFileSettings, previousFileVersion != null ? previousFileVersion.GetID() : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
                                 , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
 						}
@@ -258,7 +258,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 							var cloudPath = diskImageBackupTask.GetVolumeCloudFolder (volume, HistoryPathHelper.DiskImageFolderName);
 
-							var fileChecker = ((FileIndex)versionLogger).GetFileVersionByPath(cloudPath);
+							var fileChecker = versionLogger.GetFileVersionByPath(cloudPath);
 
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask.GetVolumeFileStream(volume, volume.BackupOptions.ExcludeRules.ToList(), _plan.StreamReadOption),
 								backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
@@ -271,7 +271,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 							Logger.Verbose (Messages.BackupTaskPhysycalDiscBackuping(), physycalDiscInfo.DiskGuid, physycalDiscInfo.DiskId, cloudPath);
 
-							var fileChecker = ((FileIndex)versionLogger).GetFileVersionByPath(cloudPath);
+							var fileChecker = versionLogger.GetFileVersionByPath(cloudPath);
 						
 							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask
 								.GetSectorsBitmapStreamReader (physycalDiscInfo, _plan.StreamReadOption), backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
@@ -314,7 +314,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				diskImageBackupData.BlockLevelBackup = true;
 				diskImageBackupData.PlanId = _plan.ID.ToString ();
 
-				UploadPlan ();
+				UploadBackupMetadata ();
 			}
 			else
 			{
@@ -336,7 +336,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				// Uploads are stopped while settings files are queued, then restarted and awaited
 				// so they finish before the run ends.
 				UploadManager.Stop();
-				SaveSettingsFiles((BackupFileUploader)FileSearch);
+				SaveSettingsFiles(FileSearch);
 				ThrowIfInterrupted();
 				UploadManager.Start();
 				UploadManager.WaitForCompletion();
@@ -347,7 +347,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         {
             // Always runs: releases the restored config sessions and disposes every disk task,
             // even after an error.
-            this.CancelPendingUploads(CancelToken);
+            this.ReleaseRestoredConfigFiles(CancelToken);
             foreach (var t in diskImageBackupTasksList)
             {
                 t.Dispose();
@@ -487,11 +487,11 @@ internal class DiskImageBackupTask : CloudBackupEngine
         }
     }
 
-    private void CheckForConfigPlansAndCopyThemToCloud(List<DiskImageDisk> diskImageBackupTasks)
+    private void RestoreConfigsFromCloud(List<DiskImageDisk> diskImageBackupTasks)
     {
         Logger.Verbose(Messages.BackupTaskConfigBackuping());
 
-        var upList = new List<BlockBackupPair>();
+        var configFiles = new List<BlockBackupPair>();
         foreach (var diskImageBackupTask in diskImageBackupTasks)
         {
 			var cloudPath = diskImageBackupTask.GetCloudMbrFileName(HistoryPathHelper.DiskImageFolderName);
@@ -505,7 +505,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
             var versionInfo = file.GetVersion();
 			var metadataTask = Connection().GetBlockLevel2File(versionInfo, BaseConnection.CompareMode.Weak);
-            upList.Add(NewBlockBackupPair(metadataTask, versionInfo));
+            configFiles.Add(NewBlockBackupPair(metadataTask, versionInfo));
 
             foreach (var volume in diskImageBackupTask.GetVolumes().Where(v => v.Enabled))
             {
@@ -520,7 +520,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
                 versionInfo = file.GetVersion();
                 metadataTask = Connection().GetBlockLevel2File(versionInfo, BaseConnection.CompareMode.Weak);
 
-                upList.Add(NewBlockBackupPair(metadataTask, versionInfo));
+                configFiles.Add(NewBlockBackupPair(metadataTask, versionInfo));
             }
 
 
@@ -537,11 +537,11 @@ internal class DiskImageBackupTask : CloudBackupEngine
                 versionInfo = file.GetVersion();
                 metadataTask = Connection().GetBlockLevel2File(versionInfo, BaseConnection.CompareMode.Weak);
 
-                upList.Add(NewBlockBackupPair(metadataTask, versionInfo));
+                configFiles.Add(NewBlockBackupPair(metadataTask, versionInfo));
             }
         }
 
-        ExecuteConfigUpls(upList);
+        RestoreConfigFiles(configFiles);
 
         Logger.Verbose(Messages.BackupTaskConfigReadyToCopy());
 	}
@@ -555,25 +555,25 @@ internal class DiskImageBackupTask : CloudBackupEngine
     }
 
     /// <summary>
-    /// Only remote sessions are queued for download; each is remembered so CancelPendingUploads can
+    /// Only remote sessions are queued for download; each is remembered so ReleaseRestoredConfigFiles can
     /// clean it up later.
     /// </summary>
-    private void ExecuteConfigUpls(List<BlockBackupPair> upList)
+    private void RestoreConfigFiles(List<BlockBackupPair> configFiles)
     {
         var needToExec = false;
 
-        foreach (var upl in upList)
+        foreach (var configFile in configFiles)
         {
-            if (upl.GetBlockFile() is IRemoteSession)
+            if (configFile.GetBlockFile() is IRemoteSession)
             {
-                Logger.Verbose(Messages.BackupTaskConfigFileBackup(), ((FileRestoreTask)upl.GetBlockFile()).CloudPath());
+                Logger.Verbose(Messages.BackupTaskConfigFileBackup(), ((FileRestoreTask)configFile.GetBlockFile()).CloudPath());
 
-                var version = upl.GetVersion();
+                var version = configFile.GetVersion();
 
-                var newTask = new FileRestoreMessage(upl.GetBlockFile(), version, ((BackupVersionBase)version).GetStorage().GetConnectionProvider());
+                var newTask = new FileRestoreMessage(configFile.GetBlockFile(), version, ((BackupVersionBase)version).GetStorage().GetConnectionProvider());
                 blockLevelUploader.Add(newTask);
                 needToExec = true;
-                localRestoreTemp.Add(upl.GetBlockFile());
+                restoredConfigFiles.Add(configFile.GetBlockFile());
             }
         }
 
@@ -583,15 +583,15 @@ internal class DiskImageBackupTask : CloudBackupEngine
         }
     }
 
-    private void CancelPendingUploads(ICancelable cancelable)
+    private void ReleaseRestoredConfigFiles(ICancelable cancelable)
     {
-        if (localRestoreTemp.Count > 0)
+        if (restoredConfigFiles.Count > 0)
         {
-            for (int i = 0; i < localRestoreTemp.Count; i++)
+            for (int i = 0; i < restoredConfigFiles.Count; i++)
             {
                 try
                 {
-                    ((IRemoteSession)localRestoreTemp[i]).Cleanup(cancelable, null);
+                    ((IRemoteSession)restoredConfigFiles[i]).Cleanup(cancelable, null);
                 }
                 catch (Exception ex)
                 {
@@ -605,7 +605,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     /// Created once per run; later calls return the same uploader, and creating it also sets the
     /// global decryption password to the plan's.
     /// </summary>
-    protected BlockLevelUploader EnsureCounters()
+    protected BlockLevelUploader EnsureBlockLevelUploader()
     {
         if (blockLevelUploader == null)
         {
@@ -623,10 +623,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     protected override void PrepareDeletes(ProcessingArgs args)
     {
-        ((AccountContext)Transfer).Refresh();
-        int count = 0;
+        Transfer.Refresh();
         List<BrowseItem> retentionItems = this.GetDeleteCommands(Transfer, _plan.GetRetentionPolicy());
-        count = retentionItems.Count;
+        int count = retentionItems.Count;
         List<BrowseItem> hybridItems = null;
         // Hybrid plans add a second set of delete commands; the count reported in the status is
         // the sum of both lists.
@@ -650,10 +649,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
     {
         String erroredDisk = VolumePathResolver.GetDiskNames(_plan.DiskInfo);
-        var rutu = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
-        ((IBackupRequest)rutu).SetCancellation(CancelToken);
-        var res = base.CollectDeleteItems(rutu);
-        return res;
+        var retentionTask = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
+        retentionTask.SetCancellation(CancelToken);
+        return base.CollectDeleteItems(retentionTask);
     }
 
     private void InitializeBackupSettings()
@@ -690,28 +688,28 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
         UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
 		UploadManager.SaveAsLog(false);
-        UploadManager.AddTaskFinishedHandler(new EventHandler(VolumeMonitor_OnTaskFinished));
-        AddPausedHandler(new EventHandler(VolumeMonitor_JobCompleted));
-        AddResumedHandler(new EventHandler(VolumeMonitor_JobCompletedWithErrors));
+        UploadManager.AddTaskFinishedHandler(new EventHandler(UploadManager_TaskFinished));
+        AddPausedHandler(new EventHandler(OnPaused));
+        AddResumedHandler(new EventHandler(OnResumed));
 
-        ((CopyStatus)Status3()).Save(ExecutionStatus.CopyingToCloud);
+        Status3().Save(ExecutionStatus.CopyingToCloud);
 
         versionLogger = new BackupEngine(backupFileSettings, Transfer, Plan().ID, CancelToken);
 
         FileSearch = new BackupSession(backupFileSettings, Transfer, (FileIndex)versionLogger, Plan().ID, IsGfsJobSelected || !_plan.UseDifferentialUpload, CancelToken, Status3(), null);
-        ((BackupFileUploader)FileSearch).AddItemRequestedHandler(new EventHandler<EventArgs<BackupItem>>(FileSearch_ItemRequested));
+        FileSearch.AddItemRequestedHandler(new EventHandler<EventArgs<BackupItem>>(FileSearch_ItemRequested));
         UploadManager.AddItemCompletedHandler(new EventHandler<ItemEventArgs>(UploadManager_ItemCompleted));
-        ((BackupFileUploader)FileSearch).AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));
+        FileSearch.AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));
     }
 
-    private void VolumeMonitor_JobCompleted(object sender, EventArgs e)
+    private void OnPaused(object sender, EventArgs e)
     {
         UploadManager.FinishJobRequest();
     }
 
-    private void VolumeMonitor_JobCompletedWithErrors(object sender, EventArgs e)
+    private void OnResumed(object sender, EventArgs e)
     {
-        ((CopyStatus)Status3()).Save(ExecutionStatus.CopyingToCloud);
+        Status3().Save(ExecutionStatus.CopyingToCloud);
         UploadManager.CancelJobRequestByException();
     }
 
@@ -759,7 +757,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         diskImageBackupData.CreateDateUTC = DateTime.UtcNow;
     }
 
-    private void UploadPlan()
+    private void UploadBackupMetadata()
     {
         // Metadata is written only for uninterrupted runs.
         if (InterruptedReason == EngineInterruptedReason.None)
@@ -767,7 +765,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             var file = BackupPathHelper.GetTempFileName();
             SerializeHelper<DiskImageBackupData>.ToXml(file, diskImageBackupData, null, false);
 
-            ((ChangeDateSetter)new BackupMetadataFile(file)).SetCreationTimeUtc(diskImageBackupData.CreateDateUTC);
+            new BackupMetadataFile(file).SetCreationTimeUtc(diskImageBackupData.CreateDateUTC);
 
             // The metadata file is uploaded as plain XML: compression, encryption and differential
             // upload are turned off for it.
@@ -777,7 +775,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
             Connection2.SetBackupOptions(true, backupFileSettings);
 
-            ((BackupFileUploader)FileSearch).Enqueue(new FileRequest(file, DiskImageBackupData.GetDiskImageMetadataPath(), CancelToken), false);
+            FileSearch.Enqueue(new FileRequest(file, DiskImageBackupData.GetDiskImageMetadataPath(), CancelToken), false);
 
             // The temporary file may be deleted only after the upload has finished.
             UploadManager.WaitForCompletion();
@@ -854,7 +852,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         sb.Append(Messages.MailReportPlanPath()); sb.Append(this.Plan().GetActualConnection().BackupPath); sb.Append(Environment.NewLine);
         sb.Append(Messages.MailReportPlanStorageAccount()); sb.Append(this.Plan().GetActualConnection().Bucket); sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
-        sb.Append(Messages.MailReportPlanRunDuration()); sb.Append(TordaFenLogger.TimeSpanToString(((CopyStatus)Status3()).ElapsedTime)); sb.Append(Environment.NewLine);
+        sb.Append(Messages.MailReportPlanRunDuration()); sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime)); sb.Append(Environment.NewLine);
         if (!String.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
             sb.Append(Messages.MailReportUserName()); sb.Append(EngineSettings.Instance.NotificationSettings.UserName); sb.Append(Environment.NewLine);
@@ -931,12 +929,12 @@ internal class DiskImageBackupTask : CloudBackupEngine
         return base.ResolveFinalStatus(hasSomeFailed, out error);
     }
 
-    void dbt_WaitRequested(object sender, EventArgs e)
+    void VersionItem_WaitRequested(object sender, EventArgs e)
     {
         WaitIfPaused(Messages.ItemWaitingForResume());
     }
 
-    private void VolumeMonitor_OnTaskFinished(object sender, EventArgs e)
+    private void UploadManager_TaskFinished(object sender, EventArgs e)
     {
         WaitIfPaused(Messages.TaskFinishedWaitingForResume());
     }

@@ -106,13 +106,13 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         Status3().Save(ExecutionStatus.Running);
 
-        Runner.a(DiskImagePlan.Destination);
+        Runner.SetDestination(DiskImagePlan.Destination);
 
         this.backupData = LoadBackupData();
 
         AppHost.A().a().AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
 
-        Runner.f(true);
+        Runner.SetDownloadWithRetry(true);
 
         // Block-level backups restore through BlockLevelRestoreOperation, which uses the
         // decryption password and the lost-revision policy. Other backups restore whole files.
@@ -171,7 +171,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
                         Logger.B(LocalizedStrings.Messages.EQ());
 
-                        restoreDisk.BootsectorStream = restorer.gb(restoreDisk.SourceDisk);
+                        restoreDisk.BootsectorStream = restorer.OpenBootRecord(restoreDisk.SourceDisk);
                     }
                     break;
                 }
@@ -218,7 +218,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                         Status3().Description = LocalizedStrings.Messages.Bn();
                         Status3().SaveAlways(ExecutionStatus.CalculatingFileSize);
 
-                        ProcessPendingEvents();
+                        RunQueuedWork();
                     }
                     catch (PreparingRequiredException)
                     {
@@ -264,13 +264,13 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         // status stays as set elsewhere.
         if (CancelToken == null || !CancelToken.Cancelled)
         {
-            if (!Runner.h().Any())
+            if (!Runner.GetFailedJobs().Any())
             {
                 OnCompleted();
 
                 // OnCompleted may add failed items to the runner, so the failures are checked
                 // again after it runs and can still turn the result into Error.
-                Status3().Save(Runner.h().Any() ? ExecutionStatus.Error :
+                Status3().Save(Runner.GetFailedJobs().Any() ? ExecutionStatus.Error :
                     !IsInterruptedState() ? ExecutionStatus.FinishedSuccessfully : ExecutionStatus.FinishedWithErrors);
             }
             else
@@ -280,7 +280,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         }
     }
 
-    protected virtual void ProcessPendingEvents()
+    protected virtual void RunQueuedWork()
     {
         // Only the first PreparingRequiredException raised by queued work is kept. It is rethrown
         // after the runner finishes, so the retry loop in RunBackupWork can react to it.
@@ -319,9 +319,9 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
             restoreDisk.RestoreVolumes.SelectMany(volume =>
                 {
                     var stream = volume.Stream as BlockLevelStream;
-                    return stream.B().Select(index => ((VersionSource)stream.a()).a(index));
+                    return stream.GetVersions().Select(index => ((VersionSource)stream.GetSource()).GetVersion(index));
                 })
-                .Concat(new[] { restorer.gC(restoreDisk.SourceDisk) })).Where(version => null != version).ToArray();
+                .Concat(new[] { restorer.GetBootRecordVersion(restoreDisk.SourceDisk) })).Where(version => null != version).ToArray();
 
         var entries = new List<RestoreFileEntry>();
 
@@ -344,8 +344,8 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         // This gathers the volume file versions and the boot sector version of each disk. Null
         // versions are dropped before their files are looked up.
         var versions = DiskImagePlan.RestoreDiskConfiguration.SelectMany(restoreDisk =>
-                restoreDisk.RestoreVolumes.Select(volume => restorer.gc(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), false))
-                    .Concat(new[] { restorer.gC(restoreDisk.SourceDisk) })).Where(version => null != version);
+                restoreDisk.RestoreVolumes.Select(volume => restorer.GetFileVersion(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), false))
+                    .Concat(new[] { restorer.GetBootRecordVersion(restoreDisk.SourceDisk) })).Where(version => null != version);
 
         var entries = new List<RestoreFileEntry>();
 
@@ -377,11 +377,11 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         {
             // Volumes that are resized or excluded, or a cache that is not used, are opened
             // read-only. Otherwise the Archive access mode is used.
-            var accessMode = volume.IsNeedResizeOrExclude || restoreDisk.CacheControl.Sx() == CacheAccessLevel.NotUsed ? AccessMode.Read : AccessMode.Archive;
+            var accessMode = volume.IsNeedResizeOrExclude || restoreDisk.CacheControl.AccessLevel == CacheAccessLevel.NotUsed ? AccessMode.Read : AccessMode.Archive;
 
             var volumeFileName = volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName);
 
-            volume.Stream = restorer.gB(volumeFileName, volume.SourceVolume, accessMode, restoreDisk.CacheControl);
+            volume.Stream = restorer.OpenVolume(volumeFileName, volume.SourceVolume, accessMode, restoreDisk.CacheControl);
         }
     }
 
@@ -416,7 +416,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         // A download still listed among the runner's failed items fails the load. Its own error is
         // thrown if it has one, otherwise a generic error naming the path is thrown.
-        if (Runner.h().Contains(download))
+        if (Runner.GetFailedJobs().Contains(download))
         {
             if (download.e() != null)
             {
@@ -439,7 +439,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
     private DiskImageBackupData LoadBackupData()
     {
-        var version = GfsJobName();
+        var version = GetMetadataVersion();
 
         DiskImageBackupData data = null;
 
@@ -448,7 +448,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         if (Counter != null && (version as FileVersionRecord) != null)
         {
             var record = (FileVersionRecord) version;
-            data = Counter.a(record.A());
+            data = Counter.GetBackupData(record.A());
         }
 
         if (data == null)
@@ -465,7 +465,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     /// This finds the metadata file's version for the plan's point in time. It throws when the file
     /// or a matching version is missing.
     /// </summary>
-    protected BackupVersion GfsJobName()
+    protected BackupVersion GetMetadataVersion()
     {
         var metadataPath = DiskImageBackupData.GetDiskImageMetadataPath();
 
@@ -474,7 +474,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         {
             throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), metadataPath, DiskImagePlan.PointInTimeUTC));
         }
-        var version = fileEntry.a(DiskImagePlan.PointInTimeUTC);
+        var version = fileEntry.FindVersion(DiskImagePlan.PointInTimeUTC);
         if (version == null)
         {
             throw new Exception(string.Format(LocalizedStrings.Messages.dq(), metadataPath, DiskImagePlan.PointInTimeUTC));
@@ -547,7 +547,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     {
         var report = BuildReport();
 
-        report.A(backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture), WebService.SystemImageBackupType.Restore, Status3().DataSize, backupData.CompressedSize, backupData.Compressed, backupData.Encrypted, Status3().TotalUploadedFileCount);
+        report.SetBackupSystemImage(backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture), WebService.SystemImageBackupType.Restore, Status3().DataSize, backupData.CompressedSize, backupData.Compressed, backupData.Encrypted, Status3().TotalUploadedFileCount);
     }
 
     protected override string GetEventLogMessage()

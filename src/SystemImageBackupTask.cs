@@ -292,28 +292,28 @@ internal class SystemImageBackupTask : CloudBackupEngine
     // The image metadata file is uploaded only if every file went up. Clearing the source folder
     // and recording the current backup also depend on this flag, so a partial upload leaves the
     // share untouched.
-    bool mirannSaved = AllFilesUploaded();
+    bool allFilesUploaded = AllFilesUploaded();
     if (InterruptedReason == EngineInterruptedReason.None)
     {
-      if (mirannSaved)
+      if (allFilesUploaded)
       {
-        string mirannFile = BackupPathHelper.GetTempFileName();
-        SerializeHelper<SystemImageBackupData>.ToXml(mirannFile, _systemImageBackupData, null, false);
+        string metadataFile = BackupPathHelper.GetTempFileName();
+        SerializeHelper<SystemImageBackupData>.ToXml(metadataFile, _systemImageBackupData, null, false);
         // The metadata file's change date is set to the image creation time rather than the time
         // the temp file was written.
-        new BackupMetadataFile(mirannFile).SetChangeDate(_systemImageBackupData.CreateDateUTC);
+        new BackupMetadataFile(metadataFile).SetChangeDate(_systemImageBackupData.CreateDateUTC);
         // Encryption is turned off only for the metadata file, and the options are pushed again
         // before it is queued. The image data itself was already sent with the plan's own
         // encryption setting.
         settings.UseEncryption = false;
 
         Connection2.SetBackupOptions(true, settings);
-        _remoteTargetManager.AddUploadTask(new FileRequest(mirannFile, ItemFactory.Create(true, ItemFactory.SystemImageInfoName()), CancelToken), false);
+        _remoteTargetManager.AddUploadTask(new FileRequest(metadataFile, ItemFactory.Create(true, ItemFactory.SystemImageInfoName()), CancelToken), false);
         UploadManager.PrepareProcessTables();
 
         try
         {
-          DiskFileManager.DeleteFile(mirannFile);
+          DiskFileManager.DeleteFile(metadataFile);
         }
         catch (Exception er)
         {
@@ -324,7 +324,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
 
     if (InterruptedReason == EngineInterruptedReason.None)
     {
-      if (mirannSaved && _backupSystemImagePlan.RemoveFilesFromTarget)
+      if (allFilesUploaded && _backupSystemImagePlan.RemoveFilesFromTarget)
       {
         Logger.Info(Messages.LogDeleteOldContent(), backupTargetFolder);
         try
@@ -343,7 +343,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
 
     if (InterruptedReason == EngineInterruptedReason.None)
     {
-      if (mirannSaved)
+      if (allFilesUploaded)
       {
         Counter.SetCurrentBackup(_systemImageBackupData);
       }
@@ -356,22 +356,20 @@ internal class SystemImageBackupTask : CloudBackupEngine
   /// </summary>
   protected override void PrepareDeletes(ProcessingArgs args)
   {
-    ((AccountContext)Transfer).DeleteHistoryNotInPendingFiles();
-    int totalCount = 0;
+    Transfer.DeleteHistoryNotInPendingFiles();
     List<BrowseItem> fileVersionList = GetDeleteCommands(Transfer, _backupSystemImagePlan.GetRetentionPolicy());
 
     // A null local list is treated as "nothing to delete", not as an error.
     if (Plan().IsHybrid())
     {
-      List<BrowseItem> localFileVersionList = null;
-      localFileVersionList = GetDeleteCommands();
+      List<BrowseItem> localFileVersionList = GetDeleteCommands();
 
       if (localFileVersionList != null)
       {
         fileVersionList.AddRange(localFileVersionList);
       }
     }
-    totalCount = fileVersionList.Count;
+    int totalCount = fileVersionList.Count;
 
     Logger.Info(Messages.LogTotalCountOfFilesForRetention(), totalCount);
 
@@ -381,9 +379,8 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
   {
     var historyCleaner = new RetentionListBuilder(retentionPolicy, Counter, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, ((BackupRunner2)this).EnsureCounters());
-    ((IBackupRequest)historyCleaner).SetCancelable(CancelToken);
-    var fileVersionList = base.CollectDeleteItems(historyCleaner);
-    return fileVersionList;
+    historyCleaner.SetCancelable(CancelToken);
+    return base.CollectDeleteItems(historyCleaner);
   }
 
   /// <summary>
@@ -406,9 +403,9 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override void CheckFileSizeLimit(BackupItem item)
   {
     string importStatus = base.GetImportStatus(_backupSystemImagePlan);
-    if ((object)item is BackupFileWriter && !string.IsNullOrEmpty(importStatus))
+    if (item is BackupFileWriter && !string.IsNullOrEmpty(importStatus))
     {
-      ((BackupFileWriter)(object)item).SetImportStatus(importStatus);
+      ((BackupFileWriter)item).SetImportStatus(importStatus);
     }
     base.CheckFileSizeLimit(item);
   }
@@ -481,7 +478,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
         return;
 
       base.Interrupt(reason);
-      ((CancelableState)_internalCTS).Cancel();
+      _internalCTS.Cancel();
     }
     finally
     {
@@ -502,7 +499,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   {
     Mbs.BackupNotificationSystemImage notify = new Mbs.BackupNotificationSystemImage();
 
-    ((BackupRunner2)this).FillClientNotification(notify);
+    FillClientNotification(notify);
     // Only full and differential kinds can be mapped. Any other kind throws, and no notification
     // is sent.
     switch (_backupSystemImagePlan.SystemImageBackupKind)
@@ -571,7 +568,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   protected override void SendSmtpNotification()
   {
     BackupReportClient report = BuildReport();
-    report.AddSystemImageInfo(_systemImageBackupData.CreateDateUTC.ToString(),
+    report.SetBackupSystemImage(_systemImageBackupData.CreateDateUTC.ToString(),
                               _backupSystemImagePlan.SystemImageBackupKind == SystemImageBackupKinds.FullBackup
                                 ? WebService.SystemImageBackupType.Full
                                 : WebService.SystemImageBackupType.Differential,
@@ -679,7 +676,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   {
     // The processed item is assumed to be a BackupFileWriter; any other type makes this cast
     // throw.
-    RegisterFileVersion(((BackupFileWriter)(object)e.GetItem()).GetFileVersion());
+    RegisterFileVersion(((BackupFileWriter)e.GetItem()).GetFileVersion());
   }
 
   private void OnFileUploaded(object sender, EventArgs<FileVersionRecord> e)

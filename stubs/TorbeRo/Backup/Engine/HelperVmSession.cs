@@ -157,14 +157,14 @@ namespace TorbeRo.Backup.Engine
                 yield break;
             }
             var transfer = new HistoryComparer(connection, true, false);
-            var data = SerializeHelper<DiskImageBackupData>.FromStream(connection.OpenStoredVersion(transfer.C(DiskImageBackupData.GetDiskImageMetadataPath()).a(plan.PointInTimeUTC).CloudPath));
+            var data = SerializeHelper<DiskImageBackupData>.FromStream(connection.OpenStoredVersion(transfer.C(DiskImageBackupData.GetDiskImageMetadataPath()).FindVersion(plan.PointInTimeUTC).CloudPath));
             var restorer = new BlockLevelRestoreOperation(transfer, data, null, connection, new EncryptionKeyProvider(plan.EncryptionPassword), plan.SkipLostRevisions, null, false);
             foreach (RestoreDisk disk in ((RestoreDiskImagePlan)plan).RestoreDiskConfiguration)
             {
-                disk.BootsectorStream = restorer.gb(disk.SourceDisk);
+                disk.BootsectorStream = restorer.OpenBootRecord(disk.SourceDisk);
                 foreach (RestoreDisk.RestoreVolume volume in disk.RestoreVolumes)
                 {
-                    volume.Stream = restorer.gB(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), volume.SourceVolume, AccessMode.Read, null);
+                    volume.Stream = restorer.OpenVolume(volume.SourceDisk.GetVolumeFileName(volume.SourceVolume, HistoryPathHelper.DiskImageFolderName), volume.SourceVolume, AccessMode.Read, null);
                 }
                 yield return new DiskRestoreAdapter(disk).Content;
             }

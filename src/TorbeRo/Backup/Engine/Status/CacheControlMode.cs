@@ -13,10 +13,5 @@ namespace TorbeRo.Backup.Engine.Status
         {
             AccessLevel = level;
         }
-
-        public CacheAccessLevel Sx()
-        {
-            return AccessLevel;
-        }
     }
 }
