@@ -21,7 +21,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
     /// Clears resources left by an earlier run before any disk is uploaded.
     /// </summary>
     protected override void OnBeforeRestore() {
-        GceCleanupJob.A(client);
+        GceCleanupJob.ClearInstance(client);
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string diskName) {
@@ -33,14 +33,14 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
 
         // A disk counts as the system disk only if its file system holds the marker path; if the
         // check gets no answer, it is treated as a data disk.
-        bool isSystemDisk = ResultHelper.A<bool>(disk, SystemDiskCheck, false);
+        bool isSystemDisk = ResultHelper.FindInFileSystems<bool>(disk, SystemDiskCheck, false);
         // Drivers are injected only into the system disk, and only when the OS type is undefined
         // and the restore type is not Snapshot.
         bool skipDrivers = (((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.OSType != OSType.Undefined || ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.GCERestoreType == RestoreToGCEArgs.GCERestoreTypeEnum.Snapshot);
         if (!skipDrivers) {
             skipDrivers = !isSystemDisk;
         }
-        DiskUploadTask2 upload = new DiskUploadTask2(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), client, !skipDrivers, client.BNQ.DriversUrl);
+        DiskUploadTask2 upload = new DiskUploadTask2(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), client, !skipDrivers, client.Config.DriversUrl);
         DiskUploadTask uploadJob = new DiskUploadTask(upload, Connection2, WaitIfPaused);
         // The system disk goes to the head of both the pending list and the runner queue, so it is
         // uploaded before any data disk.

@@ -26,11 +26,6 @@ namespace TorbeRo.Backup.Engine.Status
             public T Value { get; private set; }
         }
 
-        public static T A<T>(VirtualDisk disk, Fn<DiscFileSystem, ExistsResult<T>> check, T defaultValue)
-        {
-            return FindInFileSystems(disk, check, defaultValue);
-        }
-
         /// <summary>
         /// Opens each readable file system of the disk (each partition, or the whole disk when it
         /// has no partition table) and returns the value of the first check that finds something;

@@ -41,11 +41,6 @@ namespace TorbeRo.Backup.Engine.Status
             }
         }
 
-        public static void A(GceRestoreClient client)
-        {
-            ClearInstance(client);
-        }
-
         /// <summary>Builds the GCE instance from the uploaded disks (system disk first) and reports progress.</summary>
         public override void Execute()
         {

@@ -20,11 +20,6 @@ namespace TorbeRo.Backup.Engine.Status
             get { return args; }
         }
 
-        public RestoreToGCEArgs BNQ
-        {
-            get { return Config; }
-        }
-
         /// <summary>A subfolder of the GCE folder (disks, snapshots, instances), created when missing.</summary>
         public string Folder(string name)
         {
