@@ -11,7 +11,7 @@ using TorbeRo.Backup.Engine.Status;
 internal class GceRestoreStep : DiskImageRestore
 {
 	private GceRestoreClient _gceClient;
-	protected readonly List<DiskUploadTask2> RestoreTasks = new List<DiskUploadTask2>();
+	protected readonly List<GceDiskUpload> RestoreTasks = new List<GceDiskUpload>();
 
 	public GceRestoreStep(RestoreDiskImagePlan plan)
 		:
@@ -30,7 +30,7 @@ internal class GceRestoreStep : DiskImageRestore
 		                    RestoreToGCEArgs.GCERestoreTypeEnum.FullBackup;
 
 		// The third argument is true for every restore type except FullBackup.
-		var destination = new DiskUploadTask2(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullStream, _gceClient.Config.DriversUrl);
+		var destination = new GceDiskUpload(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullStream, _gceClient.Config.DriversUrl);
 
 		RestoreTasks.Add(destination);
 

@@ -11,7 +11,7 @@ using DiscUtils;
 /// </summary>
 class VmGceRestoreTask : VirtualMachineRestoreBase {
     private readonly GceRestoreClient client;
-    protected readonly List<DiskUploadTask2> PendingDisks = new List<DiskUploadTask2>();
+    protected readonly List<GceDiskUpload> PendingDisks = new List<GceDiskUpload>();
 
     public VmGceRestoreTask(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
         client = new GceRestoreClient(new ClientConfigFactory(), ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE);
@@ -40,7 +40,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
         if (!skipDrivers) {
             skipDrivers = !isSystemDisk;
         }
-        DiskUploadTask2 upload = new DiskUploadTask2(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), client, !skipDrivers, client.Config.DriversUrl);
+        GceDiskUpload upload = new GceDiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), client, !skipDrivers, client.Config.DriversUrl);
         DiskUploadTask uploadJob = new DiskUploadTask(upload, Connection2, WaitIfPaused);
         // The system disk goes to the head of both the pending list and the runner queue, so it is
         // uploaded before any data disk.

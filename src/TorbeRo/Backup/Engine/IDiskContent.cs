@@ -3,7 +3,7 @@ namespace TorbeRo.Backup.Engine
     /// <summary>
     /// The content of a disk to be written somewhere (a disk being restored or a virtual machine
     /// disk), as taken by the disk writers (DiskImageWriter, BuilderDiskImage, PhysicalDiskImage,
-    /// DiskUploadTask2, DiskSourceEntry).
+    /// GceDiskUpload, DiskSourceEntry).
     /// </summary>
     public interface IDiskContent
     {

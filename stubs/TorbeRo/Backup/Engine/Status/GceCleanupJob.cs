@@ -11,11 +11,11 @@ namespace TorbeRo.Backup.Engine.Status
     {
         public delegate void GceCleanupCallback(string message);
 
-        private readonly List<DiskUploadTask2> disks;
+        private readonly List<GceDiskUpload> disks;
         private readonly GceRestoreClient client;
         private readonly GceCleanupCallback progress;
 
-        public GceCleanupJob(List<DiskUploadTask2> disks, GceRestoreClient client, GceCleanupCallback progress)
+        public GceCleanupJob(List<GceDiskUpload> disks, GceRestoreClient client, GceCleanupCallback progress)
         {
             this.disks = disks;
             this.client = client;
@@ -47,7 +47,7 @@ namespace TorbeRo.Backup.Engine.Status
             RestoreToGCEArgs args = client.Config;
             if (args.GCERestoreType == RestoreToGCEArgs.GCERestoreTypeEnum.Snapshot)
             {
-                foreach (DiskUploadTask2 disk in disks)
+                foreach (GceDiskUpload disk in disks)
                 {
                     File.Move(disk.Path, System.IO.Path.Combine(client.Folder("snapshots"), System.IO.Path.GetFileName(disk.Path)));
                     progress(disk.Path);

@@ -4,14 +4,14 @@ using System.IO;
 
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class DiskUploadTask2 : IDiskImageSource
+    public class GceDiskUpload : IDiskImageSource
     {
         private readonly IDiskContent source;
         private readonly GceRestoreClient client;
         private readonly bool injectDrivers;
         private readonly string driversUrl;
 
-        public DiskUploadTask2(IDiskContent source, GceRestoreClient client, bool injectDrivers, string driversUrl)
+        public GceDiskUpload(IDiskContent source, GceRestoreClient client, bool injectDrivers, string driversUrl)
         {
             this.source = source;
             this.client = client;
