@@ -25,7 +25,7 @@ class AzureRestoreJob :
     }
 
     protected override void OnBeforeRestore() {
-        _azureAgent.GetConnect(false).SetChunkSize(-1);
+        _azureAgent.GetStorageClient(false).SetChunkSize(-1);
     }
 
     protected override void FinishRestore(string versionName) {

@@ -36,7 +36,7 @@ internal class AzureRestoreStep : DiskImageRestore
 		var sourceToCopy = new AzureDiskUpload(new DiskRestoreAdapter(restoreDisk), _manager, createMissingItems, createMissingItems);
 		_streamParts.Add(sourceToCopy);
 		var copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(LogAction));
-		Runner.AddStream(copyPatch);
+		Runner.Add(copyPatch);
 	}
 
 	protected override void OnCompleted()
@@ -45,7 +45,7 @@ internal class AzureRestoreStep : DiskImageRestore
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Finalization gets the full list of uploads, so it must be queued after every disk is
 		// prepared.
-		Runner.AddStream(new AzureFinalizeTask(_streamParts, _manager, new AzureFinalizeTask.AzureFinalizeCallback(FinalizeLogAction)));
+		Runner.Add(new AzureFinalizeTask(_streamParts, _manager, new AzureFinalizeTask.AzureFinalizeCallback(FinalizeLogAction)));
 		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Status3().Save(ExecutionStatus.Syncing);

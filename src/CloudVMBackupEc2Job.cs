@@ -35,8 +35,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
     {
         VMBackupEC2Plan = backupPlan;
         helper = new Ec2Client(new ClientConfigFactory(), VMBackupEC2Plan.EC2Args);
-        ec2 = helper.GetEC2WrapperInstance();
-        EC2ClientConnection = helper.GetEC2ClientConnectionInstance().SetRegion(VMBackupEC2Plan.EC2Args.RegionName).GetApiClient();
+        ec2 = helper.CreateApiClient();
+        EC2ClientConnection = helper.GetEndpointBuilder().SetRegionName(VMBackupEC2Plan.EC2Args.RegionName).Build();
     }
 
     private void PrepairBackup(string backupPath)
@@ -116,7 +116,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         string instanceId = Ec2ApiClient.GetInstanceId(CancelToken);
         Logger.Debug("CloudVMBackupEC2Task Start {0}", instanceId);
 
-        var reservations = ec2.GetInstancesInfo(EC2ClientConnection, new string[] { instanceId }, null);
+        var reservations = ec2.DescribeInstances(EC2ClientConnection, new string[] { instanceId }, null);
         cloudVMBackupEC2Data.InstanceDetails = reservations.SelectMany(InstanceSelector).FirstOrDefault(g => g.instanceId == instanceId);
 
         // This acquires a global mutex with zero wait and throws at once if another image backup
@@ -272,7 +272,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         Status3().Description = "Creating snapshots";
         Status3().Save(ExecutionStatus.Compressing);
 
-        var reservations = ec2.GetInstancesInfo(EC2ClientConnection, new string[] { instanceId }, CancelToken);
+        var reservations = ec2.DescribeInstances(EC2ClientConnection, new string[] { instanceId }, CancelToken);
 
         // Only the first reservation is searched, and First throws if the query returned no
         // reservation at all.
@@ -358,11 +358,11 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         do
         {
-            var allSnaps = ec2.GetSnapshotsById(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken).ToArray();
+            var allSnaps = ec2.DescribeSnapshots(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken).ToArray();
 
             allCompleted = allSnaps.All(IsCompleted);
 
-            string[] snapshotStates = ec2.GetSnapshotsById(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
+            string[] snapshotStates = ec2.DescribeSnapshots(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
                                          .Select(s => s.snapshotId + " - " + s.status)
                                          .ToArray();
             Logger.Debug("All Snapshots {0}", string.Join(", ", snapshotStates));
@@ -394,7 +394,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     private void CreateImage(CloudVMBackupEC2SnapshotData[] snapshots)
     {
-        string[] snapshotIds = ec2.GetSnapshotsById(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
+        string[] snapshotIds = ec2.DescribeSnapshots(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
                                   .Select(s => s.snapshotId)
                                   .ToArray();
         Logger.Debug("Snapshots: {0}", string.Join(", ", snapshotIds));
@@ -645,7 +645,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     protected bool CheckImportImageTask(string importTaskId, out string imageId)
     {
-        var tasks = ec2.GetImportTasks(EC2ClientConnection, null, CancelToken);
+        var tasks = ec2.DescribeImportImageTasks(EC2ClientConnection, null, CancelToken);
         var importImageTask = tasks.ToList().FirstOrDefault(t => t.importTaskId == importTaskId);
         if (importImageTask == null) throw new DiskImageFatalException(string.Format("Can't find importTask {0}", importTaskId));
 
@@ -751,7 +751,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                                 List<ImageEbs> list = new List<ImageEbs>();
                                 try
                                 {
-                                    Image image = ec2.GetEC2Images(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken).FirstOrDefault();
+                                    Image image = ec2.DescribeImages(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken).FirstOrDefault();
 
                                     if (image != null && image.blockDeviceMappings != null)
                                     {
@@ -775,7 +775,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                                 // image is gone, so this polls until the image id no longer
                                 // appears in the image list, then pauses a further 10 seconds
                                 // before deleting.
-                                WaitUntil(() => ec2.GetEC2Images(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken)
+                                WaitUntil(() => ec2.DescribeImages(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken)
                                                    .All(image => image.imageId != backupData.ImageId));
 
                                 Thread.Sleep(TimeSpan.FromSeconds(10));

@@ -23,7 +23,7 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
     }
 
     protected override void OnBeforeRestore() {
-        _ec2Agent.GetConnect(false).SetChunkSize(-1);
+        _ec2Agent.GetSettings(false).SetChunkSize(-1);
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string filePath) {

@@ -36,7 +36,7 @@ internal class GceRestoreStep : DiskImageRestore
 
 		var copyPath = new DiskUploadTask(destination, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
 
-		Runner.AddStream(copyPath);
+		Runner.Add(copyPath);
 	}
 
 	protected override void OnCompleted()
@@ -45,7 +45,7 @@ internal class GceRestoreStep : DiskImageRestore
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Cleanup is queued after all disk uploads, so Runner.Execute runs it once they have been
 		// added.
-		Runner.AddStream(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(Log)));
+		Runner.Add(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(Log)));
 		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Logger.Info(LocalizedStrings.Messages.DownloadFinished());

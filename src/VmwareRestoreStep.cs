@@ -58,7 +58,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         sourceToCopy = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), serverStream, true);
         RestoreTasks.Add(sourceToCopy);
         copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
-        Runner.AddStream(copyPatch);
+        Runner.Add(copyPatch);
     }
 
     protected override void OnBeforeRestore()

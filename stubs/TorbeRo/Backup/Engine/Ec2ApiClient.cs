@@ -57,11 +57,6 @@ namespace TorbeRo.Backup.Engine
             return new[] { new Reservation { instances = LoadAll<Instance>("instances", instanceIds).ToArray() } };
         }
 
-        public IEnumerable<Reservation> GetInstancesInfo(Ec2Connection connection, string[] instanceIds, abh cancel)
-        {
-            return DescribeInstances(connection, instanceIds, cancel);
-        }
-
         /// <summary>
         /// Starts an instance from the image. shutdownTerminates makes the instance terminate when
         /// its system shuts down; blockDeviceMappings, when given, add volumes made from snapshots.
@@ -159,11 +154,6 @@ namespace TorbeRo.Backup.Engine
             return LoadAll<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot>("snapshots", snapshotIds);
         }
 
-        public IEnumerable<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot> GetSnapshotsById(Ec2Connection connection, string[] snapshotIds, abh cancel)
-        {
-            return DescribeSnapshots(connection, snapshotIds, cancel);
-        }
-
         public DeleteSnapshotResponse DeleteSnapshot(Ec2Connection connection, string snapshotId, abh cancel)
         {
             if (!File.Exists(FileOf("snapshots", snapshotId)))
@@ -203,11 +193,6 @@ namespace TorbeRo.Backup.Engine
             return LoadAll<Image>("images", filters != null && filters.TryGetValue("image-id", out imageId) ? new[] { imageId } : null);
         }
 
-        public IEnumerable<Image> GetEC2Images(Ec2Connection connection, Dictionary<string, string> filters, string[] owners, abh cancel)
-        {
-            return DescribeImages(connection, filters, owners, cancel);
-        }
-
         public DeregisterImageResponse DeregisterImage(Ec2Connection connection, string imageId, abh cancel)
         {
             File.Delete(FileOf("images", imageId));
@@ -227,11 +212,6 @@ namespace TorbeRo.Backup.Engine
         public IEnumerable<ImportImageTask> DescribeImportImageTasks(Ec2Connection connection, string[] importTaskIds, abh cancel)
         {
             return LoadAll<ImportImageTask>("import-tasks", importTaskIds);
-        }
-
-        public IEnumerable<ImportImageTask> GetImportTasks(Ec2Connection connection, string[] importTaskIds, abh cancel)
-        {
-            return DescribeImportImageTasks(connection, importTaskIds, cancel);
         }
 
         public void CreateTags(Ec2Connection connection, string[] resourceIds, Tag[] tags, abh cancel)

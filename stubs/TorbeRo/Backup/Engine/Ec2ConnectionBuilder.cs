@@ -11,19 +11,9 @@ namespace TorbeRo.Backup.Engine
             return this;
         }
 
-        public Ec2ConnectionBuilder SetRegion(string regionName)
-        {
-            return SetRegionName(regionName);
-        }
-
         public Ec2Connection Build()
         {
             return new Ec2Connection(regionName);
-        }
-
-        public Ec2Connection GetApiClient()
-        {
-            return Build();
         }
     }
 }

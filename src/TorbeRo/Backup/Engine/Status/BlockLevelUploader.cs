@@ -257,11 +257,6 @@ namespace TorbeRo.Backup.Engine.Status
             Add(job, priority);
         }
 
-        public void AddStream(IJob job)
-        {
-            Add(job);
-        }
-
         public void AddDownloader(IJob job)
         {
             Add(job);

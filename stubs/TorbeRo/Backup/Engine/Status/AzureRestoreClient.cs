@@ -36,10 +36,5 @@ namespace TorbeRo.Backup.Engine.Status
         {
             return settings;
         }
-
-        public CloudTransferSettings GetConnect(bool reconnect)
-        {
-            return GetStorageClient(reconnect);
-        }
     }
 }

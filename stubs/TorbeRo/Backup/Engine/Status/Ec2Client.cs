@@ -29,30 +29,15 @@ namespace TorbeRo.Backup.Engine.Status
             return apiClient;
         }
 
-        public Ec2ApiClient GetEC2WrapperInstance()
-        {
-            return CreateApiClient();
-        }
-
         public Ec2ConnectionBuilder GetEndpointBuilder()
         {
             return new Ec2ConnectionBuilder().SetRegionName(args == null ? null : args.RegionName);
-        }
-
-        public Ec2ConnectionBuilder GetEC2ClientConnectionInstance()
-        {
-            return GetEndpointBuilder();
         }
 
         /// <summary>The transfer settings of the client; reconnect is ignored by the stand-in.</summary>
         public CloudTransferSettings GetSettings(bool reconnect)
         {
             return settings;
-        }
-
-        public CloudTransferSettings GetConnect(bool reconnect)
-        {
-            return GetSettings(reconnect);
         }
 
         public CloudTransferSettings GetS3OutputStream(bool reconnect)
