@@ -39,11 +39,11 @@ class AzureRestoreJob :
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string filePath) {
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToAzure.InstancePlanTag = RestorePlan.Name;
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToAzure.InstanceNameTag = Plan().GetActualConnection().BackupPath + Resource.strWinsdskexevdsk;
+        RestorePlan.RestoreToAzure.InstancePlanTag = RestorePlan.Name;
+        RestorePlan.RestoreToAzure.InstanceNameTag = Plan().GetActualConnection().BackupPath + Resource.strWinsdskexevdsk;
 
         // Blob-only restores upload disks without creating a machine.
-        var createVm = ((RestoreDiskImagePlanBase) RestorePlan).RestoreToAzure.AzureRestoreType !=
+        var createVm = RestorePlan.RestoreToAzure.AzureRestoreType !=
                            RestoreToAzureArgs.AzureRestoreTypeEnum.AzureBlob;
 
         Logger.Info(Resource.strStartCheckingOsDisk);

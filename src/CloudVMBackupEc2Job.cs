@@ -199,7 +199,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         retentionSettings.RetentionTime = VMBackupEC2Plan.SnapshotsRetentionTime;
 
         RetentionTask retentionTask = new RetentionTask(retentionSettings, history, ((BackupRunner2)this).EnsureCounters());
-        ((IBackupRequest)retentionTask).SetCancelable(CancelToken);
+        retentionTask.SetCancelable(CancelToken);
 
         return CollectDeleteItems(retentionTask);
     }
@@ -577,13 +577,13 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                     string tempMetadataPath = BackupPathHelper.GetTempPath();
                     SerializeHelper<CloudVMBackupEC2Data>.ToXml(tempMetadataPath, metadata, null, false);
-                    ((ChangeDateSetter)new BackupMetadataFile(tempMetadataPath)).SetFileUtcTimes(DateTime.UtcNow);
+                    new BackupMetadataFile(tempMetadataPath).SetFileUtcTimes(DateTime.UtcNow);
 
                     // The metadata record is uploaded unencrypted so retention can read it back;
                     // this changes the shared settings for later uploads in the same run.
                     settings.UseEncryption = false;
                     Connection2.SetBackupOptions(true, settings);
-                    ((BackupFileUploader)client).BackupFile(new FileRequest(tempMetadataPath, BuildBackupPath(true, CloudVMBackupEC2Data.GetMetafileName), CancelToken), false);
+                    client.BackupFile(new FileRequest(tempMetadataPath, BuildBackupPath(true, CloudVMBackupEC2Data.GetMetafileName), CancelToken), false);
 
                     UploadManager.WaitForCompletion();
                     UploadManager.UploadHistory();

@@ -19,7 +19,7 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
     readonly Ec2Client _ec2Agent;
     protected readonly List<Ec2DiskUpload> Ec2Disks = new List<Ec2DiskUpload>();
     public Ec2RestoreJob(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
-        _ec2Agent = new Ec2Client(new ClientConfigFactory(), ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2);
+        _ec2Agent = new Ec2Client(new ClientConfigFactory(), RestorePlan.RestoreToEC2);
     }
 
     protected override void OnBeforeRestore() {
@@ -27,19 +27,19 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string filePath) {
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstancePlanTag = filePath;
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstanceNameTag = filePath;
+        RestorePlan.RestoreToEC2.InstancePlanTag = filePath;
+        RestorePlan.RestoreToEC2.InstanceNameTag = filePath;
         Logger.Info(Resource.strStartCheckingOsDisk);
 
         var sm = new Ec2DiskUpload(new DiskContentStream(disk.Content, filePath, disk.Geometry, null), _ec2Agent,
-            ((RestoreDiskImagePlanBase)RestorePlan).RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
+            RestorePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
         Ec2Disks.Add(sm);
         // WaitIfPaused serves as the progress callback for the upload.
         DiskUploadTask sh = new DiskUploadTask(sm, Connection2, WaitIfPaused);
         Runner.Add(sh);
     }
     protected override void FinishRestore(string versionName) {
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstanceNameTag = versionName;
+        RestorePlan.RestoreToEC2.InstanceNameTag = versionName;
         Status3().Save(ExecutionStatus.Running);
         Logger.Info(Resource.strCreateVirtualMachineStart);
         Runner.Add(new EC2InstanceHandler(Ec2Disks, _ec2Agent, UpdateMessage));

@@ -14,7 +14,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
     protected readonly List<GceDiskUpload> PendingDisks = new List<GceDiskUpload>();
 
     public VmGceRestoreTask(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
-        client = new GceRestoreClient(new ClientConfigFactory(), ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE);
+        client = new GceRestoreClient(new ClientConfigFactory(), RestorePlan.RestoreToGCE);
     }
 
     /// <summary>
@@ -25,8 +25,8 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string diskName) {
-        ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.InstancePlanTag = ((BasePlan)RestorePlan).Name;
-        ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.dc();
+        RestorePlan.RestoreToGCE.InstancePlanTag = RestorePlan.Name;
+        RestorePlan.RestoreToGCE.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.dc();
 
         Logger.a(LocalizedStrings.Messages.Ew());
         Logger.a(LocalizedStrings.Messages.fz());
@@ -36,7 +36,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
         bool isSystemDisk = ResultHelper.FindInFileSystems<bool>(disk, SystemDiskCheck, false);
         // Drivers are injected only into the system disk, and only when the OS type is undefined
         // and the restore type is not Snapshot.
-        bool skipDrivers = (((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.OSType != OSType.Undefined || ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.GCERestoreType == RestoreToGCEArgs.GCERestoreTypeEnum.Snapshot);
+        bool skipDrivers = (RestorePlan.RestoreToGCE.OSType != OSType.Undefined || RestorePlan.RestoreToGCE.GCERestoreType == RestoreToGCEArgs.GCERestoreTypeEnum.Snapshot);
         if (!skipDrivers) {
             skipDrivers = !isSystemDisk;
         }
@@ -46,23 +46,23 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
         // uploaded before any data disk.
         if (isSystemDisk) {
             PendingDisks.Insert(0, upload);
-            Runner.A((BackupItem)uploadJob, 0);
+            Runner.A(uploadJob, 0);
         } else {
             PendingDisks.Add(upload);
-            Runner.A((IJob)uploadJob);
+            Runner.A(uploadJob);
         }
     }
 
     protected override void FinishRestore(string instanceName) {
-        ((RestoreDiskImagePlanBase)RestorePlan).RestoreToGCE.InstanceNameTag = instanceName;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.Running);
+        RestorePlan.RestoreToGCE.InstanceNameTag = instanceName;
+        Status3().Save(ExecutionStatus.Running);
 
         Logger.a(LocalizedStrings.Messages.EX());
 
         // The cleanup job gets every pending disk in order and reports progress through
         // UpdateDescription.
         Runner.A(new GceCleanupJob(PendingDisks, client, UpdateDescription));
-        ((CopyStatus)Status3()).Description = LocalizedStrings.Messages.Bn();
+        Status3().Description = LocalizedStrings.Messages.Bn();
         Runner.n();
 
         Logger.a(LocalizedStrings.Messages.Ex());
@@ -79,7 +79,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
     };
 
     void UpdateDescription(string description) {
-        ((CopyStatus)Status3()).Description = description;
-        ((CopyStatus)Status3()).SaveAlways();
+        Status3().Description = description;
+        Status3().SaveAlways();
     }
 }
