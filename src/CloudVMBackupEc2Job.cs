@@ -21,7 +21,7 @@ using TorbeRo.S3Client.EC2.XmlSyntax;
 internal class CloudVMBackupEc2Job : CloudBackupEngine
 {
     private CloudVMBackupEC2Plan VMBackupEC2Plan { get; set; }
-    private Ec2Client helper;
+    private Ec2Client ec2ClientFactory;
     private Ec2Connection EC2ClientConnection;
     private Ec2ApiClient ec2;
     protected BackupFileSettings settings;
@@ -34,9 +34,9 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         : base(backupPlan)
     {
         VMBackupEC2Plan = backupPlan;
-        helper = new Ec2Client(new ClientConfigFactory(), VMBackupEC2Plan.EC2Args);
-        ec2 = helper.CreateApiClient();
-        EC2ClientConnection = helper.GetEndpointBuilder().SetRegionName(VMBackupEC2Plan.EC2Args.RegionName).Build();
+        ec2ClientFactory = new Ec2Client(new ClientConfigFactory(), VMBackupEC2Plan.EC2Args);
+        ec2 = ec2ClientFactory.CreateApiClient();
+        EC2ClientConnection = ec2ClientFactory.GetEndpointBuilder().SetRegionName(VMBackupEC2Plan.EC2Args.RegionName).Build();
     }
 
     private void PrepairBackup(string backupPath)
@@ -159,7 +159,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             // Shadow copies are taken before cloud snapshots so the local metadata dump is read
             // from the same point in time. The finally block releases them on every disk in the
             // list, even if creation failed partway.
-            GetShadow(scsiDiskInfo);
+            CreateShadows(scsiDiskInfo);
             this.cloudVMBackupEC2Data.Snapshots = CreateSnapshots(instanceId, cloudVMBackupEC2Data.Disks);
             WaitForSnapshotCompleted(cloudVMBackupEC2Data.Snapshots);
 
@@ -236,10 +236,10 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
     }
 
     /// <summary>
-    /// This hides the base member. It creates the restore client once, on first use, and also sets
-    /// the global decryption password from the plan.
+    /// Creates the restore client once, on first use, and also sets the global decryption password
+    /// from the plan.
     /// </summary>
-    protected new BlockLevelUploader IsGfsJobSelected()
+    protected BlockLevelUploader EnsureRestoreClient()
     {
         if (restoreClient == null)
         {
@@ -252,7 +252,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         return restoreClient;
     }
 
-    private void GetShadow(List<DiskImageDisk> disks)
+    private void CreateShadows(List<DiskImageDisk> disks)
     {
         foreach (DiskImageDisk disk in disks)
         {
@@ -301,7 +301,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         // that volume gets no snapshot.
         if (deviceName == "/dev/sda1")
         {
-            var diskinfo = allDisks.FirstOrDefault(IsPoinstingOn);
+            var diskinfo = allDisks.FirstOrDefault(IsAtScsiTargetZero);
             if (diskinfo != null) return diskinfo.DiskId;
             return null;
         }
@@ -467,8 +467,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         {
             // A random GUID in the folder name keeps concurrent or leftover dumps from colliding
             // in the shared store.
-            string health = string.Concat("SharedMft_", Guid.NewGuid(), AlohaFileSystemHelper.PathSeparator);
-            Logger.Debug("Create shared folder " + health);
+            string sharedFolder = string.Concat("SharedMft_", Guid.NewGuid(), AlohaFileSystemHelper.PathSeparator);
+            Logger.Debug("Create shared folder " + sharedFolder);
 
             foreach (var disk in allDisks)
             {
@@ -479,7 +479,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                 foreach (var vol in disk.GetVolumes().Where(IsNTFSVolume))
                 {
-                    string fileName = BackupPathHelper.Combine(health, instanceId, disk.GetShadowLocalPath(vol, HistoryPathHelper.CloudVMBackupEC2FolderName)) + ".mft";
+                    string fileName = BackupPathHelper.Combine(sharedFolder, instanceId, disk.GetShadowLocalPath(vol, HistoryPathHelper.CloudVMBackupEC2FolderName)) + ".mft";
                     ArchiveStore.CreateDirectory(BackupPathHelper.GetDirectory(fileName), false);
 
                     using (DiscUtils.Streams.SparseStream shadowStream = disk.GetBitLockerShadowStream(vol))
@@ -541,7 +541,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             Status3().Description = string.Empty;
             Status3().Save(ExecutionStatus.Compressing);
 
-            return BackupPathHelper.Combine(health, instanceId, HistoryPathHelper.CloudVMBackupEC2FolderName);
+            return BackupPathHelper.Combine(sharedFolder, instanceId, HistoryPathHelper.CloudVMBackupEC2FolderName);
         }
 
         return string.Empty;
@@ -679,7 +679,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             || VMBackupEC2Plan.SnapshotsRetentionNumberOfVersions != Int32.MaxValue
             || VMBackupEC2Plan.SnapshotsRetentionTime != TimeSpan.MaxValue)
         {
-            IsGfsJobSelected();
+            EnsureRestoreClient();
             Transfer.InitRestoreClient();
 
             string metafilePath = CloudVMBackupEC2Data.GetMetafilePath;
@@ -693,7 +693,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             // Versions are sorted oldest first and then reversed, so index 0 is the newest.
             // Skip(N) therefore keeps the N newest, e.g. with 7 versions and N = 3 the 4 oldest
             // are picked.
-            List<BackupVersion> files = entry.GetVersions().OrderBy(ExpirationDatetime).ToList();
+            List<BackupVersion> files = entry.GetVersions().OrderBy(BackupDateUtc).ToList();
             Logger.Debug(string.Format("Files to process {0}", files.Count));
             files.Reverse();
 
@@ -893,78 +893,78 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     protected override string GetEventLogMessage()
     {
-        StringBuilder path = new StringBuilder();
-        path.Append("Product: ");
-        path.Append(EngineSettings.ProductName);
-        path.Append(Environment.NewLine);
-        path.Append("Version: ");
-        path.Append(Assembly.GetExecutingAssembly().GetName().Version.ToString());
-        path.Append(Environment.NewLine);
-        path.Append("Plan: ");
-        path.Append(Plan().Name);
-        path.Append(Environment.NewLine);
-        path.Append("Backup path: ");
-        path.Append(Plan().GetActualConnection().BackupPath);
-        path.Append(Environment.NewLine);
-        path.Append("Bucket: ");
-        path.Append(Plan().GetActualConnection().Bucket);
-        path.Append(Environment.NewLine);
-        path.Append(Environment.NewLine);
+        StringBuilder message = new StringBuilder();
+        message.Append("Product: ");
+        message.Append(EngineSettings.ProductName);
+        message.Append(Environment.NewLine);
+        message.Append("Version: ");
+        message.Append(Assembly.GetExecutingAssembly().GetName().Version.ToString());
+        message.Append(Environment.NewLine);
+        message.Append("Plan: ");
+        message.Append(Plan().Name);
+        message.Append(Environment.NewLine);
+        message.Append("Backup path: ");
+        message.Append(Plan().GetActualConnection().BackupPath);
+        message.Append(Environment.NewLine);
+        message.Append("Bucket: ");
+        message.Append(Plan().GetActualConnection().Bucket);
+        message.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
-        path.Append("Duration: ");
+        message.Append("Duration: ");
 
-        path.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
-        path.Append(Environment.NewLine);
+        message.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        message.Append(Environment.NewLine);
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
-            path.Append("User: ");
-            path.Append(EngineSettings.Instance.NotificationSettings.UserName);
-            path.Append(Environment.NewLine);
+            message.Append("User: ");
+            message.Append(EngineSettings.Instance.NotificationSettings.UserName);
+            message.Append(Environment.NewLine);
         }
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.Email))
         {
-            path.Append("Email: ");
-            path.Append(EngineSettings.Instance.NotificationSettings.Email);
-            path.Append(Environment.NewLine);
+            message.Append("Email: ");
+            message.Append(EngineSettings.Instance.NotificationSettings.Email);
+            message.Append(Environment.NewLine);
         }
 
-        path.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
-        path.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
-        path.Append("Snapshots created: ");
+        message.Append("Snapshots created: ");
         // A run that failed before snapshots were made (or before its data was set) counts none.
-        path.Append(cloudVMBackupEC2Data == null || cloudVMBackupEC2Data.Snapshots == null ? 0 : cloudVMBackupEC2Data.Snapshots.Length);
-        path.Append(Environment.NewLine);
+        message.Append(cloudVMBackupEC2Data == null || cloudVMBackupEC2Data.Snapshots == null ? 0 : cloudVMBackupEC2Data.Snapshots.Length);
+        message.Append(Environment.NewLine);
         if (cloudVMBackupEC2Data != null && !string.IsNullOrEmpty(cloudVMBackupEC2Data.ImageId))
         {
-            path.Append("Image created: ");
-            path.Append(cloudVMBackupEC2Data.ImageId);
-            path.Append(Environment.NewLine);
+            message.Append("Image created: ");
+            message.Append(cloudVMBackupEC2Data.ImageId);
+            message.Append(Environment.NewLine);
         }
 
-        path.Append("Files Uploaded: ");
-        path.Append(Status3().TotalUploadedFileCount);
-        path.Append(Environment.NewLine);
-        path.Append("Files Deleted: ");
-        path.Append(Status3().TotalDeletedFileCount);
-        path.Append(Environment.NewLine);
+        message.Append("Files Uploaded: ");
+        message.Append(Status3().TotalUploadedFileCount);
+        message.Append(Environment.NewLine);
+        message.Append("Files Deleted: ");
+        message.Append(Status3().TotalDeletedFileCount);
+        message.Append(Environment.NewLine);
 
-        path.Append(Environment.NewLine);
-
-
-
-        path.Append("Total bytes uploaded: ");
-        path.Append(Status3().TotalUploadedFileSize);
-        path.Append(Environment.NewLine);
-        path.Append("Errors: ");
-        path.Append(Label());
-        path.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
 
-        path.Append(Environment.NewLine);
 
-        return path.ToString();
+        message.Append("Total bytes uploaded: ");
+        message.Append(Status3().TotalUploadedFileSize);
+        message.Append(Environment.NewLine);
+        message.Append("Errors: ");
+        message.Append(Label());
+        message.Append(Environment.NewLine);
+
+
+        message.Append(Environment.NewLine);
+
+        return message.ToString();
     }
 
     private void ConnectivityChanged(object sender, EventArgs e)
@@ -1002,7 +1002,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         return vol.FileSystemType == FileSystemType.NTFS;
     }
 
-    private static bool IsPoinstingOn(DiskInfoCommunication d)
+    private static bool IsAtScsiTargetZero(DiskInfoCommunication d)
     {
         ushort? scsiTargetID = d.SCSITargetId;
         // Lifted comparison with a null value gives false, so a disk with no SCSI target id never
@@ -1016,7 +1016,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         return !string.IsNullOrEmpty(tag.value);
     }
 
-    private static DateTime ExpirationDatetime(BackupVersion info)
+    private static DateTime BackupDateUtc(BackupVersion info)
     {
         return info.BackupDateUTC;
     }

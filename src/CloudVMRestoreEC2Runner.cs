@@ -44,7 +44,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	{
 		Status3().Save(default(ExecutionStatus));
 
-		EnsureCounters();
+		SetDefaultChunkSize();
 		PrepareBackup();
 		base.EnsureRunner();
 
@@ -553,7 +553,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		}
 	}
 
-	protected void EnsureCounters()
+	protected void SetDefaultChunkSize()
 	{
 		// -1 is passed as the chunk size for this client's settings.
 		m_ec2ClientFactory.GetSettings(false).SetChunkSize(-1L);
