@@ -38,7 +38,7 @@ class AzureRestoreJob :
         Logger.Info(Resource.strCreateVirtualMachineEnd);
     }
 
-    protected override void RestoreDisk(VirtualDisk disk, string filePath) {
+    protected override void RestoreDisk(VirtualDisk disk, string diskName) {
         RestorePlan.RestoreToAzure.InstancePlanTag = RestorePlan.Name;
         RestorePlan.RestoreToAzure.InstanceNameTag = Plan().GetActualConnection().BackupPath + Resource.strWinsdskexevdsk;
 
@@ -55,17 +55,17 @@ class AzureRestoreJob :
         }, false);
         Logger.Info(Resource.strCheckingOsDisk);
 
-        var sm = new AzureDiskUpload(new DiskContentStream(disk.Content, filePath, disk.Geometry, null), _azureAgent, createVm, createVm);
-        DiskUploadTask sh = new DiskUploadTask(sm, Connection2, UpdateMessage);
+        var upload = new AzureDiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), _azureAgent, createVm, createVm);
+        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, UpdateMessage);
         // The OS disk goes to the front of both the queue and the runner, so it is uploaded and
         // attached first.
         if (isOsDisk) {
-            _queue.Insert(0, sm);
-            Runner.Add(sh, 0);
+            _queue.Insert(0, upload);
+            Runner.Add(uploadTask, 0);
             return;
         }
-        _queue.Add(sm);
-        Runner.Add(sh);
+        _queue.Add(upload);
+        Runner.Add(uploadTask);
     }
 
     void UpdateMessage(string message) {

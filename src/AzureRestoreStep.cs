@@ -9,13 +9,13 @@ using TorbeRo.Backup.Engine.Status;
 /// </summary>
 internal class AzureRestoreStep : DiskImageRestore
 {
-	private AzureRestoreClient _manager;
-	private readonly List<AzureDiskUpload> _streamParts = new List<AzureDiskUpload>();
+	private AzureRestoreClient _azureClient;
+	private readonly List<AzureDiskUpload> _uploads = new List<AzureDiskUpload>();
 
 	public AzureRestoreStep(RestoreDiskImagePlan plan)
 		: base(plan)
 	{
-		_manager = new AzureRestoreClient(new ClientConfigFactory(), DiskImagePlan.RestoreToAzure);
+		_azureClient = new AzureRestoreClient(new ClientConfigFactory(), DiskImagePlan.RestoreToAzure);
 	}
 
 	protected override void PrepareSourceDisk(RestoreDisk restoreDisk)
@@ -33,10 +33,10 @@ internal class AzureRestoreStep : DiskImageRestore
 		bool createMissingItems = DiskImagePlan.RestoreToAzure.AzureRestoreType != RestoreToAzureArgs.AzureRestoreTypeEnum.FullBackup;
 		Logger.Info(LocalizedStrings.Messages.StartingRestoreToAzureHost());
 
-		var sourceToCopy = new AzureDiskUpload(new DiskRestoreAdapter(restoreDisk), _manager, createMissingItems, createMissingItems);
-		_streamParts.Add(sourceToCopy);
-		var copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(LogAction));
-		Runner.Add(copyPatch);
+		var upload = new AzureDiskUpload(new DiskRestoreAdapter(restoreDisk), _azureClient, createMissingItems, createMissingItems);
+		_uploads.Add(upload);
+		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(LogAction));
+		Runner.Add(uploadTask);
 	}
 
 	protected override void OnCompleted()
@@ -45,7 +45,7 @@ internal class AzureRestoreStep : DiskImageRestore
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Finalization gets the full list of uploads, so it must be queued after every disk is
 		// prepared.
-		Runner.Add(new AzureFinalizeTask(_streamParts, _manager, new AzureFinalizeTask.AzureFinalizeCallback(FinalizeLogAction)));
+		Runner.Add(new AzureFinalizeTask(_uploads, _azureClient, new AzureFinalizeTask.AzureFinalizeCallback(FinalizeLogAction)));
 		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Status3().Save(ExecutionStatus.Syncing);
@@ -55,7 +55,7 @@ internal class AzureRestoreStep : DiskImageRestore
 	protected override void OnStarting()
 	{
 		// A chunk size of -1 is set on the storage client before any disk upload begins.
-		_manager.GetStorageClient(false).SetChunkSize(-1L);
+		_azureClient.GetStorageClient(false).SetChunkSize(-1L);
 	}
 
 	private void LogAction(string message)

@@ -26,17 +26,17 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
         _ec2Agent.GetSettings(false).SetChunkSize(-1);
     }
 
-    protected override void RestoreDisk(VirtualDisk disk, string filePath) {
-        RestorePlan.RestoreToEC2.InstancePlanTag = filePath;
-        RestorePlan.RestoreToEC2.InstanceNameTag = filePath;
+    protected override void RestoreDisk(VirtualDisk disk, string diskName) {
+        RestorePlan.RestoreToEC2.InstancePlanTag = diskName;
+        RestorePlan.RestoreToEC2.InstanceNameTag = diskName;
         Logger.Info(Resource.strStartCheckingOsDisk);
 
-        var sm = new Ec2DiskUpload(new DiskContentStream(disk.Content, filePath, disk.Geometry, null), _ec2Agent,
+        var upload = new Ec2DiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), _ec2Agent,
             RestorePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
-        Ec2Disks.Add(sm);
+        Ec2Disks.Add(upload);
         // WaitIfPaused serves as the progress callback for the upload.
-        DiskUploadTask sh = new DiskUploadTask(sm, Connection2, WaitIfPaused);
-        Runner.Add(sh);
+        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, WaitIfPaused);
+        Runner.Add(uploadTask);
     }
     protected override void FinishRestore(string versionName) {
         RestorePlan.RestoreToEC2.InstanceNameTag = versionName;

@@ -26,17 +26,17 @@ internal class GceRestoreStep : DiskImageRestore
 		DiskImagePlan.RestoreToGCE.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.GceInstanceNameSuffix();
 		Logger.Info(LocalizedStrings.Messages.InCurrentVersionGcePlan());
 
-		bool isFullStream = DiskImagePlan.RestoreToGCE.GCERestoreType ==
+		bool isFullBackup = DiskImagePlan.RestoreToGCE.GCERestoreType ==
 		                    RestoreToGCEArgs.GCERestoreTypeEnum.FullBackup;
 
 		// The third argument is true for every restore type except FullBackup.
-		var destination = new GceDiskUpload(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullStream, _gceClient.Config.DriversUrl);
+		var upload = new GceDiskUpload(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullBackup, _gceClient.Config.DriversUrl);
 
-		RestoreTasks.Add(destination);
+		RestoreTasks.Add(upload);
 
-		var copyPath = new DiskUploadTask(destination, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
 
-		Runner.Add(copyPath);
+		Runner.Add(uploadTask);
 	}
 
 	protected override void OnCompleted()

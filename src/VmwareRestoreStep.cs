@@ -15,7 +15,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 {
     private Version _esxiVersion;
     private readonly RestoreToVMwareArgs _restoreToVmWareConfig;
-    private readonly RestoreDisk[] _restoreConfig;
+    private readonly RestoreDisk[] _restoreDisks;
     private List<DiskBackupItem> _allDiskInfo;
     private string _vmPath;
     private string _thumbprint;
@@ -25,15 +25,15 @@ internal class VmwareRestoreStep : DiskImageRestore
         : base(plan)
     {
         _restoreToVmWareConfig = plan.RestoreToVMware;
-        _restoreConfig = plan.RestoreDiskConfiguration;
+        _restoreDisks = plan.RestoreDiskConfiguration;
     }
 
     protected override void PrepareSourceDisk(RestoreDisk restoreDisk)
     {
         DiskBackupItem sourceDisk;
-        EsxiConnection serverStream;
-        VmwareRestoreTask sourceToCopy;
-        DiskUploadTask copyPatch;
+        EsxiConnection connection;
+        VmwareRestoreTask restoreTask;
+        DiskUploadTask uploadTask;
 
         Logger.Info(LocalizedStrings.Messages.PreparingRestoreDiskName(), restoreDisk.Name);
 
@@ -44,7 +44,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         // Uses the server version read in PrepareVirtualMachine.
         ESXiAccessorBase.CreateInstance(_esxiVersion, EngineSettings.RunTimeDirectory);
 
-        serverStream = new EsxiConnection(
+        connection = new EsxiConnection(
             _restoreToVmWareConfig.Host,
             _restoreToVmWareConfig.Login,
             _restoreToVmWareConfig.Password,
@@ -55,10 +55,10 @@ internal class VmwareRestoreStep : DiskImageRestore
             _thumbprint,
             CancelToken);
 
-        sourceToCopy = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), serverStream, true);
-        RestoreTasks.Add(sourceToCopy);
-        copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
-        Runner.Add(copyPatch);
+        restoreTask = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), connection, true);
+        RestoreTasks.Add(restoreTask);
+        uploadTask = new DiskUploadTask(restoreTask, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+        Runner.Add(uploadTask);
     }
 
     protected override void OnBeforeRestore()
@@ -72,7 +72,7 @@ internal class VmwareRestoreStep : DiskImageRestore
     {
         // Set names to restore disks
         int index = 0;
-        foreach (var restoreDisk in _restoreConfig)
+        foreach (var restoreDisk in _restoreDisks)
         {
             // Names are numbered from 1 in configuration order, and the VM disks are created under
             // these same names so uploads can find them.
@@ -132,7 +132,7 @@ internal class VmwareRestoreStep : DiskImageRestore
                                  GuestId = guestOs.GetId()
                              };
             vmInfo.SetVmLocation(dataStore.GetName(), _restoreToVmWareConfig.VmName);
-            vmInfo.AddVirtualDisks(_restoreConfig.Select(d => new VMConfigESXi.DiskConfig
+            vmInfo.AddVirtualDisks(_restoreDisks.Select(d => new VMConfigESXi.DiskConfig
                                                                   {
                                                                       Name = d.Name,
                                                                       Capacity = d.Capacity,
