@@ -139,7 +139,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             {
                 // Plan volumes without a disk id, or whose id matches no local disk, are dropped
                 // without error, so the selection can end up empty.
-                var selectedVolume = scsiDiskInfo.FirstOrDefault(d => volume.DiskId != null&& d.GetId() == volume.DiskId.GetValueOrDefault());
+                var selectedVolume = scsiDiskInfo.FirstOrDefault(d => volume.DiskId != null&& d.GetDiskId() == volume.DiskId.GetValueOrDefault());
 
                 if (selectedVolume != null)
                 {
@@ -256,8 +256,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
     {
         foreach (DiskImageDisk disk in disks)
         {
-            Logger.Debug("Create shadow {0}", disk.GetId());
-            Status3().Description = string.Format("Creating shadow copy for disk {0}", disk.GetId());
+            Logger.Debug("Create shadow {0}", disk.GetDiskId());
+            Status3().Description = string.Format("Creating shadow copy for disk {0}", disk.GetDiskId());
             Status3().Save(ExecutionStatus.CreatingVssSnapshot);
 
             disk.CreateShadow(true, VMBackupEC2Plan.DisableDASDIO, VMBackupEC2Plan.VSSProviderID, VMBackupEC2Plan.UsePersistentVss);
@@ -472,7 +472,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
             foreach (var disk in allDisks)
             {
-                string message = string.Format("Generate MFT File on {0}", disk.GetId());
+                string message = string.Format("Generate MFT File on {0}", disk.GetDiskId());
                 Logger.Debug(message);
                 Status3().Description = message;
                 Status3().Save(ExecutionStatus.Compressing);

@@ -60,11 +60,6 @@ namespace TorbeRo.Backup.Engine
             return new SubStream(file, Ownership.None, start, length);
         }
 
-        public Guid GetId()
-        {
-            return info.DiskId;
-        }
-
         public Guid GetDiskId()
         {
             return info.DiskId;
