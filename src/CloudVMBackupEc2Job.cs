@@ -206,7 +206,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     private void DownloadEntry(string metafilePath, BackupVersion version, Stream target)
     {
-        BackupMetafileDownload download = new BackupMetafileDownload(metafilePath, target, GetVolumeState.MFTHeader, version, version.CompressedSize);
+        BackupMetafileDownload download = new BackupMetafileDownload(metafilePath, target, MftDumpFormat.MFTHeader, version, version.CompressedSize);
 
         if (EnvironmentInfo.IsRestoreLimited())
         {
@@ -530,7 +530,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                             }
 
-                            fs.DumpMFTWithAttributes(null, GetVolumeState.MFTHeader);
+                            fs.DumpMFTWithAttributes(null, MftDumpFormat.MFTHeader);
                         }
 
                     }

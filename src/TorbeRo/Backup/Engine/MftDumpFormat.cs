@@ -1,6 +1,6 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class GetVolumeState
+    public static class MftDumpFormat
     {
         /// <summary>
         /// The text put before each line of an MFT dump; also the password of the EC2 metafile
