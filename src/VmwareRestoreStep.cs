@@ -90,7 +90,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         using (var session = (EsxiSession)client.Connect(settings))
         {
             _thumbprint = client.GetSslThumbprint();
-            _esxiVersion = session.GetServerInfo().GetVersion();
+            _esxiVersion = session.GetClient().GetApiVersion();
             var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
             // Find yields null when the datastore name does not match, and the restore then stops
             // here, before any machine of the same name is removed.
@@ -146,7 +146,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 
             Status3().Description = LocalizedStrings.Messages.AddingVm();
             Status3().SaveAlways();
-            EsxiVirtualMachine restoreToMachine = session.CreateVm(vmInfo, _restoreToVmWareConfig.VmName, host, dataStore, false, CancelToken);
+            EsxiVirtualMachine restoreToMachine = session.CreateVirtualMachine(vmInfo, _restoreToVmWareConfig.VmName, host, dataStore, false, CancelToken);
             _vmPath = restoreToMachine.GetConfigPath();
 
             Status3().Description = LocalizedStrings.Messages.GettingExistingMachineDisks();

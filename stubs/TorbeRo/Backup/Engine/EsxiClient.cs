@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// A client of the ESXi stand-in. Connect and OpenSession are one operation under the callers'
-    /// names; GetVersion and GetApiVersion are the host version.
+    /// names; GetApiVersion is the host version.
     /// </summary>
     public class EsxiClient
     {
@@ -39,11 +39,6 @@ namespace TorbeRo.Backup.Engine
         }
 
         public Version GetApiVersion()
-        {
-            return Version;
-        }
-
-        public Version GetVersion()
         {
             return Version;
         }

@@ -7,7 +7,7 @@ using TorbeRo.Backup.Engine.Status;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// An open session on the ESXi stand-in. CreateVm and CreateVirtualMachine are one operation;
+    /// An open session on the ESXi stand-in.
     /// Sw and GetVirtualMachines list the machines; A() and HostName name the host.
     /// </summary>
     public class EsxiSession : IEsxiSessionCore
@@ -23,11 +23,6 @@ namespace TorbeRo.Backup.Engine
         public string HostName { get; private set; }
 
         public EsxiClient GetClient()
-        {
-            return Provider;
-        }
-
-        public EsxiClient GetServerInfo()
         {
             return Provider;
         }
@@ -80,11 +75,6 @@ namespace TorbeRo.Backup.Engine
         public EsxiVirtualMachine CreateVirtualMachine(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)
         {
             return EsxiVirtualMachine.Create(config, name, datastore, keepDiskIdentity);
-        }
-
-        public EsxiVirtualMachine CreateVm(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)
-        {
-            return CreateVirtualMachine(config, name, datacenter, datastore, keepDiskIdentity, cancel);
         }
 
         public void Disconnect()
