@@ -82,7 +82,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         Status3().SaveAlways();
 
         var client = new EsxiClient();
-        var settings = (ConnectionSettings)client.CreateSettings();
+        var settings = client.CreateSettings();
         settings.SetHost(_restoreToVmWareConfig.Host);
         settings.SetLogin(_restoreToVmWareConfig.Login);
         settings.SetPassword(_restoreToVmWareConfig.Password);
@@ -91,7 +91,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         {
             _thumbprint = client.GetSslThumbprint();
             _esxiVersion = session.GetClient().GetApiVersion();
-            var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
+            var host = session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
             // Find yields null when the datastore name does not match, and the restore then stops
             // here, before any machine of the same name is removed.
             var dataStore = host.GetDatastores().Find(d => d.GetName() == _restoreToVmWareConfig.Datastore);
@@ -175,14 +175,14 @@ internal class VmwareRestoreStep : DiskImageRestore
             Logger.Info(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
 
             var client = new EsxiClient();
-            var settings = (ConnectionSettings)client.CreateSettings();
+            var settings = client.CreateSettings();
             settings.SetHost(_restoreToVmWareConfig.Host);
             settings.SetLogin(_restoreToVmWareConfig.Login);
             settings.SetPassword(_restoreToVmWareConfig.Password);
 
             using (var session = (EsxiSession)client.Connect(settings))
             {
-                var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
+                var host = session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
                 var machines = new List<VirtualMachine>(host.GetVirtualMachines(CancelToken));
                 var vm = (EsxiVirtualMachine)machines.Find(m => m.GetName() == _restoreToVmWareConfig.VmName);
                 if (vm != null)
