@@ -399,14 +399,14 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// </summary>
 	protected void WaitUntil(ConditionCheck condition)
 	{
-		var checkStatus = TimeSpan.FromMinutes(5);
-		// Starting one interval in the past makes the first comparison exceed checkStatus, so the
+		var checkInterval = TimeSpan.FromMinutes(5);
+		// Starting one interval in the past makes the first comparison exceed checkInterval, so the
 		// condition is evaluated right away instead of after five minutes.
-		var lastCheck = DateTime.Now - checkStatus;
+		var lastCheck = DateTime.Now - checkInterval;
 		bool done = false;
 		while (!CancelToken.Cancelled && !done)
 		{
-			if (DateTime.Now - lastCheck > checkStatus)
+			if (DateTime.Now - lastCheck > checkInterval)
 			{
 				done = condition();
 				lastCheck = DateTime.Now;
@@ -446,12 +446,12 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		// The out value is assigned on every poll, so after waiting ends it holds the image id
 		// reported by the final completed check.
 		imageID = res.imageId;
-		var isNotReady = res.status != Messages.ActiveStatus();
-		if (isNotReady && res.status != Messages.CompletedStatus())
+		var finished = res.status != Messages.ActiveStatus();
+		if (finished && res.status != Messages.CompletedStatus())
 		{
 			throw new DiskImageFatalException(res.statusMessage);
 		}
-		return isNotReady;
+		return finished;
 	}
 
 	/// <summary>
@@ -721,18 +721,18 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// Exceptions from a poll are logged and swallowed. loopState keeps its previous value, so
 	/// polling continues. An unreachable VM while still running counts as failure.
 	/// </summary>
-	protected RemoteDiskImageRestoreJob.PollOutcome WaitForRemoteExecution(IRemoteRestoreSession wmClient, RemoteExecParams execParams)
+	protected RemoteDiskImageRestoreJob.PollOutcome WaitForRemoteExecution(IRemoteRestoreSession remoteSession, RemoteExecParams execParams)
 	{
 		bool loopState = true;
 		do
 		{
 			try
 			{
-				loopState = ExecFileLevelRestore(wmClient, execParams);
+				loopState = PollFileLevelRestore(remoteSession, execParams);
 
 				if (CancelToken != null && CancelToken.Cancelled)
 				{
-					wmClient.StopBackup(execParams);
+					remoteSession.StopBackup(execParams);
 					return RemoteDiskImageRestoreJob.PollOutcome.Cancelled;
 				}
 			}
@@ -743,11 +743,11 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 			if (loopState)
 			{
-				if (!wmClient.IsVmAvailable(execParams))
+				if (!remoteSession.IsVmAvailable(execParams))
 				{
 					return RemoteDiskImageRestoreJob.PollOutcome.Failed;
 				}
-				var timeOut = wmClient.StatusCheckInterval();
+				var timeOut = remoteSession.StatusCheckInterval();
 				Thread.Sleep(TimeSpan.FromSeconds(timeOut));
 			}
 
@@ -764,10 +764,10 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// A null status ends polling, because loopState stays false. Otherwise, polling continues
 	/// while the remote status reports running.
 	/// </summary>
-	private bool ExecFileLevelRestore(IRemoteRestoreSession wmClient, RemoteExecParams execParams)
+	private bool PollFileLevelRestore(IRemoteRestoreSession remoteSession, RemoteExecParams execParams)
 	{
 		var loopState = false;
-		var status = wmClient.GetStatus(execParams);
+		var status = remoteSession.GetStatus(execParams);
 
 		if (status != null)
 		{
