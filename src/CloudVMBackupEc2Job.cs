@@ -143,9 +143,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                 if (selectedVolume != null)
                 {
-                    var dto = selectedVolume;
-                    diskinfo.Add(dto);
-                    disks.Add(dto.ToDiskinfoDto());
+                    diskinfo.Add(selectedVolume);
+                    disks.Add(selectedVolume.ToDiskinfoDto());
                 }
             }
 
@@ -880,9 +879,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         Logger.Info("Start filecleanup");
         Transfer.InitRestoreClient();
 
-        int count = 0;
         List<BrowseItem> allFiles = GetDeleteCommands(Transfer, VMBackupEC2Plan);
-        count = allFiles.Count;
+        int count = allFiles.Count;
 
         Logger.Debug("Count {0}", count);
 
