@@ -52,7 +52,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 		Runner.SetPlanName(m_ec2Plan.Destination);
 
-		// The name and plan tags are set here before any resource is created, because TagInstance
+		// The name and plan tags are set here before any resource is created, because TagResource
 		// reads them for every resource.
 		if (m_ec2Plan.RestoreToEC2 != null)
 		{
@@ -129,7 +129,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 					string importedImageId = impImageResponse.imageId;
 					WaitUntil(() => CheckImportImageTask(impImageResponse.importTaskId, out importedImageId));
-					TagInstance(importedImageId);
+					TagResource(importedImageId);
 					Logger.Info(Messages.LogImageImported(), importedImageId);
 					m_ec2RestoreData.ImageId = importedImageId;
 				}
@@ -207,7 +207,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 			Logger.Info(Messages.LogInstanceCreated(), instanceId);
 
-			TagInstance(instanceId);
+			TagResource(instanceId);
 
 			// Volumes can only be attached once the new instance has left the pending state.
 			WaitUntil(() => !m_ec2Cli.DescribeInstances(m_ec2ConnectionInfo, new[] { instanceId }, CancelToken)
@@ -220,7 +220,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				.Where(v => !imageSnapshots.Contains(v.snapshotId)).Select(v => v.volumeId).ToList(), instanceId, deviceLetter);
 		}
 
-		TagInstance(imageId);
+		TagResource(imageId);
 
 		var sb = new StringBuilder();
 		sb.Append(Messages.ImageCreatedPrefix()).Append(imageId);
@@ -279,7 +279,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		Instance tempInstance = runInstanceResponse.instances.FirstOrDefault();
 		if (tempInstance != null)
 		{
-			TagInstance(tempInstance.instanceId);
+			TagResource(tempInstance.instanceId);
 			Logger.Info(Messages.LogTempInstanceStarted(), tempInstance.instanceId, tempInstance.blockDeviceMappings.Length);
 
 			tempInstance = m_ec2Cli.DescribeInstances(m_ec2ConnectionInfo, new[] { tempInstance.instanceId }, CancelToken)
@@ -351,7 +351,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				var createVolumeResponse = m_ec2Cli.CreateVolume(m_ec2ConnectionInfo, snapshotData.SnapshotId, m_ec2Plan.RestoreToEC2.AvailabilityZone, ec2VolumeSize, null, null, null, GetVolumeType(snapshotData.VolumeSize), CancelToken);
 				string volumeId = createVolumeResponse.volumeId;
 				volumeIds.Add(volumeId);
-				TagInstance(volumeId);
+				TagResource(volumeId);
 				Logger.Debug(Messages.LogVolumeCreated(), volumeId);
 			}
 		}
@@ -481,7 +481,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// Tags with an empty or null value are dropped, so a plan with no name is tagged only by name,
 	/// and vice versa. The same tags are used for instances, images and volumes.
 	/// </summary>
-	protected void TagInstance(string resourceId)
+	protected void TagResource(string resourceId)
 	{
 		Logger.Info(Messages.LogSettingTags(), m_ec2Plan.RestoreToEC2.InstanceNameTag, m_ec2Plan.RestoreToEC2.InstancePlanTag);
 		var tags = new[]
