@@ -35,7 +35,7 @@ internal class AzureRestoreStep : DiskImageRestore
 
 		var upload = new AzureDiskUpload(new DiskRestoreAdapter(restoreDisk), _azureClient, createMissingItems, createMissingItems);
 		_uploads.Add(upload);
-		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(LogAction));
+		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(UpdateDescription));
 		Runner.Add(uploadTask);
 	}
 
@@ -45,7 +45,7 @@ internal class AzureRestoreStep : DiskImageRestore
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Finalization gets the full list of uploads, so it must be queued after every disk is
 		// prepared.
-		Runner.Add(new AzureFinalizeTask(_uploads, _azureClient, new AzureFinalizeTask.AzureFinalizeCallback(FinalizeLogAction)));
+		Runner.Add(new AzureFinalizeTask(_uploads, _azureClient, new AzureFinalizeTask.AzureFinalizeCallback(UpdateFinalizeDescription)));
 		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Status3().Save(ExecutionStatus.Syncing);
@@ -58,13 +58,13 @@ internal class AzureRestoreStep : DiskImageRestore
 		_azureClient.GetStorageClient(false).SetChunkSize(-1L);
 	}
 
-	private void LogAction(string message)
+	private void UpdateDescription(string message)
 	{
 		Status3().Description = message;
 		Status3().SaveAlways();
 	}
 
-	private void FinalizeLogAction(string message)
+	private void UpdateFinalizeDescription(string message)
 	{
 		Status3().Description = message;
 		Status3().SaveAlways();

@@ -45,7 +45,7 @@ internal class GceRestoreStep : DiskImageRestore
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Cleanup is queued after all disk uploads, so Runner.Execute runs it once they have been
 		// added.
-		Runner.Add(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(Log)));
+		Runner.Add(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(UpdateDescription)));
 		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Logger.Info(LocalizedStrings.Messages.DownloadFinished());
@@ -58,7 +58,7 @@ internal class GceRestoreStep : DiskImageRestore
 		GceCleanupJob.ClearInstance(_gceClient);
 	}
 
-	private void Log(string message)
+	private void UpdateDescription(string message)
 	{
 		Status3().Description = message;
 		Status3().SaveAlways();
