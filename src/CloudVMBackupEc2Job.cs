@@ -152,7 +152,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             cloudVMBackupEC2Data.Disks = disks.ToArray();
         }
 
-        string zipFilePath = null;
+        string sharedFolderPath = null;
         try
         {
             // Shadow copies are taken before cloud snapshots so the local metadata dump is read
@@ -164,8 +164,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
             CreateImage(cloudVMBackupEC2Data.Snapshots);
 
-            zipFilePath = SaveBitLockerMetafile(scsiDiskInfo, instanceId);
-            UploadToS3(zipFilePath, cloudVMBackupEC2Data);
+            sharedFolderPath = SaveBitLockerMetafile(scsiDiskInfo, instanceId);
+            UploadToS3(sharedFolderPath, cloudVMBackupEC2Data);
             Cleanup();
 
             GetWebBackupStatus();
@@ -180,10 +180,10 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
             // SaveBitLockerMetafile returns an empty string when no dump is uploaded; only a real
             // folder path is deleted.
-            if (!string.IsNullOrEmpty(zipFilePath))
+            if (!string.IsNullOrEmpty(sharedFolderPath))
             {
                 Logger.Debug("DeleteShared: 3beb4aeb-25d7-476d-8883-569d7c301ea0");
-                ArchiveStore.DeleteShared(zipFilePath, true);
+                ArchiveStore.DeleteShared(sharedFolderPath, true);
             }
         }
     }
@@ -553,7 +553,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         using (BackupSession client = CreateSearch(settings, base.IsGfsJobSelected, null))
         {
-            bool removeShared = true;
+            bool allDumpFilesUploaded = true;
 
             if (VMBackupEC2Plan.UploadDump && !string.IsNullOrEmpty(sharedFolderName))
             {
@@ -565,12 +565,12 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                 // The metadata record is written only if every dump file uploaded, so a version
                 // never points to a missing dump.
-                removeShared = AllFilesUploaded();
+                allDumpFilesUploaded = AllFilesUploaded();
             }
 
             if (InterruptedReason == EngineInterruptedReason.None)
             {
-                if (removeShared)
+                if (allDumpFilesUploaded)
                 {
                     Logger.Info("Upload metadata");
 
