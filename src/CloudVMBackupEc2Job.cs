@@ -21,7 +21,7 @@ using TorbeRo.S3Client.EC2.XmlSyntax;
 internal class CloudVMBackupEc2Job : CloudBackupEngine
 {
     private CloudVMBackupEC2Plan VMBackupEC2Plan { get; set; }
-    private Ec2Client helper;
+    private Ec2Client ec2ClientFactory;
     private Ec2Connection EC2ClientConnection;
     private Ec2ApiClient ec2;
     protected BackupFileSettings settings;
@@ -34,9 +34,9 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         : base(backupPlan)
     {
         VMBackupEC2Plan = backupPlan;
-        helper = new Ec2Client(new ClientConfigFactory(), VMBackupEC2Plan.EC2Args);
-        ec2 = helper.GetEC2WrapperInstance();
-        EC2ClientConnection = helper.GetEC2ClientConnectionInstance().SetRegion(VMBackupEC2Plan.EC2Args.RegionName).GetApiClient();
+        ec2ClientFactory = new Ec2Client(new ClientConfigFactory(), VMBackupEC2Plan.EC2Args);
+        ec2 = ec2ClientFactory.CreateApiClient();
+        EC2ClientConnection = ec2ClientFactory.GetEndpointBuilder().SetRegionName(VMBackupEC2Plan.EC2Args.RegionName).Build();
     }
 
     private void PrepairBackup(string backupPath)
@@ -116,7 +116,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         string instanceId = Ec2ApiClient.GetInstanceId(CancelToken);
         Logger.Debug("CloudVMBackupEC2Task Start {0}", instanceId);
 
-        var reservations = ec2.GetInstancesInfo(EC2ClientConnection, new string[] { instanceId }, null);
+        var reservations = ec2.DescribeInstances(EC2ClientConnection, new string[] { instanceId }, null);
         cloudVMBackupEC2Data.InstanceDetails = reservations.SelectMany(InstanceSelector).FirstOrDefault(g => g.instanceId == instanceId);
 
         // This acquires a global mutex with zero wait and throws at once if another image backup
@@ -139,13 +139,12 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             {
                 // Plan volumes without a disk id, or whose id matches no local disk, are dropped
                 // without error, so the selection can end up empty.
-                var selectedVolume = scsiDiskInfo.FirstOrDefault(d => volume.DiskId != null&& d.GetId() == volume.DiskId.GetValueOrDefault());
+                var selectedVolume = scsiDiskInfo.FirstOrDefault(d => volume.DiskId != null&& d.GetDiskId() == volume.DiskId.GetValueOrDefault());
 
                 if (selectedVolume != null)
                 {
-                    var dto = selectedVolume;
-                    diskinfo.Add(dto);
-                    disks.Add(dto.ToDiskinfoDto());
+                    diskinfo.Add(selectedVolume);
+                    disks.Add(selectedVolume.ToDiskinfoDto());
                 }
             }
 
@@ -153,20 +152,20 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             cloudVMBackupEC2Data.Disks = disks.ToArray();
         }
 
-        string zipFilePath = null;
+        string sharedFolderPath = null;
         try
         {
             // Shadow copies are taken before cloud snapshots so the local metadata dump is read
             // from the same point in time. The finally block releases them on every disk in the
             // list, even if creation failed partway.
-            GetShadow(scsiDiskInfo);
+            CreateShadows(scsiDiskInfo);
             this.cloudVMBackupEC2Data.Snapshots = CreateSnapshots(instanceId, cloudVMBackupEC2Data.Disks);
             WaitForSnapshotCompleted(cloudVMBackupEC2Data.Snapshots);
 
             CreateImage(cloudVMBackupEC2Data.Snapshots);
 
-            zipFilePath = SaveBitLockerMetafile(scsiDiskInfo, instanceId);
-            UploadToS3(zipFilePath, cloudVMBackupEC2Data);
+            sharedFolderPath = SaveBitLockerMetafile(scsiDiskInfo, instanceId);
+            UploadToS3(sharedFolderPath, cloudVMBackupEC2Data);
             Cleanup();
 
             GetWebBackupStatus();
@@ -181,10 +180,10 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
             // SaveBitLockerMetafile returns an empty string when no dump is uploaded; only a real
             // folder path is deleted.
-            if (!string.IsNullOrEmpty(zipFilePath))
+            if (!string.IsNullOrEmpty(sharedFolderPath))
             {
                 Logger.Debug("DeleteShared: 3beb4aeb-25d7-476d-8883-569d7c301ea0");
-                ArchiveStore.DeleteShared(zipFilePath, true);
+                ArchiveStore.DeleteShared(sharedFolderPath, true);
             }
         }
     }
@@ -199,14 +198,14 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         retentionSettings.RetentionTime = VMBackupEC2Plan.SnapshotsRetentionTime;
 
         RetentionTask retentionTask = new RetentionTask(retentionSettings, history, ((BackupRunner2)this).EnsureCounters());
-        ((IBackupRequest)retentionTask).SetCancelable(CancelToken);
+        retentionTask.SetCancelable(CancelToken);
 
         return CollectDeleteItems(retentionTask);
     }
 
     private void DownloadEntry(string metafilePath, BackupVersion version, Stream target)
     {
-        BackupMetafileDownload download = new BackupMetafileDownload(metafilePath, target, GetVolumeState.MFTHeader, version, version.CompressedSize);
+        BackupMetafileDownload download = new BackupMetafileDownload(metafilePath, target, MftDumpFormat.MFTHeader, version, version.CompressedSize);
 
         if (EnvironmentInfo.IsRestoreLimited())
         {
@@ -236,10 +235,10 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
     }
 
     /// <summary>
-    /// This hides the base member. It creates the restore client once, on first use, and also sets
-    /// the global decryption password from the plan.
+    /// Creates the restore client once, on first use, and also sets the global decryption password
+    /// from the plan.
     /// </summary>
-    protected new BlockLevelUploader IsGfsJobSelected()
+    protected BlockLevelUploader EnsureRestoreClient()
     {
         if (restoreClient == null)
         {
@@ -252,12 +251,12 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         return restoreClient;
     }
 
-    private void GetShadow(List<DiskImageDisk> disks)
+    private void CreateShadows(List<DiskImageDisk> disks)
     {
         foreach (DiskImageDisk disk in disks)
         {
-            Logger.Debug("Create shadow {0}", disk.GetId());
-            Status3().Description = string.Format("Creating shadow copy for disk {0}", disk.GetId());
+            Logger.Debug("Create shadow {0}", disk.GetDiskId());
+            Status3().Description = string.Format("Creating shadow copy for disk {0}", disk.GetDiskId());
             Status3().Save(ExecutionStatus.CreatingVssSnapshot);
 
             disk.CreateShadow(true, VMBackupEC2Plan.DisableDASDIO, VMBackupEC2Plan.VSSProviderID, VMBackupEC2Plan.UsePersistentVss);
@@ -272,7 +271,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         Status3().Description = "Creating snapshots";
         Status3().Save(ExecutionStatus.Compressing);
 
-        var reservations = ec2.GetInstancesInfo(EC2ClientConnection, new string[] { instanceId }, CancelToken);
+        var reservations = ec2.DescribeInstances(EC2ClientConnection, new string[] { instanceId }, CancelToken);
 
         // Only the first reservation is searched, and First throws if the query returned no
         // reservation at all.
@@ -301,7 +300,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         // that volume gets no snapshot.
         if (deviceName == "/dev/sda1")
         {
-            var diskinfo = allDisks.FirstOrDefault(IsPoinstingOn);
+            var diskinfo = allDisks.FirstOrDefault(IsAtScsiTargetZero);
             if (diskinfo != null) return diskinfo.DiskId;
             return null;
         }
@@ -358,11 +357,11 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         do
         {
-            var allSnaps = ec2.GetSnapshotsById(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken).ToArray();
+            var allSnaps = ec2.DescribeSnapshots(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken).ToArray();
 
             allCompleted = allSnaps.All(IsCompleted);
 
-            string[] snapshotStates = ec2.GetSnapshotsById(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
+            string[] snapshotStates = ec2.DescribeSnapshots(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
                                          .Select(s => s.snapshotId + " - " + s.status)
                                          .ToArray();
             Logger.Debug("All Snapshots {0}", string.Join(", ", snapshotStates));
@@ -394,7 +393,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     private void CreateImage(CloudVMBackupEC2SnapshotData[] snapshots)
     {
-        string[] snapshotIds = ec2.GetSnapshotsById(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
+        string[] snapshotIds = ec2.DescribeSnapshots(EC2ClientConnection, snapshots.Select(a => a.SnapshotId).ToArray(), CancelToken)
                                   .Select(s => s.snapshotId)
                                   .ToArray();
         Logger.Debug("Snapshots: {0}", string.Join(", ", snapshotIds));
@@ -467,19 +466,19 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         {
             // A random GUID in the folder name keeps concurrent or leftover dumps from colliding
             // in the shared store.
-            string health = string.Concat("SharedMft_", Guid.NewGuid(), AlohaFileSystemHelper.PathSeparator);
-            Logger.Debug("Create shared folder " + health);
+            string sharedFolder = string.Concat("SharedMft_", Guid.NewGuid(), AlohaFileSystemHelper.PathSeparator);
+            Logger.Debug("Create shared folder " + sharedFolder);
 
             foreach (var disk in allDisks)
             {
-                string message = string.Format("Generate MFT File on {0}", disk.GetId());
+                string message = string.Format("Generate MFT File on {0}", disk.GetDiskId());
                 Logger.Debug(message);
                 Status3().Description = message;
                 Status3().Save(ExecutionStatus.Compressing);
 
                 foreach (var vol in disk.GetVolumes().Where(IsNTFSVolume))
                 {
-                    string fileName = BackupPathHelper.Combine(health, instanceId, disk.GetShadowLocalPath(vol, HistoryPathHelper.CloudVMBackupEC2FolderName)) + ".mft";
+                    string fileName = BackupPathHelper.Combine(sharedFolder, instanceId, disk.GetShadowLocalPath(vol, HistoryPathHelper.CloudVMBackupEC2FolderName)) + ".mft";
                     ArchiveStore.CreateDirectory(BackupPathHelper.GetDirectory(fileName), false);
 
                     using (DiscUtils.Streams.SparseStream shadowStream = disk.GetBitLockerShadowStream(vol))
@@ -530,7 +529,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                             }
 
-                            fs.DumpMFTWithAttributes(null, GetVolumeState.MFTHeader);
+                            fs.DumpMFTWithAttributes(null, MftDumpFormat.MFTHeader);
                         }
 
                     }
@@ -541,7 +540,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             Status3().Description = string.Empty;
             Status3().Save(ExecutionStatus.Compressing);
 
-            return BackupPathHelper.Combine(health, instanceId, HistoryPathHelper.CloudVMBackupEC2FolderName);
+            return BackupPathHelper.Combine(sharedFolder, instanceId, HistoryPathHelper.CloudVMBackupEC2FolderName);
         }
 
         return string.Empty;
@@ -554,7 +553,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         using (BackupSession client = CreateSearch(settings, base.IsGfsJobSelected, null))
         {
-            bool removeShared = true;
+            bool allDumpFilesUploaded = true;
 
             if (VMBackupEC2Plan.UploadDump && !string.IsNullOrEmpty(sharedFolderName))
             {
@@ -566,24 +565,24 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
                 // The metadata record is written only if every dump file uploaded, so a version
                 // never points to a missing dump.
-                removeShared = AllFilesUploaded();
+                allDumpFilesUploaded = AllFilesUploaded();
             }
 
             if (InterruptedReason == EngineInterruptedReason.None)
             {
-                if (removeShared)
+                if (allDumpFilesUploaded)
                 {
                     Logger.Info("Upload metadata");
 
                     string tempMetadataPath = BackupPathHelper.GetTempPath();
                     SerializeHelper<CloudVMBackupEC2Data>.ToXml(tempMetadataPath, metadata, null, false);
-                    ((ChangeDateSetter)new BackupMetadataFile(tempMetadataPath)).SetFileUtcTimes(DateTime.UtcNow);
+                    new BackupMetadataFile(tempMetadataPath).SetFileUtcTimes(DateTime.UtcNow);
 
                     // The metadata record is uploaded unencrypted so retention can read it back;
                     // this changes the shared settings for later uploads in the same run.
                     settings.UseEncryption = false;
                     Connection2.SetBackupOptions(true, settings);
-                    ((BackupFileUploader)client).BackupFile(new FileRequest(tempMetadataPath, BuildBackupPath(true, CloudVMBackupEC2Data.GetMetafileName), CancelToken), false);
+                    client.BackupFile(new FileRequest(tempMetadataPath, BuildBackupPath(true, CloudVMBackupEC2Data.GetMetafileName), CancelToken), false);
 
                     UploadManager.WaitForCompletion();
                     UploadManager.UploadHistory();
@@ -645,7 +644,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     protected bool CheckImportImageTask(string importTaskId, out string imageId)
     {
-        var tasks = ec2.GetImportTasks(EC2ClientConnection, null, CancelToken);
+        var tasks = ec2.DescribeImportImageTasks(EC2ClientConnection, null, CancelToken);
         var importImageTask = tasks.ToList().FirstOrDefault(t => t.importTaskId == importTaskId);
         if (importImageTask == null) throw new DiskImageFatalException(string.Format("Can't find importTask {0}", importTaskId));
 
@@ -679,7 +678,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             || VMBackupEC2Plan.SnapshotsRetentionNumberOfVersions != Int32.MaxValue
             || VMBackupEC2Plan.SnapshotsRetentionTime != TimeSpan.MaxValue)
         {
-            IsGfsJobSelected();
+            EnsureRestoreClient();
             Transfer.InitRestoreClient();
 
             string metafilePath = CloudVMBackupEC2Data.GetMetafilePath;
@@ -693,7 +692,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             // Versions are sorted oldest first and then reversed, so index 0 is the newest.
             // Skip(N) therefore keeps the N newest, e.g. with 7 versions and N = 3 the 4 oldest
             // are picked.
-            List<BackupVersion> files = entry.GetVersions().OrderBy(ExpirationDatetime).ToList();
+            List<BackupVersion> files = entry.GetVersions().OrderBy(BackupDateUtc).ToList();
             Logger.Debug(string.Format("Files to process {0}", files.Count));
             files.Reverse();
 
@@ -751,7 +750,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                                 List<ImageEbs> list = new List<ImageEbs>();
                                 try
                                 {
-                                    Image image = ec2.GetEC2Images(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken).FirstOrDefault();
+                                    Image image = ec2.DescribeImages(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken).FirstOrDefault();
 
                                     if (image != null && image.blockDeviceMappings != null)
                                     {
@@ -775,7 +774,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                                 // image is gone, so this polls until the image id no longer
                                 // appears in the image list, then pauses a further 10 seconds
                                 // before deleting.
-                                WaitUntil(() => ec2.GetEC2Images(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken)
+                                WaitUntil(() => ec2.DescribeImages(EC2ClientConnection, new Dictionary<string, string>() { { "image-id", backupData.ImageId } }, null, CancelToken)
                                                    .All(image => image.imageId != backupData.ImageId));
 
                                 Thread.Sleep(TimeSpan.FromSeconds(10));
@@ -880,9 +879,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         Logger.Info("Start filecleanup");
         Transfer.InitRestoreClient();
 
-        int count = 0;
         List<BrowseItem> allFiles = GetDeleteCommands(Transfer, VMBackupEC2Plan);
-        count = allFiles.Count;
+        int count = allFiles.Count;
 
         Logger.Debug("Count {0}", count);
 
@@ -893,78 +891,78 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     protected override string GetEventLogMessage()
     {
-        StringBuilder path = new StringBuilder();
-        path.Append("Product: ");
-        path.Append(EngineSettings.ProductName);
-        path.Append(Environment.NewLine);
-        path.Append("Version: ");
-        path.Append(Assembly.GetExecutingAssembly().GetName().Version.ToString());
-        path.Append(Environment.NewLine);
-        path.Append("Plan: ");
-        path.Append(Plan().Name);
-        path.Append(Environment.NewLine);
-        path.Append("Backup path: ");
-        path.Append(Plan().GetActualConnection().BackupPath);
-        path.Append(Environment.NewLine);
-        path.Append("Bucket: ");
-        path.Append(Plan().GetActualConnection().Bucket);
-        path.Append(Environment.NewLine);
-        path.Append(Environment.NewLine);
+        StringBuilder message = new StringBuilder();
+        message.Append("Product: ");
+        message.Append(EngineSettings.ProductName);
+        message.Append(Environment.NewLine);
+        message.Append("Version: ");
+        message.Append(Assembly.GetExecutingAssembly().GetName().Version.ToString());
+        message.Append(Environment.NewLine);
+        message.Append("Plan: ");
+        message.Append(Plan().Name);
+        message.Append(Environment.NewLine);
+        message.Append("Backup path: ");
+        message.Append(Plan().GetActualConnection().BackupPath);
+        message.Append(Environment.NewLine);
+        message.Append("Bucket: ");
+        message.Append(Plan().GetActualConnection().Bucket);
+        message.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
-        path.Append("Duration: ");
+        message.Append("Duration: ");
 
-        path.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
-        path.Append(Environment.NewLine);
+        message.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        message.Append(Environment.NewLine);
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
-            path.Append("User: ");
-            path.Append(EngineSettings.Instance.NotificationSettings.UserName);
-            path.Append(Environment.NewLine);
+            message.Append("User: ");
+            message.Append(EngineSettings.Instance.NotificationSettings.UserName);
+            message.Append(Environment.NewLine);
         }
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.Email))
         {
-            path.Append("Email: ");
-            path.Append(EngineSettings.Instance.NotificationSettings.Email);
-            path.Append(Environment.NewLine);
+            message.Append("Email: ");
+            message.Append(EngineSettings.Instance.NotificationSettings.Email);
+            message.Append(Environment.NewLine);
         }
 
-        path.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
-        path.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
-        path.Append("Snapshots created: ");
+        message.Append("Snapshots created: ");
         // A run that failed before snapshots were made (or before its data was set) counts none.
-        path.Append(cloudVMBackupEC2Data == null || cloudVMBackupEC2Data.Snapshots == null ? 0 : cloudVMBackupEC2Data.Snapshots.Length);
-        path.Append(Environment.NewLine);
+        message.Append(cloudVMBackupEC2Data == null || cloudVMBackupEC2Data.Snapshots == null ? 0 : cloudVMBackupEC2Data.Snapshots.Length);
+        message.Append(Environment.NewLine);
         if (cloudVMBackupEC2Data != null && !string.IsNullOrEmpty(cloudVMBackupEC2Data.ImageId))
         {
-            path.Append("Image created: ");
-            path.Append(cloudVMBackupEC2Data.ImageId);
-            path.Append(Environment.NewLine);
+            message.Append("Image created: ");
+            message.Append(cloudVMBackupEC2Data.ImageId);
+            message.Append(Environment.NewLine);
         }
 
-        path.Append("Files Uploaded: ");
-        path.Append(Status3().TotalUploadedFileCount);
-        path.Append(Environment.NewLine);
-        path.Append("Files Deleted: ");
-        path.Append(Status3().TotalDeletedFileCount);
-        path.Append(Environment.NewLine);
+        message.Append("Files Uploaded: ");
+        message.Append(Status3().TotalUploadedFileCount);
+        message.Append(Environment.NewLine);
+        message.Append("Files Deleted: ");
+        message.Append(Status3().TotalDeletedFileCount);
+        message.Append(Environment.NewLine);
 
-        path.Append(Environment.NewLine);
-
-
-
-        path.Append("Total bytes uploaded: ");
-        path.Append(Status3().TotalUploadedFileSize);
-        path.Append(Environment.NewLine);
-        path.Append("Errors: ");
-        path.Append(Label());
-        path.Append(Environment.NewLine);
+        message.Append(Environment.NewLine);
 
 
-        path.Append(Environment.NewLine);
 
-        return path.ToString();
+        message.Append("Total bytes uploaded: ");
+        message.Append(Status3().TotalUploadedFileSize);
+        message.Append(Environment.NewLine);
+        message.Append("Errors: ");
+        message.Append(Label());
+        message.Append(Environment.NewLine);
+
+
+        message.Append(Environment.NewLine);
+
+        return message.ToString();
     }
 
     private void ConnectivityChanged(object sender, EventArgs e)
@@ -1002,7 +1000,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         return vol.FileSystemType == FileSystemType.NTFS;
     }
 
-    private static bool IsPoinstingOn(DiskInfoCommunication d)
+    private static bool IsAtScsiTargetZero(DiskInfoCommunication d)
     {
         ushort? scsiTargetID = d.SCSITargetId;
         // Lifted comparison with a null value gives false, so a disk with no SCSI target id never
@@ -1016,7 +1014,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         return !string.IsNullOrEmpty(tag.value);
     }
 
-    private static DateTime ExpirationDatetime(BackupVersion info)
+    private static DateTime BackupDateUtc(BackupVersion info)
     {
         return info.BackupDateUTC;
     }

@@ -44,7 +44,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	{
 		Status3().Save(default(ExecutionStatus));
 
-		EnsureCounters();
+		SetDefaultChunkSize();
 		PrepareBackup();
 		base.EnsureRunner();
 
@@ -52,7 +52,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 		Runner.SetPlanName(m_ec2Plan.Destination);
 
-		// The name and plan tags are set here before any resource is created, because TagInstance
+		// The name and plan tags are set here before any resource is created, because TagResource
 		// reads them for every resource.
 		if (m_ec2Plan.RestoreToEC2 != null)
 		{
@@ -129,7 +129,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 					string importedImageId = impImageResponse.imageId;
 					WaitUntil(() => CheckImportImageTask(impImageResponse.importTaskId, out importedImageId));
-					TagInstance(importedImageId);
+					TagResource(importedImageId);
 					Logger.Info(Messages.LogImageImported(), importedImageId);
 					m_ec2RestoreData.ImageId = importedImageId;
 				}
@@ -207,7 +207,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 			Logger.Info(Messages.LogInstanceCreated(), instanceId);
 
-			TagInstance(instanceId);
+			TagResource(instanceId);
 
 			// Volumes can only be attached once the new instance has left the pending state.
 			WaitUntil(() => !m_ec2Cli.DescribeInstances(m_ec2ConnectionInfo, new[] { instanceId }, CancelToken)
@@ -220,7 +220,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				.Where(v => !imageSnapshots.Contains(v.snapshotId)).Select(v => v.volumeId).ToList(), instanceId, deviceLetter);
 		}
 
-		TagInstance(imageId);
+		TagResource(imageId);
 
 		var sb = new StringBuilder();
 		sb.Append(Messages.ImageCreatedPrefix()).Append(imageId);
@@ -279,7 +279,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		Instance tempInstance = runInstanceResponse.instances.FirstOrDefault();
 		if (tempInstance != null)
 		{
-			TagInstance(tempInstance.instanceId);
+			TagResource(tempInstance.instanceId);
 			Logger.Info(Messages.LogTempInstanceStarted(), tempInstance.instanceId, tempInstance.blockDeviceMappings.Length);
 
 			tempInstance = m_ec2Cli.DescribeInstances(m_ec2ConnectionInfo, new[] { tempInstance.instanceId }, CancelToken)
@@ -351,7 +351,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 				var createVolumeResponse = m_ec2Cli.CreateVolume(m_ec2ConnectionInfo, snapshotData.SnapshotId, m_ec2Plan.RestoreToEC2.AvailabilityZone, ec2VolumeSize, null, null, null, GetVolumeType(snapshotData.VolumeSize), CancelToken);
 				string volumeId = createVolumeResponse.volumeId;
 				volumeIds.Add(volumeId);
-				TagInstance(volumeId);
+				TagResource(volumeId);
 				Logger.Debug(Messages.LogVolumeCreated(), volumeId);
 			}
 		}
@@ -399,14 +399,14 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// </summary>
 	protected void WaitUntil(ConditionCheck condition)
 	{
-		var checkStatus = TimeSpan.FromMinutes(5);
-		// Starting one interval in the past makes the first comparison exceed checkStatus, so the
+		var checkInterval = TimeSpan.FromMinutes(5);
+		// Starting one interval in the past makes the first comparison exceed checkInterval, so the
 		// condition is evaluated right away instead of after five minutes.
-		var lastCheck = DateTime.Now - checkStatus;
+		var lastCheck = DateTime.Now - checkInterval;
 		bool done = false;
 		while (!CancelToken.Cancelled && !done)
 		{
-			if (DateTime.Now - lastCheck > checkStatus)
+			if (DateTime.Now - lastCheck > checkInterval)
 			{
 				done = condition();
 				lastCheck = DateTime.Now;
@@ -446,12 +446,12 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		// The out value is assigned on every poll, so after waiting ends it holds the image id
 		// reported by the final completed check.
 		imageID = res.imageId;
-		var isNotReady = res.status != Messages.ActiveStatus();
-		if (isNotReady && res.status != Messages.CompletedStatus())
+		var finished = res.status != Messages.ActiveStatus();
+		if (finished && res.status != Messages.CompletedStatus())
 		{
 			throw new DiskImageFatalException(res.statusMessage);
 		}
-		return isNotReady;
+		return finished;
 	}
 
 	/// <summary>
@@ -481,7 +481,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// Tags with an empty or null value are dropped, so a plan with no name is tagged only by name,
 	/// and vice versa. The same tags are used for instances, images and volumes.
 	/// </summary>
-	protected void TagInstance(string resourceId)
+	protected void TagResource(string resourceId)
 	{
 		Logger.Info(Messages.LogSettingTags(), m_ec2Plan.RestoreToEC2.InstanceNameTag, m_ec2Plan.RestoreToEC2.InstancePlanTag);
 		var tags = new[]
@@ -553,7 +553,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		}
 	}
 
-	protected void EnsureCounters()
+	protected void SetDefaultChunkSize()
 	{
 		// -1 is passed as the chunk size for this client's settings.
 		m_ec2ClientFactory.GetSettings(false).SetChunkSize(-1L);
@@ -721,18 +721,18 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// Exceptions from a poll are logged and swallowed. loopState keeps its previous value, so
 	/// polling continues. An unreachable VM while still running counts as failure.
 	/// </summary>
-	protected RemoteDiskImageRestoreJob.PollOutcome WaitForRemoteExecution(IRemoteRestoreSession wmClient, RemoteExecParams execParams)
+	protected RemoteDiskImageRestoreJob.PollOutcome WaitForRemoteExecution(IRemoteRestoreSession remoteSession, RemoteExecParams execParams)
 	{
 		bool loopState = true;
 		do
 		{
 			try
 			{
-				loopState = ExecFileLevelRestore(wmClient, execParams);
+				loopState = PollFileLevelRestore(remoteSession, execParams);
 
 				if (CancelToken != null && CancelToken.Cancelled)
 				{
-					wmClient.StopBackup(execParams);
+					remoteSession.StopBackup(execParams);
 					return RemoteDiskImageRestoreJob.PollOutcome.Cancelled;
 				}
 			}
@@ -743,11 +743,11 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 			if (loopState)
 			{
-				if (!wmClient.IsVmAvailable(execParams))
+				if (!remoteSession.IsVmAvailable(execParams))
 				{
 					return RemoteDiskImageRestoreJob.PollOutcome.Failed;
 				}
-				var timeOut = wmClient.StatusCheckInterval();
+				var timeOut = remoteSession.StatusCheckInterval();
 				Thread.Sleep(TimeSpan.FromSeconds(timeOut));
 			}
 
@@ -764,10 +764,10 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// A null status ends polling, because loopState stays false. Otherwise, polling continues
 	/// while the remote status reports running.
 	/// </summary>
-	private bool ExecFileLevelRestore(IRemoteRestoreSession wmClient, RemoteExecParams execParams)
+	private bool PollFileLevelRestore(IRemoteRestoreSession remoteSession, RemoteExecParams execParams)
 	{
 		var loopState = false;
-		var status = wmClient.GetStatus(execParams);
+		var status = remoteSession.GetStatus(execParams);
 
 		if (status != null)
 		{

@@ -19,27 +19,27 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
     readonly Ec2Client _ec2Agent;
     protected readonly List<Ec2DiskUpload> Ec2Disks = new List<Ec2DiskUpload>();
     public Ec2RestoreJob(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
-        _ec2Agent = new Ec2Client(new ClientConfigFactory(), ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2);
+        _ec2Agent = new Ec2Client(new ClientConfigFactory(), RestorePlan.RestoreToEC2);
     }
 
     protected override void OnBeforeRestore() {
-        _ec2Agent.GetConnect(false).SetChunkSize(-1);
+        _ec2Agent.GetSettings(false).SetChunkSize(-1);
     }
 
-    protected override void RestoreDisk(VirtualDisk disk, string filePath) {
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstancePlanTag = filePath;
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstanceNameTag = filePath;
+    protected override void RestoreDisk(VirtualDisk disk, string diskName) {
+        RestorePlan.RestoreToEC2.InstancePlanTag = diskName;
+        RestorePlan.RestoreToEC2.InstanceNameTag = diskName;
         Logger.Info(Resource.strStartCheckingOsDisk);
 
-        var sm = new Ec2DiskUpload(new DiskContentStream(disk.Content, filePath, disk.Geometry, null), _ec2Agent,
-            ((RestoreDiskImagePlanBase)RestorePlan).RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
-        Ec2Disks.Add(sm);
+        var upload = new Ec2DiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), _ec2Agent,
+            RestorePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
+        Ec2Disks.Add(upload);
         // WaitIfPaused serves as the progress callback for the upload.
-        DiskUploadTask sh = new DiskUploadTask(sm, Connection2, WaitIfPaused);
-        Runner.Add(sh);
+        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, WaitIfPaused);
+        Runner.Add(uploadTask);
     }
     protected override void FinishRestore(string versionName) {
-        ((RestoreDiskImagePlanBase) RestorePlan).RestoreToEC2.InstanceNameTag = versionName;
+        RestorePlan.RestoreToEC2.InstanceNameTag = versionName;
         Status3().Save(ExecutionStatus.Running);
         Logger.Info(Resource.strCreateVirtualMachineStart);
         Runner.Add(new EC2InstanceHandler(Ec2Disks, _ec2Agent, UpdateMessage));

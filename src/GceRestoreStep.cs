@@ -11,7 +11,7 @@ using TorbeRo.Backup.Engine.Status;
 internal class GceRestoreStep : DiskImageRestore
 {
 	private GceRestoreClient _gceClient;
-	protected readonly List<DiskUploadTask2> RestoreTasks = new List<DiskUploadTask2>();
+	protected readonly List<GceDiskUpload> RestoreTasks = new List<GceDiskUpload>();
 
 	public GceRestoreStep(RestoreDiskImagePlan plan)
 		:
@@ -26,17 +26,17 @@ internal class GceRestoreStep : DiskImageRestore
 		DiskImagePlan.RestoreToGCE.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.GceInstanceNameSuffix();
 		Logger.Info(LocalizedStrings.Messages.InCurrentVersionGcePlan());
 
-		bool isFullStream = DiskImagePlan.RestoreToGCE.GCERestoreType ==
+		bool isFullBackup = DiskImagePlan.RestoreToGCE.GCERestoreType ==
 		                    RestoreToGCEArgs.GCERestoreTypeEnum.FullBackup;
 
 		// The third argument is true for every restore type except FullBackup.
-		var destination = new DiskUploadTask2(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullStream, _gceClient.Config.DriversUrl);
+		var upload = new GceDiskUpload(new DiskRestoreAdapter(restoreDisk), _gceClient, !isFullBackup, _gceClient.Config.DriversUrl);
 
-		RestoreTasks.Add(destination);
+		RestoreTasks.Add(upload);
 
-		var copyPath = new DiskUploadTask(destination, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
 
-		Runner.AddStream(copyPath);
+		Runner.Add(uploadTask);
 	}
 
 	protected override void OnCompleted()
@@ -45,7 +45,7 @@ internal class GceRestoreStep : DiskImageRestore
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Cleanup is queued after all disk uploads, so Runner.Execute runs it once they have been
 		// added.
-		Runner.AddStream(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(Log)));
+		Runner.Add(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(UpdateDescription)));
 		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Logger.Info(LocalizedStrings.Messages.DownloadFinished());
@@ -58,7 +58,7 @@ internal class GceRestoreStep : DiskImageRestore
 		GceCleanupJob.ClearInstance(_gceClient);
 	}
 
-	private void Log(string message)
+	private void UpdateDescription(string message)
 	{
 		Status3().Description = message;
 		Status3().SaveAlways();

@@ -15,7 +15,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 {
     private Version _esxiVersion;
     private readonly RestoreToVMwareArgs _restoreToVmWareConfig;
-    private readonly RestoreDisk[] _restoreConfig;
+    private readonly RestoreDisk[] _restoreDisks;
     private List<DiskBackupItem> _allDiskInfo;
     private string _vmPath;
     private string _thumbprint;
@@ -25,15 +25,15 @@ internal class VmwareRestoreStep : DiskImageRestore
         : base(plan)
     {
         _restoreToVmWareConfig = plan.RestoreToVMware;
-        _restoreConfig = plan.RestoreDiskConfiguration;
+        _restoreDisks = plan.RestoreDiskConfiguration;
     }
 
     protected override void PrepareSourceDisk(RestoreDisk restoreDisk)
     {
         DiskBackupItem sourceDisk;
-        EsxiConnection serverStream;
-        VmwareRestoreTask sourceToCopy;
-        DiskUploadTask copyPatch;
+        EsxiConnection connection;
+        VmwareRestoreTask restoreTask;
+        DiskUploadTask uploadTask;
 
         Logger.Info(LocalizedStrings.Messages.PreparingRestoreDiskName(), restoreDisk.Name);
 
@@ -44,7 +44,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         // Uses the server version read in PrepareVirtualMachine.
         ESXiAccessorBase.CreateInstance(_esxiVersion, EngineSettings.RunTimeDirectory);
 
-        serverStream = new EsxiConnection(
+        connection = new EsxiConnection(
             _restoreToVmWareConfig.Host,
             _restoreToVmWareConfig.Login,
             _restoreToVmWareConfig.Password,
@@ -55,10 +55,10 @@ internal class VmwareRestoreStep : DiskImageRestore
             _thumbprint,
             CancelToken);
 
-        sourceToCopy = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), serverStream, true);
-        RestoreTasks.Add(sourceToCopy);
-        copyPatch = new DiskUploadTask(sourceToCopy, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
-        Runner.AddStream(copyPatch);
+        restoreTask = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), connection, true);
+        RestoreTasks.Add(restoreTask);
+        uploadTask = new DiskUploadTask(restoreTask, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+        Runner.Add(uploadTask);
     }
 
     protected override void OnBeforeRestore()
@@ -72,7 +72,7 @@ internal class VmwareRestoreStep : DiskImageRestore
     {
         // Set names to restore disks
         int index = 0;
-        foreach (var restoreDisk in _restoreConfig)
+        foreach (var restoreDisk in _restoreDisks)
         {
             // Names are numbered from 1 in configuration order, and the VM disks are created under
             // these same names so uploads can find them.
@@ -82,7 +82,7 @@ internal class VmwareRestoreStep : DiskImageRestore
         Status3().SaveAlways();
 
         var client = new EsxiClient();
-        var settings = (ConnectionSettings)client.CreateSettings();
+        var settings = client.CreateSettings();
         settings.SetHost(_restoreToVmWareConfig.Host);
         settings.SetLogin(_restoreToVmWareConfig.Login);
         settings.SetPassword(_restoreToVmWareConfig.Password);
@@ -90,8 +90,8 @@ internal class VmwareRestoreStep : DiskImageRestore
         using (var session = (EsxiSession)client.Connect(settings))
         {
             _thumbprint = client.GetSslThumbprint();
-            _esxiVersion = session.GetServerInfo().GetVersion();
-            var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
+            _esxiVersion = session.GetClient().GetApiVersion();
+            var host = session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
             // Find yields null when the datastore name does not match, and the restore then stops
             // here, before any machine of the same name is removed.
             var dataStore = host.GetDatastores().Find(d => d.GetName() == _restoreToVmWareConfig.Datastore);
@@ -132,7 +132,7 @@ internal class VmwareRestoreStep : DiskImageRestore
                                  GuestId = guestOs.GetId()
                              };
             vmInfo.SetVmLocation(dataStore.GetName(), _restoreToVmWareConfig.VmName);
-            vmInfo.AddVirtualDisks(_restoreConfig.Select(d => new VMConfigESXi.DiskConfig
+            vmInfo.AddVirtualDisks(_restoreDisks.Select(d => new VMConfigESXi.DiskConfig
                                                                   {
                                                                       Name = d.Name,
                                                                       Capacity = d.Capacity,
@@ -146,7 +146,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 
             Status3().Description = LocalizedStrings.Messages.AddingVm();
             Status3().SaveAlways();
-            EsxiVirtualMachine restoreToMachine = session.CreateVm(vmInfo, _restoreToVmWareConfig.VmName, host, dataStore, false, CancelToken);
+            EsxiVirtualMachine restoreToMachine = session.CreateVirtualMachine(vmInfo, _restoreToVmWareConfig.VmName, host, dataStore, false, CancelToken);
             _vmPath = restoreToMachine.GetConfigPath();
 
             Status3().Description = LocalizedStrings.Messages.GettingExistingMachineDisks();
@@ -175,14 +175,14 @@ internal class VmwareRestoreStep : DiskImageRestore
             Logger.Info(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
 
             var client = new EsxiClient();
-            var settings = (ConnectionSettings)client.CreateSettings();
+            var settings = client.CreateSettings();
             settings.SetHost(_restoreToVmWareConfig.Host);
             settings.SetLogin(_restoreToVmWareConfig.Login);
             settings.SetPassword(_restoreToVmWareConfig.Password);
 
             using (var session = (EsxiSession)client.Connect(settings))
             {
-                var host = (EsxiDatacenter)session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
+                var host = session.FindHost(_restoreToVmWareConfig.RestoreToHost, CancelToken);
                 var machines = new List<VirtualMachine>(host.GetVirtualMachines(CancelToken));
                 var vm = (EsxiVirtualMachine)machines.Find(m => m.GetName() == _restoreToVmWareConfig.VmName);
                 if (vm != null)
