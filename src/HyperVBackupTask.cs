@@ -20,7 +20,7 @@ using System.Linq;
 /// Hyper-V backup task: snapshots each selected machine through a shadow-copy session, uploads its
 /// files, then saves plan settings to the cloud.
 /// </summary>
-internal class HyperVBackupTask : VmBackupTask2
+internal class HyperVBackupTask : VirtualMachineBackupBase
 {
     private BackupVirtualMachinesHyperVPlan HyperVPlan
     {

@@ -222,7 +222,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
         return BackupObjectTypes.VMWare;
     }
 
-    // The VM backups record every file as VMFileType.File (VmBackupTask2.AddFileToResult), so a
+    // The VM backups record every file as VMFileType.File (VirtualMachineBackupBase.AddFileToResult), so a
     // disk is also known by its extension.
     internal static bool IsDiskImgExt(VMFile file) {
         return file.VMFileType == VMFileType.VHD || file.VMFileType == VMFileType.VHDX || new[] { ".vhd", ".vhdx" }.Contains(Path.GetExtension(file.HistoryPath).ToLowerInvariant());

@@ -18,7 +18,7 @@ using TorbeRo.Backup.VM.ESXi.Config;
 using TorbeRo.Base.StreamImpl;
 using TorbeRo.Client.Exceptions;
 
-internal class VmBackupTask : VmBackupTask2 {
+internal class VmBackupTask : VirtualMachineBackupBase {
     private BackupVirtualMachinesESXiPlan ESXiPlan {
         get { return (BackupVirtualMachinesESXiPlan)Plan(); }
     }

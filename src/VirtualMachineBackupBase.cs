@@ -23,7 +23,7 @@ using TorbeRo.Base;
 using TorbeRo.Client;
 using MbsClient = TorbeRo.Client.SG.MBS;
 
-abstract class VmBackupTask2 : CloudBackupEngine
+abstract class VirtualMachineBackupBase : CloudBackupEngine
 { 
     #region Fields
 
@@ -47,7 +47,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
     #region Constructors
 
-    protected VmBackupTask2(BackupVirtualMachinesPlan plan): base(plan)
+    protected VirtualMachineBackupBase(BackupVirtualMachinesPlan plan): base(plan)
     {
         ((CopyStatus)this.Status3()).VmCount = 0;
         ((CopyStatus)this.Status3()).Save();
