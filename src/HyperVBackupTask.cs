@@ -149,10 +149,10 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             List<string> excludedFiles = GetSnapshotExcludedFiles(vm, files, vssSession, snapshotConfig);
 
-            // Runs before CreateBackupOptions and the upload loop.
+            // Runs before UpdateTransferTotals and the upload loop.
             ExecuteVm(session, vssSession, vm);
 
-            CreateBackupOptions();
+            UpdateTransferTotals();
 
             Action<string, string> uploadFile = (fileName, filePath) => UploadVmFile(job, hyperVVm, excludedFiles, fileName, filePath);
 
@@ -166,7 +166,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
                 if (retried)
                 {
-                    base.IsGfsJobSelected();
+                    base.GetStorageSession();
                     UpdateBlockLevelDatabase(files, hyperVVm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu()), vssSession);
                 }
 
@@ -223,7 +223,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // Marks the machine done so ProcessVm skips it if it is met again in this run.
             Transfers.d()[hyperVVm.SM()].dB = true;
 
-            CreateBackupOptions();
+            UpdateTransferTotals();
 
             ThrowIfInterrupted();
 

@@ -61,7 +61,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     /// Creates the uploader lazily on first call and reuses it afterwards. Restore plans also pass
     /// their NTFS permission setting.
     /// </summary>
-    protected BlockLevelUploader IsGfsJobSelected()
+    protected BlockLevelUploader GetStorageSession()
     {
         if ((StorageSession == null))
         {
@@ -191,7 +191,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     /// Pushes tracked totals to the upload manager and status. VmCount counts every VM ever
     /// registered, not only those in the current run.
     /// </summary>
-    public void CreateBackupOptions()
+    public void UpdateTransferTotals()
     {
         UploadManager.A(Transfers.SumBytes());
         ((CopyStatus)this.Status3()).UploadedVmCount = Transfers.CountDone();

@@ -139,7 +139,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     string configText = esxiJob.SerializeConfig(currentSnapshot);
                     DetectOsFamily(session, esxiJob, currentSnapshot);
                     base.ExecuteVm(session, null, virtualMachine);
-                    CreateBackupOptions();
+                    UpdateTransferTotals();
                     session.Refresh();
                     UploadManager.Begin();
 
@@ -153,7 +153,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     do {
                         restart = false;
                         if (fullBackupRequired) {
-                            base.IsGfsJobSelected();
+                            base.GetStorageSession();
                             OpenBlockFiles(diskItems, virtualMachine.GetName());
                         }
 
@@ -214,7 +214,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     // Processed is set only after the commit, so ProcessVm skips this machine in
                     // later rounds only once its data is saved.
                     Transfers.Items[virtualMachine.GetName()].Processed = true;
-                    CreateBackupOptions();
+                    UpdateTransferTotals();
                     ThrowIfInterrupted();
 
                     if (Status3().UploadedFileCount > 0)
