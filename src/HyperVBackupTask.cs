@@ -74,7 +74,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
                 foreach (string file in files)
                 {
-                    string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+                    string localPath = vssSession.A(file, CancelToken);
                     BackupMetadataFile metadata = new BackupMetadataFile(localPath);
 
                     bool isBufferFile = file.EndsWith(LocalizedStrings.Messages.er());
@@ -82,7 +82,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                     // A negative attribute value is treated as a file whose metadata could not be
                     // read; only buffer and state files are then kept, with fixed sizes of 4194304
                     // and 40960 bytes.
-                    if ((int)((ChangeDateSetter)metadata).B() < 0)
+                    if ((int)metadata.B() < 0)
                     {
                         bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
                         if (isBufferFile || isStateFile)
@@ -90,7 +90,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                             Transfers.d()[vm.SM()].A(file, isBufferFile ? 4194304L : 40960L, FileSearch.d(), isBufferFile);
                         }
                     }
-                    else if (((ChangeDateSetter)metadata).B() != FileAttributes.Directory)
+                    else if (metadata.B() != FileAttributes.Directory)
                     {
                         Transfers.d()[vm.SM()].A(file, metadata.G(), FileSearch.d(), isBufferFile);
                     }
@@ -111,7 +111,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     {
         DateTime startTime = DateTime.UtcNow;
         VssBackupSession vssSession = new VssBackupSession();
-        ((BackupServiceHost)vssSession).A(HyperVPlan.VSSProviderID);
+        vssSession.A(HyperVPlan.VSSProviderID);
 
         try
         {
@@ -127,8 +127,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 Logger.B(LocalizedStrings.Messages.GG());
             UploadManager.h();
 
-            ((BackupServiceHost)vssSession).A(new EventHandler<Vs>(OnVmBackupStatusChanged));
-            ((BackupServiceHost)vssSession).B(new EventHandler<Vs>(OnVmBackupStatusFinished));
+            vssSession.A(new EventHandler<Vs>(OnVmBackupStatusChanged));
+            vssSession.B(new EventHandler<Vs>(OnVmBackupStatusFinished));
 
             // The session must be registered before the snapshot is taken below; the status
             // handlers are attached first so no snapshot progress event is missed.
@@ -141,7 +141,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             List<rX> requests = new List<rX>();
             requests.Add(new rx(hyperVVm.B()));
 
-            ((BackupServiceHost)vssSession).A((IEnumerable<string>)components, requests, VT.AppRollback, CancelToken);
+            vssSession.A(components, requests, VT.AppRollback, CancelToken);
 
             // The file list is read again after the snapshot, so paths point at the shadow copy
             // rather than the first list.
@@ -175,7 +175,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                     try
                     {
                         ThrowIfInterrupted();
-                        string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+                        string localPath = vssSession.A(file, CancelToken);
                         // Archive containers are expanded so each entry is uploaded under "archive
                         // name + entry name" instead of as one file.
                         if (ArchiveStore.B(localPath))
@@ -211,9 +211,9 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // still records snapshot data.
             if (snapshotConfig.A() == null)
             {
-                IEnumerable<string> localFiles = files.Select(file => ((BackupServiceHost)vssSession).A(file, CancelToken));
+                IEnumerable<string> localFiles = files.Select(file => vssSession.A(file, CancelToken));
                 SL sourceItems = new SL(localFiles.Where(IsSnapshotStateFile).ToArray());
-                snapshotConfig = new Sj((rh)sourceItems, hyperVVm.B(), null);
+                snapshotConfig = new Sj(sourceItems, hyperVVm.B(), null);
             }
 
             job.SetSnapshots(snapshotConfig.A());
@@ -254,7 +254,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // Runs even on failure or cancellation so tracked block files and the shadow-copy
             // session are always released.
             DisposeSnapshots(CancelToken);
-            ((BackupServiceHost)vssSession).D();
+            vssSession.D();
         }
     }
 
@@ -283,7 +283,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         // Block-level upload is used only for disk files, and only when the plan enables it.
         bool useBlockLevel = (fileType == VMFileType.VirtualDisk || fileType == VMFileType.DifferencingDisk) && FileSettings.UseBlockLevelUpload;
-        BackupFileWriter writer = ((BackupFileUploader)FileSearch).A(new FileRequest(filePath, cloudPath, CancelToken), new uR(false, useBlockLevel));
+        BackupFileWriter writer = FileSearch.A(new FileRequest(filePath, cloudPath, CancelToken), new uR(false, useBlockLevel));
         AddFileToResult(writer, cloudPath, job);
     }
 
@@ -293,7 +293,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// </summary>
     private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, Sj localConfig)
     {
-        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => ((BackupServiceHost)vssSession).A(file, CancelToken)).ToArray();
+        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.A(file, CancelToken)).ToArray();
         BlockUploadStreamFactory.BdT[] blockFiles = BlockUploadStreamFactory.BdT.A(snapshotFiles.ToArray());
         Logger.a(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
         // Block files whose a() is null are logged for diagnosis only.
@@ -326,7 +326,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         List<string> configFiles = BootVerifier.A(vm.B(), true, null);
 
         rI source = new rI(configFiles.ToArray(), vm.B(), null);
-        Sj config = new Sj((rh)source, vm.B(), null);
+        Sj config = new Sj(source, vm.B(), null);
 
         Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.B(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
 
@@ -344,7 +344,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         foreach (string file in files)
         {
-            string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+            string localPath = vssSession.A(file, CancelToken);
             if (ArchiveStore.B(localPath))
             {
                 string archiveName = BackupPathHelper.c(localPath);
@@ -386,10 +386,10 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             if (!(entry.BlockFile is IRemoteSession))
                 continue;
 
-            Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)(object)entry.BlockFile).GR());
+            Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)entry.BlockFile).GR());
 
             BackupVersion version = entry.Version;
-            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, ((BackupVersionBase)version).b().a());
+            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, version.b().a());
 
             StorageSession.A((BackupItem)message);
             added = true;
@@ -434,7 +434,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             {
                 try
                 {
-                    ((IRemoteSession)(object)trackedBlockFiles[i]).KJ(cancel, null);
+                    ((IRemoteSession)trackedBlockFiles[i]).KJ(cancel, null);
                 }
                 catch (Exception ex)
                 {
@@ -502,7 +502,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         // Options are fixed before the connection, tracker and search objects are built, as each
         // of them takes these settings.
-        FileSettings = ((CloudBackupEngine)this).CreateBackupOptions();
+        FileSettings = CreateBackupOptions();
         FileSettings.IsSimple = false;
         FileSettings.UseVSSForDifferentialUpload = false;
         FileSettings.UseDifferentialUpload = true;
@@ -514,20 +514,20 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
         UploadManager.a(false);
 
-        FileSource = ((CloudBackupEngine)this).CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected, null);
+        FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
         ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
 
         BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-        FileSearch = new BackupSession(FileSettings, Transfer, (FileIndex)engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected, CancelToken, Status3(), null);
-        ((BackupFileUploader)FileSearch).A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
+        FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
+        FileSearch.A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
 
         // A new host session per machine; the loop ends when FindNextVm returns null.
         while (true)
         {
             Bay provider = new Bay();
-            BBa settings = (BBa)((HostProvider)provider).Su();
-            using (IEsxiSessionCore session = ((HostProvider)provider).SU(settings))
+            BBa settings = (BBa)provider.Su();
+            using (IEsxiSessionCore session = provider.SU(settings))
             {
                 VirtualMachine vm = FindNextVm(session, vmNames);
                 if (vm == null)
@@ -556,7 +556,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         if (ShouldSavePlanInCloud())
         {
             UploadManager.h();
-            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
             ThrowIfInterrupted();
             UploadManager.fg();
             UploadManager.l();
@@ -573,11 +573,11 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// </summary>
     protected override void CheckFileSizeLimit(BackupItem item)
     {
-        string status = ((CloudBackupEngine)this).GetImportStatus(Plan5);
+        string status = GetImportStatus(Plan5);
 
         if (item is BackupFileWriter && !string.IsNullOrEmpty(status))
         {
-            ((BackupFileWriter)(object)item).a(status);
+            ((BackupFileWriter)item).a(status);
         }
 
         base.CheckFileSizeLimit(item);
@@ -585,10 +585,10 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy)
     {
-        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters());
+        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
         ((IBackupRequest)request).A(CancelToken);
 
-        List<BrowseItem> items = ((CloudBackupEngine)this).CollectDeleteItems(request);
+        List<BrowseItem> items = CollectDeleteItems(request);
         return items;
     }
 

@@ -530,7 +530,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         // Options, the tracker and the session are built once. Each loop round below opens a new
         // connection for one VM.
         if (!IsInterruptedState()) {
-            FileSettings = ((CloudBackupEngine)this).CreateBackupOptions();
+            FileSettings = CreateBackupOptions();
             FileSettings.IsSimple = false;
             FileSettings.UseVSSForDifferentialUpload = false;
             FileSettings.ReBackupModifiedSinceUTC = ESXiPlan.ReBackupModifiedSinceUTC;
@@ -542,13 +542,13 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             // Commits happen only through the explicit Commit calls after each VM's data and
             // config are uploaded.
             UploadManager.SetAutoCommit(false);
-            FileSource = CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected, null);
+            FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
             Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
             Status3().Save((ExecutionStatus)2);
 
             BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected, CancelToken, Status3(), null);
+            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
             FileSearch.AddItemHandler(OnItemProcessed);
 
             if (ESXiPlan.VirtualMachinesEx != null) {
@@ -626,7 +626,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
 
     protected override void CheckFileSizeLimit(BackupItem item) {
         // Files get a storage name only when one is returned.
-        string storageName = ((CloudBackupEngine)this).GetImportStatus(Plan5);
+        string storageName = GetImportStatus(Plan5);
         if (item is BackupFileWriter && !string.IsNullOrEmpty(storageName)) {
             ((BackupFileWriter)item).SetStorageName(storageName);
         }

@@ -30,11 +30,11 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
     {
         ((CopyStatus) Status3()).Save(ExecutionStatus.Preparing);
         EngineSettings.Instance.FindShareAndConnect(plan.Destination);
-        AppHost.A().a().AdvancedOptions.DecryptionPassword = ((BasePlan) plan).EncryptionPassword;
+        AppHost.A().a().AdvancedOptions.DecryptionPassword = plan.EncryptionPassword;
         PrepareBackup();
         hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.A(Connection2, !Connection2.IsRestoreOnly) : HostConnection.A(Connection2, !Connection2.IsRestoreOnly);
 
-        BrowserItem nodes = hostConnection.A(plan.HostName).A(plan.VmName).A(((BaseRestorePlan) plan).PointInTime);
+        BrowserItem nodes = hostConnection.A(plan.HostName).A(plan.VmName).A(plan.PointInTime);
         // Each item path starts with a disk segment and a volume segment, and only these two are
         // kept here.
         string[][] itemLocations = plan.Items.Select(item => SplitLocation(item)).ToArray();
@@ -55,7 +55,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         diskName = itemLocations.First()[0];
         volumeName = itemLocations.First()[1];
 
-        var sandwichReader = new EncryptionKeyProvider(((BasePlan) plan).EncryptionPassword);
+        var sandwichReader = new EncryptionKeyProvider(plan.EncryptionPassword);
         // The locator reads disk blocks from the chosen restore point's nodes, decrypting them
         // with the plan password.
         DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.e().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);

@@ -20,7 +20,7 @@ class VmVirtualDiskRestoreTask : VirtualMachineRestoreBase {
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string diskName) {
-        string destinationPath = PathUtil.E(((RestorePlan)VmRestorePlan).Destination);
+        string destinationPath = PathUtil.E(VmRestorePlan.Destination);
 
         // Connects a network share first, so the directory check below can see a UNC destination.
         EngineSettings.Instance.FindShareAndConnect(destinationPath);
@@ -28,9 +28,9 @@ class VmVirtualDiskRestoreTask : VirtualMachineRestoreBase {
 
         // Rejects a missing format, or one not in the supported list, before any directory or file
         // is created.
-        if (((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat == null ||
-            !RestoreDiskImagePlan.VirtualDiskFileFormatList.Contains(((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat)) {
-            throw new Exception(string.Format(LocalizedStrings.Messages.Fu(), ((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat));
+        if (VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat == null ||
+            !RestoreDiskImagePlan.VirtualDiskFileFormatList.Contains(VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat)) {
+            throw new Exception(string.Format(LocalizedStrings.Messages.Fu(), VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat));
         }
 
         if (!Directory.Exists(destinationPath)) {
@@ -41,10 +41,10 @@ class VmVirtualDiskRestoreTask : VirtualMachineRestoreBase {
         IDiskImageSource diskImage;
         // Formats that use the builder get the bare disk name; the others get the name joined to
         // the format name as the file extension.
-        if (!((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat.UseBuilder) {
-            diskImage = new DiskImageWriter(((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.GenericDiskAdapterType, diskStream, destinationPath, vdiskName + LocalizedStrings.Messages.Da() + ((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat.Name, ((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat.Name, ((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat.VariantName);
+        if (!VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.UseBuilder) {
+            diskImage = new DiskImageWriter(VmRestorePlan.RestoreToVirtualDisk.GenericDiskAdapterType, diskStream, destinationPath, vdiskName + LocalizedStrings.Messages.Da() + VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.Name, VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.Name, VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.VariantName);
         } else {
-            diskImage = new BuilderDiskImage(((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.GenericDiskAdapterType, diskStream, destinationPath, vdiskName, ((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat.Name, ((RestoreDiskImagePlanBase)VmRestorePlan).RestoreToVirtualDisk.DiskImageFileFormat.VariantName);
+            diskImage = new BuilderDiskImage(VmRestorePlan.RestoreToVirtualDisk.GenericDiskAdapterType, diskStream, destinationPath, vdiskName, VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.Name, VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.VariantName);
         }
 
         var uploadJob = new DiskUploadTask(diskImage, Connection2, WaitIfPaused);
