@@ -49,14 +49,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     /// <summary>
     /// Registers a machine's files with a size estimate before upload; machines already marked done
-    /// (dB) are skipped, and only Bax machines on a VssBackupSession are scanned.
+    /// (IsDone) are skipped, and only Bax machines on a VssBackupSession are scanned.
     /// </summary>
     protected override void ProcessVm(VirtualMachine vm, BackupServiceHost host)
     {
         // Seeds the machine's entry with a default size of 20480 bytes before its files are known.
-        Transfers.A(vm, 20480L);
+        Transfers.Register(vm, 20480L);
 
-        if (Transfers.d()[vm.SM()].dB)
+        if (Transfers.GetEntries()[vm.SM()].IsDone)
             return;
 
         if (vm is Bax)
@@ -70,7 +70,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             {
                 // A failure while listing files is only logged, so one unreadable machine does not
                 // stop the scan of the others.
-                List<string> files = vssSession.a((Bax)Transfers.d()[vm.SM()].dA);
+                List<string> files = vssSession.a((Bax)Transfers.GetEntries()[vm.SM()].Vm);
 
                 foreach (string file in files)
                 {
@@ -87,12 +87,12 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                         bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
                         if (isBufferFile || isStateFile)
                         {
-                            Transfers.d()[vm.SM()].A(file, isBufferFile ? 4194304L : 40960L, FileSearch.d(), isBufferFile);
+                            Transfers.GetEntries()[vm.SM()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.d(), isBufferFile);
                         }
                     }
                     else if (metadata.B() != FileAttributes.Directory)
                     {
-                        Transfers.d()[vm.SM()].A(file, metadata.G(), FileSearch.d(), isBufferFile);
+                        Transfers.GetEntries()[vm.SM()].RecordChunk(file, metadata.G(), FileSearch.d(), isBufferFile);
                     }
                 }
             }
@@ -221,7 +221,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             UploadManager.fg();
             UploadManager.l();
             // Marks the machine done so ProcessVm skips it if it is met again in this run.
-            Transfers.d()[hyperVVm.SM()].dB = true;
+            Transfers.GetEntries()[hyperVVm.SM()].IsDone = true;
 
             UpdateTransferTotals();
 

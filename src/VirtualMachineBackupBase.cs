@@ -769,33 +769,6 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         {
             return this.streams;
         }
-
-        public bool dB
-        {
-            get { return IsDone; }
-            set { IsDone = value; }
-        }
-
-        public bool Processed
-        {
-            get { return IsDone; }
-            set { IsDone = value; }
-        }
-
-        public VirtualMachine dA
-        {
-            get { return Vm; }
-        }
-
-        public long A(string key, long bytes, long chunkSize, bool countOverhead)
-        {
-            return RecordChunk(key, bytes, chunkSize, countOverhead);
-        }
-
-        public long AddFile(string key, long bytes, long chunkSize, bool countOverhead)
-        {
-            return RecordChunk(key, bytes, chunkSize, countOverhead);
-        }
         public VmTransfer(VirtualMachine vm, long baseBytes)
         {
             this.Vm = vm;
@@ -931,21 +904,6 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         public Dictionary<string, VmTransfer> GetEntries()
         {
             return entries;
-        }
-
-        public Dictionary<string, VmTransfer> d()
-        {
-            return GetEntries();
-        }
-
-        public Dictionary<string, VmTransfer> Items
-        {
-            get { return GetEntries(); }
-        }
-
-        public void A(VirtualMachine vm, long baseBytes)
-        {
-            Register(vm, baseBytes);
         }
 
         public void Register(VirtualMachine vm, long baseBytes)

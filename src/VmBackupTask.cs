@@ -44,9 +44,9 @@ internal class VmBackupTask : VirtualMachineBackupBase {
     }
 
     protected override void ProcessVm(VirtualMachine virtualMachine, BackupServiceHost host) {
-        // Registration comes first so that the Items lookup by name below succeeds.
+        // Registration comes first so that the entry lookup by name below succeeds.
         Transfers.Register(virtualMachine, 20000L);
-        if (Transfers.Items[virtualMachine.GetName()].Processed) return;
+        if (Transfers.GetEntries()[virtualMachine.GetName()].IsDone) return;
 
         if (virtualMachine is EsxiVirtualMachine) {
             try {
@@ -54,7 +54,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                 // and does not stop the backup.
                 foreach (EsxiVmDiskRef configFile in virtualMachine.GetFiles()) {
                     if (configFile is VirtualDisk2) {
-                        Transfers.Items[virtualMachine.GetName()].AddFile(configFile.GetName(), ((VirtualDisk2)configFile).GetPath(), FileSearch.GetSessionTime(), true);
+                        Transfers.GetEntries()[virtualMachine.GetName()].RecordChunk(configFile.GetName(), ((VirtualDisk2)configFile).GetPath(), FileSearch.GetSessionTime(), true);
                     }
                 }
             } catch (Exception ex) {
@@ -211,9 +211,9 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     ThrowIfInterrupted();
                     UploadManager.Commit();
                     UploadManager.Save();
-                    // Processed is set only after the commit, so ProcessVm skips this machine in
+                    // IsDone is set only after the commit, so ProcessVm skips this machine in
                     // later rounds only once its data is saved.
-                    Transfers.Items[virtualMachine.GetName()].Processed = true;
+                    Transfers.GetEntries()[virtualMachine.GetName()].IsDone = true;
                     UpdateTransferTotals();
                     ThrowIfInterrupted();
 
