@@ -125,7 +125,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.A().DumpConfig(LocalizedStrings.Messages.Bn())));
             else
                 Logger.B(LocalizedStrings.Messages.GG());
-            UploadManager.h();
+            UploadManager.Begin();
 
             vssSession.A(new EventHandler<Vs>(OnVmBackupStatusChanged));
             vssSession.B(new EventHandler<Vs>(OnVmBackupStatusFinished));
@@ -218,8 +218,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             job.SetSnapshots(snapshotConfig.A());
             ThrowIfInterrupted();
-            UploadManager.fg();
-            UploadManager.l();
+            UploadManager.Commit();
+            UploadManager.Save();
             // Marks the machine done so ProcessVm skips it if it is met again in this run.
             Transfers.GetEntries()[hyperVVm.SM()].IsDone = true;
 
@@ -512,7 +512,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         Connection2.SetBackupOptions(true, FileSettings);
 
         UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
-        UploadManager.a(false);
+        UploadManager.SetAutoCommit(false);
 
         FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
@@ -552,14 +552,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         ((CopyStatus)Status3()).Description = string.Empty;
         ThrowIfInterrupted();
-        // Plan settings go through the same upload batch calls (h, fg, l) used for machine files.
+        // Plan settings go through the same upload batch calls (Begin, Commit, Save) used for machine files.
         if (ShouldSavePlanInCloud())
         {
-            UploadManager.h();
+            UploadManager.Begin();
             ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
             ThrowIfInterrupted();
-            UploadManager.fg();
-            UploadManager.l();
+            UploadManager.Commit();
+            UploadManager.Save();
         }
     }
 

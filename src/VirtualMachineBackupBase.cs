@@ -193,7 +193,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     /// </summary>
     public void UpdateTransferTotals()
     {
-        UploadManager.A(Transfers.SumBytes());
+        UploadManager.SetUploadedBytes(Transfers.SumBytes());
         ((CopyStatus)this.Status3()).UploadedVmCount = Transfers.CountDone();
         ((CopyStatus)this.Status3()).VmCount = Transfers.GetVmCount();
     }
@@ -315,7 +315,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     /// </summary>
     protected void BackupVmFile(VmBackupJob job, string path)
     {
-        this.UploadManager.h();
+        this.UploadManager.Begin();
 
         // The original setting is captured before it is changed, so finally can tell whether to
         // restore encryption.
@@ -337,8 +337,8 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
             if (uploaded)
             {
-                this.UploadManager.fg();
-                this.UploadManager.l();
+                this.UploadManager.Commit();
+                this.UploadManager.Save();
             }
         }
         finally

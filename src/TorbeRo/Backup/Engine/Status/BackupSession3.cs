@@ -347,17 +347,12 @@ namespace TorbeRo.Backup.Engine.Status
             return false;
         }
 
-        public void A(long uploadedBytes)
+        public void SetUploadedBytes(long uploadedBytes)
         {
             if (Status != null)
             {
                 Status.UploadedFileSize = uploadedBytes;
             }
-        }
-
-        public void a(bool value)
-        {
-            SetAutoCommit(value);
         }
 
         public void UseInProcessFields(bool value)
@@ -373,21 +368,6 @@ namespace TorbeRo.Backup.Engine.Status
         public void AddMessageFile(bool value)
         {
             FilesOnly = value;
-        }
-
-        public void h()
-        {
-            Begin();
-        }
-
-        public void fg()
-        {
-            Commit();
-        }
-
-        public void l()
-        {
-            Save();
         }
 
         /// <summary>The history records each version as it is stored: there is no transaction to open.</summary>
