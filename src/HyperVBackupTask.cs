@@ -87,12 +87,12 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                         bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
                         if (isBufferFile || isStateFile)
                         {
-                            Transfers.GetEntries()[vm.SM()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.d(), isBufferFile);
+                            Transfers.GetEntries()[vm.SM()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.GetChunkSize(), isBufferFile);
                         }
                     }
                     else if (metadata.B() != FileAttributes.Directory)
                     {
-                        Transfers.GetEntries()[vm.SM()].RecordChunk(file, metadata.G(), FileSearch.d(), isBufferFile);
+                        Transfers.GetEntries()[vm.SM()].RecordChunk(file, metadata.G(), FileSearch.GetChunkSize(), isBufferFile);
                     }
                 }
             }

@@ -103,18 +103,9 @@ namespace TorbeRo.Backup.Engine.Status
             return MissingPaths;
         }
 
-        /// <summary>
-        /// Twin of <see cref="d"/>: the ESXi engine passes it where the Hyper-V engine passes d(),
-        /// as the chunk size of VmTransfer.AddFile/A (despite the name, not a time).
-        /// </summary>
-        public long GetSessionTime()
-        {
-            return d();
-        }
-
         /// <summary>The upload chunk size: the block size given at creation, else 1 MiB (never 0,
         /// callers divide by it).</summary>
-        public long d()
+        public long GetChunkSize()
         {
             return BlockSize ?? DefaultChunkSize;
         }
@@ -416,7 +407,7 @@ namespace TorbeRo.Backup.Engine.Status
             HistoryDatabase history = Context.GetDatabase();
             FileVersion last = history.GetFile(path)?.Versions.LastOrDefault();
             var item = new BlockLevelVersionItem(history, path, source, createdUtc, GetConnection(), (BackupFileSettings)Settings,
-                last?.DBId, false, false, false, d(), null);
+                last?.DBId, false, false, false, GetChunkSize(), null);
             Raise(new EventArgs<BackupItem>(item), true, false);
             return item;
         }
