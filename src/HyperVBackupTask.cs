@@ -49,7 +49,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     /// <summary>
     /// Registers a machine's files with a size estimate before upload; machines already marked done
-    /// (IsDone) are skipped, and only Bax machines on a VssBackupSession are scanned.
+    /// (IsDone) are skipped, and only Hyper-V machines on a VssBackupSession are scanned.
     /// </summary>
     protected override void ProcessVm(VirtualMachine vm, BackupServiceHost host)
     {
@@ -59,7 +59,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         if (Transfers.GetEntries()[vm.SM()].IsDone)
             return;
 
-        if (vm is Bax)
+        if (vm is HyperVVirtualMachine)
         {
             VssBackupSession vssSession = host as VssBackupSession;
 
@@ -70,7 +70,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             {
                 // A failure while listing files is only logged, so one unreadable machine does not
                 // stop the scan of the others.
-                List<string> files = vssSession.a((Bax)Transfers.GetEntries()[vm.SM()].Vm);
+                List<string> files = vssSession.a((HyperVVirtualMachine)Transfers.GetEntries()[vm.SM()].Vm);
 
                 foreach (string file in files)
                 {
@@ -116,19 +116,19 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         try
         {
             HyperVBackupJob job = (HyperVBackupJob)vmJob;
-            Bax hyperVVm = (Bax)vm;
+            HyperVVirtualMachine hyperVVm = (HyperVVirtualMachine)vm;
 
             // The local snapshot config is read before the shadow copy is taken, so it reflects
             // the live machine.
-            Sj snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
+            HyperVSnapshotConfigReader snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
             if (snapshotConfig.A() != null)
                 Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.A().DumpConfig(LocalizedStrings.Messages.Bn())));
             else
                 Logger.B(LocalizedStrings.Messages.GG());
             UploadManager.Begin();
 
-            vssSession.A(new EventHandler<Vs>(OnVmBackupStatusChanged));
-            vssSession.B(new EventHandler<Vs>(OnVmBackupStatusFinished));
+            vssSession.A(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusChanged));
+            vssSession.B(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusFinished));
 
             // The session must be registered before the snapshot is taken below; the status
             // handlers are attached first so no snapshot progress event is missed.
@@ -138,10 +138,10 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             List<string> files = vssSession.A(hyperVVm);
             HashSet<string> components = vssSession.A(files);
-            List<rX> requests = new List<rX>();
-            requests.Add(new rx(hyperVVm.B()));
+            List<VssComponentRequest> requests = new List<VssComponentRequest>();
+            requests.Add(new HyperVWriterRequest(hyperVVm.B()));
 
-            vssSession.A(components, requests, VT.AppRollback, CancelToken);
+            vssSession.A(components, requests, VssSnapshotContext.AppRollback, CancelToken);
 
             // The file list is read again after the snapshot, so paths point at the shadow copy
             // rather than the first list.
@@ -212,8 +212,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             if (snapshotConfig.A() == null)
             {
                 IEnumerable<string> localFiles = files.Select(file => vssSession.A(file, CancelToken));
-                SL sourceItems = new SL(localFiles.Where(IsSnapshotStateFile).ToArray());
-                snapshotConfig = new Sj(sourceItems, hyperVVm.B(), null);
+                HyperVSnapshotStateFiles sourceItems = new HyperVSnapshotStateFiles(localFiles.Where(IsSnapshotStateFile).ToArray());
+                snapshotConfig = new HyperVSnapshotConfigReader(sourceItems, hyperVVm.B(), null);
             }
 
             job.SetSnapshots(snapshotConfig.A());
@@ -232,7 +232,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             if (((CopyStatus)Status3()).UploadedFileCount > 0)
             {
                 BackupVmFile(job, LocalPathResolver.a(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
-                foreach (rX request in requests)
+                foreach (VssComponentRequest request in requests)
                 {
                     BackupServiceHost.A().A(request, job.AreAllFilesFinished());
                 }
@@ -258,7 +258,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         }
     }
 
-    private void UploadVmFile(HyperVBackupJob job, Bax vm, List<string> excludedFiles, string fileName, string filePath)
+    private void UploadVmFile(HyperVBackupJob job, HyperVVirtualMachine vm, List<string> excludedFiles, string fileName, string filePath)
     {
         // Exclusion names are compared with the lower-cased file name, so the exclusion list is
         // expected in lower case.
@@ -283,7 +283,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         // Block-level upload is used only for disk files, and only when the plan enables it.
         bool useBlockLevel = (fileType == VMFileType.VirtualDisk || fileType == VMFileType.DifferencingDisk) && FileSettings.UseBlockLevelUpload;
-        BackupFileWriter writer = FileSearch.A(new FileRequest(filePath, cloudPath, CancelToken), new uR(false, useBlockLevel));
+        BackupFileWriter writer = FileSearch.A(new FileRequest(filePath, cloudPath, CancelToken), new FileUploadOptions(false, useBlockLevel));
         AddFileToResult(writer, cloudPath, job);
     }
 
@@ -291,7 +291,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// Returns file names to leave out under the snapshot settings; the plan's per-machine setting
     /// wins over the local config, and with neither the list is empty.
     /// </summary>
-    private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, Sj localConfig)
+    private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, HyperVSnapshotConfigReader localConfig)
     {
         string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.A(file, CancelToken)).ToArray();
         BlockUploadStreamFactory.BdT[] blockFiles = BlockUploadStreamFactory.BdT.A(snapshotFiles.ToArray());
@@ -319,14 +319,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         return excludedFiles;
     }
 
-    private Sj GetLocalSnapshotConfig(Bax vm)
+    private HyperVSnapshotConfigReader GetLocalSnapshotConfig(HyperVVirtualMachine vm)
     {
         Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.B()));
 
         List<string> configFiles = BootVerifier.A(vm.B(), true, null);
 
-        rI source = new rI(configFiles.ToArray(), vm.B(), null);
-        Sj config = new Sj(source, vm.B(), null);
+        HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.B(), null);
+        HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.B(), null);
 
         Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.B(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
 
@@ -525,15 +525,15 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         // A new host session per machine; the loop ends when FindNextVm returns null.
         while (true)
         {
-            Bay provider = new Bay();
-            BBa settings = (BBa)provider.Su();
+            HyperVHostProvider provider = new HyperVHostProvider();
+            HyperVSessionSettings settings = (HyperVSessionSettings)provider.Su();
             using (IEsxiSessionCore session = provider.SU(settings))
             {
                 VirtualMachine vm = FindNextVm(session, vmNames);
                 if (vm == null)
                     break;
 
-                TryBackupVm(session, (Bax)vm);
+                TryBackupVm(session, (HyperVVirtualMachine)vm);
             }
         }
 
@@ -592,13 +592,13 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         return items;
     }
 
-    private void OnVmBackupStatusChanged(object sender, Vs e)
+    private void OnVmBackupStatusChanged(object sender, VmSnapshotProgressEventArgs e)
     {
         ((CopyStatus)Status3()).Description = e.A();
         ((CopyStatus)Status3()).Save(ExecutionStatus.VV_VMBackup);
     }
 
-    private void OnVmBackupStatusFinished(object sender, Vs e)
+    private void OnVmBackupStatusFinished(object sender, VmSnapshotProgressEventArgs e)
     {
         ((CopyStatus)Status3()).Description = string.Empty;
         ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);

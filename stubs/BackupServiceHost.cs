@@ -38,9 +38,9 @@ public class BackupServiceHost
 
     private event EventHandler<VssEngineEventArgs> DatabaseScanned;
 
-    private event EventHandler<Vs> SessionStatusChanged;
+    private event EventHandler<VmSnapshotProgressEventArgs> SessionStatusChanged;
 
-    private event EventHandler<Vs> SessionFinished;
+    private event EventHandler<VmSnapshotProgressEventArgs> SessionFinished;
 
     /// <summary>The failure of the last snapshot operation, if any.</summary>
     public Exception LastError { get; private set; }
@@ -96,12 +96,12 @@ public class BackupServiceHost
         providerId = vssProviderId;
     }
 
-    public void A(EventHandler<Vs> handler)
+    public void A(EventHandler<VmSnapshotProgressEventArgs> handler)
     {
         SessionStatusChanged += handler;
     }
 
-    public void B(EventHandler<Vs> handler)
+    public void B(EventHandler<VmSnapshotProgressEventArgs> handler)
     {
         SessionFinished += handler;
     }
@@ -215,7 +215,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of each.</summary>
-    public void A(IEnumerable<string> components, List<rX> requests, VT rollbackType, abh cancel)
+    public void A(IEnumerable<string> components, List<VssComponentRequest> requests, VssSnapshotContext rollbackType, abh cancel)
     {
         foreach (string component in components.Where(c => GetSnapshotPath(c, cancel) == c).OrderBy(c => c.Length))
         {
@@ -224,7 +224,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Tells the writer of the request whether its backup succeeded; the host folder keeps no writer state, so it is logged.</summary>
-    public void A(rX request, bool success)
+    public void A(VssComponentRequest request, bool success)
     {
         Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
     }

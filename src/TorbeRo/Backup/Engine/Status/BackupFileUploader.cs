@@ -276,7 +276,7 @@ namespace TorbeRo.Backup.Engine.Status
             return A(request, wait);
         }
 
-        public virtual BackupFileWriter A(FileRequest request, uR options)
+        public virtual BackupFileWriter A(FileRequest request, FileUploadOptions options)
         {
             throw new NotImplementedException();
         }

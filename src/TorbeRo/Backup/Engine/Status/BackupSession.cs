@@ -331,7 +331,7 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>Hands one local file to the upload handlers (a processed item) and returns its writer.</summary>
-        public override BackupFileWriter A(FileRequest request, uR options)
+        public override BackupFileWriter A(FileRequest request, FileUploadOptions options)
         {
             var writer = new FileVersionUpload(GetConnection(), Context.GetDatabase(), request.LocalPath,
                 HistoryComparer.StoredForm(request.HistoryPath), BackupTime);

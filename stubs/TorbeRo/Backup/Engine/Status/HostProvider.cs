@@ -9,7 +9,7 @@ namespace TorbeRo.Backup.Engine.Status
     {
         public virtual object Su()
         {
-            return new BBa();
+            return new HyperVSessionSettings();
         }
 
         public virtual IEsxiSessionCore SU(object settings)

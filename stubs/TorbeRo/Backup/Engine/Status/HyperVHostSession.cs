@@ -28,7 +28,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public IEnumerable<VirtualMachine> Sw(abh cancel)
         {
-            return Directory.GetDirectories(folder).OrderBy(d => d, StringComparer.Ordinal).Select(d => (VirtualMachine)new Bax
+            return Directory.GetDirectories(folder).OrderBy(d => d, StringComparer.Ordinal).Select(d => (VirtualMachine)new HyperVVirtualMachine
             {
                 Name = Path.GetFileName(d),
                 Folder = Path.GetFileName(d),

@@ -12,7 +12,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// </summary>
     public class VssBackupSession : BackupServiceHost
     {
-        public List<string> A(Bax vm)
+        public List<string> A(HyperVVirtualMachine vm)
         {
             return Directory.GetFiles(HyperVHostSession.GetVmFolder(vm.SM()), "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal).ToList();
         }
@@ -23,7 +23,7 @@ namespace TorbeRo.Backup.Engine.Status
             return new HashSet<string>(files.Select(f => Path.GetDirectoryName(f)));
         }
 
-        public List<string> a(Bax vm)
+        public List<string> a(HyperVVirtualMachine vm)
         {
             return A(vm).Select(f => GetSnapshotPath(f, null)).Where(File.Exists).ToList();
         }

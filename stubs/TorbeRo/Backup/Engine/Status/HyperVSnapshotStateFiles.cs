@@ -1,9 +1,9 @@
 // Stand-in for the snapshot state files of a Hyper-V machine, read from the shadow copy.
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class SL : rh
+    public class HyperVSnapshotStateFiles : HyperVConfigFileSet
     {
-        public SL(string[] stateFiles) : base(stateFiles)
+        public HyperVSnapshotStateFiles(string[] stateFiles) : base(stateFiles)
         {
         }
     }

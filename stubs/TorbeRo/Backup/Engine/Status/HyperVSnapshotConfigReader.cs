@@ -6,15 +6,15 @@ using TorbeRo.Base.StreamImpl;
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// The snapshot settings of one machine as its files (rh) record them.
+    /// The snapshot settings of one machine as its files (HyperVConfigFileSet) record them.
     /// </summary>
-    public class Sj
+    public class HyperVSnapshotConfigReader
     {
-        private readonly rh source;
+        private readonly HyperVConfigFileSet source;
         private readonly string vmName;
         private readonly ICancelable cancel;
 
-        public Sj(rh source, string vmName, ICancelable cancel)
+        public HyperVSnapshotConfigReader(HyperVConfigFileSet source, string vmName, ICancelable cancel)
         {
             this.source = source;
             this.vmName = vmName;

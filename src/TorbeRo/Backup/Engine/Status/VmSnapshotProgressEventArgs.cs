@@ -5,11 +5,11 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// Progress of a machine snapshot on the host; A() is the text shown as the plan status.
     /// </summary>
-    public class Vs : EventArgs
+    public class VmSnapshotProgressEventArgs : EventArgs
     {
         private readonly string description;
 
-        public Vs(string description)
+        public VmSnapshotProgressEventArgs(string description)
         {
             this.description = description;
         }

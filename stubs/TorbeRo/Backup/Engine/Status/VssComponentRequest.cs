@@ -4,9 +4,9 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// One component requested in a shadow-copy snapshot set.
     /// </summary>
-    public abstract class rX
+    public abstract class VssComponentRequest
     {
-        protected rX(string componentName)
+        protected VssComponentRequest(string componentName)
         {
             ComponentName = componentName;
         }

@@ -1,4 +1,4 @@
-// Stand-in for a source of Hyper-V machine configuration files, read by the snapshot config reader (Sj).
+// Stand-in for a source of Hyper-V machine configuration files, read by the snapshot config reader (HyperVSnapshotConfigReader).
 using System;
 
 namespace TorbeRo.Backup.Engine.Status
@@ -6,9 +6,9 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// Files a machine's snapshot settings are read from.
     /// </summary>
-    public abstract class rh
+    public abstract class HyperVConfigFileSet
     {
-        protected rh(string[] files)
+        protected HyperVConfigFileSet(string[] files)
         {
             Files = files ?? new string[0];
         }

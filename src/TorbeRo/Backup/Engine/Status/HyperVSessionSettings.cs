@@ -3,7 +3,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// Settings of a Hyper-V host session.
     /// </summary>
-    public class BBa
+    public class HyperVSessionSettings
     {
     }
 }

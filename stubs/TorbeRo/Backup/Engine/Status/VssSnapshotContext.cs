@@ -4,7 +4,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// Context of a shadow-copy snapshot set.
     /// </summary>
-    public enum VT
+    public enum VssSnapshotContext
     {
         AppRollback
     }

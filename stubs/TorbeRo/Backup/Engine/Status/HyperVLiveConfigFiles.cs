@@ -3,9 +3,9 @@ using TorbeRo.Base.StreamImpl;
 
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class rI : rh
+    public class HyperVLiveConfigFiles : HyperVConfigFileSet
     {
-        public rI(string[] configFiles, string vmName, ICancelable cancel) : base(configFiles)
+        public HyperVLiveConfigFiles(string[] configFiles, string vmName, ICancelable cancel) : base(configFiles)
         {
             VmName = vmName;
             Cancel = cancel;

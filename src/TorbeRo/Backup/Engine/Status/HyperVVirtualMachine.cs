@@ -3,7 +3,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// A Hyper-V virtual machine: its name and its folder (id).
     /// </summary>
-    public class Bax : VirtualMachine
+    public class HyperVVirtualMachine : VirtualMachine
     {
         public string Folder { get; set; }
 

@@ -4,9 +4,9 @@ namespace TorbeRo.Backup.Engine.Status
     /// Options of one file upload: whether the caller waits for it and whether only changed
     /// blocks are sent.
     /// </summary>
-    public class uR
+    public class FileUploadOptions
     {
-        public uR(bool wait, bool useBlockLevel)
+        public FileUploadOptions(bool wait, bool useBlockLevel)
         {
             Wait = wait;
             UseBlockLevel = useBlockLevel;

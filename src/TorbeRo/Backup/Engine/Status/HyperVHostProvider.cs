@@ -3,7 +3,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// The Hyper-V host provider.
     /// </summary>
-    public class Bay : HostProvider
+    public class HyperVHostProvider : HostProvider
     {
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the Hyper-V writer request of one machine in a shadow-copy snapshot set.
 namespace TorbeRo.Backup.Engine.Status
 {
-    public class rx : rX
+    public class HyperVWriterRequest : VssComponentRequest
     {
-        public rx(string vmName) : base(vmName)
+        public HyperVWriterRequest(string vmName) : base(vmName)
         {
         }
     }
