@@ -39,7 +39,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     protected override VmBackupJob CreateResult(VirtualMachine vm)
     {
-        return new HyperVBackupJob(HyperVPlan, vm.SM(), CancelToken);
+        return new HyperVBackupJob(HyperVPlan, vm.GetKey(), CancelToken);
     }
 
     protected override BackupObjectTypes GetBackupObjectType()
@@ -56,7 +56,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         // Seeds the machine's entry with a default size of 20480 bytes before its files are known.
         Transfers.Register(vm, 20480L);
 
-        if (Transfers.GetEntries()[vm.SM()].IsDone)
+        if (Transfers.GetEntries()[vm.GetKey()].IsDone)
             return;
 
         if (vm is HyperVVirtualMachine)
@@ -70,7 +70,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             {
                 // A failure while listing files is only logged, so one unreadable machine does not
                 // stop the scan of the others.
-                List<string> files = vssSession.a((HyperVVirtualMachine)Transfers.GetEntries()[vm.SM()].Vm);
+                List<string> files = vssSession.a((HyperVVirtualMachine)Transfers.GetEntries()[vm.GetKey()].Vm);
 
                 foreach (string file in files)
                 {
@@ -87,12 +87,12 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                         bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
                         if (isBufferFile || isStateFile)
                         {
-                            Transfers.GetEntries()[vm.SM()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.GetChunkSize(), isBufferFile);
+                            Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.GetChunkSize(), isBufferFile);
                         }
                     }
                     else if (metadata.B() != FileAttributes.Directory)
                     {
-                        Transfers.GetEntries()[vm.SM()].RecordChunk(file, metadata.G(), FileSearch.GetChunkSize(), isBufferFile);
+                        Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, metadata.G(), FileSearch.GetChunkSize(), isBufferFile);
                     }
                 }
             }
@@ -139,7 +139,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             List<string> files = vssSession.A(hyperVVm);
             HashSet<string> components = vssSession.A(files);
             List<VssComponentRequest> requests = new List<VssComponentRequest>();
-            requests.Add(new HyperVWriterRequest(hyperVVm.B()));
+            requests.Add(new HyperVWriterRequest(hyperVVm.GetName()));
 
             vssSession.A(components, requests, VssSnapshotContext.AppRollback, CancelToken);
 
@@ -167,7 +167,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 if (retried)
                 {
                     base.GetStorageSession();
-                    UpdateBlockLevelDatabase(files, hyperVVm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu()), vssSession);
+                    UpdateBlockLevelDatabase(files, hyperVVm.GetKey().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu()), vssSession);
                 }
 
                 foreach (string file in files)
@@ -213,7 +213,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             {
                 IEnumerable<string> localFiles = files.Select(file => vssSession.A(file, CancelToken));
                 HyperVSnapshotStateFiles sourceItems = new HyperVSnapshotStateFiles(localFiles.Where(IsSnapshotStateFile).ToArray());
-                snapshotConfig = new HyperVSnapshotConfigReader(sourceItems, hyperVVm.B(), null);
+                snapshotConfig = new HyperVSnapshotConfigReader(sourceItems, hyperVVm.GetName(), null);
             }
 
             job.SetSnapshots(snapshotConfig.A());
@@ -221,7 +221,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             UploadManager.Commit();
             UploadManager.Save();
             // Marks the machine done so ProcessVm skips it if it is met again in this run.
-            Transfers.GetEntries()[hyperVVm.SM()].IsDone = true;
+            Transfers.GetEntries()[hyperVVm.GetKey()].IsDone = true;
 
             UpdateTransferTotals();
 
@@ -268,7 +268,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             return;
         }
 
-        string vmFolder = vm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu());
+        string vmFolder = vm.GetKey().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu());
         string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmFolder, fileName.TrimStart('\\'));
 
         VMFileType fileType = VMFileType.Other;
@@ -301,10 +301,10 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             Logger.a(blockFile.A(LocalizedStrings.Messages.Bn()));
 
         Logger.a(LocalizedStrings.Messages.Gh());
-        HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.SM()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
+        HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.GetKey()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
         if (config == null)
         {
-            Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.SM()));
+            Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.GetKey()));
             config = localConfig.A();
         }
         else
@@ -321,14 +321,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     private HyperVSnapshotConfigReader GetLocalSnapshotConfig(HyperVVirtualMachine vm)
     {
-        Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.B()));
+        Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.GetName()));
 
-        List<string> configFiles = BootVerifier.A(vm.B(), true, null);
+        List<string> configFiles = BootVerifier.A(vm.GetName(), true, null);
 
-        HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.B(), null);
-        HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.B(), null);
+        HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.GetName(), null);
+        HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.GetName(), null);
 
-        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.B(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
+        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.GetName(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
 
         return config;
     }

@@ -4,8 +4,8 @@ using System.Linq;
 using TorbeRo.Backup.Engine;
 
 /// <summary>
-/// A virtual machine seen on a host. The name is its key: SM(), GetName() and Name are one value
-/// under the callers' spellings, as are Sn() and GetPowerState().
+/// A virtual machine seen on a host. The name is its key: GetKey(), GetName() and Name are one
+/// value here (a Hyper-V machine's key is its folder).
 /// </summary>
 public class VirtualMachine
 {
@@ -37,7 +37,7 @@ public class VirtualMachine
         get { return files; }
     }
 
-    public virtual string SM()
+    public virtual string GetKey()
     {
         return GetName();
     }
@@ -45,11 +45,6 @@ public class VirtualMachine
     public virtual string GetName()
     {
         return Name;
-    }
-
-    public virtual VMPowerStates Sn()
-    {
-        return GetPowerState();
     }
 
     public virtual VMPowerStates GetPowerState()

@@ -107,7 +107,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             {
                 if ((this.GetVmPlan().VMBackupType == VMBackupTypes.SelectedOnly))
                 {
-                    if (this.GetVmPlan().VirtualMachines.Contains(vm.SM()))
+                    if (this.GetVmPlan().VirtualMachines.Contains(vm.GetKey()))
                     {
                         selected = true;
                     }
@@ -116,7 +116,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 {
                     if ((this.GetVmPlan().VMBackupType == VMBackupTypes.OnlyRunning))
                     {
-                        if ((vm.Sn() == VMPowerStates.Running))
+                        if ((vm.GetPowerState() == VMPowerStates.Running))
                         {
                             selected = true;
                         }
@@ -124,9 +124,9 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 }
             }
 
-            if ((selected && !processedNames.Contains(vm.SM())))
+            if ((selected && !processedNames.Contains(vm.GetKey())))
             {
-                processedNames.Add(vm.SM());
+                processedNames.Add(vm.GetKey());
                 return vm;
             }
         }
@@ -263,7 +263,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         VmBackupJob job = null;
         try
         {
-            Logger.a(LocalizedStrings.Messages.GC(), new Object[] { vm.SM()} );
+            Logger.a(LocalizedStrings.Messages.GC(), new Object[] { vm.GetKey()} );
             job = this.CreateResult(vm);
             // The job is added before the backup starts, so a VM that fails midway still appears
             // in results and notifications as failed.
@@ -299,7 +299,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 this.Connection2,
                 exception.Message,
                 OperationTypes.Backup,
-                String.Format(LocalizedStrings.Messages.cO(), session.A(), vm.SM()),
+                String.Format(LocalizedStrings.Messages.cO(), session.A(), vm.GetKey()),
                 0,
                 this.Plan().ID,
                 DateTime.UtcNow,
@@ -910,14 +910,14 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         {
             lock (((ICollection)entries).SyncRoot)
             {
-                if ((!entries.ContainsKey(vm.SM())))
+                if ((!entries.ContainsKey(vm.GetKey())))
                 {
-                    entries.Add(vm.SM(), new VmTransfer(vm, baseBytes));
+                    entries.Add(vm.GetKey(), new VmTransfer(vm, baseBytes));
                 }
 
                 // The RunId is overwritten on every call, so re-registering a VM moves it into the
                 // current run. The baseBytes of an existing entry are kept, not replaced.
-                entries[vm.SM()].RunId = GetCurrentRun();
+                entries[vm.GetKey()].RunId = GetCurrentRun();
             }
         }
 
@@ -925,9 +925,9 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         {
             lock (((ICollection)entries).SyncRoot)
             {
-                if ((entries.ContainsKey(vm.SM())))
+                if ((entries.ContainsKey(vm.GetKey())))
                 {
-                    entries[vm.SM()].IsDone = true;
+                    entries[vm.GetKey()].IsDone = true;
                 }
             }
         }

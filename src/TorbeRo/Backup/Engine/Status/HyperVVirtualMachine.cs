@@ -7,12 +7,7 @@ namespace TorbeRo.Backup.Engine.Status
     {
         public string Folder { get; set; }
 
-        public string B()
-        {
-            return Name;
-        }
-
-        public override string SM()
+        public override string GetKey()
         {
             return Folder;
         }

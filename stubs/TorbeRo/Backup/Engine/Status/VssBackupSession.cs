@@ -14,7 +14,7 @@ namespace TorbeRo.Backup.Engine.Status
     {
         public List<string> A(HyperVVirtualMachine vm)
         {
-            return Directory.GetFiles(HyperVHostSession.GetVmFolder(vm.SM()), "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal).ToList();
+            return Directory.GetFiles(HyperVHostSession.GetVmFolder(vm.GetKey()), "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal).ToList();
         }
 
         /// <summary>The components are the machines' folders.</summary>
