@@ -70,7 +70,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             {
                 // A failure while listing files is only logged, so one unreadable machine does not
                 // stop the scan of the others.
-                List<string> files = vssSession.a((HyperVVirtualMachine)Transfers.GetEntries()[vm.GetKey()].Vm);
+                List<string> files = vssSession.GetSnapshotFiles((HyperVVirtualMachine)Transfers.GetEntries()[vm.GetKey()].Vm);
 
                 foreach (string file in files)
                 {
@@ -121,8 +121,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // The local snapshot config is read before the shadow copy is taken, so it reflects
             // the live machine.
             HyperVSnapshotConfigReader snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
-            if (snapshotConfig.A() != null)
-                Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.A().DumpConfig(LocalizedStrings.Messages.Bn())));
+            if (snapshotConfig.GetConfig() != null)
+                Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.GetConfig().DumpConfig(LocalizedStrings.Messages.Bn())));
             else
                 Logger.B(LocalizedStrings.Messages.GG());
             UploadManager.Begin();
@@ -136,8 +136,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             ThrowIfInterrupted();
 
-            List<string> files = vssSession.A(hyperVVm);
-            HashSet<string> components = vssSession.A(files);
+            List<string> files = vssSession.GetVmFiles(hyperVVm);
+            HashSet<string> components = vssSession.GetComponents(files);
             List<VssComponentRequest> requests = new List<VssComponentRequest>();
             requests.Add(new HyperVWriterRequest(hyperVVm.GetName()));
 
@@ -145,7 +145,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             // The file list is read again after the snapshot, so paths point at the shadow copy
             // rather than the first list.
-            files = vssSession.a(hyperVVm);
+            files = vssSession.GetSnapshotFiles(hyperVVm);
 
             List<string> excludedFiles = GetSnapshotExcludedFiles(vm, files, vssSession, snapshotConfig);
 
@@ -209,14 +209,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             // Without a local config, one is built from the snapshot's state files so the job
             // still records snapshot data.
-            if (snapshotConfig.A() == null)
+            if (snapshotConfig.GetConfig() == null)
             {
                 IEnumerable<string> localFiles = files.Select(file => vssSession.A(file, CancelToken));
                 HyperVSnapshotStateFiles sourceItems = new HyperVSnapshotStateFiles(localFiles.Where(IsSnapshotStateFile).ToArray());
                 snapshotConfig = new HyperVSnapshotConfigReader(sourceItems, hyperVVm.GetName(), null);
             }
 
-            job.SetSnapshots(snapshotConfig.A());
+            job.SetSnapshots(snapshotConfig.GetConfig());
             ThrowIfInterrupted();
             UploadManager.Commit();
             UploadManager.Save();
@@ -294,18 +294,18 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, HyperVSnapshotConfigReader localConfig)
     {
         string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.A(file, CancelToken)).ToArray();
-        BlockUploadStreamFactory.BdT[] blockFiles = BlockUploadStreamFactory.BdT.A(snapshotFiles.ToArray());
+        BlockUploadStreamFactory.TrackedBlockFile[] blockFiles = BlockUploadStreamFactory.TrackedBlockFile.FromPaths(snapshotFiles.ToArray());
         Logger.a(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
-        // Block files whose a() is null are logged for diagnosis only.
-        foreach (BlockUploadStreamFactory.BdT blockFile in blockFiles.Where(blockFile => blockFile.a() == null))
-            Logger.a(blockFile.A(LocalizedStrings.Messages.Bn()));
+        // Block files with no change map are logged for diagnosis only.
+        foreach (BlockUploadStreamFactory.TrackedBlockFile blockFile in blockFiles.Where(blockFile => blockFile.GetChangeMap() == null))
+            Logger.a(blockFile.Describe(LocalizedStrings.Messages.Bn()));
 
         Logger.a(LocalizedStrings.Messages.Gh());
         HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.GetKey()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
         if (config == null)
         {
             Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.GetKey()));
-            config = localConfig.A();
+            config = localConfig.GetConfig();
         }
         else
             Logger.a(string.Format(LocalizedStrings.Messages.Gi(), config.DumpConfig(LocalizedStrings.Messages.Bn())));
@@ -315,7 +315,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         List<string> excludedFiles = HyperVSnapshotConfig.PrepareExcludeFilter(config, blockFiles);
         // The plan config's enable state is updated from the local one after the filter is built.
-        HyperVSnapshotConfig.UpdateEnableStateByPlan(config, localConfig.A());
+        HyperVSnapshotConfig.UpdateEnableStateByPlan(config, localConfig.GetConfig());
         return excludedFiles;
     }
 
@@ -328,7 +328,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.GetName(), null);
         HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.GetName(), null);
 
-        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.GetName(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
+        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.GetName(), config.GetConfig() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
 
         return config;
     }
@@ -526,8 +526,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         while (true)
         {
             HyperVHostProvider provider = new HyperVHostProvider();
-            HyperVSessionSettings settings = (HyperVSessionSettings)provider.Su();
-            using (IEsxiSessionCore session = provider.SU(settings))
+            HyperVSessionSettings settings = (HyperVSessionSettings)provider.CreateSettings();
+            using (IEsxiSessionCore session = provider.Connect(settings))
             {
                 VirtualMachine vm = FindNextVm(session, vmNames);
                 if (vm == null)
@@ -594,7 +594,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     private void OnVmBackupStatusChanged(object sender, VmSnapshotProgressEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.A();
+        ((CopyStatus)Status3()).Description = e.GetDescription();
         ((CopyStatus)Status3()).Save(ExecutionStatus.VV_VMBackup);
     }
 

@@ -74,23 +74,23 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>A file tracked for block-level backup, with the change map read for it.</summary>
-        public class BdT
+        public class TrackedBlockFile
         {
             private readonly string path;
             private object changeMap;
 
-            public BdT(string path)
+            public TrackedBlockFile(string path)
             {
                 this.path = path;
             }
 
-            public static BdT[] A(string[] paths)
+            public static TrackedBlockFile[] FromPaths(string[] paths)
             {
-                return paths.Select(p => new BdT(p)).ToArray();
+                return paths.Select(p => new TrackedBlockFile(p)).ToArray();
             }
 
             /// <summary>The change map; null when none could be read.</summary>
-            public object a()
+            public object GetChangeMap()
             {
                 return changeMap;
             }
@@ -101,7 +101,7 @@ namespace TorbeRo.Backup.Engine.Status
             }
 
             /// <summary>A line describing the file for the log.</summary>
-            public string A(string separator)
+            public string Describe(string separator)
             {
                 return path + separator + (changeMap == null ? "-" : changeMap.ToString());
             }

@@ -3,7 +3,7 @@ using System;
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// Progress of a machine snapshot on the host; A() is the text shown as the plan status.
+    /// Progress of a machine snapshot on the host; GetDescription() is the text shown as the plan status.
     /// </summary>
     public class VmSnapshotProgressEventArgs : EventArgs
     {
@@ -14,7 +14,7 @@ namespace TorbeRo.Backup.Engine.Status
             this.description = description;
         }
 
-        public string A()
+        public string GetDescription()
         {
             return description;
         }

@@ -2,17 +2,17 @@
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// Opens sessions on a virtual machine host: Su() reads the connection settings, SU(settings)
+    /// Opens sessions on a virtual machine host: CreateSettings() reads the connection settings, Connect(settings)
     /// opens a session with them. The Hyper-V host is the HyperVHostFolder setting.
     /// </summary>
     public class HostProvider
     {
-        public virtual object Su()
+        public virtual object CreateSettings()
         {
             return new HyperVSessionSettings();
         }
 
-        public virtual IEsxiSessionCore SU(object settings)
+        public virtual IEsxiSessionCore Connect(object settings)
         {
             return new HyperVHostSession(EngineSettings.Instance.HyperVHostFolder);
         }

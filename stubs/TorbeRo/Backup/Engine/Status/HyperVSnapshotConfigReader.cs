@@ -26,7 +26,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// running state (id: the machine's name) with the machine's *.vhd/*.vhdx files, named as the account's
         /// history keeps them (the host is the host folder's name).
         /// </summary>
-        public HyperVSnapshotConfig A()
+        public HyperVSnapshotConfig GetConfig()
         {
             var snapshots = source.Files.Where(f => System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(f)) == "Snapshots")
                 .Select(f => new HyperVSnapshot { Id = System.IO.Path.GetFileNameWithoutExtension(f) }).ToList();

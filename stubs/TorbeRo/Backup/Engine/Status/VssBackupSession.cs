@@ -7,25 +7,25 @@ using System.Linq;
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// A shadow-copy session over Hyper-V machines. A(vm) lists the machine's files on the host,
-    /// A(files) the components that hold them, a(vm) the files as seen in the snapshot.
+    /// A shadow-copy session over Hyper-V machines. GetVmFiles lists the machine's files on the host,
+    /// GetComponents the components that hold them, GetSnapshotFiles the files as seen in the snapshot.
     /// </summary>
     public class VssBackupSession : BackupServiceHost
     {
-        public List<string> A(HyperVVirtualMachine vm)
+        public List<string> GetVmFiles(HyperVVirtualMachine vm)
         {
             return Directory.GetFiles(HyperVHostSession.GetVmFolder(vm.GetKey()), "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal).ToList();
         }
 
         /// <summary>The components are the machines' folders.</summary>
-        public HashSet<string> A(List<string> files)
+        public HashSet<string> GetComponents(List<string> files)
         {
             return new HashSet<string>(files.Select(f => Path.GetDirectoryName(f)));
         }
 
-        public List<string> a(HyperVVirtualMachine vm)
+        public List<string> GetSnapshotFiles(HyperVVirtualMachine vm)
         {
-            return A(vm).Select(f => GetSnapshotPath(f, null)).Where(File.Exists).ToList();
+            return GetVmFiles(vm).Select(f => GetSnapshotPath(f, null)).Where(File.Exists).ToList();
         }
     }
 }

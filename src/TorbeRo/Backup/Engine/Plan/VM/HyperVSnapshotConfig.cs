@@ -46,7 +46,7 @@ namespace TorbeRo.Backup.Engine.Plan.VM
             return text.ToString();
         }
 
-        public static List<string> PrepareExcludeFilter(HyperVSnapshotConfig config, IEnumerable<BlockUploadStreamFactory.BdT> blockFiles)
+        public static List<string> PrepareExcludeFilter(HyperVSnapshotConfig config, IEnumerable<BlockUploadStreamFactory.TrackedBlockFile> blockFiles)
         {
             if (config == null || !config.Enabled || config.ExcludedFiles == null)
             {
