@@ -96,7 +96,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     /// </summary>
     protected VirtualMachine FindNextVm(IEsxiSessionCore session, List<string> processedNames)
     {
-        foreach (VirtualMachine vm in session.Sw(CancelToken))
+        foreach (VirtualMachine vm in session.GetVirtualMachines(CancelToken))
         {
             bool selected = false;
             if ((this.GetVmPlan().VMBackupType == VMBackupTypes.All))
@@ -299,7 +299,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 this.Connection2,
                 exception.Message,
                 OperationTypes.Backup,
-                String.Format(LocalizedStrings.Messages.cO(), session.A(), vm.GetKey()),
+                String.Format(LocalizedStrings.Messages.cO(), session.GetHostName(), vm.GetKey()),
                 0,
                 this.Plan().ID,
                 DateTime.UtcNow,

@@ -8,7 +8,7 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// An open session on the ESXi stand-in. CreateVm and CreateVirtualMachine are one operation;
-    /// Sw and GetVirtualMachines list the machines; A() and HostName name the host.
+    /// GetVirtualMachines lists the machines; GetHostName() and HostName name the host.
     /// </summary>
     public class EsxiSession : IEsxiSessionCore
     {
@@ -32,7 +32,7 @@ namespace TorbeRo.Backup.Engine
             return Provider;
         }
 
-        public string A()
+        public string GetHostName()
         {
             return HostName;
         }
@@ -54,11 +54,6 @@ namespace TorbeRo.Backup.Engine
         public List<VirtualMachine> GetVirtualMachines(CancellationState cancel)
         {
             return GetDatacenter(null, null).GetVirtualMachines(null).ToList();
-        }
-
-        public IEnumerable<VirtualMachine> Sw(abh cancel)
-        {
-            return GetVirtualMachines(cancel);
         }
 
         public List<EsxiDatacenter> GetDatacenters(abh cancel)

@@ -21,12 +21,12 @@ namespace TorbeRo.Backup.Engine.Status
             return Path.Combine(EngineSettings.Instance.HyperVHostFolder, vmName);
         }
 
-        public string A()
+        public string GetHostName()
         {
             return Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar));
         }
 
-        public IEnumerable<VirtualMachine> Sw(abh cancel)
+        public List<VirtualMachine> GetVirtualMachines(CancellationState cancel)
         {
             return Directory.GetDirectories(folder).OrderBy(d => d, StringComparer.Ordinal).Select(d => (VirtualMachine)new HyperVVirtualMachine
             {
@@ -34,11 +34,6 @@ namespace TorbeRo.Backup.Engine.Status
                 Folder = Path.GetFileName(d),
                 PowerState = Directory.GetFiles(d, "*.vmrs").Any() ? VMPowerStates.Running : VMPowerStates.PoweredOff
             }).ToList();
-        }
-
-        public List<VirtualMachine> GetVirtualMachines(CancellationState cancel)
-        {
-            return Sw(null).ToList();
         }
 
         public EsxiClient GetClient()
