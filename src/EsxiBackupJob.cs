@@ -44,7 +44,7 @@ internal class EsxiBackupJob : VmBackupJob
         {
             // Datacenters are checked in list order, and the first one whose guest type matches
             // the guest id sets the OS family.
-            var osFamily = datacenter.D().Where(guestOs => guestOs.a() == config.GuestId).Select(guestOs => guestOs.d()).FirstOrDefault();
+            var osFamily = datacenter.GetGuestOsList().Where(guestOs => guestOs.GetId() == config.GuestId).Select(guestOs => guestOs.GetFamily()).FirstOrDefault();
             // If nothing matches, the OS family stays as it was.
             if (!string.IsNullOrEmpty(osFamily))
             {

@@ -6,7 +6,7 @@ using System.Linq;
 using TorbeRo.Backup.Engine;
 
 /// <summary>
-/// A datacenter (or a single host) of the ESXi stand-in. D() and GetGuestOsList() are one list.
+/// A datacenter (or a single host) of the ESXi stand-in.
 /// </summary>
 public class EsxiDatacenter
 {
@@ -31,10 +31,5 @@ public class EsxiDatacenter
     public IEnumerable<EsxiGuestOs> GetGuestOsList()
     {
         return EsxiVmEnumerator.HostSettings("guestOS").Select(v => v.Split(' ')).Select(v => new EsxiGuestOs(v[0], v[1], v[2])).ToList();
-    }
-
-    public IEnumerable<EsxiGuestOs> D()
-    {
-        return GetGuestOsList();
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for an ESXi guest OS descriptor: a guest id known to the host folder, its OS family and network adapter type.
 /// <summary>
-/// A guest operating system type the host offers. a() and GetId() are the guest id; d() the OS family.
+/// A guest operating system type the host offers. GetId() is the guest id; GetFamily() the OS family.
 /// </summary>
 public class EsxiGuestOs
 {
@@ -22,12 +22,7 @@ public class EsxiGuestOs
         return Id;
     }
 
-    public string a()
-    {
-        return Id;
-    }
-
-    public string d()
+    public string GetFamily()
     {
         return Family;
     }
