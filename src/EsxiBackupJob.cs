@@ -25,7 +25,7 @@ internal class EsxiBackupJob : VmBackupJob
 
     public string SerializeConfig(VmConfigSource source)
     {
-        VMConfigESXi config = source.C();
+        VMConfigESXi config = source.GetConfig();
         string fileName = BackupPathHelper.b();
 
         SerializeHelper<VMConfigESXi>.ToXml(fileName, config, null, false);
@@ -39,7 +39,7 @@ internal class EsxiBackupJob : VmBackupJob
 
     public void DetectOsFamily(VmConfigSource source, List<EsxiDatacenter> datacenters)
     {
-        VMConfigESXi config = source.C();
+        VMConfigESXi config = source.GetConfig();
         foreach (EsxiDatacenter datacenter in datacenters)
         {
             // Datacenters are checked in list order, and the first one whose guest type matches

@@ -23,7 +23,7 @@ namespace TorbeRo.Backup.Engine.Plan.VM
 
         public List<VirtualDisk2> SkippedDisks { get; set; }
 
-        public VMConfigESXi C()
+        public VMConfigESXi GetConfig()
         {
             return Config;
         }
