@@ -328,12 +328,12 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         if (host == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.HostNotFound, machine.HostName));
 
-        var esxiVMs = host.FindVm(machine.VMName);
+        var esxiVMs = host.GetVMData(machine.VMName);
 
         if (esxiVMs == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.VmListNotFound, machine.VMName));
 
-        var cloudRestorePoint = esxiVMs.FindRestorePoint(m_Plan.PointInTime);
+        var cloudRestorePoint = esxiVMs.GetVersion(m_Plan.PointInTime);
 
         if (cloudRestorePoint == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.RestorePointNotFound, machine.VMName));

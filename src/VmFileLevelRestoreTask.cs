@@ -32,9 +32,9 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         EngineSettings.Instance.FindShareAndConnect(plan.Destination);
         AppHost.A().a().AdvancedOptions.DecryptionPassword = plan.EncryptionPassword;
         PrepareBackup();
-        hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.A(Connection2, !Connection2.IsRestoreOnly) : HostConnection.A(Connection2, !Connection2.IsRestoreOnly);
+        hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.Create(Connection2, !Connection2.IsRestoreOnly) : HostConnection.Create(Connection2, !Connection2.IsRestoreOnly);
 
-        BrowserItem nodes = hostConnection.A(plan.HostName).A(plan.VmName).A(plan.PointInTime);
+        BrowserItem nodes = hostConnection.GetHost(plan.HostName).GetVMData(plan.VmName).GetVersion(plan.PointInTime);
         // Each item path starts with a disk segment and a volume segment, and only these two are
         // kept here.
         string[][] itemLocations = plan.Items.Select(item => SplitLocation(item)).ToArray();
@@ -58,7 +58,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         var sandwichReader = new EncryptionKeyProvider(plan.EncryptionPassword);
         // The locator reads disk blocks from the chosen restore point's nodes, decrypting them
         // with the plan password.
-        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.e().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
+        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.GetFiles().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
         // The disk owns its block reader, and both are released when the run ends or throws.
         using VirtualDisk virtualDisk = BlockUploadStreamFactory.a(diskName, fileLocator);
         if (virtualDisk == null)

@@ -8,7 +8,7 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// One stored version (restore point) of a machine: its time, its files and the backup
-    /// description saved with it as JSON. GetFiles and e are one list.
+    /// description saved with it as JSON.
     /// </summary>
     public class BrowserItem
     {
@@ -36,11 +36,6 @@ namespace TorbeRo.Backup.Engine
         public IEnumerable<VMFile> GetFiles()
         {
             return files;
-        }
-
-        public IEnumerable<VMFile> e()
-        {
-            return GetFiles();
         }
 
         public BrowserItem GetRestorePoint()

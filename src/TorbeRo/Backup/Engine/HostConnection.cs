@@ -8,7 +8,7 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// The virtual machine backups found in a storage account: hosts, their machines and versions,
-    /// and the stored disks by history path. Create and A are one factory; GetHost, A and FindHost
+    /// and the stored disks by history path. GetHost and FindHost are
     /// one lookup by host name (without regard to case). Reading the hosts from storage follows
     /// the storage layout (LocalPathResolver) and is done on first use.
     /// </summary>
@@ -59,11 +59,6 @@ namespace TorbeRo.Backup.Engine
             return new HostConnection(connection, refresh);
         }
 
-        public static HostConnection A(BaseConnection connection, bool refresh)
-        {
-            return Create(connection, refresh);
-        }
-
         public BaseConnection GetConnection()
         {
             return Connection;
@@ -72,11 +67,6 @@ namespace TorbeRo.Backup.Engine
         public VmHostInfo GetHost(string hostName)
         {
             return Hosts.FirstOrDefault(h => string.Equals(h.Name, hostName, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public VmHostInfo A(string hostName)
-        {
-            return GetHost(hostName);
         }
 
         public VmHostInfo FindHost(string hostName)

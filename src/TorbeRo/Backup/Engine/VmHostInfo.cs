@@ -5,8 +5,8 @@ using System.Linq;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// A host whose machines have backups in storage. GetVMData, A and FindVm are one lookup by
-    /// machine name (without regard to case).
+    /// A host whose machines have backups in storage. GetVMData looks a machine up by name
+    /// (without regard to case).
     /// </summary>
     public class VmHostInfo
     {
@@ -23,16 +23,6 @@ namespace TorbeRo.Backup.Engine
         public VmInfo GetVMData(string vmName)
         {
             return Machines.FirstOrDefault(m => string.Equals(m.Name, vmName, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public VmInfo A(string vmName)
-        {
-            return GetVMData(vmName);
-        }
-
-        public VmInfo FindVm(string vmName)
-        {
-            return GetVMData(vmName);
         }
     }
 }

@@ -5,8 +5,8 @@ using System.Linq;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// A backed-up machine with its stored versions (restore points). GetVersion, A and
-    /// FindRestorePoint are one lookup: the newest version not later than the given time.
+    /// A backed-up machine with its stored versions (restore points). GetVersion looks up the
+    /// newest version not later than the given time.
     /// </summary>
     public class VmInfo
     {
@@ -23,16 +23,6 @@ namespace TorbeRo.Backup.Engine
         public BrowserItem GetVersion(DateTime pointInTime)
         {
             return Versions.Where(v => v.Version <= pointInTime).OrderByDescending(v => v.Version).FirstOrDefault();
-        }
-
-        public BrowserItem A(DateTime pointInTime)
-        {
-            return GetVersion(pointInTime);
-        }
-
-        public BrowserItem FindRestorePoint(DateTime pointInTime)
-        {
-            return GetVersion(pointInTime);
         }
     }
 }
