@@ -88,7 +88,7 @@ public static class ArchiveStore
     }
 
     /// <summary>Whether the file is a zip container.</summary>
-    public static bool B(string path)
+    public static bool IsZipContainer(string path)
     {
         if (!File.Exists(path))
         {
@@ -102,7 +102,7 @@ public static class ArchiveStore
     }
 
     /// <summary>Extracts a zip container next to it and returns the extracted files.</summary>
-    public static IEnumerable<string> E(string path)
+    public static IEnumerable<string> ExtractZipContainer(string path)
     {
         string target = path + ".d";
         DeleteDirectory(target, true);

@@ -14,17 +14,7 @@ public static class BackupPathHelper
         return Combine(folder, name);
     }
 
-    public static string b()
-    {
-        return GetTempFileName();
-    }
-
-    public static string c(string path)
-    {
-        return GetFileName(path);
-    }
-
-    public static string C(string path)
+    public static string GetExtension(string path)
     {
         return Path.GetExtension(path) ?? string.Empty;
     }

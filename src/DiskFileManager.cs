@@ -17,7 +17,7 @@ public static class DiskFileManager
         DeleteFile(path);
     }
 
-    public static string j(string path)
+    public static string ReadAllText(string path)
     {
         return File.ReadAllText(path);
     }

@@ -15,7 +15,7 @@ internal class EsxiBackupJob : VmBackupJob
 {
     public EsxiBackupJob(BackupVirtualMachinesESXiPlan plan, string name, ICancelable cancelable)
     {
-        var backupData = new VMBackupData(name, SizeFormatter.B(DateTime.UtcNow));
+        var backupData = new VMBackupData(name, SizeFormatter.NormalizeDate(DateTime.UtcNow));
         backupData.HostName = plan.ConnectionHost;
         backupData.Compressed = plan.UseCompression;
         backupData.Encrypted = plan.UseEncryption;
@@ -26,14 +26,14 @@ internal class EsxiBackupJob : VmBackupJob
     public string SerializeConfig(VmConfigSource source)
     {
         VMConfigESXi config = source.GetConfig();
-        string fileName = BackupPathHelper.b();
+        string fileName = BackupPathHelper.GetTempFileName();
 
         SerializeHelper<VMConfigESXi>.ToXml(fileName, config, null, false);
         new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
         tempFiles.Add(fileName);
         // The backup data points at the saved configuration file, which is deleted on dispose with
         // the other temp files.
-        GetBackupData().VMConfig = DiskFileManager.j(fileName);
+        GetBackupData().VMConfig = DiskFileManager.ReadAllText(fileName);
         return fileName;
     }
 
@@ -59,7 +59,7 @@ internal class EsxiBackupJob : VmBackupJob
         // Versions and sizes are updated first so the saved file shows the writers' latest state.
         UpdateFileVersions();
         UpdateSizes();
-        string fileName = BackupPathHelper.b();
+        string fileName = BackupPathHelper.GetTempFileName();
         SerializeHelper<VMBackupData>.ToXml(fileName, (VMBackupData) GetBackupData(), null, false);
         new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
         tempFiles.Add(fileName);

@@ -11,8 +11,8 @@ internal class HyperVBackupJob : VmBackupJob
 {
     public HyperVBackupJob(BackupVirtualMachinesHyperVPlan plan, string name, ICancelable cancelable)
     {
-        var backupData = new HyperVBackupData(name, SizeFormatter.B(DateTime.UtcNow));
-        backupData.HostName = HostNameProvider.B();
+        var backupData = new HyperVBackupData(name, SizeFormatter.NormalizeDate(DateTime.UtcNow));
+        backupData.HostName = HostNameProvider.GetHostName();
         backupData.Compressed = plan.UseCompression;
         backupData.Encrypted = plan.UseEncryption;
         SetBackupData(backupData);
@@ -23,7 +23,7 @@ internal class HyperVBackupJob : VmBackupJob
         // Versions and sizes are updated first so the saved file shows the writers' latest state.
         UpdateFileVersions();
         UpdateSizes();
-        string fileName = BackupPathHelper.b();
+        string fileName = BackupPathHelper.GetTempFileName();
         SerializeHelper<HyperVBackupData>.ToXml(fileName, (HyperVBackupData) GetBackupData(), null, false);
         new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
         // The file is kept as temporary and deleted when the job is disposed.

@@ -178,18 +178,18 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                         string localPath = vssSession.A(file, CancelToken);
                         // Archive containers are expanded so each entry is uploaded under "archive
                         // name + entry name" instead of as one file.
-                        if (ArchiveStore.B(localPath))
+                        if (ArchiveStore.IsZipContainer(localPath))
                         {
-                            string archiveName = BackupPathHelper.c(localPath);
-                            foreach (string entry in ArchiveStore.E(localPath))
+                            string archiveName = BackupPathHelper.GetFileName(localPath);
+                            foreach (string entry in ArchiveStore.ExtractZipContainer(localPath))
                             {
-                                string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.c(entry));
+                                string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.GetFileName(entry));
                                 uploadFile(fileName, entry);
                             }
                         }
                         else
                         {
-                            string fileName = BackupPathHelper.c(localPath);
+                            string fileName = BackupPathHelper.GetFileName(localPath);
                             uploadFile(fileName, localPath);
                         }
                     }
@@ -231,7 +231,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // uploaded; the flag passed tells whether every file finished.
             if (((CopyStatus)Status3()).UploadedFileCount > 0)
             {
-                BackupVmFile(job, LocalPathResolver.a(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
+                BackupVmFile(job, LocalPathResolver.GetPlanPath(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
                 foreach (VssComponentRequest request in requests)
                 {
                     BackupServiceHost.A().A(request, job.AreAllFilesFinished());
@@ -269,7 +269,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         }
 
         string vmFolder = vm.GetKey().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu());
-        string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmFolder, fileName.TrimStart('\\'));
+        string cloudPath = LocalPathResolver.GetPath(true, HyperVPlan.Host, HostType.HyperV, vmFolder, fileName.TrimStart('\\'));
 
         VMFileType fileType = VMFileType.Other;
         if (filePath.EndsWith(LocalizedStrings.Messages.GO(), true, CultureInfo.InvariantCulture) || filePath.EndsWith(LocalizedStrings.Messages.DH(), true, CultureInfo.InvariantCulture))
@@ -323,7 +323,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     {
         Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.GetName()));
 
-        List<string> configFiles = BootVerifier.A(vm.GetName(), true, null);
+        List<string> configFiles = BootVerifier.GetConfigFiles(vm.GetName(), true, null);
 
         HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.GetName(), null);
         HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.GetName(), null);
@@ -345,12 +345,12 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         foreach (string file in files)
         {
             string localPath = vssSession.A(file, CancelToken);
-            if (ArchiveStore.B(localPath))
+            if (ArchiveStore.IsZipContainer(localPath))
             {
-                string archiveName = BackupPathHelper.c(localPath);
-                foreach (string archiveEntry in ArchiveStore.E(localPath))
+                string archiveName = BackupPathHelper.GetFileName(localPath);
+                foreach (string archiveEntry in ArchiveStore.ExtractZipContainer(localPath))
                 {
-                    string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.c(archiveEntry));
+                    string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.GetFileName(archiveEntry));
                     // Files without a cloud version return null and are skipped, so a new file
                     // does not block the rebuild.
                     BlockFileEntry entry = GetBlockFileEntry(fileName, vmName);
@@ -361,7 +361,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 continue;
             }
 
-            string name = BackupPathHelper.c(localPath);
+            string name = BackupPathHelper.GetFileName(localPath);
             BlockFileEntry fileEntry = GetBlockFileEntry(name, vmName);
 
             if (fileEntry != null)
@@ -409,7 +409,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     {
         try
         {
-            string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmName, fileName.TrimStart('\\'));
+            string cloudPath = LocalPathResolver.GetPath(true, HyperVPlan.Host, HostType.HyperV, vmName, fileName.TrimStart('\\'));
             BackupVersion version = Transfer.C(cloudPath).B();
             BackupSession2 blockFile = Connection().GetBlockLevel2File((IBackupVersion)version, BaseConnection.NG.SnapshotTime);
             BlockFileEntry entry = new BlockFileEntry();
@@ -565,7 +565,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     protected override string GetHostName()
     {
-        return HostNameProvider.B();
+        return HostNameProvider.GetHostName();
     }
 
     /// <summary>
@@ -631,7 +631,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         extensions.Add(LocalizedStrings.Messages.GO());
 
         // Extension is lower-cased, so the listed extensions must be lower case to match.
-        return extensions.Contains(BackupPathHelper.C(path).ToLowerInvariant());
+        return extensions.Contains(BackupPathHelper.GetExtension(path).ToLowerInvariant());
     }
 
     private class BlockFileEntry

@@ -60,7 +60,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         // with the plan password.
         DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.GetFiles().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
         // The disk owns its block reader, and both are released when the run ends or throws.
-        using VirtualDisk virtualDisk = BlockUploadStreamFactory.a(diskName, fileLocator);
+        using VirtualDisk virtualDisk = BlockUploadStreamFactory.OpenDisk(diskName, fileLocator);
         if (virtualDisk == null)
         {
             throw new DiskImageFatalException(string.Format(LocalizedStrings.Messages.fZ(), diskName));

@@ -68,11 +68,6 @@ namespace TorbeRo.Backup.Engine.Status
             return new DiscUtils.Raw.Disk(stored, DiscUtils.Streams.Ownership.Dispose);
         }
 
-        public static VirtualDisk a(string diskName, DiskFileLocator locator)
-        {
-            return OpenDisk(diskName, locator);
-        }
-
         /// <summary>A file tracked for block-level backup, with the change map read for it.</summary>
         public class TrackedBlockFile
         {

@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// History paths of virtual machine backups: &lt;host type folder&gt;\&lt;host&gt;\&lt;machine&gt;\&lt;file&gt;.
     /// A machine's configuration and its backup description (metadata database) are fixed file
-    /// names in its folder. GetPath(.., file) and A are one path; GetPlanPath and a are one path.
+    /// names in its folder.
     /// </summary>
     public static class LocalPathResolver
     {
@@ -31,20 +31,10 @@ namespace TorbeRo.Backup.Engine.Status
             return Build(rooted, GetFolderName(hostType), host, vmName, fileName);
         }
 
-        public static string A(bool rooted, string host, HostType hostType, string vmName, string fileName)
-        {
-            return GetPath(rooted, host, hostType, vmName, fileName);
-        }
-
         /// <summary>Path of a machine's backup description.</summary>
         public static string GetPlanPath(bool rooted, string host, HostType hostType, string vmName)
         {
             return Build(rooted, GetFolderName(hostType), host, vmName, BackupDescriptionFileName);
-        }
-
-        public static string a(bool rooted, string host, HostType hostType, string vmName)
-        {
-            return GetPlanPath(rooted, host, hostType, vmName);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace TorbeRo.Backup.Engine.Status
             var running = new HyperVSnapshot { Id = vmName };
             string host = System.IO.Path.GetFileName(EngineSettings.Instance.HyperVHostFolder.TrimEnd(System.IO.Path.DirectorySeparatorChar));
             running.Disks.AddRange(System.IO.Directory.GetFiles(HyperVHostSession.GetVmFolder(vmName)).Where(f => f.EndsWith(".vhd") || f.EndsWith(".vhdx"))
-                .Select(f => new HyperVSnapshotDisk { Path = LocalPathResolver.A(false, host, HostType.HyperV, vmName, System.IO.Path.GetFileName(f)).Replace('\\', '/') }));
+                .Select(f => new HyperVSnapshotDisk { Path = LocalPathResolver.GetPath(false, host, HostType.HyperV, vmName, System.IO.Path.GetFileName(f)).Replace('\\', '/') }));
             snapshots.Add(running);
             return new HyperVSnapshotConfig { Snapshots = snapshots, RunningSnapshotId = vmName };
         }

@@ -74,7 +74,7 @@ namespace TorbeRo.Backup.Engine.Utils.Report
         }
 
         /// <summary>Configuration files (*.vmcx) of a machine of the host folder; its snapshots' ones under Snapshots when asked.</summary>
-        public static List<string> A(string vmName, bool includeSnapshots, string hostName)
+        public static List<string> GetConfigFiles(string vmName, bool includeSnapshots, string hostName)
         {
             string folder = TorbeRo.Backup.Engine.Status.HyperVHostSession.GetVmFolder(vmName);
             return System.IO.Directory.GetFiles(folder, "*.vmcx", includeSnapshots ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly).ToList();
