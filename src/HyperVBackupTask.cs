@@ -241,12 +241,12 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // An incomplete job or any failure other than cancellation records the start time;
             // cancellation rethrows without recording.
             if (!job.AreAllFilesFinished())
-                YJ.a(startTime);
+                HyperVHostEvents.Collect(startTime);
         }
         catch (Exception ex)
         {
             if (!(ex is OperationCanceledException))
-                YJ.a(startTime);
+                HyperVHostEvents.Collect(startTime);
             throw;
         }
         finally

@@ -4,9 +4,9 @@ using System.Diagnostics;
 
 namespace TorbeRo.Backup.Engine.Status
 {
-    public static class YJ
+    public static class HyperVHostEvents
     {
-        public static void a(DateTime since)
+        public static void Collect(DateTime since)
         {
             Trace.TraceWarning("Hyper-V host events since {0:u} are not collected by the host stand-in.", since);
         }
