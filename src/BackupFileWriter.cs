@@ -76,21 +76,6 @@ public class BackupFileWriter : BackupItem, IDisposable
         return FileSize;
     }
 
-    public long l()
-    {
-        return FileSize;
-    }
-
-    public long c()
-    {
-        return OriginalSize;
-    }
-
-    public DateTime eL()
-    {
-        return ModifiedDateUtc;
-    }
-
     public long GetUploadedBlocksSize()
     {
         return UploadedBlocksSize;
@@ -104,11 +89,6 @@ public class BackupFileWriter : BackupItem, IDisposable
     public void SetImportStatus(string importStatus)
     {
         ImportStatus = importStatus;
-    }
-
-    public void a(string importStatus)
-    {
-        SetImportStatus(importStatus);
     }
 
     public void SetStorageName(string storageName)

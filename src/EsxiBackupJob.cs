@@ -29,7 +29,7 @@ internal class EsxiBackupJob : VmBackupJob
         string fileName = BackupPathHelper.GetTempFileName();
 
         SerializeHelper<VMConfigESXi>.ToXml(fileName, config, null, false);
-        new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
+        new BackupMetadataFile(fileName).SetDate(GetBackupData().CreateDateUTC);
         tempFiles.Add(fileName);
         // The backup data points at the saved configuration file, which is deleted on dispose with
         // the other temp files.
@@ -61,7 +61,7 @@ internal class EsxiBackupJob : VmBackupJob
         UpdateSizes();
         string fileName = BackupPathHelper.GetTempFileName();
         SerializeHelper<VMBackupData>.ToXml(fileName, (VMBackupData) GetBackupData(), null, false);
-        new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
+        new BackupMetadataFile(fileName).SetDate(GetBackupData().CreateDateUTC);
         tempFiles.Add(fileName);
         return fileName;
     }

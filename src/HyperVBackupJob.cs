@@ -25,7 +25,7 @@ internal class HyperVBackupJob : VmBackupJob
         UpdateSizes();
         string fileName = BackupPathHelper.GetTempFileName();
         SerializeHelper<HyperVBackupData>.ToXml(fileName, (HyperVBackupData) GetBackupData(), null, false);
-        new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
+        new BackupMetadataFile(fileName).SetDate(GetBackupData().CreateDateUTC);
         // The file is kept as temporary and deleted when the job is disposed.
         tempFiles.Add(fileName);
         return fileName;

@@ -92,7 +92,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                     }
                     else if (metadata.B() != FileAttributes.Directory)
                     {
-                        Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, metadata.G(), FileSearch.GetChunkSize(), isBufferFile);
+                        Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, metadata.Length, FileSearch.GetChunkSize(), isBufferFile);
                     }
                 }
             }
@@ -577,7 +577,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         if (item is BackupFileWriter && !string.IsNullOrEmpty(status))
         {
-            ((BackupFileWriter)item).a(status);
+            ((BackupFileWriter)item).SetImportStatus(status);
         }
 
         base.CheckFileSizeLimit(item);

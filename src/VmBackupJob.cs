@@ -48,7 +48,7 @@ internal abstract class VmBackupJob : IDisposable
 
         foreach (KeyValuePair<BackupFileWriter, VMFile> entry in files)
         {
-            entry.Value.Size = entry.Key.l();
+            entry.Value.Size = entry.Key.GetSize();
             GetBackupData().OriginalSize += entry.Value.OriginalSize;
             GetBackupData().CompressedSize += entry.Value.Size;
         }
@@ -76,9 +76,9 @@ internal abstract class VmBackupJob : IDisposable
     public void AddFileEntry(BackupFileWriter writer, VMFileType fileType)
     {
         var vmFile = new VMFile();
-        vmFile.DateModifiedUTC = writer.eL();
-        vmFile.Size = writer.l();
-        vmFile.OriginalSize = writer.c();
+        vmFile.DateModifiedUTC = writer.ModifiedDateUtc;
+        vmFile.Size = writer.GetSize();
+        vmFile.OriginalSize = writer.OriginalSize;
         vmFile.HistoryPath = writer.b();
         vmFile.VMFileType = fileType;
         GetBackupData().AddFile(vmFile);

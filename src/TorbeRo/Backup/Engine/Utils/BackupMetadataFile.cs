@@ -19,16 +19,6 @@ namespace TorbeRo.Backup.Engine.Utils
             get { return new FileInfo(FilePath).Length; }
         }
 
-        public long G()
-        {
-            return Length;
-        }
-
-        public void c(DateTime time)
-        {
-            SetFileUtcTimes(time);
-        }
-
         public void SetDate(DateTime time)
         {
             SetFileUtcTimes(time);
