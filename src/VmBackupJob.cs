@@ -61,13 +61,13 @@ internal abstract class VmBackupJob : IDisposable
             var versionItem = entry.Key as BlockLevelVersionItem;
             if (versionItem != null)
             {
-                // Version data is copied only when this check is false; otherwise the record keeps
-                // its earlier values.
-                if (!versionItem.h())
+                // Version data is copied only when a version was recorded; otherwise the record
+                // keeps its earlier values.
+                if (!versionItem.HasNoVersion())
                 {
-                    entry.Value.FileVersionID = versionItem.I().DBId;
-                    entry.Value.DateModifiedUTC = versionItem.I().ModifyDateUTC;
-                    entry.Value.IsFull = versionItem.I().IsBlockLevelFullVersion.GetValueOrDefault();
+                    entry.Value.FileVersionID = versionItem.GetUploadedVersion().DBId;
+                    entry.Value.DateModifiedUTC = versionItem.GetUploadedVersion().ModifyDateUTC;
+                    entry.Value.IsFull = versionItem.GetUploadedVersion().IsBlockLevelFullVersion.GetValueOrDefault();
                 }
             }
         }

@@ -176,13 +176,13 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>True when no version was recorded for this item.</summary>
-        public bool h()
+        public bool HasNoVersion()
         {
             return notUploaded || uploadedVersion == null;
         }
 
         /// <summary>The version recorded by the upload.</summary>
-        public FileVersion I()
+        public FileVersion GetUploadedVersion()
         {
             return uploadedVersion;
         }
