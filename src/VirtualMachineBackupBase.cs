@@ -353,8 +353,8 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         // Counting happens outside the try, so it is skipped when the metadata upload throws.
         if (job.AreAllFilesFinished())
         {
-            Counter.A(job.GetBackupData().Files);
-            Counter.A(job.GetBackupData(), job.GetBackupData().Files);
+            Counter.FillVmFileVersions(job.GetBackupData().Files);
+            Counter.AddVmBackup(job.GetBackupData(), job.GetBackupData().Files);
         }
     }
 
@@ -668,7 +668,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     /// </summary>
     protected override void PrepareDeletes(ProcessingArgs args)
     {
-        this.Transfer.en();
+        this.Transfer.Refresh();
         for (int index = 0; index < BackupPaths.Count; index++)
         {
             // Checks for interruption before each path, so a stop request ends the deletes between
@@ -710,21 +710,21 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     private List<BrowseItem> FindHybridVersionsToDelete(string path)
     {
         List<BrowseItem> items = null;
-        this.Transfer.en();
-        int previousId = this.Counter.a(this.Connection2);
+        this.Transfer.Refresh();
+        int previousId = this.Counter.GetConnectionId(this.Connection2);
         try
         {
             BaseConnection hybridConnection = this.Plan().GetActualHybridConnection();
-            HistoryComparer comparer = this.CreateSearchOptions(hybridConnection, this.Transfer.A(), true);
-            int hybridId = Counter.a(hybridConnection);
-            this.Counter.a(hybridId);
+            HistoryComparer comparer = this.CreateSearchOptions(hybridConnection, this.Transfer.CalculateChecksum, true);
+            int hybridId = Counter.GetConnectionId(hybridConnection);
+            this.Counter.SetDestinationId(hybridId);
             // The plan itself is passed as the retention policy here.
             items = FindVersionsToDelete(comparer, path, GetVmPlan());
             Logger.A(LocalizedStrings.Messages.bh(), items.Count);
         }
         finally
         {
-            this.Counter.a(previousId);
+            this.Counter.SetDestinationId(previousId);
         }
         return items;
     }

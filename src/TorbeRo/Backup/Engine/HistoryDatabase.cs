@@ -77,16 +77,6 @@ namespace TorbeRo.Backup.Engine
             DestinationId = id;
         }
 
-        public int a(BaseConnection connection)
-        {
-            return GetConnectionId(connection);
-        }
-
-        public void a(int destinationId)
-        {
-            SetDestinationId(destinationId);
-        }
-
         public int GetConnectionId(BaseConnection connection)
         {
             string guid = connection.ID.ToString("D");
@@ -307,7 +297,7 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>Gives each machine file without a version id its path's latest recorded version.</summary>
-        public void A(List<VMFile> files)
+        public void FillVmFileVersions(List<VMFile> files)
         {
             foreach (VMFile file in files.Where(f => f.FileVersionID == 0))
             {
@@ -321,7 +311,7 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>Records a machine backup (as its XML, with its files) in the history; sets its DBID.</summary>
-        public void A(BaseVMBackupData backupData, List<VMFile> files)
+        public void AddVmBackup(BaseVMBackupData backupData, List<VMFile> files)
         {
             backupData.Files = files;
             var text = new System.IO.StringWriter();

@@ -131,11 +131,6 @@ namespace TorbeRo.Backup.Engine.Status
             IncludeBackupsWithSmallerID = value;
         }
 
-        public bool A()
-        {
-            return CalculateChecksum;
-        }
-
         public BaseConnection a()
         {
             return AccountConnection;
@@ -268,11 +263,6 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// Drops cached lookups so the next search reads the database again.
         /// </summary>
-        public void en()
-        {
-            Refresh();
-        }
-
         public void Reset()
         {
             Refresh();
