@@ -1,3 +1,4 @@
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine.BackupBrowser.VM;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan.VM;
@@ -492,7 +493,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             IsLicenseBypassedState();
 
         // Web status is fetched only for an uninterrupted full backup, not an import-only run.
-        if (InterruptedReason == 0 && !importOnly)
+        if (InterruptedReason == EngineInterruptedReason.None && !importOnly)
             GetWebBackupStatus();
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.DiskImage.data;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.BackupBrowser.VM;
@@ -207,7 +208,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     ThrowIfInterrupted();
                     var confFile = FileSource.Upload(new FileRequest(configText,
                         LocalPathResolver.GetPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, virtualMachine.GetName()), CancelToken), false);
-                    job.AddFileEntry(confFile, (VMFileType)2);
+                    job.AddFileEntry(confFile, VMFileType.Config);
                     ThrowIfInterrupted();
                     UploadManager.Commit();
                     UploadManager.Save();
@@ -422,7 +423,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                 Logger.Debug(LocalizedStrings.Messages.BackupFileNotFoundLog(), path);
             } else {
                 BackupVersion version = entry.GetVersion();
-                BackupSession2 blockFile = Connection().GetBlockLevel2File(version, (BaseConnection.NG)1);
+                BackupSession2 blockFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Restore);
                 BlockFileEntry blockEntry = new BlockFileEntry();
                 blockEntry.BlockFile = blockFile;
                 blockEntry.Version = version;
@@ -517,7 +518,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         }
 
         // The web status is fetched only after an uninterrupted, non-import run.
-        if (InterruptedReason == 0 && !importMode) {
+        if (InterruptedReason == EngineInterruptedReason.None && !importMode) {
             GetWebBackupStatus();
         }
     }
@@ -545,7 +546,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
             Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
-            Status3().Save((ExecutionStatus)2);
+            Status3().Save(ExecutionStatus.Running);
 
             BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
             FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
@@ -583,7 +584,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     break;
                 }
 
-                if (InterruptedReason != 0) {
+                if (InterruptedReason != EngineInterruptedReason.None) {
                     break;
                 }
 
@@ -595,12 +596,12 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             backupJob.Dispose();
         }
 
-        if (ESXiPlan.VMBackupType == (VMBackupTypes)2) {
+        if (ESXiPlan.VMBackupType == VMBackupTypes.SelectedOnly) {
             // For this backup type, every configured name not in processedNames is reported once
             // as missing and counted.
             foreach (string missingVm in ESXiPlan.VirtualMachines.Where(name => !processedNames.Contains(name))) {
                 Logger.Error(LocalizedStrings.Messages.VmNotFoundOnHostLog(), missingVm);
-                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, (OperationTypes)1, missingVm, 0L, Plan().ID, DateTime.Now, 0));
+                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, missingVm, 0L, Plan().ID, DateTime.Now, 0));
                 MissingVmCount++;
             }
         }
