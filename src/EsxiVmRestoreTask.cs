@@ -38,7 +38,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     public EsxiVmRestoreTask(RestoreVirtualMachinesESXiPlan aPlan) : base(aPlan)
     {
         m_Plan = aPlan;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
+        Status3().Save(ExecutionStatus.PreparingBackup);
     }
 
     /// <summary>

@@ -230,7 +230,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             // Finalisation and per-request completion are reported only when something was
             // uploaded; the flag passed tells whether every file finished.
-            if (((CopyStatus)Status3()).UploadedFileCount > 0)
+            if (Status3().UploadedFileCount > 0)
             {
                 BackupVmFile(job, LocalPathResolver.GetPlanPath(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
                 foreach (VssComponentRequest request in requests)
@@ -517,7 +517,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
-        ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
+        Status3().Save(ExecutionStatus.ES_StartUpload);
 
         BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
         FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
@@ -551,7 +551,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 MissingVmCount++;
             }
 
-        ((CopyStatus)Status3()).Description = string.Empty;
+        Status3().Description = string.Empty;
         ThrowIfInterrupted();
         // Plan settings go through the same upload batch calls (Begin, Commit, Save) used for machine files.
         if (ShouldSavePlanInCloud())
@@ -595,14 +595,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     private void OnVmBackupStatusChanged(object sender, VmSnapshotProgressEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.GetDescription();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.VV_VMBackup);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.VV_VMBackup);
     }
 
     private void OnVmBackupStatusFinished(object sender, VmSnapshotProgressEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = string.Empty;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
+        Status3().Description = string.Empty;
+        Status3().Save(ExecutionStatus.ES_StartUpload);
     }
 
     private void OnFileUploaded(object sender, EventArgs<BackupItem> e)

@@ -50,7 +50,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     protected VirtualMachineBackupBase(BackupVirtualMachinesPlan plan): base(plan)
     {
         ((CopyStatus)this.Status3()).VmCount = 0;
-        ((CopyStatus)this.Status3()).Save();
+        this.Status3().Save();
     }
 
     #endregion Constructors
@@ -567,7 +567,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
         sb.Append(LocalizedStrings.Messages.cc());
         sb.Append(
-                TordaFenLogger.TimeSpanToString(((CopyStatus)this.Status3()).ElapsedTime));
+                TordaFenLogger.TimeSpanToString(this.Status3().ElapsedTime));
         sb.Append(Environment.NewLine);
 
         // User name and email lines are omitted when they are not set.
@@ -592,7 +592,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.cF());
-        sb.Append(((CopyStatus)this.Status3()).TotalUploadedFileCount);
+        sb.Append(this.Status3().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.Gd());
@@ -600,13 +600,13 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.dA());
-        sb.Append(((CopyStatus)this.Status3()).TotalDeletedFileCount);
+        sb.Append(this.Status3().TotalDeletedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
 
 
         sb.Append(LocalizedStrings.Messages.cH());
-        sb.Append(((CopyStatus)this.Status3()).TotalUploadedFileSize);
+        sb.Append(this.Status3().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
 

@@ -28,7 +28,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
 
     protected override void RunBackupWork()
     {
-        ((CopyStatus) Status3()).Save(ExecutionStatus.Preparing);
+        Status3().Save(ExecutionStatus.Preparing);
         EngineSettings.Instance.FindShareAndConnect(plan.Destination);
         AppHost.A().a().AdvancedOptions.DecryptionPassword = plan.EncryptionPassword;
         PrepareBackup();
@@ -103,11 +103,11 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
             throw new DiskImageFatalException(string.Format(LocalizedStrings.Messages.Ih(), volumeName));
         }
 
-        ((CopyStatus) Status3()).TotalScannedFileCount = EnsureRunner().Count;
-        ((CopyStatus) Status3()).Description = LocalizedStrings.Messages.FD();
-        ((CopyStatus) Status3()).Save(ExecutionStatus.Running);
+        Status3().TotalScannedFileCount = EnsureRunner().Count;
+        Status3().Description = LocalizedStrings.Messages.FD();
+        Status3().Save(ExecutionStatus.Running);
         GfsJobName();
-        ((CopyStatus) Status3()).Save(ExecutionStatus.Success);
+        Status3().Save(ExecutionStatus.Success);
     }
 
     protected override BackupObjectTypes GetBackupObjectType()
