@@ -270,7 +270,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
             Logger.LogTrace(LocalizedStrings.Messages.PreparingRestoreFile, ((FileRestoreTask)cloudFiles[index].Item1).GetName());
             var item2 = cloudFiles[index].Item2;
             var statusCheckPlan = new FileRestoreMessage((BackupSession2)cloudFiles[index].Item1, item2, item2.Parent.PlanId);
-            Runner.Add((BackupItem)statusCheckPlan);
+            Runner.Add(statusCheckPlan);
             performStatusCheck = true;
         }
 
@@ -386,7 +386,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         }
 
         // The ESXi server address is used as the datastore path for the disk connections below.
-        string datastorePath = ((EsxiClient)virtualDeviceSearcher.Provider).ServerAddress;
+        string datastorePath = virtualDeviceSearcher.Provider.ServerAddress;
 
         //Create a new VM
         Status3().Description = Resource.strCreatingVirtualMachine;
@@ -530,7 +530,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                     ? new BackupMetafileDownload(fileName, cloudFileStream, m_Plan.BackupEncryptionKey, item2)
                     : new BlockLevelDownload(Counter, null, fileName, cloudFileStream, m_Plan.EncryptionPassword, item2);
 
-                Runner.Add((IJob)vmRestore);
+                Runner.Add(vmRestore);
             }
 
             // Progress for this machine spans its share of 0..100. With 4 machines and index 1 the

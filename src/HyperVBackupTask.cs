@@ -392,7 +392,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             BackupVersion version = entry.Version;
             FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, version.b().a());
 
-            StorageSession.A((BackupItem)message);
+            StorageSession.A(message);
             added = true;
 
             trackedBlockFiles.Add(entry.BlockFile);
@@ -587,7 +587,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy)
     {
         VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
-        ((IBackupRequest)request).A(CancelToken);
+        request.Execute(CancelToken);
 
         List<BrowseItem> items = CollectDeleteItems(request);
         return items;

@@ -109,7 +109,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         Status3().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
         bool lockedOnVCenter = false;
         using (ESXiAccessorBase accessor = ESXiAccessorBase.CreateInstance(session.GetClient().GetApiVersion(), EngineSettings.RunTimeDirectory)) {
-            string sessionTicket = ((EsxiClient)session.GetClient()).GetSessionTicket();
+            string sessionTicket = session.GetClient().GetSessionTicket();
             if (!string.IsNullOrEmpty(ESXiPlan.VCenter)) {
                 lockedOnVCenter = esxiVm.LockOnVCenter(ESXiPlan.ConnectionHost, ESXiPlan.Login, ESXiPlan.Password, ESXiPlan.Port, sessionTicket);
             }
