@@ -30,7 +30,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     /// <summary>
     /// Block-level files opened for change tracking during a rebuild; each is closed in
-    /// DisposeSnapshots whatever the outcome of the backup, and the list is then emptied.
+    /// CloseTrackedBlockFiles whatever the outcome of the backup, and the list is then emptied.
     /// </summary>
     private List<BackupSession2> trackedBlockFiles = new List<BackupSession2>();
 
@@ -254,7 +254,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         {
             // Runs even on failure or cancellation so tracked block files and the shadow-copy
             // session are always released.
-            DisposeSnapshots(CancelToken);
+            CloseTrackedBlockFiles(CancelToken);
             vssSession.D();
         }
     }
@@ -428,7 +428,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// <summary>
     /// Close failures are logged per file so one bad file does not leave the rest open.
     /// </summary>
-    private void DisposeSnapshots(ICancelable cancel)
+    private void CloseTrackedBlockFiles(ICancelable cancel)
     {
         if (trackedBlockFiles.Count > 0)
             for (int i = 0; i < trackedBlockFiles.Count; i++)

@@ -34,7 +34,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         PrepareBackup();
         hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.Create(Connection2, !Connection2.IsRestoreOnly) : HostConnection.Create(Connection2, !Connection2.IsRestoreOnly);
 
-        BrowserItem nodes = hostConnection.GetHost(plan.HostName).GetVMData(plan.VmName).GetVersion(plan.PointInTime);
+        BrowserItem vmVersion = hostConnection.GetHost(plan.HostName).GetVMData(plan.VmName).GetVersion(plan.PointInTime);
         // Each item path starts with a disk segment and a volume segment, and only these two are
         // kept here.
         string[][] itemLocations = plan.Items.Select(item => SplitLocation(item)).ToArray();
@@ -55,10 +55,10 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         diskName = itemLocations.First()[0];
         volumeName = itemLocations.First()[1];
 
-        var sandwichReader = new EncryptionKeyProvider(plan.EncryptionPassword);
-        // The locator reads disk blocks from the chosen restore point's nodes, decrypting them
+        var keyProvider = new EncryptionKeyProvider(plan.EncryptionPassword);
+        // The locator reads disk blocks from the chosen restore point's files, decrypting them
         // with the plan password.
-        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), sandwichReader, nodes.GetFiles().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
+        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), keyProvider, vmVersion.GetFiles().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
         // The disk owns its block reader, and both are released when the run ends or throws.
         using VirtualDisk virtualDisk = BlockUploadStreamFactory.OpenDisk(diskName, fileLocator);
         if (virtualDisk == null)
@@ -80,22 +80,22 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(logicalVolumeInfo.Open()).ToArray();
         if (fileSystems.Length > 0)
         {
-            FileSystemInfo FileSystemInfo = fileSystems[0];
-            var DiscFileSystem    = FileSystemInfo.Open(logicalVolumeInfo);
-            var NtfsOptions = DiscFileSystem.Options as NtfsOptions;
-            if (NtfsOptions != null)
+            FileSystemInfo fileSystemInfo = fileSystems[0];
+            var fileSystem = fileSystemInfo.Open(logicalVolumeInfo);
+            var ntfsOptions = fileSystem.Options as NtfsOptions;
+            if (ntfsOptions != null)
             {
                 // These are turned off so hidden and system files can be restored like any other
                 // item.
-                NtfsOptions.HideHiddenFiles = false;
-                NtfsOptions.HideSystemFiles = false;
+                ntfsOptions.HideHiddenFiles = false;
+                ntfsOptions.HideSystemFiles = false;
             }
 
             foreach (string item in plan.Items)
             {
                 // The first two path segments, disk and volume, are dropped so the rest is
                 // relative to the volume's root.
-                CollectPath(DiscFileSystem, string.Join(LocalizedStrings.Messages.ba(), item.Split('\\').Skip(2)), new PlanItem(item));
+                CollectPath(fileSystem, string.Join(LocalizedStrings.Messages.ba(), item.Split('\\').Skip(2)), new PlanItem(item));
             }
         }
         else
