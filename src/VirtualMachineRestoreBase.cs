@@ -124,7 +124,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
 
         var keyProvider = new EncryptionKeyProvider(RestorePlan.EncryptionPassword);
         var filesProvider = new DiskFileLocator(Connection(), keyProvider, vmVersion.GetFiles().ToList(),
-            (CancellationState) CancelToken, RestorePlan.SkipLostRevisions);
+            CancelToken, RestorePlan.SkipLostRevisions);
 
         // The progress text is cleared even when a disk fails to open.
         try {

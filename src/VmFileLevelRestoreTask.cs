@@ -58,7 +58,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         var keyProvider = new EncryptionKeyProvider(plan.EncryptionPassword);
         // The locator reads disk blocks from the chosen restore point's files, decrypting them
         // with the plan password.
-        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), keyProvider, vmVersion.GetFiles().ToList(), (CancellationState) CancelToken, plan.SkipLostRevisions);
+        DiskFileLocator fileLocator = new DiskFileLocator(Connection(), keyProvider, vmVersion.GetFiles().ToList(), CancelToken, plan.SkipLostRevisions);
         // The disk owns its block reader, and both are released when the run ends or throws.
         using VirtualDisk virtualDisk = BlockUploadStreamFactory.OpenDisk(diskName, fileLocator);
         if (virtualDisk == null)
