@@ -515,7 +515,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
         UploadManager.SetAutoCommit(false);
 
-        FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
+        MetadataUploader = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
         Status3().Save(ExecutionStatus.ES_StartUpload);
 

@@ -27,7 +27,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 { 
     #region Fields
 
-    protected BackupSession FileSource;
+    protected BackupSession MetadataUploader;
     protected BackupFileSettings FileSettings;
     protected readonly List<VmBackupJob> VmResults = new List<VmBackupJob>();
     protected int MissingVmCount;
@@ -330,7 +330,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 Connection2.SetBackupOptions(true, FileSettings);
 
                 String fileName = job.SerializeToFile();
-                job.AddFileEntry(FileSource.A(new FileRequest(fileName, path, CancelToken), false), VMFileType.Sqlite);
+                job.AddFileEntry(MetadataUploader.A(new FileRequest(fileName, path, CancelToken), false), VMFileType.Sqlite);
 
                 uploaded = true;
             }

@@ -206,7 +206,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     Status3().Description = string.Empty;
                     Status3().Save();
                     ThrowIfInterrupted();
-                    var confFile = FileSource.Upload(new FileRequest(configText,
+                    var confFile = MetadataUploader.Upload(new FileRequest(configText,
                         LocalPathResolver.GetPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, virtualMachine.GetName()), CancelToken), false);
                     job.AddFileEntry(confFile, VMFileType.Config);
                     ThrowIfInterrupted();
@@ -543,7 +543,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             // Commits happen only through the explicit Commit calls after each VM's data and
             // config are uploaded.
             UploadManager.SetAutoCommit(false);
-            FileSource = CreateSearch(FileSettings, IsGfsJobSelected, null);
+            MetadataUploader = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
             Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
             Status3().Save(ExecutionStatus.Running);
