@@ -165,7 +165,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 // The message is taken from the first unfinished job; failedCount > 0 guarantees
                 // that Find returns a job here.
                 String message = VmResults.Find(job =>
-                                        !job.AreAllFilesFinished()).GetOverrideName();
+                                        !job.AreAllFilesFinished()).GetErrorMessage();
                 // When there is no message and the size limit was exceeded, the failure does not
                 // become CompletedWithErrors here. It falls through to the checks below.
                 if (!(String.IsNullOrEmpty(message)) || !(this.SizeLimitExceeded))
@@ -215,11 +215,11 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             {
                 if ((this.SizeLimitExceeded || this.FileSearch.f()))
                 {
-                    job.SetOverrideName(Resources.strMessageFileSizeLimitExceeded);
+                    job.SetErrorMessage(Resources.strMessageFileSizeLimitExceeded);
                 }
                 else
                 {
-                    job.SetOverrideName(LocalizedStrings.Messages.Gb());
+                    job.SetErrorMessage(LocalizedStrings.Messages.Gb());
                 }
 
                 return;
@@ -292,7 +292,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
             if (job != null)
             {
-                job.SetOverrideName(exception.Message);
+                job.SetErrorMessage(exception.Message);
             }
 
             OperationReport report = new OperationReport(
@@ -384,7 +384,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 MbsClient.VMWareVMBackupInfo
                     {
                         MachineName = job.GetBackupData().MachineName,
-                        Message = job.GetPrimaryName(),
+                        Message = job.GetResultMessage(),
                         Result = job.AreAllFilesFinished() ? MbsClient.ActionCommandResult.Succeeded : MbsClient.ActionCommandResult.Failed,
                         Size = job.GetBackupData().CompressedSize
                     };
@@ -441,7 +441,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 VMWareVMBackupInfo
                     {
                         MachineName = job.GetBackupData().MachineName,
-                        Message = job.GetPrimaryName(),
+                        Message = job.GetResultMessage(),
                         Result = job.AreAllFilesFinished() ? ActionCommandResult.Succeeded : ActionCommandResult.Failed,
                         Size = job.GetBackupData().CompressedSize
                     };
@@ -500,7 +500,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 VMWareVMBackupInfo
                     {
                         MachineName = job.GetBackupData().MachineName,
-                        Message = job.GetPrimaryName(),
+                        Message = job.GetResultMessage(),
                         Result = job.AreAllFilesFinished() ? ActionCommandResult.Succeeded : ActionCommandResult.Failed,
                         Size = job.GetBackupData().CompressedSize
                     };

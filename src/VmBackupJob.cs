@@ -21,16 +21,16 @@ internal abstract class VmBackupJob : IDisposable
         files = new Dictionary<BackupFileWriter, VMFile>();
     }
 
-    public string GetPrimaryName()
+    public string GetResultMessage()
     {
         if (AreAllFilesFinished())
         {
             return string.Empty;
         }
 
-        if (!string.IsNullOrEmpty(GetOverrideName()))
+        if (!string.IsNullOrEmpty(GetErrorMessage()))
         {
-            return GetOverrideName();
+            return GetErrorMessage();
         }
 
         BackupFileWriter writer = files.Keys.FirstOrDefault(file => file.E() != OperationStatus.Failed);
@@ -88,14 +88,14 @@ internal abstract class VmBackupJob : IDisposable
     }
 
     /// <summary>
-    /// True only with at least one file, no override name, and no writer failed; an empty job is
+    /// True only with at least one file, no error message, and no writer failed; an empty job is
     /// never finished.
     /// </summary>
     public bool AreAllFilesFinished()
     {
         lock (files)
         {
-            return files.Count != 0 && string.IsNullOrEmpty(GetOverrideName()) && files.All(entry => entry.Key.E() != OperationStatus.Failed);
+            return files.Count != 0 && string.IsNullOrEmpty(GetErrorMessage()) && files.All(entry => entry.Key.E() != OperationStatus.Failed);
         }
     }
 
@@ -130,15 +130,15 @@ internal abstract class VmBackupJob : IDisposable
     }
 
     private BaseVMBackupData backupData;
-    private string overrideName;
+    private string errorMessage;
 
-    public string GetOverrideName()
+    public string GetErrorMessage()
     {
-        return overrideName;
+        return errorMessage;
     }
 
-    public void SetOverrideName(string name)
+    public void SetErrorMessage(string message)
     {
-        overrideName = name;
+        errorMessage = message;
     }
 }
