@@ -23,7 +23,7 @@ using TorbeRo.Client.SG.MBS;
 
 internal class EsxiVmRestoreTask : CloudRestoreEngine
 {
-    private HostConnection m_Dispatcher;
+    private HostConnection m_HostConnection;
     private RestoreVirtualMachinesESXiPlan m_Plan;
     private bool m_bWrongPassword;
     private int m_TotalMachinesCount;
@@ -125,7 +125,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         PrepareBackup();
         EnsureRunner();
 
-        m_Dispatcher = HostConnection.Create(Connection2, true);
+        m_HostConnection = HostConnection.Create(Connection2, true);
 
         var restoredMachines = new List<RestoredVirtualMachine>();
 
@@ -323,7 +323,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     private void RestoreVM(BaseConnection connection, RestoredVirtualMachine machine, ref EsxiSession virtualDeviceSearcher, EsxiDatacenter globalSettings, EsxiDatastore datastore)
     {
         //we need to get source vm info and select config and location of vmdks
-        var host = m_Dispatcher.FindHost(machine.HostName);
+        var host = m_HostConnection.FindHost(machine.HostName);
 
         if (host == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.HostNotFound, machine.HostName));
