@@ -213,7 +213,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             BackupFileEntry entry = Transfer.C(path);
             if ((entry == null))
             {
-                if ((this.SizeLimitExceeded || this.FileSearch.f()))
+                if ((this.SizeLimitExceeded || this.FileSearch.IsLimitExceeded))
                 {
                     job.SetErrorMessage(Resources.strMessageFileSizeLimitExceeded);
                 }

@@ -20,7 +20,7 @@ class VmVirtualDiskRestoreTask : VirtualMachineRestoreBase {
     }
 
     protected override void RestoreDisk(VirtualDisk disk, string diskName) {
-        string destinationPath = PathUtil.E(VmRestorePlan.Destination);
+        string destinationPath = PathUtil.RestoreUNC(VmRestorePlan.Destination);
 
         // Connects a network share first, so the directory check below can see a UNC destination.
         EngineSettings.Instance.FindShareAndConnect(destinationPath);

@@ -4,11 +4,6 @@ namespace TorbeRo.Backup.Engine
 {
     public static class PathUtil
     {
-        public static string E(string destination)
-        {
-            return RestoreUNC(destination);
-        }
-
         /// <summary>
         /// Restore destination as a full local path without a trailing separator.
         /// </summary>

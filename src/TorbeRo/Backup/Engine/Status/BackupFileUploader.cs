@@ -75,6 +75,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public List<string> MissingPaths { get; private set; }
 
+        /// <summary>True while the run has to stop on the destination's space limit.</summary>
         public bool IsLimitExceeded { get; protected set; }
 
         public bool IsPaused { get; private set; }
@@ -116,12 +117,6 @@ namespace TorbeRo.Backup.Engine.Status
         public bool IsAccessCountExceeded()
         {
             return AccessCount > 0 && AccessCount >= FailedCount && FailedCount > 0;
-        }
-
-        /// <summary>True while the run has to stop on the destination's space limit.</summary>
-        public bool f()
-        {
-            return IsLimitExceeded;
         }
 
         public void SetSpaceAvailable(long bytes)
