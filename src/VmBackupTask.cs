@@ -55,7 +55,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                 // and does not stop the backup.
                 foreach (EsxiVmDiskRef configFile in virtualMachine.GetFiles()) {
                     if (configFile is VirtualDisk2) {
-                        Transfers.GetEntries()[virtualMachine.GetName()].RecordChunk(configFile.GetName(), ((VirtualDisk2)configFile).GetPath(), FileSearch.GetChunkSize(), true);
+                        Transfers.GetEntries()[virtualMachine.GetName()].RecordChunk(configFile.GetName(), ((VirtualDisk2)configFile).GetCapacity(), FileSearch.GetChunkSize(), true);
                     }
                 }
             } catch (Exception ex) {

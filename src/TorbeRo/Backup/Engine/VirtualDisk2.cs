@@ -31,13 +31,5 @@ namespace TorbeRo.Backup.Engine
         {
             return Id;
         }
-
-        /// <summary>
-        /// The disk's byte count: the backup's progress estimate calls it under this name.
-        /// </summary>
-        public new long GetPath()
-        {
-            return GetCapacity();
-        }
     }
 }
