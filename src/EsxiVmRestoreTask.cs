@@ -438,7 +438,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         var deviceDescriptors = new List<DiskBackupItem>();
         // Descriptors are captured from the newly created machine, so disk ids and backing files
         // refer to the target, not the source.
-        foreach (VirtualDisk2 device in createdVM.GetDisks())
+        foreach (EsxiVirtualDisk device in createdVM.GetDisks())
         {
             var disk = (EsxiVmDiskRef)device;
             deviceDescriptors.Add(new DiskBackupItem(disk.FileName, disk.Id, disk.ControllerKey, disk.UnitNumber, disk.CapacityInBytes)

@@ -51,11 +51,11 @@ internal class VmBackupTask : VirtualMachineBackupBase {
 
         if (virtualMachine is EsxiVirtualMachine) {
             try {
-                // Only VirtualDisk2 entries are registered, and a failure here only logs a warning
+                // Only EsxiVirtualDisk entries are registered, and a failure here only logs a warning
                 // and does not stop the backup.
                 foreach (EsxiVmDiskRef configFile in virtualMachine.GetFiles()) {
-                    if (configFile is VirtualDisk2) {
-                        Transfers.GetEntries()[virtualMachine.GetName()].RecordChunk(configFile.GetName(), ((VirtualDisk2)configFile).GetCapacity(), FileSearch.GetChunkSize(), true);
+                    if (configFile is EsxiVirtualDisk) {
+                        Transfers.GetEntries()[virtualMachine.GetName()].RecordChunk(configFile.GetName(), ((EsxiVirtualDisk)configFile).GetCapacity(), FileSearch.GetChunkSize(), true);
                     }
                 }
             } catch (Exception ex) {
@@ -126,7 +126,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     ThrowIfInterrupted();
                     VMConfigESXi esxi = LoadPreviousConfig(esxiVm.GetName());
                     var disks = currentSnapshot.GetDisks();
-                    foreach (VirtualDisk2 diskInfo in disks) {
+                    foreach (EsxiVirtualDisk diskInfo in disks) {
                         if (!ShouldSkipDisk(esxiVm, diskInfo, currentSnapshot)) {
                             var changedAreas = GetChangedAreas(virtualMachine, esxi, diskInfo, currentSnapshot);
                             DiskBackupItem diskItem = new DiskBackupItem(diskInfo.GetFileName(), diskInfo.GetName(),
@@ -323,7 +323,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         job.DetectOsFamily(snapshot, datacenters);
     }
 
-    private Dictionary<long, long> GetChangedAreas(VirtualMachine virtualMachine, VMConfigESXi esxi, VirtualDisk2 diskInfo, VmConfigSource snapshot) {
+    private Dictionary<long, long> GetChangedAreas(VirtualMachine virtualMachine, VMConfigESXi esxi, EsxiVirtualDisk diskInfo, VmConfigSource snapshot) {
         Dictionary<long, long> changedAreas = null;
         if (ESXiPlan.UseChangeBlockTracking && esxi != null) {
             string previousChangeId = VirtualMachine.GetChangeId(esxi, diskInfo.GetDeviceKey());
@@ -342,7 +342,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         return changedAreas;
     }
 
-    private bool ShouldSkipDisk(EsxiVirtualMachine esxiVm, VirtualDisk2 diskInfo, VmConfigSource currentSnapshot) {
+    private bool ShouldSkipDisk(EsxiVirtualMachine esxiVm, EsxiVirtualDisk diskInfo, VmConfigSource currentSnapshot) {
         if (ESXiPlan.VirtualMachinesEx != null) {
             var vitrualMachineDisks =
                 ESXiPlan.VirtualMachinesEx.FirstOrDefault(vmt => !string.IsNullOrEmpty(vmt.UUID) && vmt.UUID.Equals(esxiVm.GetUuid())) ??

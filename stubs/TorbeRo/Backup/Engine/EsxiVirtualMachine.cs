@@ -90,20 +90,20 @@ namespace TorbeRo.Backup.Engine
             return ConfigPath;
         }
 
-        public List<VirtualDisk2> GetDisks()
+        public List<EsxiVirtualDisk> GetDisks()
         {
             return GetDisks(Identifier);
         }
 
         /// <summary>The disks of the config, their files read in the given folder (the machine's or a snapshot's).</summary>
-        private List<VirtualDisk2> GetDisks(string folder)
+        private List<EsxiVirtualDisk> GetDisks(string folder)
         {
-            var disks = new List<VirtualDisk2>();
+            var disks = new List<EsxiVirtualDisk>();
             for (int i = 0; Get("disk" + i + ".fileName") != null; i++)
             {
                 string file = Get("disk" + i + ".fileName");
                 string path = Path.Combine(folder, file);
-                disks.Add(new VirtualDisk2
+                disks.Add(new EsxiVirtualDisk
                 {
                     FileName = file, Name = Get("disk" + i + ".label") ?? file, Path = path, BackingFileName = path,
                     Id = new Guid(Get("disk" + i + ".uuid")), ControllerKey = 1000, UnitNumber = i, DeviceKey = 2000 + i,
@@ -128,9 +128,9 @@ namespace TorbeRo.Backup.Engine
         public VmConfigSource CreateSnapshot(string name, bool quiesce, abh cancel)
         {
             string folder = Path.Combine(Identifier, "snapshots", name);
-            List<VirtualDisk2> disks = GetDisks();
+            List<EsxiVirtualDisk> disks = GetDisks();
             Directory.CreateDirectory(folder);
-            foreach (VirtualDisk2 disk in disks)
+            foreach (EsxiVirtualDisk disk in disks)
             {
                 File.Copy(disk.Path, Path.Combine(folder, disk.FileName), true);
                 if (IsCbtEnabled())
@@ -171,7 +171,7 @@ namespace TorbeRo.Backup.Engine
             }
             var snapshot = new VmConfigSource { Name = name, Disks = GetDisks(folder) };
             snapshot.Config = new VMConfigESXi { Name = Name, GuestId = Get("guestOS"), MemoryMB = long.Parse(Get("memSize") ?? "0"), NumCPUs = int.Parse(Get("numvcpus") ?? "1"), DatastoreName = Path.GetFileName(Path.GetDirectoryName(Identifier)) };
-            foreach (VirtualDisk2 disk in snapshot.Disks)
+            foreach (EsxiVirtualDisk disk in snapshot.Disks)
             {
                 string changeId = Path.Combine(folder, disk.FileName + ".changeid");
                 disk.ChangeId = File.Exists(changeId) ? File.ReadAllText(changeId) : null;
@@ -190,7 +190,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>Areas (offset, length) whose block hashes differ between the given change id and the snapshot's.</summary>
         public override Dictionary<long, long> GetChangedAreas(SnapshotHandle snapshot, int deviceKey, long capacity, string changeId)
         {
-            VirtualDisk2 disk = ((VmConfigSource)snapshot).Disks.First(d => d.DeviceKey == deviceKey);
+            EsxiVirtualDisk disk = ((VmConfigSource)snapshot).Disks.First(d => d.DeviceKey == deviceKey);
             string ctk = Path.Combine(Identifier, disk.FileName + ".ctk");
             byte[] before = File.ReadAllBytes(Path.Combine(ctk, changeId.Split('/')[1]));
             byte[] now = File.ReadAllBytes(Path.Combine(ctk, disk.ChangeId.Split('/')[1]));

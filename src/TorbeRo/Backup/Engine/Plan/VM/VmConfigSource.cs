@@ -11,29 +11,29 @@ namespace TorbeRo.Backup.Engine.Plan.VM
     {
         public VmConfigSource()
         {
-            Disks = new List<VirtualDisk2>();
-            SkippedDisks = new List<VirtualDisk2>();
+            Disks = new List<EsxiVirtualDisk>();
+            SkippedDisks = new List<EsxiVirtualDisk>();
         }
 
         public string Name { get; set; }
 
         public VMConfigESXi Config { get; set; }
 
-        public List<VirtualDisk2> Disks { get; set; }
+        public List<EsxiVirtualDisk> Disks { get; set; }
 
-        public List<VirtualDisk2> SkippedDisks { get; set; }
+        public List<EsxiVirtualDisk> SkippedDisks { get; set; }
 
         public VMConfigESXi GetConfig()
         {
             return Config;
         }
 
-        public List<VirtualDisk2> GetDisks()
+        public List<EsxiVirtualDisk> GetDisks()
         {
             return Disks;
         }
 
-        public void AddSkippedDisk(VirtualDisk2 disk)
+        public void AddSkippedDisk(EsxiVirtualDisk disk)
         {
             if (!SkippedDisks.Contains(disk))
             {

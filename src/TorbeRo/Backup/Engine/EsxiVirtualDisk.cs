@@ -6,7 +6,7 @@ namespace TorbeRo.Backup.Engine
     /// A virtual disk of a machine snapshot, with what block-level and changed-block backup need:
     /// the device key and the change id.
     /// </summary>
-    public class VirtualDisk2 : EsxiVmDiskRef
+    public class EsxiVirtualDisk : EsxiVmDiskRef
     {
         public int DeviceKey { get; set; }
 
