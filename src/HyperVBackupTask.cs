@@ -589,8 +589,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
         request.Execute(CancelToken);
 
-        List<BrowseItem> items = CollectDeleteItems(request);
-        return items;
+        return CollectDeleteItems(request);
     }
 
     private void OnVmBackupStatusChanged(object sender, VmSnapshotProgressEventArgs e)

@@ -205,7 +205,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     protected void AddFileToResult(BackupFileWriter writer, string path, VmBackupJob job)
     {
 
-        Logger.A(LocalizedStrings.Messages.GB(), (writer == (null)) != true, path);
+        Logger.A(LocalizedStrings.Messages.GB(), writer != null, path);
         // With no writer, the file entry is looked up from the transfer history instead. If none
         // exists, the job is marked with a reason and nothing is added.
         if ((writer == null))
@@ -676,8 +676,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             this.ThrowIfInterrupted();
             string path = BackupPaths[index];
             int deleteCount = 0;
-            List<BrowseItem> items = new List<BrowseItem>();
-            items = this.FindVersionsToDelete(this.Transfer, path, this.GetVmPlan().GetRetentionPolicy());
+            List<BrowseItem> items = this.FindVersionsToDelete(this.Transfer, path, this.GetVmPlan().GetRetentionPolicy());
             List<BrowseItem> hybridItems = null;
             if (this.Plan().IsHybrid())
             {
