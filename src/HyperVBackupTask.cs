@@ -75,7 +75,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
                 foreach (string file in files)
                 {
-                    string localPath = vssSession.A(file, CancelToken);
+                    string localPath = vssSession.GetSnapshotPath(file, CancelToken);
                     BackupMetadataFile metadata = new BackupMetadataFile(localPath);
 
                     bool isBufferFile = file.EndsWith(LocalizedStrings.Messages.er());
@@ -112,7 +112,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     {
         DateTime startTime = DateTime.UtcNow;
         VssBackupSession vssSession = new VssBackupSession();
-        vssSession.A(HyperVPlan.VSSProviderID);
+        vssSession.SetProviderId(HyperVPlan.VSSProviderID);
 
         try
         {
@@ -128,8 +128,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 Logger.B(LocalizedStrings.Messages.GG());
             UploadManager.Begin();
 
-            vssSession.A(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusChanged));
-            vssSession.B(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusFinished));
+            vssSession.AddSessionStatusHandler(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusChanged));
+            vssSession.AddSessionFinishedHandler(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusFinished));
 
             // The session must be registered before the snapshot is taken below; the status
             // handlers are attached first so no snapshot progress event is missed.
@@ -142,7 +142,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             List<VssComponentRequest> requests = new List<VssComponentRequest>();
             requests.Add(new HyperVWriterRequest(hyperVVm.GetName()));
 
-            vssSession.A(components, requests, VssSnapshotContext.AppRollback, CancelToken);
+            vssSession.TakeSnapshot(components, requests, VssSnapshotContext.AppRollback, CancelToken);
 
             // The file list is read again after the snapshot, so paths point at the shadow copy
             // rather than the first list.
@@ -176,7 +176,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                     try
                     {
                         ThrowIfInterrupted();
-                        string localPath = vssSession.A(file, CancelToken);
+                        string localPath = vssSession.GetSnapshotPath(file, CancelToken);
                         // Archive containers are expanded so each entry is uploaded under "archive
                         // name + entry name" instead of as one file.
                         if (ArchiveStore.IsZipContainer(localPath))
@@ -212,7 +212,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // still records snapshot data.
             if (snapshotConfig.GetConfig() == null)
             {
-                IEnumerable<string> localFiles = files.Select(file => vssSession.A(file, CancelToken));
+                IEnumerable<string> localFiles = files.Select(file => vssSession.GetSnapshotPath(file, CancelToken));
                 HyperVSnapshotStateFiles sourceItems = new HyperVSnapshotStateFiles(localFiles.Where(IsSnapshotStateFile).ToArray());
                 snapshotConfig = new HyperVSnapshotConfigReader(sourceItems, hyperVVm.GetName(), null);
             }
@@ -235,7 +235,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 BackupVmFile(job, LocalPathResolver.GetPlanPath(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
                 foreach (VssComponentRequest request in requests)
                 {
-                    BackupServiceHost.A().A(request, job.AreAllFilesFinished());
+                    BackupServiceHost.A().CompleteRequest(request, job.AreAllFilesFinished());
                 }
             }
 
@@ -255,7 +255,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // Runs even on failure or cancellation so tracked block files and the shadow-copy
             // session are always released.
             CloseTrackedBlockFiles(CancelToken);
-            vssSession.D();
+            vssSession.DisposeVss();
         }
     }
 
@@ -294,7 +294,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// </summary>
     private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, HyperVSnapshotConfigReader localConfig)
     {
-        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.A(file, CancelToken)).ToArray();
+        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.GetSnapshotPath(file, CancelToken)).ToArray();
         BlockUploadStreamFactory.TrackedBlockFile[] blockFiles = BlockUploadStreamFactory.TrackedBlockFile.FromPaths(snapshotFiles.ToArray());
         Logger.a(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
         // Block files with no change map are logged for diagnosis only.
@@ -345,7 +345,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         foreach (string file in files)
         {
-            string localPath = vssSession.A(file, CancelToken);
+            string localPath = vssSession.GetSnapshotPath(file, CancelToken);
             if (ArchiveStore.IsZipContainer(localPath))
             {
                 string archiveName = BackupPathHelper.GetFileName(localPath);

@@ -91,17 +91,17 @@ public class BackupServiceHost
     }
 
     /// <summary>Snapshot provider to use.</summary>
-    public void A(Guid vssProviderId)
+    public void SetProviderId(Guid vssProviderId)
     {
         providerId = vssProviderId;
     }
 
-    public void A(EventHandler<VmSnapshotProgressEventArgs> handler)
+    public void AddSessionStatusHandler(EventHandler<VmSnapshotProgressEventArgs> handler)
     {
         SessionStatusChanged += handler;
     }
 
-    public void B(EventHandler<VmSnapshotProgressEventArgs> handler)
+    public void AddSessionFinishedHandler(EventHandler<VmSnapshotProgressEventArgs> handler)
     {
         SessionFinished += handler;
     }
@@ -190,12 +190,6 @@ public class BackupServiceHost
         }
     }
 
-    /// <summary>Path of the file inside the current snapshot.</summary>
-    public string A(string file, abh cancel)
-    {
-        return GetSnapshotPath(file, cancel);
-    }
-
     /// <summary>Where a file or folder of the Exchange snapshot is read; a path outside it is read live.</summary>
     public string GetSnapshotPath(string path, abh cancel)
     {
@@ -215,7 +209,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of each.</summary>
-    public void A(IEnumerable<string> components, List<VssComponentRequest> requests, VssSnapshotContext rollbackType, abh cancel)
+    public void TakeSnapshot(IEnumerable<string> components, List<VssComponentRequest> requests, VssSnapshotContext rollbackType, abh cancel)
     {
         foreach (string component in components.Where(c => GetSnapshotPath(c, cancel) == c).OrderBy(c => c.Length))
         {
@@ -224,7 +218,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Tells the writer of the request whether its backup succeeded; the host folder keeps no writer state, so it is logged.</summary>
-    public void A(VssComponentRequest request, bool success)
+    public void CompleteRequest(VssComponentRequest request, bool success)
     {
         Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
     }
@@ -266,11 +260,6 @@ public class BackupServiceHost
     }
 
     /// <summary>Ends the session started with A(session).</summary>
-    public void D()
-    {
-        DisposeVss();
-    }
-
     public void DisposeVss()
     {
         if (shadowRoot != null && Directory.Exists(shadowRoot))
