@@ -83,7 +83,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                     // A negative attribute value is treated as a file whose metadata could not be
                     // read; only buffer and state files are then kept, with fixed sizes of 4194304
                     // and 40960 bytes.
-                    if ((int)metadata.B() < 0)
+                    if ((int)metadata.GetAttributes() < 0)
                     {
                         bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
                         if (isBufferFile || isStateFile)
@@ -91,7 +91,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                             Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.GetChunkSize(), isBufferFile);
                         }
                     }
-                    else if (metadata.B() != FileAttributes.Directory)
+                    else if (metadata.GetAttributes() != FileAttributes.Directory)
                     {
                         Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, metadata.Length, FileSearch.GetChunkSize(), isBufferFile);
                     }

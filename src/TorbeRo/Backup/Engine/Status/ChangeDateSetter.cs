@@ -18,7 +18,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// The file attributes, or -1 cast to FileAttributes when the path cannot be read.
         /// </summary>
-        public FileAttributes B()
+        public FileAttributes GetAttributes()
         {
             try
             {
