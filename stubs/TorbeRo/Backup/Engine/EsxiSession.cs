@@ -7,7 +7,7 @@ using TorbeRo.Backup.Engine.Status;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// An open session on the ESXi stand-in. CreateVm and CreateVirtualMachine are one operation;
+    /// An open session on the ESXi stand-in.
     /// GetVirtualMachines lists the machines; GetHostName() and HostName name the host.
     /// </summary>
     public class EsxiSession : IEsxiSessionCore
