@@ -15,7 +15,7 @@ internal class EsxiBackupJob : VmBackupJob
 {
     public EsxiBackupJob(BackupVirtualMachinesESXiPlan plan, string name, ICancelable cancelable)
     {
-        var backupData = new VMBackupData(name, SizeFormatter.B(DateTime.UtcNow));
+        var backupData = new VMBackupData(name, SizeFormatter.NormalizeDate(DateTime.UtcNow));
         backupData.HostName = plan.ConnectionHost;
         backupData.Compressed = plan.UseCompression;
         backupData.Encrypted = plan.UseEncryption;
@@ -25,26 +25,26 @@ internal class EsxiBackupJob : VmBackupJob
 
     public string SerializeConfig(VmConfigSource source)
     {
-        VMConfigESXi config = source.C();
-        string fileName = BackupPathHelper.b();
+        VMConfigESXi config = source.GetConfig();
+        string fileName = BackupPathHelper.GetTempFileName();
 
         SerializeHelper<VMConfigESXi>.ToXml(fileName, config, null, false);
-        new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
+        new BackupMetadataFile(fileName).SetDate(GetBackupData().CreateDateUTC);
         tempFiles.Add(fileName);
         // The backup data points at the saved configuration file, which is deleted on dispose with
         // the other temp files.
-        GetBackupData().VMConfig = DiskFileManager.j(fileName);
+        GetBackupData().VMConfig = DiskFileManager.ReadAllText(fileName);
         return fileName;
     }
 
     public void DetectOsFamily(VmConfigSource source, List<EsxiDatacenter> datacenters)
     {
-        VMConfigESXi config = source.C();
+        VMConfigESXi config = source.GetConfig();
         foreach (EsxiDatacenter datacenter in datacenters)
         {
             // Datacenters are checked in list order, and the first one whose guest type matches
             // the guest id sets the OS family.
-            var osFamily = datacenter.D().Where(guestOs => guestOs.a() == config.GuestId).Select(guestOs => guestOs.d()).FirstOrDefault();
+            var osFamily = datacenter.GetGuestOsList().Where(guestOs => guestOs.GetId() == config.GuestId).Select(guestOs => guestOs.GetFamily()).FirstOrDefault();
             // If nothing matches, the OS family stays as it was.
             if (!string.IsNullOrEmpty(osFamily))
             {
@@ -59,9 +59,9 @@ internal class EsxiBackupJob : VmBackupJob
         // Versions and sizes are updated first so the saved file shows the writers' latest state.
         UpdateFileVersions();
         UpdateSizes();
-        string fileName = BackupPathHelper.b();
+        string fileName = BackupPathHelper.GetTempFileName();
         SerializeHelper<VMBackupData>.ToXml(fileName, (VMBackupData) GetBackupData(), null, false);
-        new BackupMetadataFile(fileName).c(GetBackupData().CreateDateUTC);
+        new BackupMetadataFile(fileName).SetDate(GetBackupData().CreateDateUTC);
         tempFiles.Add(fileName);
         return fileName;
     }

@@ -23,7 +23,7 @@ using TorbeRo.Client.SG.MBS;
 
 internal class EsxiVmRestoreTask : CloudRestoreEngine
 {
-    private HostConnection m_Dispatcher;
+    private HostConnection m_HostConnection;
     private RestoreVirtualMachinesESXiPlan m_Plan;
     private bool m_bWrongPassword;
     private int m_TotalMachinesCount;
@@ -38,7 +38,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     public EsxiVmRestoreTask(RestoreVirtualMachinesESXiPlan aPlan) : base(aPlan)
     {
         m_Plan = aPlan;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.PreparingBackup);
+        Status3().Save(ExecutionStatus.PreparingBackup);
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         PrepareBackup();
         EnsureRunner();
 
-        m_Dispatcher = HostConnection.Create(Connection2, true);
+        m_HostConnection = HostConnection.Create(Connection2, true);
 
         var restoredMachines = new List<RestoredVirtualMachine>();
 
@@ -270,7 +270,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
             Logger.LogTrace(LocalizedStrings.Messages.PreparingRestoreFile, ((FileRestoreTask)cloudFiles[index].Item1).GetName());
             var item2 = cloudFiles[index].Item2;
             var statusCheckPlan = new FileRestoreMessage((BackupSession2)cloudFiles[index].Item1, item2, item2.Parent.PlanId);
-            Runner.Add((BackupItem)statusCheckPlan);
+            Runner.Add(statusCheckPlan);
             performStatusCheck = true;
         }
 
@@ -323,17 +323,17 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     private void RestoreVM(BaseConnection connection, RestoredVirtualMachine machine, ref EsxiSession virtualDeviceSearcher, EsxiDatacenter globalSettings, EsxiDatastore datastore)
     {
         //we need to get source vm info and select config and location of vmdks
-        var host = m_Dispatcher.FindHost(machine.HostName);
+        var host = m_HostConnection.FindHost(machine.HostName);
 
         if (host == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.HostNotFound, machine.HostName));
 
-        var esxiVMs = host.FindVm(machine.VMName);
+        var esxiVMs = host.GetVMData(machine.VMName);
 
         if (esxiVMs == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.VmListNotFound, machine.VMName));
 
-        var cloudRestorePoint = esxiVMs.FindRestorePoint(m_Plan.PointInTime);
+        var cloudRestorePoint = esxiVMs.GetVersion(m_Plan.PointInTime);
 
         if (cloudRestorePoint == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.RestorePointNotFound, machine.VMName));
@@ -386,7 +386,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         }
 
         // The ESXi server address is used as the datastore path for the disk connections below.
-        string datastorePath = ((EsxiClient)virtualDeviceSearcher.Provider).ServerAddress;
+        string datastorePath = virtualDeviceSearcher.Provider.ServerAddress;
 
         //Create a new VM
         Status3().Description = Resource.strCreatingVirtualMachine;
@@ -438,7 +438,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         var deviceDescriptors = new List<DiskBackupItem>();
         // Descriptors are captured from the newly created machine, so disk ids and backing files
         // refer to the target, not the source.
-        foreach (VirtualDisk2 device in createdVM.GetDisks())
+        foreach (EsxiVirtualDisk device in createdVM.GetDisks())
         {
             var disk = (EsxiVmDiskRef)device;
             deviceDescriptors.Add(new DiskBackupItem(disk.FileName, disk.Id, disk.ControllerKey, disk.UnitNumber, disk.CapacityInBytes)
@@ -530,7 +530,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                     ? new BackupMetafileDownload(fileName, cloudFileStream, m_Plan.BackupEncryptionKey, item2)
                     : new BlockLevelDownload(Counter, null, fileName, cloudFileStream, m_Plan.EncryptionPassword, item2);
 
-                Runner.Add((IJob)vmRestore);
+                Runner.Add(vmRestore);
             }
 
             // Progress for this machine spans its share of 0..100. With 4 machines and index 1 the

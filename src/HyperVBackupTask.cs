@@ -1,3 +1,4 @@
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.Engine.BackupBrowser.VM;
 using TorbeRo.Backup.Engine.Cloud.Connection;
 using TorbeRo.Backup.Engine.Plan.VM;
@@ -20,7 +21,7 @@ using System.Linq;
 /// Hyper-V backup task: snapshots each selected machine through a shadow-copy session, uploads its
 /// files, then saves plan settings to the cloud.
 /// </summary>
-internal class HyperVBackupTask : VmBackupTask2
+internal class HyperVBackupTask : VirtualMachineBackupBase
 {
     private BackupVirtualMachinesHyperVPlan HyperVPlan
     {
@@ -29,7 +30,7 @@ internal class HyperVBackupTask : VmBackupTask2
 
     /// <summary>
     /// Block-level files opened for change tracking during a rebuild; each is closed in
-    /// DisposeSnapshots whatever the outcome of the backup, and the list is then emptied.
+    /// CloseTrackedBlockFiles whatever the outcome of the backup, and the list is then emptied.
     /// </summary>
     private List<BackupSession2> trackedBlockFiles = new List<BackupSession2>();
 
@@ -39,7 +40,7 @@ internal class HyperVBackupTask : VmBackupTask2
 
     protected override VmBackupJob CreateResult(VirtualMachine vm)
     {
-        return new HyperVBackupJob(HyperVPlan, vm.SM(), CancelToken);
+        return new HyperVBackupJob(HyperVPlan, vm.GetKey(), CancelToken);
     }
 
     protected override BackupObjectTypes GetBackupObjectType()
@@ -49,17 +50,17 @@ internal class HyperVBackupTask : VmBackupTask2
 
     /// <summary>
     /// Registers a machine's files with a size estimate before upload; machines already marked done
-    /// (dB) are skipped, and only Bax machines on a VssBackupSession are scanned.
+    /// (IsDone) are skipped, and only Hyper-V machines on a VssBackupSession are scanned.
     /// </summary>
     protected override void ProcessVm(VirtualMachine vm, BackupServiceHost host)
     {
         // Seeds the machine's entry with a default size of 20480 bytes before its files are known.
-        Transfers.A(vm, 20480L);
+        Transfers.Register(vm, 20480L);
 
-        if (Transfers.d()[vm.SM()].dB)
+        if (Transfers.GetEntries()[vm.GetKey()].IsDone)
             return;
 
-        if (vm is Bax)
+        if (vm is HyperVVirtualMachine)
         {
             VssBackupSession vssSession = host as VssBackupSession;
 
@@ -70,11 +71,11 @@ internal class HyperVBackupTask : VmBackupTask2
             {
                 // A failure while listing files is only logged, so one unreadable machine does not
                 // stop the scan of the others.
-                List<string> files = vssSession.a((Bax)Transfers.d()[vm.SM()].dA);
+                List<string> files = vssSession.GetSnapshotFiles((HyperVVirtualMachine)Transfers.GetEntries()[vm.GetKey()].Vm);
 
                 foreach (string file in files)
                 {
-                    string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+                    string localPath = vssSession.GetSnapshotPath(file, CancelToken);
                     BackupMetadataFile metadata = new BackupMetadataFile(localPath);
 
                     bool isBufferFile = file.EndsWith(LocalizedStrings.Messages.er());
@@ -82,17 +83,17 @@ internal class HyperVBackupTask : VmBackupTask2
                     // A negative attribute value is treated as a file whose metadata could not be
                     // read; only buffer and state files are then kept, with fixed sizes of 4194304
                     // and 40960 bytes.
-                    if ((int)((ChangeDateSetter)metadata).B() < 0)
+                    if ((int)metadata.GetAttributes() < 0)
                     {
                         bool isStateFile = file.EndsWith(LocalizedStrings.Messages.Ge());
                         if (isBufferFile || isStateFile)
                         {
-                            Transfers.d()[vm.SM()].A(file, isBufferFile ? 4194304L : 40960L, FileSearch.d(), isBufferFile);
+                            Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, isBufferFile ? 4194304L : 40960L, FileSearch.GetChunkSize(), isBufferFile);
                         }
                     }
-                    else if (((ChangeDateSetter)metadata).B() != FileAttributes.Directory)
+                    else if (metadata.GetAttributes() != FileAttributes.Directory)
                     {
-                        Transfers.d()[vm.SM()].A(file, metadata.G(), FileSearch.d(), isBufferFile);
+                        Transfers.GetEntries()[vm.GetKey()].RecordChunk(file, metadata.Length, FileSearch.GetChunkSize(), isBufferFile);
                     }
                 }
             }
@@ -111,24 +112,24 @@ internal class HyperVBackupTask : VmBackupTask2
     {
         DateTime startTime = DateTime.UtcNow;
         VssBackupSession vssSession = new VssBackupSession();
-        ((BackupServiceHost)vssSession).A(HyperVPlan.VSSProviderID);
+        vssSession.SetProviderId(HyperVPlan.VSSProviderID);
 
         try
         {
             HyperVBackupJob job = (HyperVBackupJob)vmJob;
-            Bax hyperVVm = (Bax)vm;
+            HyperVVirtualMachine hyperVVm = (HyperVVirtualMachine)vm;
 
             // The local snapshot config is read before the shadow copy is taken, so it reflects
             // the live machine.
-            Sj snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
-            if (snapshotConfig.A() != null)
-                Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.A().DumpConfig(LocalizedStrings.Messages.Bn())));
+            HyperVSnapshotConfigReader snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
+            if (snapshotConfig.GetConfig() != null)
+                Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.GetConfig().DumpConfig(LocalizedStrings.Messages.Bn())));
             else
                 Logger.B(LocalizedStrings.Messages.GG());
-            UploadManager.h();
+            UploadManager.Begin();
 
-            ((BackupServiceHost)vssSession).A(new EventHandler<Vs>(OnVmBackupStatusChanged));
-            ((BackupServiceHost)vssSession).B(new EventHandler<Vs>(OnVmBackupStatusFinished));
+            vssSession.AddSessionStatusHandler(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusChanged));
+            vssSession.AddSessionFinishedHandler(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusFinished));
 
             // The session must be registered before the snapshot is taken below; the status
             // handlers are attached first so no snapshot progress event is missed.
@@ -136,23 +137,23 @@ internal class HyperVBackupTask : VmBackupTask2
 
             ThrowIfInterrupted();
 
-            List<string> files = vssSession.A(hyperVVm);
-            HashSet<string> components = vssSession.A(files);
-            List<rX> requests = new List<rX>();
-            requests.Add(new rx(hyperVVm.B()));
+            List<string> files = vssSession.GetVmFiles(hyperVVm);
+            HashSet<string> components = vssSession.GetComponents(files);
+            List<VssComponentRequest> requests = new List<VssComponentRequest>();
+            requests.Add(new HyperVWriterRequest(hyperVVm.GetName()));
 
-            ((BackupServiceHost)vssSession).A((IEnumerable<string>)components, requests, VT.AppRollback, CancelToken);
+            vssSession.TakeSnapshot(components, requests, VssSnapshotContext.AppRollback, CancelToken);
 
             // The file list is read again after the snapshot, so paths point at the shadow copy
             // rather than the first list.
-            files = vssSession.a(hyperVVm);
+            files = vssSession.GetSnapshotFiles(hyperVVm);
 
             List<string> excludedFiles = GetSnapshotExcludedFiles(vm, files, vssSession, snapshotConfig);
 
-            // Runs before CreateBackupOptions and the upload loop.
+            // Runs before UpdateTransferTotals and the upload loop.
             ExecuteVm(session, vssSession, vm);
 
-            CreateBackupOptions();
+            UpdateTransferTotals();
 
             Action<string, string> uploadFile = (fileName, filePath) => UploadVmFile(job, hyperVVm, excludedFiles, fileName, filePath);
 
@@ -166,8 +167,8 @@ internal class HyperVBackupTask : VmBackupTask2
 
                 if (retried)
                 {
-                    base.IsGfsJobSelected();
-                    UpdateBlockLevelDatabase(files, hyperVVm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu()), vssSession);
+                    base.GetStorageSession();
+                    UpdateBlockLevelDatabase(files, hyperVVm.GetKey().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu()), vssSession);
                 }
 
                 foreach (string file in files)
@@ -175,21 +176,21 @@ internal class HyperVBackupTask : VmBackupTask2
                     try
                     {
                         ThrowIfInterrupted();
-                        string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
+                        string localPath = vssSession.GetSnapshotPath(file, CancelToken);
                         // Archive containers are expanded so each entry is uploaded under "archive
                         // name + entry name" instead of as one file.
-                        if (ArchiveStore.B(localPath))
+                        if (ArchiveStore.IsZipContainer(localPath))
                         {
-                            string archiveName = BackupPathHelper.c(localPath);
-                            foreach (string entry in ArchiveStore.E(localPath))
+                            string archiveName = BackupPathHelper.GetFileName(localPath);
+                            foreach (string entry in ArchiveStore.ExtractZipContainer(localPath))
                             {
-                                string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.c(entry));
+                                string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.GetFileName(entry));
                                 uploadFile(fileName, entry);
                             }
                         }
                         else
                         {
-                            string fileName = BackupPathHelper.c(localPath);
+                            string fileName = BackupPathHelper.GetFileName(localPath);
                             uploadFile(fileName, localPath);
                         }
                     }
@@ -209,56 +210,56 @@ internal class HyperVBackupTask : VmBackupTask2
 
             // Without a local config, one is built from the snapshot's state files so the job
             // still records snapshot data.
-            if (snapshotConfig.A() == null)
+            if (snapshotConfig.GetConfig() == null)
             {
-                IEnumerable<string> localFiles = files.Select(file => ((BackupServiceHost)vssSession).A(file, CancelToken));
-                SL sourceItems = new SL(localFiles.Where(IsSnapshotStateFile).ToArray());
-                snapshotConfig = new Sj((rh)sourceItems, hyperVVm.B(), null);
+                IEnumerable<string> localFiles = files.Select(file => vssSession.GetSnapshotPath(file, CancelToken));
+                HyperVSnapshotStateFiles sourceItems = new HyperVSnapshotStateFiles(localFiles.Where(IsSnapshotStateFile).ToArray());
+                snapshotConfig = new HyperVSnapshotConfigReader(sourceItems, hyperVVm.GetName(), null);
             }
 
-            job.SetSnapshots(snapshotConfig.A());
+            job.SetSnapshots(snapshotConfig.GetConfig());
             ThrowIfInterrupted();
-            UploadManager.fg();
-            UploadManager.l();
+            UploadManager.Commit();
+            UploadManager.Save();
             // Marks the machine done so ProcessVm skips it if it is met again in this run.
-            Transfers.d()[hyperVVm.SM()].dB = true;
+            Transfers.GetEntries()[hyperVVm.GetKey()].IsDone = true;
 
-            CreateBackupOptions();
+            UpdateTransferTotals();
 
             ThrowIfInterrupted();
 
             // Finalisation and per-request completion are reported only when something was
             // uploaded; the flag passed tells whether every file finished.
-            if (((CopyStatus)Status3()).UploadedFileCount > 0)
+            if (Status3().UploadedFileCount > 0)
             {
-                BackupVmFile(job, LocalPathResolver.a(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
-                foreach (rX request in requests)
+                BackupVmFile(job, LocalPathResolver.GetPlanPath(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
+                foreach (VssComponentRequest request in requests)
                 {
-                    BackupServiceHost.A().A(request, job.AreAllFilesFinished());
+                    BackupServiceHost.A().CompleteRequest(request, job.AreAllFilesFinished());
                 }
             }
 
             // An incomplete job or any failure other than cancellation records the start time;
             // cancellation rethrows without recording.
             if (!job.AreAllFilesFinished())
-                YJ.a(startTime);
+                HyperVHostEvents.Collect(startTime);
         }
         catch (Exception ex)
         {
             if (!(ex is OperationCanceledException))
-                YJ.a(startTime);
+                HyperVHostEvents.Collect(startTime);
             throw;
         }
         finally
         {
             // Runs even on failure or cancellation so tracked block files and the shadow-copy
             // session are always released.
-            DisposeSnapshots(CancelToken);
-            ((BackupServiceHost)vssSession).D();
+            CloseTrackedBlockFiles(CancelToken);
+            vssSession.DisposeVss();
         }
     }
 
-    private void UploadVmFile(HyperVBackupJob job, Bax vm, List<string> excludedFiles, string fileName, string filePath)
+    private void UploadVmFile(HyperVBackupJob job, HyperVVirtualMachine vm, List<string> excludedFiles, string fileName, string filePath)
     {
         // Exclusion names are compared with the lower-cased file name, so the exclusion list is
         // expected in lower case.
@@ -268,8 +269,8 @@ internal class HyperVBackupTask : VmBackupTask2
             return;
         }
 
-        string vmFolder = vm.SM().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu());
-        string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmFolder, fileName.TrimStart('\\'));
+        string vmFolder = vm.GetKey().Replace(LocalizedStrings.Messages.BU(), LocalizedStrings.Messages.Bu());
+        string cloudPath = LocalPathResolver.GetPath(true, HyperVPlan.Host, HostType.HyperV, vmFolder, fileName.TrimStart('\\'));
 
         VMFileType fileType = VMFileType.Other;
         if (filePath.EndsWith(LocalizedStrings.Messages.GO(), true, CultureInfo.InvariantCulture) || filePath.EndsWith(LocalizedStrings.Messages.DH(), true, CultureInfo.InvariantCulture))
@@ -283,7 +284,7 @@ internal class HyperVBackupTask : VmBackupTask2
 
         // Block-level upload is used only for disk files, and only when the plan enables it.
         bool useBlockLevel = (fileType == VMFileType.VirtualDisk || fileType == VMFileType.DifferencingDisk) && FileSettings.UseBlockLevelUpload;
-        BackupFileWriter writer = ((BackupFileUploader)FileSearch).A(new FileRequest(filePath, cloudPath, CancelToken), new uR(false, useBlockLevel));
+        BackupFileWriter writer = FileSearch.A(new FileRequest(filePath, cloudPath, CancelToken), new FileUploadOptions(false, useBlockLevel));
         AddFileToResult(writer, cloudPath, job);
     }
 
@@ -291,21 +292,21 @@ internal class HyperVBackupTask : VmBackupTask2
     /// Returns file names to leave out under the snapshot settings; the plan's per-machine setting
     /// wins over the local config, and with neither the list is empty.
     /// </summary>
-    private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, Sj localConfig)
+    private List<string> GetSnapshotExcludedFiles(VirtualMachine vm, List<string> files, VssBackupSession vssSession, HyperVSnapshotConfigReader localConfig)
     {
-        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => ((BackupServiceHost)vssSession).A(file, CancelToken)).ToArray();
-        BlockUploadStreamFactory.BdT[] blockFiles = BlockUploadStreamFactory.BdT.A(snapshotFiles.ToArray());
+        string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.GetSnapshotPath(file, CancelToken)).ToArray();
+        BlockUploadStreamFactory.TrackedBlockFile[] blockFiles = BlockUploadStreamFactory.TrackedBlockFile.FromPaths(snapshotFiles.ToArray());
         Logger.a(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
-        // Block files whose a() is null are logged for diagnosis only.
-        foreach (BlockUploadStreamFactory.BdT blockFile in blockFiles.Where(blockFile => blockFile.a() == null))
-            Logger.a(blockFile.A(LocalizedStrings.Messages.Bn()));
+        // Block files with no change map are logged for diagnosis only.
+        foreach (BlockUploadStreamFactory.TrackedBlockFile blockFile in blockFiles.Where(blockFile => blockFile.GetChangeMap() == null))
+            Logger.a(blockFile.Describe(LocalizedStrings.Messages.Bn()));
 
         Logger.a(LocalizedStrings.Messages.Gh());
-        HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.SM()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
+        HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.GetKey()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
         if (config == null)
         {
-            Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.SM()));
-            config = localConfig.A();
+            Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.GetKey()));
+            config = localConfig.GetConfig();
         }
         else
             Logger.a(string.Format(LocalizedStrings.Messages.Gi(), config.DumpConfig(LocalizedStrings.Messages.Bn())));
@@ -315,20 +316,20 @@ internal class HyperVBackupTask : VmBackupTask2
 
         List<string> excludedFiles = HyperVSnapshotConfig.PrepareExcludeFilter(config, blockFiles);
         // The plan config's enable state is updated from the local one after the filter is built.
-        HyperVSnapshotConfig.UpdateEnableStateByPlan(config, localConfig.A());
+        HyperVSnapshotConfig.UpdateEnableStateByPlan(config, localConfig.GetConfig());
         return excludedFiles;
     }
 
-    private Sj GetLocalSnapshotConfig(Bax vm)
+    private HyperVSnapshotConfigReader GetLocalSnapshotConfig(HyperVVirtualMachine vm)
     {
-        Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.B()));
+        Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.GetName()));
 
-        List<string> configFiles = BootVerifier.A(vm.B(), true, null);
+        List<string> configFiles = BootVerifier.GetConfigFiles(vm.GetName(), true, null);
 
-        rI source = new rI(configFiles.ToArray(), vm.B(), null);
-        Sj config = new Sj((rh)source, vm.B(), null);
+        HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.GetName(), null);
+        HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.GetName(), null);
 
-        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.B(), config.A() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
+        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.GetName(), config.GetConfig() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
 
         return config;
     }
@@ -344,13 +345,13 @@ internal class HyperVBackupTask : VmBackupTask2
 
         foreach (string file in files)
         {
-            string localPath = ((BackupServiceHost)vssSession).A(file, CancelToken);
-            if (ArchiveStore.B(localPath))
+            string localPath = vssSession.GetSnapshotPath(file, CancelToken);
+            if (ArchiveStore.IsZipContainer(localPath))
             {
-                string archiveName = BackupPathHelper.c(localPath);
-                foreach (string archiveEntry in ArchiveStore.E(localPath))
+                string archiveName = BackupPathHelper.GetFileName(localPath);
+                foreach (string archiveEntry in ArchiveStore.ExtractZipContainer(localPath))
                 {
-                    string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.c(archiveEntry));
+                    string fileName = string.Format(LocalizedStrings.Messages.cO(), archiveName, BackupPathHelper.GetFileName(archiveEntry));
                     // Files without a cloud version return null and are skipped, so a new file
                     // does not block the rebuild.
                     BlockFileEntry entry = GetBlockFileEntry(fileName, vmName);
@@ -361,7 +362,7 @@ internal class HyperVBackupTask : VmBackupTask2
                 continue;
             }
 
-            string name = BackupPathHelper.c(localPath);
+            string name = BackupPathHelper.GetFileName(localPath);
             BlockFileEntry fileEntry = GetBlockFileEntry(name, vmName);
 
             if (fileEntry != null)
@@ -386,12 +387,12 @@ internal class HyperVBackupTask : VmBackupTask2
             if (!(entry.BlockFile is IRemoteSession))
                 continue;
 
-            Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)(object)entry.BlockFile).GR());
+            Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)entry.BlockFile).GR());
 
             BackupVersion version = entry.Version;
-            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, ((BackupVersionBase)version).b().a());
+            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, version.b().a());
 
-            StorageSession.A((BackupItem)message);
+            StorageSession.A(message);
             added = true;
 
             trackedBlockFiles.Add(entry.BlockFile);
@@ -409,7 +410,7 @@ internal class HyperVBackupTask : VmBackupTask2
     {
         try
         {
-            string cloudPath = LocalPathResolver.A(true, HyperVPlan.Host, HostType.HyperV, vmName, fileName.TrimStart('\\'));
+            string cloudPath = LocalPathResolver.GetPath(true, HyperVPlan.Host, HostType.HyperV, vmName, fileName.TrimStart('\\'));
             BackupVersion version = Transfer.C(cloudPath).B();
             BackupSession2 blockFile = Connection().GetBlockLevel2File((IBackupVersion)version, BaseConnection.NG.SnapshotTime);
             BlockFileEntry entry = new BlockFileEntry();
@@ -427,14 +428,14 @@ internal class HyperVBackupTask : VmBackupTask2
     /// <summary>
     /// Close failures are logged per file so one bad file does not leave the rest open.
     /// </summary>
-    private void DisposeSnapshots(ICancelable cancel)
+    private void CloseTrackedBlockFiles(ICancelable cancel)
     {
         if (trackedBlockFiles.Count > 0)
             for (int i = 0; i < trackedBlockFiles.Count; i++)
             {
                 try
                 {
-                    ((IRemoteSession)(object)trackedBlockFiles[i]).KJ(cancel, null);
+                    ((IRemoteSession)trackedBlockFiles[i]).KJ(cancel, null);
                 }
                 catch (Exception ex)
                 {
@@ -492,7 +493,7 @@ internal class HyperVBackupTask : VmBackupTask2
             IsLicenseBypassedState();
 
         // Web status is fetched only for an uninterrupted full backup, not an import-only run.
-        if (InterruptedReason == 0 && !importOnly)
+        if (InterruptedReason == EngineInterruptedReason.None && !importOnly)
             GetWebBackupStatus();
     }
 
@@ -502,7 +503,7 @@ internal class HyperVBackupTask : VmBackupTask2
 
         // Options are fixed before the connection, tracker and search objects are built, as each
         // of them takes these settings.
-        FileSettings = ((CloudBackupEngine)this).CreateBackupOptions();
+        FileSettings = CreateBackupOptions();
         FileSettings.IsSimple = false;
         FileSettings.UseVSSForDifferentialUpload = false;
         FileSettings.UseDifferentialUpload = true;
@@ -512,28 +513,28 @@ internal class HyperVBackupTask : VmBackupTask2
         Connection2.SetBackupOptions(true, FileSettings);
 
         UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
-        UploadManager.a(false);
+        UploadManager.SetAutoCommit(false);
 
-        FileSource = ((CloudBackupEngine)this).CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected, null);
+        MetadataUploader = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
-        ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
+        Status3().Save(ExecutionStatus.ES_StartUpload);
 
         BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-        FileSearch = new BackupSession(FileSettings, Transfer, (FileIndex)engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected, CancelToken, Status3(), null);
-        ((BackupFileUploader)FileSearch).A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
+        FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
+        FileSearch.A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
 
         // A new host session per machine; the loop ends when FindNextVm returns null.
         while (true)
         {
-            Bay provider = new Bay();
-            BBa settings = (BBa)((HostProvider)provider).Su();
-            using (IEsxiSessionCore session = ((HostProvider)provider).SU(settings))
+            HyperVHostProvider provider = new HyperVHostProvider();
+            HyperVSessionSettings settings = (HyperVSessionSettings)provider.CreateSettings();
+            using (IEsxiSessionCore session = provider.Connect(settings))
             {
                 VirtualMachine vm = FindNextVm(session, vmNames);
                 if (vm == null)
                     break;
 
-                TryBackupVm(session, (Bax)vm);
+                TryBackupVm(session, (HyperVVirtualMachine)vm);
             }
         }
 
@@ -550,22 +551,22 @@ internal class HyperVBackupTask : VmBackupTask2
                 MissingVmCount++;
             }
 
-        ((CopyStatus)Status3()).Description = string.Empty;
+        Status3().Description = string.Empty;
         ThrowIfInterrupted();
-        // Plan settings go through the same upload batch calls (h, fg, l) used for machine files.
+        // Plan settings go through the same upload batch calls (Begin, Commit, Save) used for machine files.
         if (ShouldSavePlanInCloud())
         {
-            UploadManager.h();
-            ((BackupRunner2)this).SaveSettingsFiles((BackupFileUploader)FileSearch);
+            UploadManager.Begin();
+            ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
             ThrowIfInterrupted();
-            UploadManager.fg();
-            UploadManager.l();
+            UploadManager.Commit();
+            UploadManager.Save();
         }
     }
 
     protected override string GetHostName()
     {
-        return HostNameProvider.B();
+        return HostNameProvider.GetHostName();
     }
 
     /// <summary>
@@ -573,11 +574,11 @@ internal class HyperVBackupTask : VmBackupTask2
     /// </summary>
     protected override void CheckFileSizeLimit(BackupItem item)
     {
-        string status = ((CloudBackupEngine)this).GetImportStatus(Plan5);
+        string status = GetImportStatus(Plan5);
 
         if (item is BackupFileWriter && !string.IsNullOrEmpty(status))
         {
-            ((BackupFileWriter)(object)item).a(status);
+            ((BackupFileWriter)item).SetImportStatus(status);
         }
 
         base.CheckFileSizeLimit(item);
@@ -585,23 +586,22 @@ internal class HyperVBackupTask : VmBackupTask2
 
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy)
     {
-        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters());
-        ((IBackupRequest)request).A(CancelToken);
+        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
+        request.Execute(CancelToken);
 
-        List<BrowseItem> items = ((CloudBackupEngine)this).CollectDeleteItems(request);
-        return items;
+        return CollectDeleteItems(request);
     }
 
-    private void OnVmBackupStatusChanged(object sender, Vs e)
+    private void OnVmBackupStatusChanged(object sender, VmSnapshotProgressEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = e.A();
-        ((CopyStatus)Status3()).Save(ExecutionStatus.VV_VMBackup);
+        Status3().Description = e.GetDescription();
+        Status3().Save(ExecutionStatus.VV_VMBackup);
     }
 
-    private void OnVmBackupStatusFinished(object sender, Vs e)
+    private void OnVmBackupStatusFinished(object sender, VmSnapshotProgressEventArgs e)
     {
-        ((CopyStatus)Status3()).Description = string.Empty;
-        ((CopyStatus)Status3()).Save(ExecutionStatus.ES_StartUpload);
+        Status3().Description = string.Empty;
+        Status3().Save(ExecutionStatus.ES_StartUpload);
     }
 
     private void OnFileUploaded(object sender, EventArgs<BackupItem> e)
@@ -631,7 +631,7 @@ internal class HyperVBackupTask : VmBackupTask2
         extensions.Add(LocalizedStrings.Messages.GO());
 
         // Extension is lower-cased, so the listed extensions must be lower case to match.
-        return extensions.Contains(BackupPathHelper.C(path).ToLowerInvariant());
+        return extensions.Contains(BackupPathHelper.GetExtension(path).ToLowerInvariant());
     }
 
     private class BlockFileEntry

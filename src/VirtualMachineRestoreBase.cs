@@ -124,7 +124,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
 
         var keyProvider = new EncryptionKeyProvider(RestorePlan.EncryptionPassword);
         var filesProvider = new DiskFileLocator(Connection(), keyProvider, vmVersion.GetFiles().ToList(),
-            (CancellationState) CancelToken, RestorePlan.SkipLostRevisions);
+            CancelToken, RestorePlan.SkipLostRevisions);
 
         // The progress text is cleared even when a disk fails to open.
         try {
@@ -222,7 +222,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
         return BackupObjectTypes.VMWare;
     }
 
-    // The VM backups record every file as VMFileType.File (VmBackupTask2.AddFileToResult), so a
+    // The VM backups record every file as VMFileType.File (VirtualMachineBackupBase.AddFileToResult), so a
     // disk is also known by its extension.
     internal static bool IsDiskImgExt(VMFile file) {
         return file.VMFileType == VMFileType.VHD || file.VMFileType == VMFileType.VHDX || new[] { ".vhd", ".vhdx" }.Contains(Path.GetExtension(file.HistoryPath).ToLowerInvariant());

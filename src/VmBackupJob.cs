@@ -21,16 +21,16 @@ internal abstract class VmBackupJob : IDisposable
         files = new Dictionary<BackupFileWriter, VMFile>();
     }
 
-    public string GetPrimaryName()
+    public string GetResultMessage()
     {
         if (AreAllFilesFinished())
         {
             return string.Empty;
         }
 
-        if (!string.IsNullOrEmpty(GetOverrideName()))
+        if (!string.IsNullOrEmpty(GetErrorMessage()))
         {
-            return GetOverrideName();
+            return GetErrorMessage();
         }
 
         BackupFileWriter writer = files.Keys.FirstOrDefault(file => file.E() != OperationStatus.Failed);
@@ -48,7 +48,7 @@ internal abstract class VmBackupJob : IDisposable
 
         foreach (KeyValuePair<BackupFileWriter, VMFile> entry in files)
         {
-            entry.Value.Size = entry.Key.l();
+            entry.Value.Size = entry.Key.GetSize();
             GetBackupData().OriginalSize += entry.Value.OriginalSize;
             GetBackupData().CompressedSize += entry.Value.Size;
         }
@@ -61,13 +61,13 @@ internal abstract class VmBackupJob : IDisposable
             var versionItem = entry.Key as BlockLevelVersionItem;
             if (versionItem != null)
             {
-                // Version data is copied only when this check is false; otherwise the record keeps
-                // its earlier values.
-                if (!versionItem.h())
+                // Version data is copied only when a version was recorded; otherwise the record
+                // keeps its earlier values.
+                if (!versionItem.HasNoVersion())
                 {
-                    entry.Value.FileVersionID = versionItem.I().DBId;
-                    entry.Value.DateModifiedUTC = versionItem.I().ModifyDateUTC;
-                    entry.Value.IsFull = versionItem.I().IsBlockLevelFullVersion.GetValueOrDefault();
+                    entry.Value.FileVersionID = versionItem.GetUploadedVersion().DBId;
+                    entry.Value.DateModifiedUTC = versionItem.GetUploadedVersion().ModifyDateUTC;
+                    entry.Value.IsFull = versionItem.GetUploadedVersion().IsBlockLevelFullVersion.GetValueOrDefault();
                 }
             }
         }
@@ -76,9 +76,9 @@ internal abstract class VmBackupJob : IDisposable
     public void AddFileEntry(BackupFileWriter writer, VMFileType fileType)
     {
         var vmFile = new VMFile();
-        vmFile.DateModifiedUTC = writer.eL();
-        vmFile.Size = writer.l();
-        vmFile.OriginalSize = writer.c();
+        vmFile.DateModifiedUTC = writer.ModifiedDateUtc;
+        vmFile.Size = writer.GetSize();
+        vmFile.OriginalSize = writer.OriginalSize;
         vmFile.HistoryPath = writer.b();
         vmFile.VMFileType = fileType;
         GetBackupData().AddFile(vmFile);
@@ -88,14 +88,14 @@ internal abstract class VmBackupJob : IDisposable
     }
 
     /// <summary>
-    /// True only with at least one file, no override name, and no writer failed; an empty job is
+    /// True only with at least one file, no error message, and no writer failed; an empty job is
     /// never finished.
     /// </summary>
     public bool AreAllFilesFinished()
     {
         lock (files)
         {
-            return files.Count != 0 && string.IsNullOrEmpty(GetOverrideName()) && files.All(entry => entry.Key.E() != OperationStatus.Failed);
+            return files.Count != 0 && string.IsNullOrEmpty(GetErrorMessage()) && files.All(entry => entry.Key.E() != OperationStatus.Failed);
         }
     }
 
@@ -130,15 +130,15 @@ internal abstract class VmBackupJob : IDisposable
     }
 
     private BaseVMBackupData backupData;
-    private string overrideName;
+    private string errorMessage;
 
-    public string GetOverrideName()
+    public string GetErrorMessage()
     {
-        return overrideName;
+        return errorMessage;
     }
 
-    public void SetOverrideName(string name)
+    public void SetErrorMessage(string message)
     {
-        overrideName = name;
+        errorMessage = message;
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TorbeRo.Backup.BackupService;
 using TorbeRo.Backup.DiskImage.data;
 using TorbeRo.Backup.Engine;
 using TorbeRo.Backup.Engine.BackupBrowser.VM;
@@ -18,7 +19,7 @@ using TorbeRo.Backup.VM.ESXi.Config;
 using TorbeRo.Base.StreamImpl;
 using TorbeRo.Client.Exceptions;
 
-internal class VmBackupTask : VmBackupTask2 {
+internal class VmBackupTask : VirtualMachineBackupBase {
     private BackupVirtualMachinesESXiPlan ESXiPlan {
         get { return (BackupVirtualMachinesESXiPlan)Plan(); }
     }
@@ -44,17 +45,17 @@ internal class VmBackupTask : VmBackupTask2 {
     }
 
     protected override void ProcessVm(VirtualMachine virtualMachine, BackupServiceHost host) {
-        // Registration comes first so that the Items lookup by name below succeeds.
+        // Registration comes first so that the entry lookup by name below succeeds.
         Transfers.Register(virtualMachine, 20000L);
-        if (Transfers.Items[virtualMachine.GetName()].Processed) return;
+        if (Transfers.GetEntries()[virtualMachine.GetName()].IsDone) return;
 
         if (virtualMachine is EsxiVirtualMachine) {
             try {
-                // Only VirtualDisk2 entries are registered, and a failure here only logs a warning
+                // Only EsxiVirtualDisk entries are registered, and a failure here only logs a warning
                 // and does not stop the backup.
                 foreach (EsxiVmDiskRef configFile in virtualMachine.GetFiles()) {
-                    if (configFile is VirtualDisk2) {
-                        Transfers.Items[virtualMachine.GetName()].AddFile(configFile.GetName(), ((VirtualDisk2)configFile).GetPath(), FileSearch.GetSessionTime(), true);
+                    if (configFile is EsxiVirtualDisk) {
+                        Transfers.GetEntries()[virtualMachine.GetName()].RecordChunk(configFile.GetName(), ((EsxiVirtualDisk)configFile).GetCapacity(), FileSearch.GetChunkSize(), true);
                     }
                 }
             } catch (Exception ex) {
@@ -108,7 +109,7 @@ internal class VmBackupTask : VmBackupTask2 {
         Status3().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
         bool lockedOnVCenter = false;
         using (ESXiAccessorBase accessor = ESXiAccessorBase.CreateInstance(session.GetClient().GetApiVersion(), EngineSettings.RunTimeDirectory)) {
-            string sessionTicket = ((EsxiClient)session.GetClient()).GetSessionTicket();
+            string sessionTicket = session.GetClient().GetSessionTicket();
             if (!string.IsNullOrEmpty(ESXiPlan.VCenter)) {
                 lockedOnVCenter = esxiVm.LockOnVCenter(ESXiPlan.ConnectionHost, ESXiPlan.Login, ESXiPlan.Password, ESXiPlan.Port, sessionTicket);
             }
@@ -125,7 +126,7 @@ internal class VmBackupTask : VmBackupTask2 {
                     ThrowIfInterrupted();
                     VMConfigESXi esxi = LoadPreviousConfig(esxiVm.GetName());
                     var disks = currentSnapshot.GetDisks();
-                    foreach (VirtualDisk2 diskInfo in disks) {
+                    foreach (EsxiVirtualDisk diskInfo in disks) {
                         if (!ShouldSkipDisk(esxiVm, diskInfo, currentSnapshot)) {
                             var changedAreas = GetChangedAreas(virtualMachine, esxi, diskInfo, currentSnapshot);
                             DiskBackupItem diskItem = new DiskBackupItem(diskInfo.GetFileName(), diskInfo.GetName(),
@@ -139,7 +140,7 @@ internal class VmBackupTask : VmBackupTask2 {
                     string configText = esxiJob.SerializeConfig(currentSnapshot);
                     DetectOsFamily(session, esxiJob, currentSnapshot);
                     base.ExecuteVm(session, null, virtualMachine);
-                    CreateBackupOptions();
+                    UpdateTransferTotals();
                     session.Refresh();
                     UploadManager.Begin();
 
@@ -153,7 +154,7 @@ internal class VmBackupTask : VmBackupTask2 {
                     do {
                         restart = false;
                         if (fullBackupRequired) {
-                            base.IsGfsJobSelected();
+                            base.GetStorageSession();
                             OpenBlockFiles(diskItems, virtualMachine.GetName());
                         }
 
@@ -205,16 +206,16 @@ internal class VmBackupTask : VmBackupTask2 {
                     Status3().Description = string.Empty;
                     Status3().Save();
                     ThrowIfInterrupted();
-                    var confFile = FileSource.Upload(new FileRequest(configText,
+                    var confFile = MetadataUploader.Upload(new FileRequest(configText,
                         LocalPathResolver.GetPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, virtualMachine.GetName()), CancelToken), false);
-                    job.AddFileEntry(confFile, (VMFileType)2);
+                    job.AddFileEntry(confFile, VMFileType.Config);
                     ThrowIfInterrupted();
                     UploadManager.Commit();
                     UploadManager.Save();
-                    // Processed is set only after the commit, so ProcessVm skips this machine in
+                    // IsDone is set only after the commit, so ProcessVm skips this machine in
                     // later rounds only once its data is saved.
-                    Transfers.Items[virtualMachine.GetName()].Processed = true;
-                    CreateBackupOptions();
+                    Transfers.GetEntries()[virtualMachine.GetName()].IsDone = true;
+                    UpdateTransferTotals();
                     ThrowIfInterrupted();
 
                     if (Status3().UploadedFileCount > 0)
@@ -322,7 +323,7 @@ internal class VmBackupTask : VmBackupTask2 {
         job.DetectOsFamily(snapshot, datacenters);
     }
 
-    private Dictionary<long, long> GetChangedAreas(VirtualMachine virtualMachine, VMConfigESXi esxi, VirtualDisk2 diskInfo, VmConfigSource snapshot) {
+    private Dictionary<long, long> GetChangedAreas(VirtualMachine virtualMachine, VMConfigESXi esxi, EsxiVirtualDisk diskInfo, VmConfigSource snapshot) {
         Dictionary<long, long> changedAreas = null;
         if (ESXiPlan.UseChangeBlockTracking && esxi != null) {
             string previousChangeId = VirtualMachine.GetChangeId(esxi, diskInfo.GetDeviceKey());
@@ -341,7 +342,7 @@ internal class VmBackupTask : VmBackupTask2 {
         return changedAreas;
     }
 
-    private bool ShouldSkipDisk(EsxiVirtualMachine esxiVm, VirtualDisk2 diskInfo, VmConfigSource currentSnapshot) {
+    private bool ShouldSkipDisk(EsxiVirtualMachine esxiVm, EsxiVirtualDisk diskInfo, VmConfigSource currentSnapshot) {
         if (ESXiPlan.VirtualMachinesEx != null) {
             var vitrualMachineDisks =
                 ESXiPlan.VirtualMachinesEx.FirstOrDefault(vmt => !string.IsNullOrEmpty(vmt.UUID) && vmt.UUID.Equals(esxiVm.GetUuid())) ??
@@ -422,7 +423,7 @@ internal class VmBackupTask : VmBackupTask2 {
                 Logger.Debug(LocalizedStrings.Messages.BackupFileNotFoundLog(), path);
             } else {
                 BackupVersion version = entry.GetVersion();
-                BackupSession2 blockFile = Connection().GetBlockLevel2File(version, (BaseConnection.NG)1);
+                BackupSession2 blockFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Restore);
                 BlockFileEntry blockEntry = new BlockFileEntry();
                 blockEntry.BlockFile = blockFile;
                 blockEntry.Version = version;
@@ -517,7 +518,7 @@ internal class VmBackupTask : VmBackupTask2 {
         }
 
         // The web status is fetched only after an uninterrupted, non-import run.
-        if (InterruptedReason == 0 && !importMode) {
+        if (InterruptedReason == EngineInterruptedReason.None && !importMode) {
             GetWebBackupStatus();
         }
     }
@@ -530,7 +531,7 @@ internal class VmBackupTask : VmBackupTask2 {
         // Options, the tracker and the session are built once. Each loop round below opens a new
         // connection for one VM.
         if (!IsInterruptedState()) {
-            FileSettings = ((CloudBackupEngine)this).CreateBackupOptions();
+            FileSettings = CreateBackupOptions();
             FileSettings.IsSimple = false;
             FileSettings.UseVSSForDifferentialUpload = false;
             FileSettings.ReBackupModifiedSinceUTC = ESXiPlan.ReBackupModifiedSinceUTC;
@@ -542,13 +543,13 @@ internal class VmBackupTask : VmBackupTask2 {
             // Commits happen only through the explicit Commit calls after each VM's data and
             // config are uploaded.
             UploadManager.SetAutoCommit(false);
-            FileSource = CreateSearch(FileSettings, ((CloudBackupEngine)this).IsGfsJobSelected, null);
+            MetadataUploader = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
             Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
-            Status3().Save((ExecutionStatus)2);
+            Status3().Save(ExecutionStatus.Running);
 
             BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, ((CloudBackupEngine)this).IsGfsJobSelected, CancelToken, Status3(), null);
+            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
             FileSearch.AddItemHandler(OnItemProcessed);
 
             if (ESXiPlan.VirtualMachinesEx != null) {
@@ -583,7 +584,7 @@ internal class VmBackupTask : VmBackupTask2 {
                     break;
                 }
 
-                if (InterruptedReason != 0) {
+                if (InterruptedReason != EngineInterruptedReason.None) {
                     break;
                 }
 
@@ -595,12 +596,12 @@ internal class VmBackupTask : VmBackupTask2 {
             backupJob.Dispose();
         }
 
-        if (ESXiPlan.VMBackupType == (VMBackupTypes)2) {
+        if (ESXiPlan.VMBackupType == VMBackupTypes.SelectedOnly) {
             // For this backup type, every configured name not in processedNames is reported once
             // as missing and counted.
             foreach (string missingVm in ESXiPlan.VirtualMachines.Where(name => !processedNames.Contains(name))) {
                 Logger.Error(LocalizedStrings.Messages.VmNotFoundOnHostLog(), missingVm);
-                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, (OperationTypes)1, missingVm, 0L, Plan().ID, DateTime.Now, 0));
+                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, missingVm, 0L, Plan().ID, DateTime.Now, 0));
                 MissingVmCount++;
             }
         }
@@ -626,7 +627,7 @@ internal class VmBackupTask : VmBackupTask2 {
 
     protected override void CheckFileSizeLimit(BackupItem item) {
         // Files get a storage name only when one is returned.
-        string storageName = ((CloudBackupEngine)this).GetImportStatus(Plan5);
+        string storageName = GetImportStatus(Plan5);
         if (item is BackupFileWriter && !string.IsNullOrEmpty(storageName)) {
             ((BackupFileWriter)item).SetStorageName(storageName);
         }

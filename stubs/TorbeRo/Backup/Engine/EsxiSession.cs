@@ -8,7 +8,7 @@ namespace TorbeRo.Backup.Engine
 {
     /// <summary>
     /// An open session on the ESXi stand-in.
-    /// Sw and GetVirtualMachines list the machines; A() and HostName name the host.
+    /// GetVirtualMachines lists the machines; GetHostName() and HostName name the host.
     /// </summary>
     public class EsxiSession : IEsxiSessionCore
     {
@@ -27,7 +27,7 @@ namespace TorbeRo.Backup.Engine
             return Provider;
         }
 
-        public string A()
+        public string GetHostName()
         {
             return HostName;
         }
@@ -49,11 +49,6 @@ namespace TorbeRo.Backup.Engine
         public List<VirtualMachine> GetVirtualMachines(CancellationState cancel)
         {
             return GetDatacenter(null, null).GetVirtualMachines(null).ToList();
-        }
-
-        public IEnumerable<VirtualMachine> Sw(abh cancel)
-        {
-            return GetVirtualMachines(cancel);
         }
 
         public List<EsxiDatacenter> GetDatacenters(abh cancel)

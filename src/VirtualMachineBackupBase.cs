@@ -23,11 +23,11 @@ using TorbeRo.Base;
 using TorbeRo.Client;
 using MbsClient = TorbeRo.Client.SG.MBS;
 
-abstract class VmBackupTask2 : CloudBackupEngine
+abstract class VirtualMachineBackupBase : CloudBackupEngine
 { 
     #region Fields
 
-    protected BackupSession FileSource;
+    protected BackupSession MetadataUploader;
     protected BackupFileSettings FileSettings;
     protected readonly List<VmBackupJob> VmResults = new List<VmBackupJob>();
     protected int MissingVmCount;
@@ -47,10 +47,10 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
     #region Constructors
 
-    protected VmBackupTask2(BackupVirtualMachinesPlan plan): base(plan)
+    protected VirtualMachineBackupBase(BackupVirtualMachinesPlan plan): base(plan)
     {
         ((CopyStatus)this.Status3()).VmCount = 0;
-        ((CopyStatus)this.Status3()).Save();
+        this.Status3().Save();
     }
 
     #endregion Constructors
@@ -61,7 +61,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
     /// Creates the uploader lazily on first call and reuses it afterwards. Restore plans also pass
     /// their NTFS permission setting.
     /// </summary>
-    protected BlockLevelUploader IsGfsJobSelected()
+    protected BlockLevelUploader GetStorageSession()
     {
         if ((StorageSession == null))
         {
@@ -96,7 +96,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
     /// </summary>
     protected VirtualMachine FindNextVm(IEsxiSessionCore session, List<string> processedNames)
     {
-        foreach (VirtualMachine vm in session.Sw(CancelToken))
+        foreach (VirtualMachine vm in session.GetVirtualMachines(CancelToken))
         {
             bool selected = false;
             if ((this.GetVmPlan().VMBackupType == VMBackupTypes.All))
@@ -107,7 +107,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
             {
                 if ((this.GetVmPlan().VMBackupType == VMBackupTypes.SelectedOnly))
                 {
-                    if (this.GetVmPlan().VirtualMachines.Contains(vm.SM()))
+                    if (this.GetVmPlan().VirtualMachines.Contains(vm.GetKey()))
                     {
                         selected = true;
                     }
@@ -116,7 +116,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 {
                     if ((this.GetVmPlan().VMBackupType == VMBackupTypes.OnlyRunning))
                     {
-                        if ((vm.Sn() == VMPowerStates.Running))
+                        if ((vm.GetPowerState() == VMPowerStates.Running))
                         {
                             selected = true;
                         }
@@ -124,9 +124,9 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 }
             }
 
-            if ((selected && !processedNames.Contains(vm.SM())))
+            if ((selected && !processedNames.Contains(vm.GetKey())))
             {
-                processedNames.Add(vm.SM());
+                processedNames.Add(vm.GetKey());
                 return vm;
             }
         }
@@ -165,7 +165,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 // The message is taken from the first unfinished job; failedCount > 0 guarantees
                 // that Find returns a job here.
                 String message = VmResults.Find(job =>
-                                        !job.AreAllFilesFinished()).GetOverrideName();
+                                        !job.AreAllFilesFinished()).GetErrorMessage();
                 // When there is no message and the size limit was exceeded, the failure does not
                 // become CompletedWithErrors here. It falls through to the checks below.
                 if (!(String.IsNullOrEmpty(message)) || !(this.SizeLimitExceeded))
@@ -191,9 +191,9 @@ abstract class VmBackupTask2 : CloudBackupEngine
     /// Pushes tracked totals to the upload manager and status. VmCount counts every VM ever
     /// registered, not only those in the current run.
     /// </summary>
-    public void CreateBackupOptions()
+    public void UpdateTransferTotals()
     {
-        UploadManager.A(Transfers.SumBytes());
+        UploadManager.SetUploadedBytes(Transfers.SumBytes());
         ((CopyStatus)this.Status3()).UploadedVmCount = Transfers.CountDone();
         ((CopyStatus)this.Status3()).VmCount = Transfers.GetVmCount();
     }
@@ -205,7 +205,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
     protected void AddFileToResult(BackupFileWriter writer, string path, VmBackupJob job)
     {
 
-        Logger.A(LocalizedStrings.Messages.GB(), (writer == (null)) != true, path);
+        Logger.A(LocalizedStrings.Messages.GB(), writer != null, path);
         // With no writer, the file entry is looked up from the transfer history instead. If none
         // exists, the job is marked with a reason and nothing is added.
         if ((writer == null))
@@ -213,13 +213,13 @@ abstract class VmBackupTask2 : CloudBackupEngine
             BackupFileEntry entry = Transfer.C(path);
             if ((entry == null))
             {
-                if ((this.SizeLimitExceeded || ((BackupFileUploader)this.FileSearch).f()))
+                if ((this.SizeLimitExceeded || this.FileSearch.IsLimitExceeded))
                 {
-                    job.SetOverrideName(Resources.strMessageFileSizeLimitExceeded);
+                    job.SetErrorMessage(Resources.strMessageFileSizeLimitExceeded);
                 }
                 else
                 {
-                    job.SetOverrideName(LocalizedStrings.Messages.Gb());
+                    job.SetErrorMessage(LocalizedStrings.Messages.Gb());
                 }
 
                 return;
@@ -263,7 +263,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
         VmBackupJob job = null;
         try
         {
-            Logger.a(LocalizedStrings.Messages.GC(), new Object[] { vm.SM()} );
+            Logger.a(LocalizedStrings.Messages.GC(), new Object[] { vm.GetKey()} );
             job = this.CreateResult(vm);
             // The job is added before the backup starts, so a VM that fails midway still appears
             // in results and notifications as failed.
@@ -292,14 +292,14 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
             if (job != null)
             {
-                job.SetOverrideName(exception.Message);
+                job.SetErrorMessage(exception.Message);
             }
 
             OperationReport report = new OperationReport(
                 this.Connection2,
                 exception.Message,
                 OperationTypes.Backup,
-                String.Format(LocalizedStrings.Messages.cO(), session.A(), vm.SM()),
+                String.Format(LocalizedStrings.Messages.cO(), session.GetHostName(), vm.GetKey()),
                 0,
                 this.Plan().ID,
                 DateTime.UtcNow,
@@ -315,7 +315,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
     /// </summary>
     protected void BackupVmFile(VmBackupJob job, string path)
     {
-        this.UploadManager.h();
+        this.UploadManager.Begin();
 
         // The original setting is captured before it is changed, so finally can tell whether to
         // restore encryption.
@@ -330,15 +330,15 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 Connection2.SetBackupOptions(true, FileSettings);
 
                 String fileName = job.SerializeToFile();
-                job.AddFileEntry(FileSource.A(new FileRequest(fileName, path, CancelToken), false), VMFileType.Sqlite);
+                job.AddFileEntry(MetadataUploader.A(new FileRequest(fileName, path, CancelToken), false), VMFileType.Sqlite);
 
                 uploaded = true;
             }
 
             if (uploaded)
             {
-                this.UploadManager.fg();
-                this.UploadManager.l();
+                this.UploadManager.Commit();
+                this.UploadManager.Save();
             }
         }
         finally
@@ -353,8 +353,8 @@ abstract class VmBackupTask2 : CloudBackupEngine
         // Counting happens outside the try, so it is skipped when the metadata upload throws.
         if (job.AreAllFilesFinished())
         {
-            Counter.A(job.GetBackupData().Files);
-            Counter.A(job.GetBackupData(), job.GetBackupData().Files);
+            Counter.FillVmFileVersions(job.GetBackupData().Files);
+            Counter.AddVmBackup(job.GetBackupData(), job.GetBackupData().Files);
         }
     }
 
@@ -384,7 +384,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 MbsClient.VMWareVMBackupInfo
                     {
                         MachineName = job.GetBackupData().MachineName,
-                        Message = job.GetPrimaryName(),
+                        Message = job.GetResultMessage(),
                         Result = job.AreAllFilesFinished() ? MbsClient.ActionCommandResult.Succeeded : MbsClient.ActionCommandResult.Failed,
                         Size = job.GetBackupData().CompressedSize
                     };
@@ -441,7 +441,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 VMWareVMBackupInfo
                     {
                         MachineName = job.GetBackupData().MachineName,
-                        Message = job.GetPrimaryName(),
+                        Message = job.GetResultMessage(),
                         Result = job.AreAllFilesFinished() ? ActionCommandResult.Succeeded : ActionCommandResult.Failed,
                         Size = job.GetBackupData().CompressedSize
                     };
@@ -500,7 +500,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
                 VMWareVMBackupInfo
                     {
                         MachineName = job.GetBackupData().MachineName,
-                        Message = job.GetPrimaryName(),
+                        Message = job.GetResultMessage(),
                         Result = job.AreAllFilesFinished() ? ActionCommandResult.Succeeded : ActionCommandResult.Failed,
                         Size = job.GetBackupData().CompressedSize
                     };
@@ -567,7 +567,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
 
         sb.Append(LocalizedStrings.Messages.cc());
         sb.Append(
-                TordaFenLogger.TimeSpanToString(((CopyStatus)this.Status3()).ElapsedTime));
+                TordaFenLogger.TimeSpanToString(this.Status3().ElapsedTime));
         sb.Append(Environment.NewLine);
 
         // User name and email lines are omitted when they are not set.
@@ -592,7 +592,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.cF());
-        sb.Append(((CopyStatus)this.Status3()).TotalUploadedFileCount);
+        sb.Append(this.Status3().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.Gd());
@@ -600,13 +600,13 @@ abstract class VmBackupTask2 : CloudBackupEngine
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.dA());
-        sb.Append(((CopyStatus)this.Status3()).TotalDeletedFileCount);
+        sb.Append(this.Status3().TotalDeletedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
 
 
         sb.Append(LocalizedStrings.Messages.cH());
-        sb.Append(((CopyStatus)this.Status3()).TotalUploadedFileSize);
+        sb.Append(this.Status3().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
 
@@ -668,7 +668,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
     /// </summary>
     protected override void PrepareDeletes(ProcessingArgs args)
     {
-        this.Transfer.en();
+        this.Transfer.Refresh();
         for (int index = 0; index < BackupPaths.Count; index++)
         {
             // Checks for interruption before each path, so a stop request ends the deletes between
@@ -676,8 +676,7 @@ abstract class VmBackupTask2 : CloudBackupEngine
             this.ThrowIfInterrupted();
             string path = BackupPaths[index];
             int deleteCount = 0;
-            List<BrowseItem> items = new List<BrowseItem>();
-            items = this.FindVersionsToDelete(this.Transfer, path, this.GetVmPlan().GetRetentionPolicy());
+            List<BrowseItem> items = this.FindVersionsToDelete(this.Transfer, path, this.GetVmPlan().GetRetentionPolicy());
             List<BrowseItem> hybridItems = null;
             if (this.Plan().IsHybrid())
             {
@@ -710,21 +709,21 @@ abstract class VmBackupTask2 : CloudBackupEngine
     private List<BrowseItem> FindHybridVersionsToDelete(string path)
     {
         List<BrowseItem> items = null;
-        this.Transfer.en();
-        int previousId = this.Counter.a(this.Connection2);
+        this.Transfer.Refresh();
+        int previousId = this.Counter.GetConnectionId(this.Connection2);
         try
         {
             BaseConnection hybridConnection = this.Plan().GetActualHybridConnection();
-            HistoryComparer comparer = this.CreateSearchOptions(hybridConnection, this.Transfer.A(), true);
-            int hybridId = Counter.a(hybridConnection);
-            this.Counter.a(hybridId);
+            HistoryComparer comparer = this.CreateSearchOptions(hybridConnection, this.Transfer.CalculateChecksum, true);
+            int hybridId = Counter.GetConnectionId(hybridConnection);
+            this.Counter.SetDestinationId(hybridId);
             // The plan itself is passed as the retention policy here.
             items = FindVersionsToDelete(comparer, path, GetVmPlan());
             Logger.A(LocalizedStrings.Messages.bh(), items.Count);
         }
         finally
         {
-            this.Counter.a(previousId);
+            this.Counter.SetDestinationId(previousId);
         }
         return items;
     }
@@ -768,33 +767,6 @@ abstract class VmBackupTask2 : CloudBackupEngine
         public Dictionary<string, StreamUsage> GetStreams()
         {
             return this.streams;
-        }
-
-        public bool dB
-        {
-            get { return IsDone; }
-            set { IsDone = value; }
-        }
-
-        public bool Processed
-        {
-            get { return IsDone; }
-            set { IsDone = value; }
-        }
-
-        public VirtualMachine dA
-        {
-            get { return Vm; }
-        }
-
-        public long A(string key, long bytes, long chunkSize, bool countOverhead)
-        {
-            return RecordChunk(key, bytes, chunkSize, countOverhead);
-        }
-
-        public long AddFile(string key, long bytes, long chunkSize, bool countOverhead)
-        {
-            return RecordChunk(key, bytes, chunkSize, countOverhead);
         }
         public VmTransfer(VirtualMachine vm, long baseBytes)
         {
@@ -933,33 +905,18 @@ abstract class VmBackupTask2 : CloudBackupEngine
             return entries;
         }
 
-        public Dictionary<string, VmTransfer> d()
-        {
-            return GetEntries();
-        }
-
-        public Dictionary<string, VmTransfer> Items
-        {
-            get { return GetEntries(); }
-        }
-
-        public void A(VirtualMachine vm, long baseBytes)
-        {
-            Register(vm, baseBytes);
-        }
-
         public void Register(VirtualMachine vm, long baseBytes)
         {
             lock (((ICollection)entries).SyncRoot)
             {
-                if ((!entries.ContainsKey(vm.SM())))
+                if ((!entries.ContainsKey(vm.GetKey())))
                 {
-                    entries.Add(vm.SM(), new VmTransfer(vm, baseBytes));
+                    entries.Add(vm.GetKey(), new VmTransfer(vm, baseBytes));
                 }
 
                 // The RunId is overwritten on every call, so re-registering a VM moves it into the
                 // current run. The baseBytes of an existing entry are kept, not replaced.
-                entries[vm.SM()].RunId = GetCurrentRun();
+                entries[vm.GetKey()].RunId = GetCurrentRun();
             }
         }
 
@@ -967,9 +924,9 @@ abstract class VmBackupTask2 : CloudBackupEngine
         {
             lock (((ICollection)entries).SyncRoot)
             {
-                if ((entries.ContainsKey(vm.SM())))
+                if ((entries.ContainsKey(vm.GetKey())))
                 {
-                    entries[vm.SM()].IsDone = true;
+                    entries[vm.GetKey()].IsDone = true;
                 }
             }
         }

@@ -3,16 +3,11 @@ namespace TorbeRo.Backup.Engine.Status
     /// <summary>
     /// A Hyper-V virtual machine: its name and its folder (id).
     /// </summary>
-    public class Bax : VirtualMachine
+    public class HyperVVirtualMachine : VirtualMachine
     {
         public string Folder { get; set; }
 
-        public string B()
-        {
-            return Name;
-        }
-
-        public override string SM()
+        public override string GetKey()
         {
             return Folder;
         }

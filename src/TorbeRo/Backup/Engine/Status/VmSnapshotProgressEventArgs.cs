@@ -3,18 +3,18 @@ using System;
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// Progress of a machine snapshot on the host; A() is the text shown as the plan status.
+    /// Progress of a machine snapshot on the host; GetDescription() is the text shown as the plan status.
     /// </summary>
-    public class Vs : EventArgs
+    public class VmSnapshotProgressEventArgs : EventArgs
     {
         private readonly string description;
 
-        public Vs(string description)
+        public VmSnapshotProgressEventArgs(string description)
         {
             this.description = description;
         }
 
-        public string A()
+        public string GetDescription()
         {
             return description;
         }
