@@ -68,22 +68,12 @@ public abstract class BackupItem : IJob
         return Status;
     }
 
-    public OperationStatus E()
-    {
-        return Status;
-    }
-
     public OperationStatus GetOperationResult()
     {
         return Status;
     }
 
     public Exception GetError()
-    {
-        return Error;
-    }
-
-    public Exception e()
     {
         return Error;
     }
@@ -98,13 +88,13 @@ public abstract class BackupItem : IJob
     }
 
     /// <summary>The item's storage path, used in logs.</summary>
-    public string b()
+    public string GetStoragePath()
     {
         return HistoryPath ?? Name;
     }
 
     /// <summary>The item's display label.</summary>
-    public string F()
+    public string GetDisplayName()
     {
         return Name ?? HistoryPath;
     }

@@ -111,7 +111,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
 
     private void OnFatalEvent(object sender, zK args)
     {
-        Logger.b(LocalizedStrings.Messages.C());
+        Logger.Error(LocalizedStrings.Messages.C());
         this.SetFatalError(new Exception(LocalizedStrings.Messages.c()));
     }
 
@@ -165,7 +165,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.A(LocalizedStrings.Messages.d(), ex);
+            Logger.Info(LocalizedStrings.Messages.d(), ex);
         }
     }
     
@@ -336,11 +336,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                             try
                             {
                                 str2 = yG.a();
-                                Logger.B(string.Format(LocalizedStrings.Messages.F(), str2, str), ex);
+                                Logger.Warn(string.Format(LocalizedStrings.Messages.F(), str2, str), ex);
                             }
                             catch (Exception ex2)
                             {
-                                Logger.B(string.Format(LocalizedStrings.Messages.f(), ex2.Message, str), ex);
+                                Logger.Warn(string.Format(LocalizedStrings.Messages.f(), ex2.Message, str), ex);
                             }
                             // If the lookup throws, the result is treated as true, so the run
                             // continues after logging.
@@ -361,12 +361,12 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                     }
                     else
                     {
-                        Logger.B(LocalizedStrings.Messages.H(), EngineSettings.Instance.MBSUser);
+                        Logger.Warn(LocalizedStrings.Messages.H(), EngineSettings.Instance.MBSUser);
                     }
                 }
                 if (string.IsNullOrEmpty(EngineSettings.Instance.MBSPassword))
                 {
-                    Logger.b(LocalizedStrings.Messages.h());
+                    Logger.Error(LocalizedStrings.Messages.h());
                 }
                 checkLicenseResponse = ErrorPolicy.a(EngineSettings.Instance.MBSUser, EngineSettings.Instance.MBSPassword);
                 if (checkLicenseResponse == null)
@@ -385,7 +385,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             catch (Exception ex4)
             {
-                Logger.b(LocalizedStrings.Messages.i(), ex4);
+                Logger.Error(LocalizedStrings.Messages.i(), ex4);
                 this.Status3().Description = string.Empty;
                 throw;
             }
@@ -402,7 +402,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                     baseConnection = this.Plan().GetActualConnection();
                     if (baseConnection == null)
                     {
-                        Logger.B(LocalizedStrings.Messages.J());
+                        Logger.Warn(LocalizedStrings.Messages.J());
                         return false;
                     }
                 }
@@ -431,7 +431,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             // below, without the platform check.
             if (!rl.A().IsAuthorizedToRun(false, out text, out isTrial) && !this.Plan().IsPlanCanBeRunnedWithoutLicense)
             {
-                Logger.C(text);
+                Logger.Error(text);
                 var generalError = new LicenseError(string.IsNullOrEmpty(text)
                                                         ? LocalizedStrings.Messages.j()
                                                         : text) {Expired = isTrial};
@@ -445,7 +445,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             if (!EnvironmentInfo.v() && !EnvironmentInfo.aE() && PlatformInfo.C() && !PlatformInfo.e())
             {
-                Logger.b(LocalizedStrings.Messages.K());
+                Logger.Error(LocalizedStrings.Messages.K());
                 var generalError2 = new GeneralError(ErrorMessageFactory.a());
                 this.Status3().Error = generalError2;
                 this.Status3().Save(ExecutionStatus.Error);
@@ -469,9 +469,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.k(), ex);
+            Logger.Error(LocalizedStrings.Messages.k(), ex);
         }
-        ErrorReporter.a();
+        ErrorReporter.OpenHistory();
         if (EngineSettings.Instance.PreventSleepMode)
         {
             try
@@ -480,7 +480,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             catch (Exception ex2)
             {
-                Logger.b(LocalizedStrings.Messages.L(), ex2);
+                Logger.Error(LocalizedStrings.Messages.L(), ex2);
             }
         }
         var maxMemoryUsage = EngineSettings.Instance.MemoryManagerMaxMemoryUsage;
@@ -526,7 +526,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         {
                             failedFilesCountInAttempt++;
                             nextId = Math.Max(failedFile.A(), nextId) + 1L;
-                            ErrorReporter.A(new OperationReport(dedupConnection, failedFile.C(), OperationTypes.DedupStatistics,
+                            ErrorReporter.Add(new OperationReport(dedupConnection, failedFile.C(), OperationTypes.DedupStatistics,
                                               failedFile.a(), failedFile.b(), this.Plan().ID, failedFile.B(), 0));
                             // PrepareBackup runs at most once, and only when at least one failed
                             // file exists. This is needed because the counter is created there.
@@ -609,22 +609,22 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         if (this.Connection2 is SGConnection)
         {
-            Logger.a(LocalizedStrings.Messages.l(), this.Connection2.Bucket, (this.Connection2 as SGConnection).SGFolderPath, this.Connection2.BackupPath);
-            Logger.a(LocalizedStrings.Messages.M(), EngineSettings.Instance.MBSUser);
+            Logger.Info(LocalizedStrings.Messages.l(), this.Connection2.Bucket, (this.Connection2 as SGConnection).SGFolderPath, this.Connection2.BackupPath);
+            Logger.Info(LocalizedStrings.Messages.M(), EngineSettings.Instance.MBSUser);
         }
         else
         {
-            Logger.a(LocalizedStrings.Messages.m(), this.Connection2.Bucket, this.Connection2.BackupPath);
+            Logger.Info(LocalizedStrings.Messages.m(), this.Connection2.Bucket, this.Connection2.BackupPath);
         }
-        Logger.a(LocalizedStrings.Messages.N(), this.GetRunContext().A(), string.IsNullOrEmpty(this.GetRunContext().a()) ? string.Empty : string.Format(LocalizedStrings.Messages.n(), this.GetRunContext().a()));
-        Logger.a(LocalizedStrings.Messages.O(), this.Plan().UseEncryption);
+        Logger.Info(LocalizedStrings.Messages.N(), this.GetRunContext().A(), string.IsNullOrEmpty(this.GetRunContext().a()) ? string.Empty : string.Format(LocalizedStrings.Messages.n(), this.GetRunContext().a()));
+        Logger.Info(LocalizedStrings.Messages.O(), this.Plan().UseEncryption);
     }
     
     protected virtual void LogRunSummary()
     {
         try
         {
-            Logger.a(LocalizedStrings.Messages.o(), new object[]
+            Logger.Info(LocalizedStrings.Messages.o(), new object[]
                 {
                     this.Status3().Mode.ToString(),
                     this.Status3().ElapsedTime.ToString(),
@@ -633,7 +633,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.P(), ex);
+            Logger.Error(LocalizedStrings.Messages.P(), ex);
         }
     }
     
@@ -653,7 +653,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         var errorMessage = this.Plan().Actions.Pre.Failed ? this.Plan().Actions.Pre.ErrorMessage : null;
         var report = new OperationReport(this.Plan().GetActualConnection(), errorMessage, OperationTypes.BackupPreAction,
                                  this.Plan().Actions.Pre.FullCommandLine, 0L, this.Plan().ID, DateTime.Now, (int)stopwatch.Elapsed.TotalSeconds);
-        ErrorReporter.A(report);
+        ErrorReporter.Add(report);
         if (this.Plan().Actions.Pre.Failed && this.Plan().Actions.Pre.TerminateOnFailure)
         {
             this.InterruptedReason = EngineInterruptedReason.PreActionFailed;
@@ -853,7 +853,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.p(), ex);
+            Logger.Error(LocalizedStrings.Messages.p(), ex);
         }
         return result;
     }
@@ -990,7 +990,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.S(), ex);
+            Logger.Error(LocalizedStrings.Messages.S(), ex);
         }
     }
     
@@ -1037,7 +1037,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     protected void SendFinalNotifications()
     {
         this.OnBeforeFinish();
-        Logger.a(LocalizedStrings.Messages.s());
+        Logger.Info(LocalizedStrings.Messages.s());
         try
         {
             if (!EnvironmentInfo.ad())
@@ -1047,13 +1047,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                     if (EnvironmentInfo.R() && EngineSettings.Instance.NotificationSettings.UseSMTPServer)
                     {
                         this.SendSmtpNotification();
-                        Logger.A(LocalizedStrings.Messages.T() +
+                        Logger.Info(LocalizedStrings.Messages.T() +
                                      EngineSettings.Instance.NotificationSettings.Email);
                     }
                     else
                     {
                         this.SendEmailNotification();
-                        Logger.A(LocalizedStrings.Messages.t() + EngineSettings.Instance.NotificationSettings.Email);
+                        Logger.Info(LocalizedStrings.Messages.t() + EngineSettings.Instance.NotificationSettings.Email);
                     }
                 }
                 if (ErrorPolicy.b())
@@ -1066,13 +1066,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.SendCommonFinishedNotification();
                 if (this.ShouldSendNotification())
                 {
-                    Logger.A(LocalizedStrings.Messages.U());
+                    Logger.Info(LocalizedStrings.Messages.U());
                 }
             }
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.u(), ex);
+            Logger.Error(LocalizedStrings.Messages.u(), ex);
         }
         finally
         {
@@ -1082,12 +1082,12 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (this.Plan().WindowsEventLogNotification != null && this.Plan().WindowsEventLogNotification.SendNotification)
             {
-                Logger.a(LocalizedStrings.Messages.V());
+                Logger.Info(LocalizedStrings.Messages.V());
                 // Writes an entry when OnlyOnFailure is off, or when it is on and the run failed.
                 // A Warning does not count as failed here.
                 if (this.Plan().WindowsEventLogNotification.OnlyOnFailure && this.IsBackupFailed() || !this.Plan().WindowsEventLogNotification.OnlyOnFailure)
                 {
-                    Logger.a(LocalizedStrings.Messages.v());
+                    Logger.Info(LocalizedStrings.Messages.v());
                     try
                     {
                         var message = this.GetEventLogMessage();
@@ -1101,20 +1101,20 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         if (ex is ArgumentException || ex is InvalidOperationException ||
                             ex is Win32Exception)
                         {
-                            Logger.B(LocalizedStrings.Messages.W(), ex);
+                            Logger.Warn(LocalizedStrings.Messages.W(), ex);
                         }
                         else
                         {
                             throw;
                         }
                     }
-                    Logger.a(LocalizedStrings.Messages.w());
+                    Logger.Info(LocalizedStrings.Messages.w());
                 }
             }
         }
         catch (Exception ex2)
         {
-            Logger.b(LocalizedStrings.Messages.X(), ex2);
+            Logger.Error(LocalizedStrings.Messages.X(), ex2);
         }
     }
     
@@ -1194,15 +1194,15 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 }.
                 Contains(this.Status3().Mode))
         {
-            Logger.a(LocalizedStrings.Messages.x());
+            Logger.Info(LocalizedStrings.Messages.x());
             this.Status3().Save(ExecutionStatus.Uploading);
         }
-        this.Status3().Description = args.C();
-        this.Status3().Progress = args.B();
+        this.Status3().Description = args.GetDescription();
+        this.Status3().Progress = args.GetProgress();
         this.Status3().Save();
         if (this.InterruptedReason != EngineInterruptedReason.None)
         {
-            args.A(true);
+            args.SetCancelRequested(true);
         }
     }
     
@@ -1212,23 +1212,23 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     protected virtual void PrepareBackup()
     {
-        Logger.a(LocalizedStrings.Messages.Y());
+        Logger.Info(LocalizedStrings.Messages.Y());
         if (this.InterruptedReason == EngineInterruptedReason.None && this.Plan().SyncBeforeRun)
         {
-            Logger.a(LocalizedStrings.Messages.y());
+            Logger.Info(LocalizedStrings.Messages.y());
             var dataSyncing = new HistoryDatabaseUtil(this.Plan().GetActualConnection(), null);
             dataSyncing.A(null, null, false);
         }
         if (this.InterruptedReason == EngineInterruptedReason.None)
         {
             this.Transfer = new HistoryComparer(this.Connection2, !this.Connection().IsRestoreOnly, this.HasDeduplication);
-            this.Transfer.b(true);
-            this.Transfer.d(true);
-            this.Transfer.D(true);
-            this.Transfer.E(true);
-            this.Transfer.e(true);
-            this.Transfer.C(true);
-            this.Transfer.F(true);
+            this.Transfer.SetIncludeAccountId(true);
+            this.Transfer.SetIncludeBackupId(true);
+            this.Transfer.SetIncludeRestore(true);
+            this.Transfer.SetIncludeDir(true);
+            this.Transfer.SetIncludeFile(true);
+            this.Transfer.SetIncludeWithDeletedStatus(true);
+            this.Transfer.SetIsPeriodUnion(true);
             this.Transfer.B(true);
             this.Transfer.g(true);
             if (!this.Connection().IsRestoreOnly)
@@ -1243,10 +1243,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         this.SpaceAvailable = this.Limits.SpaceLimit - this.Limits.UsedSpace;
                         this.SpaceLimitType = this.Limits.SpaceLimitType;
                         this.RestoreAvailable = this.Limits.RestoreLimit - this.Limits.RestoreUsed;
-                        Logger.a(LocalizedStrings.Messages.Z(), ByteEncoder.B(this.Limits.SpaceLimit),
+                        Logger.Info(LocalizedStrings.Messages.Z(), ByteEncoder.B(this.Limits.SpaceLimit),
                                       ByteEncoder.B(this.Limits.UsedSpace),
                                       ByteEncoder.B(this.SpaceAvailable), this.Limits.SpaceLimitType);
-                        Logger.a(LocalizedStrings.Messages.z(), ByteEncoder.B(this.Limits.RestoreLimit),
+                        Logger.Info(LocalizedStrings.Messages.z(), ByteEncoder.B(this.Limits.RestoreLimit),
                                       ByteEncoder.B(this.Limits.RestoreUsed),
                                       ByteEncoder.B(this.RestoreAvailable));
                     }
@@ -1254,7 +1254,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         !(this.Plan().GetActualHybridConnection() is FileSystemConnection) && this.HybridLimits != null)
                     {
                         this.HybridSpaceAvailable = this.HybridLimits.SpaceLimit - this.HybridLimits.UsedSpace;
-                        Logger.a(LocalizedStrings.Messages.aA(), ByteEncoder.B(this.HybridLimits.SpaceLimit),
+                        Logger.Info(LocalizedStrings.Messages.aA(), ByteEncoder.B(this.HybridLimits.SpaceLimit),
                                       ByteEncoder.B(this.HybridLimits.UsedSpace),
                                       ByteEncoder.B(this.HybridSpaceAvailable));
                         // Once hybrid limits are set, the rest of the method is skipped.
@@ -1367,7 +1367,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         var errorMessage = this.Plan().Actions.Post.Failed ? this.Plan().Actions.Post.ErrorMessage : null;
         var report = new OperationReport(this.Plan().GetActualConnection(), errorMessage, OperationTypes.BackupPostAction,
                                  this.Plan().Actions.Post.FullCommandLine, 0L, this.Plan().ID, DateTime.Now, (int)stopwatch.Elapsed.TotalSeconds);
-        ErrorReporter.A(report);
+        ErrorReporter.Add(report);
     }
     
     public void SetFatalError(Exception exception)
@@ -1396,7 +1396,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             {
                 this.SendFinishedNotification(BackupStatuses.Interrupted);
             }
-            Logger.B(LocalizedStrings.Messages.aa(), reason);
+            Logger.Warn(LocalizedStrings.Messages.aa(), reason);
             this.InterruptedReason = reason;
             // Cancelling the token makes in-flight web calls that use it give up. The pre and post
             // commands are stopped next.
@@ -1417,11 +1417,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 try
                 {
                     this.processor.d();
-                    Logger.B(LocalizedStrings.Messages.aB());
+                    Logger.Warn(LocalizedStrings.Messages.aB());
                 }
                 catch (Exception ex)
                 {
-                    Logger.b(LocalizedStrings.Messages.ab(), ex);
+                    Logger.Error(LocalizedStrings.Messages.ab(), ex);
                 }
             }
             // Finalizing is saved before the flag is set. A concurrent caller blocks on the lock
@@ -1479,7 +1479,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         EngineSettings.Instance.EnableBandwidthWatcher();
         ErrorReporter.A(this.Connection2);
         ErrorReporter.A(this.Plan().ID, this.Status3(), new TimeSpan(0L), 0L, this.Plan().Name);
-        HistoryDatabaseUtil.A(new EventHandler<ProgressArgs>(this.OnProgress));
+        HistoryDatabaseUtil.AddProgressHandler(new EventHandler<ProgressArgs>(this.OnProgress));
         this.AcquireSaveInCloudMutex();
     }
     
@@ -1493,7 +1493,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         var planFlag = args.A();
         if (planFlag == null)
         {
-            Logger.C(LocalizedStrings.Messages.aC(), new object[0]);
+            Logger.Error(LocalizedStrings.Messages.aC(), new object[0]);
             return;
         }
         var settingsFolder = EngineSettings.DefaultSettingsFolder.TrimEnd('\\');
@@ -1512,7 +1512,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.Status3().StopPauseTimer();
                 this.SetPaused(false);
                 this.ResumeWorkers();
-                Logger.B(LocalizedStrings.Messages.ac());
+                Logger.Warn(LocalizedStrings.Messages.ac());
                 this.Interrupt(EngineInterruptedReason.Manual);
             }
             else if (planFlag.InterruptBySchedule)
@@ -1521,13 +1521,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.Status3().StopPauseTimer();
                 this.SetPaused(false);
                 this.ResumeWorkers();
-                Logger.B(LocalizedStrings.Messages.aD());
+                Logger.Warn(LocalizedStrings.Messages.aD());
                 this.Interrupt(EngineInterruptedReason.Schedule);
             }
             else if (planFlag.Paused && !this.IsPaused() && !this.Status3().PauseResumeInProgress)
             {
                 this.SetPaused(true);
-                Logger.a(LocalizedStrings.Messages.ad());
+                Logger.Info(LocalizedStrings.Messages.ad());
                 this.Status3().PauseResumeInProgress = true;
                 this.Status3().StartPauseTimer();
                 this.PauseWorkers();
@@ -1539,7 +1539,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             else if (!planFlag.Paused && this.IsPaused() && !this.Status3().PauseResumeInProgress)
             {
                 this.SetPaused(false);
-                Logger.a(LocalizedStrings.Messages.aE());
+                Logger.Info(LocalizedStrings.Messages.aE());
                 this.Status3().PauseResumeInProgress = true;
                 this.Status3().StopPauseTimer();
                 this.ResumeWorkers();
@@ -1551,13 +1551,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             else if (planFlag.RunParallelJob)
             {
                 this.SetPaused(false);
-                Logger.a(LocalizedStrings.Messages.ae());
+                Logger.Info(LocalizedStrings.Messages.ae());
                 this.RunParallelJob(planFlag.ParallelJobData);
             }
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.aF(), ex);
+            Logger.Error(LocalizedStrings.Messages.aF(), ex);
         }
     }
     
@@ -1617,11 +1617,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                             }
                             registryKey.Close();
                         }
-                        DiskFileManager.b(text);
+                        DiskFileManager.DeleteFile(text);
                     }
                     catch (Exception ex)
                     {
-                        Logger.b(LocalizedStrings.Messages.aH(), ex);
+                        Logger.Error(LocalizedStrings.Messages.aH(), ex);
                     }
                 }
             }
@@ -1652,7 +1652,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         BaseDatabaseUtil.A(this.Plan().GetActualConnection()).ToUniversalTime() <
                         DateTime.SpecifyKind(dataDeletingInfo.FinishDate.Value, DateTimeKind.Utc))
                     {
-                        Logger.a(LocalizedStrings.Messages.ah(), dataDeletingInfo.StartDate.Value.ToLocalTime(),
+                        Logger.Info(LocalizedStrings.Messages.ah(), dataDeletingInfo.StartDate.Value.ToLocalTime(),
                                       dataDeletingInfo.FinishDate.Value.ToLocalTime(),
                                       BaseDatabaseUtil.A(this.Plan().GetActualConnection()));
                         var dataSyncing = new HistoryDatabaseUtil(this.Plan().GetActualConnection(), null);
@@ -1660,7 +1660,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                     }
                     else if (dataDeletingInfo.StartDate.HasValue && !dataDeletingInfo.FinishDate.HasValue)
                     {
-                        Logger.a(LocalizedStrings.Messages.aI(),
+                        Logger.Info(LocalizedStrings.Messages.aI(),
                                       dataDeletingInfo.StartDate.Value.ToLocalTime());
                         throw new
                             Exception(LocalizedStrings.Messages.ai());
@@ -1714,7 +1714,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex2)
         {
-            Logger.C(LocalizedStrings.Messages.aJ(), ex2);
+            Logger.Error(LocalizedStrings.Messages.aJ(), ex2);
             try
             {
                 if (this.Status3() != null)
@@ -1739,7 +1739,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             catch (Exception ex3)
             {
-                Logger.b(LocalizedStrings.Messages.aj(), ex3);
+                Logger.Error(LocalizedStrings.Messages.aj(), ex3);
             }
             this.LogFinalStatistics();
             return false;
@@ -1790,7 +1790,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             catch
             {
-                Logger.b(LocalizedStrings.Messages.aK());
+                Logger.Error(LocalizedStrings.Messages.aK());
             }
         }
         if (EngineSettings.Instance.LogRequestsOnExit)
@@ -1798,7 +1798,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             var dictionary = za.A().b();
             foreach (var keyValuePair in dictionary)
             {
-                Logger.a(LocalizedStrings.Messages.ak(), keyValuePair.Key, keyValuePair.Value.CoK,
+                Logger.Info(LocalizedStrings.Messages.ak(), keyValuePair.Key, keyValuePair.Value.CoK,
                               keyValuePair.Value.Cok);
             }
         }
@@ -1809,9 +1809,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected void OnItemDeleted(object sender, ProgressEventArgs args)
     {
-        if (Uz.A(args.a()))
+        if (Uz.A(args.GetItem()))
         {
-            this.LogDeletedItem(args.a());
+            this.LogDeletedItem(args.GetItem());
         }
     }
     
@@ -1829,23 +1829,23 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             catch (Exception ex)
             {
-                Logger.b(LocalizedStrings.Messages.aL(), ex);
+                Logger.Error(LocalizedStrings.Messages.aL(), ex);
             }
             if (this.Plan() != null)
             {
                 ErrorReporter.A(this.Plan().ID, this.Status3(), processorTime, peakMemory, this.Plan().Name);
             }
-            Logger.a(LocalizedStrings.Messages.al(), SizeFormatter.a(DateTime.UtcNow.Subtract(this.StartTime)),
-                          SizeFormatter.A(peakMemory), SizeFormatter.a(processorTime), tm.A(),
+            Logger.Info(LocalizedStrings.Messages.al(), SizeFormatter.a(DateTime.UtcNow.Subtract(this.StartTime)),
+                          SizeFormatter.Format(peakMemory), SizeFormatter.a(processorTime), tm.A(),
                           tm.a(), BandwidthMonitor.A());
-            Logger.a(LocalizedStrings.Messages.aM(), EngineSettings.ProductName,
+            Logger.Info(LocalizedStrings.Messages.aM(), EngineSettings.ProductName,
                           FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
             
             ExecutionCleanup.A().D();
         }
         catch (Exception ex2)
         {
-            Logger.b(LocalizedStrings.Messages.am(), ex2);
+            Logger.Error(LocalizedStrings.Messages.am(), ex2);
         }
         // Lists at most the five slowest entries above 1.0, sorted descending, and only when there
         // are more than five entries.
@@ -1857,12 +1857,12 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             {
                 if (list[0].a() > 1.0)
                 {
-                    Logger.a(LocalizedStrings.Messages.aN(), new object[0]);
+                    Logger.Info(LocalizedStrings.Messages.aN(), new object[0]);
                     for (var i = 0; i < 5; i++)
                     {
                         if (list[i].a() > 1.0)
                         {
-                            Logger.a(LocalizedStrings.Messages.an(), new object[]
+                            Logger.Info(LocalizedStrings.Messages.an(), new object[]
                                           {
                                               list[i].biM,
                                               list[i].A(), list[i].a()
@@ -1870,7 +1870,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                         }
                     }
                 }
-                Logger.a(LocalizedStrings.Messages.aO(), new object[]
+                Logger.Info(LocalizedStrings.Messages.aO(), new object[]
                               {
                                   list.Sum(avg)
                               });
@@ -1911,20 +1911,20 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (log)
             {
-                Logger.B(LocalizedStrings.Messages.ao());
+                Logger.Warn(LocalizedStrings.Messages.ao());
             }
             return ExecutionStatus.Interrupted;
         }
-        if (BackupServiceHost.A().c() != null)
+        if (BackupServiceHost.GetInstance().c() != null)
         {
             if (log)
             {
-                Logger.b(LocalizedStrings.Messages.aP(), BackupServiceHost.A().c().Message);
+                Logger.Error(LocalizedStrings.Messages.aP(), BackupServiceHost.GetInstance().c().Message);
             }
-            error = BackupServiceHost.A().c();
-            if (log && BackupServiceHost.A().C())
+            error = BackupServiceHost.GetInstance().c();
+            if (log && BackupServiceHost.GetInstance().C())
             {
-                Logger.b(LocalizedStrings.Messages.ap());
+                Logger.Error(LocalizedStrings.Messages.ap());
             }
             return ExecutionStatus.Error;
         }
@@ -1932,7 +1932,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (log)
             {
-                Logger.b(LocalizedStrings.Messages.aQ());
+                Logger.Error(LocalizedStrings.Messages.aQ());
             }
             error = new ExpectedError(this.Plan().Actions.Pre.ErrorMessage);
             return ExecutionStatus.Error;
@@ -1941,7 +1941,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (log)
             {
-                Logger.b(LocalizedStrings.Messages.aq(), this.FatalException);
+                Logger.Error(LocalizedStrings.Messages.aq(), this.FatalException);
             }
             error = new GeneralError(string.Format(Resources.errorOccurred, this.FatalException.Message));
             return ExecutionStatus.Error;
@@ -1972,7 +1972,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (log)
             {
-                Logger.B(LocalizedStrings.Messages.aR());
+                Logger.Warn(LocalizedStrings.Messages.aR());
             }
             var timeSpan = this.Plan().GetStopAfter(this.GetRunContext());
             error =
@@ -2040,7 +2040,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             if (log)
             {
-                Logger.b(ex);
+                Logger.Error(ex);
             }
             this.spaceWarning = new GeneralError(ex.Message);
         }
@@ -2076,7 +2076,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         if (DateTime.Now.Subtract(this.UpdateTrackerPlan()) > EngineSettings.Instance.InstantBackupNotificationInterval)
         {
-            Logger.B(LocalizedStrings.Messages.aS(), new object[0]);
+            Logger.Warn(LocalizedStrings.Messages.aS(), new object[0]);
             return true;
         }
         return false;
@@ -2142,7 +2142,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.b(LocalizedStrings.Messages.@as(), ex);
+            Logger.Error(LocalizedStrings.Messages.@as(), ex);
         }
     }
     
@@ -2152,7 +2152,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     private void LogDeletedItem(BackupItem item)
     {
-        ErrorReporter.A(new OperationReport(item));
+        ErrorReporter.Add(new OperationReport(item));
         if (this.Status3() != null)
         {
             this.Status3().DeletedFileCount += 1;
@@ -2199,7 +2199,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             this.processor = null;
             return;
         }
-        Logger.B(LocalizedStrings.Messages.aT());
+        Logger.Warn(LocalizedStrings.Messages.aT());
     }
     
     /// <summary>
@@ -2216,7 +2216,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             Thread.Sleep(500);
         }
-        ErrorReporter.B();
+        ErrorReporter.FlushHistory();
     }
     
     protected EventLogEntryType GetEventLogType()
@@ -2269,9 +2269,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         if (this.Plan2.SavePlanInCloud)
         {
             var text = this.GetSaveInCloudMutexName();
-            if (MutexHelper.c(text))
+            if (MutexHelper.IsLocked(text))
             {
-                Logger.B(LocalizedStrings.Messages.au(),
+                Logger.Warn(LocalizedStrings.Messages.au(),
                               this.Connection() == null ? string.Empty : this.Connection().DisplayName);
                 this.IsSaveInCloudBlocked = true;
                 return;
@@ -2292,7 +2292,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             catch (Exception ex)
             {
-                Logger.b(LocalizedStrings.Messages.aV(), ex);
+                Logger.Error(LocalizedStrings.Messages.aV(), ex);
             }
         }
     }
@@ -2329,7 +2329,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         catch (Exception ex)
         {
-            Logger.B(ex.Message, ex);
+            Logger.Warn(ex.Message, ex);
         }
         finally
         {

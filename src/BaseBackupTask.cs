@@ -1031,7 +1031,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                             // The result goes through a separate ResultWriter with a fresh
                             // PlanStatus. The report's size is added to this run's status only on
                             // success, below.
-                            using (BackupSession3 session = new ResultWriter(Guid.Empty,
+                            using (UploadQueue session = new ResultWriter(Guid.Empty,
                                 ((AccountContext)parent).GetDatabase(), new PlanStatus(), false))
                             {
                                 session.SetCanceler(CancelToken);

@@ -37,7 +37,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 {
 	#region fields
 
-	protected BackupSession3 UploadManager;
+	protected UploadQueue UploadManager;
 	protected bool SizeLimitExceeded;
 	protected readonly BaseBackupPlan Plan5;
 	protected BackupSession FileSearch;
@@ -886,7 +886,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			if (version.IsBlockLevel2)
 			{
-				BackupSession2 blockLevel2File = actualConnection.GetBlockLevel2File(version, BaseConnection.ProcessDeleteFlags.ProcessTargetOnly);
+				StoredFile blockLevel2File = actualConnection.GetBlockLevel2File(version, BaseConnection.ProcessDeleteFlags.ProcessTargetOnly);
 				if (blockLevel2File != null)
 				{
 					string blockFilePath = blockLevel2File.CloudPath;
@@ -1938,7 +1938,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			conn = worker.GetConnection();
 		}
 
-		OperationReport info = new OperationReport(conn, Resources.strHistoryMessage_RansomwareFound, OperationTypes.RansomwareFileFound, me.OldFileName, me.FileName, Plan2.ID, me.FileId, 0, OperationStatus2.Failed);
+		OperationReport info = new OperationReport(conn, Resources.strHistoryMessage_RansomwareFound, OperationTypes.RansomwareFileFound, me.OldFileName, me.FileName, Plan2.ID, me.FileId, 0, OperationResult.Failed);
 
 		ErrorReporter.Report(info);
 		Logger.Trace(Messages.RansomwareFilesFoundIn() + Plan().ToString());

@@ -62,20 +62,20 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
 
         public override void HandleOperationResult(BackupItem in_operation, EngineInterruptedReason in_reason)
         {
-            if (in_operation.E() == OperationStatus.error)
+            if (in_operation.GetStatus() == OperationStatus.error)
             {
-                if (in_operation.e() != null)
+                if (in_operation.GetError() != null)
                 {
                     // Key errors are counted here and not recorded as ordinary failures, so they
                     // end the run as a warning rather than an error.
-                    if (in_operation.e() is InvalidKeyException)
+                    if (in_operation.GetError() is InvalidKeyException)
                     {
                         checked
                         {
                             InvalidKeyCount = InvalidKeyCount + 1;
                         }
                     }
-                    else if (in_operation.e() is PreparingRequiredException || in_operation.e() is RetrievalRateLimitExceededException)
+                    else if (in_operation.GetError() is PreparingRequiredException || in_operation.GetError() is RetrievalRateLimitExceededException)
                     {
                         checked
                         {
@@ -143,7 +143,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         }
         catch (Exception ex)
         {
-            Logger.b((object)LocalizedStrings.Messages.EB(), ex);
+            Logger.Error((object)LocalizedStrings.Messages.EB(), ex);
             // Any failure stops the timer for the rest of the run so the same error is not logged
             // every 10 seconds. The field is taken once, so overlapping callbacks dispose it once.
             Interlocked.Exchange(ref _nextCheckTimer, null)?.Dispose();
@@ -164,7 +164,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             }
             catch (Exception e)
             {
-                Logger.b((object)LocalizedStrings.Messages.u(), e);
+                Logger.Error((object)LocalizedStrings.Messages.u(), e);
             }
         }
     }
@@ -174,7 +174,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         // An empty password leaves any previously set decryption password in place.
         if (!string.IsNullOrEmpty(_cloud2LocalPlan.DecryptionPassword))
         {
-            AppHost.A().a().AdvancedOptions.DecryptionPassword =
+            AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword =
                 _cloud2LocalPlan.DecryptionPassword;
         }
 
@@ -211,7 +211,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         {
             if (catchErrors)
             {
-                Logger.B(LocalizedStrings.Messages.Eb(), invalidKeyFileCount);
+                Logger.Warn(LocalizedStrings.Messages.Eb(), invalidKeyFileCount);
             }
             out_error = new GeneralError(Resources.strWarningSomeFilesAreEncryptedOnStorage);
             return ExecutionStatus.Warning;
@@ -220,7 +220,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         {
             if (catchErrors)
             {
-                Logger.B(LocalizedStrings.Messages.EC(), restoreRequiredFileCount);
+                Logger.Warn(LocalizedStrings.Messages.EC(), restoreRequiredFileCount);
             }
             out_error = new GeneralError(Resources.strWarningSomeFilesAreInGlacier);
             return ExecutionStatus.Warning;

@@ -72,7 +72,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         Connection2.SetBackupOptions(true, settings);
 
-        UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
+        UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
         UploadManager.SetTestMode(false);
         UploadManager.AddConnectivityChangedHandler(new EventHandler(ConnectivityChanged));
 

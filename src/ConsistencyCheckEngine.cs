@@ -87,16 +87,16 @@ internal class ConsistencyCheckEngine:
 
             if (Plan().ID != backupPlan.ID
                 && hasSameConnection
-                && MutexHelper.c(backupPlan.GetPlanIsRunningMutexPath()))
+                && MutexHelper.IsLocked(backupPlan.GetPlanIsRunningMutexPath()))
             {
-                Logger.b(LocalizedStrings.Messages.Ee(), backupPlan.Name);
+                Logger.Error(LocalizedStrings.Messages.Ee(), backupPlan.Name);
                 _otherBackupPlanIsRunningOnTheSameConnection = true;
                 return;
             }
         }
 
-        Logger.a((object)LocalizedStrings.Messages.EF());
-        HistoryDatabaseUtil.A(new EventHandler<ProgressArgs>(_onGetAllFilesProgress));
+        Logger.Info((object)LocalizedStrings.Messages.EF());
+        HistoryDatabaseUtil.AddProgressHandler(new EventHandler<ProgressArgs>(_onGetAllFilesProgress));
 
         var startTime = DateTime.Now;
         _errorAfterWorkCompleted = string.Empty;
@@ -104,7 +104,7 @@ internal class ConsistencyCheckEngine:
         // database.
         if (InterruptedReason == EngineInterruptedReason.None)
         {
-            Logger.a((object)LocalizedStrings.Messages.y());
+            Logger.Info((object)LocalizedStrings.Messages.y());
             // create database.
             SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, null, false);
             _historyDatabaseUtil = new HistoryDatabaseUtil(Connection2, null);
@@ -116,8 +116,8 @@ internal class ConsistencyCheckEngine:
             }
             catch (Exception e)
             {
-                Logger.b((object)LocalizedStrings.Messages.Ef(), e);
-                InsertLog(e.Message, String.Empty, 0, DateTime.UtcNow, 0, OperationStatus2.Error);
+                Logger.Error((object)LocalizedStrings.Messages.Ef(), e);
+                InsertLog(e.Message, String.Empty, 0, DateTime.UtcNow, 0, OperationResult.Error);
                 throw;
             }
         }
@@ -129,7 +129,7 @@ internal class ConsistencyCheckEngine:
             foreach (ConsistencyIssue hashesFileNotFoundData in _historyDatabaseUtil.GetIssues())
             {
                 InsertLog(hashesFileNotFoundData.GetMessage(), hashesFileNotFoundData.GetPath(), 0, hashesFileNotFoundData.GetDate(), 0,
-                    OperationStatus2.Warning, currentDateTime);
+                    OperationResult.Warning, currentDateTime);
                 currentDateTime = currentDateTime.AddSeconds(1);
             }
             _errorAfterWorkCompleted += Resources.str_ConsistencyCheckPlanNotFoundFiles;
@@ -155,10 +155,10 @@ internal class ConsistencyCheckEngine:
 
             InsertLog(_errorAfterWorkCompleted,
                 string.Format(Resources.ConsistencyCheck_HistoryRecordFileName, Connection2.DisplayName),
-                actionTime, DateTime.UtcNow, storageUsage, OperationStatus2.Info);
+                actionTime, DateTime.UtcNow, storageUsage, OperationResult.Info);
         }
 
-        Logger.a((object)LocalizedStrings.Messages.EG());
+        Logger.Info((object)LocalizedStrings.Messages.EG());
     }
 
     protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_error)
@@ -175,7 +175,7 @@ internal class ConsistencyCheckEngine:
                 out_error = new GeneralError(errorMessage);
                 if (catchErrors)
                 {
-                    Logger.b((object)errorMessage);
+                    Logger.Error((object)errorMessage);
                 }
             }
             else if(Status3().FailedFileCount > 0)
@@ -185,7 +185,7 @@ internal class ConsistencyCheckEngine:
                 out_error = new GeneralError(errorMessage);
                 if (catchErrors)
                 {
-                    Logger.b((object)errorMessage);
+                    Logger.Error((object)errorMessage);
                 }
             }
             else if (_otherBackupPlanIsRunningOnTheSameConnection)
@@ -206,34 +206,34 @@ internal class ConsistencyCheckEngine:
         {
             // open database. 
             HistoryComparer databaseUtil = new HistoryComparer(Connection2, in_file);
-            databaseUtil.b(true);
-            databaseUtil.d(true);
-            databaseUtil.D(true);
-            databaseUtil.E(true);
-            databaseUtil.e(true);
-            databaseUtil.C(true);
-            databaseUtil.F(true);
+            databaseUtil.SetIncludeAccountId(true);
+            databaseUtil.SetIncludeBackupId(true);
+            databaseUtil.SetIncludeRestore(true);
+            databaseUtil.SetIncludeDir(true);
+            databaseUtil.SetIncludeFile(true);
+            databaseUtil.SetIncludeWithDeletedStatus(true);
+            databaseUtil.SetIsPeriodUnion(true);
             // The same flags are applied to both comparers so the storage tree and the history
             // tree are built alike and can be compared.
             HistoryDatabase oldHistoryDatabase = SqliteDatabaseAccessor.GetDataBaseUtilWithOldHistoryData(Connection2);
             HistoryComparer databaseUtilFromHistory = new HistoryComparer(Connection2, oldHistoryDatabase);
-            databaseUtilFromHistory.b(true);
-            databaseUtilFromHistory.d(true);
-            databaseUtilFromHistory.D(true);
-            databaseUtilFromHistory.E(true);
-            databaseUtilFromHistory.e(true);
-            databaseUtilFromHistory.C(true);
-            databaseUtilFromHistory.F(true);
+            databaseUtilFromHistory.SetIncludeAccountId(true);
+            databaseUtilFromHistory.SetIncludeBackupId(true);
+            databaseUtilFromHistory.SetIncludeRestore(true);
+            databaseUtilFromHistory.SetIncludeDir(true);
+            databaseUtilFromHistory.SetIncludeFile(true);
+            databaseUtilFromHistory.SetIncludeWithDeletedStatus(true);
+            databaseUtilFromHistory.SetIsPeriodUnion(true);
 
             // compare logs.
             HistoryTree currentFiles = databaseUtil.GetHistoryTree();
             HistoryTree oldFiles = databaseUtilFromHistory.GetHistoryTree();
-            Logger.a((object)LocalizedStrings.Messages.Eh());
+            Logger.Info((object)LocalizedStrings.Messages.Eh());
             _compareHistoryData(currentFiles, oldFiles);
             return;
         }
 
-        Logger.a((object)LocalizedStrings.Messages.EI());
+        Logger.Info((object)LocalizedStrings.Messages.EI());
         // An interrupted run ends the enumeration by throwing, which the safe wrapper logs and
         // rethrows.
         throw new OperationCanceledException();
@@ -251,8 +251,8 @@ internal class ConsistencyCheckEngine:
         }
         catch (Exception e)
         {
-            Logger.b((object)LocalizedStrings.Messages.EO(), e);
-            InsertLog(e.Message, String.Empty, 0, DateTime.UtcNow, 0, OperationStatus2.Error);
+            Logger.Error((object)LocalizedStrings.Messages.EO(), e);
+            InsertLog(e.Message, String.Empty, 0, DateTime.UtcNow, 0, OperationResult.Error);
             throw;
         }
     }
@@ -261,7 +261,7 @@ internal class ConsistencyCheckEngine:
     {
         if (Status3().Mode != ExecutionStatus.CollectFiles)
         {
-            Logger.a((object)LocalizedStrings.Messages.x());
+            Logger.Info((object)LocalizedStrings.Messages.x());
             Status3().Save(ExecutionStatus.CollectFiles);
         }
 
@@ -269,14 +269,14 @@ internal class ConsistencyCheckEngine:
         // collection.
         Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.GetFileCount());
         Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.GetDataSize();
-        Status3().Description = e.C();
-        Status3().Progress = e.B();
+        Status3().Description = e.GetDescription();
+        Status3().Progress = e.GetProgress();
         Status3().Save();
 
         // Sets the cancel flag on the progress args so the enumeration stops when the run is
         // interrupted.
         if (InterruptedReason != EngineInterruptedReason.None)
-            e.A(true);
+            e.SetCancelRequested(true);
     }
 
     /// <summary>
@@ -309,17 +309,17 @@ internal class ConsistencyCheckEngine:
                 continue;
             }
 
-            Logger.B((object)(LocalizedStrings.Messages.Ei() + currentFolder.GetName()));
+            Logger.Warn((object)(LocalizedStrings.Messages.Ei() + currentFolder.GetName()));
             // No Folder with current name in list of files from history.
             // Trigger error for all files and subfolders.
             var missingFiles = _getHistoryFolderElements(currentFolder);
             foreach (BackupFileEntry historyItem in missingFiles)
             {
                 var errorMessage = Resources.error_Extra_file_was_found_in_backup_storage_;
-                BackupVersion version = historyItem.B();
-                Logger.B((object)(errorMessage + LocalizedStrings.Messages.EJ() + historyItem.HistoryPath));
+                BackupVersion version = historyItem.GetLatestVersion();
+                Logger.Warn((object)(errorMessage + LocalizedStrings.Messages.EJ() + historyItem.HistoryPath));
                 // Extra files are logged as Info and are not counted as failures.
-                InsertLog(errorMessage, historyItem.HistoryPath, 0, version.ModifyDateUTC, version.CompressedSize, OperationStatus2.Info);
+                InsertLog(errorMessage, historyItem.HistoryPath, 0, version.ModifyDateUTC, version.CompressedSize, OperationResult.Info);
             }
         }
         
@@ -331,12 +331,12 @@ internal class ConsistencyCheckEngine:
                 var currentHistoryData = in_currentHistoryData.FindFolder(old_folder.GetId());
                 if (currentHistoryData == null)
                 {
-                    Logger.B((object)(LocalizedStrings.Messages.Ej() + old_folder.HistoryPath));
+                    Logger.Warn((object)(LocalizedStrings.Messages.Ej() + old_folder.HistoryPath));
                     var missingFiles = _getHistoryFolderElements(old_folder);
                     foreach (BackupFileEntry historyItem in missingFiles)
                     {
-                        BackupVersion version = historyItem.B();
-                        InsertLog(Resources.error_Missing_file_in_backup_storage, historyItem.HistoryPath, 0, version.ModifyDateUTC, version.CompressedSize, OperationStatus2.Error);
+                        BackupVersion version = historyItem.GetLatestVersion();
+                        InsertLog(Resources.error_Missing_file_in_backup_storage, historyItem.HistoryPath, 0, version.ModifyDateUTC, version.CompressedSize, OperationResult.Error);
                         // Each missing file adds one to both the failed and total counts, which
                         // turns the result into a warning.
                         _addNonMatchedFilesToBackupStatistics();
@@ -381,14 +381,14 @@ internal class ConsistencyCheckEngine:
                 // counts the file as a failure.
                 if (isMissingError)
                 {
-                    InsertLog(Resources.error_Extra_file_was_found_in_backup_storage_, fileInfo.HistoryPath, 0, fileInfo.B().ModifyDateUTC, fileInfo.B().CompressedSize, OperationStatus2.Info);
+                    InsertLog(Resources.error_Extra_file_was_found_in_backup_storage_, fileInfo.HistoryPath, 0, fileInfo.GetLatestVersion().ModifyDateUTC, fileInfo.GetLatestVersion().CompressedSize, OperationResult.Info);
 
-                    Logger.B(LocalizedStrings.Messages.EK() + fileInfo.GetName());
+                    Logger.Warn(LocalizedStrings.Messages.EK() + fileInfo.GetName());
                 }
                 else
                 {
-                    InsertLog(Resources.error_Missing_file_in_backup_storage, fileInfo.HistoryPath, 0, fileInfo.B().ModifyDateUTC, fileInfo.B().CompressedSize, OperationStatus2.Error);
-                    Logger.B((object)(LocalizedStrings.Messages.Ek() + fileInfo.GetName()));
+                    InsertLog(Resources.error_Missing_file_in_backup_storage, fileInfo.HistoryPath, 0, fileInfo.GetLatestVersion().ModifyDateUTC, fileInfo.GetLatestVersion().CompressedSize, OperationResult.Error);
+                    Logger.Warn((object)(LocalizedStrings.Messages.Ek() + fileInfo.GetName()));
                     _addNonMatchedFilesToBackupStatistics();
                 }
             }
@@ -417,7 +417,7 @@ internal class ConsistencyCheckEngine:
                 var sameFilesDataInList = previousErrorFile.GetDuplicateVersions();
                 if (sameFilesDataInList.Count > 1)
                 {
-                    Logger.B((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
+                    Logger.Warn((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
                 }
                 previousErrorFile = null;
             }
@@ -428,18 +428,18 @@ internal class ConsistencyCheckEngine:
             }
 
             var currentFile = infoPair.Item1;
-            var currentFileTreeWalkerFileInfoData = currentFile.B();
+            var currentFileTreeWalkerFileInfoData = currentFile.GetLatestVersion();
             if (currentFileTreeWalkerFileInfoData == null)
             {
-                Logger.B((object)string.Format(LocalizedStrings.Messages.El(), currentFile.HistoryPath));
+                Logger.Warn((object)string.Format(LocalizedStrings.Messages.El(), currentFile.HistoryPath));
                 needOutputError = true;
             }
 
             var historyFile = infoPair.Item2;
-            var fileDataFromHistoryFile = historyFile.B();
+            var fileDataFromHistoryFile = historyFile.GetLatestVersion();
             if (fileDataFromHistoryFile == null)
             {
-                Logger.B((object)string.Format(LocalizedStrings.Messages.El(), historyFile.HistoryPath));
+                Logger.Warn((object)string.Format(LocalizedStrings.Messages.El(), historyFile.HistoryPath));
                 needOutputError = true;
             }
 
@@ -455,12 +455,12 @@ internal class ConsistencyCheckEngine:
             else if(fileDataFromHistoryFile.ModifyDateUTC != currentFileTreeWalkerFileInfoData.ModifyDateUTC)  // different modify date
             {
                 previousErrorFile = currentFile;
-                Logger.B((object)string.Format(LocalizedStrings.Messages.EM(), 
+                Logger.Warn((object)string.Format(LocalizedStrings.Messages.EM(), 
                     currentFile.HistoryPath,
                     fileDataFromHistoryFile.A(), 
                     currentFileTreeWalkerFileInfoData.ModifyDateUTC));
 
-                InsertLog(Resources.error_InconsistencyFound__Details_Date, historyFile.HistoryPath, 0, fileDataFromHistoryFile.ModifyDateUTC, fileDataFromHistoryFile.CompressedSize, OperationStatus2.Error);
+                InsertLog(Resources.error_InconsistencyFound__Details_Date, historyFile.HistoryPath, 0, fileDataFromHistoryFile.ModifyDateUTC, fileDataFromHistoryFile.CompressedSize, OperationResult.Error);
                 checked
                 {
                     _checkedFileCount++;
@@ -469,10 +469,10 @@ internal class ConsistencyCheckEngine:
             else if (fileDataFromHistoryFile.CompressedSize != currentFileTreeWalkerFileInfoData.CompressedSize) // different compressed size
             {
                 previousErrorFile = currentFile;
-                Logger.B((object)string.Format(LocalizedStrings.Messages.Em(),
+                Logger.Warn((object)string.Format(LocalizedStrings.Messages.Em(),
                     currentFile.HistoryPath, fileDataFromHistoryFile.CompressedSize, currentFileTreeWalkerFileInfoData.CompressedSize));
 
-                InsertLog(Resources.error_InconsistencyFound__Details_Size, historyFile.HistoryPath, 0, fileDataFromHistoryFile.ModifyDateUTC, fileDataFromHistoryFile.CompressedSize, OperationStatus2.Error);
+                InsertLog(Resources.error_InconsistencyFound__Details_Size, historyFile.HistoryPath, 0, fileDataFromHistoryFile.ModifyDateUTC, fileDataFromHistoryFile.CompressedSize, OperationResult.Error);
                 _addNonMatchedFilesToBackupStatistics();
 
                 checked
@@ -494,7 +494,7 @@ internal class ConsistencyCheckEngine:
             var sameFilesDataInList = previousErrorFile.GetDuplicateVersions();
             if (sameFilesDataInList.Count > 1)
             {
-                Logger.B((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
+                Logger.Warn((object)string.Format(LocalizedStrings.Messages.EL(), previousErrorFile.HistoryPath, sameFilesDataInList.Count));
             }
         }
     }
@@ -546,12 +546,12 @@ internal class ConsistencyCheckEngine:
         }
     }
 
-    private void InsertLog(string message, string path, int duration, DateTime date, long size, OperationStatus2 status)
+    private void InsertLog(string message, string path, int duration, DateTime date, long size, OperationResult status)
     {
         InsertLog(message, path, duration, date, size, status, DateTime.MinValue);
     }
 
-    private void InsertLog(string message, string path, int duration, DateTime date, long size, OperationStatus2 status, DateTime logTime)
+    private void InsertLog(string message, string path, int duration, DateTime date, long size, OperationResult status, DateTime logTime)
     {
         if (HistoryPathHelper.IsCustomPath(path))
         {
@@ -567,7 +567,7 @@ internal class ConsistencyCheckEngine:
         {
             report.OverrideDate = logTime;
         }
-        ErrorReporter.A(report);
+        ErrorReporter.Add(report);
     }
 
     public override PlanTypes GetPlanType

@@ -12,11 +12,6 @@ public static class DiskFileManager
         return FileExists(path);
     }
 
-    public static void b(string path)
-    {
-        DeleteFile(path);
-    }
-
     public static string ReadAllText(string path)
     {
         return File.ReadAllText(path);
@@ -62,7 +57,7 @@ public static class DiskFileManager
         }
         catch (Exception ex)
         {
-            Logger.B(string.Format("Cannot delete {0}: {1}", path, ex.Message));
+            Logger.Warn(string.Format("Cannot delete {0}: {1}", path, ex.Message));
         }
     }
 

@@ -34,7 +34,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected BlockLevelUploader blockLevelUploader;
     private string errorDiskNotFound = string.Empty;
     private string volumeErrorMessage = string.Empty;
-	private List<BackupSession2> restoredConfigFiles = new List<BackupSession2>();
+	private List<StoredFile> restoredConfigFiles = new List<StoredFile>();
 	DiskImageBackupData diskImageBackupData = new DiskImageBackupData();
 
 
@@ -546,7 +546,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         Logger.Verbose(Messages.BackupTaskConfigReadyToCopy());
 	}
 
-    private static BlockBackupPair NewBlockBackupPair(BackupSession2 blockFile, BackupVersion version)
+    private static BlockBackupPair NewBlockBackupPair(StoredFile blockFile, BackupVersion version)
     {
         var pair = new BlockBackupPair();
         pair.SetBlockFile(blockFile);
@@ -686,7 +686,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         
         Connection2.SetBackupOptions(true, backupFileSettings);
 
-        UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
+        UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
 		UploadManager.SaveAsLog(false);
         UploadManager.AddTaskFinishedHandler(new EventHandler(UploadManager_TaskFinished));
         AddPausedHandler(new EventHandler(OnPaused));
@@ -956,15 +956,15 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     private class BlockBackupPair
     {
-        private BackupSession2 blockFile;
+        private StoredFile blockFile;
         private BackupVersion version;
 
-        public BackupSession2 GetBlockFile()
+        public StoredFile GetBlockFile()
         {
             return blockFile;
         }
 
-        public void SetBlockFile(BackupSession2 value)
+        public void SetBlockFile(StoredFile value)
         {
             blockFile = value;
         }

@@ -31,10 +31,10 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         /// <summary>
         /// Block Level File
         /// </summary>
-        private BackupSession2 restoreFile;
+        private StoredFile restoreFile;
         private BackupVersion version;
 
-        public BackupSession2 RestoreFile
+        public StoredFile RestoreFile
         {
             get { return this.restoreFile; }
             set { this.restoreFile = value; }
@@ -54,7 +54,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     /// Disk Image Backup History Item
     /// </summary>
     private DiskImageBackupData backupData;
-    private readonly List<BackupSession2> remoteFiles = new List<BackupSession2>();
+    private readonly List<StoredFile> remoteFiles = new List<StoredFile>();
 
     protected DiskImageRestore(RestoreDiskImagePlan plan)
         : base(plan)
@@ -81,7 +81,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
             }
             if (EnvironmentInfo.ad())
             {
-                Logger.a((object)LocalizedStrings.Messages.Eo(), ex);
+                Logger.Info((object)LocalizedStrings.Messages.Eo(), ex);
                 EnvironmentInfo.A(false);
             }
         }
@@ -110,7 +110,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         this.backupData = LoadBackupData();
 
-        AppHost.A().a().AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+        AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
 
         Runner.SetDownloadWithRetry(true);
 
@@ -169,7 +169,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
                         OpenVolumeStreams(restoreDisk, restorer);
 
-                        Logger.B(LocalizedStrings.Messages.EQ());
+                        Logger.Warn(LocalizedStrings.Messages.EQ());
 
                         restoreDisk.BootsectorStream = restorer.OpenBootRecord(restoreDisk.SourceDisk);
                     }
@@ -182,7 +182,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                         throw;
                     }
 
-                    Logger.A((object)LocalizedStrings.Messages.Eq());
+                    Logger.Info((object)LocalizedStrings.Messages.Eq());
 
                     preparingRequired = true;
 
@@ -227,7 +227,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                             throw;
                         }
 
-                        Logger.A((object)LocalizedStrings.Messages.ER());
+                        Logger.Info((object)LocalizedStrings.Messages.ER());
 
                         preparingRequired = true;
                         
@@ -237,7 +237,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                     }
                     catch (Exception ex)
                     {
-                        Logger.A((object)ex.Message);
+                        Logger.Info((object)ex.Message);
                         throw;
                     }
 
@@ -288,13 +288,13 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         Runner.A(new EventHandler<ProgressEventArgs>((sender, args) =>
         {
-            if (args.a().e() is PreparingRequiredException && preparingException == null)
+            if (args.GetItem().GetError() is PreparingRequiredException && preparingException == null)
             {
-                preparingException = args.a().e();
+                preparingException = args.GetItem().GetError();
             }
         }));
 
-        Runner.n();
+        Runner.Run();
 
         if (preparingException != null)
         {
@@ -310,7 +310,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
     private void PrepareBlockRevisions(DiskRestorer restorer)
     {
-        Logger.A((object)LocalizedStrings.Messages.Er());
+        Logger.Info((object)LocalizedStrings.Messages.Er());
 
         // This gathers the versions referenced by each block-level volume stream plus each disk's
         // boot sector version. Null versions are dropped. Every volume stream is cast to
@@ -327,19 +327,19 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         foreach (var version in versions)
         {
-            var restoreFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Restore);
+            var restoreFile = Connection().GetBlockLevel2File(version, BaseConnection.BlockLevelFilePurpose.Restore);
 
             entries.Add(new RestoreFileEntry { RestoreFile = restoreFile, Version = version });
         }
 
         QueueRemoteRestores(entries, Transfer);
 
-        Logger.A((object)LocalizedStrings.Messages.ES());
+        Logger.Info((object)LocalizedStrings.Messages.ES());
     }
 
     private void PrepareVolumeRevisions(DiskRestorer restorer)
     {
-        Logger.A((object)LocalizedStrings.Messages.Es());
+        Logger.Info((object)LocalizedStrings.Messages.Es());
 
         // This gathers the volume file versions and the boot sector version of each disk. Null
         // versions are dropped before their files are looked up.
@@ -351,14 +351,14 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         foreach (var version in versions)
         {
-            var restoreFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Restore);
+            var restoreFile = Connection().GetBlockLevel2File(version, BaseConnection.BlockLevelFilePurpose.Restore);
 
             entries.Add(new RestoreFileEntry { RestoreFile = restoreFile, Version = version });
         }
 
         QueueRemoteRestores(entries, Transfer);
 
-        Logger.A((object)LocalizedStrings.Messages.ET());
+        Logger.Info((object)LocalizedStrings.Messages.ET());
     }
 
     protected virtual void OnStarting()
@@ -411,16 +411,16 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
             Runner.c(false);
         }
 
-        Runner.A(download);
-        Runner.n();
+        Runner.Add(download);
+        Runner.Run();
 
         // A download still listed among the runner's failed items fails the load. Its own error is
         // thrown if it has one, otherwise a generic error naming the path is thrown.
         if (Runner.GetFailedJobs().Contains(download))
         {
-            if (download.e() != null)
+            if (download.GetError() != null)
             {
-                throw download.e();
+                throw download.GetError();
             }
             else
             {
@@ -432,7 +432,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         // succeeded.
         if (Runner.G() && EnvironmentInfo.ad())
         {
-            throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, SizeFormatter.A(Limits.RestoreLimit)));
+            throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, SizeFormatter.Format(Limits.RestoreLimit)));
         }
     }
     #endregion
@@ -448,7 +448,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         if (Counter != null && (version as FileVersionRecord) != null)
         {
             var record = (FileVersionRecord) version;
-            data = Counter.GetBackupData(record.A());
+            data = Counter.GetBackupData(record.GetFileVersion());
         }
 
         if (data == null)
@@ -469,7 +469,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     {
         var metadataPath = DiskImageBackupData.GetDiskImageMetadataPath();
 
-        var fileEntry = Transfer.C(metadataPath);
+        var fileEntry = Transfer.GetFileEntry(metadataPath);
         if (fileEntry == null)
         {
             throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), metadataPath, DiskImagePlan.PointInTimeUTC));
@@ -517,7 +517,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         if (!BackupNotification2Proxy.BackupSystemImageNotification(notification, CancelToken)
             && notification.SendNotificationToEndUser)
         {
-            Logger.b(LocalizedStrings.Messages.Cz());
+            Logger.Error(LocalizedStrings.Messages.Cz());
         }
     }
 
@@ -667,10 +667,10 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         {
             if (entries[index].RestoreFile is IRemoteSession)
             {
-                Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)entries[index].RestoreFile).GR());
+                Logger.Info(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)entries[index].RestoreFile).GetStoragePath());
                 var version = entries[index].Version;
-                var message = new FileRestoreMessage(entries[index].RestoreFile, version, version.b().a());
-                Runner.A(message);
+                var message = new FileRestoreMessage(entries[index].RestoreFile, version, version.GetOwner().GetConnection());
+                Runner.Add(message);
                 queued = true;
                 remoteFiles.Add(entries[index].RestoreFile);
             }
@@ -678,7 +678,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         if (queued)
         {
-            Runner.n();
+            Runner.Run();
         }
     }
 
@@ -698,7 +698,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                 }
                 catch (Exception ex)
                 {
-                    Logger.a(LocalizedStrings.Messages.EW(), ex.Message);
+                    Logger.Info(LocalizedStrings.Messages.EW(), ex.Message);
                 }
             }
         }

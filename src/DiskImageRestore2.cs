@@ -62,9 +62,9 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		{
 			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)Transfer.GetConnection()).PathForShareConnect);
 		}
-		ErrorReporter.a();
+		ErrorReporter.OpenHistory();
 		backupData = LoadDiskImageMetadata();
-		AppHost.A().a().AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+		AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
 		DiskRestorer restorer;
 		// The backup metadata decides how volume data is read back: a file-level job, or a
 		// block-level operation that also takes the encryption key and the lost-revision setting.
@@ -106,7 +106,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 				// current item's collection has finished.
 				if (InterruptedReason != EngineInterruptedReason.None)
 				{
-					Logger.a((object)LocalizedStrings.Messages.Fa());
+					Logger.Info((object)LocalizedStrings.Messages.Fa());
 					Status3().Save(ExecutionStatus.Interrupted);
 					return;
 				}
@@ -118,7 +118,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			// starts.
 			if (InterruptedReason != EngineInterruptedReason.None)
 			{
-				Logger.a((object)LocalizedStrings.Messages.Fa());
+				Logger.Info((object)LocalizedStrings.Messages.Fa());
 				Status3().Save(ExecutionStatus.Interrupted);
 				return;
 			}
@@ -142,7 +142,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 				}
 				catch (Exception ex)
 				{
-					Logger.B((object)LocalizedStrings.Messages.Fd(), ex);
+					Logger.Warn((object)LocalizedStrings.Messages.Fd(), ex);
 				}
 			}
 			foreach (SparseStream value in volumeStreams.Values)
@@ -153,10 +153,10 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 				}
 				catch (Exception ex2)
 				{
-					Logger.B((object)LocalizedStrings.Messages.Fd(), ex2);
+					Logger.Warn((object)LocalizedStrings.Messages.Fd(), ex2);
 				}
 			}
-			ErrorReporter.B();
+			ErrorReporter.FlushHistory();
 		}
 		Status3().Save(ExecutionStatus.Success);
 	}
@@ -201,7 +201,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 
 	private void DownloadFile(string path, Stream target)
 	{
-		BackupFileEntry entry = Transfer.C(path);
+		BackupFileEntry entry = Transfer.GetFileEntry(path);
 		if (entry == null)
 		{
 			throw new Exception(string.Format(LocalizedStrings.Messages.dQ(), path, plan.PointInTimeUTC));
@@ -220,21 +220,21 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			Runner.a(Limits.RestoreLimit);
 			Runner.c(false);
 		}
-		Runner.A(download);
-		Runner.n();
+		Runner.Add(download);
+		Runner.Run();
 		// If the job is still in the runner's list after it has run, the download failed. Its own
 		// error is rethrown when it has one, and otherwise a generic error is thrown.
 		if (Runner.GetFailedJobs().Contains(download))
 		{
-			if (download.e() != null)
+			if (download.GetError() != null)
 			{
-				throw download.e();
+				throw download.GetError();
 			}
 			throw new Exception(string.Format(LocalizedStrings.Messages.cS(), path));
 		}
 		if (Runner.G() && EnvironmentInfo.ad())
 		{
-			throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, SizeFormatter.A(Limits.RestoreLimit)));
+			throw new Exception(string.Format(Resources.strRestoreQuotaLimitExceeded, SizeFormatter.Format(Limits.RestoreLimit)));
 		}
 	}
 

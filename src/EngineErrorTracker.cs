@@ -30,28 +30,28 @@ internal class EngineErrorTracker
     public virtual void HandleOperationResult(BackupItem in_operation, EngineInterruptedReason in_reason)
     {
         // Skipped results change no counter at all.
-        if (in_operation.E() == OperationStatus.skipped)
+        if (in_operation.GetStatus() == OperationStatus.skipped)
             return;
 
-        if (in_operation.E() == OperationStatus.error)
+        if (in_operation.GetStatus() == OperationStatus.error)
         {
             // Cancellations and aborted requests are not failures and are not counted.
-            if (in_operation.e() is OperationCanceledException)
+            if (in_operation.GetError() is OperationCanceledException)
                 return;
 
-            if (in_operation.e() is RequestAbortedException)
+            if (in_operation.GetError() is RequestAbortedException)
                 return;
 
-            if (in_operation.e() != null && in_operation.e() == BackupServiceHost.A().a())
+            if (in_operation.GetError() != null && in_operation.GetError() == BackupServiceHost.GetInstance().a())
                 return;
 
-            if (in_operation.e() is FileNotFoundException)
+            if (in_operation.GetError() is FileNotFoundException)
             {
                 FileNotFound = true;
                 return;
             }
 
-            if (in_operation.e() is UnauthorizedAccessException)
+            if (in_operation.GetError() is UnauthorizedAccessException)
             {
                 AccessDenied = true;
                 return;
@@ -59,10 +59,10 @@ internal class EngineErrorTracker
 
             // Sharing and lock violations are counted separately as transient and never reach the
             // failure count.
-            if (in_operation.e() is IOException &&
+            if (in_operation.GetError() is IOException &&
                 (
-                    Marshal.GetHRForException(in_operation.e()) == -2147024864 /* ERROR_SHARING_VIOLATION */
-                    || Marshal.GetHRForException(in_operation.e()) == -2147024863 /* ERROR_LOCK_VIOLATION */
+                    Marshal.GetHRForException(in_operation.GetError()) == -2147024864 /* ERROR_SHARING_VIOLATION */
+                    || Marshal.GetHRForException(in_operation.GetError()) == -2147024863 /* ERROR_LOCK_VIOLATION */
                 )
             )
             {
@@ -73,8 +73,8 @@ internal class EngineErrorTracker
                 return;
             }
 
-            if (in_operation.e() is IOException &&
-                Marshal.GetHRForException(in_operation.e()) == -2147024784 /* ERROR_DISK_FULL */)
+            if (in_operation.GetError() is IOException &&
+                Marshal.GetHRForException(in_operation.GetError()) == -2147024784 /* ERROR_DISK_FULL */)
             {
                 DiskFull = true;
                 return;
@@ -87,21 +87,21 @@ internal class EngineErrorTracker
                 FailedCount = FailedCount + 1;
             }
 
-            if (in_operation.e() != null)
+            if (in_operation.GetError() != null)
             {
                 // Keeps one entry per exception type: the first item's label and an occurrence
                 // count starting at 1.
-                if (!_exceptions.ContainsKey(in_operation.e().GetType()))
+                if (!_exceptions.ContainsKey(in_operation.GetError().GetType()))
                 {
-                    _exceptions[in_operation.e().GetType()] = new NamedValue
+                    _exceptions[in_operation.GetError().GetType()] = new NamedValue
                     {
-                        Label = in_operation.F(),
+                        Label = in_operation.GetDisplayName(),
                         Count = 1
                     };
                 }
                 else
                 {
-                    NamedValue current = _exceptions[in_operation.e().GetType()];
+                    NamedValue current = _exceptions[in_operation.GetError().GetType()];
                     checked
                     {
                         // NamedValue is changed in place through the stored reference, which
@@ -112,11 +112,11 @@ internal class EngineErrorTracker
                 }
             }
         }
-        else if (in_operation.E() == OperationStatus.warning)
+        else if (in_operation.GetStatus() == OperationStatus.warning)
         {
             // Warnings are logged with an empty message when no exception is attached, and count
             // as failures.
-            Logger.B(LocalizedStrings.Messages.ED(), in_operation.b(), in_operation.e() == null ? string.Empty : in_operation.e().Message);
+            Logger.Warn(LocalizedStrings.Messages.ED(), in_operation.GetStoragePath(), in_operation.GetError() == null ? string.Empty : in_operation.GetError().Message);
             checked
             {
                 FailedCount = FailedCount + 1;
@@ -125,11 +125,11 @@ internal class EngineErrorTracker
         else
         {
             // Success results are counted only when the run itself ended successfully.
-            if (in_operation.E() == OperationStatus.completed && in_reason == EngineInterruptedReason.None)
+            if (in_operation.GetStatus() == OperationStatus.completed && in_reason == EngineInterruptedReason.None)
             {
                 if (RetriedCount <= MaximumMessagesForProcessedFiles)
                 {
-                    Logger.b((object)string.Format(LocalizedStrings.Messages.Ed(), in_operation.b()));
+                    Logger.Error((object)string.Format(LocalizedStrings.Messages.Ed(), in_operation.GetStoragePath()));
                 }
 
                 checked
@@ -139,11 +139,11 @@ internal class EngineErrorTracker
                 return;
             }
 
-            if (in_operation.E() == OperationStatus.uploaded && in_reason == EngineInterruptedReason.None)
+            if (in_operation.GetStatus() == OperationStatus.uploaded && in_reason == EngineInterruptedReason.None)
             {
                 if (SkippedCount <= MaximumMessagesForProcessedFiles)
                 {
-                    Logger.b((object)string.Format(LocalizedStrings.Messages.EE(), in_operation.b()));
+                    Logger.Error((object)string.Format(LocalizedStrings.Messages.EE(), in_operation.GetStoragePath()));
                 }
 
                 checked

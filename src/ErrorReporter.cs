@@ -9,13 +9,13 @@ using TorbeRo.Backup.Engine.Utils.Report;
 
 /// <summary>
 /// The run's operation history: engines add OperationReports, the reports at the end of the run
-/// read them back. Reports are queued and moved to the history on B() (flush) and b() (close).
+/// read them back. Reports are queued and moved to the history on FlushHistory() and b() (close).
 /// The history of each plan is kept in the settings folder (history/operations-&lt;planId&gt;.txt,
 /// one tab-separated line a report), so a later run -- a restart of the failed files -- reads what
 /// earlier runs reported; with no settings folder it stays in the engine process.
 /// </summary>
 /// <remarks>
-/// Twins: A(report), Add, AddLog, AddOperationResult, Report, Submit and Send all add a report.
+/// Twins: Add, AddLog, AddOperationResult, Report, Submit and Send all add a report.
 /// </remarks>
 public static class ErrorReporter
 {
@@ -51,7 +51,7 @@ public static class ErrorReporter
         }
     }
 
-    public static void A(OperationReport report)
+    public static void Add(OperationReport report)
     {
         if (report == null)
         {
@@ -67,34 +67,29 @@ public static class ErrorReporter
         }
     }
 
-    public static void Add(OperationReport report)
-    {
-        A(report);
-    }
-
     public static void AddLog(OperationReport report)
     {
-        A(report);
+        Add(report);
     }
 
     public static void AddOperationResult(OperationReport report)
     {
-        A(report);
+        Add(report);
     }
 
     public static void Report(OperationReport report)
     {
-        A(report);
+        Add(report);
     }
 
     public static void Submit(OperationReport report)
     {
-        A(report);
+        Add(report);
     }
 
     public static void Send(OperationReport report)
     {
-        A(report);
+        Add(report);
     }
 
     public static void ReportSkippedFiles(int count, string message, Guid planId, BaseConnection reportConnection,
@@ -115,7 +110,7 @@ public static class ErrorReporter
         OperationReport report = new OperationReport(reportConnection, null, OperationTypes.Delete, message, 0L,
             planId, time, durationInSeconds);
         report.ItemCount = count;
-        A(report);
+        Add(report);
     }
 
     /// <summary>Deletions made first because storage ran short.</summary>
@@ -126,7 +121,7 @@ public static class ErrorReporter
     }
 
     /// <summary>Opens the history for writing.</summary>
-    public static void a()
+    public static void OpenHistory()
     {
         lock (Sync)
         {
@@ -135,7 +130,7 @@ public static class ErrorReporter
     }
 
     /// <summary>Moves the queued reports to the history.</summary>
-    public static void B()
+    public static void FlushHistory()
     {
         lock (Sync)
         {
@@ -157,7 +152,7 @@ public static class ErrorReporter
     /// <summary>Flushes and closes the history.</summary>
     public static void b()
     {
-        B();
+        FlushHistory();
         lock (Sync)
         {
             open = false;
@@ -167,7 +162,7 @@ public static class ErrorReporter
     /// <summary>Releases the history cache; the reports themselves stay readable.</summary>
     public static void UnloadHistory()
     {
-        B();
+        FlushHistory();
     }
 
     /// <summary>
@@ -250,7 +245,7 @@ public static class ErrorReporter
                 f[3].Length == 0 ? null : f[3], long.Parse(f[2]), planId, DateTime.UtcNow, 0)
             {
                 OverrideDate = new DateTime(long.Parse(f[1]), DateTimeKind.Utc),
-                ErrorType = (OperationStatus2)int.Parse(f[5])
+                ErrorType = (OperationResult)int.Parse(f[5])
             };
             report.Artifacts.AddRange(f[6].Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
             yield return report;
@@ -266,8 +261,8 @@ public static class ErrorReporter
         OperationReport report = new OperationReport(reportConnection ?? connection, detailText, operationType,
             string.Empty, 0L, planId, DateTime.UtcNow, durationInSeconds);
         report.ItemCount = count;
-        report.ErrorType = OperationStatus2.Failed;
-        A(report);
+        report.ErrorType = OperationResult.Failed;
+        Add(report);
     }
 
     private class RunStatistics

@@ -269,7 +269,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         {
             Logger.LogTrace(LocalizedStrings.Messages.PreparingRestoreFile, ((FileRestoreTask)cloudFiles[index].Item1).GetName());
             var item2 = cloudFiles[index].Item2;
-            var statusCheckPlan = new FileRestoreMessage((BackupSession2)cloudFiles[index].Item1, item2, item2.Parent.PlanId);
+            var statusCheckPlan = new FileRestoreMessage((StoredFile)cloudFiles[index].Item1, item2, item2.Parent.PlanId);
             Runner.Add(statusCheckPlan);
             performStatusCheck = true;
         }
@@ -348,7 +348,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         if (selectedRestoreVM == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.RestorePointLookupFailed, machine.VMName));
 
-        var esxiHostObjectEntry = (BackupSession2)selectedRestoreVM.GetSession();
+        var esxiHostObjectEntry = (StoredFile)selectedRestoreVM.GetSession();
 
         if (esxiHostObjectEntry == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.ObjectEntryNotFound, machine.VMName));

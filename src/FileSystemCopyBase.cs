@@ -70,7 +70,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 var log = new OperationReport(Connection(), filePath, OperationTypes.Restore,
                     file.FullName, 0, Plan2.ID, DateTime.UtcNow, 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
-                log.ErrorType = OperationStatus2.Failed;
+                log.ErrorType = OperationResult.Failed;
                 ErrorReporter.AddLog(log);
                 continue;
             }
@@ -108,7 +108,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
                     dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
-                log.ErrorType = OperationStatus2.Failed;
+                log.ErrorType = OperationResult.Failed;
                 ErrorReporter.AddLog(log);
 
                 Status3().TotalFailedFileCount++;
@@ -126,7 +126,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
                     dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
-                log.ErrorType = OperationStatus2.Failed;
+                log.ErrorType = OperationResult.Failed;
                 ErrorReporter.AddLog(log);
                 Status3().TotalFailedFileCount++;
                 Status3().Save(ExecutionStatus.Compress);
@@ -206,7 +206,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                     var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
                         localFilePath, fileInfo.Length, Plan2.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
                     log.OverrideDate = DateTime.Now.ToUniversalTime();
-                    log.ErrorType = OperationStatus2.Failed;
+                    log.ErrorType = OperationResult.Failed;
                     ErrorReporter.AddLog(log);
 
                     Status3().TotalFailedFileCount++;

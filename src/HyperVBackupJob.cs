@@ -36,7 +36,7 @@ internal class HyperVBackupJob : VmBackupJob
         if (config == null)
         {
             // A missing configuration is logged but still stored, so the snapshots become null.
-            Logger.B(string.Format(LocalizedStrings.Messages.Ij(), GetBackupData() != null ? GetBackupData().HostName : LocalizedStrings.Messages.Bn()));
+            Logger.Warn(string.Format(LocalizedStrings.Messages.Ij(), GetBackupData() != null ? GetBackupData().HostName : LocalizedStrings.Messages.Bn()));
         }
         ((HyperVBackupData) GetBackupData()).Snapshots = config;
     }

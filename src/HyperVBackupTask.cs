@@ -32,7 +32,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// Block-level files opened for change tracking during a rebuild; each is closed in
     /// CloseTrackedBlockFiles whatever the outcome of the backup, and the list is then emptied.
     /// </summary>
-    private List<BackupSession2> trackedBlockFiles = new List<BackupSession2>();
+    private List<StoredFile> trackedBlockFiles = new List<StoredFile>();
 
     public HyperVBackupTask(BackupVirtualMachinesHyperVPlan plan) : base(plan)
     {
@@ -99,7 +99,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             }
             catch (Exception ex)
             {
-                Logger.C(LocalizedStrings.Messages.GF(), ex);
+                Logger.Error(LocalizedStrings.Messages.GF(), ex);
             }
         }
     }
@@ -123,9 +123,9 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             // the live machine.
             HyperVSnapshotConfigReader snapshotConfig = GetLocalSnapshotConfig(hyperVVm);
             if (snapshotConfig.GetConfig() != null)
-                Logger.a(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.GetConfig().DumpConfig(LocalizedStrings.Messages.Bn())));
+                Logger.Info(string.Format(LocalizedStrings.Messages.Gf(), snapshotConfig.GetConfig().DumpConfig(LocalizedStrings.Messages.Bn())));
             else
-                Logger.B(LocalizedStrings.Messages.GG());
+                Logger.Warn(LocalizedStrings.Messages.GG());
             UploadManager.Begin();
 
             vssSession.AddSessionStatusHandler(new EventHandler<VmSnapshotProgressEventArgs>(OnVmBackupStatusChanged));
@@ -199,7 +199,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                         if (retried)
                             throw;
 
-                        Logger.a(LocalizedStrings.Messages.Eq());
+                        Logger.Info(LocalizedStrings.Messages.Eq());
                         retried = true;
                         restart = true;
                         break;
@@ -235,7 +235,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 BackupVmFile(job, LocalPathResolver.GetPlanPath(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
                 foreach (VssComponentRequest request in requests)
                 {
-                    BackupServiceHost.A().CompleteRequest(request, job.AreAllFilesFinished());
+                    BackupServiceHost.GetInstance().CompleteRequest(request, job.AreAllFilesFinished());
                 }
             }
 
@@ -265,7 +265,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         // expected in lower case.
         if (excludedFiles.Exists(excluded => excluded == fileName.ToLowerInvariant()))
         {
-            Logger.A(string.Format(LocalizedStrings.Messages.Go(), fileName, filePath));
+            Logger.Info(string.Format(LocalizedStrings.Messages.Go(), fileName, filePath));
             return;
         }
 
@@ -280,7 +280,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         if (filePath.EndsWith(LocalizedStrings.Messages.Gn(), true, CultureInfo.InvariantCulture) || filePath.EndsWith(LocalizedStrings.Messages.er(), true, CultureInfo.InvariantCulture))
             fileType = VMFileType.DifferencingDisk;
 
-        Logger.a(LocalizedStrings.Messages.GP(), fileName, filePath, fileType);
+        Logger.Info(LocalizedStrings.Messages.GP(), fileName, filePath, fileType);
 
         // Block-level upload is used only for disk files, and only when the plan enables it.
         bool useBlockLevel = (fileType == VMFileType.VirtualDisk || fileType == VMFileType.DifferencingDisk) && FileSettings.UseBlockLevelUpload;
@@ -296,20 +296,20 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     {
         string[] snapshotFiles = files.Where(IsTrackedFile).Select(file => vssSession.GetSnapshotPath(file, CancelToken)).ToArray();
         BlockUploadStreamFactory.TrackedBlockFile[] blockFiles = BlockUploadStreamFactory.TrackedBlockFile.FromPaths(snapshotFiles.ToArray());
-        Logger.a(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
+        Logger.Info(string.Format(LocalizedStrings.Messages.Gg(), snapshotFiles.Count(), string.Join(LocalizedStrings.Messages.GH(), snapshotFiles)));
         // Block files with no change map are logged for diagnosis only.
         foreach (BlockUploadStreamFactory.TrackedBlockFile blockFile in blockFiles.Where(blockFile => blockFile.GetChangeMap() == null))
-            Logger.a(blockFile.Describe(LocalizedStrings.Messages.Bn()));
+            Logger.Info(blockFile.Describe(LocalizedStrings.Messages.Bn()));
 
-        Logger.a(LocalizedStrings.Messages.Gh());
+        Logger.Info(LocalizedStrings.Messages.Gh());
         HyperVSnapshotConfig config = HyperVPlan.HyperVMachinesEx.Where(machine => machine.VMName == vm.GetKey()).Select(machine => machine.SnapshotConfig).FirstOrDefault();
         if (config == null)
         {
-            Logger.a(string.Format(LocalizedStrings.Messages.GI(), vm.GetKey()));
+            Logger.Info(string.Format(LocalizedStrings.Messages.GI(), vm.GetKey()));
             config = localConfig.GetConfig();
         }
         else
-            Logger.a(string.Format(LocalizedStrings.Messages.Gi(), config.DumpConfig(LocalizedStrings.Messages.Bn())));
+            Logger.Info(string.Format(LocalizedStrings.Messages.Gi(), config.DumpConfig(LocalizedStrings.Messages.Bn())));
 
         if (config == null)
             return new List<string>();
@@ -322,14 +322,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     private HyperVSnapshotConfigReader GetLocalSnapshotConfig(HyperVVirtualMachine vm)
     {
-        Logger.a(string.Format(LocalizedStrings.Messages.GJ(), vm.GetName()));
+        Logger.Info(string.Format(LocalizedStrings.Messages.GJ(), vm.GetName()));
 
         List<string> configFiles = BootVerifier.GetConfigFiles(vm.GetName(), true, null);
 
         HyperVLiveConfigFiles source = new HyperVLiveConfigFiles(configFiles.ToArray(), vm.GetName(), null);
         HyperVSnapshotConfigReader config = new HyperVSnapshotConfigReader(source, vm.GetName(), null);
 
-        Logger.a(string.Format(LocalizedStrings.Messages.Gj(), vm.GetName(), config.GetConfig() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
+        Logger.Info(string.Format(LocalizedStrings.Messages.Gj(), vm.GetName(), config.GetConfig() != null ? LocalizedStrings.Messages.Gk() : LocalizedStrings.Messages.GK()));
 
         return config;
     }
@@ -340,7 +340,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// </summary>
     private void UpdateBlockLevelDatabase(List<string> files, string vmName, VssBackupSession vssSession)
     {
-        Logger.a(LocalizedStrings.Messages.GL());
+        Logger.Info(LocalizedStrings.Messages.GL());
         List<BlockFileEntry> entries = new List<BlockFileEntry>();
 
         foreach (string file in files)
@@ -371,7 +371,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
         TrackFileChanges(entries);
 
-        Logger.a(LocalizedStrings.Messages.Gl());
+        Logger.Info(LocalizedStrings.Messages.Gl());
     }
 
     /// <summary>
@@ -387,19 +387,19 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             if (!(entry.BlockFile is IRemoteSession))
                 continue;
 
-            Logger.A(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)entry.BlockFile).GR());
+            Logger.Info(LocalizedStrings.Messages.Ev(), ((FileRestoreTask)entry.BlockFile).GetStoragePath());
 
             BackupVersion version = entry.Version;
-            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, version.b().a());
+            FileRestoreMessage message = new FileRestoreMessage(entry.BlockFile, version, version.GetOwner().GetConnection());
 
-            StorageSession.A(message);
+            StorageSession.Add(message);
             added = true;
 
             trackedBlockFiles.Add(entry.BlockFile);
         }
 
         if (added)
-            StorageSession.n();
+            StorageSession.Run();
     }
 
     /// <summary>
@@ -411,8 +411,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         try
         {
             string cloudPath = LocalPathResolver.GetPath(true, HyperVPlan.Host, HostType.HyperV, vmName, fileName.TrimStart('\\'));
-            BackupVersion version = Transfer.C(cloudPath).B();
-            BackupSession2 blockFile = Connection().GetBlockLevel2File((IBackupVersion)version, BaseConnection.NG.SnapshotTime);
+            BackupVersion version = Transfer.GetFileEntry(cloudPath).GetLatestVersion();
+            StoredFile blockFile = Connection().GetBlockLevel2File((IBackupVersion)version, BaseConnection.BlockLevelFilePurpose.SnapshotTime);
             BlockFileEntry entry = new BlockFileEntry();
             entry.BlockFile = blockFile;
             entry.Version = version;
@@ -420,7 +420,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         }
         catch
         {
-            Logger.a(LocalizedStrings.Messages.GM(), fileName, vmName);
+            Logger.Info(LocalizedStrings.Messages.GM(), fileName, vmName);
             return null;
         }
     }
@@ -439,7 +439,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
                 }
                 catch (Exception ex)
                 {
-                    Logger.a(LocalizedStrings.Messages.EW(), ex.Message);
+                    Logger.Info(LocalizedStrings.Messages.EW(), ex.Message);
                 }
             }
         trackedBlockFiles.Clear();
@@ -456,7 +456,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         }
         catch (OperationCanceledException ex)
         {
-            Logger.a(ex);
+            Logger.Info(ex);
         }
     }
 
@@ -546,8 +546,8 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         if (HyperVPlan.VMBackupType == VMBackupTypes.VMBackupSpecified)
             foreach (string vmName in HyperVPlan.VirtualMachines.Where(name => !vmNames.Contains(name)))
             {
-                Logger.b(LocalizedStrings.Messages.Gm(), vmName);
-                ErrorReporter.A(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, vmName, 0L, Plan().ID, DateTime.Now, 0));
+                Logger.Error(LocalizedStrings.Messages.Gm(), vmName);
+                ErrorReporter.Add(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, vmName, 0L, Plan().ID, DateTime.Now, 0));
                 MissingVmCount++;
             }
 
@@ -636,7 +636,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     private class BlockFileEntry
     {
-        public BackupSession2 BlockFile { get; set; }
+        public StoredFile BlockFile { get; set; }
 
         public BackupVersion Version { get; set; }
     }

@@ -3,7 +3,7 @@ using TorbeRo.Backup.Engine;
 
 /// <summary>
 /// The engine's log. Every level writes a line to the current log file through
-/// <see cref="TordaFenLogger"/>; the one-letter and prefixed names are the same levels under
+/// <see cref="TordaFenLogger"/>; the prefixed names are the same levels under
 /// other names.
 /// </summary>
 public static class Logger
@@ -27,20 +27,8 @@ public static class Logger
     public static void Error(string message, Exception exception) => TordaFenLogger.Write("ERROR", message, exception);
     public static void Error(object message, Exception exception) => TordaFenLogger.Write("ERROR", Convert.ToString(message), exception);
 
-    public static void a(object message) => TordaFenLogger.Write("INFO", Convert.ToString(message));
-    public static void a(string format, params object[] args) => TordaFenLogger.Write("INFO", TordaFenLogger.Format(format, args));
-    public static void a(string message, Exception exception) => TordaFenLogger.Write("INFO", message, exception);
-    public static void a(object message, Exception exception) => TordaFenLogger.Write("INFO", Convert.ToString(message), exception);
 
-    public static void b(object message) => TordaFenLogger.Write("ERROR", Convert.ToString(message));
-    public static void b(string format, params object[] args) => TordaFenLogger.Write("ERROR", TordaFenLogger.Format(format, args));
-    public static void b(string message, Exception exception) => TordaFenLogger.Write("ERROR", message, exception);
-    public static void b(object message, Exception exception) => TordaFenLogger.Write("ERROR", Convert.ToString(message), exception);
 
-    public static void B(object message) => TordaFenLogger.Write("WARN", Convert.ToString(message));
-    public static void B(string format, params object[] args) => TordaFenLogger.Write("WARN", TordaFenLogger.Format(format, args));
-    public static void B(string message, Exception exception) => TordaFenLogger.Write("WARN", message, exception);
-    public static void B(object message, Exception exception) => TordaFenLogger.Write("WARN", Convert.ToString(message), exception);
 
     public static void Trace(object message) => TordaFenLogger.Write("TRACE", Convert.ToString(message));
     public static void Trace(string format, params object[] args) => TordaFenLogger.Write("TRACE", TordaFenLogger.Format(format, args));
@@ -57,10 +45,6 @@ public static class Logger
     public static void Verbose(string message, Exception exception) => TordaFenLogger.Write("TRACE", message, exception);
     public static void Verbose(object message, Exception exception) => TordaFenLogger.Write("TRACE", Convert.ToString(message), exception);
 
-    public static void A(object message) => TordaFenLogger.Write("INFO", Convert.ToString(message));
-    public static void A(string format, params object[] args) => TordaFenLogger.Write("INFO", TordaFenLogger.Format(format, args));
-    public static void A(string message, Exception exception) => TordaFenLogger.Write("INFO", message, exception);
-    public static void A(object message, Exception exception) => TordaFenLogger.Write("INFO", Convert.ToString(message), exception);
 
     public static void Warning(object message) => TordaFenLogger.Write("WARN", Convert.ToString(message));
     public static void Warning(string format, params object[] args) => TordaFenLogger.Write("WARN", TordaFenLogger.Format(format, args));
@@ -102,10 +86,6 @@ public static class Logger
     public static void LogFormat(string message, Exception exception) => TordaFenLogger.Write("INFO", message, exception);
     public static void LogFormat(object message, Exception exception) => TordaFenLogger.Write("INFO", Convert.ToString(message), exception);
 
-    public static void C(object message) => TordaFenLogger.Write("ERROR", Convert.ToString(message));
-    public static void C(string format, params object[] args) => TordaFenLogger.Write("ERROR", TordaFenLogger.Format(format, args));
-    public static void C(string message, Exception exception) => TordaFenLogger.Write("ERROR", message, exception);
-    public static void C(object message, Exception exception) => TordaFenLogger.Write("ERROR", Convert.ToString(message), exception);
 
     public static void TraceInfoFormat(object message) => TordaFenLogger.Write("INFO", Convert.ToString(message));
     public static void TraceInfoFormat(string format, params object[] args) => TordaFenLogger.Write("INFO", TordaFenLogger.Format(format, args));

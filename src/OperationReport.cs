@@ -23,14 +23,14 @@ public class OperationReport
         ModifiedDate = eventTime;
         DurationInSeconds = durationInSeconds;
         OverrideDate = DateTime.UtcNow;
-        ErrorType = string.IsNullOrEmpty(errorText) ? OperationStatus2.Success : OperationStatus2.Error;
+        ErrorType = string.IsNullOrEmpty(errorText) ? OperationResult.Success : OperationResult.Error;
         Artifacts = new List<string>();
     }
 
     /// <summary>A report about a file known by its history id and previous name; without a result
     /// it is an error when errorText is given.</summary>
     public OperationReport(BaseConnection reportSettings, string errorText, OperationTypes operationType,
-        string oldFile, string file, Guid planID, long fileId, int durationInSeconds, OperationStatus2? result = null)
+        string oldFile, string file, Guid planID, long fileId, int durationInSeconds, OperationResult? result = null)
         : this(reportSettings, errorText, operationType, file, 0L, planID, DateTime.UtcNow, durationInSeconds)
     {
         OldFileName = oldFile;
@@ -53,7 +53,7 @@ public class OperationReport
     {
         if (item.GetStatus() == OperationStatus.Failed || item.GetStatus() == OperationStatus.Error)
         {
-            ErrorType = OperationStatus2.Failed;
+            ErrorType = OperationResult.Failed;
         }
     }
 
@@ -84,7 +84,7 @@ public class OperationReport
 
     public string ErrorMessage { get; private set; }
 
-    public OperationStatus2 ErrorType { get; set; }
+    public OperationResult ErrorType { get; set; }
 
     /// <summary>Names of files stored with the report (e.g. a screenshot archive).</summary>
     public List<string> Artifacts { get; private set; }
@@ -94,7 +94,7 @@ public class OperationReport
         Artifacts.Add(fileName);
     }
 
-    public void SetResult(OperationStatus2 result)
+    public void SetResult(OperationResult result)
     {
         ErrorType = result;
     }

@@ -108,7 +108,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
 
         Connection2.SetBackupOptions(true, fileSettings);
 
-        UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
+        UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
         UploadManager.AddMessageFile(false);
 
         search = CreateSearch(fileSettings, false, null);

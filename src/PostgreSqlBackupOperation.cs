@@ -90,7 +90,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				settings.UseDifferentialUpload = true;
 
 				Connection2.SetBackupOptions(true, settings);
-				UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
+				UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
 				UploadManager.FilesOnly = false;
 				UploadManager.FileBackedUp += OnFileBackedUp;
 

@@ -110,7 +110,7 @@ internal class RestoreDiskImageTest : DiskImageRestore
                                          DateTime.UtcNow, 0);
         report.AddArtifact(BackupPathHelper.GetFileName(thumbnailsArchivePath));
         // A failed boot check is reported as a warning, not an error.
-        report.SetResult(isConsistencyCheckSucceeded ? OperationStatus2.Success : OperationStatus2.Warning);
+        report.SetResult(isConsistencyCheckSucceeded ? OperationResult.Success : OperationResult.Warning);
         ErrorReporter.Submit(report);
     }
 
@@ -264,7 +264,7 @@ internal class RestoreDiskImageTest : DiskImageRestore
                 var report = new OperationReport(Connection2, reportStart,
                                                  OperationTypes.ConsistencyCheck, LocalizedStrings.Messages.ProcessingNow(),
                                                  0L, Plan().ID, _testPlan.PointInTimeUTC, (int)timeSpan.TotalSeconds);
-                report.SetResult(OperationStatus2.Success);
+                report.SetResult(OperationResult.Success);
                 ErrorReporter.Submit(report);
                 timeIntegrityCheckStarted = DateTime.Now;
             }

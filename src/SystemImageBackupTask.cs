@@ -204,7 +204,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
       settings.UseDifferentialUpload = _backupSystemImagePlan.UseDifferentialUpload;
 
       Connection2.SetBackupOptions(true, settings);
-      UploadManager = new BackupSession3(Plan().ID, Counter, Status3());
+      UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
       UploadManager.UseInProcessFields(false);
       UploadManager.AddItemProcessedHandler(OnItemProcessed);
       _remoteTargetManager = CreateSearch(settings, IsGfsJobSelected, null);

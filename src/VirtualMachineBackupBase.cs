@@ -73,7 +73,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
             StorageSession.A(Status3());
             StorageSession.B(this.Plan().EncryptionPassword);
-            AppHost.A().a().AdvancedOptions.DecryptionPassword = this.Plan().EncryptionPassword;
+            AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = this.Plan().EncryptionPassword;
         }
 
         return StorageSession;
@@ -159,7 +159,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             {
                 if (bShowMessage)
                 {
-                    Logger.b(LocalizedStrings.Messages.Ga(), (object)failedCount);
+                    Logger.Error(LocalizedStrings.Messages.Ga(), (object)failedCount);
                 }
 
                 // The message is taken from the first unfinished job; failedCount > 0 guarantees
@@ -205,12 +205,12 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     protected void AddFileToResult(BackupFileWriter writer, string path, VmBackupJob job)
     {
 
-        Logger.A(LocalizedStrings.Messages.GB(), writer != null, path);
+        Logger.Info(LocalizedStrings.Messages.GB(), writer != null, path);
         // With no writer, the file entry is looked up from the transfer history instead. If none
         // exists, the job is marked with a reason and nothing is added.
         if ((writer == null))
         {
-            BackupFileEntry entry = Transfer.C(path);
+            BackupFileEntry entry = Transfer.GetFileEntry(path);
             if ((entry == null))
             {
                 if ((this.SizeLimitExceeded || this.FileSearch.IsLimitExceeded))
@@ -227,12 +227,12 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
             VMFile file = new VMFile
                 {
-                    FileVersionID = ((FileVersionRecord)entry.B()).A().DBId,
-                    DateModifiedUTC = entry.B().ModifyDateUTC,
+                    FileVersionID = ((FileVersionRecord)entry.GetLatestVersion()).GetFileVersion().DBId,
+                    DateModifiedUTC = entry.GetLatestVersion().ModifyDateUTC,
                     HistoryPath = path,
-                    OriginalSize = entry.B().OriginalSize ?? 0,
-                    Size = entry.B().CompressedSize,
-                    IsFull = entry.B().IsBlockLevelFullVersion ?? !entry.B().IsDifferential,
+                    OriginalSize = entry.GetLatestVersion().OriginalSize ?? 0,
+                    Size = entry.GetLatestVersion().CompressedSize,
+                    IsFull = entry.GetLatestVersion().IsBlockLevelFullVersion ?? !entry.GetLatestVersion().IsDifferential,
                     VMFileType = VMFileType.File
                 };
 
@@ -263,7 +263,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         VmBackupJob job = null;
         try
         {
-            Logger.a(LocalizedStrings.Messages.GC(), new Object[] { vm.GetKey()} );
+            Logger.Info(LocalizedStrings.Messages.GC(), new Object[] { vm.GetKey()} );
             job = this.CreateResult(vm);
             // The job is added before the backup starts, so a VM that fails midway still appears
             // in results and notifications as failed.
@@ -277,7 +277,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         }
         catch (Exception exception)
         {
-            Logger.b(String.Format(LocalizedStrings.Messages.Gc(), vm), exception);
+            Logger.Error(String.Format(LocalizedStrings.Messages.Gc(), vm), exception);
 
             // Reflection wraps the real error; it is unwrapped so the job and report show the
             // inner message.
@@ -304,7 +304,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 this.Plan().ID,
                 DateTime.UtcNow,
                 0);
-            ErrorReporter.A(report);
+            ErrorReporter.Add(report);
         }
     }
 
@@ -418,7 +418,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         // A failed send is only logged when the end user was meant to get the notification.
         if ((!(sent) && notification.SendNotificationToEndUser))
         {
-            Logger.b(LocalizedStrings.Messages.Cz());
+            Logger.Error(LocalizedStrings.Messages.Cz());
         }
     }
 
@@ -688,7 +688,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             }
             deleteCount = items.Count;
             Status3().FilesToDeleteCount = deleteCount;
-            Logger.a(LocalizedStrings.Messages.Dy(), deleteCount);
+            Logger.Info(LocalizedStrings.Messages.Dy(), deleteCount);
             this.EnqueueOperations(args, new List<BackupItem>(items));
         }
     }
@@ -719,7 +719,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             this.Counter.SetDestinationId(hybridId);
             // The plan itself is passed as the retention policy here.
             items = FindVersionsToDelete(comparer, path, GetVmPlan());
-            Logger.A(LocalizedStrings.Messages.bh(), items.Count);
+            Logger.Info(LocalizedStrings.Messages.bh(), items.Count);
         }
         finally
         {

@@ -33,8 +33,8 @@ internal abstract class VmBackupJob : IDisposable
             return GetErrorMessage();
         }
 
-        BackupFileWriter writer = files.Keys.FirstOrDefault(file => file.E() != OperationStatus.Failed);
-        return writer == null ? string.Empty : writer.F();
+        BackupFileWriter writer = files.Keys.FirstOrDefault(file => file.GetStatus() != OperationStatus.Failed);
+        return writer == null ? string.Empty : writer.GetDisplayName();
     }
 
     /// <summary>
@@ -79,7 +79,7 @@ internal abstract class VmBackupJob : IDisposable
         vmFile.DateModifiedUTC = writer.ModifiedDateUtc;
         vmFile.Size = writer.GetSize();
         vmFile.OriginalSize = writer.OriginalSize;
-        vmFile.HistoryPath = writer.b();
+        vmFile.HistoryPath = writer.GetStoragePath();
         vmFile.VMFileType = fileType;
         GetBackupData().AddFile(vmFile);
         // Adding the same writer twice throws, after the file has already been put in the backup
@@ -95,7 +95,7 @@ internal abstract class VmBackupJob : IDisposable
     {
         lock (files)
         {
-            return files.Count != 0 && string.IsNullOrEmpty(GetErrorMessage()) && files.All(entry => entry.Key.E() != OperationStatus.Failed);
+            return files.Count != 0 && string.IsNullOrEmpty(GetErrorMessage()) && files.All(entry => entry.Key.GetStatus() != OperationStatus.Failed);
         }
     }
 
@@ -106,11 +106,11 @@ internal abstract class VmBackupJob : IDisposable
         foreach (string tempFile in tempFiles)
             try
             {
-                DiskFileManager.b(tempFile);
+                DiskFileManager.DeleteFile(tempFile);
             }
             catch (Exception ex)
             {
-                Logger.b(LocalizedStrings.Messages.Dj(), ex);
+                Logger.Error(LocalizedStrings.Messages.Dj(), ex);
             }
         // Writers are disposed in parallel, and their order is not fixed.
         Parallel.ForEach(files.Keys, writer => writer.Dispose());

@@ -24,7 +24,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         get { return (BackupVirtualMachinesESXiPlan)Plan(); }
     }
 
-    private readonly List<BackupSession2> pendingSessions = new List<BackupSession2>();
+    private readonly List<StoredFile> pendingSessions = new List<StoredFile>();
     public VmBackupTask(BackupVirtualMachinesPlan plan) : base(plan) {}
 
     private string GetSnapshotName(IEsxiSessionCore session) {
@@ -397,7 +397,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                 BackupVersion version = configEntry.GetVersion();
                 if (version != null) {
                     try {
-                        BackupSession2 configSession = (BackupSession2)version.OpenSession();
+                        StoredFile configSession = (StoredFile)version.OpenSession();
                         configSession.Open(CancelToken);
                         using (Stream stream = configSession.GetStream(CancelToken)) {
                             config = VMConfigESXi.FromXmlStream(stream);
@@ -423,7 +423,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                 Logger.Debug(LocalizedStrings.Messages.BackupFileNotFoundLog(), path);
             } else {
                 BackupVersion version = entry.GetVersion();
-                BackupSession2 blockFile = Connection().GetBlockLevel2File(version, BaseConnection.NG.Restore);
+                StoredFile blockFile = Connection().GetBlockLevel2File(version, BaseConnection.BlockLevelFilePurpose.Restore);
                 BlockFileEntry blockEntry = new BlockFileEntry();
                 blockEntry.BlockFile = blockFile;
                 blockEntry.Version = version;
@@ -680,7 +680,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
     /// RegisterBlockFiles.
     /// </summary>
     private class BlockFileEntry {
-        public BackupSession2 BlockFile { get; set; }
+        public StoredFile BlockFile { get; set; }
 
         public BackupVersion Version { get; set; }
     }

@@ -30,7 +30,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
     {
         Status3().Save(ExecutionStatus.Preparing);
         EngineSettings.Instance.FindShareAndConnect(plan.Destination);
-        AppHost.A().a().AdvancedOptions.DecryptionPassword = plan.EncryptionPassword;
+        AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = plan.EncryptionPassword;
         PrepareBackup();
         hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.Create(Connection2, !Connection2.IsRestoreOnly) : HostConnection.Create(Connection2, !Connection2.IsRestoreOnly);
 

@@ -28,8 +28,8 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
         RestorePlan.RestoreToGCE.InstancePlanTag = RestorePlan.Name;
         RestorePlan.RestoreToGCE.InstanceNameTag = Plan().GetActualConnection().BackupPath + LocalizedStrings.Messages.dc();
 
-        Logger.a(LocalizedStrings.Messages.Ew());
-        Logger.a(LocalizedStrings.Messages.fz());
+        Logger.Info(LocalizedStrings.Messages.Ew());
+        Logger.Info(LocalizedStrings.Messages.fz());
 
         // A disk counts as the system disk only if its file system holds the marker path; if the
         // check gets no answer, it is treated as a data disk.
@@ -49,7 +49,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
             Runner.A(uploadJob, 0);
         } else {
             PendingDisks.Add(upload);
-            Runner.A(uploadJob);
+            Runner.Add(uploadJob);
         }
     }
 
@@ -57,15 +57,15 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
         RestorePlan.RestoreToGCE.InstanceNameTag = instanceName;
         Status3().Save(ExecutionStatus.Running);
 
-        Logger.a(LocalizedStrings.Messages.EX());
+        Logger.Info(LocalizedStrings.Messages.EX());
 
         // The cleanup job gets every pending disk in order and reports progress through
         // UpdateDescription.
-        Runner.A(new GceCleanupJob(PendingDisks, client, UpdateDescription));
+        Runner.Add(new GceCleanupJob(PendingDisks, client, UpdateDescription));
         Status3().Description = LocalizedStrings.Messages.Bn();
-        Runner.n();
+        Runner.Run();
 
-        Logger.a(LocalizedStrings.Messages.Ex());
+        Logger.Info(LocalizedStrings.Messages.Ex());
     }
 
     /// <summary>

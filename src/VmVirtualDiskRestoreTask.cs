@@ -48,6 +48,6 @@ class VmVirtualDiskRestoreTask : VirtualMachineRestoreBase {
         }
 
         var uploadJob = new DiskUploadTask(diskImage, Connection2, WaitIfPaused);
-        Runner.A((IJob)uploadJob);
+        Runner.Add((IJob)uploadJob);
     }
 }

@@ -8,8 +8,8 @@ using TorbeRo.Backup.Engine.Status;
 using TorbeRo.Backup.Engine.Status.Error;
 
 /// <summary>
-/// The snapshot host shared by the engines: one instance per process (GetInstance, Instance and
-/// A() return it), plus listings made with new BackupServiceHost().
+/// The snapshot host shared by the engines: one instance per process (GetInstance and Instance
+/// return it), plus listings made with new BackupServiceHost().
 /// </summary>
 public class BackupServiceHost
 {
@@ -51,11 +51,6 @@ public class BackupServiceHost
     }
 
     public static BackupServiceHost Instance()
-    {
-        return Shared;
-    }
-
-    public static BackupServiceHost A()
     {
         return Shared;
     }
@@ -220,7 +215,7 @@ public class BackupServiceHost
     /// <summary>Tells the writer of the request whether its backup succeeded; the host folder keeps no writer state, so it is logged.</summary>
     public void CompleteRequest(VssComponentRequest request, bool success)
     {
-        Logger.A("Backup of {0} completed: {1}", request.ComponentName, success);
+        Logger.Info("Backup of {0} completed: {1}", request.ComponentName, success);
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ public class ConsistencyCheckTests
         Assert.Equal(ExecutionStatus.Completed, status.Mode);
         Assert.Equal(3, status.FileCount); // the two files and the backup run's report
         Assert.Equal(0, status.FailedFileCount);
-        Assert.DoesNotContain(Rows(check), r => r.ErrorType == OperationStatus2.Error);
+        Assert.DoesNotContain(Rows(check), r => r.ErrorType == OperationResult.Error);
     }
 
     [Fact]
@@ -42,7 +42,7 @@ public class ConsistencyCheckTests
         PlanStatus status = PlanStatus.Load(check.ID);
         Assert.Equal(ExecutionStatus.Warning, status.Mode);
         Assert.Equal(2, status.FailedFileCount);
-        var errors = Rows(check).Where(r => r.ErrorType == OperationStatus2.Error).OrderBy(r => r.FileName)
+        var errors = Rows(check).Where(r => r.ErrorType == OperationResult.Error).OrderBy(r => r.FileName)
             .Select(r => r.FileName + ": " + r.ErrorMessage).ToArray();
         Assert.Equal(new[]
         {

@@ -100,10 +100,10 @@ public class DiskImageRestoreTests
         Assert.Equal(2, Directory.GetFiles(Path.Combine(test, "Thumbnails"), "*.png").Length);
         // The guest started and its SSH service answered, which is reported as a success; the check, shorter than the boot
         // rule's 15 minutes and the SSH rule's 2, then reports a warning. Both are read back from the saved history.
-        ErrorReporter.B();
+        ErrorReporter.FlushHistory();
         var reports = ErrorReporter.GetHistory(plan.ID, OperationTypes.ConsistencyCheck, false, true, false, DateTime.MinValue, null);
-        Assert.Contains(reports, r => r.ErrorType == OperationStatus2.Success);
-        OperationReport report = reports.Single(r => r.ErrorType == OperationStatus2.Warning);
+        Assert.Contains(reports, r => r.ErrorType == OperationResult.Success);
+        OperationReport report = reports.Single(r => r.ErrorType == OperationResult.Warning);
         Assert.True(File.Exists(EngineSettings.GetThumbnailsArchivePath(report.Artifacts.Single())));
         // A check that fails once the VM runs (here a file stands where the thumbnails archive folder goes) still stops and deletes the VM.
         Directory.Delete(Path.Combine(folder, "settings", "thumbnails"), true);

@@ -30,7 +30,7 @@ namespace TorbeRo.Backup.Engine
         /// <summary>
         /// The latest version.
         /// </summary>
-        public BackupVersion B()
+        public BackupVersion GetLatestVersion()
         {
             return Versions.OrderBy(v => v.ModifyDateUTC).LastOrDefault();
         }
@@ -45,7 +45,7 @@ namespace TorbeRo.Backup.Engine
 
         public BackupVersion GetVersion()
         {
-            return B();
+            return GetLatestVersion();
         }
 
         public List<BackupVersion> GetVersions()
@@ -68,7 +68,7 @@ namespace TorbeRo.Backup.Engine
         /// </summary>
         public IList<BackupVersion> GetDuplicateVersions()
         {
-            BackupVersion latest = B();
+            BackupVersion latest = GetLatestVersion();
             if (latest == null)
             {
                 return new List<BackupVersion>();

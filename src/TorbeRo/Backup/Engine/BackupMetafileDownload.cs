@@ -36,17 +36,12 @@ namespace TorbeRo.Backup.Engine
         /// <summary>Copies the stored version into the target stream.</summary>
         public override void Execute()
         {
-            var session = (BackupSession2)Version.OpenSession();
+            var session = (StoredFile)Version.OpenSession();
             session.Open(null);
             using (Stream source = session.GetStream(null))
             {
                 source.CopyTo(Target);
             }
-        }
-
-        public Exception GetError()
-        {
-            return e();
         }
     }
 }

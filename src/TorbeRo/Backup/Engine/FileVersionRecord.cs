@@ -30,11 +30,6 @@ namespace TorbeRo.Backup.Engine
             get { return Record; }
         }
 
-        public new FileVersion A()
-        {
-            return Record;
-        }
-
         public FileVersion ToFileVersion()
         {
             return Record;

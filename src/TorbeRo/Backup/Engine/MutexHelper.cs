@@ -7,7 +7,7 @@ using System.Threading;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Named mutexes between runs. The named locks (IsLocked/c, Acquire/B, b) are lock files in the
+    /// Named mutexes between runs. The named locks (IsLocked, Acquire/B, b) are lock files in the
     /// settings folder's locks folder, held open with a region lock: Mono does not share named
     /// mutexes between processes, a file lock is seen by every process of the machine. A lock is
     /// kept until released by name (b) or the process ends.
@@ -45,11 +45,6 @@ namespace TorbeRo.Backup.Engine
                 stream.Dispose();
                 return false;
             }
-        }
-
-        public static bool c(string name)
-        {
-            return IsLocked(name);
         }
 
         /// <summary>Takes the named lock, waiting while another process holds it.</summary>

@@ -15,18 +15,18 @@ namespace TorbeRo.Backup.Engine
             _progress = progress;
         }
 
-        public string C()
+        public string GetDescription()
         {
             return _description;
         }
 
-        public int B()
+        public int GetProgress()
         {
             return _progress;
         }
 
         /// <summary>Asks the operation to stop.</summary>
-        public void A(bool cancel)
+        public void SetCancelRequested(bool cancel)
         {
             _cancel = cancel;
         }

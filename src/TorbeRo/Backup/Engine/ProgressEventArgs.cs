@@ -12,7 +12,7 @@ namespace TorbeRo.Backup.Engine
             _item = item;
         }
 
-        public BackupItem a()
+        public BackupItem GetItem()
         {
             return _item;
         }

@@ -8,7 +8,7 @@ namespace TorbeRo.Backup.Engine
     /// The upload manager of a file backup run; also keeps the parent folder ids whose files a
     /// hybrid pass must schedule.
     /// </summary>
-    public class ResultWriter : BackupSession3
+    public class ResultWriter : UploadQueue
     {
         public ResultWriter(Guid planId, HistoryDatabase counter, PlanStatus status, bool isHybrid)
             : base(planId, counter, status, isHybrid)

@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine
     /// The upload session of an Exchange run; tells its listeners when a backup transaction
     /// completed, so the writer components can be marked complete.
     /// </summary>
-    public class TransactionLogsScope : BackupSession3
+    public class TransactionLogsScope : UploadQueue
     {
         private EventHandler completed;
 

@@ -157,7 +157,7 @@ namespace TorbeRo.Backup.Engine
                 yield break;
             }
             var transfer = new HistoryComparer(connection, true, false);
-            var data = SerializeHelper<DiskImageBackupData>.FromStream(connection.OpenStoredVersion(transfer.C(DiskImageBackupData.GetDiskImageMetadataPath()).FindVersion(plan.PointInTimeUTC).CloudPath));
+            var data = SerializeHelper<DiskImageBackupData>.FromStream(connection.OpenStoredVersion(transfer.GetFileEntry(DiskImageBackupData.GetDiskImageMetadataPath()).FindVersion(plan.PointInTimeUTC).CloudPath));
             var restorer = new BlockLevelRestoreOperation(transfer, data, null, connection, new EncryptionKeyProvider(plan.EncryptionPassword), plan.SkipLostRevisions, null, false);
             foreach (RestoreDisk disk in ((RestoreDiskImagePlan)plan).RestoreDiskConfiguration)
             {

@@ -6,7 +6,7 @@ namespace TorbeRo.Backup.Engine.Plan
     /// <summary>
     /// Upload session of a plan run (the hybrid copy pass uses it with isHybrid).
     /// </summary>
-    public class PlanUploadSession : BackupSession3
+    public class PlanUploadSession : UploadQueue
     {
         public PlanUploadSession(Guid planId, HistoryDatabase counter, PlanStatus status, bool isHybrid)
             : base(planId, counter, status, isHybrid)

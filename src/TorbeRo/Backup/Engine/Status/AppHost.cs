@@ -1,8 +1,8 @@
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>
-    /// The host application of the engine: one per process (A(), GetInstance(), Instance), whose
-    /// settings and options (a(), GetSettings(), GetOptions(), Settings, Options) are the same set.
+    /// The host application of the engine: one per process (GetInstance(), Instance), whose
+    /// settings and options (GetSettings(), GetOptions(), Settings, Options) are the same set.
     /// </summary>
     public class AppHost
     {
@@ -28,19 +28,9 @@ namespace TorbeRo.Backup.Engine.Status
             get { return settings; }
         }
 
-        public static AppHost A()
-        {
-            return instance;
-        }
-
         public static AppHost GetInstance()
         {
             return instance;
-        }
-
-        public AppHostSettings a()
-        {
-            return settings;
         }
 
         public AppHostSettings GetSettings()

@@ -42,11 +42,6 @@ namespace TorbeRo.Backup.Engine.Status
             return index < 0 ? trimmed : trimmed.Substring(index + 1);
         }
 
-        public HistoryComparer b()
-        {
-            return Owner;
-        }
-
         public HistoryComparer GetOwner()
         {
             return Owner;

@@ -247,11 +247,6 @@ namespace TorbeRo.Backup.Engine.Status
                 OperationTypes.Download, item.HistoryPath, item.FileSize, PlanId, item.Version.ModifyDateUTC, 0));
         }
 
-        public void A(IJob job)
-        {
-            Add(job);
-        }
-
         public void A(IJob job, int priority)
         {
             Add(job, priority);
@@ -340,11 +335,6 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         public void RunAll()
-        {
-            Run();
-        }
-
-        public void n()
         {
             Run();
         }

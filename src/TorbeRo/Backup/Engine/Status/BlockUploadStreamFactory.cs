@@ -48,7 +48,7 @@ namespace TorbeRo.Backup.Engine.Status
         public static VirtualDisk OpenDisk(string diskName, DiskFileLocator locator)
         {
             VMFile file = locator.Files.FirstOrDefault(f => f.HistoryPath.Split('\\', '/').Last() == diskName || BackupPathHelper.Unslash(f.HistoryPath) == diskName);
-            BackupFileEntry entry = file == null ? null : new HistoryComparer(locator.Connection, true, false).C(file.HistoryPath);
+            BackupFileEntry entry = file == null ? null : new HistoryComparer(locator.Connection, true, false).GetFileEntry(file.HistoryPath);
             BackupVersion version = entry == null ? null : entry.FindVersion(file.DateModifiedUTC);
             if (version == null)
             {

@@ -47,7 +47,7 @@ namespace TorbeRo.Backup.Engine.Status
                 }
             }
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Name));
-            var session = (BackupSession2)Version.OpenSession();
+            var session = (StoredFile)Version.OpenSession();
             session.Open(null);
             using (Stream source = session.GetStream(null))
             using (Stream target = System.IO.File.Create(Name + ".part"))

@@ -4,7 +4,7 @@ using TorbeRo.Backup.Engine.Cloud.Connection;
 namespace TorbeRo.Backup.Engine.Status
 {
     /// <summary>One stored file a restore or a delete works on, named by its storage key.</summary>
-    public class FileRestoreTask : BackupSession2
+    public class FileRestoreTask : StoredFile
     {
         public FileRestoreTask(BaseConnection connection, string key)
             : base(connection, key)
@@ -25,7 +25,7 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>The storage path, for logs.</summary>
-        public string GR()
+        public string GetStoragePath()
         {
             return Key;
         }

@@ -86,37 +86,37 @@ namespace TorbeRo.Backup.Engine.Status
 
         public bool UseEncryptedNames { get; set; }
 
-        public void b(bool value)
+        public void SetIncludeAccountId(bool value)
         {
             IncludeAccountId = value;
         }
 
-        public void d(bool value)
+        public void SetIncludeBackupId(bool value)
         {
             IncludeBackupId = value;
         }
 
-        public void D(bool value)
+        public void SetIncludeRestore(bool value)
         {
             IncludeRestore = value;
         }
 
-        public void E(bool value)
+        public void SetIncludeDir(bool value)
         {
             IncludeDir = value;
         }
 
-        public void e(bool value)
+        public void SetIncludeFile(bool value)
         {
             IncludeFile = value;
         }
 
-        public void C(bool value)
+        public void SetIncludeWithDeletedStatus(bool value)
         {
             IncludeWithDeletedStatus = value;
         }
 
-        public void F(bool value)
+        public void SetIsPeriodUnion(bool value)
         {
             IsPeriodUnion = value;
         }
@@ -129,11 +129,6 @@ namespace TorbeRo.Backup.Engine.Status
         public void g(bool value)
         {
             IncludeBackupsWithSmallerID = value;
-        }
-
-        public BaseConnection a()
-        {
-            return AccountConnection;
         }
 
         public override BaseConnection GetConnection()
@@ -202,7 +197,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// <summary>
         /// The file entry with its versions, or null when the history has no such file.
         /// </summary>
-        public BackupFileEntry C(string historyPath)
+        public BackupFileEntry GetFileEntry(string historyPath)
         {
             File file = B().GetFile(StoredForm(historyPath));
             return file == null ? null : ToEntry(file);
@@ -229,27 +224,22 @@ namespace TorbeRo.Backup.Engine.Status
 
         public BackupFileEntry Find(string historyPath)
         {
-            return C(historyPath);
+            return GetFileEntry(historyPath);
         }
 
         public BackupFileEntry FindEntry(string historyPath)
         {
-            return C(historyPath);
+            return GetFileEntry(historyPath);
         }
 
         public BackupFileEntry GetEntry(string historyPath)
         {
-            return C(historyPath);
-        }
-
-        public BackupFileEntry GetFileEntry(string historyPath)
-        {
-            return C(historyPath);
+            return GetFileEntry(historyPath);
         }
 
         public BackupFileEntry GetBddf(string historyPath)
         {
-            return C(historyPath);
+            return GetFileEntry(historyPath);
         }
 
         /// <summary>

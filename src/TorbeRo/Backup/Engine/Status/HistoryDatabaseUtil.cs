@@ -32,7 +32,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public string DatabasePath { get; private set; }
 
-        public static void A(EventHandler<ProgressArgs> handler)
+        public static void AddProgressHandler(EventHandler<ProgressArgs> handler)
         {
             Progress += handler;
         }

@@ -11,7 +11,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
     {
         public const string DifferentialDataFileName = "$diff$";
 
-        public enum NG
+        public enum BlockLevelFilePurpose
         {
             Backup,
             Restore,
@@ -145,21 +145,21 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
 
         public abstract StorageServer GetServer();
 
-        public abstract BackupSession2 GetBlockLevel2File(IBackupVersion version, NG mode);
+        public abstract StoredFile GetBlockLevel2File(IBackupVersion version, BlockLevelFilePurpose mode);
 
-        public BackupSession2 GetBlockLevel2File(IBackupVersion version, BlockLevelFileMode mode)
+        public StoredFile GetBlockLevel2File(IBackupVersion version, BlockLevelFileMode mode)
         {
-            return GetBlockLevel2File(version, mode == BlockLevelFileMode.Prepare ? NG.Restore : NG.Backup);
+            return GetBlockLevel2File(version, mode == BlockLevelFileMode.Prepare ? BlockLevelFilePurpose.Restore : BlockLevelFilePurpose.Backup);
         }
 
-        public BackupSession2 GetBlockLevel2File(IBackupVersion version, ProcessDeleteFlags flags)
+        public StoredFile GetBlockLevel2File(IBackupVersion version, ProcessDeleteFlags flags)
         {
-            return GetBlockLevel2File(version, NG.Backup);
+            return GetBlockLevel2File(version, BlockLevelFilePurpose.Backup);
         }
 
-        public BackupSession2 GetBlockLevel2File(IBackupVersion version, CompareMode mode)
+        public StoredFile GetBlockLevel2File(IBackupVersion version, CompareMode mode)
         {
-            return GetBlockLevel2File(version, NG.Backup);
+            return GetBlockLevel2File(version, BlockLevelFilePurpose.Backup);
         }
 
         public virtual CommandArgs GetDeleteCommandEventArgs(BrowseItem item)

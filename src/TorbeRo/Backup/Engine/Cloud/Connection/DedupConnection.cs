@@ -75,7 +75,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             throw new NotImplementedException();
         }
 
-        public override BackupSession2 GetBlockLevel2File(IBackupVersion version, NG mode)
+        public override StoredFile GetBlockLevel2File(IBackupVersion version, BlockLevelFilePurpose mode)
         {
             throw new NotImplementedException();
         }

@@ -101,7 +101,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
         }
 
         /// <summary>A stored block-level version is read as it is, with nothing to prepare.</summary>
-        public override BackupSession2 GetBlockLevel2File(IBackupVersion version, NG mode)
+        public override StoredFile GetBlockLevel2File(IBackupVersion version, BlockLevelFilePurpose mode)
         {
             return new FileRestoreTask(this, ((BackupVersion)version).CloudPath);
         }

@@ -67,7 +67,7 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
             return Storage.GetServer();
         }
 
-        public override BackupSession2 GetBlockLevel2File(IBackupVersion version, NG mode)
+        public override StoredFile GetBlockLevel2File(IBackupVersion version, BlockLevelFilePurpose mode)
         {
             return Storage.GetBlockLevel2File(version, mode);
         }

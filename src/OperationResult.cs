@@ -1,5 +1,5 @@
 /// <summary>Result of an operation recorded in an OperationReport.</summary>
-public enum OperationStatus2
+public enum OperationResult
 {
     Success,
     Info,

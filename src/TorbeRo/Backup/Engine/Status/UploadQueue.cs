@@ -12,7 +12,7 @@ namespace TorbeRo.Backup.Engine.Status
     /// thread, with the run's counters and events. Complete() closes the input; the Wait methods
     /// return when every queued item ran. The history/commit members belong to the storage design.
     /// </summary>
-    public class BackupSession3 : IDisposable
+    public class UploadQueue : IDisposable
     {
         private readonly object sync = new object();
         private readonly Queue<BackupItem> queue = new Queue<BackupItem>();
@@ -37,7 +37,7 @@ namespace TorbeRo.Backup.Engine.Status
         private EventHandler connectivityChanged;
         private EventHandler taskFinished;
 
-        public BackupSession3(Guid planId, HistoryDatabase counter, PlanStatus status)
+        public UploadQueue(Guid planId, HistoryDatabase counter, PlanStatus status)
         {
             PlanId = planId;
             Counter = counter;
@@ -46,7 +46,7 @@ namespace TorbeRo.Backup.Engine.Status
             FilesOnly = true;
         }
 
-        public BackupSession3(Guid planId, HistoryDatabase counter, PlanStatus status, bool isHybrid)
+        public UploadQueue(Guid planId, HistoryDatabase counter, PlanStatus status, bool isHybrid)
             : this(planId, counter, status)
         {
             IsHybrid = isHybrid;

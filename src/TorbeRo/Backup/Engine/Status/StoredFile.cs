@@ -9,9 +9,9 @@ namespace TorbeRo.Backup.Engine.Status
     /// preparation (e.g. retrieval from cold storage), then a stream over its content. Reading
     /// the stored content belongs to the storage design.
     /// </summary>
-    public class BackupSession2
+    public class StoredFile
     {
-        public BackupSession2(BaseConnection connection, string cloudPath)
+        public StoredFile(BaseConnection connection, string cloudPath)
         {
             Connection = connection;
             CloudPath = cloudPath;
