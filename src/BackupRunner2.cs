@@ -146,7 +146,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.pauseEvent.WaitOne();
     }
     
-    public Mutex EnsureCounters()
+    public Mutex GetPlanMutex()
     {
         return MutexHelper.a(this.GetMutexName());
     }
@@ -244,7 +244,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.isPaused = value;
     }
     
-    protected internal DateTime UpdateTrackerPlan()
+    protected internal DateTime GetLastNotificationTime()
     {
         return this.lastNotificationTime;
     }
@@ -254,7 +254,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.lastNotificationTime = value;
     }
     
-    public bool FinishImport()
+    public bool IsStartDeferred()
     {
         return this.startDeferred;
     }
@@ -728,7 +728,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         return this.GetClientBackupStatus() == BackupStatuses.Failed;
     }
     
-    public string Label()
+    public string GetBackupStatusText()
     {
         if (!EnvironmentInfo.ad())
         {
@@ -994,7 +994,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
     }
     
-    public void Notify(CBackupNotificationBase notification)
+    public void FillWebNotification(CBackupNotificationBase notification)
     {
         var text = Environment.MachineName;
         if (this.Connection2 != null && string.CompareOrdinal(text, this.Connection2.BackupPath) != 0)
@@ -2074,7 +2074,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     protected bool IsInstantNotificationDue()
     {
-        if (DateTime.Now.Subtract(this.UpdateTrackerPlan()) > EngineSettings.Instance.InstantBackupNotificationInterval)
+        if (DateTime.Now.Subtract(this.GetLastNotificationTime()) > EngineSettings.Instance.InstantBackupNotificationInterval)
         {
             Logger.Warn(LocalizedStrings.Messages.aS(), new object[0]);
             return true;

@@ -180,7 +180,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
 
         RetentionTask retention = new RetentionTask(retentionSettings, pathSettings,
-            ((BackupRunner2)this).EnsureCounters());
+            GetPlanMutex());
         IBackupRequest request = retention;
         request.SetCanceler(CancelToken);
         request.Heartbeat += OnRetentionProgress;
@@ -1096,8 +1096,8 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         report.Encryption = Plan.UseEncryption ? Messages.ReportYes() : Messages.ReportNo();
         report.FileNameEncryption = Plan.UseFileNameEncryption ? Messages.ReportYes() : Messages.ReportNo();
         report.Compression = Plan.UseCompression ? Messages.ReportYes() : Messages.ReportNo();
-        report.DateStart = SizeFormatter.FormatDateTime(((BackupRunner2)this).UpdateTrackerPlan());
-        report.Duration = SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(((BackupRunner2)this).UpdateTrackerPlan()));
+        report.DateStart = SizeFormatter.FormatDateTime(GetLastNotificationTime());
+        report.Duration = SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(GetLastNotificationTime()));
         // The error is written as its ToString output, or empty when there is none.
         report.Error = Status3().Error == null ? string.Empty : Status3().Error.ToString();
         report.Result = Status3().Mode.ToString();
@@ -1114,7 +1114,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             false,
             true,
             false,
-            ((BackupRunner2)this).UpdateTrackerPlan(),
+            GetLastNotificationTime(),
             null);
 
         string accountName = Plan.GetActualConnection().DisplayName;
@@ -1179,7 +1179,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             false,
             true,
             false,
-            ((BackupRunner2)this).UpdateTrackerPlan(),
+            GetLastNotificationTime(),
             null);
 
         // XML settings
@@ -1229,8 +1229,8 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             }
 
             xml.WriteAttributeString(Messages.ReportAccount(), accountName);
-            xml.WriteAttributeString(Messages.ReportDateStart(), SizeFormatter.FormatDateTime(((BackupRunner2)this).UpdateTrackerPlan()));
-            xml.WriteAttributeString(Messages.ReportDuration(), SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(((BackupRunner2)this).UpdateTrackerPlan())));
+            xml.WriteAttributeString(Messages.ReportDateStart(), SizeFormatter.FormatDateTime(GetLastNotificationTime()));
+            xml.WriteAttributeString(Messages.ReportDuration(), SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(GetLastNotificationTime())));
             xml.WriteAttributeString(Messages.ReportResult(), (Status3().Error == null) ? string.Empty : Status3().Error.ToString());
 
             xml.WriteAttributeString(Messages.ReportFilesDeleted(), Status3().TotalDeletedFileCount.ToString());
@@ -1444,7 +1444,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         TorbeRo.Backup.Engine.WebService.BackupNotificationFiles request =
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
-        Notify(request);
+        FillWebNotification(request);
 
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
@@ -1500,7 +1500,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         TorbeRo.Backup.Engine.WebService.BackupNotificationFiles request =
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
-        Notify(request);
+        FillWebNotification(request);
 
         request.FilesCopied = Status3().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
@@ -1661,7 +1661,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.Status());
-        content.Append(Label());
+        content.Append(GetBackupStatusText());
         content.Append(Environment.NewLine);
         content.Append(Environment.NewLine);
 

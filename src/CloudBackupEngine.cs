@@ -63,7 +63,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		set { isGfsJobSelected = value; }
 	}
 
-	public new string GfsJobName
+	public string GfsJobName
 	{
 		get { return gfsJobName; }
 		set
@@ -105,7 +105,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		UploadManager.AddItem(item);
 	}
 
-	protected internal new BackupFileSettings CreateBackupOptions()
+	protected internal BackupFileSettings CreateBackupOptions()
 	{
 		BackupFileSettings options = new BackupFileSettings();
 		options.EncryptionKeySize = Plan5.EncryptionKeySize;
@@ -213,7 +213,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	/// Counters are built lazily, once, from the items already processed. A failure while replaying
 	/// is logged and leaves the tracker partly filled.
 	/// </summary>
-	protected new EngineErrorTracker EnsureCounters()
+	protected EngineErrorTracker EnsureCounters()
 	{
 		if (errorTracker == null)
 		{
@@ -449,7 +449,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return base.ResolveFinalStatus(aWriteStatus, out aError);
 	}
 
-	protected new bool IgnoresPathNotFound()
+	protected bool IgnoresPathNotFound()
 	{
 		bool useIgnoreErrorsOnPathNotFound = false;
 		if (Plan5 is Plan)
@@ -574,7 +574,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		}
 	}
 
-	protected new bool AllFilesUploaded()
+	protected bool AllFilesUploaded()
 	{
 		bool allSucceeded = false;
 		// True only for a run that was not interrupted, uploaded at least one file, and has every
@@ -720,12 +720,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return true;
 	}
 
-	public new void UpdateTrackerPlan()
+	public void UpdateTrackerPlan()
 	{
 		((PlanTracker)Counter).UpdatePlan(Plan5);
 	}
 
-	public new void FinishImport()
+	public void FinishImport()
 	{
 		Logger.Info(Messages.StopImportJobs());
 
@@ -832,7 +832,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		Logger.Info(Messages.FinishOfImport());
 	}
 
-	public new void UploadHistoryVersions()
+	public void UploadHistoryVersions()
 	{
 		Status3().Save(ExecutionStatus.Running);
 

@@ -197,7 +197,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         retentionSettings.RetentionNumberOfVersions = VMBackupEC2Plan.SnapshotsRetentionNumberOfVersions;
         retentionSettings.RetentionTime = VMBackupEC2Plan.SnapshotsRetentionTime;
 
-        RetentionTask retentionTask = new RetentionTask(retentionSettings, history, ((BackupRunner2)this).EnsureCounters());
+        RetentionTask retentionTask = new RetentionTask(retentionSettings, history, GetPlanMutex());
         retentionTask.SetCancelable(CancelToken);
 
         return CollectDeleteItems(retentionTask);
@@ -956,7 +956,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         message.Append(Status3().TotalUploadedFileSize);
         message.Append(Environment.NewLine);
         message.Append("Errors: ");
-        message.Append(Label());
+        message.Append(GetBackupStatusText());
         message.Append(Environment.NewLine);
 
 

@@ -294,7 +294,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
             destinationInstanceName = ((RestoreDatabasePlan)DatabaseRestorePlan).DestinationInstanceName;
 
         var notification = new TorbeRo.Backup.Engine.WebService.BackupNotificationSQLServer();
-		Notify(notification);
+		FillWebNotification(notification);
         notification.Databases = items.Select(CreateWebServiceSQLDatabaseBackupInfo).ToArray();
         notification.DatabasesCopied = successfulRestores;
         notification.DatabasesFailed = failedRestores;
@@ -542,7 +542,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         body.Append(Status3().TotalUploadedFileSize);
         body.Append(Environment.NewLine);
         body.Append(LocalizedStrings.Messages.strCBHomePage);
-        body.Append(Label());
+        body.Append(GetBackupStatusText());
         body.Append(Environment.NewLine);
         body.Append(Environment.NewLine);
         

@@ -649,7 +649,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
     {
         String erroredDisk = VolumePathResolver.GetDiskNames(_plan.DiskInfo);
-        var retentionTask = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, ((BackupRunner2)this).EnsureCounters(), erroredDisk, _plan.ID.ToString());
+        var retentionTask = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, GetPlanMutex(), erroredDisk, _plan.ID.ToString());
         retentionTask.SetCancellation(CancelToken);
         return base.CollectDeleteItems(retentionTask);
     }
@@ -823,7 +823,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected override void SendEmailNotification()
     {
         var notifyData = new TorbeRo.Backup.Engine.WebService.BackupNotificationSystemImage();
-		Notify(notifyData);
+		FillWebNotification(notifyData);
         notifyData.BackupType = TorbeRo.Backup.Engine.WebService.SystemImageBackupType.FullBackup;
         notifyData.Compressed = diskImageBackupData.Compressed;
         notifyData.Encrypted = diskImageBackupData.Encrypted;
@@ -866,7 +866,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 		sb.Append(Messages.MailReportDeleteCount()); sb.Append(Status3().TotalDeletedFileCount); sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
         sb.Append(Messages.MailReportUploadSize()); sb.Append(Status3().TotalUploadedFileSize); sb.Append(Environment.NewLine);
-        sb.Append(Messages.MailReportOriginalProcessedDataSize()); sb.Append(Label()); sb.Append(Environment.NewLine);
+        sb.Append(Messages.MailReportOriginalProcessedDataSize()); sb.Append(GetBackupStatusText()); sb.Append(Environment.NewLine);
 		sb.Append(Environment.NewLine);
         if (Plan().Actions != null)
         {

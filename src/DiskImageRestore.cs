@@ -530,7 +530,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     {
         var notification = new WebService.BackupNotificationSystemImage();
 
-        Notify(notification);
+        FillWebNotification(notification);
 
         notification.BackupType = WebService.SystemImageBackupType.Restore;
         notification.Compressed = backupData.Compressed;
@@ -552,7 +552,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
     protected override string GetEventLogMessage()
     {
-        return DiskImageRestore.BuildReport(Plan(), Status3(), this.Label());
+        return DiskImageRestore.BuildReport(Plan(), Status3(), this.GetBackupStatusText());
     }
 
     internal static string BuildReport(BasePlan plan, PlanStatus status, string label)

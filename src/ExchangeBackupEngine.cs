@@ -179,7 +179,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy policy)
     {
         ScanForExchange retentionScan =
-            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
+            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, comparer, GetPlanMutex());
         retentionScan.SetCancelable(CancelToken);
         List<BrowseItem> files = base.CollectDeleteItems(retentionScan);
         return files;
@@ -645,7 +645,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         }
 
         var notification = new TorbeRo.Backup.Engine.WebService.BackupNotificationExchangeServer();
-        Notify(notification);
+        FillWebNotification(notification);
         notification.Databases = dataBasesReport.ToArray();
         notification.DatabasesCopied = _databasesDone;
         notification.DatabasesFailed = _databasesFailed;
@@ -819,7 +819,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         report.Append(LocalizedStrings.Messages.FilesDeletedLabel()); report.Append(Status3().TotalDeletedFileCount); report.Append(Environment.NewLine);
         report.Append(Environment.NewLine);
         report.Append(LocalizedStrings.Messages.BytesTransferredLabel()); report.Append(Status3().TotalUploadedFileSize); report.Append(Environment.NewLine);
-        report.Append(LocalizedStrings.Messages.BytesFreedLabel()); report.Append(this.Label()); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BytesFreedLabel()); report.Append(this.GetBackupStatusText()); report.Append(Environment.NewLine);
         report.Append(Environment.NewLine);
 
         if (this.Plan().Actions != null)

@@ -586,7 +586,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy)
     {
-        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, ((BackupRunner2)this).EnsureCounters());
+        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, GetPlanMutex());
         request.Execute(CancelToken);
 
         return CollectDeleteItems(request);

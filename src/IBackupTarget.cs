@@ -13,7 +13,7 @@ using TorbeRo.Backup.Engine.WebService;
 interface IBackupTarget
 {
     [SpecialName]
-    string Label();
+    string GetBackupStatusText();
 
     [SpecialName]
     BasePlan Plan();
@@ -28,7 +28,7 @@ interface IBackupTarget
 
 internal interface IOracleBackupJob : IBackupTarget
 {
-    void Notify(BackupNotificationBase notification);
+    void FillWebNotification(BackupNotificationBase notification);
 
     [SpecialName]
     OracleBackupType BackupType { get; }
@@ -45,8 +45,8 @@ internal interface IOracleBackupJob : IBackupTarget
     OracleDatabaseConnection GetOracleConnection();
 
     /// <summary>
-    /// Redeclares Label, hiding the inherited member for callers typed as this interface.
+    /// Redeclares GetBackupStatusText, hiding the inherited member for callers typed as this interface.
     /// </summary>
     [SpecialName]
-    string Label();
+    string GetBackupStatusText();
 }

@@ -18,7 +18,7 @@ public static class OracleNotificationHelper
     {
         var backuplog = new BackupNotificationOracleServer();
         // common fields
-        ora.Notify(backuplog);
+        ora.FillWebNotification(backuplog);
         backuplog.BackupType = ToWebBackupType(ora.BackupType);
         var oraConnection = ora.GetOracleConnection();
         backuplog.DatabaseName = ora.DisplayName;
@@ -165,7 +165,7 @@ public static class OracleNotificationHelper
         builder.Append(Environment.NewLine);
 
         builder.Append(LocalizedStrings.Messages.NumberOfFilesCounter());
-        builder.Append(backup.Label());
+        builder.Append(backup.GetBackupStatusText());
         builder.Append(Environment.NewLine);
 
         builder.Append(Environment.NewLine);

@@ -634,7 +634,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		var notificationFiles = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
 
-		Notify(notificationFiles);
+		FillWebNotification(notificationFiles);
 
 		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
@@ -665,7 +665,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		var notificationFiles = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
 
-		Notify(notificationFiles);
+		FillWebNotification(notificationFiles);
 
 		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
@@ -793,7 +793,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_DynamicChunkSizes);
-		reportBuilder.Append(Label());
+		reportBuilder.Append(GetBackupStatusText());
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(Environment.NewLine);
 

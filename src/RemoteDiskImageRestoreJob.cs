@@ -240,6 +240,6 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
     }
 
     protected override string GetEventLogMessage() {
-        return DiskImageRestore.BuildReport(Plan(), Status3(), Label());
+        return DiskImageRestore.BuildReport(Plan(), Status3(), GetBackupStatusText());
     }
 }

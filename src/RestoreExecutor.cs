@@ -75,10 +75,10 @@ internal class RestoreExecutor : CloudRestoreEngine
                     EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)Transfer.AccountConnection).PathForShareConnect);
                 } 
 
-                // FinishImport returning true sends the run down the path that restores from
+                // IsStartDeferred returning true sends the run down the path that restores from
                 // recorded download results. Each entry is matched to the newest version at or
                 // before its recorded modified date.
-                if (FinishImport())
+                if (IsStartDeferred())
                 {
                     var pcbmDatas = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.Download, true, false, true, DateTime.MinValue, null);
                     var backupHistoryList = new List<BackupVersionBase>();
@@ -708,7 +708,7 @@ internal class RestoreExecutor : CloudRestoreEngine
             return;
 
         var backupStatistics = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
-        Notify(backupStatistics);
+        FillWebNotification(backupStatistics);
         backupStatistics.FilesCopied = Status3().TotalUploadedFileCount;
         backupStatistics.FilesFailed = Status3().TotalFailedFileCount;
         backupStatistics.FilesScanned = Status3().TotalScannedFileCount;
@@ -805,7 +805,7 @@ internal class RestoreExecutor : CloudRestoreEngine
         sb.Append(Environment.NewLine);
 
         sb.Append("Errors: ");
-        sb.Append(Label());
+        sb.Append(GetBackupStatusText());
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
 
@@ -933,8 +933,8 @@ internal class RestoreExecutor : CloudRestoreEngine
             PlanName = Plan().Name,
             BuildVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
             ComputerName = Environment.MachineName,
-            DateStart = SizeFormatter.GetDateTimeAsInt(UpdateTrackerPlan()),
-            Duration = SizeFormatter.GetTimeSpanAsInt(DateTime.Now.Subtract(UpdateTrackerPlan())),
+            DateStart = SizeFormatter.GetDateTimeAsInt(GetLastNotificationTime()),
+            Duration = SizeFormatter.GetTimeSpanAsInt(DateTime.Now.Subtract(GetLastNotificationTime())),
             Error = Status3().Error == null ? string.Empty : Status3().Error.ToString(),
             Result = Status3().Mode.ToString(),
             DataCopied = Status3().TotalUploadedFileSize,
@@ -943,7 +943,7 @@ internal class RestoreExecutor : CloudRestoreEngine
             FilesFailed = new List<BaseBackupTask.ReportInfoErrorJson>()
         };
 
-        var results = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, UpdateTrackerPlan(), null);
+        var results = ErrorReporter.GetBackedUpFileData(Plan().ID, OperationTypes.All, false, true, false, GetLastNotificationTime(), null);
 
         var accountInfo = Transfer.AccountConnection.DisplayName;
         reportDownload.AccountName = accountInfo;

@@ -916,7 +916,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         }
 
         WebService.BackupNotificationSQLServer notification = new WebService.BackupNotificationSQLServer();
-        this.Notify(notification);
+        this.FillWebNotification(notification);
         notification.Databases = databaseInfos.ToArray();
         notification.DatabasesCopied = Status3().UploadedDatabaseCount;
         notification.DatabasesFailed = Status3().TotalFailedFileCount;
@@ -1007,7 +1007,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.StorageCaption());
-        sb.Append(Label());
+        sb.Append(GetBackupStatusText());
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);

@@ -378,7 +378,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
 
   protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
   {
-    var historyCleaner = new RetentionListBuilder(retentionPolicy, Counter, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, ((BackupRunner2)this).EnsureCounters());
+    var historyCleaner = new RetentionListBuilder(retentionPolicy, Counter, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, GetPlanMutex());
     historyCleaner.SetCancelable(CancelToken);
     return base.CollectDeleteItems(historyCleaner);
   }
@@ -537,7 +537,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
   {
     WebService.BackupNotificationSystemImage notify = new WebService.BackupNotificationSystemImage();
 
-    Notify(notify);
+    FillWebNotification(notify);
 
     switch (_backupSystemImagePlan.SystemImageBackupKind)
     {
@@ -635,7 +635,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
     notificationMessage.Append(Environment.NewLine);
 
     notificationMessage.Append(Messages.EmailBodyResultState());
-    notificationMessage.Append(Label());
+    notificationMessage.Append(GetBackupStatusText());
     notificationMessage.Append(Environment.NewLine);
     notificationMessage.Append(Environment.NewLine);
 

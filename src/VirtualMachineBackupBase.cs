@@ -474,7 +474,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
         BackupNotificationVMWare
             notification = new BackupNotificationVMWare();
-        this.Notify(notification);
+        this.FillWebNotification(notification);
         notification.Machines = machines.ToArray();
         notification.HostName = this.GetHostName();
         notification.DatabasesCopied = succeededCount;
@@ -611,7 +611,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
 
         sb.Append(LocalizedStrings.Messages.cI());
-        sb.Append(this.Label());
+        sb.Append(this.GetBackupStatusText());
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
 
