@@ -69,7 +69,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// </summary>
     protected abstract BackupFileUploader CreateScanner();
 
-    public new virtual void IsBackupSuccessful()
+    public virtual void CleanupAfterScan()
     {
     }
 
@@ -477,7 +477,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // alone.
         if (InterruptedReason == EngineInterruptedReason.None && !uploadHistoryOnly)
         {
-            GetWebBackupStatus();
+            DeleteOldVersions();
         }
     }
 
@@ -505,10 +505,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     {
         if (IsRealTime())
         {
-            // Real-time runs call GetGfsJob and GetWebStorageProvider. Both throw
+            // Real-time runs call StartRealTimeWatch and RunRealTimeLoop. Both throw
             // NotSupportedException here, so a subclass that can run in real time must override
             // both.
-            GetGfsJob();
+            StartRealTimeWatch();
         }
 
         if (InterruptedReason == EngineInterruptedReason.None)
@@ -566,7 +566,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 Status3().FailedFileCount += ActiveScanner.GetSkippedCount();
                 // The constructor cleared SearchFinished; it becomes true only after Scan returns.
                 Status3().SearchFinished = true;
-                OnScanStarted();
+                OnScanCompleted();
 
                 // Plan settings are uploaded only by uninterrupted runs where
                 // ShouldSavePlanInCloud holds. They go through a separate uploader that is
@@ -639,7 +639,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             finally
             {
                 // Runs whether Scan returned or threw. It does nothing here unless overridden.
-                IsBackupSuccessful();
+                CleanupAfterScan();
             }
 
             Logger.Info((object)Messages.ScanFinished());
@@ -663,7 +663,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         if (IsRealTime())
         {
-            GetWebStorageProvider();
+            RunRealTimeLoop();
         }
 
         // The description is cleared at the end of every RunBackup call, including interrupted
@@ -684,17 +684,17 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// <summary>
     /// Throws unless overridden. It is only called when IsRealTime holds.
     /// </summary>
-    protected new virtual void GetGfsJob()
+    protected virtual void StartRealTimeWatch()
     {
         throw new NotSupportedException();
     }
 
-    protected new virtual void GetWebStorageProvider()
+    protected virtual void RunRealTimeLoop()
     {
         throw new NotSupportedException();
     }
 
-    protected virtual void OnScanStarted()
+    protected virtual void OnScanCompleted()
     {
     }
 
@@ -711,7 +711,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     private void ThrottleActiveScanner()
     {
-        base.SaveSettingsFiles(ActiveScanner);
+        base.ThrottleUploader(ActiveScanner);
     }
 
     private void OnBackupServiceInformationMessage(object sender, ProcessEventArgs ex)

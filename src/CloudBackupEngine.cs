@@ -39,7 +39,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected UploadQueue UploadManager;
 	protected bool SizeLimitExceeded;
-	protected readonly BaseBackupPlan Plan5;
+	protected readonly BaseBackupPlan CurrentBackupPlan;
 	protected BackupSession FileSearch;
 	protected BackupFileUploader HybridWorker;
 	protected ImportBackupPlanInfo ImportInfo;
@@ -79,7 +79,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected CloudBackupEngine(BaseBackupPlan aPlan) : base(aPlan)
 	{
-		Plan5 = aPlan;
+		CurrentBackupPlan = aPlan;
 		base.SetStatus(new CopyStatus(aPlan.ID));
 		Status3().SetEngineMode();
 		Status3().Save(ExecutionStatus.Running);
@@ -108,20 +108,20 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	protected internal BackupFileSettings CreateBackupOptions()
 	{
 		BackupFileSettings options = new BackupFileSettings();
-		options.EncryptionKeySize = Plan5.EncryptionKeySize;
-		options.EncryptionAlgorithm = Plan5.EncryptionAlgorithm;
-		options.EncryptionPassword = Plan5.EncryptionPassword;
-		options.UseCompression = Plan5.UseCompression;
-		options.UseEncryption = Plan5.UseEncryption;
-		options.StorageClass = Plan5.StorageClass;
-		options.UseServerSideEncryption = Plan5.UseServerSideEncryption;
-		options.SSEKMSKeyID = Plan5.SSEKMSKeyID;
-		options.UseS3Acceleration = Plan5.UseS3Acceleration;
-		options.ImportSettings = Plan5.ImportSettings;
-		options.UseAzureArchive = Plan5.UseAzureArchive;
-		options.UseAzureCool = Plan5.UseAzureCool;
+		options.EncryptionKeySize = CurrentBackupPlan.EncryptionKeySize;
+		options.EncryptionAlgorithm = CurrentBackupPlan.EncryptionAlgorithm;
+		options.EncryptionPassword = CurrentBackupPlan.EncryptionPassword;
+		options.UseCompression = CurrentBackupPlan.UseCompression;
+		options.UseEncryption = CurrentBackupPlan.UseEncryption;
+		options.StorageClass = CurrentBackupPlan.StorageClass;
+		options.UseServerSideEncryption = CurrentBackupPlan.UseServerSideEncryption;
+		options.SSEKMSKeyID = CurrentBackupPlan.SSEKMSKeyID;
+		options.UseS3Acceleration = CurrentBackupPlan.UseS3Acceleration;
+		options.ImportSettings = CurrentBackupPlan.ImportSettings;
+		options.UseAzureArchive = CurrentBackupPlan.UseAzureArchive;
+		options.UseAzureCool = CurrentBackupPlan.UseAzureCool;
 
-		var fullSchedule = Plan5 as IFullSchedule;
+		var fullSchedule = CurrentBackupPlan as IFullSchedule;
 		if (fullSchedule != null)
 		{
 			options.ForceFullApplyDiffSizeCondition = fullSchedule.ForceFullApplyDiffSizeCondition;
@@ -204,7 +204,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		base.Dispose();
 	}
 
-	protected virtual EngineErrorTracker CreateCounters()
+	protected virtual EngineErrorTracker CreateErrorTracker()
 	{
 		return new EngineErrorTracker();
 	}
@@ -213,11 +213,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	/// Counters are built lazily, once, from the items already processed. A failure while replaying
 	/// is logged and leaves the tracker partly filled.
 	/// </summary>
-	protected EngineErrorTracker EnsureCounters()
+	protected EngineErrorTracker EnsureErrorTracker()
 	{
 		if (errorTracker == null)
 		{
-			errorTracker = CreateCounters();
+			errorTracker = CreateErrorTracker();
 
 			try
 			{
@@ -338,7 +338,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			return ExecutionStatus.Failed;
 		}
 
-		EnsureCounters();
+		EnsureErrorTracker();
 
 		if (errorTracker.FailedCount > 0)
 		{
@@ -452,9 +452,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	protected bool IgnoresPathNotFound()
 	{
 		bool useIgnoreErrorsOnPathNotFound = false;
-		if (Plan5 is Plan)
+		if (CurrentBackupPlan is Plan)
 		{
-			useIgnoreErrorsOnPathNotFound = ((Plan)Plan5).UseIgnoreErrorsOnPathNotFound;
+			useIgnoreErrorsOnPathNotFound = ((Plan)CurrentBackupPlan).UseIgnoreErrorsOnPathNotFound;
 		}
 		return useIgnoreErrorsOnPathNotFound;
 	}
@@ -598,20 +598,20 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected bool ProcessSnowballImport(ref bool isSearch, ref bool isUpload)
 	{
-		if (!EnvironmentInfo.IsManagedMode() && EnvironmentInfo.IsImportEnabled() && Plan5.ImportSettings != null)
+		if (!EnvironmentInfo.IsManagedMode() && EnvironmentInfo.IsImportEnabled() && CurrentBackupPlan.ImportSettings != null)
 		{
 			Logger.Info(Messages.SearchImportSettings());
 			ImportInfo = new ImportBackupPlanInfo();
 			ImportInfo.IsAWSUsed = true;
-			ImportInfo.JobID = Plan5.ImportSettings.JobID;
+			ImportInfo.JobID = CurrentBackupPlan.ImportSettings.JobID;
 
-			Logger.Debug(Messages.ImportSettingsJobType(), Plan5.ImportSettings.ImportType);
+			Logger.Debug(Messages.ImportSettingsJobType(), CurrentBackupPlan.ImportSettings.ImportType);
 
-			if (Plan5.ImportSettings.ImportType == ImportExportType.Snowball
-				|| Plan5.ImportSettings.ImportType == ImportExportType.SnowballEdge)
+			if (CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.Snowball
+				|| CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.SnowballEdge)
 			{
 				ImportJobProgressStatuses progressStatus = ImportJobProgressStatuses.NotStarted;
-				ImportStatus status = SqliteDatabaseAccessor.BaseDatabaseUtil.GetImportStatus(Plan5.ImportSettings.JobID);
+				ImportStatus status = SqliteDatabaseAccessor.BaseDatabaseUtil.GetImportStatus(CurrentBackupPlan.ImportSettings.JobID);
 				ImportBackupPlanStatuses uploadingStatus = ImportBackupPlanStatuses.Done;
 				// Statuses before or during upload are treated as Done for the plan status. Other
 				// statuses are converted from the stored import status.
@@ -635,16 +635,16 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					status == ImportStatus.Pending ||
 					status == ImportStatus.Stopped)
 				{
-					if (Plan5.ImportSettings.ImportType == ImportExportType.Snowball)
+					if (CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.Snowball)
 					{
 						Logger.Info(Messages.StartingSnowballing());
-						((S3Connection)Plan().GetActualConnection()).SnowballStart(Plan5.ImportSettings, CancelToken);
+						((S3Connection)Plan().GetActualConnection()).SnowballStart(CurrentBackupPlan.ImportSettings, CancelToken);
 					}
 					else
 					{
 						Logger.Info(Messages.ConnectingSnowballDevice());
 						S3CommonConnection deviceConnection = (S3CommonConnection)Connection2;
-						deviceConnection.ServicePoint = Plan5.ImportSettings.ServicePoint;
+						deviceConnection.ServicePoint = CurrentBackupPlan.ImportSettings.ServicePoint;
 						deviceConnection.UseSSL = false;
 						// An Edge device is reached over plain HTTP with path-style requests and
 						// signature version 4.
@@ -670,12 +670,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			}
 			else
 			{
-				ImportStatus diskStatus = SqliteDatabaseAccessor.BaseDatabaseUtil.GetImportStatus(Plan5.ImportSettings.JobID);
+				ImportStatus diskStatus = SqliteDatabaseAccessor.BaseDatabaseUtil.GetImportStatus(CurrentBackupPlan.ImportSettings.JobID);
 				ImportInfo.ImportBackupPlanStatus = SizeFormatter.Convert(diskStatus);
 
 				if (diskStatus == ImportStatus.Completed)
 				{
-					GetStatusResult jobStatus = ((S3Connection)Plan().GetActualConnection()).GetImportJobStatus(Plan5.ImportSettings.JobID);
+					GetStatusResult jobStatus = ((S3Connection)Plan().GetActualConnection()).GetImportJobStatus(CurrentBackupPlan.ImportSettings.JobID);
 					ImportInfo.JobCreationDate = jobStatus.CreationDate;
 					ImportInfo.ImportDeviceLocationStatus = SizeFormatter.Convert(jobStatus.LocationCode);
 					ImportInfo.ImportJobProgressStatus = SizeFormatter.Convert(jobStatus.ProgressCode);
@@ -697,8 +697,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 						// A finished or expired job has its import record deleted and marked
 						// manually completed, so later runs treat the plan as a normal backup.
-						SqliteDatabaseAccessor.BaseDatabaseUtil.DeleteImport(Plan5.ImportSettings.JobID);
-						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.ManuallyCompleted);
+						SqliteDatabaseAccessor.BaseDatabaseUtil.DeleteImport(CurrentBackupPlan.ImportSettings.JobID);
+						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.ManuallyCompleted);
 					}
 					else
 					{
@@ -722,19 +722,19 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	public void UpdateTrackerPlan()
 	{
-		((PlanTracker)Counter).UpdatePlan(Plan5);
+		((PlanTracker)Counter).UpdatePlan(CurrentBackupPlan);
 	}
 
 	public void FinishImport()
 	{
 		Logger.Info(Messages.StopImportJobs());
 
-		if (EnvironmentInfo.IsImportEnabled() && Plan5.ImportSettings != null)
+		if (EnvironmentInfo.IsImportEnabled() && CurrentBackupPlan.ImportSettings != null)
 		{
-			if (Plan5.ImportSettings.ImportType == ImportExportType.Snowball ||
-				Plan5.ImportSettings.ImportType == ImportExportType.SnowballEdge)
+			if (CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.Snowball ||
+				CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.SnowballEdge)
 			{
-				ImportStatus status = SqliteDatabaseAccessor.BaseDatabaseUtil.GetImportStatus(Plan5.ImportSettings.JobID);
+				ImportStatus status = SqliteDatabaseAccessor.BaseDatabaseUtil.GetImportStatus(CurrentBackupPlan.ImportSettings.JobID);
 
 				if (status == ImportStatus.Created ||
 					status == ImportStatus.Pending ||
@@ -748,7 +748,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 						InterruptedReason,
 						Status3().Error == null ? Messages.EmptyText() : Status3().Error.Message);
 
-					if (Plan5.ImportSettings.ImportType == ImportExportType.Snowball)
+					if (CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.Snowball)
 					{
 						((S3Connection)Plan().GetActualConnection()).SnowballStop(CancelToken);
 					}
@@ -760,12 +760,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					{
 						if (Status3().UploadedFileCount > 0 && Status3().FailedFileCount > 0)
 						{
-							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Stopped);
+							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Stopped);
 							InterruptedReason = EngineInterruptedReason.ImportError;
 						}
 						else if (Status3().UploadedFileCount > 0 && Status3().Error == null)
 						{
-							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Completed);
+							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Completed);
 						}
 						else
 						{
@@ -786,9 +786,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					}
 					else if (Status3().UploadedFileCount > 0)
 					{
-						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.ManuallyCompleted);
-						SqliteDatabaseAccessor.BaseDatabaseUtil.DeleteImport(Plan5.ImportSettings.JobID);
-						Plan5.ImportSettings = null;
+						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.ManuallyCompleted);
+						SqliteDatabaseAccessor.BaseDatabaseUtil.DeleteImport(CurrentBackupPlan.ImportSettings.JobID);
+						CurrentBackupPlan.ImportSettings = null;
 					}
 				}
 			}
@@ -798,12 +798,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				{
 					if (Status3().UploadedFileCount > 0 && Status3().FailedFileCount > 0)
 					{
-						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Stopped);
+						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Stopped);
 						InterruptedReason = EngineInterruptedReason.ImportError;
 					}
 					else if (Status3().UploadedFileCount > 0)
 					{
-						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ImportSettings.JobID, ImportStatus.Completed);
+						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Completed);
 					}
 					else
 					{
@@ -816,8 +816,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				if (Status3().UploadedFileCount > 0)
 				{
 					Logger.Info(Messages.ReadImportJobStatus());
-					GetStatusResult result = ((S3Connection)Connection2).GetImportJobStatus(Plan5.ImportSettings.JobID);
-					string signatureFile = BackupPathHelper.Combine(Plan5.ImportSettings.DevicePath, Messages.SignatureFileName());
+					GetStatusResult result = ((S3Connection)Connection2).GetImportJobStatus(CurrentBackupPlan.ImportSettings.JobID);
+					string signatureFile = BackupPathHelper.Combine(CurrentBackupPlan.ImportSettings.DevicePath, Messages.SignatureFileName());
 					DiskFileManager.WriteWithoutBom(signatureFile, result.SignatureFileContents);
 				}
 			}
@@ -825,7 +825,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			if (ImportInProgress)
 			{
 				Logger.Debug(Messages.UpdateDescription());
-				Status3().Description = Plan5.GetImportStatusDescription();
+				Status3().Description = CurrentBackupPlan.GetImportStatusDescription();
 			}
 		}
 
@@ -837,7 +837,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		Status3().Save(ExecutionStatus.Running);
 
 		// A run id of 0 means no export run was stored for this job.
-		int exportJobID = SqliteDatabaseAccessor.BaseDatabaseUtil.GetRunId(Plan5.ImportSettings.JobID);
+		int exportJobID = SqliteDatabaseAccessor.BaseDatabaseUtil.GetRunId(CurrentBackupPlan.ImportSettings.JobID);
 
 		if (exportJobID == 0)
 		{
@@ -1049,7 +1049,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			if (sourceConnection == null)
 			{
-				throw new Exception(string.Format(Messages.ConnectionNotFound(), Plan5.ConnectionID));
+				throw new Exception(string.Format(Messages.ConnectionNotFound(), CurrentBackupPlan.ConnectionID));
 			}
 
 			sourceConnection.SetCloudOptions();
@@ -1072,7 +1072,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			if (destConnection == null)
 			{
-				throw new Exception(string.Format(Messages.HybridConnectionNotFound(), Plan5.HybridID));
+				throw new Exception(string.Format(Messages.HybridConnectionNotFound(), CurrentBackupPlan.HybridID));
 			}
 
 			StorageServer destServer = destConnection.GetServer();
@@ -1088,7 +1088,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			HybridWorker = CreateHybridCopyUploader(sourceConnection, destConnection);
 			HybridWorker.SetSpaceLimit(HybridSpaceAvailable);
 			HybridWorker.AddItemFoundHandler(hybridWorker_FileFound);
-			UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(HybridWorker));
+			UploadManager.AddItemProcessedHandler((sender, e) => ThrottleUploader(HybridWorker));
 
 			((HybridCopyUploader)HybridWorker).StartFailed(aHybridFailedList);
 
@@ -1121,7 +1121,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		}
 	}
 
-	protected new void IsLicenseBypassedState()
+	protected void RunHybridCopy()
 	{
 		try
 		{
@@ -1131,7 +1131,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				if (sourceConnection == null)
 				{
-					throw new Exception(string.Format(Messages.ConnectionNotFound(), Plan5.ConnectionID));
+					throw new Exception(string.Format(Messages.ConnectionNotFound(), CurrentBackupPlan.ConnectionID));
 				}
 
 				sourceConnection.SetCloudOptions();
@@ -1154,20 +1154,20 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				BandwidthMonitor.SavePlanSettings(bandSettingsMonitoring);
 
-				int planRun = SqliteDatabaseAccessor.BaseDatabaseUtil.GetRunId(Plan5.ID.ToString());
+				int planRun = SqliteDatabaseAccessor.BaseDatabaseUtil.GetRunId(CurrentBackupPlan.ID.ToString());
 
 				if (planRun == 0)
 				{
-					throw new Exception(string.Format(Messages.BackupRunNotFound(), Plan5.ID));
+					throw new Exception(string.Format(Messages.BackupRunNotFound(), CurrentBackupPlan.ID));
 				}
 
-				SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(Plan5.ID.ToString(), ImportStatus.InDownload);
+				SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ID.ToString(), ImportStatus.InDownload);
 
 				BaseConnection destConnection = Plan().GetActualConnection();
 
 				if (destConnection == null)
 				{
-					throw new Exception(string.Format(Messages.HybridConnectionNotFound(), Plan5.HybridID));
+					throw new Exception(string.Format(Messages.HybridConnectionNotFound(), CurrentBackupPlan.HybridID));
 				}
 
 				StorageServer destServer = destConnection.GetServer();
@@ -1390,13 +1390,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				if (UploadManager == null)
 				{
-					UploadManager = new PlanUploadSession(Plan5.ID, Counter, Status3(), false);
+					UploadManager = new PlanUploadSession(CurrentBackupPlan.ID, Counter, Status3(), false);
 				}
 
 				HybridWorker = CreateHybridUploader(sourceConnection, items);
 				HybridWorker.SetSpaceLimit(HybridSpaceAvailable);
 				HybridWorker.AddItemFoundHandler(hybridWorker_FileFound);
-				UploadManager.AddItemProcessedHandler((sender, e) => SaveSettingsFiles(HybridWorker));
+				UploadManager.AddItemProcessedHandler((sender, e) => ThrottleUploader(HybridWorker));
 
 				HybridWorker.Start(items, new PlanItems(), Plan().ID);
 
@@ -1433,7 +1433,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		Logger.Trace(Messages.ItemFound(), e.Params.Path);
 		CheckFileSizeLimit(e.Params);
-		SaveSettingsFiles(sender as BackupFileUploader);
+		ThrottleUploader(sender as BackupFileUploader);
 	}
 
 	protected HistoryComparer CreateSearchOptions(BaseConnection connection, bool calculateCheckSum = true, bool includeHybrid = false)
@@ -1467,8 +1467,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		backupSettings.UseFastNtfsScan = false;
 		backupSettings.UseCompression = false;
 		backupSettings.UseEncryption = false;
-		if (Plan5 is Plan)
-			backupSettings.ReBackupModifiedSinceUTC = ((Plan)Plan5).ReBackupModifiedSinceUTC;
+		if (CurrentBackupPlan is Plan)
+			backupSettings.ReBackupModifiedSinceUTC = ((Plan)CurrentBackupPlan).ReBackupModifiedSinceUTC;
 		sourceConnection.SetBackupOptions(true, backupSettings);
 
 		HybridFileIndex hybridIndex = new HybridFileIndex(backupSettings, Transfer, comparer, Plan().ID, CancelToken);
@@ -1539,7 +1539,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			HistoryComparer options = CreateSearchOptions(hybridConnection, Transfer.CalculateChecksum, true);
 			int hybridMaxConnections = Counter.GetMaxConnection(hybridConnection);
 			Counter.SetMaxConnectionNumber(hybridMaxConnections);
-			items = GetDeleteCommands(options, (RetentionPolicy)Plan5);
+			items = GetDeleteCommands(options, (RetentionPolicy)CurrentBackupPlan);
 			Logger.Trace(Messages.DeleteCommandsCount(), items.Count);
 		}
 		finally
@@ -1598,7 +1598,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		((PlanTracker)Counter).SendInfo(message);
 	}
 
-	protected new void GetWebBackupStatus()
+	protected void DeleteOldVersions()
 	{
 		Status3().FilesToDeleteCount = 0;
 		Status3().DeletedFileCount = 0;
@@ -1625,7 +1625,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				using (ProcessingArgs deleteArgs = base.CreateTransfer(Counter, true))
 				{
 					// GFS plans skip preparing version deletes.
-					if (!Plan5.IsGFS)
+					if (!CurrentBackupPlan.IsGFS)
 					{
 						PrepareDeletes(deleteArgs);
 					}
@@ -1838,7 +1838,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		base.WaitIfPaused(Messages.DeletingFiles());
 	}
 
-	protected void SaveSettingsFiles(BackupFileUploader aUploader)
+	protected void ThrottleUploader(BackupFileUploader aUploader)
 	{
 		if (InterruptedReason == EngineInterruptedReason.None)
 		{
@@ -1885,7 +1885,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		// SingleOrDefault throws if two jobs share the selected name. No match gives the
 		// GfsJobNotFound error.
-		GFSJob job = Plan5.Jobs.SingleOrDefault(IsSelectedJob);
+		GFSJob job = CurrentBackupPlan.Jobs.SingleOrDefault(IsSelectedJob);
 
 		if (job == null)
 		{
@@ -1895,11 +1895,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return job;
 	}
 
-	protected virtual FileIndex CreateFileBackup(IBackupFileSettings aSettings, AccountContext aContext, Guid aPlanId, ICancelable aCancel)
+	protected virtual FileIndex CreateFileIndex(IBackupFileSettings aSettings, AccountContext aContext, Guid aPlanId, ICancelable aCancel)
 	{
 		FileIndex index = null;
 
-		if (Plan5.IsGFS)
+		if (CurrentBackupPlan.IsGFS)
 		{
 			index = new ArchiveFileIndex(aSettings, (BackupStoreProvider)aContext, ((GfsArchiveStore)aContext).JobName, ((GfsArchiveStore)aContext).BunchName, aCancel);
 		}
@@ -1911,11 +1911,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		return index;
 	}
 
-	protected internal new AccountContext GetWebStorageProvider()
+	protected internal AccountContext GetBackupStore()
 	{
-		if (Plan5.IsGFS)
+		if (CurrentBackupPlan.IsGFS)
 		{
-			return archiveStore ?? (archiveStore = new GfsArchiveStore(Transfer, GfsJobName, Plan5.GetBunchName()));
+			return archiveStore ?? (archiveStore = new GfsArchiveStore(Transfer, GfsJobName, CurrentBackupPlan.GetBunchName()));
 		}
 
 		return Transfer;

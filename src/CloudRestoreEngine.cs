@@ -23,7 +23,7 @@ using TorbeRo.S3Client.Data;
 abstract class CloudRestoreEngine : BackupRunner2
 {
     protected readonly CancellationState CancelSource = new CancelableHandle();
-    protected readonly BaseRestorePlan Plan3;
+    protected readonly BaseRestorePlan CurrentRestorePlan;
     protected BlockLevelUploader Runner;
 
     #region Constructor
@@ -31,7 +31,7 @@ abstract class CloudRestoreEngine : BackupRunner2
     protected CloudRestoreEngine(BaseRestorePlan plan)
         : base(plan)
     {
-        Plan3 = plan;
+        CurrentRestorePlan = plan;
         SetStatus(new CopyStatus(plan.ID));
         Status3().SetEngineMode();
         Status3().Save(ExecutionStatus.Initializing);
@@ -42,13 +42,13 @@ abstract class CloudRestoreEngine : BackupRunner2
         base.InitializeRun();
         // The password is set here only when encryption is on and the plan syncs before running;
         // otherwise decryption relies on the password handed to the runner.
-        if (Plan3.UseEncryption && Plan3.SyncBeforeRun)
-            EncryptionKeyStore.SetPassword(Plan3.EncryptionPassword);
+        if (CurrentRestorePlan.UseEncryption && CurrentRestorePlan.SyncBeforeRun)
+            EncryptionKeyStore.SetPassword(CurrentRestorePlan.EncryptionPassword);
 
         // Retrieval tier and rehydrate priority must be in place before any transfer starts; for
         // enterprise editions they come from the account limits set in CheckLicenseAndAccount.
-        Connection2.SetRestoreOptions(Plan3.LimitRestore, Plan3.GlacierRestoreTier);
-        AzureOptions.Instance.RehydratePriority = Plan3.RehydratePriority;
+        Connection2.SetRestoreOptions(CurrentRestorePlan.LimitRestore, CurrentRestorePlan.GlacierRestoreTier);
+        AzureOptions.Instance.RehydratePriority = CurrentRestorePlan.RehydratePriority;
         // Enterprise SG connections get 10% headroom over the restore quota: with a limit of 100
         // GB the run is refused only once more than 110 GB has been used.
         if (EnvironmentInfo.IsEnterpriseEdition && Connection2 is SGConnection &&
@@ -99,10 +99,10 @@ abstract class CloudRestoreEngine : BackupRunner2
 
         // A plan marked to clear its status is removed only when the run ended in the Stopped
         // mode, after the runner and base resources are disposed.
-        if (Plan3.DeletePlan == DeletePlan.ClearStatus && Status3().Mode == ExecutionStatus.Stopped)
+        if (CurrentRestorePlan.DeletePlan == DeletePlan.ClearStatus && Status3().Mode == ExecutionStatus.Stopped)
         {
             Logger.Info(LocalizedStrings.Messages.RestorePlanDeleted());
-            LicenseValidator.RemovePlan(Plan3);
+            LicenseValidator.RemovePlan(CurrentRestorePlan);
         }
     }
 
@@ -120,14 +120,14 @@ abstract class CloudRestoreEngine : BackupRunner2
         {
             Runner = new BlockLevelUploader(Plan().ID, Plan().GetActualConnection());
 
-            if (Plan3 is RestorePlan)
-                Runner.RestoreNTFSPermissions = ((RestorePlan) Plan3).RestoreNTFSPermissions;
+            if (CurrentRestorePlan is RestorePlan)
+                Runner.RestoreNTFSPermissions = ((RestorePlan) CurrentRestorePlan).RestoreNTFSPermissions;
 
             Runner.SetFileAttributesFilter(Status3());
-            Runner.DecryptionPassword = Plan3.EncryptionPassword;
+            Runner.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
             // The password is also written to the shared advanced options, so later readers of
             // those options see this plan's password.
-            AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+            AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
         }
         return Runner;
     }
@@ -260,13 +260,13 @@ abstract class CloudRestoreEngine : BackupRunner2
     {
         // With history enabled the base preparation is used; otherwise the storage listing is read
         // directly under the restore source prefix.
-        if (Plan3.UseHistory)
+        if (CurrentRestorePlan.UseHistory)
         {
             base.PrepareBackup();
             return;
         }
         BaseConnection conn = Plan().GetActualConnection();
-        conn.BackupPath = Plan3.RestoreSourcePrefix;
+        conn.BackupPath = CurrentRestorePlan.RestoreSourcePrefix;
         Transfer = new HistoryComparer(conn, false, true);
         Transfer.IncludeAccountId = true;
         Transfer.IncludeBackupId = true;
@@ -288,18 +288,18 @@ abstract class CloudRestoreEngine : BackupRunner2
         {
             // Restore is limited only for one-tier accounts; an unlisted restore type leaves the
             // plan's existing tier as it was.
-            Plan3.LimitRestore = Limits.GlacierRestoreType == GlacierRestoreType.OneTier;
+            CurrentRestorePlan.LimitRestore = Limits.GlacierRestoreType == GlacierRestoreType.OneTier;
 
             switch (Limits.GlacierRestoreType)
             {
                 case GlacierRestoreType.Expedited:
-                    Plan3.GlacierRestoreTier = GlacierRestoreTiers.Expedited;
+                    CurrentRestorePlan.GlacierRestoreTier = GlacierRestoreTiers.Expedited;
                     break;
                 case GlacierRestoreType.Bulk:
-                    Plan3.GlacierRestoreTier = GlacierRestoreTiers.Bulk;
+                    CurrentRestorePlan.GlacierRestoreTier = GlacierRestoreTiers.Bulk;
                     break;
                 case GlacierRestoreType.Standard:
-                    Plan3.GlacierRestoreTier = GlacierRestoreTiers.Standard;
+                    CurrentRestorePlan.GlacierRestoreTier = GlacierRestoreTiers.Standard;
                     break;
             }
         }

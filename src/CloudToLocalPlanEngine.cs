@@ -200,8 +200,8 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
 
     protected override ExecutionStatus ResolveFinalStatus(bool catchErrors, out BaseError out_error)
     {
-        // The cast holds because CreateCounters always returns an ArchiveErrorCounter.
-        ArchiveErrorCounter counter = (ArchiveErrorCounter)EnsureCounters();
+        // The cast holds because CreateErrorTracker always returns an ArchiveErrorCounter.
+        ArchiveErrorCounter counter = (ArchiveErrorCounter)EnsureErrorTracker();
         int invalidKeyFileCount = counter.InvalidKeyCount; 
         int restoreRequiredFileCount = counter.RestoreRequiredCount;
         
@@ -231,7 +231,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         }
     }
 
-    protected override EngineErrorTracker CreateCounters()
+    protected override EngineErrorTracker CreateErrorTracker()
     {
         return new ArchiveErrorCounter();
     }

@@ -168,7 +168,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             UploadToS3(sharedFolderPath, cloudVMBackupEC2Data);
             Cleanup();
 
-            GetWebBackupStatus();
+            DeleteOldVersions();
         }
         finally
         {

@@ -63,7 +63,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		m_ec2RestoreData = GetEC2BackupInfo();
 		// The decryption password is placed in the global settings before the metafile download,
 		// which may need it.
-		AppHost.GetInstance().GetSettings().AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+		AppHost.GetInstance().GetSettings().AdvancedOptions.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
 
 		Runner.SetDownloadWithRetry(true);
 

@@ -115,7 +115,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 
 	private BackupPlan DatabaseRestorePlan
 	{
-		get { return (BackupPlan)Plan3; }
+		get { return (BackupPlan)CurrentRestorePlan; }
 	}
 
 	#endregion
@@ -584,7 +584,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
     /// </summary>
     protected override void RunBackupWork()
     {
-        AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+        AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
         var databasePlan = DatabaseRestorePlan as RestoreDatabasePlan;
         InstanceHistory history = HistoryStore.Create(Connection2, true).GetInstanceHistory(DatabaseRestorePlan.InstanceName);
         HistoryDatabase versions = SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, false);
@@ -599,7 +599,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
             try
             {
                 DatabaseHistory databaseHistory = history.GetDatabaseHistory(database.DatabaseName);
-                entry.Files.AddRange(GetChain(databaseHistory == null ? new List<HistoryEntry>() : databaseHistory.FullHistory, Plan3.PointInTime == DateTime.MinValue ? DateTime.MaxValue : Plan3.PointInTime));
+                entry.Files.AddRange(GetChain(databaseHistory == null ? new List<HistoryEntry>() : databaseHistory.FullHistory, CurrentRestorePlan.PointInTime == DateTime.MinValue ? DateTime.MaxValue : CurrentRestorePlan.PointInTime));
                 if (entry.Files.Count == 0)
                 {
                     throw new InvalidOperationException(string.Format(Resources.strErrorDatabaseNotFound, database.DatabaseName));

@@ -178,7 +178,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             var oldData = diskImageBackupData;
             diskImageBackupData = new DiskImageBackupData();
 
-            IsLicenseBypassedState();
+            RunHybridCopy();
 
 			diskImageBackupData.Encrypted = oldData.Encrypted;
 			diskImageBackupData.Compressed = oldData.Compressed;
@@ -187,7 +187,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 		if (InterruptedReason == EngineInterruptedReason.None && !hasRestart)
 		{
-			GetWebBackupStatus();
+			DeleteOldVersions();
 		}
 	}
 
@@ -336,7 +336,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				// Uploads are stopped while settings files are queued, then restarted and awaited
 				// so they finish before the run ends.
 				UploadManager.Stop();
-				SaveSettingsFiles(FileSearch);
+				ThrottleUploader(FileSearch);
 				ThrowIfInterrupted();
 				UploadManager.Start();
 				UploadManager.WaitForCompletion();

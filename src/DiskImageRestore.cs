@@ -110,14 +110,14 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         this.backupData = LoadBackupData();
 
-        AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+        AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
 
         Runner.SetDownloadWithRetry(true);
 
         // Block-level backups restore through BlockLevelRestoreOperation, which uses the
         // decryption password and the lost-revision policy. Other backups restore whole files.
         DiskRestorer restorer = (backupData.BlockLevelBackup)
-            ? (DiskRestorer)new BlockLevelRestoreOperation(this.Transfer, this.backupData, this.Counter, this.Connection2, new EncryptionKeyProvider(Plan3.EncryptionPassword), DiskImagePlan.SkipLostRevisions, this.CancelToken, false)
+            ? (DiskRestorer)new BlockLevelRestoreOperation(this.Transfer, this.backupData, this.Counter, this.Connection2, new EncryptionKeyProvider(CurrentRestorePlan.EncryptionPassword), DiskImagePlan.SkipLostRevisions, this.CancelToken, false)
             : (DiskRestorer)new FileRestoreJob(this.Transfer, this.backupData, this.Connection2, this.CancelToken);
 
         OnBeforeRestore();

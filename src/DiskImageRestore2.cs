@@ -64,7 +64,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		}
 		ErrorReporter.OpenHistory();
 		backupData = LoadDiskImageMetadata();
-		AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = Plan3.EncryptionPassword;
+		AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
 		DiskRestorer restorer;
 		// The backup metadata decides how volume data is read back: a file-level job, or a
 		// block-level operation that also takes the encryption key and the lost-revision setting.
@@ -74,7 +74,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		}
 		else
 		{
-			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(Plan3.EncryptionPassword), plan.SkipLostRevisions, CancelToken, true);
+			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(CurrentRestorePlan.EncryptionPassword), plan.SkipLostRevisions, CancelToken, true);
 		}
 		Status3().Description = LocalizedStrings.Messages.FC();
 		Status3().Save(ExecutionStatus.Running);

@@ -147,14 +147,14 @@ class ExchangeBackupEngine : CloudBackupEngine
         this.FinishImport();
         if (this.Plan().IsHybrid())
         {
-            this.IsLicenseBypassedState();
+            this.RunHybridCopy();
         }
 
         // All() returns true for an empty list, so an uninterrupted run with no databases still
         // queries the web status. History-only runs never do.
         if (InterruptedReason == EngineInterruptedReason.None && !importInUpload && _backupDatas.All(i => i.Success))
         {
-            GetWebBackupStatus();
+            DeleteOldVersions();
         }
     }
 
@@ -850,7 +850,7 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     protected override void CheckFileSizeLimit(BackupItem item)
     {
-        string logDescription = base.GetImportStatus(this.Plan5);
+        string logDescription = base.GetImportStatus(this.CurrentBackupPlan);
         // The import status is appended to file upload descriptions only when it is non-empty.
         // Other items go straight to the base size check.
         if (item is BackupFileWriter && !string.IsNullOrEmpty(logDescription))

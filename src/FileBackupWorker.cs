@@ -36,7 +36,7 @@ class FileBackupWorker : BaseBackupTask
         get { return Plan; }
     }
 
-    protected override void GetGfsJob()
+    protected override void StartRealTimeWatch()
     {
         Logger.Info(Resources.strObtainingScheduledTasks);
         fileScanner = new FileScanner(BackupPlan);
@@ -61,7 +61,7 @@ class FileBackupWorker : BaseBackupTask
         }
         else
         {
-            fileIndex = CreateFileBackup(BackupPlan, ((CloudBackupEngine)this).GetWebStorageProvider(), Plan.ID, CancelToken);
+            fileIndex = CreateFileIndex(BackupPlan, ((CloudBackupEngine)this).GetBackupStore(), Plan.ID, CancelToken);
         }
 
         session = BackupSession.Create(BackupPlan, Transfer, fileIndex, Plan.ID, IsGfsJobSelected, CancelToken, GetImportStatus(BackupPlan), Status3(), null);
@@ -212,7 +212,7 @@ class FileBackupWorker : BaseBackupTask
         }
     }
 
-    protected override void OnScanStarted()
+    protected override void OnScanCompleted()
     {
         if (BackupPlan.IsArchive || ((BaseBackupPlan)BackupPlan).IsGFS)
         {
@@ -223,7 +223,7 @@ class FileBackupWorker : BaseBackupTask
     /// <summary>
     /// The dedup connection exists only for archive format 3 and above, hence the null check.
     /// </summary>
-    public override void IsBackupSuccessful()
+    public override void CleanupAfterScan()
     {
         if (dedupCache != null)
         {
@@ -247,7 +247,7 @@ class FileBackupWorker : BaseBackupTask
         session.BackupTime = DateTime.Now.ToUniversalTime();
     }
 
-    protected override void GetWebStorageProvider()
+    protected override void RunRealTimeLoop()
     {
         if (fileScanner == null) return;
         // SleepPreventer is disposed before the continuous loop starts, and an error while
@@ -521,7 +521,7 @@ class FileBackupWorker : BaseBackupTask
 
             if (fileScanner.BackupIsComplete)
             {
-                GetWebBackupStatus();
+                DeleteOldVersions();
             }
 
             Status3().UpdateTotalCounters();

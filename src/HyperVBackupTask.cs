@@ -490,11 +490,11 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         FinishImport();
 
         if (Plan().IsHybrid())
-            IsLicenseBypassedState();
+            RunHybridCopy();
 
         // Web status is fetched only for an uninterrupted full backup, not an import-only run.
         if (InterruptedReason == EngineInterruptedReason.None && !importOnly)
-            GetWebBackupStatus();
+            DeleteOldVersions();
     }
 
     private void BackupVirtualMachines(List<string> vmNames)
@@ -574,7 +574,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
     /// </summary>
     protected override void CheckFileSizeLimit(BackupItem item)
     {
-        string status = GetImportStatus(Plan5);
+        string status = GetImportStatus(CurrentBackupPlan);
 
         if (item is BackupFileWriter && !string.IsNullOrEmpty(status))
         {

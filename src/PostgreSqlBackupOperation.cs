@@ -34,7 +34,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	{
 		get
 		{
-			return (BackupPostgreSQLPlan)(Plan5);
+			return (BackupPostgreSQLPlan)(CurrentBackupPlan);
 		}
 	}
 
@@ -236,7 +236,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			if (ShouldSavePlanInCloud())
 			{
-				SaveSettingsFiles(_fileUploader);
+				ThrottleUploader(_fileUploader);
 			}
 
 			UploadManager.SaveHistory();
@@ -342,7 +342,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				Transfer.Close();
 				var list = new List<BrowseItem>();
 
-				IBackupRequest purger = new MBSPurger(PostgreSqlPlan, Counter, Transfer, base.EnsureCounters());
+				IBackupRequest purger = new MBSPurger(PostgreSqlPlan, Counter, Transfer, base.EnsureErrorTracker());
 				purger.GetFilesList(CancelToken);
 				list.AddRange(purger.BackupHistoryFiles);
 

@@ -29,7 +29,7 @@ internal class RestoreExecutor : CloudRestoreEngine
     {
         get
         {
-            return (RestorePlan) Plan3;
+            return (RestorePlan) CurrentRestorePlan;
         }
     }
 

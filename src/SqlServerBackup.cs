@@ -168,13 +168,13 @@ internal class SqlServerBackup : CloudBackupEngine {
         FinishImport();
 
         if (Plan().IsHybrid()) {
-            IsLicenseBypassedState();
+            RunHybridCopy();
         }
 
         // Web status is queried only after a normal, uninterrupted backup run, not after a
         // history-only upload.
         if (InterruptedReason == EngineInterruptedReason.None && !importInUpload) {
-            GetWebBackupStatus();
+            DeleteOldVersions();
         }
     }
 
@@ -612,7 +612,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                 var engine = new BackupEngine(backupOptions, Transfer, Plan().ID, CancelToken);
                 using (BackupFileUploader uploader = BackupSession.Create(backupOptions, Transfer, engine, Plan().ID, false, CancelToken, GetImportStatus(mBackupDatabasePlan), null, null)) {
                     uploader.AddItemHandler((s, args) => CheckFileSizeLimit(args.Params));
-                    SaveSettingsFiles(uploader);
+                    ThrottleUploader(uploader);
                 }
             }
             Status3().Description = string.Empty;
@@ -788,7 +788,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         base.CheckFileSizeLimit(operation);
     }
 
-    protected override EngineErrorTracker CreateCounters() {
+    protected override EngineErrorTracker CreateErrorTracker() {
         return new ErrorCounter();
     }
 
@@ -798,7 +798,7 @@ internal class SqlServerBackup : CloudBackupEngine {
     /// </summary>
     protected override ExecutionStatus ResolveFinalStatus(bool planIsCancelled, out BaseError error) {
         error = null;
-        ErrorCounter counters = (ErrorCounter)EnsureCounters();
+        ErrorCounter counters = (ErrorCounter)EnsureErrorTracker();
         if (databaseNotFound) {
             error = new GeneralError(Resources.strErrorOneOrMoreDatabaseNotFound);
             return ExecutionStatus.Warning;

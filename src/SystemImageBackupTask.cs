@@ -138,7 +138,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
       {
         var systemBackupData = _systemImageBackupData;
         _systemImageBackupData = new SystemImageBackupData();
-        IsLicenseBypassedState();
+        RunHybridCopy();
 
         //restore data from local;
         _systemImageBackupData.Encrypted = systemBackupData.Encrypted;
@@ -149,7 +149,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
       // The web backup status is fetched only after an uninterrupted normal pass. The history
       // re-upload path skips it.
       if (InterruptedReason == EngineInterruptedReason.None && !needRecreateFullIndex)
-        GetWebBackupStatus();
+        DeleteOldVersions();
     }
     catch (OperationCanceledException)
     {

@@ -514,12 +514,12 @@ internal class VmBackupTask : VirtualMachineBackupBase {
 
         FinishImport();
         if (Plan().IsHybrid()) {
-            IsLicenseBypassedState();
+            RunHybridCopy();
         }
 
         // The web status is fetched only after an uninterrupted, non-import run.
         if (InterruptedReason == EngineInterruptedReason.None && !importMode) {
-            GetWebBackupStatus();
+            DeleteOldVersions();
         }
     }
 
@@ -614,7 +614,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         // Plan settings are committed only when the run was not interrupted during the save.
         if (ShouldSavePlanInCloud()) {
             UploadManager.Begin();
-            SaveSettingsFiles(FileSearch);
+            ThrottleUploader(FileSearch);
             if (!IsInterruptedState()) {
                 UploadManager.Commit();
                 UploadManager.Save();
@@ -627,7 +627,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
 
     protected override void CheckFileSizeLimit(BackupItem item) {
         // Files get a storage name only when one is returned.
-        string storageName = GetImportStatus(Plan5);
+        string storageName = GetImportStatus(CurrentBackupPlan);
         if (item is BackupFileWriter && !string.IsNullOrEmpty(storageName)) {
             ((BackupFileWriter)item).SetStorageName(storageName);
         }
@@ -635,7 +635,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
     }
 
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy) {
-        IBackupRequest request = new VmBrowseRequest(ESXiPlan.ConnectionHost, HostType.Esxi, new[] { path }, policy, Counter, comparer, EnsureCounters());
+        IBackupRequest request = new VmBrowseRequest(ESXiPlan.ConnectionHost, HostType.Esxi, new[] { path }, policy, Counter, comparer, EnsureErrorTracker());
         request.Execute(CancelToken);
         return CollectDeleteItems(request);
     }
