@@ -128,7 +128,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 			Status3().Save(ExecutionStatus.Running);
 			// The files are copied only in this step, after every item has been collected, and the
 			// destination share is connected just before it.
-			GfsJobName();
+			RestoreCollectedItems();
 		}
 		finally
 		{
@@ -194,7 +194,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 		}
 		// The stream is opened for reading and cached before it is returned, so the finally
 		// block in RunBackupWork disposes it.
-		SparseStream stream = restorer.OpenVolume(containerPath, volume, AccessMode.Read, operationState);
+		SparseStream stream = restorer.OpenVolume(containerPath, volume, AccessMode.Read, cacheControl);
 		volumeStreams.Add(volume, stream);
 		return stream;
 	}

@@ -31,7 +31,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         get { return _backupItems; }
     }
 
-    protected CacheControlMode operationState = new DefaultCacheControl();
+    protected CacheControlMode cacheControl = new DefaultCacheControl();
 
     private readonly List<Tuple<PlanItem, DiscFileSystemInfo>> _backupItems = new List<Tuple<PlanItem, DiscFileSystemInfo>>();
 
@@ -138,11 +138,11 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
     /// Copies every collected item. An empty list returns without changing the cache state.
     /// Cancellation is checked per item and saves a Cancelled status.
     /// </summary>
-    protected void GfsJobName() {
+    protected void RestoreCollectedItems() {
         if (_backupItems.Count == 0) {
             return;
         }
-        operationState.SetAccessLevel(CacheAccessLevel.Prepared);
+        cacheControl.SetAccessLevel(CacheAccessLevel.Prepared);
         Logger.LogInfo(LocalizedStrings.Messages.InfoTotalFilesToBackup2, _backupItems.Count);
         var fileRgx = new Regex(GetPathPattern());
 

@@ -106,7 +106,7 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
         Status3().TotalScannedFileCount = EnsureRunner().Count;
         Status3().Description = LocalizedStrings.Messages.FD();
         Status3().Save(ExecutionStatus.Running);
-        GfsJobName();
+        RestoreCollectedItems();
         Status3().Save(ExecutionStatus.Success);
     }
 
