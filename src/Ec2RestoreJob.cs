@@ -34,8 +34,8 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
         var upload = new Ec2DiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), _ec2Agent,
             RestorePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
         Ec2Disks.Add(upload);
-        // WaitIfPaused serves as the progress callback for the upload.
-        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, WaitIfPaused);
+        // SetProgressDescription serves as the progress callback for the upload.
+        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, SetProgressDescription);
         Runner.Add(uploadTask);
     }
     protected override void FinishRestore(string versionName) {

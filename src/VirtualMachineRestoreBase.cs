@@ -211,7 +211,7 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
     /// <summary>
     /// Used as a progress callback; it only records the text as the description.
     /// </summary>
-    protected void WaitIfPaused(string prefix) {
+    protected void SetProgressDescription(string prefix) {
         lock (Status3()) {
             Status3().Description = prefix;
             Status3().SaveAlways();

@@ -41,7 +41,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
             skipDrivers = !isSystemDisk;
         }
         GceDiskUpload upload = new GceDiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), client, !skipDrivers, client.Config.DriversUrl);
-        DiskUploadTask uploadJob = new DiskUploadTask(upload, Connection2, WaitIfPaused);
+        DiskUploadTask uploadJob = new DiskUploadTask(upload, Connection2, SetProgressDescription);
         // The system disk goes to the head of both the pending list and the runner queue, so it is
         // uploaded before any data disk.
         if (isSystemDisk) {
