@@ -350,7 +350,7 @@ class BackupRunner
                 // EC2, Azure or GCE jobs.
                 if ((ez as RestoreDiskImagePlan).DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD)
                 {
-                    job = new DiskImageRestore2(ez as RestoreDiskImagePlan);
+                    job = new DiskImageFileLevelRestore(ez as RestoreDiskImagePlan);
                 }
                 else if ((ez as RestoreDiskImagePlan).IsRestoreToEC2())
                 {

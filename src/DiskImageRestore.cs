@@ -482,7 +482,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         return version;
     }
 
-    public void WaitIfPaused(string description)
+    public void ReportProgress(string description)
     {
         PlanStatus status = Status3();
         // Locking the status object keeps the description and the save together against other

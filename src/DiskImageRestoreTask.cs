@@ -146,7 +146,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
                     DiskImagePlan.DiskImageFileFormat.VariantName);
         }
 
-        var virtualDiskCommand = new DiskUploadTask(diskBuilder, Connection2, WaitIfPaused);
+        var virtualDiskCommand = new DiskUploadTask(diskBuilder, Connection2, ReportProgress);
         Runner.Execute(virtualDiskCommand);
     }
 
@@ -178,7 +178,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
         {
             throw new NotSupportedException(LocalizedStrings.Messages.VolumeIsNotBoundToAnyDiskDrive());
         }
-        var command = new DiskUploadTask(new PhysicalDiskImage(new DiskRestoreAdapter(restoreDisk), destinationDiskNumber.Value, DiskImagePlan.ResetControllerConfigForPhysicalRestore), Connection2, WaitIfPaused);
+        var command = new DiskUploadTask(new PhysicalDiskImage(new DiskRestoreAdapter(restoreDisk), destinationDiskNumber.Value, DiskImagePlan.ResetControllerConfigForPhysicalRestore), Connection2, ReportProgress);
         Runner.Execute(command);
     }
 }

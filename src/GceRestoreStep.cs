@@ -34,7 +34,7 @@ internal class GceRestoreStep : DiskImageRestore
 
 		RestoreTasks.Add(upload);
 
-		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(ReportProgress));
 
 		Runner.Add(uploadTask);
 	}

@@ -57,7 +57,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 
         restoreTask = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), connection, true);
         RestoreTasks.Add(restoreTask);
-        uploadTask = new DiskUploadTask(restoreTask, Connection2, new DiskUploadHandler.ProgressHandler(WaitIfPaused));
+        uploadTask = new DiskUploadTask(restoreTask, Connection2, new DiskUploadHandler.ProgressHandler(ReportProgress));
         Runner.Add(uploadTask);
     }
 

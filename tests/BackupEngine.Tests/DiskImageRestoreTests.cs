@@ -225,7 +225,7 @@ public class DiskImageRestoreTests
     {
         TordaFenLogger.LogFileName = LicenseValidator.GetPlanLogFileName(plan);
         BackupRunner2 engine = plan is RestoreDiskImageTestPlan ? new RestoreDiskImageTest((RestoreDiskImageTestPlan)plan)
-            : plan.DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD ? (BackupRunner2)new DiskImageRestore2(plan) : new DiskImageRestoreTask(plan);
+            : plan.DiskImageRestoreType == DiskImageRestoreTypeEnum.DIRECT_UPLOAD ? (BackupRunner2)new DiskImageFileLevelRestore(plan) : new DiskImageRestoreTask(plan);
         engine.SetLicenseBypassed(true);
         return engine.Run();
     }

@@ -23,7 +23,7 @@ using DiscUtils.Streams;
 /// are opened at most once per run and kept in the two dictionaries, and both are released in
 /// RunBackupWork's finally block.
 /// </summary>
-internal class DiskImageRestore2 : FileSystemCopyBase
+internal class DiskImageFileLevelRestore : FileSystemCopyBase
 {
 	private RestoreDiskImagePlan plan;
 	private DiskImageBackupData backupData;
@@ -33,7 +33,7 @@ internal class DiskImageRestore2 : FileSystemCopyBase
 	private Dictionary<VolumeInfoCommunication, SparseStream> volumeStreams = new Dictionary<VolumeInfoCommunication, SparseStream>();
 	private Dictionary<VolumeInfoCommunication, DiscFileSystem> fileSystems = new Dictionary<VolumeInfoCommunication, DiscFileSystem>();
 
-	public DiskImageRestore2(RestoreDiskImagePlan restorePlan) : base(restorePlan, restorePlan.Destination, restorePlan.OverwriteExisting)
+	public DiskImageFileLevelRestore(RestoreDiskImagePlan restorePlan) : base(restorePlan, restorePlan.Destination, restorePlan.OverwriteExisting)
 	{
 		plan = restorePlan;
 	}
