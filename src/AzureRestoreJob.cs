@@ -29,12 +29,12 @@ class AzureRestoreJob :
     }
 
     protected override void FinishRestore(string versionName) {
-        Status3().Save(ExecutionStatus.Running);
+        Status().Save(ExecutionStatus.Running);
         Logger.Info(Resource.strCreateVirtualMachineStart);
         Runner.Add(new AzureFinalizeTask(_queue, _azureAgent, UpdateMessage));
-        Status3().Description = string.Empty;
+        Status().Description = string.Empty;
         Runner.RunAll();
-        Status3().Save(ExecutionStatus.Done);
+        Status().Save(ExecutionStatus.Done);
         Logger.Info(Resource.strCreateVirtualMachineEnd);
     }
 
@@ -56,7 +56,7 @@ class AzureRestoreJob :
         Logger.Info(Resource.strCheckingOsDisk);
 
         var upload = new AzureDiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), _azureAgent, createVm, createVm);
-        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, UpdateMessage);
+        DiskUploadTask uploadTask = new DiskUploadTask(upload, PlanConnection, UpdateMessage);
         // The OS disk goes to the front of both the queue and the runner, so it is uploaded and
         // attached first.
         if (isOsDisk) {
@@ -69,7 +69,7 @@ class AzureRestoreJob :
     }
 
     void UpdateMessage(string message) {
-        Status3().Description = message;
-        Status3().SaveAlways();
+        Status().Description = message;
+        Status().SaveAlways();
     }
 }

@@ -35,20 +35,20 @@ internal class AzureRestoreStep : DiskImageRestore
 
 		var upload = new AzureDiskUpload(new DiskRestoreAdapter(restoreDisk), _azureClient, createMissingItems, createMissingItems);
 		_uploads.Add(upload);
-		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(UpdateDescription));
+		var uploadTask = new DiskUploadTask(upload, PlanConnection, new DiskUploadHandler.ProgressHandler(UpdateDescription));
 		Runner.Add(uploadTask);
 	}
 
 	protected override void OnCompleted()
 	{
-		Status3().Save(ExecutionStatus.Downloading);
+		Status().Save(ExecutionStatus.Downloading);
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Finalization gets the full list of uploads, so it must be queued after every disk is
 		// prepared.
 		Runner.Add(new AzureFinalizeTask(_uploads, _azureClient, new AzureFinalizeTask.AzureFinalizeCallback(UpdateFinalizeDescription)));
-		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
+		Status().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
-		Status3().Save(ExecutionStatus.Syncing);
+		Status().Save(ExecutionStatus.Syncing);
 		Logger.Info(LocalizedStrings.Messages.DownloadFinished());
 	}
 
@@ -60,13 +60,13 @@ internal class AzureRestoreStep : DiskImageRestore
 
 	private void UpdateDescription(string message)
 	{
-		Status3().Description = message;
-		Status3().SaveAlways();
+		Status().Description = message;
+		Status().SaveAlways();
 	}
 
 	private void UpdateFinalizeDescription(string message)
 	{
-		Status3().Description = message;
-		Status3().SaveAlways();
+		Status().Description = message;
+		Status().SaveAlways();
 	}
 }

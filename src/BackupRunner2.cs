@@ -42,7 +42,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     public BasePlan Plan()
     {
-        return this.Plan2;
+        return this.CurrentPlan;
     }
     
     public abstract bool IsEnabled { get; }
@@ -55,7 +55,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// Reading the status has a side effect. While paused, it forces the saved mode to Paused, so
     /// every read reports the pause.
     /// </summary>
-    public PlanStatus Status3()
+    public PlanStatus Status()
     {
         if (this.IsPaused() && this.status.Mode != ExecutionStatus.Paused)
         {
@@ -79,7 +79,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     public BaseConnection Connection()
     {
-        return this.Connection2;
+        return this.PlanConnection;
     }
 
     /// <summary>
@@ -90,13 +90,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         this.SetLastNotificationTime(DateTime.Now);
         this.SetRunContext(new StartOptions());
-        this.Plan2 = plan;
+        this.CurrentPlan = plan;
         // The connection may be null here. EnsureConnection resolves it again in InitializeRun and
         // throws if it is still missing.
-        this.Connection2 = plan.GetActualConnection();
-        if (this.Connection2 != null)
+        this.PlanConnection = plan.GetActualConnection();
+        if (this.PlanConnection != null)
         {
-            ErrorReporter.A(this.Connection2);
+            ErrorReporter.A(this.PlanConnection);
         }
         EngineSettings.Instance.SslCertificateSubscribe();
         zf.A().A(new EventHandler<zK>(this.OnFatalEvent));
@@ -386,14 +386,14 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             catch (Exception ex4)
             {
                 Logger.Error(LocalizedStrings.Messages.i(), ex4);
-                this.Status3().Description = string.Empty;
+                this.Status().Description = string.Empty;
                 throw;
             }
-            this.Status3().Description = string.Empty;
-            if (BaseConnection.IsMBSConnection(this.Connection2) || this.Connection2 == null || BaseConnection.IsMBSConnection(this.Plan().GetActualHybridConnection()))
+            this.Status().Description = string.Empty;
+            if (BaseConnection.IsMBSConnection(this.PlanConnection) || this.PlanConnection == null || BaseConnection.IsMBSConnection(this.Plan().GetActualHybridConnection()))
             {
                 UpdateAccountResult updateAccountResult = MBSWebHelper.UpdateAccount(null, null, null, true);
-                BaseConnection baseConnection = this.Connection2;
+                BaseConnection baseConnection = this.PlanConnection;
                 // When the account update changes settings, they are saved and the connection is
                 // read again. A connection that then disappears ends the run.
                 if (updateAccountResult.NeedToSaveSettings)
@@ -417,7 +417,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             // When an automatic update starts, this run ends early with statistics logged and no
             // error status.
-            if (checkLicenseResponse != null && !EngineSettings.Instance.DisableAutoUpdate && checkLicenseResponse.NeedToUpdate && EnvironmentInfo.g() && Tf.A(checkLicenseResponse.BuildUrl, this.Status3()))
+            if (checkLicenseResponse != null && !EngineSettings.Instance.DisableAutoUpdate && checkLicenseResponse.NeedToUpdate && EnvironmentInfo.g() && Tf.A(checkLicenseResponse.BuildUrl, this.Status()))
             {
                 this.LogFinalStatistics();
                 return false;
@@ -435,8 +435,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 var generalError = new LicenseError(string.IsNullOrEmpty(text)
                                                         ? LocalizedStrings.Messages.j()
                                                         : text) {Expired = isTrial};
-                this.Status3().Error = generalError;
-                this.Status3().Save(ExecutionStatus.Error);
+                this.Status().Error = generalError;
+                this.Status().Save(ExecutionStatus.Error);
                 return false;
             }
             if (this.Plan().IsPlanCanBeRunnedWithoutLicense)
@@ -447,8 +447,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             {
                 Logger.Error(LocalizedStrings.Messages.K());
                 var generalError2 = new GeneralError(ErrorMessageFactory.a());
-                this.Status3().Error = generalError2;
-                this.Status3().Save(ExecutionStatus.Error);
+                this.Status().Error = generalError2;
+                this.Status().Save(ExecutionStatus.Error);
                 return false;
             }
         }
@@ -488,16 +488,16 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         var memoryManagerTemporaryFolder = EngineSettings.Instance.MemoryManagerTemporaryFolder;
         ExecutionCleanup.A().A(maxMemoryUsage, maxDiskUsage, memoryManagerTemporaryFolder);
         adR.A(EngineSettings.Instance.GetAllSortedNetworkShares());
-        if (this.Connection2 != null)
+        if (this.PlanConnection != null)
         {
             // Passing -1 as the chunk size is applied before any transfer starts.
-            this.Connection2.SetChunkSize(-1L);
+            this.PlanConnection.SetChunkSize(-1L);
             if (EnvironmentInfo.T())
             {
                 DedupConnection dedupConnection = null;
                 if (EnvironmentInfo.ad())
                 {
-                    var dedupSettings = this.Connection2.GetSettings() as DedupSettings;
+                    var dedupSettings = this.PlanConnection.GetSettings() as DedupSettings;
                     if (dedupSettings != null)
                     {
                         dedupConnection = new DedupConnection();
@@ -506,7 +506,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 }
                 else
                 {
-                    dedupConnection = this.Connection2 as DedupConnection;
+                    dedupConnection = this.PlanConnection as DedupConnection;
                 }
                 // Pages through the failed files the dedup store reports. After each page,
                 // nextId becomes one past the largest id seen. The loop ends when a page
@@ -535,9 +535,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                                 this.PrepareBackup();
                                 prepared = true;
                             }
-                            if (this.Counter != null)
+                            if (this.History != null)
                             {
-                                this.Counter.A(failedFile.a(), failedFile.B());
+                                this.History.A(failedFile.a(), failedFile.B());
                             }
                         }
                         // The count is cumulative across pages. After the first non-empty page,
@@ -563,11 +563,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             throw new NotSupportedException();
         }
-        this.PrefixName = this.Connection2.BackupPath;
+        this.PrefixName = this.PlanConnection.BackupPath;
         this.UserEmailValue = ErrorPolicy.b() ? LicenseData.Instance.UserEmail : EngineSettings.Instance.MBSUser;
         var backupPlanStartedBase = new BackupPlanStartedBase();
-        backupPlanStartedBase.AccountID = MBSWebHelper.GetAccountIDForNotification(this.Connection2);
-        backupPlanStartedBase.BucketName = MBSWebHelper.GetBucketForNotification(this.Connection2);
+        backupPlanStartedBase.AccountID = MBSWebHelper.GetAccountIDForNotification(this.PlanConnection);
+        backupPlanStartedBase.BucketName = MBSWebHelper.GetBucketForNotification(this.PlanConnection);
         backupPlanStartedBase.BuildNumber = EngineSettings.GetProductVersion();
         backupPlanStartedBase.ComputerName = Environment.MachineName;
         backupPlanStartedBase.HID = aaN<rl>.F();
@@ -579,7 +579,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         backupPlanStartedBase.ProductID = new Guid(EngineSettings.ProductID);
         backupPlanStartedBase.SessionID = this.SessionId;
         backupPlanStartedBase.StartDateUTC = this.StartTime;
-        backupPlanStartedBase.StorageProvider = GetClientProviderType(this.Connection2);
+        backupPlanStartedBase.StorageProvider = GetClientProviderType(this.PlanConnection);
         backupPlanStartedBase.UserEmail = this.UserEmailValue;
         backupPlanStartedBase.IsRealTime = this.IsRealTime();
         return BackupNotification2Proxy.CommonPlanStrated(backupPlanStartedBase, this.CancelToken);
@@ -601,20 +601,20 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected virtual void ReportUsage()
     {
-        long statisticsUploadedBytes = this.Counter.A(true);
+        long statisticsUploadedBytes = this.History.A(true);
         MBSWebHelper.ReportUsage(this.Connection(), statisticsUploadedBytes, this.CancelToken);
     }
     
     protected virtual void LogConnectionInfo()
     {
-        if (this.Connection2 is SGConnection)
+        if (this.PlanConnection is SGConnection)
         {
-            Logger.Info(LocalizedStrings.Messages.l(), this.Connection2.Bucket, (this.Connection2 as SGConnection).SGFolderPath, this.Connection2.BackupPath);
+            Logger.Info(LocalizedStrings.Messages.l(), this.PlanConnection.Bucket, (this.PlanConnection as SGConnection).SGFolderPath, this.PlanConnection.BackupPath);
             Logger.Info(LocalizedStrings.Messages.M(), EngineSettings.Instance.MBSUser);
         }
         else
         {
-            Logger.Info(LocalizedStrings.Messages.m(), this.Connection2.Bucket, this.Connection2.BackupPath);
+            Logger.Info(LocalizedStrings.Messages.m(), this.PlanConnection.Bucket, this.PlanConnection.BackupPath);
         }
         Logger.Info(LocalizedStrings.Messages.N(), this.GetRunContext().A(), string.IsNullOrEmpty(this.GetRunContext().a()) ? string.Empty : string.Format(LocalizedStrings.Messages.n(), this.GetRunContext().a()));
         Logger.Info(LocalizedStrings.Messages.O(), this.Plan().UseEncryption);
@@ -626,8 +626,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             Logger.Info(LocalizedStrings.Messages.o(), new object[]
                 {
-                    this.Status3().Mode.ToString(),
-                    this.Status3().ElapsedTime.ToString(),
+                    this.Status().Mode.ToString(),
+                    this.Status().ElapsedTime.ToString(),
                     FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion
                 });
         }
@@ -643,7 +643,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             return;
         }
-        this.Status3().Save(ExecutionStatus.PreAction);
+        this.Status().Save(ExecutionStatus.PreAction);
         Stopwatch stopwatch = Stopwatch.StartNew();
         this.Plan().Actions.Pre.Run();
         if (this.InterruptedReason != EngineInterruptedReason.None)
@@ -666,11 +666,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     protected BackupStatuses GetClientBackupStatus()
     {
         var result = BackupStatuses.Success;
-        if (this.Status3().Mode == ExecutionStatus.Error)
+        if (this.Status().Mode == ExecutionStatus.Error)
         {
             result = BackupStatuses.Failed;
         }
-        else if (this.Status3().Mode == ExecutionStatus.Warning)
+        else if (this.Status().Mode == ExecutionStatus.Warning)
         {
             result = BackupStatuses.Warning;
         }
@@ -678,7 +678,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 {
                     ExecutionStatus.InterruptedBySchedule, ExecutionStatus.Interrupted, ExecutionStatus.WaitingForEnoughSpaceInterrupted
                 }.
-            Contains(this.Status3().Mode))
+            Contains(this.Status().Mode))
         {
             result = BackupStatuses.Interrupted;
         }
@@ -691,11 +691,11 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     protected internal CBackupStatuses GetWebBackupStatus()
     {
         var result = CBackupStatuses.Success;
-        if (this.Status3().Mode == ExecutionStatus.Error)
+        if (this.Status().Mode == ExecutionStatus.Error)
         {
             result = CBackupStatuses.Failed;
         }
-        else if (this.Status3().Mode == ExecutionStatus.Warning)
+        else if (this.Status().Mode == ExecutionStatus.Warning)
         {
             result = CBackupStatuses.Failed;
         }
@@ -703,7 +703,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 {
                     ExecutionStatus.InterruptedBySchedule, ExecutionStatus.Interrupted, ExecutionStatus.WaitingForEnoughSpaceInterrupted
                 }.
-            Contains(this.Status3().Mode))
+            Contains(this.Status().Mode))
         {
             result = CBackupStatuses.Interrupted;
         }
@@ -739,12 +739,12 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected CBackupCloudStorageProvider GetWebStorageProvider()
     {
-        return GetWebProviderType(this.Connection2);
+        return GetWebProviderType(this.PlanConnection);
     }
     
     protected CloudStorageProvider GetClientStorageProvider()
     {
-        return GetClientProviderType(this.Connection2);
+        return GetClientProviderType(this.PlanConnection);
     }
     
     protected static CBackupCloudStorageProvider GetWebProviderType(BaseConnection connection)
@@ -842,13 +842,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         CCostEstimatesInfo result = null;
         try
         {
-            if (this.Connection2.CostShowEstimation && !this.Connection2.IsRestoreOnly)
+            if (this.PlanConnection.CostShowEstimation && !this.PlanConnection.IsRestoreOnly)
             {
                 result = new CCostEstimatesInfo();
                 result.CurrentDataSize = this.Transfer == null ? 0L : this.Transfer.H(true);
-                result.PriceGB = this.Connection2.CostPriceGB;
-                result.ThresholdCost = this.Connection2.CostThreshold;
-                result.UseThreshold = this.Connection2.CostThresholdEnabled;
+                result.PriceGB = this.PlanConnection.CostPriceGB;
+                result.ThresholdCost = this.PlanConnection.CostThreshold;
+                result.UseThreshold = this.PlanConnection.CostThresholdEnabled;
             }
         }
         catch (Exception ex)
@@ -908,7 +908,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         report.b(this.Plan().Name);
         report.C(text);
         report.c(this.Plan().GetActualConnection().Bucket);
-        report.D(TordaFenLogger.TimeSpanToString(this.Status3().ElapsedTime));
+        report.D(TordaFenLogger.TimeSpanToString(this.Status().ElapsedTime));
         report.d(Assembly.GetExecutingAssembly().GetName().Version.ToString());
         report.E(EngineSettings.ProductAlias);
         report.e(this.GetWebPreActionCommand() == null ? string.Empty : this.GetWebPreActionCommand().Command);
@@ -920,7 +920,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         report.h(this.GetCostThresholdMessage());
         report.I(this.GetCostWarningMessage());
         report.i(EngineSettings.ProductID);
-        report.J(this.Status3().LastRunTime.ToString(CultureInfo.CurrentCulture));
+        report.J(this.Status().LastRunTime.ToString(CultureInfo.CurrentCulture));
         report.A(this.IsBackupSuccessful());
         report.j(this.Plan().Notification.Subject);
         report.a(this.IsEnabled);
@@ -938,22 +938,22 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         notification.PlanID = this.Plan().ID;
         notification.ComputerName = text;
         notification.PlanName = this.Plan().Name;
-        notification.RunOn = this.Status3().LastRunTime.ToString(CultureInfo.CurrentCulture);
-        notification.Duration = TordaFenLogger.TimeSpanToString(this.Status3().ElapsedTime);
+        notification.RunOn = this.Status().LastRunTime.ToString(CultureInfo.CurrentCulture);
+        notification.Duration = TordaFenLogger.TimeSpanToString(this.Status().ElapsedTime);
         notification.BuildNumber = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-        if (this.Connection2 != null)
+        if (this.PlanConnection != null)
         {
-            notification.DestinationID = this.Connection2.ID;
+            notification.DestinationID = this.PlanConnection.ID;
         }
         notification.Serial = aaN<rl>.F();
         notification.BackupStatus = this.GetClientBackupStatus();
         notification.Message = this.GetErrorMessage();
-        notification.StorageProvider = GetClientProviderType(this.Connection2);
+        notification.StorageProvider = GetClientProviderType(this.PlanConnection);
         notification.PreBackupCommand = this.GetClientPreActionCommand();
         notification.PostBackupCommand = this.GetClientPostActionCommand();
         notification.PlanType = this.GetPlanType;
         notification.ProductID = new Guid(EngineSettings.ProductID);
-        notification.AccountID = MBSWebHelper.GetAccountIDForNotification(this.Connection2);
+        notification.AccountID = MBSWebHelper.GetAccountIDForNotification(this.PlanConnection);
         notification.OwnerID = EngineSettings.SGOwnerID;
         notification.SendNotificationToEndUser = this.ShouldSendNotification();
         notification.FinishDateUTC = DateTime.UtcNow;
@@ -997,23 +997,23 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     public void FillWebNotification(CBackupNotificationBase notification)
     {
         var text = Environment.MachineName;
-        if (this.Connection2 != null && string.CompareOrdinal(text, this.Connection2.BackupPath) != 0)
+        if (this.PlanConnection != null && string.CompareOrdinal(text, this.PlanConnection.BackupPath) != 0)
         {
-            text = string.Format(LocalizedStrings.Messages.r(), text, this.Connection2.BackupPath);
+            text = string.Format(LocalizedStrings.Messages.r(), text, this.PlanConnection.BackupPath);
         }
         notification.ComputerName = text;
         notification.PlanName = this.Plan().Name;
-        notification.RunOn = this.Status3().LastRunTime.ToString(CultureInfo.CurrentCulture);
-        notification.Duration = TordaFenLogger.TimeSpanToString(this.Status3().ElapsedTime);
+        notification.RunOn = this.Status().LastRunTime.ToString(CultureInfo.CurrentCulture);
+        notification.Duration = TordaFenLogger.TimeSpanToString(this.Status().ElapsedTime);
         notification.BuildNumber = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         notification.UserEmail = EngineSettings.Instance.NotificationSettings.Email;
         notification.Serial = aaN<rl>.F();
         notification.BackupStatus = this.GetWebBackupStatus();
         notification.Message = this.GetErrorMessage();
-        if (this.Connection2 != null)
+        if (this.PlanConnection != null)
         {
-            notification.StorageProvider = GetWebProviderType(this.Connection2);
-            notification.BucketName = this.Connection2.Bucket;
+            notification.StorageProvider = GetWebProviderType(this.PlanConnection);
+            notification.BucketName = this.PlanConnection.Bucket;
             notification.CostEstimatesInfo = this.GetCostEstimates();
         }
         notification.PreBackupCommand = this.GetWebPreActionCommand();
@@ -1120,9 +1120,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected virtual string GetErrorMessage()
     {
-        if (this.Status3().Error != null)
+        if (this.Status().Error != null)
         {
-            return this.Status3().Error.Message;
+            return this.Status().Error.Message;
         }
         return string.Empty;
     }
@@ -1173,8 +1173,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     public virtual bool ShouldSendNotification()
     {
         var send = this.Plan().Notification.SendNotification;
-        if (this.Plan().Notification.OnlyOnFailure && this.Status3().Mode != ExecutionStatus.Error &&
-            this.Status3().Mode != ExecutionStatus.Warning && this.Status3().Mode != ExecutionStatus.InterruptedBySchedule)
+        if (this.Plan().Notification.OnlyOnFailure && this.Status().Mode != ExecutionStatus.Error &&
+            this.Status().Mode != ExecutionStatus.Warning && this.Status().Mode != ExecutionStatus.InterruptedBySchedule)
         {
             send = false;
         }
@@ -1187,19 +1187,19 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     private void OnProgress(object sender, ProgressArgs args)
     {
-        if (this.Status3().Mode != ExecutionStatus.Uploading && this.Status3().Mode != ExecutionStatus.Error &&
-            this.Status3().Mode != ExecutionStatus.Warning && !new[]
+        if (this.Status().Mode != ExecutionStatus.Uploading && this.Status().Mode != ExecutionStatus.Error &&
+            this.Status().Mode != ExecutionStatus.Warning && !new[]
                 {
                     ExecutionStatus.InterruptedBySchedule, ExecutionStatus.Interrupted, ExecutionStatus.WaitingForEnoughSpaceInterrupted
                 }.
-                Contains(this.Status3().Mode))
+                Contains(this.Status().Mode))
         {
             Logger.Info(LocalizedStrings.Messages.x());
-            this.Status3().Save(ExecutionStatus.Uploading);
+            this.Status().Save(ExecutionStatus.Uploading);
         }
-        this.Status3().Description = args.GetDescription();
-        this.Status3().Progress = args.GetProgress();
-        this.Status3().Save();
+        this.Status().Description = args.GetDescription();
+        this.Status().Progress = args.GetProgress();
+        this.Status().Save();
         if (this.InterruptedReason != EngineInterruptedReason.None)
         {
             args.SetCancelRequested(true);
@@ -1221,7 +1221,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         if (this.InterruptedReason == EngineInterruptedReason.None)
         {
-            this.Transfer = new HistoryComparer(this.Connection2, !this.Connection().IsRestoreOnly, this.HasDeduplication);
+            this.Transfer = new HistoryComparer(this.PlanConnection, !this.Connection().IsRestoreOnly, this.HasDeduplication);
             this.Transfer.SetIncludeAccountId(true);
             this.Transfer.SetIncludeBackupId(true);
             this.Transfer.SetIncludeRestore(true);
@@ -1233,7 +1233,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             this.Transfer.g(true);
             if (!this.Connection().IsRestoreOnly)
             {
-                this.Counter = this.Transfer.B();
+                this.History = this.Transfer.B();
                 if (EnvironmentInfo.ad())
                 {
                     if (BaseConnection.IsMBSConnection(this.Plan().GetActualConnection()))
@@ -1263,9 +1263,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 }
                 else
                 {
-                    if (this.Connection2.CostThresholdEnabled && this.Connection2.CostShowEstimation)
+                    if (this.PlanConnection.CostThresholdEnabled && this.PlanConnection.CostShowEstimation)
                     {
-                        var uploadedBytes = this.Counter.A(true);
+                        var uploadedBytes = this.History.A(true);
                         try
                         {
                             // Converts the cost threshold into the bytes still affordable at the
@@ -1273,8 +1273,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                             // of 10 at 0.02 per GB is 500 GiB, which is 536870912000 bytes, less
                             // uploadedBytes. A price of zero gives infinity, and the checked cast then
                             // throws.
-                            this.SpaceAvailable = checked((long)(this.Connection2.CostThreshold * 1024.0 * 1024.0 *
-                                             1024.0 / this.Connection2.CostPriceGB - uploadedBytes));
+                            this.SpaceAvailable = checked((long)(this.PlanConnection.CostThreshold * 1024.0 * 1024.0 *
+                                             1024.0 / this.PlanConnection.CostPriceGB - uploadedBytes));
                         }
                         catch (OverflowException)
                         {
@@ -1325,19 +1325,19 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         if (connection is FileSystemConnection)
         {
             limit = EnvironmentInfo.aV();
-            available = limit - this.Counter.A(
+            available = limit - this.History.A(
                 EngineSettings.Instance.Accounts.Where(engineConnLocalHDDCondition));
             return;
         }
         if (connection is GlacierConnection)
         {
             limit = EnvironmentInfo.aW();
-            available = limit - this.Counter.A(
+            available = limit - this.History.A(
                 EngineSettings.Instance.Accounts.Where(engineConnGlacierCondition));
             return;
         }
         limit = EnvironmentInfo.av();
-        available = limit - this.Counter.A(
+        available = limit - this.History.A(
             EngineSettings.Instance.Accounts.Where(engineConnOtherCondition));
     }
     
@@ -1361,7 +1361,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             return;
         }
-        this.Status3().Save(ExecutionStatus.PostAction);
+        this.Status().Save(ExecutionStatus.PostAction);
         Stopwatch stopwatch = Stopwatch.StartNew();
         this.Plan().Actions.Post.Run();
         var errorMessage = this.Plan().Actions.Post.Failed ? this.Plan().Actions.Post.ErrorMessage : null;
@@ -1426,7 +1426,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             // Finalizing is saved before the flag is set. A concurrent caller blocks on the lock
             // until the status has been written.
-            this.Status3().Save(ExecutionStatus.Finalizing);
+            this.Status().Save(ExecutionStatus.Finalizing);
             this.IsInterrupted = true;
         }
         finally
@@ -1456,10 +1456,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     protected void EnsureConnection()
     {
-        if (this.Connection2 == null)
+        if (this.PlanConnection == null)
         {
-            this.Connection2 = this.Plan2.GetActualConnection();
-            if (this.Connection2 == null)
+            this.PlanConnection = this.CurrentPlan.GetActualConnection();
+            if (this.PlanConnection == null)
             {
                 throw new AccountNotDefinedException();
             }
@@ -1473,12 +1473,12 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     protected virtual void InitializeRun()
     {
         this.EnsureConnection();
-        this.Connection2.SetCloudOptions();
+        this.PlanConnection.SetCloudOptions();
         this.SetPlanFlag();
         BandwidthMonitor.A(new EventHandler<Td>(this.OnPlanFlagChanged));
         EngineSettings.Instance.EnableBandwidthWatcher();
-        ErrorReporter.A(this.Connection2);
-        ErrorReporter.A(this.Plan().ID, this.Status3(), new TimeSpan(0L), 0L, this.Plan().Name);
+        ErrorReporter.A(this.PlanConnection);
+        ErrorReporter.A(this.Plan().ID, this.Status(), new TimeSpan(0L), 0L, this.Plan().Name);
         HistoryDatabaseUtil.AddProgressHandler(new EventHandler<ProgressArgs>(this.OnProgress));
         this.AcquireSaveInCloudMutex();
     }
@@ -1508,8 +1508,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             // first, so Interrupt does not leave workers blocked on a stale pause state.
             if (planFlag.ForceInterrupt)
             {
-                this.Status3().PauseResumeInProgress = false;
-                this.Status3().StopPauseTimer();
+                this.Status().PauseResumeInProgress = false;
+                this.Status().StopPauseTimer();
                 this.SetPaused(false);
                 this.ResumeWorkers();
                 Logger.Warn(LocalizedStrings.Messages.ac());
@@ -1517,31 +1517,31 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             else if (planFlag.InterruptBySchedule)
             {
-                this.Status3().PauseResumeInProgress = false;
-                this.Status3().StopPauseTimer();
+                this.Status().PauseResumeInProgress = false;
+                this.Status().StopPauseTimer();
                 this.SetPaused(false);
                 this.ResumeWorkers();
                 Logger.Warn(LocalizedStrings.Messages.aD());
                 this.Interrupt(EngineInterruptedReason.Schedule);
             }
-            else if (planFlag.Paused && !this.IsPaused() && !this.Status3().PauseResumeInProgress)
+            else if (planFlag.Paused && !this.IsPaused() && !this.Status().PauseResumeInProgress)
             {
                 this.SetPaused(true);
                 Logger.Info(LocalizedStrings.Messages.ad());
-                this.Status3().PauseResumeInProgress = true;
-                this.Status3().StartPauseTimer();
+                this.Status().PauseResumeInProgress = true;
+                this.Status().StartPauseTimer();
                 this.PauseWorkers();
                 if (this.pausedHandlers != null)
                 {
                     this.pausedHandlers(this, EventArgs.Empty);
                 }
             }
-            else if (!planFlag.Paused && this.IsPaused() && !this.Status3().PauseResumeInProgress)
+            else if (!planFlag.Paused && this.IsPaused() && !this.Status().PauseResumeInProgress)
             {
                 this.SetPaused(false);
                 Logger.Info(LocalizedStrings.Messages.aE());
-                this.Status3().PauseResumeInProgress = true;
-                this.Status3().StopPauseTimer();
+                this.Status().PauseResumeInProgress = true;
+                this.Status().StopPauseTimer();
                 this.ResumeWorkers();
                 if (this.resumedHandlers != null)
                 {
@@ -1682,8 +1682,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             afP.A().C();
             if (!this.IsRealTime())
             {
-                this.Status3().UpdateTotalCounters();
-                this.Status3().Save();
+                this.Status().UpdateTotalCounters();
+                this.Status().Save();
             }
             this.RunPostAction(false);
             if (EnvironmentInfo.ad())
@@ -1709,30 +1709,30 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 this.SendFinalNotifications();
             }
             this.LogRunSummary();
-            this.Status3().SaveAlways();
-            return this.Status3().Mode == ExecutionStatus.Completed;
+            this.Status().SaveAlways();
+            return this.Status().Mode == ExecutionStatus.Completed;
         }
         catch (Exception ex2)
         {
             Logger.Error(LocalizedStrings.Messages.aJ(), ex2);
             try
             {
-                if (this.Status3() != null)
+                if (this.Status() != null)
                 {
-                    this.Status3().TimeLeft = new TimeSpan(0L);
+                    this.Status().TimeLeft = new TimeSpan(0L);
                     // Cancellation is not recorded as an error. The run is still saved as Error
                     // unless a StoreException makes it a Warning.
                     if (!(ex2 is OperationCanceledException))
                     {
-                        this.Status3().Error = this.CreateError(ex2);
+                        this.Status().Error = this.CreateError(ex2);
                     }
                     if (ex2 is StoreException)
                     {
-                        this.Status3().Save(ExecutionStatus.Warning);
+                        this.Status().Save(ExecutionStatus.Warning);
                     }
                     else
                     {
-                        this.Status3().Save(ExecutionStatus.Error);
+                        this.Status().Save(ExecutionStatus.Error);
                     }
                     this.SendFinalNotifications();
                 }
@@ -1833,7 +1833,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             }
             if (this.Plan() != null)
             {
-                ErrorReporter.A(this.Plan().ID, this.Status3(), processorTime, peakMemory, this.Plan().Name);
+                ErrorReporter.A(this.Plan().ID, this.Status(), processorTime, peakMemory, this.Plan().Name);
             }
             Logger.Info(LocalizedStrings.Messages.al(), SizeFormatter.a(DateTime.UtcNow.Subtract(this.StartTime)),
                           SizeFormatter.Format(peakMemory), SizeFormatter.a(processorTime), tm.A(),
@@ -1885,8 +1885,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         BaseError error;
         var executionStatus = this.ResolveFinalStatus(true, out error);
-        this.Status3().Error = error;
-        this.Status3().Save(executionStatus);
+        this.Status().Error = error;
+        this.Status().Save(executionStatus);
     }
     
     private ExecutionStatus GetFinalStatus(bool log)
@@ -2104,20 +2104,20 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     private void OnTransferPaused(object sender, EventArgs args)
     {
-        this.Status3().PauseResumeInProgress = false;
-        this.Status3().SaveAlways();
+        this.Status().PauseResumeInProgress = false;
+        this.Status().SaveAlways();
     }
     
     private void OnTransferResumed(object sender, EventArgs args)
     {
-        this.Status3().PauseResumeInProgress = false;
-        this.Status3().SaveAlways();
+        this.Status().PauseResumeInProgress = false;
+        this.Status().SaveAlways();
     }
     
     private void OnFileProcessing(object sender, rt args)
     {
-        this.Status3().LastFile = args.b();
-        this.Status3().Save();
+        this.Status().LastFile = args.b();
+        this.Status().Save();
     }
     
     /// <summary>
@@ -2153,25 +2153,25 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     private void LogDeletedItem(BackupItem item)
     {
         ErrorReporter.Add(new OperationReport(item));
-        if (this.Status3() != null)
+        if (this.Status() != null)
         {
-            this.Status3().DeletedFileCount += 1;
+            this.Status().DeletedFileCount += 1;
         }
     }
     
     protected virtual void OnDeleteProgress(object sender, DeleteProgressEventArgs args)
     {
-        if (this.Status3() == null)
+        if (this.Status() == null)
         {
             return;
         }
-        var deletedFileCount = this.Status3().DeletedFileCount;
+        var deletedFileCount = this.Status().DeletedFileCount;
         var progress = 85;
-        if (this.Status3().FilesToDeleteCount > 0)
+        if (this.Status().FilesToDeleteCount > 0)
         {
             // Deletion progress runs in the 85..99 band. With a known total the band scales
             // linearly: 50 of 100 deleted gives 85 + 7 = 92. Integer division truncates.
-            progress += 14 * deletedFileCount / this.Status3().FilesToDeleteCount;
+            progress += 14 * deletedFileCount / this.Status().FilesToDeleteCount;
         }
         else if (deletedFileCount > 0)
         {
@@ -2184,8 +2184,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             progress = 99;
         }
-        this.Status3().Progress = progress;
-        this.Status3().Save();
+        this.Status().Progress = progress;
+        this.Status().Save();
     }
     
     /// <summary>
@@ -2221,7 +2221,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected EventLogEntryType GetEventLogType()
     {
-        return GetEventLogEntryType(this.Status3());
+        return GetEventLogEntryType(this.Status());
     }
     
     /// <summary>
@@ -2247,7 +2247,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected bool ShouldSavePlanInCloud()
     {
-        return !this.IsSaveInCloudBlocked && this.Plan2.SavePlanInCloud;
+        return !this.IsSaveInCloudBlocked && this.CurrentPlan.SavePlanInCloud;
     }
     
     /// <summary>
@@ -2266,7 +2266,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// </summary>
     private void AcquireSaveInCloudMutex()
     {
-        if (this.Plan2.SavePlanInCloud)
+        if (this.CurrentPlan.SavePlanInCloud)
         {
             var text = this.GetSaveInCloudMutexName();
             if (MutexHelper.IsLocked(text))
@@ -2378,13 +2378,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     private const string SaveInCloudMutexKey = "SaveInCloudMutex";
     
-    protected readonly BasePlan Plan2;
+    protected readonly BasePlan CurrentPlan;
 
-    protected HistoryDatabase Counter;
+    protected HistoryDatabase History;
 
     protected HistoryComparer Transfer;
 
-    protected BaseConnection Connection2;
+    protected BaseConnection PlanConnection;
 
     protected EngineInterruptedReason InterruptedReason;
 

@@ -58,8 +58,8 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         // SearchFinished is cleared and Working is saved as soon as the task is built, before
         // InitializeRun.
-        Status3().SearchFinished = false;
-        Status3().Save(ExecutionStatus.Working);
+        Status().SearchFinished = false;
+        Status().Save(ExecutionStatus.Working);
     }
 
     #endregion
@@ -130,9 +130,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             Logger.Info(
                 Messages.PlanSummary(),
-                Status3().TotalScannedFileCount, SizeFormatter.Format(Status3().TotalScannedFileSize),
-                Status3().TotalUploadedFileCount, SizeFormatter.Format(Status3().TotalUploadedFileSize),
-                Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
+                Status().TotalScannedFileCount, SizeFormatter.Format(Status().TotalScannedFileSize),
+                Status().TotalUploadedFileCount, SizeFormatter.Format(Status().TotalUploadedFileSize),
+                Status().TotalDeletedFileCount, Status().TotalFailedFileCount);
 
             if (UploadManager != null)
             {
@@ -300,7 +300,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             // On an import error, a run that uploaded some files is a Warning and one that
             // uploaded none is an Error.
-            if (Status3().TotalUploadedFileCount > 0)
+            if (Status().TotalUploadedFileCount > 0)
             {
                 if (printOutput)
                 {
@@ -326,13 +326,13 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         if (ActiveScanner != null && ActiveScanner.IsAccessCountExceeded())
         {
-            er = BuildSpaceError(printOutput, Plan2.GetActualConnection(), IsLocalLimited, RestoreAvailableLocal);
+            er = BuildSpaceError(printOutput, CurrentPlan.GetActualConnection(), IsLocalLimited, RestoreAvailableLocal);
             return ExecutionStatus.Error;
         }
 
         if (HybridWorker != null && HybridWorker.IsAccessCountExceeded())
         {
-            er = BuildSpaceError(printOutput, Plan2.GetActualHybridConnection(), IsHybridLimited,
+            er = BuildSpaceError(printOutput, CurrentPlan.GetActualHybridConnection(), IsHybridLimited,
                 HybridRestoreAvailable);
             return ExecutionStatus.Error;
         }
@@ -395,7 +395,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             && UploadManager != null
             && UploadManager is ResultWriter
             && Plan.UseRansomwareDetection
-            && Status3().IsRansomwareDetected)
+            && Status().IsRansomwareDetected)
         {
             if (printOutput)
             {
@@ -413,7 +413,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // Quota check with a 10% margin. With a 100 GB limit the run is refused only once used
         // space exceeds 110 GB. It applies only when IsGoogleAccount and IsMBSConnection both
         // hold.
-        if (EnvironmentInfo.IsGoogleAccount() && BaseConnection.IsMBSConnection(Connection2) &&
+        if (EnvironmentInfo.IsGoogleAccount() && BaseConnection.IsMBSConnection(PlanConnection) &&
             Limits.SpaceLimit * 1.1 < Limits.UsedSpace)
         {
             throw new Exception(string.Format(Resources.strQuotaLimitExceeded,
@@ -515,7 +515,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         {
             // Status moves to Working only from a mode not listed here. A running, errored,
             // paused, stopping, interrupted or deleting state is left as it is.
-            if (!ByteEncoder.IsOneOf(Status3().Mode, new object[]
+            if (!ByteEncoder.IsOneOf(Status().Mode, new object[]
                 {
                     ExecutionStatus.Running,
                     ExecutionStatus.Error,
@@ -525,7 +525,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                     ExecutionStatus.Deleting
                 }))
             {
-                Status3().Save(ExecutionStatus.Working);
+                Status().Save(ExecutionStatus.Working);
             }
 
             if (EnvironmentInfo.IsGoogleAccount())
@@ -541,7 +541,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             // Handlers are attached before Scan, so items found during the scan reach
             // UploadManager through OnItemFound.
-            UploadManager = new ResultWriter(Plan.ID, Counter, Status3(), base.Plan().IsHybrid());
+            UploadManager = new ResultWriter(Plan.ID, History, Status(), base.Plan().IsHybrid());
             UploadManager.SetProcessInUseFiles(!Plan.SkipInUseFiles);
             UploadManager.AddIdleHandler(OnUploadIdle);
             UploadManager.AddProcessHandler(new ProcessEventHandler(OnBackupServiceInformationMessage));
@@ -553,7 +553,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
             try
             {
-                Connection2.SetBackupOptions(!Plan.IsSimple, (IBackupFileSettings)Plan);
+                PlanConnection.SetBackupOptions(!Plan.IsSimple, (IBackupFileSettings)Plan);
                 ActiveScanner = CreateScanner();
                 ActiveScanner.SetSpaceAvailable(SpaceAvailable);
                 ActiveScanner.AddItemProcessedHandler(OnItemFound);
@@ -563,9 +563,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                 }
                 ActiveScanner.Scan(Plan.Items, Plan.ExcludedItems, Plan.ID);
                 // Items the scanner skipped are counted as failed files.
-                Status3().FailedFileCount += ActiveScanner.GetSkippedCount();
+                Status().FailedFileCount += ActiveScanner.GetSkippedCount();
                 // The constructor cleared SearchFinished; it becomes true only after Scan returns.
-                Status3().SearchFinished = true;
+                Status().SearchFinished = true;
                 OnScanCompleted();
 
                 // Plan settings are uploaded only by uninterrupted runs where
@@ -668,7 +668,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
         // The description is cleared at the end of every RunBackup call, including interrupted
         // runs that skip the upload block.
-        Status3().Description = string.Empty;
+        Status().Description = string.Empty;
     }
 
     private void OnOperationStateChanged(object sender, OperationStateEventArgs e)
@@ -720,7 +720,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // saved for that message.
         if (ex.IsCriticalError())
         {
-            Status3().Save(ExecutionStatus.Error);
+            Status().Save(ExecutionStatus.Error);
             ActiveScanner.Cancel();
             InterruptedReason = EngineInterruptedReason.FatalError;
             return;
@@ -731,7 +731,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     protected override void PrepareDeletes(ProcessingArgs args)
     {
-        Connection2.SetBackupOptions(true, (IBackupFileSettings)Plan);
+        PlanConnection.SetBackupOptions(true, (IBackupFileSettings)Plan);
 
         SettingsBase retention = Plan.GetRetentionPolicy() as SettingsBase;
         if (retention is HybridDeleteFileSettings)
@@ -752,7 +752,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         }
 
         // Counted after both passes, so it covers main and hybrid deletes.
-        Status3().FilesToDeleteCount = args.GetCount();
+        Status().FilesToDeleteCount = args.GetCount();
     }
 
     private void EnqueueDeletes(ProcessingArgs args, HistoryComparer pathSettings, SettingsBase retention)
@@ -808,9 +808,9 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     private string GetCurrentOperationError()
     {
         // A status error takes precedence over the per-operation table.
-        if (Status3() != null && Status3().Error != null)
+        if (Status() != null && Status().Error != null)
         {
-            return Status3().Error.Message;
+            return Status().Error.Message;
         }
 
         StringBuilder table = new StringBuilder();
@@ -895,7 +895,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// </summary>
     protected int GetFailedFileCount()
     {
-        int failedFiles = Status3().TotalFailedFileCount;
+        int failedFiles = Status().TotalFailedFileCount;
         if (ActiveScanner != null)
         {
             failedFiles += ActiveScanner.GetTooLongCount();
@@ -910,7 +910,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// </summary>
     protected int GetFilesToBackupCount()
     {
-        int processedFiles = Status3().TotalUploadedFileCount;
+        int processedFiles = Status().TotalUploadedFileCount;
         processedFiles += GetFailedFileCount();
         return processedFiles;
     }
@@ -920,7 +920,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
     /// </summary>
     private void OnResumed(object sender, EventArgs e)
     {
-        Status3().Save(ExecutionStatus.Running);
+        Status().Save(ExecutionStatus.Running);
         UploadManager.Resume();
     }
 
@@ -939,7 +939,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         // Cleared first so a URL from an earlier run is never reported.
         _detailedReportUrl = string.Empty;
 
-        BaseConnection connection = Connection2;
+        BaseConnection connection = PlanConnection;
         // Hybrid plans store the report on the hybrid destination.
         if (base.Plan().IsHybrid())
         {
@@ -954,7 +954,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             {
                 try
                 {
-                    if (!Plan.UseFileNameEncryption && Status3() != null && Transfer != null)
+                    if (!Plan.UseFileNameEncryption && Status() != null && Transfer != null)
                     {
                         BackupFileWriter reportItem = null;
 
@@ -1056,7 +1056,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
                                     _detailedReportUrl = Messages.WebAccessBasePath() + path.GetWebAccessPath();
                                 }
 
-                                Status3().UploadedFileSize += reportItem.GetSize();
+                                Status().UploadedFileSize += reportItem.GetSize();
                             }
                             else
                             {
@@ -1099,12 +1099,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         report.DateStart = SizeFormatter.FormatDateTime(GetLastNotificationTime());
         report.Duration = SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(GetLastNotificationTime()));
         // The error is written as its ToString output, or empty when there is none.
-        report.Error = Status3().Error == null ? string.Empty : Status3().Error.ToString();
-        report.Result = Status3().Mode.ToString();
-        report.FilesScanned = Status3().TotalScannedFileCount;
-        report.DataScanned = Status3().TotalScannedFileSize;
-        report.DataToBackup = Status3().TotalDataSize;
-        report.DataCopied = Status3().TotalUploadedFileSize;
+        report.Error = Status().Error == null ? string.Empty : Status().Error.ToString();
+        report.Result = Status().Mode.ToString();
+        report.FilesScanned = Status().TotalScannedFileCount;
+        report.DataScanned = Status().TotalScannedFileSize;
+        report.DataToBackup = Status().TotalDataSize;
+        report.DataCopied = Status().TotalUploadedFileSize;
         report.FilesCopied = new List<ReportInfoJson>();
         report.FilesFailed = new List<ReportInfoErrorJson>();
         report.FilesPurged = new List<ReportInfoJson>();
@@ -1231,17 +1231,17 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             xml.WriteAttributeString(Messages.ReportAccount(), accountName);
             xml.WriteAttributeString(Messages.ReportDateStart(), SizeFormatter.FormatDateTime(GetLastNotificationTime()));
             xml.WriteAttributeString(Messages.ReportDuration(), SizeFormatter.FormatTimeSpan(DateTime.Now.Subtract(GetLastNotificationTime())));
-            xml.WriteAttributeString(Messages.ReportResult(), (Status3().Error == null) ? string.Empty : Status3().Error.ToString());
+            xml.WriteAttributeString(Messages.ReportResult(), (Status().Error == null) ? string.Empty : Status().Error.ToString());
 
-            xml.WriteAttributeString(Messages.ReportFilesDeleted(), Status3().TotalDeletedFileCount.ToString());
+            xml.WriteAttributeString(Messages.ReportFilesDeleted(), Status().TotalDeletedFileCount.ToString());
             // Errors and FilesToBackup use the same sums as the notifications.
             xml.WriteAttributeString(Messages.ReportErrors(), GetFailedFileCount().ToString());
-            xml.WriteAttributeString(Messages.ReportFilesScanned(), Status3().TotalScannedFileCount.ToString());
-            xml.WriteAttributeString(Messages.ReportDataScanned(), Status3().TotalScannedFileSize.ToString());
+            xml.WriteAttributeString(Messages.ReportFilesScanned(), Status().TotalScannedFileCount.ToString());
+            xml.WriteAttributeString(Messages.ReportDataScanned(), Status().TotalScannedFileSize.ToString());
             xml.WriteAttributeString(Messages.ReportFilesToBackup(), GetFilesToBackupCount().ToString());
-            xml.WriteAttributeString(Messages.ReportDataToBackup(), Status3().TotalDataSize.ToString());
-            xml.WriteAttributeString(Messages.ReportFilesCopied(), Status3().TotalUploadedFileCount.ToString());
-            xml.WriteAttributeString(Messages.ReportDataCopied(), Status3().TotalUploadedFileSize.ToString());
+            xml.WriteAttributeString(Messages.ReportDataToBackup(), Status().TotalDataSize.ToString());
+            xml.WriteAttributeString(Messages.ReportFilesCopied(), Status().TotalUploadedFileCount.ToString());
+            xml.WriteAttributeString(Messages.ReportDataCopied(), Status().TotalUploadedFileSize.ToString());
 
             // files
             Logger.Info((object)Messages.WritingDetailedReportEntries());
@@ -1354,12 +1354,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     protected override void SendCommonFinishedNotification()
     {
-        if (base.Plan() == null || Status3() == null)
+        if (base.Plan() == null || Status() == null)
         {
             return;
         }
 
-        if (Connection2 == null)
+        if (PlanConnection == null)
         {
             return;
         }
@@ -1370,10 +1370,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         long diffFileSize = -1;
         if (Plan.UseDifferentialUpload)
         {
-            if (Plan.IsSimple && Connection2.IsSupportSimpleDifferential ||
-                !Plan.IsSimple && Connection2.IsSupportAdvancedDifferential)
+            if (Plan.IsSimple && PlanConnection.IsSupportSimpleDifferential ||
+                !Plan.IsSimple && PlanConnection.IsSupportAdvancedDifferential)
             {
-                diffFileSize = Status3().TotalUploadedFileSize;
+                diffFileSize = Status().TotalUploadedFileSize;
             }
         }
 
@@ -1383,13 +1383,13 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
         FillClientNotification(request);
 
-        request.FilesCopied = Status3().TotalUploadedFileCount;
+        request.FilesCopied = Status().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
-        request.FilesScanned = Status3().TotalScannedFileCount;
+        request.FilesScanned = Status().TotalScannedFileCount;
         request.FilesToBackup = GetFilesToBackupCount();
-        request.DataCopied = Status3().TotalUploadedFileSize;
-        request.DataToBackup = Status3().TotalDataSize;
-        request.DataScanned = Status3().TotalScannedFileSize;
+        request.DataCopied = Status().TotalUploadedFileSize;
+        request.DataToBackup = Status().TotalDataSize;
+        request.DataScanned = Status().TotalScannedFileSize;
         request.DiffDataToBackup = diffFileSize;
         request.DetailedReportUrl = _detailedReportUrl;
         // This may be int.MaxValue when the storage cannot delete.
@@ -1420,12 +1420,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     protected override void SendEmailNotification()
     {
-        if (base.Plan() == null || Status3() == null)
+        if (base.Plan() == null || Status() == null)
         {
             return;
         }
 
-        if (Connection2 == null)
+        if (PlanConnection == null)
         {
             return;
         }
@@ -1433,10 +1433,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         long diffFileSize = -1;
         if (Plan.UseDifferentialUpload)
         {
-            if (Plan.IsSimple && Connection2.IsSupportSimpleDifferential ||
-                !Plan.IsSimple && Connection2.IsSupportAdvancedDifferential)
+            if (Plan.IsSimple && PlanConnection.IsSupportSimpleDifferential ||
+                !Plan.IsSimple && PlanConnection.IsSupportAdvancedDifferential)
             {
-                diffFileSize = Status3().TotalUploadedFileSize;
+                diffFileSize = Status().TotalUploadedFileSize;
             }
         }
 
@@ -1446,13 +1446,13 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
         FillWebNotification(request);
 
-        request.FilesCopied = Status3().TotalUploadedFileCount;
+        request.FilesCopied = Status().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
-        request.FilesScanned = Status3().TotalScannedFileCount;
+        request.FilesScanned = Status().TotalScannedFileCount;
         request.FilesToBackup = GetFilesToBackupCount();
-        request.DataCopied = Status3().TotalUploadedFileSize;
-        request.DataToBackup = Status3().TotalDataSize;
-        request.DataScanned = Status3().TotalScannedFileSize;
+        request.DataCopied = Status().TotalUploadedFileSize;
+        request.DataToBackup = Status().TotalDataSize;
+        request.DataScanned = Status().TotalScannedFileSize;
         request.DiffDataToBackup = diffFileSize;
         request.DetailedReportUrl = _detailedReportUrl;
         request.DaysLeftToDelete = DeletionDelayForReport;
@@ -1476,12 +1476,12 @@ internal abstract class BaseBackupTask : CloudBackupEngine
 
     protected override void SendSmtpNotification()
     {
-        if (base.Plan() == null || Status3() == null)
+        if (base.Plan() == null || Status() == null)
         {
             return;
         }
 
-        if (Connection2 == null)
+        if (PlanConnection == null)
         {
             return;
         }
@@ -1489,10 +1489,10 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         long diffFileSize = -1;
         if (Plan.UseDifferentialUpload)
         {
-            if (Plan.IsSimple && Connection2.IsSupportSimpleDifferential ||
-                !Plan.IsSimple && Connection2.IsSupportAdvancedDifferential)
+            if (Plan.IsSimple && PlanConnection.IsSupportSimpleDifferential ||
+                !Plan.IsSimple && PlanConnection.IsSupportAdvancedDifferential)
             {
-                diffFileSize = Status3().TotalUploadedFileSize;
+                diffFileSize = Status().TotalUploadedFileSize;
             }
         }
 
@@ -1502,13 +1502,13 @@ internal abstract class BaseBackupTask : CloudBackupEngine
             new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
         FillWebNotification(request);
 
-        request.FilesCopied = Status3().TotalUploadedFileCount;
+        request.FilesCopied = Status().TotalUploadedFileCount;
         request.FilesFailed = failedFiles;
-        request.FilesScanned = Status3().TotalScannedFileCount;
+        request.FilesScanned = Status().TotalScannedFileCount;
         request.FilesToBackup = GetFilesToBackupCount();
-        request.DataCopied = Status3().TotalUploadedFileSize;
-        request.DataToBackup = Status3().TotalDataSize;
-        request.DataScanned = Status3().TotalScannedFileSize;
+        request.DataCopied = Status().TotalUploadedFileSize;
+        request.DataToBackup = Status().TotalDataSize;
+        request.DataScanned = Status().TotalScannedFileSize;
         request.DiffDataToBackup = diffFileSize;
         request.DetailedReportUrl = _detailedReportUrl;
         request.DaysLeftToDelete = DeletionDelayForReport;
@@ -1549,13 +1549,13 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         BackupReportClient report = BuildReport();
         report.SetDelayPurgeFiles(request.DelayPurgeFiles);
         report.SetDaysLeftToPurge(request.DaysLeftToPurge);
-        report.Send(Status3().TotalUploadedFileCount,
+        report.Send(Status().TotalUploadedFileCount,
             failedFiles,
-            Status3().TotalScannedFileCount,
-            Status3().TotalFileCount,
-            Status3().TotalUploadedFileSize,
-            Status3().TotalDataSize,
-            Status3().TotalScannedFileSize,
+            Status().TotalScannedFileCount,
+            Status().TotalFileCount,
+            Status().TotalUploadedFileSize,
+            Status().TotalDataSize,
+            Status().TotalScannedFileSize,
             -1,
             DeletionDelayForReport,
             diffFileSize,
@@ -1591,7 +1591,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.ElapsedTime());
-        content.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        content.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
         content.Append(Environment.NewLine);
 
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -1611,7 +1611,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.ScannedFilesFolders());
-        content.Append(Status3().TotalScannedFileCount);
+        content.Append(Status().TotalScannedFileCount);
         content.Append(Environment.NewLine);
 
         content.Append(Messages.FilesFoldersToBackup());
@@ -1619,7 +1619,7 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.FilesFoldersBackedUp());
-        content.Append(Status3().TotalUploadedFileCount);
+        content.Append(Status().TotalUploadedFileCount);
         content.Append(Environment.NewLine);
 
         int failedFiles = GetFailedFileCount();
@@ -1630,24 +1630,24 @@ internal abstract class BaseBackupTask : CloudBackupEngine
         content.Append(Environment.NewLine);
 
         content.Append(Messages.ScannedData());
-        content.Append(Status3().TotalScannedFileSize);
+        content.Append(Status().TotalScannedFileSize);
         content.Append(Environment.NewLine);
 
         content.Append(Messages.DataToBackup());
-        content.Append(Status3().TotalDataSize);
+        content.Append(Status().TotalDataSize);
         content.Append(Environment.NewLine);
 
         content.Append(Messages.DataBackedUp());
-        content.Append(Status3().TotalUploadedFileSize);
+        content.Append(Status().TotalUploadedFileSize);
         content.Append(Environment.NewLine);
 
         long diffFileSize = -1;
         if (Plan.UseDifferentialUpload)
         {
-            if (Plan.IsSimple && Connection2.IsSupportSimpleDifferential ||
-                !Plan.IsSimple && Connection2.IsSupportAdvancedDifferential)
+            if (Plan.IsSimple && PlanConnection.IsSupportSimpleDifferential ||
+                !Plan.IsSimple && PlanConnection.IsSupportAdvancedDifferential)
             {
-                diffFileSize = Status3().TotalUploadedFileSize;
+                diffFileSize = Status().TotalUploadedFileSize;
             }
         }
         // The differential line appears only for a positive size.

@@ -71,7 +71,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			gfsJobName = value;
 			// Setting the job name switches the active connection to that job's, and throws when
 			// no job has that name.
-			Connection2 = GetGfsJob().GetActualConnection();
+			PlanConnection = GetGfsJob().GetActualConnection();
 		}
 	}
 
@@ -81,8 +81,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		CurrentBackupPlan = aPlan;
 		base.SetStatus(new CopyStatus(aPlan.ID));
-		Status3().SetEngineMode();
-		Status3().Save(ExecutionStatus.Running);
+		Status().SetEngineMode();
+		Status().Save(ExecutionStatus.Running);
 	}
 
 	protected virtual void CheckFileSizeLimit(BackupItem item)
@@ -90,13 +90,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		// The check counts the bytes of this run that have not failed, plus the new file. For
 		// example, 10 GB found minus 1 GB failed plus a 2 GB file is 11 GB, which must fit in
 		// SpaceAvailable.
-		if (SpaceAvailable < Status3().DataSize - Status3().FailedDataSize + item.FileSize)
+		if (SpaceAvailable < Status().DataSize - Status().FailedDataSize + item.FileSize)
 		{
 			SizeLimitExceeded = true;
 
 			item.OperationStatus = OperationStatus.Failed;
 			string msg = Messages.FileSizeLimitExceeded();
-			Logger.Error(msg, item.Name, SizeFormatter.Format(item.FileSize), SizeFormatter.Format(SpaceAvailable), SizeFormatter.Format(Status3().DataSize));
+			Logger.Error(msg, item.Name, SizeFormatter.Format(item.FileSize), SizeFormatter.Format(SpaceAvailable), SizeFormatter.Format(Status().DataSize));
 			ErrorReporter.Report(new OperationReport(item, Resources.strMessageFileSizeLimitExceeded));
 		}
 
@@ -153,8 +153,8 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		{
 			Logger.Error(Messages.RestoreOnlyConnection());
 			ExpectedError error = new ExpectedError(ErrorMessageFactory.RestoreOnlyConnection());
-			Status3().Error = error;
-			Status3().Save(ExecutionStatus.Error);
+			Status().Error = error;
+			Status().Save(ExecutionStatus.Error);
 			return false;
 		}
 
@@ -289,13 +289,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 		if (SizeLimitExceeded)
 		{
-			aError = BuildSpaceError(aWriteStatus, Plan2.GetActualConnection(), IsLocalLimited, RestoreAvailableLocal);
+			aError = BuildSpaceError(aWriteStatus, CurrentPlan.GetActualConnection(), IsLocalLimited, RestoreAvailableLocal);
 			return ExecutionStatus.Error;
 		}
 
 		if (HybridWorker != null && HybridWorker.IsLimitExceeded)
 		{
-			aError = BuildSpaceError(aWriteStatus, Plan2.GetActualHybridConnection(), IsHybridLimited, HybridRestoreAvailable);
+			aError = BuildSpaceError(aWriteStatus, CurrentPlan.GetActualHybridConnection(), IsHybridLimited, HybridRestoreAvailable);
 			return ExecutionStatus.Error;
 		}
 
@@ -568,7 +568,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	protected override void OnBeforeRun()
 	{
-		if (Counter != null && !ErrorPolicy.IsSuppressed())
+		if (History != null && !ErrorPolicy.IsSuppressed())
 		{
 			ReportUsage();
 		}
@@ -579,7 +579,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		bool allSucceeded = false;
 		// True only for a run that was not interrupted, uploaded at least one file, and has every
 		// processed item Succeed or Done. Zero uploads gives false.
-		if (InterruptedReason == EngineInterruptedReason.None && Status3().UploadedFileCount > 0)
+		if (InterruptedReason == EngineInterruptedReason.None && Status().UploadedFileCount > 0)
 		{
 			allSucceeded = true;
 
@@ -643,12 +643,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					else
 					{
 						Logger.Info(Messages.ConnectingSnowballDevice());
-						S3CommonConnection deviceConnection = (S3CommonConnection)Connection2;
+						S3CommonConnection deviceConnection = (S3CommonConnection)PlanConnection;
 						deviceConnection.ServicePoint = CurrentBackupPlan.ImportSettings.ServicePoint;
 						deviceConnection.UseSSL = false;
 						// An Edge device is reached over plain HTTP with path-style requests and
 						// signature version 4.
-						S3Settings settings = Connection2.GetSettings() as S3Settings;
+						S3Settings settings = PlanConnection.GetSettings() as S3Settings;
 						settings.IsSnowball = true;
 						settings.RequestStyle = RequestStyle.Path;
 						settings.EncodeMultipartUploadIDs = true;
@@ -722,7 +722,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	public void UpdateTrackerPlan()
 	{
-		((PlanTracker)Counter).UpdatePlan(CurrentBackupPlan);
+		((PlanTracker)History).UpdatePlan(CurrentBackupPlan);
 	}
 
 	public void FinishImport()
@@ -741,12 +741,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					status == ImportStatus.Stopped)
 				{
 					Logger.Info(Messages.ImportJobStopProgress(),
-						Status3().UploadedFileCount,
-						Status3().FailedFileCount,
-						Status3().FileCount,
+						Status().UploadedFileCount,
+						Status().FailedFileCount,
+						Status().FileCount,
 						status,
 						InterruptedReason,
-						Status3().Error == null ? Messages.EmptyText() : Status3().Error.Message);
+						Status().Error == null ? Messages.EmptyText() : Status().Error.Message);
 
 					if (CurrentBackupPlan.ImportSettings.ImportType == ImportExportType.Snowball)
 					{
@@ -758,12 +758,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					// counts as an import error.
 					if (InterruptedReason == EngineInterruptedReason.None)
 					{
-						if (Status3().UploadedFileCount > 0 && Status3().FailedFileCount > 0)
+						if (Status().UploadedFileCount > 0 && Status().FailedFileCount > 0)
 						{
 							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Stopped);
 							InterruptedReason = EngineInterruptedReason.ImportError;
 						}
-						else if (Status3().UploadedFileCount > 0 && Status3().Error == null)
+						else if (Status().UploadedFileCount > 0 && Status().Error == null)
 						{
 							SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Completed);
 						}
@@ -780,11 +780,11 @@ internal abstract class CloudBackupEngine : BackupRunner2
 				}
 				else if (status == ImportStatus.InUpload)
 				{
-					if (Status3().FailedFileCount > 0)
+					if (Status().FailedFileCount > 0)
 					{
-						Logger.Debug(Messages.UploadedWithFailedFiles(), Status3().FailedFileCount);
+						Logger.Debug(Messages.UploadedWithFailedFiles(), Status().FailedFileCount);
 					}
-					else if (Status3().UploadedFileCount > 0)
+					else if (Status().UploadedFileCount > 0)
 					{
 						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.ManuallyCompleted);
 						SqliteDatabaseAccessor.BaseDatabaseUtil.DeleteImport(CurrentBackupPlan.ImportSettings.JobID);
@@ -796,12 +796,12 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			{
 				if (InterruptedReason == EngineInterruptedReason.None)
 				{
-					if (Status3().UploadedFileCount > 0 && Status3().FailedFileCount > 0)
+					if (Status().UploadedFileCount > 0 && Status().FailedFileCount > 0)
 					{
 						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Stopped);
 						InterruptedReason = EngineInterruptedReason.ImportError;
 					}
-					else if (Status3().UploadedFileCount > 0)
+					else if (Status().UploadedFileCount > 0)
 					{
 						SqliteDatabaseAccessor.BaseDatabaseUtil.UpdateImportStatus(CurrentBackupPlan.ImportSettings.JobID, ImportStatus.Completed);
 					}
@@ -813,10 +813,10 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				// The signature file is written to the device only after at least one file went to
 				// disk.
-				if (Status3().UploadedFileCount > 0)
+				if (Status().UploadedFileCount > 0)
 				{
 					Logger.Info(Messages.ReadImportJobStatus());
-					GetStatusResult result = ((S3Connection)Connection2).GetImportJobStatus(CurrentBackupPlan.ImportSettings.JobID);
+					GetStatusResult result = ((S3Connection)PlanConnection).GetImportJobStatus(CurrentBackupPlan.ImportSettings.JobID);
 					string signatureFile = BackupPathHelper.Combine(CurrentBackupPlan.ImportSettings.DevicePath, Messages.SignatureFileName());
 					DiskFileManager.WriteWithoutBom(signatureFile, result.SignatureFileContents);
 				}
@@ -825,7 +825,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			if (ImportInProgress)
 			{
 				Logger.Debug(Messages.UpdateDescription());
-				Status3().Description = CurrentBackupPlan.GetImportStatusDescription();
+				Status().Description = CurrentBackupPlan.GetImportStatusDescription();
 			}
 		}
 
@@ -834,7 +834,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	public void UploadHistoryVersions()
 	{
-		Status3().Save(ExecutionStatus.Running);
+		Status().Save(ExecutionStatus.Running);
 
 		// A run id of 0 means no export run was stored for this job.
 		int exportJobID = SqliteDatabaseAccessor.BaseDatabaseUtil.GetRunId(CurrentBackupPlan.ImportSettings.JobID);
@@ -970,7 +970,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			Thread.Sleep(500);
 		}
 
-		Status3().Description = Messages.EmptyText();
+		Status().Description = Messages.EmptyText();
 	}
 
 	bool TryRemoveBucketPrefix(ref string candidate, string bucket)
@@ -1017,17 +1017,17 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		if (status != null)
 		{
-			Logger.Debug(Messages.UpdateSnowballStatus(), Status3().Progress, status.LastOperation);
+			Logger.Debug(Messages.UpdateSnowballStatus(), Status().Progress, status.LastOperation);
 
-			Status3().Progress = (int)status.ProgressCalculated;
-			Status3().UploadedFileCount = status.SucceededCount;
-			Status3().FileCount = (int)status.TotalCount;
-			Status3().LastFile = status.LastOperation;
-			Status3().FailedFileCount = status.FailedCount;
+			Status().Progress = (int)status.ProgressCalculated;
+			Status().UploadedFileCount = status.SucceededCount;
+			Status().FileCount = (int)status.TotalCount;
+			Status().LastFile = status.LastOperation;
+			Status().FailedFileCount = status.FailedCount;
 
-			Status3().Description = Resources.strSnowballRenamingFiles;
+			Status().Description = Resources.strSnowballRenamingFiles;
 
-			Status3().Save(ExecutionStatus.Processing);
+			Status().Save(ExecutionStatus.Processing);
 		}
 	}
 
@@ -1054,9 +1054,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			sourceConnection.SetCloudOptions();
 
-			Status3().ClearCurrentCounters();
-			Status3().ClearTotalCounters();
-			Status3().Progress = 0;
+			Status().ClearCurrentCounters();
+			Status().ClearTotalCounters();
+			Status().Progress = 0;
 
 			UploadManager.Reset();
 
@@ -1092,7 +1092,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 			((HybridCopyUploader)HybridWorker).StartFailed(aHybridFailedList);
 
-			Status3().SearchFinished = true;
+			Status().SearchFinished = true;
 			UploadManager.PopulateOperations();
 
 			Logger.Debug(Messages.CompletedFileEnumeration());
@@ -1110,13 +1110,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 			// early.
 			Logger.Debug(Messages.EnumerationCanceled(), CancelToken != null ? CancelToken.Cancelled : false);
 
-			int maxConnections = Counter.GetMaxConnection(Transfer.GetConnection());
+			int maxConnections = History.GetMaxConnection(Transfer.GetConnection());
 
-			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, maxConnections);
+			Logger.Trace(Messages.SegmentSizeLimit(), History.MaxConnectionNumber, maxConnections);
 
-			if (maxConnections != Counter.MaxConnectionNumber)
+			if (maxConnections != History.MaxConnectionNumber)
 			{
-				Counter.SetMaxConnectionNumber(maxConnections);
+				History.SetMaxConnectionNumber(maxConnections);
 			}
 		}
 	}
@@ -1136,9 +1136,9 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				sourceConnection.SetCloudOptions();
 
-				Status3().ClearCurrentCounters();
-				Status3().ClearTotalCounters();
-				Status3().Progress = 0;
+				Status().ClearCurrentCounters();
+				Status().ClearTotalCounters();
+				Status().Progress = 0;
 
 				// A copy pass that starts before the backup made a manager gets a new one below.
 				if (UploadManager != null)
@@ -1390,7 +1390,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				if (UploadManager == null)
 				{
-					UploadManager = new PlanUploadSession(CurrentBackupPlan.ID, Counter, Status3(), false);
+					UploadManager = new PlanUploadSession(CurrentBackupPlan.ID, History, Status(), false);
 				}
 
 				HybridWorker = CreateHybridUploader(sourceConnection, items);
@@ -1400,7 +1400,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 				HybridWorker.Start(items, new PlanItems(), Plan().ID);
 
-				Status3().SearchFinished = true;
+				Status().SearchFinished = true;
 				UploadManager.PopulateOperations();
 
 				Logger.Debug(Messages.CompletedFileEnumeration());
@@ -1418,13 +1418,13 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		}
 		finally
 		{
-			int maxConnections = Counter.GetMaxConnection(Transfer.GetConnection());
+			int maxConnections = History.GetMaxConnection(Transfer.GetConnection());
 
-			Logger.Trace(Messages.SegmentSizeLimit(), Counter.MaxConnectionNumber, maxConnections);
+			Logger.Trace(Messages.SegmentSizeLimit(), History.MaxConnectionNumber, maxConnections);
 
-			if (maxConnections != Counter.MaxConnectionNumber)
+			if (maxConnections != History.MaxConnectionNumber)
 			{
-				Counter.SetMaxConnectionNumber(maxConnections);
+				History.SetMaxConnectionNumber(maxConnections);
 			}
 		}
 	}
@@ -1475,7 +1475,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		BackupEngine engine = new BackupEngine(backupSettings, Transfer, Plan().ID, CancelToken);
 		Transfer.Refresh();
 
-		BackupFileUploader worker = new HybridCopyUploader(sourceConnection, GetImportStatus((BaseBackupPlan)Plan()), backupSettings, Transfer, engine, hybridIndex, Plan().ID, CancelToken, Status3(), null, useFileCompression, useFileEncryption, IsGfsJobSelected);
+		BackupFileUploader worker = new HybridCopyUploader(sourceConnection, GetImportStatus((BaseBackupPlan)Plan()), backupSettings, Transfer, engine, hybridIndex, Plan().ID, CancelToken, Status(), null, useFileCompression, useFileEncryption, IsGfsJobSelected);
 
 		worker.WaitRequested += copyWorker_WaitRequested;
 		worker.SetHybridMode(true);
@@ -1506,7 +1506,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		BackupEngine hybridEngine = new HybridBackupEngine(backupSettings, comparer, Plan().ID, CancelToken);
 		Transfer.Refresh();
 
-		BackupFileUploader worker = new HybridUploader(aConnection, GetImportStatus((BaseBackupPlan)Plan()), backupSettings, Transfer, engine, hybridEngine, Plan().ID, CancelToken, Status3(), aItems, useFileCompression, useFileEncryption, IsGfsJobSelected);
+		BackupFileUploader worker = new HybridUploader(aConnection, GetImportStatus((BaseBackupPlan)Plan()), backupSettings, Transfer, engine, hybridEngine, Plan().ID, CancelToken, Status(), aItems, useFileCompression, useFileEncryption, IsGfsJobSelected);
 
 		worker.WaitRequested += backupWorker_WaitRequested;
 		worker.SetHybridMode(true);
@@ -1531,21 +1531,21 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	{
 		List<BrowseItem> items = null;
 		Transfer.Refresh();
-		int maxConnections = Counter.GetMaxConnection(Connection2);
+		int maxConnections = History.GetMaxConnection(PlanConnection);
 
 		try
 		{
 			BaseConnection hybridConnection = Plan().GetActualHybridConnection();
 			HistoryComparer options = CreateSearchOptions(hybridConnection, Transfer.CalculateChecksum, true);
-			int hybridMaxConnections = Counter.GetMaxConnection(hybridConnection);
-			Counter.SetMaxConnectionNumber(hybridMaxConnections);
+			int hybridMaxConnections = History.GetMaxConnection(hybridConnection);
+			History.SetMaxConnectionNumber(hybridMaxConnections);
 			items = GetDeleteCommands(options, (RetentionPolicy)CurrentBackupPlan);
 			Logger.Trace(Messages.DeleteCommandsCount(), items.Count);
 		}
 		finally
 		{
 			// The normal connection limit is restored even when collecting deletes throws.
-			Counter.SetMaxConnectionNumber(maxConnections);
+			History.SetMaxConnectionNumber(maxConnections);
 		}
 
 		return items;
@@ -1579,50 +1579,50 @@ internal abstract class CloudBackupEngine : BackupRunner2
 	void RemoveDir(string path)
 	{
 		// Each folder is processed at most once per run.
-		if (Counter.IsFolderDeleted(path))
+		if (History.IsFolderDeleted(path))
 			return;
 
 		Stopwatch deletionMeasurer = Stopwatch.StartNew();
 
 		Logger.Debug(Messages.WillRemoveEmptyDirectory() + path + Messages.DirectorySuffix());
-		Counter.MarkDeletedFolders(path);
+		History.MarkDeletedFolders(path);
 
 		Logger.Trace(Messages.RemovedEmptyDirectory());
 
-		Counter.DeleteEmptyFolders(path);
+		History.DeleteEmptyFolders(path);
 		deletionMeasurer.Stop();
 		TimeSpan ts = TimeSpan.FromMilliseconds(deletionMeasurer.ElapsedMilliseconds);
 		string message = string.Format(Messages.EmptyFolderDeletionTime(), path, ts.Days,
 			ts.Hours, ts.Minutes, ts.Seconds);
 		Logger.Trace(message);
-		((PlanTracker)Counter).SendInfo(message);
+		((PlanTracker)History).SendInfo(message);
 	}
 
 	protected void DeleteOldVersions()
 	{
-		Status3().FilesToDeleteCount = 0;
-		Status3().DeletedFileCount = 0;
+		Status().FilesToDeleteCount = 0;
+		Status().DeletedFileCount = 0;
 
 		if (InterruptedReason == EngineInterruptedReason.None)
 		{
-			Status3().Progress = 85;
-			if (Status3().IsRansomwareDetected)
+			Status().Progress = 85;
+			if (Status().IsRansomwareDetected)
 			{
 				Logger.Warning(Messages.RansomwareDetected());
 			}
 			else if (UploadManager.Error == null && IsNotArchivePlan())
 			{
-				object mode = Status3().Mode;
+				object mode = Status().Mode;
 				if (!ByteEncoder.IsOneOf(mode, new object[] { ExecutionStatus.Success, ExecutionStatus.Warning, ExecutionStatus.Interrupted, ExecutionStatus.Canceled }))
 				{
 					// A finished mode is not overwritten with Deleting.
-					Status3().Save(ExecutionStatus.Deleting);
+					Status().Save(ExecutionStatus.Deleting);
 				}
 
 				RemoveDir(Messages.DataFolder());
 				RemoveDir(Messages.ArchiveFolder());
 
-				using (ProcessingArgs deleteArgs = base.CreateTransfer(Counter, true))
+				using (ProcessingArgs deleteArgs = base.CreateTransfer(History, true))
 				{
 					// GFS plans skip preparing version deletes.
 					if (!CurrentBackupPlan.IsGFS)
@@ -1630,7 +1630,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 						PrepareDeletes(deleteArgs);
 					}
 
-					Status3().FilesToDeleteCount = deleteArgs.DeleteCount;
+					Status().FilesToDeleteCount = deleteArgs.DeleteCount;
 					WaitForTransfer();
 
 					if (deleteArgs.DeletedCount > 0)
@@ -1644,10 +1644,10 @@ internal abstract class CloudBackupEngine : BackupRunner2
 					}
 				}
 
-				Logger.Debug(Messages.FilesToDeleteCount(), Status3().FilesToDeleteCount);
+				Logger.Debug(Messages.FilesToDeleteCount(), Status().FilesToDeleteCount);
 			}
 
-			Status3().Progress = 100;
+			Status().Progress = 100;
 		}
 
 		base.WaitIfPaused(Messages.CheckProcessCompleted());
@@ -1923,7 +1923,7 @@ internal abstract class CloudBackupEngine : BackupRunner2
 
 	public void OnRansomwareFound(object sender, RansomwareEventArgs me)
 	{
-		PlanStatus status = Status3();
+		PlanStatus status = Status();
 		// The counter is increased on each event, without locking.
 		status.RansomwareFileCount++;
 
@@ -1931,14 +1931,14 @@ internal abstract class CloudBackupEngine : BackupRunner2
 		BaseConnection conn;
 		if (worker == null)
 		{
-			conn = Connection2;
+			conn = PlanConnection;
 		}
 		else
 		{
 			conn = worker.GetConnection();
 		}
 
-		OperationReport info = new OperationReport(conn, Resources.strHistoryMessage_RansomwareFound, OperationTypes.RansomwareFileFound, me.OldFileName, me.FileName, Plan2.ID, me.FileId, 0, OperationResult.Failed);
+		OperationReport info = new OperationReport(conn, Resources.strHistoryMessage_RansomwareFound, OperationTypes.RansomwareFileFound, me.OldFileName, me.FileName, CurrentPlan.ID, me.FileId, 0, OperationResult.Failed);
 
 		ErrorReporter.Report(info);
 		Logger.Trace(Messages.RansomwareFilesFoundIn() + Plan().ToString());

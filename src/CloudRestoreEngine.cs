@@ -33,8 +33,8 @@ abstract class CloudRestoreEngine : BackupRunner2
     {
         CurrentRestorePlan = plan;
         SetStatus(new CopyStatus(plan.ID));
-        Status3().SetEngineMode();
-        Status3().Save(ExecutionStatus.Initializing);
+        Status().SetEngineMode();
+        Status().Save(ExecutionStatus.Initializing);
     }
 
     protected override void InitializeRun()
@@ -47,11 +47,11 @@ abstract class CloudRestoreEngine : BackupRunner2
 
         // Retrieval tier and rehydrate priority must be in place before any transfer starts; for
         // enterprise editions they come from the account limits set in CheckLicenseAndAccount.
-        Connection2.SetRestoreOptions(CurrentRestorePlan.LimitRestore, CurrentRestorePlan.GlacierRestoreTier);
+        PlanConnection.SetRestoreOptions(CurrentRestorePlan.LimitRestore, CurrentRestorePlan.GlacierRestoreTier);
         AzureOptions.Instance.RehydratePriority = CurrentRestorePlan.RehydratePriority;
         // Enterprise SG connections get 10% headroom over the restore quota: with a limit of 100
         // GB the run is refused only once more than 110 GB has been used.
-        if (EnvironmentInfo.IsEnterpriseEdition && Connection2 is SGConnection &&
+        if (EnvironmentInfo.IsEnterpriseEdition && PlanConnection is SGConnection &&
             Limits.RestoreLimit * 1.1d < Limits.RestoreUsed)
         {
             // The plan is reported as started before throwing, so the quota failure is recorded
@@ -99,7 +99,7 @@ abstract class CloudRestoreEngine : BackupRunner2
 
         // A plan marked to clear its status is removed only when the run ended in the Stopped
         // mode, after the runner and base resources are disposed.
-        if (CurrentRestorePlan.DeletePlan == DeletePlan.ClearStatus && Status3().Mode == ExecutionStatus.Stopped)
+        if (CurrentRestorePlan.DeletePlan == DeletePlan.ClearStatus && Status().Mode == ExecutionStatus.Stopped)
         {
             Logger.Info(LocalizedStrings.Messages.RestorePlanDeleted());
             LicenseValidator.RemovePlan(CurrentRestorePlan);
@@ -123,7 +123,7 @@ abstract class CloudRestoreEngine : BackupRunner2
             if (CurrentRestorePlan is RestorePlan)
                 Runner.RestoreNTFSPermissions = ((RestorePlan) CurrentRestorePlan).RestoreNTFSPermissions;
 
-            Runner.SetFileAttributesFilter(Status3());
+            Runner.SetFileAttributesFilter(Status());
             Runner.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
             // The password is also written to the shared advanced options, so later readers of
             // those options see this plan's password.
@@ -141,9 +141,9 @@ abstract class CloudRestoreEngine : BackupRunner2
         try
         {
             base.LogRunSummary();
-            Logger.InfoFormat(LocalizedStrings.Messages.RestoreStatisticsInfo(), Status3().TotalScannedFileCount,
-                      SizeFormatter.CalcSize(Status3().TotalScannedFileSize), Status3().TotalUploadedFileCount,
-                      SizeFormatter.CalcSize(Status3().TotalUploadedFileSize), Status3().TotalFailedFileCount);
+            Logger.InfoFormat(LocalizedStrings.Messages.RestoreStatisticsInfo(), Status().TotalScannedFileCount,
+                      SizeFormatter.CalcSize(Status().TotalScannedFileSize), Status().TotalUploadedFileCount,
+                      SizeFormatter.CalcSize(Status().TotalUploadedFileSize), Status().TotalFailedFileCount);
         }
         catch (Exception e)
         {
@@ -213,7 +213,7 @@ abstract class CloudRestoreEngine : BackupRunner2
 
         if (Runner != null && Runner.ExistingFilesSkipped)
         {
-            error = new RestoreErrorExistingFilesSkipped(Status3().ExistingFilesSkipCount);
+            error = new RestoreErrorExistingFilesSkipped(Status().ExistingFilesSkipCount);
             return ExecutionStatus.Error;
         }
 
@@ -312,19 +312,19 @@ abstract class CloudRestoreEngine : BackupRunner2
     /// </summary>
     protected override void OnBeforeRun()
     {
-        if (Counter != null)
+        if (History != null)
         {
             try
             {
                 ReportUsageRequest req = new ReportUsageRequest();
                 WebServiceFactory.SetUserAuthInfo(req);
-                req.AccountID = MBSWebHelper.GetAccountIDForNotification(Connection2);
-                req.BackupPrefix = Connection2.BackupPath;
-                req.BucketName = MBSWebHelper.GetBucketForNotification(Connection2);
+                req.AccountID = MBSWebHelper.GetAccountIDForNotification(PlanConnection);
+                req.BackupPrefix = PlanConnection.BackupPath;
+                req.BucketName = MBSWebHelper.GetBucketForNotification(PlanConnection);
                 req.ComputerName = Environment.MachineName;
                 req.DecryptedHID = MachineIdentity<MachineSidProvider>.GetMachineSid();
-                req.StorageProvider = GetWebProviderType(Connection2);
-                req.UsedSpace = Status3().TotalUploadedFileSize;
+                req.StorageProvider = GetWebProviderType(PlanConnection);
+                req.UsedSpace = Status().TotalUploadedFileSize;
                 req.ReportUsageType = ReportType.Restore;
                 // The reported size is the restored byte total taken from the upload counters.
                 EndUserProxy.ReportUsageStat(req, CancelToken);

@@ -128,17 +128,17 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             // so a new one can be fetched.
             if (DateTime.UtcNow > _nextCheckTime)
             {
-                Status3().Description = string.Empty;
+                Status().Description = string.Empty;
                 _nextCheckTime = DateTime.MaxValue;
             }
 
             // Queries the next check time only while one is pending or no data is moving, and
             // passes the field in to be refreshed.
-            if ((_nextCheckTime < DateTime.MaxValue || Status3().Speed == 0) 
+            if ((_nextCheckTime < DateTime.MaxValue || Status().Speed == 0) 
                 && UploadManager.TryGetNextCheckTime(out _nextCheckTime))
             {
-                Status3().Description = string.Format(Resources.strNextRestoreStatusCheck);
-                Status3().Save();
+                Status().Description = string.Format(Resources.strNextRestoreStatusCheck);
+                Status().Save();
             }
         }
         catch (Exception ex)
@@ -147,7 +147,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
             // Any failure stops the timer for the rest of the run so the same error is not logged
             // every 10 seconds. The field is taken once, so overlapping callbacks dispose it once.
             Interlocked.Exchange(ref _nextCheckTimer, null)?.Dispose();
-            Status3().Description = string.Empty;
+            Status().Description = string.Empty;
         }
     }
 
@@ -193,7 +193,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         BackupEngine backupEngine = new BackupEngine(_cloud2LocalPlan, Transfer, Plan.ID, CancelToken);
         BackupFileUploader copyExecutionProcessor = new CloudFileProcessor(
             EngineSettings.Instance.GetAccountByID(_cloud2LocalPlan.SourceConnectionID), _cloud2LocalPlan,
-            Transfer, backupEngine, Plan.ID, CancelToken, Status3());
+            Transfer, backupEngine, Plan.ID, CancelToken, Status());
         copyExecutionProcessor.OptimizationComplete += copyExecutionProcessor_OptimizationComplete;
         return copyExecutionProcessor;
     }
@@ -248,7 +248,7 @@ internal class CloudToLocalPlanEngine : BaseBackupTask
         if (_cloud2LocalPlan.UseCompression || _cloud2LocalPlan.UseEncryption)
         {
             EnsureConnection();
-            Connection2.UseParallelDownload = false;
+            PlanConnection.UseParallelDownload = false;
         }
 
         base.InitializeRun();

@@ -49,7 +49,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             throw new StoreException(Resources.errorAnotherSystemImageBackupPlanIsRunning);
         }
 
-        Connection2.BackupPath = backupPath;
+        PlanConnection.BackupPath = backupPath;
 
         PrepareBackup();
 
@@ -70,16 +70,16 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         settings.UseAzureCool = VMBackupEC2Plan.UseAzureCool;
         settings.UseBlockLevelUpload = VMBackupEC2Plan.UseBlockLevelUpload;
 
-        Connection2.SetBackupOptions(true, settings);
+        PlanConnection.SetBackupOptions(true, settings);
 
-        UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
+        UploadManager = new UploadQueue(Plan().ID, History, Status());
         UploadManager.SetTestMode(false);
         UploadManager.AddConnectivityChangedHandler(new EventHandler(ConnectivityChanged));
 
         AddPausedHandler(new EventHandler(OnPaused));
         AddResumedHandler(new EventHandler(OnResumed));
 
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Save(ExecutionStatus.Compressing);
 
         downloader = new BackupEngine(settings, Transfer, Plan().ID, CancelToken);
     }
@@ -91,7 +91,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     void OnResumed(object sender, EventArgs e)
     {
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Save(ExecutionStatus.Compressing);
         UploadManager.Resume();
     }
 
@@ -123,7 +123,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         // plan holds it. The path is then set to the instance id so all records for this server
         // share one folder.
         PrepairBackup(instanceId);
-        Connection2.BackupPath = instanceId;
+        PlanConnection.BackupPath = instanceId;
 
         List<DiskImageDisk> scsiDiskInfo = BlockUploadStreamFactory.GetDisks();
 
@@ -243,7 +243,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         if (restoreClient == null)
         {
             restoreClient = new BlockLevelUploader(Plan().ID, Plan().GetActualConnection());
-            restoreClient.SetStatus(Status3());
+            restoreClient.SetStatus(Status());
             restoreClient.SetEncryptionPassword(VMBackupEC2Plan.EncryptionPassword);
             AppHost.GetInstance().GetSettings().AdvancedOptions.DecryptionPassword = VMBackupEC2Plan.EncryptionPassword;
         }
@@ -256,20 +256,20 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         foreach (DiskImageDisk disk in disks)
         {
             Logger.Debug("Create shadow {0}", disk.GetDiskId());
-            Status3().Description = string.Format("Creating shadow copy for disk {0}", disk.GetDiskId());
-            Status3().Save(ExecutionStatus.CreatingVssSnapshot);
+            Status().Description = string.Format("Creating shadow copy for disk {0}", disk.GetDiskId());
+            Status().Save(ExecutionStatus.CreatingVssSnapshot);
 
             disk.CreateShadow(true, VMBackupEC2Plan.DisableDASDIO, VMBackupEC2Plan.VSSProviderID, VMBackupEC2Plan.UsePersistentVss);
 
-            Status3().Description = string.Empty;
-            Status3().Save(ExecutionStatus.None);
+            Status().Description = string.Empty;
+            Status().Save(ExecutionStatus.None);
         }
     }
 
     private CloudVMBackupEC2SnapshotData[] CreateSnapshots(string instanceId, DiskInfoCommunication[] allDisks)
     {
-        Status3().Description = "Creating snapshots";
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = "Creating snapshots";
+        Status().Save(ExecutionStatus.Compressing);
 
         var reservations = ec2.DescribeInstances(EC2ClientConnection, new string[] { instanceId }, CancelToken);
 
@@ -287,8 +287,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         var allSnapshots = instanceDetails.blockDeviceMappings.Select(req => CreateSnapshotInfo(allDisks, req))
                                                               .Where(IsCreated);
 
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.Compressing);
 
         return allSnapshots.ToArray();
     }
@@ -325,8 +325,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         {
             string message = string.Format("Create snapshot {0} {1}", req.ebs.volumeId, req.deviceName);
             Logger.Debug(message);
-            Status3().Description = message;
-            Status3().Save(ExecutionStatus.Compressing);
+            Status().Description = message;
+            Status().Save(ExecutionStatus.Compressing);
 
             var snap = ec2.CreateSnapshot(EC2ClientConnection, string.Format("Created by TordaFen Backup for plan {0} volume {1}", VMBackupEC2Plan.ID, req.ebs.volumeId), req.ebs.volumeId, CancelToken);
 
@@ -347,8 +347,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     public void WaitForSnapshotCompleted(CloudVMBackupEC2SnapshotData[] snapshots)
     {
-        Status3().Description = "Waiting for snapshot creation";
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = "Waiting for snapshot creation";
+        Status().Save(ExecutionStatus.Compressing);
 
         // The loop polls once a minute with no timeout, so a snapshot stuck short of "completed"
         // keeps the job waiting until it is cancelled. An empty snapshot array leaves All true and
@@ -379,16 +379,16 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                     progressList.Add(completeness);
                 }
             }
-            Status3().Description = string.Format("Waiting for snapeshot creation {0}/{1} {2}%", allSnaps.Count(IsCompleted), total, progressList.Sum() / total);
-            Status3().Save(ExecutionStatus.Compressing);
+            Status().Description = string.Format("Waiting for snapeshot creation {0}/{1} {2}%", allSnaps.Count(IsCompleted), total, progressList.Sum() / total);
+            Status().Save(ExecutionStatus.Compressing);
 
             Thread.Sleep(TimeSpan.FromMinutes(1));
         }
         while (!allCompleted && !CancelToken.Cancelled);
         if (CancelToken.Cancelled) throw new DiskImageFatalException(Resources.errorBackupImageStopped);
 
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.Compressing);
     }
 
     private void CreateImage(CloudVMBackupEC2SnapshotData[] snapshots)
@@ -456,8 +456,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             Logger.Notice(string.Format("Image {0} created", response.imageId));
         }
 
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.Compressing);
     }
 
     string SaveBitLockerMetafile(List<DiskImageDisk> allDisks, string instanceId)
@@ -473,8 +473,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             {
                 string message = string.Format("Generate MFT File on {0}", disk.GetDiskId());
                 Logger.Debug(message);
-                Status3().Description = message;
-                Status3().Save(ExecutionStatus.Compressing);
+                Status().Description = message;
+                Status().Save(ExecutionStatus.Compressing);
 
                 foreach (var vol in disk.GetVolumes().Where(IsNTFSVolume))
                 {
@@ -537,8 +537,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                 }
             }
 
-            Status3().Description = string.Empty;
-            Status3().Save(ExecutionStatus.Compressing);
+            Status().Description = string.Empty;
+            Status().Save(ExecutionStatus.Compressing);
 
             return BackupPathHelper.Combine(sharedFolder, instanceId, HistoryPathHelper.CloudVMBackupEC2FolderName);
         }
@@ -548,8 +548,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
     private void UploadToS3(string sharedFolderName, CloudVMBackupEC2Data metadata)
     {
-        Status3().Description = "Uploading metadata";
-        Status3().Save(ExecutionStatus.UploadingMetadata);
+        Status().Description = "Uploading metadata";
+        Status().Save(ExecutionStatus.UploadingMetadata);
 
         using (BackupSession client = CreateSearch(settings, base.IsGfsJobSelected, null))
         {
@@ -581,7 +581,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
                     // The metadata record is uploaded unencrypted so retention can read it back;
                     // this changes the shared settings for later uploads in the same run.
                     settings.UseEncryption = false;
-                    Connection2.SetBackupOptions(true, settings);
+                    PlanConnection.SetBackupOptions(true, settings);
                     client.BackupFile(new FileRequest(tempMetadataPath, BuildBackupPath(true, CloudVMBackupEC2Data.GetMetafileName), CancelToken), false);
 
                     UploadManager.WaitForCompletion();
@@ -599,8 +599,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         }
 
 
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.Compressing);
     }
 
     public static string BuildBackupPath(bool inEc2Folder, string additionalPath = null)
@@ -650,8 +650,8 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         string message = string.Format("[{0}][\"{1}\"]: {2}", importImageTask.status, importImageTask.statusMessage, importImageTask.progress, importTaskId);
         Logger.Info(message);
-        Status3().Description = string.Format("Awaiting EC2 image {0}", importImageTask.progress);
-        Status3().Save(ExecutionStatus.Compressing);
+        Status().Description = string.Format("Awaiting EC2 image {0}", importImageTask.progress);
+        Status().Save(ExecutionStatus.Compressing);
 
         imageId = importImageTask.imageId;
 
@@ -733,7 +733,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
             for (int i = 0; i < filesToRemoveAMI.Count; ++i)
             {
                 BackupVersion fileInfo = filesToRemoveAMI[i];
-                Status3().Description = Resources.strRetentionDeletion;
+                Status().Description = Resources.strRetentionDeletion;
 
                 try
                 {
@@ -884,7 +884,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         Logger.Debug("Count {0}", count);
 
-        Status3().FilesToDeleteCount = count;
+        Status().FilesToDeleteCount = count;
 
         EnqueueOperations(args, new List<BackupItem>(allFiles));
     }
@@ -911,7 +911,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
         message.Append("Duration: ");
 
-        message.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        message.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
         message.Append(Environment.NewLine);
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
@@ -942,10 +942,10 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
         }
 
         message.Append("Files Uploaded: ");
-        message.Append(Status3().TotalUploadedFileCount);
+        message.Append(Status().TotalUploadedFileCount);
         message.Append(Environment.NewLine);
         message.Append("Files Deleted: ");
-        message.Append(Status3().TotalDeletedFileCount);
+        message.Append(Status().TotalDeletedFileCount);
         message.Append(Environment.NewLine);
 
         message.Append(Environment.NewLine);
@@ -953,7 +953,7 @@ internal class CloudVMBackupEc2Job : CloudBackupEngine
 
 
         message.Append("Total bytes uploaded: ");
-        message.Append(Status3().TotalUploadedFileSize);
+        message.Append(Status().TotalUploadedFileSize);
         message.Append(Environment.NewLine);
         message.Append("Errors: ");
         message.Append(GetBackupStatusText());

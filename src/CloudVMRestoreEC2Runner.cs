@@ -42,13 +42,13 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// </summary>
 	protected override void RunBackupWork()
 	{
-		Status3().Save(default(ExecutionStatus));
+		Status().Save(default(ExecutionStatus));
 
 		SetDefaultChunkSize();
 		PrepareBackup();
 		base.EnsureRunner();
 
-		Status3().Save(ExecutionStatus.CalcTotalObjects);
+		Status().Save(ExecutionStatus.CalcTotalObjects);
 
 		Runner.SetPlanName(m_ec2Plan.Destination);
 
@@ -91,7 +91,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 	/// </summary>
 	private void DataRestoreToNewVM()
 	{
-		Status3().Save(ExecutionStatus.Prepare);
+		Status().Save(ExecutionStatus.Prepare);
 		List<CloudVMBackupEC2SnapshotData> snapshotDatas = GetSnapshotInfos();
 		BlockDeviceMapping systemBlockDeviceMapping = m_ec2RestoreData.InstanceDetails.blockDeviceMappings
 			.FirstOrDefault(b => b.deviceName == m_ec2RestoreData.InstanceDetails.rootDeviceName);
@@ -122,8 +122,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 						s => s.snapshotId == createSnapshotResponse.snapshotId && s.status == Messages.CompletedStatus()));
 					Logger.Info(Messages.LogSnapshotCreated(), createSnapshotResponse.snapshotId);
 
-					Status3().Description = String.Format(Messages.CreatingImageFormat(), systemVolume.volumeId);
-					Status3().Save(ExecutionStatus.Prepare);
+					Status().Description = String.Format(Messages.CreatingImageFormat(), systemVolume.volumeId);
+					Status().Save(ExecutionStatus.Prepare);
 					var impImageResponse = m_ec2Cli.ImportImage(m_ec2ConnectionInfo,
 						new[] { new ImageDiskContainer { SnapshotId = createSnapshotResponse.snapshotId } }, CancelToken);
 
@@ -181,8 +181,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		string imageId;
 		if (existingImage == null)
 		{
-			Status3().Description = String.Format(Messages.CreatingImageFormat(), systemSnapshotData.SnapshotId);
-			Status3().Save(ExecutionStatus.Prepare);
+			Status().Description = String.Format(Messages.CreatingImageFormat(), systemSnapshotData.SnapshotId);
+			Status().Save(ExecutionStatus.Prepare);
 			var impImageResponse = m_ec2Cli.ImportImage(m_ec2ConnectionInfo,
 				new[] { new ImageDiskContainer { SnapshotId = systemSnapshotData.SnapshotId } }, CancelToken);
 			imageId = impImageResponse.imageId;
@@ -195,8 +195,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 		if (m_ec2Plan.IsRunInstance)
 		{
-			Status3().Description = String.Format(Messages.WaitingDiskRestore());
-			Status3().Save(ExecutionStatus.Prepare);
+			Status().Description = String.Format(Messages.WaitingDiskRestore());
+			Status().Save(ExecutionStatus.Prepare);
 
 			var runInstanceResponse = m_ec2Cli.RunInstances(
 					m_ec2ConnectionInfo, imageId, m_ec2RestoreData.InstanceDetails.instanceType,
@@ -235,8 +235,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 			sb.Remove(sb.Length - 1, 1);
 		}
 
-		Status3().Description = sb.ToString();
-		Status3().Save(ExecutionStatus.Prepare);
+		Status().Description = sb.ToString();
+		Status().Save(ExecutionStatus.Prepare);
 	}
 
 	/// <summary>
@@ -321,8 +321,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 		string devicePrefix = Messages.DevicePrefix();
 		foreach (string volumeId in volumeIds)
 		{
-			Status3().Description = String.Format(Messages.AttachingVolumeFormat(), volumeId, instanceId);
-			Status3().Save(ExecutionStatus.Prepare);
+			Status().Description = String.Format(Messages.AttachingVolumeFormat(), volumeId, instanceId);
+			Status().Save(ExecutionStatus.Prepare);
 
 			string deviceName = devicePrefix + deviceLetter++;
 			VolumeAttachment attachment = m_ec2Cli.AttachVolume(m_ec2ConnectionInfo, deviceName, instanceId, volumeId, CancelToken);
@@ -344,8 +344,8 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 			{
 				var ec2VolumeSize = GetEC2VolumeSize(snapshotData.VolumeSize);
 				string description = String.Format(Messages.CreatingVolumeFormat(), snapshotData.SnapshotId, ec2VolumeSize);
-				Status3().Description = description;
-				Status3().Save(ExecutionStatus.Prepare);
+				Status().Description = description;
+				Status().Save(ExecutionStatus.Prepare);
 				Logger.Debug(description);
 
 				var createVolumeResponse = m_ec2Cli.CreateVolume(m_ec2ConnectionInfo, snapshotData.SnapshotId, m_ec2Plan.RestoreToEC2.AvailabilityZone, ec2VolumeSize, null, null, null, GetVolumeType(snapshotData.VolumeSize), CancelToken);
@@ -561,7 +561,7 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 
 	private void DataRestoreToExistEC2()
 	{
-		Status3().Save(ExecutionStatus.Prepare);
+		Status().Save(ExecutionStatus.Prepare);
 		var instances = m_ec2Cli.DescribeInstances(m_ec2ConnectionInfo, new[] { m_ec2Plan.TargetInstanceId }, CancelToken);
 		// Only the first reservation is searched. First() throws if the describe call returns no
 		// reservations.
@@ -786,14 +786,14 @@ internal class CloudVMRestoreEC2Runner : CloudRestoreEngine
 			}
 			m_ec2Plan.Status = m_localCopyPlan.Status = status;
 			SetStatus(status);
-			Status3().SaveAlways();
+			Status().SaveAlways();
 
 			loopState = status.IsRunning;
 		}
 		else
 		{
-			Status3().Description = Messages.RemoteExecFailed();
-			Status3().SaveAlways();
+			Status().Description = Messages.RemoteExecFailed();
+			Status().SaveAlways();
 			Logger.Info(Messages.LogRemoteExecNotRunning());
 		}
 

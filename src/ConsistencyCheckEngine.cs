@@ -63,7 +63,7 @@ internal class ConsistencyCheckEngine:
         : base(in_consistencyCheckPlan)
     {
         SetStatus(new PlanStatus(in_consistencyCheckPlan.ID));
-        Status3().SetEngineMode();
+        Status().SetEngineMode();
 
         EncryptionKeyStore.SetIgnoreInvalidKey(true);
         if (!string.IsNullOrEmpty(in_consistencyCheckPlan.EncryptionPassword))
@@ -106,8 +106,8 @@ internal class ConsistencyCheckEngine:
         {
             Logger.Info((object)LocalizedStrings.Messages.y());
             // create database.
-            SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, null, false);
-            _historyDatabaseUtil = new HistoryDatabaseUtil(Connection2, null);
+            SqliteDatabaseAccessor.GetDatabaseUtil(PlanConnection, null, false);
+            _historyDatabaseUtil = new HistoryDatabaseUtil(PlanConnection, null);
 
             // get all files.
             try
@@ -154,7 +154,7 @@ internal class ConsistencyCheckEngine:
             }
 
             InsertLog(_errorAfterWorkCompleted,
-                string.Format(Resources.ConsistencyCheck_HistoryRecordFileName, Connection2.DisplayName),
+                string.Format(Resources.ConsistencyCheck_HistoryRecordFileName, PlanConnection.DisplayName),
                 actionTime, DateTime.UtcNow, storageUsage, OperationResult.Info);
         }
 
@@ -178,7 +178,7 @@ internal class ConsistencyCheckEngine:
                     Logger.Error((object)errorMessage);
                 }
             }
-            else if(Status3().FailedFileCount > 0)
+            else if(Status().FailedFileCount > 0)
             {
                 ret = ExecutionStatus.Warning;
                 var errorMessage = LocalizedStrings.Messages.Eg();
@@ -205,7 +205,7 @@ internal class ConsistencyCheckEngine:
         if (InterruptedReason == EngineInterruptedReason.None)
         {
             // open database. 
-            HistoryComparer databaseUtil = new HistoryComparer(Connection2, in_file);
+            HistoryComparer databaseUtil = new HistoryComparer(PlanConnection, in_file);
             databaseUtil.SetIncludeAccountId(true);
             databaseUtil.SetIncludeBackupId(true);
             databaseUtil.SetIncludeRestore(true);
@@ -215,8 +215,8 @@ internal class ConsistencyCheckEngine:
             databaseUtil.SetIsPeriodUnion(true);
             // The same flags are applied to both comparers so the storage tree and the history
             // tree are built alike and can be compared.
-            HistoryDatabase oldHistoryDatabase = SqliteDatabaseAccessor.GetDataBaseUtilWithOldHistoryData(Connection2);
-            HistoryComparer databaseUtilFromHistory = new HistoryComparer(Connection2, oldHistoryDatabase);
+            HistoryDatabase oldHistoryDatabase = SqliteDatabaseAccessor.GetDataBaseUtilWithOldHistoryData(PlanConnection);
+            HistoryComparer databaseUtilFromHistory = new HistoryComparer(PlanConnection, oldHistoryDatabase);
             databaseUtilFromHistory.SetIncludeAccountId(true);
             databaseUtilFromHistory.SetIncludeBackupId(true);
             databaseUtilFromHistory.SetIncludeRestore(true);
@@ -259,19 +259,19 @@ internal class ConsistencyCheckEngine:
 
     private void _onGetAllFilesProgress(object sender, ProgressArgs e)
     {
-        if (Status3().Mode != ExecutionStatus.CollectFiles)
+        if (Status().Mode != ExecutionStatus.CollectFiles)
         {
             Logger.Info((object)LocalizedStrings.Messages.x());
-            Status3().Save(ExecutionStatus.CollectFiles);
+            Status().Save(ExecutionStatus.CollectFiles);
         }
 
         // The same file count fills every counter, so progress shows scanned equal to total during
         // collection.
-        Status3().ScannedFileCount = Status3().UploadedFileCount = Status3().TotalFileCount = Status3().FileCount = checked((int)_historyDatabaseUtil.GetFileCount());
-        Status3().DataSize = Status3().ScannedFileSize = Status3().TotalDataSize = Status3().UploadedFileSize = _historyDatabaseUtil.GetDataSize();
-        Status3().Description = e.GetDescription();
-        Status3().Progress = e.GetProgress();
-        Status3().Save();
+        Status().ScannedFileCount = Status().UploadedFileCount = Status().TotalFileCount = Status().FileCount = checked((int)_historyDatabaseUtil.GetFileCount());
+        Status().DataSize = Status().ScannedFileSize = Status().TotalDataSize = Status().UploadedFileSize = _historyDatabaseUtil.GetDataSize();
+        Status().Description = e.GetDescription();
+        Status().Progress = e.GetProgress();
+        Status().Save();
 
         // Sets the cancel flag on the progress args so the enumeration stops when the run is
         // interrupted.
@@ -366,8 +366,8 @@ internal class ConsistencyCheckEngine:
 
     private void _addNonMatchedFilesToBackupStatistics()
     {
-        Status3().FailedFileCount = checked(Status3().FailedFileCount + 1);
-        Status3().TotalFileCount = checked(Status3().TotalFileCount + 1);
+        Status().FailedFileCount = checked(Status().FailedFileCount + 1);
+        Status().TotalFileCount = checked(Status().TotalFileCount + 1);
     }
 
     private void _logExtraFiles(IList<BackupFileEntry> in_files, bool isMissingError)
@@ -501,10 +501,10 @@ internal class ConsistencyCheckEngine:
 
     private void _updateStatusInfoAfterEachFile()
     {
-        Status3().Description = String.Format(LocalizedStrings.Messages.EN(), _checkedFileCount.ToString(LocalizedStrings.Messages.Cy()));
+        Status().Description = String.Format(LocalizedStrings.Messages.EN(), _checkedFileCount.ToString(LocalizedStrings.Messages.Cy()));
         // Progress is held at 99 during comparison because no total is known here.
-        Status3().Progress = 99;
-        Status3().Save();
+        Status().Progress = 99;
+        Status().Save();
     }
 
     private static FileDiffSet<BackupFileEntry> _compareFiles(HistoryTree in_currentFolder, HistoryTree in_oldFolder)
@@ -560,7 +560,7 @@ internal class ConsistencyCheckEngine:
             path = path.Substring(checked(HistoryPathHelper.CustomPathFolderName.Length + 1));
         }
 
-        var report = new OperationReport(Connection2, message, OperationTypes.ConsistencyCheck, path, size, Plan().ID, date, duration);
+        var report = new OperationReport(PlanConnection, message, OperationTypes.ConsistencyCheck, path, size, Plan().ID, date, duration);
         report.SetResult(status);
         // MinValue means no explicit log time, so the report keeps its default.
         if (logTime > DateTime.MinValue)

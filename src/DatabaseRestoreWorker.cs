@@ -126,7 +126,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 	/// </summary>
 	public DatabaseRestoreWorker(BackupPlan plan) : base(plan)
 	{
-		Status3().Save(ExecutionStatus.Uploading);
+		Status().Save(ExecutionStatus.Uploading);
 	}
 	#endregion
 
@@ -171,12 +171,12 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
 			// before that are ignored.
 			if (!string.IsNullOrEmpty(DatabaseName))
 			{
-				// Status3() is saved on every progress event, which also switches the reported state
+				// Status() is saved on every progress event, which also switches the reported state
 				// to Downloading.
-				Owner.Status3().Progress = (CurrentStep*100 + progressEventArgs.Progress)/TotalSteps;
-				Owner.Status3().Description =
+				Owner.Status().Progress = (CurrentStep*100 + progressEventArgs.Progress)/TotalSteps;
+				Owner.Status().Description =
 					string.Format(Resources.strRestoringDatabase, DatabaseName, progressEventArgs.Progress);
-				Owner.Status3().Save(ExecutionStatus.Downloading);
+				Owner.Status().Save(ExecutionStatus.Downloading);
 			}
 		}
 	}
@@ -504,7 +504,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strExecutionTime);
-        body.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        body.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
         body.Append(Environment.NewLine);
 		// The user-name and e-mail lines appear only when those settings are non-empty.
 		if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -534,12 +534,12 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
         body.Append(Environment.NewLine);
 
         body.Append(LocalizedStrings.Messages.strFilesDeleted);
-        body.Append(Status3().TotalDeletedFileCount);
+        body.Append(Status().TotalDeletedFileCount);
         body.Append(Environment.NewLine);
 
         body.Append(Environment.NewLine);
         body.Append(LocalizedStrings.Messages.strTotalUploadedSize);
-        body.Append(Status3().TotalUploadedFileSize);
+        body.Append(Status().TotalUploadedFileSize);
         body.Append(Environment.NewLine);
         body.Append(LocalizedStrings.Messages.strCBHomePage);
         body.Append(GetBackupStatusText());
@@ -586,8 +586,8 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
     {
         AppHost.Instance.Options.AdvancedOptions.DecryptionPassword = CurrentRestorePlan.EncryptionPassword;
         var databasePlan = DatabaseRestorePlan as RestoreDatabasePlan;
-        InstanceHistory history = HistoryStore.Create(Connection2, true).GetInstanceHistory(DatabaseRestorePlan.InstanceName);
-        HistoryDatabase versions = SqliteDatabaseAccessor.GetDatabaseUtil(Connection2, false);
+        InstanceHistory history = HistoryStore.Create(PlanConnection, true).GetInstanceHistory(DatabaseRestorePlan.InstanceName);
+        HistoryDatabase versions = SqliteDatabaseAccessor.GetDatabaseUtil(PlanConnection, false);
         foreach (RestoreDatabase database in DatabaseRestorePlan.Databases)
         {
             var entry = new DatabaseEntry(database)
@@ -611,7 +611,7 @@ internal class DatabaseRestoreWorker : CloudRestoreEngine
                     // Staged for the server under the backup file's own name, unique per backup.
                     string path = databasePlan == null ? entry.ResolveLocation(file) : BackupPathHelper.Combine(entry.TargetLocation, Path.GetFileName(file.HistoryPath));
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    using (Stream source = Connection2.OpenStoredVersion(versions.GetVersion(file.Id).CloudPath))
+                    using (Stream source = PlanConnection.OpenStoredVersion(versions.GetVersion(file.Id).CloudPath))
                     using (Stream target = File.Create(path))
                     {
                         source.CopyTo(target);

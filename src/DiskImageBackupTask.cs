@@ -42,7 +42,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 		: base(plan)
 	{
 		_plan = plan;
-		Status3().Save(ExecutionStatus.Running);
+		Status().Save(ExecutionStatus.Running);
 	}
 
     protected override void LogConnectionInfo()
@@ -57,7 +57,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         {
             base.LogRunSummary();
             string msg = Messages.UploadStatisticsMessage();
-            Logger.Verbose(msg, Status3().TotalUploadedFileCount, SizeFormatter.ToGbMbKbString(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
+            Logger.Verbose(msg, Status().TotalUploadedFileCount, SizeFormatter.ToGbMbKbString(Status().TotalUploadedFileSize), Status().TotalDeletedFileCount, Status().TotalFailedFileCount);
         }
         catch (Exception ex)
         {
@@ -84,12 +84,12 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
         base.CheckFileSizeLimit(item);
         // The limit check subtracts failed bytes from the found ones, so the items count as found.
-        Status3().DataSize += item.FileSize;
+        Status().DataSize += item.FileSize;
     }
 
     void VersionItem_UsingSynthetic(object sender, SyntheticSizeEventArgs e)
     {
-        ((CopyStatus)Status3()).SyntheticSize += e.Size;
+        ((CopyStatus)Status()).SyntheticSize += e.Size;
     }
 
     /// <summary>
@@ -229,9 +229,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 				try {
 					foreach (var diskImageBackupTask in diskImageBackupTasksList) {
 						Logger.Verbose (Messages.BackupTaskPreparationStarted(), diskImageBackupTask.GetDiskId ());
-                        Status3().Save(ExecutionStatus.PreparingBackup);
+                        Status().Save(ExecutionStatus.PreparingBackup);
                         diskImageBackupTask.Prepare(!_plan.DisableVSS, _plan.DisableDASDIO, _plan.VSSProviderID, _plan.UsePersistentVss);
-                        Status3().Save(ExecutionStatus.Running);
+                        Status().Save(ExecutionStatus.Running);
 
                         // One timestamp per disk, shared by its boot record, volume and bitmap
                         // items so they belong to the same backup point.
@@ -245,8 +245,8 @@ internal class DiskImageBackupTask : CloudBackupEngine
 							// The previous version's ID, when one exists, lets the item upload
 							// relative to it; null means no earlier version and a full upload.
 							var previousFileVersion = versionLogger.GetFileVersionByPath(path);
-							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, path, mbrImageReader, backupCreationDateUtc, Connection2, backupFileSettings, previousFileVersion != null ? previousFileVersion.GetID() : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
-                                , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
+							CheckFileSizeLimit(new BlockLevelVersionItem(History, path, mbrImageReader, backupCreationDateUtc, PlanConnection, backupFileSettings, previousFileVersion != null ? previousFileVersion.GetID() : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
+                                , syntheticWasEnabled, PlanConnection.IsSyntheticSupported, _plan.BlockSize, null));
 						}
 
 
@@ -260,9 +260,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 							var fileChecker = versionLogger.GetFileVersionByPath(cloudPath);
 
-							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask.GetVolumeFileStream(volume, volume.BackupOptions.ExcludeRules.ToList(), _plan.StreamReadOption),
-								backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
-                                , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
+							CheckFileSizeLimit(new BlockLevelVersionItem(History, cloudPath, diskImageBackupTask.GetVolumeFileStream(volume, volume.BackupOptions.ExcludeRules.ToList(), _plan.StreamReadOption),
+								backupCreationDateUtc, PlanConnection, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
+                                , syntheticWasEnabled, PlanConnection.IsSyntheticSupported, _plan.BlockSize, null));
 						}
 
 
@@ -273,9 +273,9 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
 							var fileChecker = versionLogger.GetFileVersionByPath(cloudPath);
 						
-							CheckFileSizeLimit(new BlockLevelVersionItem(Counter, cloudPath, diskImageBackupTask
-								.GetSectorsBitmapStreamReader (physycalDiscInfo, _plan.StreamReadOption), backupCreationDateUtc, Connection2, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
-                                , syntheticWasEnabled, Connection2.IsSyntheticSupported, _plan.BlockSize, null));
+							CheckFileSizeLimit(new BlockLevelVersionItem(History, cloudPath, diskImageBackupTask
+								.GetSectorsBitmapStreamReader (physycalDiscInfo, _plan.StreamReadOption), backupCreationDateUtc, PlanConnection, backupFileSettings, fileChecker != null ? fileChecker.GetID () : null, IsGfsJobSelected || !_plan.UseDifferentialUpload
+                                , syntheticWasEnabled, PlanConnection.IsSyntheticSupported, _plan.BlockSize, null));
 						}
 							
 						Logger.Verbose (Messages.BackupTaskBackupIsEnded(), diskImageBackupTask.GetDiskId ());
@@ -614,7 +614,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             {
                 blockLevelUploader.SetRestoreNtfsPermissions(((RestorePlan)Plan()).RestoreNTFSPermissions);
             }
-            blockLevelUploader.SetStatus(Status3());
+            blockLevelUploader.SetStatus(Status());
             blockLevelUploader.SetEncryptionPassword(Plan().EncryptionPassword);
             AppHost.Instance.GetSettings().AdvancedOptions.DecryptionPassword = Plan().EncryptionPassword;
         }
@@ -638,7 +638,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             }
         }
         Logger.Verbose(Messages.FilesToDeleteCount(), count);
-        Status3().FilesToDeleteCount = count;
+        Status().FilesToDeleteCount = count;
         base.EnqueueOperations(args, new List<BackupItem>(retentionItems));
         if (hybridItems != null)
         {
@@ -649,7 +649,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
     {
         String erroredDisk = VolumePathResolver.GetDiskNames(_plan.DiskInfo);
-        var retentionTask = new RetentionUploadTask(retentionPolicy, Counter, (AccountContext)comparer, GetPlanMutex(), erroredDisk, _plan.ID.ToString());
+        var retentionTask = new RetentionUploadTask(retentionPolicy, History, (AccountContext)comparer, GetPlanMutex(), erroredDisk, _plan.ID.ToString());
         retentionTask.SetCancellation(CancelToken);
         return base.CollectDeleteItems(retentionTask);
     }
@@ -684,19 +684,19 @@ internal class DiskImageBackupTask : CloudBackupEngine
         backupFileSettings.UseAzureArchive = _plan.UseAzureArchive;
         backupFileSettings.UseAzureCool = _plan.UseAzureCool;
         
-        Connection2.SetBackupOptions(true, backupFileSettings);
+        PlanConnection.SetBackupOptions(true, backupFileSettings);
 
-        UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
+        UploadManager = new UploadQueue(Plan().ID, History, Status());
 		UploadManager.SaveAsLog(false);
         UploadManager.AddTaskFinishedHandler(new EventHandler(UploadManager_TaskFinished));
         AddPausedHandler(new EventHandler(OnPaused));
         AddResumedHandler(new EventHandler(OnResumed));
 
-        Status3().Save(ExecutionStatus.CopyingToCloud);
+        Status().Save(ExecutionStatus.CopyingToCloud);
 
         versionLogger = new BackupEngine(backupFileSettings, Transfer, Plan().ID, CancelToken);
 
-        FileSearch = new BackupSession(backupFileSettings, Transfer, (FileIndex)versionLogger, Plan().ID, IsGfsJobSelected || !_plan.UseDifferentialUpload, CancelToken, Status3(), null);
+        FileSearch = new BackupSession(backupFileSettings, Transfer, (FileIndex)versionLogger, Plan().ID, IsGfsJobSelected || !_plan.UseDifferentialUpload, CancelToken, Status(), null);
         FileSearch.AddItemRequestedHandler(new EventHandler<EventArgs<BackupItem>>(FileSearch_ItemRequested));
         UploadManager.AddItemCompletedHandler(new EventHandler<ItemEventArgs>(UploadManager_ItemCompleted));
         FileSearch.AddVersionRecordedHandler(new EventHandler<EventArgs<FileVersionRecord>>(FileSearch_VersionRecorded));
@@ -709,7 +709,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
 
     private void OnResumed(object sender, EventArgs e)
     {
-        Status3().Save(ExecutionStatus.CopyingToCloud);
+        Status().Save(ExecutionStatus.CopyingToCloud);
         UploadManager.CancelJobRequestByException();
     }
 
@@ -773,7 +773,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
             backupFileSettings.UseEncryption = false;
             backupFileSettings.UseDifferentialUpload = false;
 
-            Connection2.SetBackupOptions(true, backupFileSettings);
+            PlanConnection.SetBackupOptions(true, backupFileSettings);
 
             FileSearch.Enqueue(new FileRequest(file, DiskImageBackupData.GetDiskImageMetadataPath(), CancelToken), false);
 
@@ -789,7 +789,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
                 Logger.Error(Messages.ErrorCannotCopyDimMetadata(), ex);
             }
 
-            Counter.SaveBackupData(diskImageBackupData);
+            History.SaveBackupData(diskImageBackupData);
         }
     }
 
@@ -831,7 +831,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         notifyData.CreateDateUTC = diskImageBackupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture);
         notifyData.FilesCount = diskImageBackupData.Files.Count;
         notifyData.OriginalSize = diskImageBackupData.OriginalSize;
-        notifyData.SyntheticSize = ((CopyStatus)Status3()).SyntheticSize;
+        notifyData.SyntheticSize = ((CopyStatus)Status()).SyntheticSize;
         // A run counts as synthetic when the synthetic handler reported any size above zero.
         notifyData.Synthetic = notifyData.SyntheticSize > 0;
         Notification.BackupSystemImageNotification(notifyData);
@@ -852,7 +852,7 @@ internal class DiskImageBackupTask : CloudBackupEngine
         sb.Append(Messages.MailReportPlanPath()); sb.Append(this.Plan().GetActualConnection().BackupPath); sb.Append(Environment.NewLine);
         sb.Append(Messages.MailReportPlanStorageAccount()); sb.Append(this.Plan().GetActualConnection().Bucket); sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
-        sb.Append(Messages.MailReportPlanRunDuration()); sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime)); sb.Append(Environment.NewLine);
+        sb.Append(Messages.MailReportPlanRunDuration()); sb.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime)); sb.Append(Environment.NewLine);
         if (!String.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
             sb.Append(Messages.MailReportUserName()); sb.Append(EngineSettings.Instance.NotificationSettings.UserName); sb.Append(Environment.NewLine);
@@ -862,10 +862,10 @@ internal class DiskImageBackupTask : CloudBackupEngine
             sb.Append(Messages.MailReportEmail()); sb.Append(EngineSettings.Instance.NotificationSettings.Email); sb.Append(Environment.NewLine);
         }
         sb.Append(Environment.NewLine);
-        sb.Append(Messages.MailReportFilesUploaded()); sb.Append(Status3().TotalUploadedFileCount); sb.Append(Environment.NewLine);
-		sb.Append(Messages.MailReportDeleteCount()); sb.Append(Status3().TotalDeletedFileCount); sb.Append(Environment.NewLine);
+        sb.Append(Messages.MailReportFilesUploaded()); sb.Append(Status().TotalUploadedFileCount); sb.Append(Environment.NewLine);
+		sb.Append(Messages.MailReportDeleteCount()); sb.Append(Status().TotalDeletedFileCount); sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
-        sb.Append(Messages.MailReportUploadSize()); sb.Append(Status3().TotalUploadedFileSize); sb.Append(Environment.NewLine);
+        sb.Append(Messages.MailReportUploadSize()); sb.Append(Status().TotalUploadedFileSize); sb.Append(Environment.NewLine);
         sb.Append(Messages.MailReportOriginalProcessedDataSize()); sb.Append(GetBackupStatusText()); sb.Append(Environment.NewLine);
 		sb.Append(Environment.NewLine);
         if (Plan().Actions != null)

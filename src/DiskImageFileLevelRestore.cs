@@ -57,7 +57,7 @@ internal class DiskImageFileLevelRestore : FileSystemCopyBase
 	{
 		PrepareBackup();
 		((CloudRestoreEngine)this).EnsureRunner();
-		Status3().Save(ExecutionStatus.Preparing);
+		Status().Save(ExecutionStatus.Preparing);
 		if (Transfer.GetConnection() is FileSystemConnection)
 		{
 			EngineSettings.Instance.FindShareAndConnect(((FileSystemConnection)Transfer.GetConnection()).PathForShareConnect);
@@ -70,14 +70,14 @@ internal class DiskImageFileLevelRestore : FileSystemCopyBase
 		// block-level operation that also takes the encryption key and the lost-revision setting.
 		if (!backupData.BlockLevelBackup)
 		{
-			restorer = new FileRestoreJob(Transfer, backupData, Connection2, CancelToken);
+			restorer = new FileRestoreJob(Transfer, backupData, PlanConnection, CancelToken);
 		}
 		else
 		{
-			restorer = new BlockLevelRestoreOperation(Transfer, backupData, Counter, Connection2, new EncryptionKeyProvider(CurrentRestorePlan.EncryptionPassword), plan.SkipLostRevisions, CancelToken, true);
+			restorer = new BlockLevelRestoreOperation(Transfer, backupData, History, PlanConnection, new EncryptionKeyProvider(CurrentRestorePlan.EncryptionPassword), plan.SkipLostRevisions, CancelToken, true);
 		}
-		Status3().Description = LocalizedStrings.Messages.FC();
-		Status3().Save(ExecutionStatus.Running);
+		Status().Description = LocalizedStrings.Messages.FC();
+		Status().Save(ExecutionStatus.Running);
 		try
 		{
 			foreach (PlanItem item in plan.Items)
@@ -107,25 +107,25 @@ internal class DiskImageFileLevelRestore : FileSystemCopyBase
 				if (InterruptedReason != EngineInterruptedReason.None)
 				{
 					Logger.Info((object)LocalizedStrings.Messages.Fa());
-					Status3().Save(ExecutionStatus.Interrupted);
+					Status().Save(ExecutionStatus.Interrupted);
 					return;
 				}
-				Status3().TotalFileCount = base.EnsureRunner().Count;
-				Status3().Description = LocalizedStrings.Messages.FC();
-				Status3().Save(ExecutionStatus.Running);
+				Status().TotalFileCount = base.EnsureRunner().Count;
+				Status().Description = LocalizedStrings.Messages.FC();
+				Status().Save(ExecutionStatus.Running);
 			}
 			// This check catches an interruption raised after the last item, before the copy phase
 			// starts.
 			if (InterruptedReason != EngineInterruptedReason.None)
 			{
 				Logger.Info((object)LocalizedStrings.Messages.Fa());
-				Status3().Save(ExecutionStatus.Interrupted);
+				Status().Save(ExecutionStatus.Interrupted);
 				return;
 			}
 			EngineSettings.Instance.FindShareAndConnect(plan.Destination);
-			Status3().TotalScannedFileCount = base.EnsureRunner().Count;
-			Status3().Description = LocalizedStrings.Messages.FD();
-			Status3().Save(ExecutionStatus.Running);
+			Status().TotalScannedFileCount = base.EnsureRunner().Count;
+			Status().Description = LocalizedStrings.Messages.FD();
+			Status().Save(ExecutionStatus.Running);
 			// The files are copied only in this step, after every item has been collected, and the
 			// destination share is connected just before it.
 			RestoreCollectedItems();
@@ -158,7 +158,7 @@ internal class DiskImageFileLevelRestore : FileSystemCopyBase
 			}
 			ErrorReporter.FlushHistory();
 		}
-		Status3().Save(ExecutionStatus.Success);
+		Status().Save(ExecutionStatus.Success);
 	}
 
 	private DiscFileSystem OpenFileSystem(SparseStream stream, DiscUtils.FileSystemInfo fsInfo, VolumeInfoCommunication volume)

@@ -104,7 +104,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         EnsureRunner();
 
-        Status3().Save(ExecutionStatus.Running);
+        Status().Save(ExecutionStatus.Running);
 
         Runner.SetDestination(DiskImagePlan.Destination);
 
@@ -117,8 +117,8 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         // Block-level backups restore through BlockLevelRestoreOperation, which uses the
         // decryption password and the lost-revision policy. Other backups restore whole files.
         DiskRestorer restorer = (backupData.BlockLevelBackup)
-            ? (DiskRestorer)new BlockLevelRestoreOperation(this.Transfer, this.backupData, this.Counter, this.Connection2, new EncryptionKeyProvider(CurrentRestorePlan.EncryptionPassword), DiskImagePlan.SkipLostRevisions, this.CancelToken, false)
-            : (DiskRestorer)new FileRestoreJob(this.Transfer, this.backupData, this.Connection2, this.CancelToken);
+            ? (DiskRestorer)new BlockLevelRestoreOperation(this.Transfer, this.backupData, this.History, this.PlanConnection, new EncryptionKeyProvider(CurrentRestorePlan.EncryptionPassword), DiskImagePlan.SkipLostRevisions, this.CancelToken, false)
+            : (DiskRestorer)new FileRestoreJob(this.Transfer, this.backupData, this.PlanConnection, this.CancelToken);
 
         OnBeforeRestore();
 
@@ -210,13 +210,13 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                     {
                         foreach (var restoreDisk in DiskImagePlan.RestoreDiskConfiguration)
                         {
-                            Status3().Description = Resources.strPreparingTheSourceImageForRestore;
-                            Status3().SaveAlways();
+                            Status().Description = Resources.strPreparingTheSourceImageForRestore;
+                            Status().SaveAlways();
                             PrepareSourceDisk(restoreDisk);
                         }
 
-                        Status3().Description = LocalizedStrings.Messages.Bn();
-                        Status3().SaveAlways(ExecutionStatus.CalculatingFileSize);
+                        Status().Description = LocalizedStrings.Messages.Bn();
+                        Status().SaveAlways(ExecutionStatus.CalculatingFileSize);
 
                         RunQueuedWork();
                     }
@@ -245,8 +245,8 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
                 }
                 finally
                 {
-                    Status3().Description = string.Empty;
-                    Status3().SaveAlways();
+                    Status().Description = string.Empty;
+                    Status().SaveAlways();
                 }
             }
         }
@@ -270,12 +270,12 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
                 // OnCompleted may add failed items to the runner, so the failures are checked
                 // again after it runs and can still turn the result into Error.
-                Status3().Save(Runner.GetFailedJobs().Any() ? ExecutionStatus.Error :
+                Status().Save(Runner.GetFailedJobs().Any() ? ExecutionStatus.Error :
                     !IsInterruptedState() ? ExecutionStatus.FinishedSuccessfully : ExecutionStatus.FinishedWithErrors);
             }
             else
             {
-                Status3().Save(ExecutionStatus.Error);
+                Status().Save(ExecutionStatus.Error);
             }
         }
     }
@@ -445,10 +445,10 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
         // The backup description is first taken from the counter when the version is a
         // FileVersionRecord. It is downloaded only when that gives nothing.
-        if (Counter != null && (version as FileVersionRecord) != null)
+        if (History != null && (version as FileVersionRecord) != null)
         {
             var record = (FileVersionRecord) version;
-            data = Counter.GetBackupData(record.GetFileVersion());
+            data = History.GetBackupData(record.GetFileVersion());
         }
 
         if (data == null)
@@ -484,7 +484,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
 
     public void ReportProgress(string description)
     {
-        PlanStatus status = Status3();
+        PlanStatus status = Status();
         // Locking the status object keeps the description and the save together against other
         // threads that lock the same status.
         lock (status)
@@ -510,8 +510,8 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         notification.Encrypted = backupData.Encrypted;
         notification.CompressedSize = backupData.CompressedSize;
         notification.CreateDateUTC = backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture);
-        notification.FilesCount = Status3().TotalUploadedFileCount;
-        notification.OriginalSize = Status3().DataSize;
+        notification.FilesCount = Status().TotalUploadedFileCount;
+        notification.OriginalSize = Status().DataSize;
 
         // The failure is logged only when the report was meant to reach the end user.
         if (!BackupNotification2Proxy.BackupSystemImageNotification(notification, CancelToken)
@@ -537,8 +537,8 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         notification.Encrypted = backupData.Encrypted;
         notification.CompressedSize = backupData.CompressedSize;
         notification.CreateDateUTC = backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture);
-        notification.FilesCount = Status3().TotalUploadedFileCount;
-        notification.OriginalSize = Status3().DataSize;
+        notification.FilesCount = Status().TotalUploadedFileCount;
+        notification.OriginalSize = Status().DataSize;
 
         NotificationService.BackupSystemImageNotification(notification);
     }
@@ -547,12 +547,12 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
     {
         var report = BuildReport();
 
-        report.SetBackupSystemImage(backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture), WebService.SystemImageBackupType.Restore, Status3().DataSize, backupData.CompressedSize, backupData.Compressed, backupData.Encrypted, Status3().TotalUploadedFileCount);
+        report.SetBackupSystemImage(backupData.CreateDateUTC.ToString(CultureInfo.CurrentCulture), WebService.SystemImageBackupType.Restore, Status().DataSize, backupData.CompressedSize, backupData.Compressed, backupData.Encrypted, Status().TotalUploadedFileCount);
     }
 
     protected override string GetEventLogMessage()
     {
-        return DiskImageRestore.BuildReport(Plan(), Status3(), this.GetBackupStatusText());
+        return DiskImageRestore.BuildReport(Plan(), Status(), this.GetBackupStatusText());
     }
 
     internal static string BuildReport(BasePlan plan, PlanStatus status, string label)

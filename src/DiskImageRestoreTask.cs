@@ -79,7 +79,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
 
             var copyItem = new VolumeCopyItem(IDiskImageSource.FromVolume(restoreVolume), 
                 DiskInfoProvider.GetVolumeManager(destinationDisk, destinationVolume), 
-                Connection2);
+                PlanConnection);
             Runner.Execute(copyItem);
         }
     }
@@ -146,7 +146,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
                     DiskImagePlan.DiskImageFileFormat.VariantName);
         }
 
-        var virtualDiskCommand = new DiskUploadTask(diskBuilder, Connection2, ReportProgress);
+        var virtualDiskCommand = new DiskUploadTask(diskBuilder, PlanConnection, ReportProgress);
         Runner.Execute(virtualDiskCommand);
     }
 
@@ -178,7 +178,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
         {
             throw new NotSupportedException(LocalizedStrings.Messages.VolumeIsNotBoundToAnyDiskDrive());
         }
-        var command = new DiskUploadTask(new PhysicalDiskImage(new DiskRestoreAdapter(restoreDisk), destinationDiskNumber.Value, DiskImagePlan.ResetControllerConfigForPhysicalRestore), Connection2, ReportProgress);
+        var command = new DiskUploadTask(new PhysicalDiskImage(new DiskRestoreAdapter(restoreDisk), destinationDiskNumber.Value, DiskImagePlan.ResetControllerConfigForPhysicalRestore), PlanConnection, ReportProgress);
         Runner.Execute(command);
     }
 }

@@ -35,21 +35,21 @@ class Ec2RestoreJob : VirtualMachineRestoreBase {
             RestorePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.SingleVolume, false);
         Ec2Disks.Add(upload);
         // SetProgressDescription serves as the progress callback for the upload.
-        DiskUploadTask uploadTask = new DiskUploadTask(upload, Connection2, SetProgressDescription);
+        DiskUploadTask uploadTask = new DiskUploadTask(upload, PlanConnection, SetProgressDescription);
         Runner.Add(uploadTask);
     }
     protected override void FinishRestore(string versionName) {
         RestorePlan.RestoreToEC2.InstanceNameTag = versionName;
-        Status3().Save(ExecutionStatus.Running);
+        Status().Save(ExecutionStatus.Running);
         Logger.Info(Resource.strCreateVirtualMachineStart);
         Runner.Add(new EC2InstanceHandler(Ec2Disks, _ec2Agent, UpdateMessage));
-        Status3().Description = string.Empty;
+        Status().Description = string.Empty;
         Runner.RunAll();
         Logger.Info(Resource.strCreateVirtualMachineEnd);
     }
 
     void UpdateMessage(string message) {
-        Status3().Description = message;
-        Status3().SaveAlways();
+        Status().Description = message;
+        Status().SaveAlways();
     }
 }

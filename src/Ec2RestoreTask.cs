@@ -44,20 +44,20 @@ internal class Ec2RestoreTask : DiskImageRestore
         var diskRestore = new Ec2DiskUpload(new DiskRestoreAdapter(restoreDisk), ec2Provider, DiskImagePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.EBSSnapshotToStandaloneAMI, false);
         ec2Tasks.Add(diskRestore);
 
-        var command = new DiskUploadTask(diskRestore, Connection2, ReportProgress);
+        var command = new DiskUploadTask(diskRestore, PlanConnection, ReportProgress);
         Runner.Execute(command);
     }
 
     protected override void OnCompleted()
     {
-        Status3().Save(ExecutionStatus.Uploading); //re-set the status, since restore has set it to "Restoring." Need to be "Uploading" to revert it back properly
+        Status().Save(ExecutionStatus.Uploading); //re-set the status, since restore has set it to "Restoring." Need to be "Uploading" to revert it back properly
         Logger.Log(LocalizedStrings.Messages.StartFinalizingEC2());
 
         // Joining runs only after all disks were uploaded; its progress text reaches the status
         // through SetStatusDescription.
         Runner.Execute(new JoinDisksCommand(ec2Tasks, ec2Provider, SetStatusDescription));
 
-        Status3().Description = LocalizedStrings.Messages.Canceled();
+        Status().Description = LocalizedStrings.Messages.Canceled();
         // Blocks until the join finishes so the log line and later status changes follow it.
         Runner.Wait();
         Logger.Log(LocalizedStrings.Messages.FinishedFinalizingEC2());
@@ -74,7 +74,7 @@ internal class Ec2RestoreTask : DiskImageRestore
     /// </summary>
     private void SetStatusDescription(string description)
     {
-        Status3().Description = description;
-        Status3().SaveAlways();
+        Status().Description = description;
+        Status().SaveAlways();
     }
 }

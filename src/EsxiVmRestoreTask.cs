@@ -38,7 +38,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     public EsxiVmRestoreTask(RestoreVirtualMachinesESXiPlan aPlan) : base(aPlan)
     {
         m_Plan = aPlan;
-        Status3().Save(ExecutionStatus.PreparingBackup);
+        Status().Save(ExecutionStatus.PreparingBackup);
     }
 
     /// <summary>
@@ -110,11 +110,11 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
     /// <inheritdoc />
     protected override void RunBackupWork()
     {
-        if (SupportChecker.IsDedupConnection(Connection2))
+        if (SupportChecker.IsDedupConnection(PlanConnection))
         {
             bool vmBackupSupport = EnvironmentInfo.UseDedupApi
-            ? new DedupConnectionAdapter((SGConnection)Connection2).IsSupportVM
-            : ((DedupConnection)Connection2).IsSupportVM;
+            ? new DedupConnectionAdapter((SGConnection)PlanConnection).IsSupportVM
+            : ((DedupConnection)PlanConnection).IsSupportVM;
 
             if (!vmBackupSupport)
             {
@@ -125,7 +125,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         PrepareBackup();
         EnsureRunner();
 
-        m_HostConnection = HostConnection.Create(Connection2, true);
+        m_HostConnection = HostConnection.Create(PlanConnection, true);
 
         var restoredMachines = new List<RestoredVirtualMachine>();
 
@@ -157,9 +157,9 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
                 // For file system storage the share is connected again before each machine is
                 // restored.
-                if (Connection2 is FileSystemConnection)
+                if (PlanConnection is FileSystemConnection)
                 {
-                    EngineSettings.Instance.FindShareAndConnect(Connection2.GetRootFolderPath(false));
+                    EngineSettings.Instance.FindShareAndConnect(PlanConnection.GetRootFolderPath(false));
                 }
 
                 var globalSettings = (EsxiDatacenter)virtualDeviceSearcher.GetDatacenter(m_Plan.GetMachineFilter(), CancelToken);
@@ -173,7 +173,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
                     throw new Exception(LocalizedStrings.Messages.NoDatastoreFound + m_Plan.Datastore);
                 }
 
-                ApplyForVM(Connection2, processingVM, ref virtualDeviceSearcher, globalSettings,
+                ApplyForVM(PlanConnection, processingVM, ref virtualDeviceSearcher, globalSettings,
                     targetDatastore);
             }
             finally
@@ -207,7 +207,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         catch (Exception e)
         {
             Logger.LogErrorWithReport(string.Format(LocalizedStrings.Messages.VmApplyError, machineEntry.NewVMName), e);
-            var report = new OperationReport(Connection2, e.Message, OperationTypes.ApplyVM,
+            var report = new OperationReport(PlanConnection, e.Message, OperationTypes.ApplyVM,
                 string.Format(LocalizedStrings.Messages.ApplyProcessingVm, virtualDeviceSearcher?.HostName,
                     machineEntry.VMName),
                 0L, Plan().ID, DateTime.UtcNow, 0);
@@ -276,8 +276,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         if (performStatusCheck)
         {
-            Status3().Description = Resources.strNextRestoreStatusCheck;
-            Status3().Save();
+            Status().Description = Resources.strNextRestoreStatusCheck;
+            Status().Save();
 
             Runner.Run();
         }
@@ -295,8 +295,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         if (cloudFiles.Count > 0)
         {
-            Status3().Description = Resource.strFreezingBackColdStorageFiles;
-            Status3().Save();
+            Status().Description = Resource.strFreezingBackColdStorageFiles;
+            Status().Save();
 
             foreach (var file in cloudFiles)
             {
@@ -353,12 +353,12 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         if (esxiHostObjectEntry == null)
             throw new Exception(string.Format(LocalizedStrings.Messages.ObjectEntryNotFound, machine.VMName));
 
-        Status3().Save(ExecutionStatus.DiscoveringRestoreTarget);
+        Status().Save(ExecutionStatus.DiscoveringRestoreTarget);
 
         if (esxiHostObjectEntry is IRemoteSession)
         {
-            Status3().Description = Resource.strPreparingConfigFile;
-            Status3().Save();
+            Status().Description = Resource.strPreparingConfigFile;
+            Status().Save();
 
             var startTime = DateTime.UtcNow;
             esxiHostObjectEntry.Prepare(CancelSource);
@@ -389,8 +389,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         string datastorePath = virtualDeviceSearcher.Provider.ServerAddress;
 
         //Create a new VM
-        Status3().Description = Resource.strCreatingVirtualMachine;
-        Status3().Save();
+        Status().Description = Resource.strCreatingVirtualMachine;
+        Status().Save();
 
         //read the config file for selected restore point
         VMConfigESXi newVMConfig;
@@ -477,7 +477,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
             if (item2.IsBlockLevel2)
             {
-                var plugin = new VersionSource(connection, null, item2, Counter, CancelToken);
+                var plugin = new VersionSource(connection, null, item2, History, CancelToken);
 
                 var proposedCloudFiles = GetMaxAvailableBackupVersions(plugin, connection, item2);
 
@@ -506,8 +506,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
         #endregion
 
-        Status3().Description = Resource.strRestoringVMDisks;
-        Status3().Save();
+        Status().Description = Resource.strRestoringVMDisks;
+        Status().Save();
 
         try
         {
@@ -528,7 +528,7 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
 
                 BackupMetafileDownload vmRestore = !item2.IsBlockLevel2
                     ? new BackupMetafileDownload(fileName, cloudFileStream, m_Plan.BackupEncryptionKey, item2)
-                    : new BlockLevelDownload(Counter, null, fileName, cloudFileStream, m_Plan.EncryptionPassword, item2);
+                    : new BlockLevelDownload(History, null, fileName, cloudFileStream, m_Plan.EncryptionPassword, item2);
 
                 Runner.Add(vmRestore);
             }
@@ -578,8 +578,8 @@ internal class EsxiVmRestoreTask : CloudRestoreEngine
         }
         finally
         {
-            Status3().Description = Resource.strRestoringVMDisks;
-            Status3().Save();
+            Status().Description = Resource.strRestoringVMDisks;
+            Status().Save();
 
             CheckAfreshBlockLevel(cloudFiles, CancelToken);
         }

@@ -42,7 +42,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     public ExchangeBackupEngine(BackupExchangePlan backupPlan) : base(backupPlan)
     {
         _backupExchangePlan = backupPlan;
-        Status3().Save(ExecutionStatus.Scanning);
+        Status().Save(ExecutionStatus.Scanning);
     }
 
     protected override void LogConnectionInfo()
@@ -75,7 +75,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             {
                 Logger.Info(LocalizedStrings.Messages.DatabasesFailedCount(), _databasesFailed);
             }
-            Logger.Info(LocalizedStrings.Messages.FilesDetails(), Status3().TotalUploadedFileCount, SizeFormatter.Format(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
+            Logger.Info(LocalizedStrings.Messages.FilesDetails(), Status().TotalUploadedFileCount, SizeFormatter.Format(Status().TotalUploadedFileSize), Status().TotalDeletedFileCount, Status().TotalFailedFileCount);
         }
         catch (Exception e)
         {
@@ -108,11 +108,11 @@ class ExchangeBackupEngine : CloudBackupEngine
         // Exchange accounts must support Exchange on the connection. On the first branch that
         // support is read through an adapter; on the other it is read from the connection
         // directly. If it is not supported, the run fails before any work.
-        if (SupportChecker.IsExchangeAccount(Connection2))
+        if (SupportChecker.IsExchangeAccount(PlanConnection))
         {
             bool isMicrosoft = EnvironmentInfo.TargetIsMicrosoft();
-            if ((isMicrosoft && !new DedupConnectionAdapter((SGConnection)Connection2).IsSupportExchange) ||
-                (!isMicrosoft && !((DedupConnection)Connection2).IsSupportExchange))
+            if ((isMicrosoft && !new DedupConnectionAdapter((SGConnection)PlanConnection).IsSupportExchange) ||
+                (!isMicrosoft && !((DedupConnection)PlanConnection).IsSupportExchange))
             {
                 throw new NotSupportedException(LocalizedStrings.Messages.ExchangeNotSupported());
             }
@@ -170,7 +170,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         }
 
         filesToDeleteCount = filesToDelete.Count;
-        Status3().FilesToDeleteCount = filesToDeleteCount;
+        Status().FilesToDeleteCount = filesToDeleteCount;
         Logger.Info(LocalizedStrings.Messages.FilesToDelete(), filesToDeleteCount);
 
         base.EnqueueOperations(args, filesToDelete);
@@ -179,7 +179,7 @@ class ExchangeBackupEngine : CloudBackupEngine
     protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy policy)
     {
         ScanForExchange retentionScan =
-            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, Counter, comparer, GetPlanMutex());
+            new ScanForExchange(HostNameProvider.GetHostName(), _backupExchangePlan.Databases, policy, History, comparer, GetPlanMutex());
         retentionScan.SetCancelable(CancelToken);
         List<BrowseItem> files = base.CollectDeleteItems(retentionScan);
         return files;
@@ -202,11 +202,11 @@ class ExchangeBackupEngine : CloudBackupEngine
         newSettings.UseBlockLevelUpload = true;
         newSettings.ReBackupModifiedSinceUTC = _backupExchangePlan.ReBackupModifiedSinceUTC;
 
-        Connection2.SetBackupOptions(true, newSettings);
+        PlanConnection.SetBackupOptions(true, newSettings);
 
         // Setup transaction
         UploadManager =
-            new TransactionLogsScope(_backupExchangePlan.ID, Counter, Status3());
+            new TransactionLogsScope(_backupExchangePlan.ID, History, Status());
 
         ((TransactionLogsScope)UploadManager).AddCompletedHandler(OnTransactionCompleted);
 
@@ -216,7 +216,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         {
             BackupEngine backupEngine = new BackupEngine(newSettings, Transfer, this.Plan().ID, CancelToken);
             FileSearch = new BackupSession(newSettings, Transfer, backupEngine, this.Plan().ID, base.IsGfsJobSelected,
-                                           CancelToken, Status3(), EngineSettings.Instance.ExchangeBlockSize);
+                                           CancelToken, Status(), EngineSettings.Instance.ExchangeBlockSize);
 
             BackupServiceHost.GetInstance().AddDatabaseAttachedHandler(OnDatabaseAttached);
             BackupServiceHost.GetInstance().AddDatabaseScannedHandler(OnDatabaseScanned);
@@ -401,8 +401,8 @@ class ExchangeBackupEngine : CloudBackupEngine
             ((BackupRunner2)this).SaveSettingsFiles(FileSearch);
         }
 
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.CommitingBackup);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.CommitingBackup);
 
         // Cleared before Flush. Without this, uploads finished during commit would be appended to
         // whichever database list was last assigned.
@@ -422,7 +422,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             // From here on the settings are used only for the metadata uploads, so the metadata
             // files are sent with encryption turned off.
             newSettings.UseEncryption = false;
-            Connection2.SetBackupOptions(true, newSettings);
+            PlanConnection.SetBackupOptions(true, newSettings);
 
             // SaveMetaData returns true only when it queued a new metadata upload. In that case a
             // second Flush and CompleteBackup are needed to send those uploads. If nothing was
@@ -454,8 +454,8 @@ class ExchangeBackupEngine : CloudBackupEngine
                                                                                                 backupData.StorageGroupName,
                                                                                                 backupData.DatabaseName);
                         backupData.Files.Add(historyFile);
-                        Counter.AddBackupData(backupData, true);
-                        Counter.SaveDatabaseBackupData(backupData);
+                        History.AddBackupData(backupData, true);
+                        History.SaveDatabaseBackupData(backupData);
                     }
                 }
             }
@@ -495,7 +495,7 @@ class ExchangeBackupEngine : CloudBackupEngine
             }
             else
             {
-                TorbeRo.Backup.Engine.PlanHistory.File historyFile = Counter.GetFile(backupData.DataFileHistoryPath);
+                TorbeRo.Backup.Engine.PlanHistory.File historyFile = History.GetFile(backupData.DataFileHistoryPath);
                 if (historyFile != null && historyFile.LastVersion != null)
                 {
                     lastModifyDate = historyFile.LastVersion.ModifyDateUTC;
@@ -512,7 +512,7 @@ class ExchangeBackupEngine : CloudBackupEngine
                 HistoryPath = backupData.DataFileHistoryPath,
                 IsDatabaseFile = true,
             });
-            Counter.AddBackupData(backupData, true);
+            History.AddBackupData(backupData, true);
             var tempFileName = BackupPathHelper.GetTempFileName();
             SerializeHelper<ExchangeBackupData>.ToXml(tempFileName, backupData, null, false);
             new BackupMetadataFile(tempFileName).SetChangeDate(backupData.CreateDateUTC);
@@ -800,7 +800,7 @@ class ExchangeBackupEngine : CloudBackupEngine
         report.Append(LocalizedStrings.Messages.BucketLabel()); report.Append(this.Plan().GetActualConnection().Bucket);
         report.Append(Environment.NewLine);
         report.Append(Environment.NewLine);
-        report.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); report.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        report.Append(LocalizedStrings.Messages.ElapsedTimeLabel()); report.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
         report.Append(Environment.NewLine);
 
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -814,11 +814,11 @@ class ExchangeBackupEngine : CloudBackupEngine
 
         report.Append(Environment.NewLine);
         report.Append(LocalizedStrings.Messages.DatabasesCopiedLabel()); report.Append(_databasesDone); report.Append(Environment.NewLine);
-        report.Append(LocalizedStrings.Messages.FilesUploadedLabel()); report.Append(Status3().TotalUploadedFileCount); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.FilesUploadedLabel()); report.Append(Status().TotalUploadedFileCount); report.Append(Environment.NewLine);
         report.Append(LocalizedStrings.Messages.DatabasesFailedLabel()); report.Append(_databasesFailed); report.Append(Environment.NewLine);
-        report.Append(LocalizedStrings.Messages.FilesDeletedLabel()); report.Append(Status3().TotalDeletedFileCount); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.FilesDeletedLabel()); report.Append(Status().TotalDeletedFileCount); report.Append(Environment.NewLine);
         report.Append(Environment.NewLine);
-        report.Append(LocalizedStrings.Messages.BytesTransferredLabel()); report.Append(Status3().TotalUploadedFileSize); report.Append(Environment.NewLine);
+        report.Append(LocalizedStrings.Messages.BytesTransferredLabel()); report.Append(Status().TotalUploadedFileSize); report.Append(Environment.NewLine);
         report.Append(LocalizedStrings.Messages.BytesFreedLabel()); report.Append(this.GetBackupStatusText()); report.Append(Environment.NewLine);
         report.Append(Environment.NewLine);
 
@@ -896,20 +896,20 @@ class ExchangeBackupEngine : CloudBackupEngine
 
     void OnDatabaseAttached(object sender, VssEngineEventArgs e)
     {
-        Status3().Description = e.GetDescription();
-        Status3().Save(ExecutionStatus.Backuping);
+        Status().Description = e.GetDescription();
+        Status().Save(ExecutionStatus.Backuping);
     }
 
     void OnDatabaseScanned(object sender, VssEngineEventArgs e)
     {
-        Status3().Description = e.GetDescription();
-        Status3().Save(ExecutionStatus.Scanning);
+        Status().Description = e.GetDescription();
+        Status().Save(ExecutionStatus.Scanning);
     }
 
     void OnTransferStatusChanged(object sender, TransferStatusArgs e)
     {
-        Status3().Description = e.GetDescription();
-        Status3().Save(ExecutionStatus.Backuping);
+        Status().Description = e.GetDescription();
+        Status().Save(ExecutionStatus.Backuping);
     }
 
     /// <summary>

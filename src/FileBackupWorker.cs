@@ -64,7 +64,7 @@ class FileBackupWorker : BaseBackupTask
             fileIndex = CreateFileIndex(BackupPlan, ((CloudBackupEngine)this).GetBackupStore(), Plan.ID, CancelToken);
         }
 
-        session = BackupSession.Create(BackupPlan, Transfer, fileIndex, Plan.ID, IsGfsJobSelected, CancelToken, GetImportStatus(BackupPlan), Status3(), null);
+        session = BackupSession.Create(BackupPlan, Transfer, fileIndex, Plan.ID, IsGfsJobSelected, CancelToken, GetImportStatus(BackupPlan), Status(), null);
 
         // NTFS permissions are only backed up for plans that are neither simple nor archive.
         session.SetBackupNtfsPermissions(BackupPlan.BackupNTFSPermissions && !BackupPlan.IsSimple && !BackupPlan.IsArchive);
@@ -96,7 +96,7 @@ class FileBackupWorker : BaseBackupTask
             int prevFullBackupFileVersion = 0;
 
             var name = BackupPathHelper.Combine(EngineSettings.GetCommonTOCDirectory(), String.Format(Resources.TOCFormat,
-                ((BaseBackupPlan)BackupPlan).GetBunchName().Replace(':', '$'), Counter.TocFileNameWithoutExtention));
+                ((BaseBackupPlan)BackupPlan).GetBunchName().Replace(':', '$'), History.TocFileNameWithoutExtention));
 
             var fileStream = new FileBackupStream(new AdtbBackupStreamFormat(), name);
 
@@ -110,7 +110,7 @@ class FileBackupWorker : BaseBackupTask
                 var clearRepository = false;
                 // storeProvider is used directly here, so StoreProvider must already have created
                 // it, which CreateScanner does in archive mode.
-                var repoHead = storeProvider.GetRepository().FindHead(Counter.TocFileNameWithoutExtention, repoName);
+                var repoHead = storeProvider.GetRepository().FindHead(History.TocFileNameWithoutExtention, repoName);
                 if (repoHead != null)
                 {
                     // The next full backup file version is one past the version stored in the
@@ -158,7 +158,7 @@ class FileBackupWorker : BaseBackupTask
 
                 dedupePath = BackupPathHelper.Combine(EngineSettings.GetDedupDatabaseDirectory(), String.Format(
                     Resources.strDedupDatabaseFormat, ((BaseBackupPlan)BackupPlan).GetBunchName().Replace(':', '$'),
-                    Counter.TocFileNameWithoutExtention));
+                    History.TocFileNameWithoutExtention));
 
                 dedupCache = new SqliteCache(dedupePath);
 
@@ -199,12 +199,12 @@ class FileBackupWorker : BaseBackupTask
             var bunch = new TocBunch(newBunchName, startTime, false, false, string.Empty,
                 string.Empty, UploadOptions.None, null);
 
-            var tocpath = Connection2.GetCloudPath(bunch);
-            var cloudDestPath = Connection2.GetCloudDestinationFolder(tocpath.Path);
+            var tocpath = PlanConnection.GetCloudPath(bunch);
+            var cloudDestPath = PlanConnection.GetCloudDestinationFolder(tocpath.Path);
 
             // rollingBackupVersion is always 0 here, and prevFullBackupFileVersion stays 0 when no
             // repository head was found.
-            UploadManager.Setup(Connection2, BackupPlan, cloudDestPath, newBunchName, bunch.CloudFileName, prevFullBackupFileVersion, rollingBackupVersion, -1, dedupCache, fileStream, null);
+            UploadManager.Setup(PlanConnection, BackupPlan, cloudDestPath, newBunchName, bunch.CloudFileName, prevFullBackupFileVersion, rollingBackupVersion, -1, dedupCache, fileStream, null);
         }
         else
         {
@@ -269,8 +269,8 @@ class FileBackupWorker : BaseBackupTask
             }
         }
 
-        Status3().UpdateTotalCounters();
-        ((CopyStatus)Status3()).Save();
+        Status().UpdateTotalCounters();
+        ((CopyStatus)Status()).Save();
 
         // The continuous loop runs until an interruption is set. Each pass waits out
         // InstantBackupInterval after the last upload run, then rescans and uploads again.
@@ -289,10 +289,10 @@ class FileBackupWorker : BaseBackupTask
                     if (restTime > 0)
                     {
                         var ts = TimeSpan.FromSeconds(restTime);
-                        ((CopyStatus)Status3()).Description = restTime > 60
+                        ((CopyStatus)Status()).Description = restTime > 60
                             ? string.Format(Resources.strInstantBackupStartsInMinutes, ts.ToString(@"h\:mm\:ss"))
                             : string.Format(Resources.strInstantBackupStartsInSec, restTime);
-                        ((CopyStatus)Status3()).Save(ExecutionStatus.Waiting);
+                        ((CopyStatus)Status()).Save(ExecutionStatus.Waiting);
                     }
                     Thread.Sleep(1000);
                     continue;
@@ -302,7 +302,7 @@ class FileBackupWorker : BaseBackupTask
             // The check is repeated here because the waiting loop can also end on an interruption;
             // without it a scan would start after a stop request.
             if (InterruptedReason != EngineInterruptedReason.None) return;
-            ((CopyStatus)Status3()).Description = string.Empty;
+            ((CopyStatus)Status()).Description = string.Empty;
 
             ((AccountContext)Transfer).CreateFolders();
 
@@ -514,7 +514,7 @@ class FileBackupWorker : BaseBackupTask
             UploadManager.Complete();
 
             if (EnvironmentInfo.IsReportingEnabled()
-                && ((CopyStatus)Status3()).UploadedFileSize > 0)
+                && ((CopyStatus)Status()).UploadedFileSize > 0)
             {
                 ReportUsage();
             }
@@ -524,14 +524,14 @@ class FileBackupWorker : BaseBackupTask
                 DeleteOldVersions();
             }
 
-            Status3().UpdateTotalCounters();
+            Status().UpdateTotalCounters();
             // When a notification is due, the counters are cleared and StartTime is reset, so the
             // next report covers only the passes made after this one.
             if (IsInstantNotificationDue())
             {
                 LogFinalStatistics();
                 SendFinalNotifications();
-                Status3().ClearTotalCounters();
+                Status().ClearTotalCounters();
                 StartTime = DateTime.UtcNow;
             }
         }

@@ -68,14 +68,14 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                 Logger.LogWarning(filePath);
 
                 var log = new OperationReport(Connection(), filePath, OperationTypes.Restore,
-                    file.FullName, 0, Plan2.ID, DateTime.UtcNow, 0);
+                    file.FullName, 0, CurrentPlan.ID, DateTime.UtcNow, 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationResult.Failed;
                 ErrorReporter.AddLog(log);
                 continue;
             }
 
-            var status = Status3();
+            var status = Status();
             // Only accepted files add to the scanned size, so the total excludes skipped sparse
             // files.
             status.TotalScannedFileSize += file.Length;
@@ -106,13 +106,13 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllFilesFromDir, dir.FullName), ex);
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                    dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
+                    dir.FullName, 0, CurrentPlan.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationResult.Failed;
                 ErrorReporter.AddLog(log);
 
-                Status3().TotalFailedFileCount++;
-                Status3().Save(ExecutionStatus.Compress);
+                Status().TotalFailedFileCount++;
+                Status().Save(ExecutionStatus.Compress);
             }
 
             try {
@@ -124,12 +124,12 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
             catch (Exception ex) {
                 Logger.LogWarning(string.Format(LocalizedStrings.Messages.WarningCantAddAllNestedDirs, dir.FullName), ex);
                 var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                    dir.FullName, 0, Plan2.ID, dir.LastWriteTime.ToUniversalTime(), 0);
+                    dir.FullName, 0, CurrentPlan.ID, dir.LastWriteTime.ToUniversalTime(), 0);
                 log.OverrideDate = DateTime.Now.ToUniversalTime();
                 log.ErrorType = OperationResult.Failed;
                 ErrorReporter.AddLog(log);
-                Status3().TotalFailedFileCount++;
-                Status3().Save(ExecutionStatus.Compress);
+                Status().TotalFailedFileCount++;
+                Status().Save(ExecutionStatus.Compress);
             }
         }
     }
@@ -149,7 +149,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         foreach (Tuple<PlanItem, DiscFileSystemInfo> t in _backupItems) {
             if (InterruptedReason != EngineInterruptedReason.None) {
                 Logger.LogInfo(LocalizedStrings.Messages.InfoBackupPlanCanceled);
-                Status3().Save(ExecutionStatus.Cancelled);
+                Status().Save(ExecutionStatus.Cancelled);
                 return;
             }
 
@@ -196,7 +196,7 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                     var span = DateTime.Now - startDt;
 
                     var log = new OperationReport(Connection(), string.Empty, OperationTypes.Restore,
-                        localFilePath, fileInfo.Length, Plan2.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
+                        localFilePath, fileInfo.Length, CurrentPlan.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
                     log.OverrideDate = DateTime.Now.ToUniversalTime();
                     ErrorReporter.AddLog(log);
                 }
@@ -204,13 +204,13 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
                     var span = DateTime.Now - startDt;
                     Logger.LogWarning(localFilePath, ex);
                     var log = new OperationReport(Connection(), ex.Message, OperationTypes.Restore,
-                        localFilePath, fileInfo.Length, Plan2.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
+                        localFilePath, fileInfo.Length, CurrentPlan.ID, dfi.LastWriteTime.ToUniversalTime(), (int)span.TotalSeconds);
                     log.OverrideDate = DateTime.Now.ToUniversalTime();
                     log.ErrorType = OperationResult.Failed;
                     ErrorReporter.AddLog(log);
 
-                    Status3().TotalFailedFileCount++;
-                    Status3().Save(ExecutionStatus.Compress);
+                    Status().TotalFailedFileCount++;
+                    Status().Save(ExecutionStatus.Compress);
                 }
             }
             else if (t.Item2 is DiscDirectoryInfo) {
@@ -229,13 +229,13 @@ abstract class FileSystemCopyBase : CloudRestoreEngine {
         {
             inputFile.CopyTo(fi);
 
-            Status3().LastFile = fileName;
-            Status3().DataSize += fi.Length;
-            Status3().UploadedFileSize += fi.Length;
-            Status3().LastFileName = fileName;
-            Status3().UploadedFileCount++;
-            Status3().FileCount++;
-            Status3().Save(ExecutionStatus.Compress);
+            Status().LastFile = fileName;
+            Status().DataSize += fi.Length;
+            Status().UploadedFileSize += fi.Length;
+            Status().LastFileName = fileName;
+            Status().UploadedFileCount++;
+            Status().FileCount++;
+            Status().Save(ExecutionStatus.Compress);
         }
         try {
             DiskFileManager.SetLastWriteTimeUtc(fileName, dfi.LastWriteTimeUtc);

@@ -34,19 +34,19 @@ internal class GceRestoreStep : DiskImageRestore
 
 		RestoreTasks.Add(upload);
 
-		var uploadTask = new DiskUploadTask(upload, Connection2, new DiskUploadHandler.ProgressHandler(ReportProgress));
+		var uploadTask = new DiskUploadTask(upload, PlanConnection, new DiskUploadHandler.ProgressHandler(ReportProgress));
 
 		Runner.Add(uploadTask);
 	}
 
 	protected override void OnCompleted()
 	{
-		Status3().Save(ExecutionStatus.Downloading);
+		Status().Save(ExecutionStatus.Downloading);
 		Logger.Info(LocalizedStrings.Messages.StartingDownload());
 		// Cleanup is queued after all disk uploads, so Runner.Execute runs it once they have been
 		// added.
 		Runner.Add(new GceCleanupJob(RestoreTasks, _gceClient, new GceCleanupJob.GceCleanupCallback(UpdateDescription)));
-		Status3().Description = LocalizedStrings.Messages.ProcessingNow();
+		Status().Description = LocalizedStrings.Messages.ProcessingNow();
 		Runner.Execute();
 		Logger.Info(LocalizedStrings.Messages.DownloadFinished());
 	}
@@ -60,7 +60,7 @@ internal class GceRestoreStep : DiskImageRestore
 
 	private void UpdateDescription(string message)
 	{
-		Status3().Description = message;
-		Status3().SaveAlways();
+		Status().Description = message;
+		Status().SaveAlways();
 	}
 }

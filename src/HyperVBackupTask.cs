@@ -230,7 +230,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
             // Finalisation and per-request completion are reported only when something was
             // uploaded; the flag passed tells whether every file finished.
-            if (Status3().UploadedFileCount > 0)
+            if (Status().UploadedFileCount > 0)
             {
                 BackupVmFile(job, LocalPathResolver.GetPlanPath(true, HyperVPlan.Host, HostType.HyperV, job.GetBackupData().MachineName));
                 foreach (VssComponentRequest request in requests)
@@ -510,17 +510,17 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
         FileSettings.ReBackupModifiedSinceUTC = HyperVPlan.ReBackupModifiedSinceUTC;
         FileSettings.UseBlockLevelUpload = HyperVPlan.UseBlockLevelUpload;
 
-        Connection2.SetBackupOptions(true, FileSettings);
+        PlanConnection.SetBackupOptions(true, FileSettings);
 
-        UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
+        UploadManager = new ProgressTracker(Plan().ID, History, Status());
         UploadManager.SetAutoCommit(false);
 
         MetadataUploader = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
-        Status3().Save(ExecutionStatus.ES_StartUpload);
+        Status().Save(ExecutionStatus.ES_StartUpload);
 
         BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-        FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
+        FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status(), null);
         FileSearch.A(new EventHandler<EventArgs<BackupItem>>(OnFileUploaded));
 
         // A new host session per machine; the loop ends when FindNextVm returns null.
@@ -547,11 +547,11 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
             foreach (string vmName in HyperVPlan.VirtualMachines.Where(name => !vmNames.Contains(name)))
             {
                 Logger.Error(LocalizedStrings.Messages.Gm(), vmName);
-                ErrorReporter.Add(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, vmName, 0L, Plan().ID, DateTime.Now, 0));
+                ErrorReporter.Add(new OperationReport(PlanConnection, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, vmName, 0L, Plan().ID, DateTime.Now, 0));
                 MissingVmCount++;
             }
 
-        Status3().Description = string.Empty;
+        Status().Description = string.Empty;
         ThrowIfInterrupted();
         // Plan settings go through the same upload batch calls (Begin, Commit, Save) used for machine files.
         if (ShouldSavePlanInCloud())
@@ -586,7 +586,7 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy)
     {
-        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, Counter, comparer, GetPlanMutex());
+        VmBrowseRequest request = new VmBrowseRequest(HyperVPlan.Host, HostType.HyperV, new[] { path }, policy, History, comparer, GetPlanMutex());
         request.Execute(CancelToken);
 
         return CollectDeleteItems(request);
@@ -594,14 +594,14 @@ internal class HyperVBackupTask : VirtualMachineBackupBase
 
     private void OnVmBackupStatusChanged(object sender, VmSnapshotProgressEventArgs e)
     {
-        Status3().Description = e.GetDescription();
-        Status3().Save(ExecutionStatus.VV_VMBackup);
+        Status().Description = e.GetDescription();
+        Status().Save(ExecutionStatus.VV_VMBackup);
     }
 
     private void OnVmBackupStatusFinished(object sender, VmSnapshotProgressEventArgs e)
     {
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.ES_StartUpload);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.ES_StartUpload);
     }
 
     private void OnFileUploaded(object sender, EventArgs<BackupItem> e)

@@ -40,7 +40,7 @@ internal interface IOracleBackupJob : IBackupTarget
     string Title { get; }
 
     [SpecialName]
-    TorbeRo.Backup.Engine.Status.PlanStatus Status3();
+    TorbeRo.Backup.Engine.Status.PlanStatus Status();
 
     OracleDatabaseConnection GetOracleConnection();
 

@@ -7,7 +7,7 @@ using TorbeRo.Backup.Engine.WebService;
 
 /// <summary>
 /// Runs an Oracle engine backup inside the cloud backup pipeline, then records history, applies
-/// server-side retention and uploads plan settings. Status3() is the shared progress record that
+/// server-side retention and uploads plan settings. Status() is the shared progress record that
 /// every step writes to.
 /// </summary>
 class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget {
@@ -55,7 +55,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     public OracleDatabaseBackup(OracleDatabaseBackupPlan plan)
         : base(plan) {
         // Marks the job as running as soon as it is constructed, before any backup work starts.
-        Status3().Save(ExecutionStatus.Run);
+        Status().Save(ExecutionStatus.Run);
     }
 
     public OracleDatabaseBackupPlan OraclePlan
@@ -67,8 +67,8 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// Only the percentage is taken from a file notification, and each event saves the status.
     /// </summary>
     protected void OnProgress(object sender, FileNotification e) {
-        Status3().Progress = e.Progress;
-        Status3().Save();
+        Status().Progress = e.Progress;
+        Status().Save();
     }
 
     protected override bool IsNotificationAllowed {
@@ -91,7 +91,7 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     }
 
     /// <summary>
-    /// Order matters: options must be set on Connection2 and the upload session created before the
+    /// Order matters: options must be set on PlanConnection and the upload session created before the
     /// search and uploader are built on them. An interruption is checked before the engine starts
     /// and again before the settings upload.
     /// </summary>
@@ -106,20 +106,20 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
         fileSettings.UseVSSForDifferentialUpload = false;
         fileSettings.UseDifferentialUpload = true;
 
-        Connection2.SetBackupOptions(true, fileSettings);
+        PlanConnection.SetBackupOptions(true, fileSettings);
 
-        UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
+        UploadManager = new UploadQueue(Plan().ID, History, Status());
         UploadManager.AddMessageFile(false);
 
         search = CreateSearch(fileSettings, false, null);
 
-        Status3().Description = String.Empty;
+        Status().Description = String.Empty;
 
-        Status3().Save(ExecutionStatus.Compress);
+        Status().Save(ExecutionStatus.Compress);
 
         var engine = new BackupEngine(fileSettings, Transfer, Plan().ID, CancelToken);
         FileSearch = new BackupSession(fileSettings, Transfer, engine, Plan().ID, base.IsGfsJobSelected, CancelToken,
-                                       Status3(), null);
+                                       Status(), null);
 
         FileSearch.UploadFileProgress += OnItemUploaded;
         OracleBackupEngine service = new OracleBackupEngine();
@@ -151,14 +151,14 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
             // Any other status writes neither and fails the run through the catch below.
             if (backupResult.GetStatus() == OracleProcessStatus.Complete
                 || backupResult.GetStatus() == OracleProcessStatus.CompleteWithErrors) {
-                new BackupHistoryRecorder(Counter).SaveBackupHistory(
+                new BackupHistoryRecorder(History).SaveBackupHistory(
                     settings.GetHost(), DisplayName, OracleConnection.DatabaseID,
                     OraclePlan.BackupTag, BackupType,
-                    backupStart, DateTime.UtcNow, Status3().BytesSent,
+                    backupStart, DateTime.UtcNow, Status().BytesSent,
                     OraclePlan.UseCompression, OraclePlan.UseEncryption);
-                ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: string.Empty,
-                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status3().BytesSent, planID: OraclePlan.ID, eventTime: DateTime.Now,
-                    durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
+                ErrorReporter.AddLog(new OperationReport(reportSettings: PlanConnection, errorText: string.Empty,
+                    operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: DisplayName, dataSize: Status().BytesSent, planID: OraclePlan.ID, eventTime: DateTime.Now,
+                    durationInSeconds: (int)Status().ElapsedTime.TotalSeconds));
             }
             else {
                 throw new InvalidOperationException(LocalizedStrings.Messages.BackupFailed() + " " + backupResult.GetStatus());
@@ -174,13 +174,13 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
             }
         }
         catch (Exception ex) {
-            ErrorReporter.AddLog(new OperationReport(reportSettings: Connection2, errorText: ex.Message,
-                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status3().BytesSent, planID: this.OraclePlan.ID, eventTime: DateTime.Now,
-                durationInSeconds: (int)Status3().ElapsedTime.TotalSeconds));
+            ErrorReporter.AddLog(new OperationReport(reportSettings: PlanConnection, errorText: ex.Message,
+                operationType: TorbeRo.Backup.Engine.Utils.Report.OperationTypes.Backup, file: this.DisplayName, dataSize: Status().BytesSent, planID: this.OraclePlan.ID, eventTime: DateTime.Now,
+                durationInSeconds: (int)Status().ElapsedTime.TotalSeconds));
             throw;
         }
 
-        Status3().Description = String.Empty;
+        Status().Description = String.Empty;
         ThrowIfInterrupted();
 
         // Settings are uploaded only after the backup and retention have finished. The session is
@@ -204,12 +204,12 @@ class OracleDatabaseBackup : CloudBackupEngine, IOracleBackupJob, IBackupTarget 
     /// </summary>
     void UploadProgress(ProgressInfo progress) {
         if (progress != null) {
-            Status3().Progress = (int)progress.GetProcessedPercent();
-            Status3().BytesSent = progress.GetProcessedSize();
-            Status3().DataSize = progress.GetProcessedSize();
-            Status3().UploadedFileSize = progress.GetUploadLength();
-            Status3().UploadedFileCount = progress.GetUploadedCount();
-            Status3().FileCount = progress.GetFilesCount();
+            Status().Progress = (int)progress.GetProcessedPercent();
+            Status().BytesSent = progress.GetProcessedSize();
+            Status().DataSize = progress.GetProcessedSize();
+            Status().UploadedFileSize = progress.GetUploadLength();
+            Status().UploadedFileCount = progress.GetUploadedCount();
+            Status().FileCount = progress.GetFilesCount();
         }
     }
 }

@@ -24,15 +24,15 @@ public static class OracleNotificationHelper
         backuplog.DatabaseName = ora.DisplayName;
         backuplog.InstanceName = oraConnection.DatabaseSettings.InstanceName;
         backuplog.SqlVersion = ora.Title;
-        backuplog.Size = ora.Status3().UploadedFileSize;
+        backuplog.Size = ora.Status().UploadedFileSize;
         // Success needs the Uploaded mode or the final Completed one (the only mode a finished
         // backup has); Canceled maps to canceled and every other mode, including still running, to error.
-        if (ora.Status3().Mode is ExecutionStatus.Uploaded or ExecutionStatus.Completed)
+        if (ora.Status().Mode is ExecutionStatus.Uploaded or ExecutionStatus.Completed)
         {
             backuplog.Result = ActionCommandResult.Success;
         }
         else 
-            if (ora.Status3().Mode == ExecutionStatus.Canceled)
+            if (ora.Status().Mode == ExecutionStatus.Canceled)
             {
                 backuplog.Result = ActionCommandResult.Canceled;
             }
@@ -101,7 +101,7 @@ public static class OracleNotificationHelper
     internal static String BuildReportText(IOracleBackupJob backup)
     {
         var plan = backup.Plan();
-        var planStatus = backup.Status3();
+        var planStatus = backup.Status();
 
         var builder = new StringBuilder();
         builder.Append(LocalizedStrings.Messages.ProgramName());

@@ -54,7 +54,7 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
     /// </summary>
     protected override void RunBackupWork()
     {
-        Status3().Save(ExecutionStatus.Restoring);
+        Status().Save(ExecutionStatus.Restoring);
 
         var engine = new OracleBackupEngine();
         OracleDatabaseSettings destination = GetOracleConnection().DatabaseSettings;
@@ -79,10 +79,10 @@ internal class OracleRestoreTask : CloudRestoreEngine, IOracleBackupJob, IBackup
         oraStatus.UseEncryption = RmanPlan.UseEncryption;
         oraStatus.Password = RmanPlan.EncryptionPassword;
 
-        Status3().Save(ExecutionStatus.Uploading);
+        Status().Save(ExecutionStatus.Uploading);
         // CancelToken lets a cancelled job stop the restore.
         engine.Restore(destination, oraStatus, CancelToken);
-        Status3().Save(ExecutionStatus.Uploaded);
+        Status().Save(ExecutionStatus.Uploaded);
     }
 
     /// <summary>

@@ -52,7 +52,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	public PostgreSqlBackupOperation(BackupPostgreSQLPlan backupPlan)
 		: base(backupPlan)
 	{
-		Status3().Save(ExecutionStatus.Idle);
+		Status().Save(ExecutionStatus.Idle);
 	}
 
 	protected override void RunBackupWork()
@@ -89,12 +89,12 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 				settings.UseVSSForDifferentialUpload = false;
 				settings.UseDifferentialUpload = true;
 
-				Connection2.SetBackupOptions(true, settings);
-				UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
+				PlanConnection.SetBackupOptions(true, settings);
+				UploadManager = new UploadQueue(Plan().ID, History, Status());
 				UploadManager.FilesOnly = false;
 				UploadManager.FileBackedUp += OnFileBackedUp;
 
-				_fileUploader = CreateSearch(settings, base.IsGfsJobSelected, Status3());
+				_fileUploader = CreateSearch(settings, base.IsGfsJobSelected, Status());
 				_fileUploader.FileVersionAdded += BackupFacadeFileBackedUp;
 			}
 
@@ -248,7 +248,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 			// The log upload and the description file depend on every data directory file having
 			// uploaded. If any failed, the purge can still run, but this backup is not recorded in
-			// Counter.
+			// History.
 			var allFilesUploaded = AllFilesUploaded();
 			
 			if (InterruptedReason != EngineInterruptedReason.None) throw new OperationCanceledException();
@@ -305,7 +305,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 					// The settings object is changed in place, so nothing after this line can rely on
 					// the earlier encryption value.
 					settings.UseEncryption = false;
-					Connection2.SetBackupOptions(true, settings);
+					PlanConnection.SetBackupOptions(true, settings);
 					_fileUploader.BackupFile(new FileRequest(backupFileName, PostgreSqlFileNames.BuildEngineFileInfo(true, PostgreSqlFileNames.MakeBackupServiceInfo()), CancelToken), false);
 
 					UploadManager.ReopenMetadataConnection();
@@ -327,7 +327,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			{
 				if (allFilesUploaded)
 				{
-					Counter.AddPGBackupData(_backupData);
+					History.AddPGBackupData(_backupData);
 				}
 			}
 
@@ -335,23 +335,23 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 			// disposed even if enqueueing or waiting throws.
 			if (InterruptedReason == EngineInterruptedReason.None)
 			{
-				Status3().Save(ExecutionStatus.Purging);
+				Status().Save(ExecutionStatus.Purging);
 
-				Status3().Progress = 85;
+				Status().Progress = 85;
 
 				Transfer.Close();
 				var list = new List<BrowseItem>();
 
-				IBackupRequest purger = new MBSPurger(PostgreSqlPlan, Counter, Transfer, base.EnsureErrorTracker());
+				IBackupRequest purger = new MBSPurger(PostgreSqlPlan, History, Transfer, base.EnsureErrorTracker());
 				purger.GetFilesList(CancelToken);
 				list.AddRange(purger.BackupHistoryFiles);
 
-				Status3().FilesToDeleteCount = list.Count;
-				Status3().Progress = 85;
+				Status().FilesToDeleteCount = list.Count;
+				Status().Progress = 85;
 
 				Logger.TraceInfoFormat(EngineLocalizedStrings.Info_PostgreSQLBckp_DeleteFiles, list.Count);
 
-				var engine = CreateTransfer(Counter, true);
+				var engine = CreateTransfer(History, true);
 
 				try
 				{
@@ -531,7 +531,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	/// </summary>
 	private int GetBackupSkippedFileCount()
 	{
-		int skippedFileCount = Status3().TotalFailedFileCount;
+		int skippedFileCount = Status().TotalFailedFileCount;
 
 		if (_fileUploader != null)
 		{
@@ -548,7 +548,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 	/// </summary>
 	protected int GetFilesToBackupCount()
 	{
-		int fileCount = Status3().TotalUploadedFileCount;
+		int fileCount = Status().TotalUploadedFileCount;
 		fileCount += GetBackupSkippedFileCount();
 
 		return fileCount;
@@ -579,16 +579,16 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void SendCommonFinishedNotification()
 	{
-		if (Plan() == null || Status3() == null) return;
-		if (Connection2 == null) return;
+		if (Plan() == null || Status() == null) return;
+		if (PlanConnection == null) return;
 
 		// -1 means there is no differential size; it is replaced only when the connection supports
 		// advanced differential upload.
 		long diffSize = -1;
 
-		if (Connection2.IsSupportAdvancedDifferential)
+		if (PlanConnection.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3().TotalUploadedFileSize;
+			diffSize = Status().TotalUploadedFileSize;
 		}
 
 		var failedFilesCount = GetBackupSkippedFileCount();
@@ -597,14 +597,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		FillClientNotification(notificationFiles);
 
-		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
+		notificationFiles.FilesCopied = Status().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
-		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
+		notificationFiles.FilesScanned = Status().TotalScannedFileCount;
 		notificationFiles.FilesToBackup = GetFilesToBackupCount();
 
-		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
-		notificationFiles.DataToBackup = Status3().TotalDataSize;
-		notificationFiles.DataScanned = Status3().TotalScannedFileSize;
+		notificationFiles.DataCopied = Status().TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status().TotalDataSize;
+		notificationFiles.DataScanned = Status().TotalScannedFileSize;
 		notificationFiles.DiffDataToBackup = diffSize;
 
 		if (!BackupNotification2Proxy.BackupFilesNotification(notificationFiles, CancelToken) && notificationFiles.SendNotificationToEndUser)
@@ -620,14 +620,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void SendEmailNotification()
 	{
-		if (Plan() == null || Status3() == null) return;
-		if (Connection2 == null) return;
+		if (Plan() == null || Status() == null) return;
+		if (PlanConnection == null) return;
 
 		long diffSize = -1;
 
-		if (Connection2.IsSupportAdvancedDifferential)
+		if (PlanConnection.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3().TotalUploadedFileSize;
+			diffSize = Status().TotalUploadedFileSize;
 		}
 
 		var failedFilesCount = GetBackupSkippedFileCount();
@@ -636,14 +636,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		FillWebNotification(notificationFiles);
 
-		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
+		notificationFiles.FilesCopied = Status().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
-		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
+		notificationFiles.FilesScanned = Status().TotalScannedFileCount;
 		notificationFiles.FilesToBackup = GetFilesToBackupCount();
 
-		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
-		notificationFiles.DataToBackup = Status3().TotalDataSize;
-		notificationFiles.DataScanned = Status3().TotalScannedFileSize;
+		notificationFiles.DataCopied = Status().TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status().TotalDataSize;
+		notificationFiles.DataScanned = Status().TotalScannedFileSize;
 		notificationFiles.DiffDataToBackup = diffSize;
 
 		Notification.BackupFilesNotification(notificationFiles);
@@ -651,14 +651,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	protected override void SendSmtpNotification()
 	{
-		if (Plan() == null || Status3() == null) return;
-		if (Connection2 == null) return;
+		if (Plan() == null || Status() == null) return;
+		if (PlanConnection == null) return;
 
 		long diffSize = -1;
 
-		if (Connection2.IsSupportAdvancedDifferential)
+		if (PlanConnection.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3().TotalUploadedFileSize;
+			diffSize = Status().TotalUploadedFileSize;
 		}
 
 		var failedFilesCount = GetBackupSkippedFileCount();
@@ -667,14 +667,14 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		FillWebNotification(notificationFiles);
 
-		notificationFiles.FilesCopied = Status3().TotalUploadedFileCount;
+		notificationFiles.FilesCopied = Status().TotalUploadedFileCount;
 		notificationFiles.FilesFailed = failedFilesCount;
-		notificationFiles.FilesScanned = Status3().TotalScannedFileCount;
+		notificationFiles.FilesScanned = Status().TotalScannedFileCount;
 		notificationFiles.FilesToBackup = GetFilesToBackupCount();
 
-		notificationFiles.DataCopied = Status3().TotalUploadedFileSize;
-		notificationFiles.DataToBackup = Status3().TotalDataSize;
-		notificationFiles.DataScanned = Status3().TotalScannedFileSize;
+		notificationFiles.DataCopied = Status().TotalUploadedFileSize;
+		notificationFiles.DataToBackup = Status().TotalDataSize;
+		notificationFiles.DataScanned = Status().TotalScannedFileSize;
 		notificationFiles.DiffDataToBackup = diffSize;
 
 		bool multiThreaded = false;
@@ -691,13 +691,13 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		report.SetDaysLeftToPurge(notificationFiles.DaysLeftToPurge);
 
 		report.Send(
-			Status3().TotalUploadedFileCount,
+			Status().TotalUploadedFileCount,
 			failedFilesCount,
-			Status3().TotalScannedFileCount,
-			Status3().TotalFileCount,
-			Status3().TotalUploadedFileSize,
-			Status3().TotalDataSize,
-			Status3().TotalScannedFileSize,
+			Status().TotalScannedFileCount,
+			Status().TotalFileCount,
+			Status().TotalUploadedFileSize,
+			Status().TotalDataSize,
+			Status().TotalScannedFileSize,
 			threadsCount,
 			0,
 			diffSize,
@@ -733,7 +733,7 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_Duration);
-		reportBuilder.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+		reportBuilder.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
 		reportBuilder.Append(Environment.NewLine);
 
 		if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -752,13 +752,13 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesScanned);
-		reportBuilder.Append(Status3().TotalScannedFileCount);
+		reportBuilder.Append(Status().TotalScannedFileCount);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesToBeBacked);
 		reportBuilder.Append(GetFilesToBackupCount());
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_FilesBackedUp);
-		reportBuilder.Append(Status3().TotalUploadedFileCount);
+		reportBuilder.Append(Status().TotalUploadedFileCount);
 		reportBuilder.Append(Environment.NewLine);
 		int skippedFilesCount = GetBackupSkippedFileCount();
 		reportBuilder.Append(EngineLocalizedStrings.Report_SkippedFiles);
@@ -766,20 +766,20 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_BytesRead);
-		reportBuilder.Append(Status3().TotalScannedFileSize);
+		reportBuilder.Append(Status().TotalScannedFileSize);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_BytesToBeBacked);
-		reportBuilder.Append(Status3().TotalDataSize);
+		reportBuilder.Append(Status().TotalDataSize);
 		reportBuilder.Append(Environment.NewLine);
 		reportBuilder.Append(EngineLocalizedStrings.Report_BytesBackedUp);
-		reportBuilder.Append(Status3().TotalUploadedFileSize);
+		reportBuilder.Append(Status().TotalUploadedFileSize);
 		reportBuilder.Append(Environment.NewLine);
 
 		long diffSize = -1;
 
-		if (Connection2.IsSupportAdvancedDifferential)
+		if (PlanConnection.IsSupportAdvancedDifferential)
 		{
-			diffSize = Status3().TotalUploadedFileSize;
+			diffSize = Status().TotalUploadedFileSize;
 		}
 
 		// The differential line appears only when the size is positive, which also leaves out the
@@ -894,20 +894,20 @@ internal class PostgreSqlBackupOperation : CloudBackupEngine
 
 	private void _backupFacadeInnerHashRestart(object sender, Progress2EventArgs e)
 	{
-		this.Status3().Description = e.Text;
-		this.Status3().Save(ExecutionStatus.ScanningHash);
+		this.Status().Description = e.Text;
+		this.Status().Save(ExecutionStatus.ScanningHash);
 	}
 
 	private void _backupFacadeInnerHashProceed(object sender, Progress2EventArgs e)
 	{
-		this.Status3().Description = e.Text;
-		this.Status3().Save(ExecutionStatus.CalculatingHash);
+		this.Status().Description = e.Text;
+		this.Status().Save(ExecutionStatus.CalculatingHash);
 	}
 
 	private void _backupFacadeProgressChanged(object sender, TransferStatusArgs e)
 	{
-		this.Status3().Description = e.Text;
-		this.Status3().Save(ExecutionStatus.ScanningHash);
+		this.Status().Description = e.Text;
+		this.Status().Save(ExecutionStatus.ScanningHash);
 	}
 
 	private void OnFileBackedUp(object sender, ItemEventArgs e)

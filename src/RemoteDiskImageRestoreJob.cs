@@ -95,7 +95,7 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
             // Cancellation ends the job quietly: the saved parameters are dropped and nothing is
             // rethrown.
             Logger.Debug(ex);
-            Status3().Mode = ExecutionStatus.Canceled;
+            Status().Mode = ExecutionStatus.Canceled;
             RemoteExecParams.DeleteRemoteExecParams(Plan());
             return;
         }
@@ -197,13 +197,13 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
             _plan.Status = status;
             SetStatus(status);
 
-            Status3().SaveAlways();
+            Status().SaveAlways();
             isRunning = status.IsRunning;
         }
         else {
-            Status3().Mode = ExecutionStatus.Running;
-            Status3().Description = Resource.strStatusChecking;
-            Status3().SaveAlways();
+            Status().Mode = ExecutionStatus.Running;
+            Status().Description = Resource.strStatusChecking;
+            Status().SaveAlways();
             Logger.Info(Resource.strCheckingStatus);
         }
         return isRunning;
@@ -240,6 +240,6 @@ internal class RemoteDiskImageRestoreJob : CloudRestoreEngine {
     }
 
     protected override string GetEventLogMessage() {
-        return DiskImageRestore.BuildReport(Plan(), Status3(), GetBackupStatusText());
+        return DiskImageRestore.BuildReport(Plan(), Status(), GetBackupStatusText());
     }
 }

@@ -124,9 +124,9 @@ internal class RestoreDiskImageTest : DiskImageRestore
 
     private void Update(string description, byte[] picture = null)
     {
-        Status3().Description = description;
-        Status3().Picture = picture;
-        Status3().SaveAlways();
+        Status().Description = description;
+        Status().Picture = picture;
+        Status().SaveAlways();
         Logger.Trace(description);
     }
 
@@ -261,7 +261,7 @@ internal class RestoreDiskImageTest : DiskImageRestore
                                                 LocalizedStrings.Messages.ReportBackupPrefix(),
                                                 _testPlan.GetActualConnection().BackupPath,
                                                 LocalizedStrings.Messages.ReportSuffix());
-                var report = new OperationReport(Connection2, reportStart,
+                var report = new OperationReport(PlanConnection, reportStart,
                                                  OperationTypes.ConsistencyCheck, LocalizedStrings.Messages.ProcessingNow(),
                                                  0L, Plan().ID, _testPlan.PointInTimeUTC, (int)timeSpan.TotalSeconds);
                 report.SetResult(OperationResult.Success);
@@ -295,16 +295,16 @@ internal class RestoreDiskImageTest : DiskImageRestore
                         thumbnailPath,
                         progressDescription))
             {
-                Status3().Description = String.Format(LocalizedStrings.Messages.WaitingOsStart(), timeSpan.ToString(LocalizedStrings.Messages.TimeSpanFormat()));
+                Status().Description = String.Format(LocalizedStrings.Messages.WaitingOsStart(), timeSpan.ToString(LocalizedStrings.Messages.TimeSpanFormat()));
                 if (!_testPlan.InteractiveMode)
                 {
                     // Remaining time is estimated from run count times frame rate; for example
                     // CheckTime 10 minutes with a 5 second rate after 30 runs shows 7.5 minutes.
-                    Status3().Description = String.Format(LocalizedStrings.Messages.TimeSpanToCheckRunTimeSpan(), checkTime - TimeSpan.FromSeconds(runCount * frameRate.TotalSeconds));
+                    Status().Description = String.Format(LocalizedStrings.Messages.TimeSpanToCheckRunTimeSpan(), checkTime - TimeSpan.FromSeconds(runCount * frameRate.TotalSeconds));
                 }
 
                 byte[] picture = DiskFileManager.ReadAllBytes(thumbnailPath);
-                Update(Status3().Description, picture);
+                Update(Status().Description, picture);
             }
 
             // Interactive mode never ends on its own; only cancellation stops it. Otherwise the

@@ -37,7 +37,7 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     public RestoreExecutor(RestorePlan plan) : base(plan)
     {
-        Status3().Save(ExecutionStatus.Running);
+        Status().Save(ExecutionStatus.Running);
     }
 
     protected override void RunBackupWork()
@@ -45,8 +45,8 @@ internal class RestoreExecutor : CloudRestoreEngine
         PrepareBackup();
         if (InterruptedReason == EngineInterruptedReason.None)
         {
-            Status3().Description = string.Empty;
-            Status3().Save(ExecutionStatus.Running);
+            Status().Description = string.Empty;
+            Status().Save(ExecutionStatus.Running);
         }
 
         if (InterruptedReason == EngineInterruptedReason.None)
@@ -380,7 +380,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                                     // password always comes from the plan.
                                     encryptionSettings.Password = this.RestorePlan.EncryptionPassword;
 
-                                    var downloader = new Downloader(Status3(), esxHistory, encryptionSettings, vmDir, group.Key, vmFilesStoreLocation, new BackupVersion(esxHistory));
+                                    var downloader = new Downloader(Status(), esxHistory, encryptionSettings, vmDir, group.Key, vmFilesStoreLocation, new BackupVersion(esxHistory));
 
                                     Runner.AddDownloader(downloader);
                                 }
@@ -396,7 +396,7 @@ internal class RestoreExecutor : CloudRestoreEngine
                                                         originalVmRestorePath));
                                 }
 
-                                var downloader = new MultiDownloader(Status3(),
+                                var downloader = new MultiDownloader(Status(),
                                     esxHistory,
                                     this.RestorePlan.EncryptionPassword,
                                     vmDir,
@@ -529,7 +529,7 @@ internal class RestoreExecutor : CloudRestoreEngine
         {
             // The record returned here is updated by OnRunCompleted, which assumes InitializeRun
             // saw the same dedup setting.
-            dedupHistory = RestoreDedupRepositoryMarker.AddOrUpdatePlanInfo(Plan().ID, Status3().Mode);
+            dedupHistory = RestoreDedupRepositoryMarker.AddOrUpdatePlanInfo(Plan().ID, Status().Mode);
         }
     }
 
@@ -643,21 +643,21 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     protected override void SendCommonFinishedNotification()
     {
-        if (Plan() == null || Status3() == null)
+        if (Plan() == null || Status() == null)
             return;
 
-        if (Connection2 == null)
+        if (PlanConnection == null)
             return;
 
         var backupStatistics = new TorbeRo.Client.SG.MBS.BackupNotificationFiles();
         FillClientNotification(backupStatistics);
-        backupStatistics.FilesCopied = Status3().TotalUploadedFileCount;
-        backupStatistics.FilesFailed = Status3().TotalFailedFileCount;
-        backupStatistics.FilesScanned = Status3().TotalScannedFileCount;
-        backupStatistics.FilesToBackup = Status3().TotalFileCount;
-        backupStatistics.DataCopied = Status3().TotalUploadedFileSize;
-        backupStatistics.DataToBackup = Status3().TotalScannedFileSize;
-        backupStatistics.DataScanned = Status3().TotalScannedFileSize;
+        backupStatistics.FilesCopied = Status().TotalUploadedFileCount;
+        backupStatistics.FilesFailed = Status().TotalFailedFileCount;
+        backupStatistics.FilesScanned = Status().TotalScannedFileCount;
+        backupStatistics.FilesToBackup = Status().TotalFileCount;
+        backupStatistics.DataCopied = Status().TotalUploadedFileSize;
+        backupStatistics.DataToBackup = Status().TotalScannedFileSize;
+        backupStatistics.DataScanned = Status().TotalScannedFileSize;
         backupStatistics.DiffDataToBackup = -1L;
         backupStatistics.DetailedReportUrl = detailedReportLink;
         backupStatistics.DaysLeftToDelete = 0;
@@ -701,21 +701,21 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     protected override void SendEmailNotification()
     {
-        if (Plan() == null || Status3() == null)
+        if (Plan() == null || Status() == null)
             return;
 
-        if (Connection2 == null)
+        if (PlanConnection == null)
             return;
 
         var backupStatistics = new TorbeRo.Backup.Engine.WebService.BackupNotificationFiles();
         FillWebNotification(backupStatistics);
-        backupStatistics.FilesCopied = Status3().TotalUploadedFileCount;
-        backupStatistics.FilesFailed = Status3().TotalFailedFileCount;
-        backupStatistics.FilesScanned = Status3().TotalScannedFileCount;
-        backupStatistics.FilesToBackup = Status3().TotalFileCount;
-        backupStatistics.DataCopied = Status3().TotalUploadedFileSize;
-        backupStatistics.DataToBackup = Status3().TotalScannedFileSize;
-        backupStatistics.DataScanned = Status3().TotalScannedFileSize;
+        backupStatistics.FilesCopied = Status().TotalUploadedFileCount;
+        backupStatistics.FilesFailed = Status().TotalFailedFileCount;
+        backupStatistics.FilesScanned = Status().TotalScannedFileCount;
+        backupStatistics.FilesToBackup = Status().TotalFileCount;
+        backupStatistics.DataCopied = Status().TotalUploadedFileSize;
+        backupStatistics.DataToBackup = Status().TotalScannedFileSize;
+        backupStatistics.DataScanned = Status().TotalScannedFileSize;
         backupStatistics.DiffDataToBackup = -1L;
         backupStatistics.DetailedReportUrl = null;
         backupStatistics.DaysLeftToDelete = 0;
@@ -726,21 +726,21 @@ internal class RestoreExecutor : CloudRestoreEngine
 
     protected override void SendSmtpNotification()
     {
-        if (Plan() == null || Status3() == null)
+        if (Plan() == null || Status() == null)
             return;
 
-        if (Connection2 == null)
+        if (PlanConnection == null)
             return;
 
         var report = BuildReport();
         report.BackupFilesDataNotification(
-            Status3().TotalUploadedFileCount,
-            Status3().TotalFailedFileCount,
-            Status3().TotalScannedFileCount,
-            Status3().TotalFileCount,
-            Status3().TotalUploadedFileSize,
-            Status3().TotalDataSize,
-            Status3().TotalScannedFileSize,
+            Status().TotalUploadedFileCount,
+            Status().TotalFailedFileCount,
+            Status().TotalScannedFileCount,
+            Status().TotalFileCount,
+            Status().TotalUploadedFileSize,
+            Status().TotalDataSize,
+            Status().TotalScannedFileSize,
             -1,
             0,
             -1L,
@@ -769,7 +769,7 @@ internal class RestoreExecutor : CloudRestoreEngine
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
         sb.Append("Duration: ");
-        sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        sb.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
         sb.Append(Environment.NewLine);
         if (!string.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
         {
@@ -787,21 +787,21 @@ internal class RestoreExecutor : CloudRestoreEngine
 
         sb.Append(Environment.NewLine);
         sb.Append("Total Files: ");
-        sb.Append(Status3().TotalFileCount);
+        sb.Append(Status().TotalFileCount);
         sb.Append(Environment.NewLine);
         sb.Append("Restored Files: ");
-        sb.Append(Status3().TotalUploadedFileCount);
+        sb.Append(Status().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append("Failed Files: ");
-        sb.Append(Status3().TotalFailedFileCount);
+        sb.Append(Status().TotalFailedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);
         sb.Append("Total Size: ");
-        sb.Append(Status3().TotalDataSize);
+        sb.Append(Status().TotalDataSize);
         sb.Append(Environment.NewLine);
         sb.Append("Restored Size: ");
-        sb.Append(Status3().TotalUploadedFileSize);
+        sb.Append(Status().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
         sb.Append("Errors: ");
@@ -895,13 +895,13 @@ internal class RestoreExecutor : CloudRestoreEngine
                     // A link is only published once the upload has finished.
                     if (notification.UploadStatus == OperationStatus.Finished)
                     {
-                        if (Connection2.IsSupportSignedUrl)
+                        if (PlanConnection.IsSupportSignedUrl)
                         {                            
                             detailedReportLink = notification.SignedUrlPublic;                       
                         }
                         else
                         {
-                            CloudPath result = Connection2.GetCloudPath(new CloudPathRequest(notification.RemoteFileName, notification.CloudLocation, false, false, string.Empty, string.Empty, UploadOptions.Virtual, null));
+                            CloudPath result = PlanConnection.GetCloudPath(new CloudPathRequest(notification.RemoteFileName, notification.CloudLocation, false, false, string.Empty, string.Empty, UploadOptions.Virtual, null));
 
                             detailedReportLink = Resources.MBSUrl + result.CloudFolder;
                         }
@@ -935,10 +935,10 @@ internal class RestoreExecutor : CloudRestoreEngine
             ComputerName = Environment.MachineName,
             DateStart = SizeFormatter.GetDateTimeAsInt(GetLastNotificationTime()),
             Duration = SizeFormatter.GetTimeSpanAsInt(DateTime.Now.Subtract(GetLastNotificationTime())),
-            Error = Status3().Error == null ? string.Empty : Status3().Error.ToString(),
-            Result = Status3().Mode.ToString(),
-            DataCopied = Status3().TotalUploadedFileSize,
-            DataToRestore = Status3().TotalDataSize,
+            Error = Status().Error == null ? string.Empty : Status().Error.ToString(),
+            Result = Status().Mode.ToString(),
+            DataCopied = Status().TotalUploadedFileSize,
+            DataToRestore = Status().TotalDataSize,
             FilesCopied = new List<BaseBackupTask.ReportInfoJson>(),
             FilesFailed = new List<BaseBackupTask.ReportInfoErrorJson>()
         };

@@ -80,7 +80,7 @@ internal class SqlServerBackup : CloudBackupEngine {
     public SqlServerBackup(BackupDatabasePlan plan)
         : base(plan) {
         this.mBackupDatabasePlan = plan;
-        this.Status3().Save(ExecutionStatus.Preparing);
+        this.Status().Save(ExecutionStatus.Preparing);
     }
 
     #endregion
@@ -97,7 +97,7 @@ internal class SqlServerBackup : CloudBackupEngine {
     /// one still reports through the base rule.
     /// </summary>
     public override bool ShouldSendNotification() {
-        if (BackupType == BackupType.LogTransaction && Status3().Mode != ExecutionStatus.Failed) {
+        if (BackupType == BackupType.LogTransaction && Status().Mode != ExecutionStatus.Failed) {
             return false;
         }
 
@@ -134,7 +134,7 @@ internal class SqlServerBackup : CloudBackupEngine {
             if (mErrorCount > 0) {
                 Logger.Info(LocalizedStrings.Messages.FailedCountFormat(), mErrorCount);
             }
-            Logger.Info(LocalizedStrings.Messages.BackupResultFormat(), Status3().TotalUploadedFileCount, SizeFormatter.Format(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount, Status3().TotalFailedFileCount);
+            Logger.Info(LocalizedStrings.Messages.BackupResultFormat(), Status().TotalUploadedFileCount, SizeFormatter.Format(Status().TotalUploadedFileSize), Status().TotalDeletedFileCount, Status().TotalFailedFileCount);
         }
         catch (Exception ex) {
             Logger.Error((object)LocalizedStrings.Messages.CannotGetBackupResult(), ex);
@@ -226,7 +226,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         // The handler is shared across the loop and reads the captured databaseName, so progress
         // always refers to the database currently being backed up.
         cancellation.AddProgressHandler((s, args) => {
-            Status3().Description = string.Format(Resources.strBackupDatabase, databaseName, args.Progress);
+            Status().Description = string.Format(Resources.strBackupDatabase, databaseName, args.Progress);
             lock (progressLock) {
                 foreach (var inProgressFile in inProgressFiles) {
                     if (inProgressFile.FiniName == LocalizedStrings.Messages.BackupDatabasePrefix() + databaseName) {
@@ -238,8 +238,8 @@ internal class SqlServerBackup : CloudBackupEngine {
             }
 
             if (inProgressFiles.Count > 0)
-                Status3().SqlFileInProgressCollection = inProgressFiles;
-            Status3().Save(ExecutionStatus.Copying);
+                Status().SqlFileInProgressCollection = inProgressFiles;
+            Status().Save(ExecutionStatus.Copying);
         });
 
         List<BackupItem> databasesBackupInfo = new List<BackupItem>();
@@ -345,7 +345,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                                             var missedDatabaseBackup = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
                                                 databaseName, version.Entry.Date, version.BackupType, version.BackupTime,
                                                 version.Size, version.Id, missedDatabaseBackupPath,
-                                                Connection2, backupSettings, historyFile, historyVersion);
+                                                PlanConnection, backupSettings, historyFile, historyVersion);
                                             // If the local file still exists it is queued again
                                             // for upload, keeping its differential base when it
                                             // had one; otherwise it counts as lost.
@@ -375,13 +375,13 @@ internal class SqlServerBackup : CloudBackupEngine {
                                             Logger.Error((object)missedBackupMessage);
                                             var missedOperation = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
                                                 databaseName, localCreationTime, iType,
-                                                version.BackupTime, 0L, -1, string.Empty, Connection2, backupSettings);
+                                                version.BackupTime, 0L, -1, string.Empty, PlanConnection, backupSettings);
                                             missedOperation.SetStatus(OperationStatus.Failed);
                                             missedOperation.SetError(new MissedBackupException(missedBackupMessage));
                                             CheckFileSizeLimit(missedOperation);
 
                                             ErrorReporter.Report(new OperationReport(missedOperation, missedBackupMessage));
-                                            Counter.DeleteVersion(version.Id);
+                                            History.DeleteVersion(version.Id);
 
                                             // If the lost file belonged to the last full backup,
                                             // later differential or log backups would have no
@@ -423,7 +423,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                                     }
 
                                     var fileSize = new BackupMetadataFile(backupPath).Length;
-                                    var dbId = Counter.AddBackupVersion(backupPath, iType, database.Name, localCreationTime, mBackupDatabasePlan.InstanceName);
+                                    var dbId = History.AddBackupVersion(backupPath, iType, database.Name, localCreationTime, mBackupDatabasePlan.InstanceName);
 
                                     Interlocked.Increment(ref mBackedUpCount);
                                     lock (progressLock) {
@@ -445,7 +445,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                                         var operationsResult = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
                                             databaseName,
                                             GetFilePrevBackupDate(databaseName), iType,
-                                            localCreationTime, fileSize, dbId, backupPath, Connection2, backupSettings);
+                                            localCreationTime, fileSize, dbId, backupPath, PlanConnection, backupSettings);
                                         operationsResult.IsParallel = parallelJob;
                                         CheckFileSizeLimit(operationsResult);
 
@@ -507,7 +507,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                     // status see it.
                     var failedOperation = new SqlBackupFile(mBackupDatabasePlan.InstanceName,
                         databaseName, localCreationTime, iType,
-                        localCreationTime, 0L, -1, string.Empty, Connection2, backupSettings);
+                        localCreationTime, 0L, -1, string.Empty, PlanConnection, backupSettings);
                     failedOperation.SetStatus(OperationStatus.Failed);
                     failedOperation.SetError(ex);
                     CheckFileSizeLimit(failedOperation);
@@ -562,7 +562,7 @@ internal class SqlServerBackup : CloudBackupEngine {
                     }
                     else {
                         Logger.Error(LocalizedStrings.Messages.DatabaseNotFoundFormat(), name);
-                        ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorDatabaseNotFound, OperationTypes.Backup, name, 0L, mBackupDatabasePlan.ID, DateTime.Now, 0));
+                        ErrorReporter.Report(new OperationReport(PlanConnection, Resources.strErrorDatabaseNotFound, OperationTypes.Backup, name, 0L, mBackupDatabasePlan.ID, DateTime.Now, 0));
                         databaseNotFound = true;
                     }
                 }
@@ -572,15 +572,15 @@ internal class SqlServerBackup : CloudBackupEngine {
                 throw new ArgumentOutOfRangeException();
         }
 
-        UploadManager = new SqlUploadManager(mBackupDatabasePlan.ID, Counter, Status3());
+        UploadManager = new SqlUploadManager(mBackupDatabasePlan.ID, History, Status());
         BackupFileSettings backupOptions = CreateBackupOptions();
         // The transfer layer compresses only when the server cannot, so a file is never compressed
         // twice; the server compresses via useCompression below.
         backupOptions.UseCompression = !sqlServer.SupportsCompression && mBackupDatabasePlan.UseCompression;
         backupOptions.IsSimple = true;
-        Connection2.SetBackupOptions(true, backupOptions);
+        PlanConnection.SetBackupOptions(true, backupOptions);
         EngineSettings.Instance.FindShareAndConnect(EngineSettings.Instance.MSSQLLocalFolder);
-        HistoryStore historyStore = HistoryStore.Create(Connection2, true);
+        HistoryStore historyStore = HistoryStore.Create(PlanConnection, true);
         instance = historyStore.GetInstanceHistory(mBackupDatabasePlan.InstanceName);
         bool useCompression = mBackupDatabasePlan.UseCompression && sqlServer.SupportsCompression;
         var cancelable = new CancelableHandle();
@@ -615,8 +615,8 @@ internal class SqlServerBackup : CloudBackupEngine {
                     ThrottleUploader(uploader);
                 }
             }
-            Status3().Description = string.Empty;
-            Status3().Save();
+            Status().Description = string.Empty;
+            Status().Save();
             UploadManager.Flush();
         }, CancelToken);
         taskTracker.WaitForAll();
@@ -642,7 +642,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         Parallel.ForEach(pending, file => {
             try {
                 if (file.IsParallel == parallelJob) {
-                    file.Upload(Counter, useCompression);
+                    file.Upload(History, useCompression);
                     lock (uploaded) {
                         uploaded.Add(file);
                     }
@@ -724,29 +724,29 @@ internal class SqlServerBackup : CloudBackupEngine {
         Transfer.Reset();
         int filesToDeleteCount = 0;
 
-        var result = FindFilesForDelete(instance, mDatabases, Connection2, mBackupDatabasePlan.GetRetentionPolicy());
+        var result = FindFilesForDelete(instance, mDatabases, PlanConnection, mBackupDatabasePlan.GetRetentionPolicy());
 
         if (Plan().IsHybrid()) {
             Transfer.Reset();
             // The counter's destination is switched to the cloud one for the cloud check and put
             // back in finally, even if that check throws.
-            var prevConnection = Counter.GetDestinationId(Connection2);
+            var prevConnection = History.GetDestinationId(PlanConnection);
             try {
                 var cloudConnection = Plan().GetActualHybridConnection();
                 var cloudProvider = HistoryStore.Create(cloudConnection, true);
                 var cloudInstance = cloudProvider.GetInstanceHistory(mBackupDatabasePlan.InstanceName);
-                var cloudDestination = Counter.GetDestinationId(cloudConnection);
-                Counter.SetDestinationId(cloudDestination);
+                var cloudDestination = History.GetDestinationId(cloudConnection);
+                History.SetDestinationId(cloudDestination);
                 var cloudResult = FindFilesForDelete(cloudInstance, mDatabases, cloudConnection, mBackupDatabasePlan);
                 result.AddRange(cloudResult);
             }
             finally {
-                Counter.SetDestinationId(prevConnection);
+                History.SetDestinationId(prevConnection);
             }
         }
 
         filesToDeleteCount = result.Count;
-        Status3().FilesToDeleteCount = filesToDeleteCount;
+        Status().FilesToDeleteCount = filesToDeleteCount;
         Logger.Info(LocalizedStrings.Messages.FilesToDeleteFormat(), filesToDeleteCount);
 
         EnqueueOperations(args, new List<BackupItem>(result));
@@ -881,8 +881,8 @@ internal class SqlServerBackup : CloudBackupEngine {
         SG.BackupNotificationSQLServer notification = new SG.BackupNotificationSQLServer();
         FillClientNotification(notification);
         notification.Databases = databaseInfos.ToArray();
-        notification.DatabasesCopied = Status3().UploadedDatabaseCount;
-        notification.DatabasesFailed = Status3().TotalFailedFileCount;
+        notification.DatabasesCopied = Status().UploadedDatabaseCount;
+        notification.DatabasesFailed = Status().TotalFailedFileCount;
         notification.DatabasesScanned = dbScannedCount;
         notification.InstanceName = mBackupDatabasePlan.InstanceName;
         notification.SqlVersion = sqlVersion;
@@ -918,8 +918,8 @@ internal class SqlServerBackup : CloudBackupEngine {
         WebService.BackupNotificationSQLServer notification = new WebService.BackupNotificationSQLServer();
         this.FillWebNotification(notification);
         notification.Databases = databaseInfos.ToArray();
-        notification.DatabasesCopied = Status3().UploadedDatabaseCount;
-        notification.DatabasesFailed = Status3().TotalFailedFileCount;
+        notification.DatabasesCopied = Status().UploadedDatabaseCount;
+        notification.DatabasesFailed = Status().TotalFailedFileCount;
         notification.DatabasesScanned = this.dbScannedCount;
         notification.InstanceName = this.mBackupDatabasePlan.InstanceName;
         notification.SqlVersion = this.sqlVersion;
@@ -941,7 +941,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         }
 
         BackupReportClient report = BuildReport();
-        report.SendDatabaseReport(mBackupDatabasePlan.InstanceName, sqlVersion, dbScannedCount, Status3().UploadedDatabaseCount, Status3().TotalFailedFileCount, fileOperationData);
+        report.SendDatabaseReport(mBackupDatabasePlan.InstanceName, sqlVersion, dbScannedCount, Status().UploadedDatabaseCount, Status().TotalFailedFileCount, fileOperationData);
     }
 
     protected override string GetEventLogMessage() {
@@ -970,7 +970,7 @@ internal class SqlServerBackup : CloudBackupEngine {
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.ElapsedTimeCaption());
-        sb.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+        sb.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
         sb.Append(Environment.NewLine);
 
         if (!String.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName)) {
@@ -991,19 +991,19 @@ internal class SqlServerBackup : CloudBackupEngine {
         sb.Append(mBackedUpCount);
         sb.Append(Environment.NewLine);
         sb.Append(LocalizedStrings.Messages.CopiedFilesCaption());
-        sb.Append(Status3().TotalUploadedFileCount);
+        sb.Append(Status().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(LocalizedStrings.Messages.FailedFilesCaption());
-        sb.Append(Status3().TotalFailedFileCount);
+        sb.Append(Status().TotalFailedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(LocalizedStrings.Messages.DeletedFilesCaption());
-        sb.Append(Status3().TotalDeletedFileCount);
+        sb.Append(Status().TotalDeletedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.CopiedSizeCaption());
-        sb.Append(Status3().TotalUploadedFileSize);
+        sb.Append(Status().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.StorageCaption());

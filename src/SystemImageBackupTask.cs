@@ -38,7 +38,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
     : base(plan)
   {
     _backupSystemImagePlan = plan;
-    Status3().Save(ExecutionStatus.CheckingForChanges);
+    Status().Save(ExecutionStatus.CheckingForChanges);
   }
 
   #endregion Constructors
@@ -58,9 +58,9 @@ internal class SystemImageBackupTask : CloudBackupEngine
     try
     {
       base.LogRunSummary();
-      Logger.Info(Messages.MsgSuccessfullyFinishingBackupExecution(), Status3().TotalUploadedFileCount,
-                  SizeFormatter.ToStorageSize(Status3().TotalUploadedFileSize), Status3().TotalDeletedFileCount,
-                  Status3().TotalFailedFileCount);
+      Logger.Info(Messages.MsgSuccessfullyFinishingBackupExecution(), Status().TotalUploadedFileCount,
+                  SizeFormatter.ToStorageSize(Status().TotalUploadedFileSize), Status().TotalDeletedFileCount,
+                  Status().TotalFailedFileCount);
     }
     catch (Exception ex)
     {
@@ -182,8 +182,8 @@ internal class SystemImageBackupTask : CloudBackupEngine
     }
 
     // Clear the description: it may still hold a status string from the transfer stage
-    Status3().Description = string.Empty;
-    Status3().Save();
+    Status().Description = string.Empty;
+    Status().Save();
 
     AppHost.GetInstance().GetSettings().AdvancedOptions.UseSynchronousTransferForFiles = true;
 
@@ -203,8 +203,8 @@ internal class SystemImageBackupTask : CloudBackupEngine
       settings.UseVSSForDifferentialUpload = false;
       settings.UseDifferentialUpload = _backupSystemImagePlan.UseDifferentialUpload;
 
-      Connection2.SetBackupOptions(true, settings);
-      UploadManager = new UploadQueue(Plan().ID, Counter, Status3());
+      PlanConnection.SetBackupOptions(true, settings);
+      UploadManager = new UploadQueue(Plan().ID, History, Status());
       UploadManager.UseInProcessFields(false);
       UploadManager.AddItemProcessedHandler(OnItemProcessed);
       _remoteTargetManager = CreateSearch(settings, IsGfsJobSelected, null);
@@ -307,7 +307,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
         // encryption setting.
         settings.UseEncryption = false;
 
-        Connection2.SetBackupOptions(true, settings);
+        PlanConnection.SetBackupOptions(true, settings);
         _remoteTargetManager.AddUploadTask(new FileRequest(metadataFile, ItemFactory.Create(true, ItemFactory.SystemImageInfoName()), CancelToken), false);
         UploadManager.PrepareProcessTables();
 
@@ -345,7 +345,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
     {
       if (allFilesUploaded)
       {
-        Counter.SetCurrentBackup(_systemImageBackupData);
+        History.SetCurrentBackup(_systemImageBackupData);
       }
     }
   }
@@ -378,7 +378,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
 
   protected override List<BrowseItem> GetDeleteCommands(HistoryComparer comparer, RetentionPolicy retentionPolicy)
   {
-    var historyCleaner = new RetentionListBuilder(retentionPolicy, Counter, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, GetPlanMutex());
+    var historyCleaner = new RetentionListBuilder(retentionPolicy, History, (AccountContext)comparer, _backupSystemImagePlan.SystemImageBackupKind, GetPlanMutex());
     historyCleaner.SetCancelable(CancelToken);
     return base.CollectDeleteItems(historyCleaner);
   }
@@ -394,8 +394,8 @@ internal class SystemImageBackupTask : CloudBackupEngine
     if (string.Compare(_lastTransferStatus, e.GetText()) != 0)
     {
       Logger.Info(e.GetText());
-      Status3().Description = e.GetText();
-      Status3().Save();
+      Status().Description = e.GetText();
+      Status().Save();
       _lastTransferStatus = e.GetText();
     }
   }
@@ -602,7 +602,7 @@ internal class SystemImageBackupTask : CloudBackupEngine
     notificationMessage.Append(Environment.NewLine);
 
     notificationMessage.Append(Messages.EmailBodyBackupTime());
-    notificationMessage.Append(TordaFenLogger.TimeSpanToString(Status3().ElapsedTime));
+    notificationMessage.Append(TordaFenLogger.TimeSpanToString(Status().ElapsedTime));
     notificationMessage.Append(Environment.NewLine);
 
     if (!String.IsNullOrEmpty(EngineSettings.Instance.NotificationSettings.UserName))
@@ -621,17 +621,17 @@ internal class SystemImageBackupTask : CloudBackupEngine
     notificationMessage.Append(Environment.NewLine);
 
     notificationMessage.Append(Messages.EmailBodyFilesUploaded());
-    notificationMessage.Append(Status3().TotalUploadedFileCount);
+    notificationMessage.Append(Status().TotalUploadedFileCount);
     notificationMessage.Append(Environment.NewLine);
 
     notificationMessage.Append(Messages.EmailBodyFilesDeleted());
-    notificationMessage.Append(Status3().TotalDeletedFileCount);
+    notificationMessage.Append(Status().TotalDeletedFileCount);
     notificationMessage.Append(Environment.NewLine);
 
     notificationMessage.Append(Environment.NewLine);
     notificationMessage.Append(Messages.EmailBodyTotalUploaded());
     // This is the raw byte count, unlike the formatted size in the run summary.
-    notificationMessage.Append(Status3().TotalUploadedFileSize);
+    notificationMessage.Append(Status().TotalUploadedFileSize);
     notificationMessage.Append(Environment.NewLine);
 
     notificationMessage.Append(Messages.EmailBodyResultState());

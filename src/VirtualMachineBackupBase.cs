@@ -49,8 +49,8 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
     protected VirtualMachineBackupBase(BackupVirtualMachinesPlan plan): base(plan)
     {
-        ((CopyStatus)this.Status3()).VmCount = 0;
-        this.Status3().Save();
+        ((CopyStatus)this.Status()).VmCount = 0;
+        this.Status().Save();
     }
 
     #endregion Constructors
@@ -71,7 +71,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 StorageSession.A(((RestorePlan)(this.Plan())).RestoreNTFSPermissions);
             }
 
-            StorageSession.A(Status3());
+            StorageSession.A(Status());
             StorageSession.B(this.Plan().EncryptionPassword);
             AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = this.Plan().EncryptionPassword;
         }
@@ -194,8 +194,8 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     public void UpdateTransferTotals()
     {
         UploadManager.SetUploadedBytes(Transfers.SumBytes());
-        ((CopyStatus)this.Status3()).UploadedVmCount = Transfers.CountDone();
-        ((CopyStatus)this.Status3()).VmCount = Transfers.GetVmCount();
+        ((CopyStatus)this.Status()).UploadedVmCount = Transfers.CountDone();
+        ((CopyStatus)this.Status()).VmCount = Transfers.GetVmCount();
     }
 
     protected void HandleItem(object sender, FileNotification notification)
@@ -296,7 +296,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             }
 
             OperationReport report = new OperationReport(
-                this.Connection2,
+                this.PlanConnection,
                 exception.Message,
                 OperationTypes.Backup,
                 String.Format(LocalizedStrings.Messages.cO(), session.GetHostName(), vm.GetKey()),
@@ -327,7 +327,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             if (job.AreAllFilesFinished())
             {
                 FileSettings.UseEncryption = false;
-                Connection2.SetBackupOptions(true, FileSettings);
+                PlanConnection.SetBackupOptions(true, FileSettings);
 
                 String fileName = job.SerializeToFile();
                 job.AddFileEntry(MetadataUploader.A(new FileRequest(fileName, path, CancelToken), false), VMFileType.Sqlite);
@@ -346,15 +346,15 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
             if (useEncryption)
             {
                 FileSettings.UseEncryption = true;
-                Connection2.SetBackupOptions(true, FileSettings);
+                PlanConnection.SetBackupOptions(true, FileSettings);
             }
         }
 
         // Counting happens outside the try, so it is skipped when the metadata upload throws.
         if (job.AreAllFilesFinished())
         {
-            Counter.FillVmFileVersions(job.GetBackupData().Files);
-            Counter.AddVmBackup(job.GetBackupData(), job.GetBackupData().Files);
+            History.FillVmFileVersions(job.GetBackupData().Files);
+            History.AddVmBackup(job.GetBackupData(), job.GetBackupData().Files);
         }
     }
 
@@ -567,7 +567,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
 
         sb.Append(LocalizedStrings.Messages.cc());
         sb.Append(
-                TordaFenLogger.TimeSpanToString(this.Status3().ElapsedTime));
+                TordaFenLogger.TimeSpanToString(this.Status().ElapsedTime));
         sb.Append(Environment.NewLine);
 
         // User name and email lines are omitted when they are not set.
@@ -592,7 +592,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.cF());
-        sb.Append(this.Status3().TotalUploadedFileCount);
+        sb.Append(this.Status().TotalUploadedFileCount);
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.Gd());
@@ -600,13 +600,13 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
         sb.Append(Environment.NewLine);
 
         sb.Append(LocalizedStrings.Messages.dA());
-        sb.Append(this.Status3().TotalDeletedFileCount);
+        sb.Append(this.Status().TotalDeletedFileCount);
         sb.Append(Environment.NewLine);
         sb.Append(Environment.NewLine);
 
 
         sb.Append(LocalizedStrings.Messages.cH());
-        sb.Append(this.Status3().TotalUploadedFileSize);
+        sb.Append(this.Status().TotalUploadedFileSize);
         sb.Append(Environment.NewLine);
 
 
@@ -687,7 +687,7 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
                 }
             }
             deleteCount = items.Count;
-            Status3().FilesToDeleteCount = deleteCount;
+            Status().FilesToDeleteCount = deleteCount;
             Logger.Info(LocalizedStrings.Messages.Dy(), deleteCount);
             this.EnqueueOperations(args, new List<BackupItem>(items));
         }
@@ -710,20 +710,20 @@ abstract class VirtualMachineBackupBase : CloudBackupEngine
     {
         List<BrowseItem> items = null;
         this.Transfer.Refresh();
-        int previousId = this.Counter.GetConnectionId(this.Connection2);
+        int previousId = this.History.GetConnectionId(this.PlanConnection);
         try
         {
             BaseConnection hybridConnection = this.Plan().GetActualHybridConnection();
             HistoryComparer comparer = this.CreateSearchOptions(hybridConnection, this.Transfer.CalculateChecksum, true);
-            int hybridId = Counter.GetConnectionId(hybridConnection);
-            this.Counter.SetDestinationId(hybridId);
+            int hybridId = History.GetConnectionId(hybridConnection);
+            this.History.SetDestinationId(hybridId);
             // The plan itself is passed as the retention policy here.
             items = FindVersionsToDelete(comparer, path, GetVmPlan());
             Logger.Info(LocalizedStrings.Messages.bh(), items.Count);
         }
         finally
         {
-            this.Counter.SetDestinationId(previousId);
+            this.History.SetDestinationId(previousId);
         }
         return items;
     }

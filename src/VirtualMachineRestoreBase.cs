@@ -37,15 +37,15 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
 
     public VirtualMachineRestoreBase(RestoreVirtualMachinesToCloudPlan plan) : base(plan) {
         RestorePlan = plan;
-        Status3().Save(ExecutionStatus.Initializing);
+        Status().Save(ExecutionStatus.Initializing);
     }
 
     protected override void RunBackupWork() {
         // On simple-backup connections the storage must report VM support, checked through the
         // adapter for SQL Server or Exchange plans and directly otherwise.
-        if (SupportChecker.IsSimpleBackup(Connection2)) {
-            if ((EnvironmentInfo.IsMsSqlOrExchangePlan() && !new DedupConnectionAdapter((SGConnection) Connection2).IsSupportVM) ||
-                (!EnvironmentInfo.IsMsSqlOrExchangePlan() && !((DedupConnection) Connection2).IsSupportVM))
+        if (SupportChecker.IsSimpleBackup(PlanConnection)) {
+            if ((EnvironmentInfo.IsMsSqlOrExchangePlan() && !new DedupConnectionAdapter((SGConnection) PlanConnection).IsSupportVM) ||
+                (!EnvironmentInfo.IsMsSqlOrExchangePlan() && !((DedupConnection) PlanConnection).IsSupportVM))
                 throw new NotSupportedException(Resource.strNotSupportVM);
         }
 
@@ -59,8 +59,8 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
         EnsureRunner();
 
         _hostConnection = RestorePlan.HostType == HostType.HyperV
-            ? HostConnectionFactory.Create(Connection2, !Connection2.IsRestoreOnly)
-            : HostConnection.Create(Connection2, !Connection2.IsRestoreOnly);
+            ? HostConnectionFactory.Create(PlanConnection, !PlanConnection.IsRestoreOnly)
+            : HostConnection.Create(PlanConnection, !PlanConnection.IsRestoreOnly);
 
         VmHostInfo vmHost = _hostConnection.GetHost(RestorePlan.HostName);
         if (vmHost == null) {
@@ -133,12 +133,12 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
             }
         }
         finally {
-            Status3().Description = string.Empty;
-            Status3().SaveAlways();
+            Status().Description = string.Empty;
+            Status().SaveAlways();
         }
        
-        Status3().Description = string.Empty;
-        Status3().Save(ExecutionStatus.PreparingConfig);
+        Status().Description = string.Empty;
+        Status().Save(ExecutionStatus.PreparingConfig);
 
         // Runs the queued upload tasks. The machine is built only if none failed and the job was
         // not cancelled.
@@ -148,14 +148,14 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
                 FinishRestore(vmVersion.GetRestorePoint().GetName());
                 // FinishRestore runs more tasks, so failures are checked again before the final
                 // mode is saved.
-                Status3().Save(Runner.GetFailedJobs().Any()
+                Status().Save(Runner.GetFailedJobs().Any()
                     ? ExecutionStatus.Error
                     : IsInterruptedState()
                         ? ExecutionStatus.Canceled
                         : ExecutionStatus.Done);
             }
             else {
-                Status3().Save(ExecutionStatus.Error);
+                Status().Save(ExecutionStatus.Error);
             }
         }
     }
@@ -212,9 +212,9 @@ internal abstract class VirtualMachineRestoreBase : CloudRestoreEngine {
     /// Used as a progress callback; it only records the text as the description.
     /// </summary>
     protected void SetProgressDescription(string prefix) {
-        lock (Status3()) {
-            Status3().Description = prefix;
-            Status3().SaveAlways();
+        lock (Status()) {
+            Status().Description = prefix;
+            Status().SaveAlways();
         }
     }
 

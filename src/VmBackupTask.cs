@@ -66,7 +66,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
 
     protected override void BackupVmData(IEsxiSessionCore session, VirtualMachine virtualMachine, VmBackupJob job) {
         EsxiBackupJob esxiJob = (EsxiBackupJob)job;
-        Status3().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
+        Status().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
 
         var esxiVm = (EsxiVirtualMachine) virtualMachine;
         var snapshotName = GetSnapshotName(session);
@@ -77,8 +77,8 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         // The name comes from the session, or else is built from the plan ID.
         var oldSnapshot = (VmConfigSource) esxiVm.FindSnapshot(snapshotName);
         if (oldSnapshot != null) {
-            Status3().Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
-            Status3().Save();
+            Status().Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
+            Status().Save();
 
             esxiVm.RemoveSnapshot((SnapshotHandle)oldSnapshot, false, CancelToken);
         }
@@ -106,7 +106,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             }
         }
 
-        Status3().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
+        Status().Description = string.Format(Resources.strCreatingSnapshotVM, virtualMachine.GetName());
         bool lockedOnVCenter = false;
         using (ESXiAccessorBase accessor = ESXiAccessorBase.CreateInstance(session.GetClient().GetApiVersion(), EngineSettings.RunTimeDirectory)) {
             string sessionTicket = session.GetClient().GetSessionTicket();
@@ -203,8 +203,8 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                         }
                     } while (restart);
 
-                    Status3().Description = string.Empty;
-                    Status3().Save();
+                    Status().Description = string.Empty;
+                    Status().Save();
                     ThrowIfInterrupted();
                     var confFile = MetadataUploader.Upload(new FileRequest(configText,
                         LocalPathResolver.GetPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, virtualMachine.GetName()), CancelToken), false);
@@ -218,11 +218,11 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                     UpdateTransferTotals();
                     ThrowIfInterrupted();
 
-                    if (Status3().UploadedFileCount > 0)
+                    if (Status().UploadedFileCount > 0)
                         base.BackupVmFile(job, LocalPathResolver.GetPlanPath(true, ESXiPlan.ConnectionHost, HostType.Esxi, job.GetBackupData().MachineName));
 
-                    Status3().Description = string.Empty;
-                    Status3().Save();
+                    Status().Description = string.Empty;
+                    Status().Save();
                 } catch (Exception ex) {
                     Logger.Error(string.Format(LocalizedStrings.Messages.BackupVmFailedFormat(), vmName), ex);
                     throw;
@@ -244,8 +244,8 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         localStreamsForServerData.Clear();
         Logger.Trace(LocalizedStrings.Messages.CleanupStartedLog());
 
-        Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
-        Status3().Save();
+        Status().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
+        Status().Save();
 
         // Cleanup opens a fresh connection with the plan's credentials instead of reusing the
         // backup session, and finds the machine again by UUID.
@@ -278,8 +278,8 @@ internal class VmBackupTask : VirtualMachineBackupBase {
                 try {
                     var snapshot = (VmConfigSource)target.FindSnapshot(snapshotName);
                     if (snapshot != null) {
-                        Status3().Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
-                        Status3().Save();
+                        Status().Description = string.Format(Resources.strDeletingSnapshot, snapshotName);
+                        Status().Save();
                         target.RemoveSnapshot((SnapshotHandle)snapshot, false, cancelState);
                     }
                 } catch (Exception ex) {
@@ -295,8 +295,8 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         // Block files opened for a full pass are closed after the snapshot work, whether or not a
         // machine was found.
         CloseBlockFiles(CancelToken);
-        Status3().Description = string.Empty;
-        Status3().Save();
+        Status().Description = string.Empty;
+        Status().Save();
     }
 
     private Stream WrapDisk(EsxiVirtualMachine esxiVm, DiskBackupItem diskItem, Stream inputStream) {
@@ -373,17 +373,17 @@ internal class VmBackupTask : VirtualMachineBackupBase {
         // other case it is null, and all disks are read without changed areas.
         if (ESXiPlan.UseBlockLevelUpload && ESXiPlan.UseChangeBlockTracking) {
             // The decryption password must be set before the stored config can be read.
-            AppHost.GetInstance().GetSettings().AdvancedOptions.DecryptionPassword = Plan2.EncryptionPassword;
+            AppHost.GetInstance().GetSettings().AdvancedOptions.DecryptionPassword = CurrentPlan.EncryptionPassword;
             BackupFileEntry configEntry = Transfer.FindEntry(LocalPathResolver.GetPath(true, ESXiPlan.Host, HostType.Esxi, vmName));
-            if (Counter != null && configEntry != null) {
-                List<BaseVMBackupData> backups = Counter.GetVmBackups(ESXiPlan.Host, HostType.Esxi, vmName);
+            if (History != null && configEntry != null) {
+                List<BaseVMBackupData> backups = History.GetVmBackups(ESXiPlan.Host, HostType.Esxi, vmName);
                 // A database backup matches only when one of its files has the same history path
                 // and modify date as the current storage version of the config.
                 BaseVMBackupData backup = backups.FirstOrDefault(data => data.Files.Any(vmFile =>
                     configEntry.GetVersion().HistoryPath == vmFile.HistoryPath && configEntry.GetVersion().ModifyDateUTC == vmFile.DateModifiedUTC));
                 if (backup != null) {
                     try {
-                        string configText = Counter.GetConfigText(backup.DBID);
+                        string configText = History.GetConfigText(backup.DBID);
                         config = SerializeHelper<VMConfigESXi>.FromText(configText);
                     } catch (Exception ex) {
                         Logger.Trace(string.Format(LocalizedStrings.Messages.ConfigReadFromDatabaseFailed(), ESXiPlan.Host, vmName), ex);
@@ -487,9 +487,9 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             throw new NotSupportedException(Resources.error64BitOSRequired);
         }
 
-        if (SupportChecker.IsDedupConnection(Connection2)) {
-            if (EnvironmentInfo.IsGatewayMode() && !new DedupConnectionAdapter((SGConnection)Connection2).IsSupportVM
-                || !EnvironmentInfo.IsGatewayMode() && !((DedupConnection)Connection2).IsSupportVM) {
+        if (SupportChecker.IsDedupConnection(PlanConnection)) {
+            if (EnvironmentInfo.IsGatewayMode() && !new DedupConnectionAdapter((SGConnection)PlanConnection).IsSupportVM
+                || !EnvironmentInfo.IsGatewayMode() && !((DedupConnection)PlanConnection).IsSupportVM) {
                 throw new NotSupportedException(LocalizedStrings.Messages.VmNotSupportedByStorage());
             }
         }
@@ -537,19 +537,19 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             FileSettings.ReBackupModifiedSinceUTC = ESXiPlan.ReBackupModifiedSinceUTC;
             FileSettings.UseDifferentialUpload = true;
             FileSettings.UseBlockLevelUpload = ESXiPlan.UseBlockLevelUpload;
-            Connection2.SetBackupOptions(true, FileSettings);
+            PlanConnection.SetBackupOptions(true, FileSettings);
 
-            UploadManager = new ProgressTracker(Plan().ID, Counter, Status3());
+            UploadManager = new ProgressTracker(Plan().ID, History, Status());
             // Commits happen only through the explicit Commit calls after each VM's data and
             // config are uploaded.
             UploadManager.SetAutoCommit(false);
             MetadataUploader = CreateSearch(FileSettings, IsGfsJobSelected, null);
 
-            Status3().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
-            Status3().Save(ExecutionStatus.Running);
+            Status().Description = string.Format(Resources.strConnectingTo, ESXiPlan.ConnectionHost);
+            Status().Save(ExecutionStatus.Running);
 
             BackupEngine engine = new BackupEngine(FileSettings, Transfer, Plan().ID, CancelToken);
-            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status3(), null);
+            FileSearch = new BackupSession(FileSettings, Transfer, engine, Plan().ID, IsGfsJobSelected, CancelToken, Status(), null);
             FileSearch.AddItemHandler(OnItemProcessed);
 
             if (ESXiPlan.VirtualMachinesEx != null) {
@@ -601,12 +601,12 @@ internal class VmBackupTask : VirtualMachineBackupBase {
             // as missing and counted.
             foreach (string missingVm in ESXiPlan.VirtualMachines.Where(name => !processedNames.Contains(name))) {
                 Logger.Error(LocalizedStrings.Messages.VmNotFoundOnHostLog(), missingVm);
-                ErrorReporter.Report(new OperationReport(Connection2, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, missingVm, 0L, Plan().ID, DateTime.Now, 0));
+                ErrorReporter.Report(new OperationReport(PlanConnection, Resources.strErrorVMwareNotFound, OperationTypes.VMwarePlanning, missingVm, 0L, Plan().ID, DateTime.Now, 0));
                 MissingVmCount++;
             }
         }
 
-        Status3().Description = string.Empty;
+        Status().Description = string.Empty;
         if (IsInterruptedState()) {
             return;
         }
@@ -635,7 +635,7 @@ internal class VmBackupTask : VirtualMachineBackupBase {
     }
 
     protected override List<BrowseItem> FindVersionsToDelete(HistoryComparer comparer, string path, RetentionPolicy policy) {
-        IBackupRequest request = new VmBrowseRequest(ESXiPlan.ConnectionHost, HostType.Esxi, new[] { path }, policy, Counter, comparer, EnsureErrorTracker());
+        IBackupRequest request = new VmBrowseRequest(ESXiPlan.ConnectionHost, HostType.Esxi, new[] { path }, policy, History, comparer, EnsureErrorTracker());
         request.Execute(CancelToken);
         return CollectDeleteItems(request);
     }

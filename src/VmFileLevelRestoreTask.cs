@@ -28,11 +28,11 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
 
     protected override void RunBackupWork()
     {
-        Status3().Save(ExecutionStatus.Preparing);
+        Status().Save(ExecutionStatus.Preparing);
         EngineSettings.Instance.FindShareAndConnect(plan.Destination);
         AppHost.Instance.Settings.AdvancedOptions.DecryptionPassword = plan.EncryptionPassword;
         PrepareBackup();
-        hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.Create(Connection2, !Connection2.IsRestoreOnly) : HostConnection.Create(Connection2, !Connection2.IsRestoreOnly);
+        hostConnection = plan.HostType == HostType.ESXi ? HostConnectionFactory.Create(PlanConnection, !PlanConnection.IsRestoreOnly) : HostConnection.Create(PlanConnection, !PlanConnection.IsRestoreOnly);
 
         BrowserItem vmVersion = hostConnection.GetHost(plan.HostName).GetVMData(plan.VmName).GetVersion(plan.PointInTime);
         // Each item path starts with a disk segment and a volume segment, and only these two are
@@ -103,11 +103,11 @@ internal class VmFileLevelRestoreTask : FileSystemCopyBase
             throw new DiskImageFatalException(string.Format(LocalizedStrings.Messages.Ih(), volumeName));
         }
 
-        Status3().TotalScannedFileCount = EnsureRunner().Count;
-        Status3().Description = LocalizedStrings.Messages.FD();
-        Status3().Save(ExecutionStatus.Running);
+        Status().TotalScannedFileCount = EnsureRunner().Count;
+        Status().Description = LocalizedStrings.Messages.FD();
+        Status().Save(ExecutionStatus.Running);
         RestoreCollectedItems();
-        Status3().Save(ExecutionStatus.Success);
+        Status().Save(ExecutionStatus.Success);
     }
 
     protected override BackupObjectTypes GetBackupObjectType()

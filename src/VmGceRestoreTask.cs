@@ -41,7 +41,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
             skipDrivers = !isSystemDisk;
         }
         GceDiskUpload upload = new GceDiskUpload(new DiskContentStream(disk.Content, diskName, disk.Geometry, null), client, !skipDrivers, client.Config.DriversUrl);
-        DiskUploadTask uploadJob = new DiskUploadTask(upload, Connection2, SetProgressDescription);
+        DiskUploadTask uploadJob = new DiskUploadTask(upload, PlanConnection, SetProgressDescription);
         // The system disk goes to the head of both the pending list and the runner queue, so it is
         // uploaded before any data disk.
         if (isSystemDisk) {
@@ -55,14 +55,14 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
 
     protected override void FinishRestore(string instanceName) {
         RestorePlan.RestoreToGCE.InstanceNameTag = instanceName;
-        Status3().Save(ExecutionStatus.Running);
+        Status().Save(ExecutionStatus.Running);
 
         Logger.Info(LocalizedStrings.Messages.EX());
 
         // The cleanup job gets every pending disk in order and reports progress through
         // UpdateDescription.
         Runner.Add(new GceCleanupJob(PendingDisks, client, UpdateDescription));
-        Status3().Description = LocalizedStrings.Messages.Bn();
+        Status().Description = LocalizedStrings.Messages.Bn();
         Runner.Run();
 
         Logger.Info(LocalizedStrings.Messages.Ex());
@@ -79,7 +79,7 @@ class VmGceRestoreTask : VirtualMachineRestoreBase {
     };
 
     void UpdateDescription(string description) {
-        Status3().Description = description;
-        Status3().SaveAlways();
+        Status().Description = description;
+        Status().SaveAlways();
     }
 }

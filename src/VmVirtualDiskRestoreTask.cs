@@ -47,7 +47,7 @@ class VmVirtualDiskRestoreTask : VirtualMachineRestoreBase {
             diskImage = new BuilderDiskImage(VmRestorePlan.RestoreToVirtualDisk.GenericDiskAdapterType, diskStream, destinationPath, vdiskName, VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.Name, VmRestorePlan.RestoreToVirtualDisk.DiskImageFileFormat.VariantName);
         }
 
-        var uploadJob = new DiskUploadTask(diskImage, Connection2, SetProgressDescription);
+        var uploadJob = new DiskUploadTask(diskImage, PlanConnection, SetProgressDescription);
         Runner.Add((IJob)uploadJob);
     }
 }

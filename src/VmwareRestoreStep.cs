@@ -57,7 +57,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 
         restoreTask = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), connection, true);
         RestoreTasks.Add(restoreTask);
-        uploadTask = new DiskUploadTask(restoreTask, Connection2, new DiskUploadHandler.ProgressHandler(ReportProgress));
+        uploadTask = new DiskUploadTask(restoreTask, PlanConnection, new DiskUploadHandler.ProgressHandler(ReportProgress));
         Runner.Add(uploadTask);
     }
 
@@ -78,8 +78,8 @@ internal class VmwareRestoreStep : DiskImageRestore
             // these same names so uploads can find them.
             restoreDisk.Name = String.Format(LocalizedStrings.Messages.DiskNameFormat(), ++index);
         }
-        Status3().Description = LocalizedStrings.Messages.UploadingDisks();
-        Status3().SaveAlways();
+        Status().Description = LocalizedStrings.Messages.UploadingDisks();
+        Status().SaveAlways();
 
         var client = new EsxiClient();
         var settings = client.CreateSettings();
@@ -114,8 +114,8 @@ internal class VmwareRestoreStep : DiskImageRestore
             var existingVm = (EsxiVirtualMachine)machines.Find(vm => vm.GetName() == _restoreToVmWareConfig.VmName);
             if (existingVm != null)
             {
-                Status3().Description = LocalizedStrings.Messages.RemovingExistingMachine();
-                Status3().SaveAlways();
+                Status().Description = LocalizedStrings.Messages.RemovingExistingMachine();
+                Status().SaveAlways();
                 if (existingVm.GetPowerState() == VMPowerStates.Running)
                 {
                     existingVm.PowerOff(CancelToken);
@@ -123,8 +123,8 @@ internal class VmwareRestoreStep : DiskImageRestore
                 existingVm.Delete(CancelToken);
             }
 
-            Status3().Description = LocalizedStrings.Messages.CreatingMachine();
-            Status3().SaveAlways();
+            Status().Description = LocalizedStrings.Messages.CreatingMachine();
+            Status().SaveAlways();
             var vmInfo = new VMConfigESXi
                              {
                                  MemoryMB = _restoreToVmWareConfig.MemoryMB,
@@ -144,13 +144,13 @@ internal class VmwareRestoreStep : DiskImageRestore
                 vmInfo.AddNetwork(guestOs.GetNetworkAdapterType(), _restoreToVmWareConfig.Network);
             }
 
-            Status3().Description = LocalizedStrings.Messages.AddingVm();
-            Status3().SaveAlways();
+            Status().Description = LocalizedStrings.Messages.AddingVm();
+            Status().SaveAlways();
             EsxiVirtualMachine restoreToMachine = session.CreateVirtualMachine(vmInfo, _restoreToVmWareConfig.VmName, host, dataStore, false, CancelToken);
             _vmPath = restoreToMachine.GetConfigPath();
 
-            Status3().Description = LocalizedStrings.Messages.GettingExistingMachineDisks();
-            Status3().SaveAlways();
+            Status().Description = LocalizedStrings.Messages.GettingExistingMachineDisks();
+            Status().SaveAlways();
             _allDiskInfo = new List<DiskBackupItem>();
             foreach (EsxiVmDiskRef disk in restoreToMachine.GetDisks())
             {
@@ -160,8 +160,8 @@ internal class VmwareRestoreStep : DiskImageRestore
             // saved thumbprint.
             session.Disconnect();
 
-            Status3().Description = LocalizedStrings.Messages.ProcessingNow();
-            Status3().SaveAlways();
+            Status().Description = LocalizedStrings.Messages.ProcessingNow();
+            Status().SaveAlways();
         }
     }
 
@@ -170,8 +170,8 @@ internal class VmwareRestoreStep : DiskImageRestore
         // Connects again and powers the VM on only when asked; a missing VM is skipped silently.
         if (_restoreToVmWareConfig.PowerOnAfterRestore)
         {
-            Status3().Description = string.Format(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
-            Status3().SaveAlways();
+            Status().Description = string.Format(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
+            Status().SaveAlways();
             Logger.Info(LocalizedStrings.Messages.StartingVmName(), _restoreToVmWareConfig.VmName);
 
             var client = new EsxiClient();
@@ -192,8 +192,8 @@ internal class VmwareRestoreStep : DiskImageRestore
                 session.Disconnect();
             }
 
-            Status3().Description = LocalizedStrings.Messages.ProcessingNow();
-            Status3().SaveAlways();
+            Status().Description = LocalizedStrings.Messages.ProcessingNow();
+            Status().SaveAlways();
         }
     }
 

@@ -13,10 +13,10 @@ namespace TorbeRo.Backup.Engine
         public BlockLevelDownload(HistoryDatabase counter, object session, string path, Stream target, string password, BackupVersion version)
             : base(path, target, password, version)
         {
-            Counter = counter;
+            History = counter;
         }
 
-        protected HistoryDatabase Counter { get; private set; }
+        protected HistoryDatabase History { get; private set; }
 
         /// <summary>Writes the version's content, rebuilt from the stored block chain up to it, to the target.</summary>
         public override void Execute()

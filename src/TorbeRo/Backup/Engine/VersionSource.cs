@@ -16,7 +16,7 @@ namespace TorbeRo.Backup.Engine
         {
             Connection = connection;
             Version = version;
-            Counter = counter;
+            History = counter;
             Cancel = cancel;
         }
 
@@ -24,7 +24,7 @@ namespace TorbeRo.Backup.Engine
 
         public BackupVersion Version { get; private set; }
 
-        protected HistoryDatabase Counter { get; private set; }
+        protected HistoryDatabase History { get; private set; }
 
         protected abh Cancel { get; private set; }
 

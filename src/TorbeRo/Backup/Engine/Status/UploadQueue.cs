@@ -40,7 +40,7 @@ namespace TorbeRo.Backup.Engine.Status
         public UploadQueue(Guid planId, HistoryDatabase counter, PlanStatus status)
         {
             PlanId = planId;
-            Counter = counter;
+            History = counter;
             Status = status;
             SkippedFileVersions = new List<FileVersion>();
             FilesOnly = true;
@@ -56,7 +56,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected Guid PlanId { get; private set; }
 
-        protected HistoryDatabase Counter { get; private set; }
+        protected HistoryDatabase History { get; private set; }
 
         protected PlanStatus Status { get; private set; }
 

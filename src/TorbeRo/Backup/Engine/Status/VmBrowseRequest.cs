@@ -19,7 +19,7 @@ namespace TorbeRo.Backup.Engine.Status
             HostType = hostType;
             Paths = paths;
             Policy = policy;
-            Counter = counter;
+            History = counter;
             Context = context;
         }
 
@@ -31,7 +31,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected RetentionPolicy Policy { get; private set; }
 
-        protected HistoryDatabase Counter { get; private set; }
+        protected HistoryDatabase History { get; private set; }
 
         protected AccountContext Context { get; private set; }
 
@@ -47,7 +47,7 @@ namespace TorbeRo.Backup.Engine.Status
             foreach (string vm in Paths)
             {
                 string folder = HistoryComparer.StoredForm(LocalPathResolver.GetPath(true, Host, HostType, vm, null)) + "/";
-                foreach (PlanHistory.File file in Counter.GetFiles().Where(f => f.HistoryPath.StartsWith(folder, StringComparison.Ordinal)))
+                foreach (PlanHistory.File file in History.GetFiles().Where(f => f.HistoryPath.StartsWith(folder, StringComparison.Ordinal)))
                 {
                     deleteItems.AddRange(task.GetVersionsToDelete(file, plan == null || !plan.RetentionDeleteLastVersion));
                 }
