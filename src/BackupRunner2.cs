@@ -99,7 +99,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             ErrorReporter.A(this.PlanConnection);
         }
         EngineSettings.Instance.SslCertificateSubscribe();
-        zf.A().A(new EventHandler<zK>(this.OnFatalEvent));
+        FatalEventSource.GetInstance().AddHandler(new EventHandler<FatalEventArgs>(this.OnFatalEvent));
         EngineSettings.Instance.Proxer.ApplyProxy();
         if (!EnvironmentInfo.ad())
         {
@@ -109,7 +109,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.Limits = new StorageLimits();
     }
 
-    private void OnFatalEvent(object sender, zK args)
+    private void OnFatalEvent(object sender, FatalEventArgs args)
     {
         Logger.Error(LocalizedStrings.Messages.C());
         this.SetFatalError(new Exception(LocalizedStrings.Messages.c()));
@@ -476,7 +476,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         {
             try
             {
-                this.SleepPreventer = uJ.A();
+                this.SleepPreventer = SleepPrevention.Start();
             }
             catch (Exception ex2)
             {
@@ -487,7 +487,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         var maxDiskUsage = EngineSettings.Instance.MemoryManagerMaxDiskUsage;
         var memoryManagerTemporaryFolder = EngineSettings.Instance.MemoryManagerTemporaryFolder;
         ExecutionCleanup.A().A(maxMemoryUsage, maxDiskUsage, memoryManagerTemporaryFolder);
-        adR.A(EngineSettings.Instance.GetAllSortedNetworkShares());
+        NetworkShares.SetShares(EngineSettings.Instance.GetAllSortedNetworkShares());
         if (this.PlanConnection != null)
         {
             // Passing -1 as the chunk size is applied before any transfer starts.
@@ -1679,7 +1679,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
             {
                 this.RunBackupWork();
             }
-            afP.A().C();
+            BackgroundWork.GetInstance().WaitAll();
             if (!this.IsRealTime())
             {
                 this.Status().UpdateTotalCounters();
@@ -1780,7 +1780,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     public virtual void Dispose()
     {
         EngineSettings.Instance.DisconnectAllShares();
-        tm.i();
+        RequestTiming.Clear();
         ErrorReporter.b();
         if (this.SleepPreventer != null)
         {
@@ -1795,21 +1795,21 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         }
         if (EngineSettings.Instance.LogRequestsOnExit)
         {
-            var dictionary = za.A().b();
+            var dictionary = RequestLog.GetInstance().GetCounts();
             foreach (var keyValuePair in dictionary)
             {
-                Logger.Info(LocalizedStrings.Messages.ak(), keyValuePair.Key, keyValuePair.Value.CoK,
-                              keyValuePair.Value.Cok);
+                Logger.Info(LocalizedStrings.Messages.ak(), keyValuePair.Key, keyValuePair.Value.Count,
+                              keyValuePair.Value.FailedCount);
             }
         }
-        uG.D();
+        SettingsFileCopies.DeleteCopies();
         this.ReleaseSaveInCloudMutex();
         HistoryDatabaseUtil.a(new EventHandler<ProgressArgs>(this.OnProgress));
     }
     
     protected void OnItemDeleted(object sender, ProgressEventArgs args)
     {
-        if (Uz.A(args.GetItem()))
+        if (DeletedItemLog.ShouldLog(args.GetItem()))
         {
             this.LogDeletedItem(args.GetItem());
         }
@@ -1836,8 +1836,8 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
                 ErrorReporter.A(this.Plan().ID, this.Status(), processorTime, peakMemory, this.Plan().Name);
             }
             Logger.Info(LocalizedStrings.Messages.al(), SizeFormatter.a(DateTime.UtcNow.Subtract(this.StartTime)),
-                          SizeFormatter.Format(peakMemory), SizeFormatter.a(processorTime), tm.A(),
-                          tm.a(), BandwidthMonitor.A());
+                          SizeFormatter.Format(peakMemory), SizeFormatter.a(processorTime), RequestTiming.GetRequestCount(),
+                          RequestTiming.GetTotalTime(), BandwidthMonitor.A());
             Logger.Info(LocalizedStrings.Messages.aM(), EngineSettings.ProductName,
                           FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
             
@@ -1851,28 +1851,28 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         // are more than five entries.
         if (EngineSettings.Instance.LogRequestsOnExit)
         {
-            var list = tm.B();
-            list.Sort(SpeedMonitorEngineById);
+            var list = RequestTiming.GetEntries();
+            list.Sort(CompareByAverageDescending);
             if (list.Count > 5)
             {
-                if (list[0].a() > 1.0)
+                if (list[0].GetAverageSeconds() > 1.0)
                 {
                     Logger.Info(LocalizedStrings.Messages.aN(), new object[0]);
                     for (var i = 0; i < 5; i++)
                     {
-                        if (list[i].a() > 1.0)
+                        if (list[i].GetAverageSeconds() > 1.0)
                         {
                             Logger.Info(LocalizedStrings.Messages.an(), new object[]
                                           {
-                                              list[i].biM,
-                                              list[i].A(), list[i].a()
+                                              list[i].Name,
+                                              list[i].GetCount(), list[i].GetAverageSeconds()
                                           });
                         }
                     }
                 }
                 Logger.Info(LocalizedStrings.Messages.aO(), new object[]
                               {
-                                  list.Sum(avg)
+                                  list.Sum(GetAverageSeconds)
                               });
             }
         }
@@ -2055,12 +2055,12 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     private static BaseError CheckDriveSpace(string path, OutOfSpaceWarnings warnings)
     {
         BaseError error = null;
-        BcZ.BDb free, total, other;
-        if (BcZ.A(path, out free, out total, out other))
+        DriveSpace.ByteCount free, total, other;
+        if (DriveSpace.TryGetSpace(path, out free, out total, out other))
         {
             // The checked cast throws OverflowException when the ratio is not finite, for example
             // when the total is zero. Math.Round rounds half to even, so 10.5 becomes 10.
-            int freePercent = checked((int)Math.Round(100d * free.Emo / total.Emo));
+            int freePercent = checked((int)Math.Round(100d * free.Value / total.Value));
             if (warnings.Threshold >= freePercent)
             {
                 error = new ExpectedError(string.Format(LocalizedStrings.Messages.ar(), path));
@@ -2090,7 +2090,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         ProcessingArgs transfer = this.processor = new ProcessingArgs(database);
         transfer.B(new EventHandler(this.OnTransferPaused));
         transfer.C(new EventHandler(this.OnTransferResumed));
-        transfer.A(new EventHandler<rt>(this.OnFileProcessing));
+        transfer.A(new EventHandler<FileProcessingEventArgs>(this.OnFileProcessing));
         transfer.D(new EventHandler(this.OnTransferCompleted));
         transfer.A(new EventHandler<ProgressEventArgs>(this.OnItemDeleted));
         transfer.bGg += new EventHandler(this.OnPauseCheckpoint);
@@ -2114,9 +2114,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
         this.Status().SaveAlways();
     }
     
-    private void OnFileProcessing(object sender, rt args)
+    private void OnFileProcessing(object sender, FileProcessingEventArgs args)
     {
-        this.Status().LastFile = args.b();
+        this.Status().LastFile = args.GetPath();
         this.Status().Save();
     }
     
@@ -2127,10 +2127,10 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     {
         try
         {
-            var batch = args.A() as ne;
+            var batch = args.A() as DeletedItemBatch;
             if (batch != null)
             {
-                foreach (BackupItem item in batch.a())
+                foreach (BackupItem item in batch.GetItems())
                 {
                     this.LogDeletedItem(item);
                 }
@@ -2299,9 +2299,9 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     
     protected internal void SaveSettingsFiles(BackupFileUploader uploader)
     {
-        var text = uG.A(this.Plan(), true);
+        var text = SettingsFileCopies.CopyPlanSettings(this.Plan(), true);
         uploader.A(text, LicenseValidator.A(this.Plan()));
-        var array = uG.A(new List<Guid>());
+        var array = SettingsFileCopies.CopyEngineSettings(new List<Guid>());
         if (array != null)
         {
             uploader.A(array, EngineSettings.FileName);
@@ -2355,13 +2355,13 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
     /// <summary>
     /// Sorts in descending order.
     /// </summary>
-    private static int SpeedMonitorEngineById(Ua c1, Ua c2)
+    private static int CompareByAverageDescending(RequestStatistics c1, RequestStatistics c2)
     {
-        return c2.a().CompareTo(c1.a());
+        return c2.GetAverageSeconds().CompareTo(c1.GetAverageSeconds());
     }
-    private static double avg(Ua c)
+    private static double GetAverageSeconds(RequestStatistics c)
     {
-        return c.a();
+        return c.GetAverageSeconds();
     }
     private static bool diskIfFixedCondition(BaseConnection c)
     {
@@ -2390,7 +2390,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
 
     protected Exception FatalException;
 
-    protected uj SleepPreventer;
+    protected SleepBlocker SleepPreventer;
 
     protected SpaceLimitType SpaceLimitType;
 

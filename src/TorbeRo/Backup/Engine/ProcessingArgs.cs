@@ -21,7 +21,7 @@ namespace TorbeRo.Backup.Engine
 
         private EventHandler paused;
         private EventHandler resumed;
-        private EventHandler<rt> processing;
+        private EventHandler<FileProcessingEventArgs> processing;
         private EventHandler completed;
         private EventHandler<ProgressEventArgs> itemDeleted;
         private EventHandler<DeleteProgressEventArgs> deleteProgress;
@@ -84,7 +84,7 @@ namespace TorbeRo.Backup.Engine
             completed += handler;
         }
 
-        public void A(EventHandler<rt> handler)
+        public void A(EventHandler<FileProcessingEventArgs> handler)
         {
             processing += handler;
         }

@@ -1,10 +1,10 @@
 namespace TorbeRo.Backup.Engine
 {
-    /// <summary>Counts of one kind of request in <see cref="za"/>: CoK requests, Cok failures.</summary>
+    /// <summary>Counts of one kind of request in <see cref="RequestLog"/>: Count requests, FailedCount failures.</summary>
     public class RequestCount
     {
-        public long CoK;
+        public long Count;
 
-        public long Cok;
+        public long FailedCount;
     }
 }

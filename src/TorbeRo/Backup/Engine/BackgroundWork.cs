@@ -4,24 +4,24 @@ using System.Threading.Tasks;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Background work started during a run (obfuscated name). A() is the single instance; C()
+    /// Background work started during a run. GetInstance() is the single instance; WaitAll()
     /// waits until the work still running has finished, so counters read afterwards are final.
     /// </summary>
-    public class afP
+    public class BackgroundWork
     {
-        private static readonly afP instance = new afP();
+        private static readonly BackgroundWork instance = new BackgroundWork();
         private readonly List<Task> tasks = new List<Task>();
 
-        private afP()
+        private BackgroundWork()
         {
         }
 
-        public static afP A()
+        public static BackgroundWork GetInstance()
         {
             return instance;
         }
 
-        public void C()
+        public void WaitAll()
         {
             Task[] pending;
             lock (tasks)

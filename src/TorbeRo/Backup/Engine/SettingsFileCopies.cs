@@ -9,16 +9,16 @@ using TorbeRo.Backup.Engine.Plan;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Copies of settings files made to be uploaded with a backup (obfuscated name): A(plan, ...)
-    /// the plan's settings, A(excludedPlans) the engine settings without the listed plans, D()
+    /// Copies of settings files made to be uploaded with a backup: CopyPlanSettings
+    /// the plan's settings, CopyEngineSettings the engine settings without the listed plans, DeleteCopies()
     /// deletes the copies made.
     /// </summary>
-    public static class uG
+    public static class SettingsFileCopies
     {
         private static readonly List<string> copies = new List<string>();
 
         /// <summary>A temporary copy of the plan's settings file, with passwords removed when asked.</summary>
-        public static string A(BasePlan plan, bool removePasswords)
+        public static string CopyPlanSettings(BasePlan plan, bool removePasswords)
         {
             XDocument copy;
             using (var stream = new MemoryStream())
@@ -31,7 +31,7 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>A temporary copy of the engine settings without the given plans; null when there are none.</summary>
-        public static string A(List<Guid> excludedPlans)
+        public static string CopyEngineSettings(List<Guid> excludedPlans)
         {
             // Plans are files of their own (plans/), so engine.xml holds none to leave out.
             return File.Exists(EngineSettings.FileName) ? Keep(XDocument.Load(EngineSettings.FileName), true) : null;
@@ -54,7 +54,7 @@ namespace TorbeRo.Backup.Engine
             return file;
         }
 
-        public static void D()
+        public static void DeleteCopies()
         {
             string[] files;
             lock (copies)

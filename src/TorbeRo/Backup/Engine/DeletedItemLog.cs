@@ -2,10 +2,10 @@ using TorbeRo.Backup.Engine.Cloud.Operation;
 
 namespace TorbeRo.Backup.Engine
 {
-    /// <summary>Whether a deleted item is to be logged (obfuscated name): one that was deleted.</summary>
-    public static class Uz
+    /// <summary>Whether a deleted item is to be logged: one that was deleted.</summary>
+    public static class DeletedItemLog
     {
-        public static bool A(BackupItem item)
+        public static bool ShouldLog(BackupItem item)
         {
             return item != null && item.GetStatus() == OperationStatus.Success;
         }

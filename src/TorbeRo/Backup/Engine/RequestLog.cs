@@ -3,24 +3,24 @@ using System.Collections.Generic;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// The request log of the process (obfuscated name). A() is the single instance; b() a copy of
+    /// The request log of the process. GetInstance() is the single instance; GetCounts() a copy of
     /// the counts by kind of request.
     /// </summary>
-    public class za
+    public class RequestLog
     {
-        private static readonly za instance = new za();
+        private static readonly RequestLog instance = new RequestLog();
         private readonly Dictionary<string, RequestCount> counts = new Dictionary<string, RequestCount>();
 
-        private za()
+        private RequestLog()
         {
         }
 
-        public static za A()
+        public static RequestLog GetInstance()
         {
             return instance;
         }
 
-        public Dictionary<string, RequestCount> b()
+        public Dictionary<string, RequestCount> GetCounts()
         {
             lock (counts)
             {

@@ -1,28 +1,28 @@
 namespace TorbeRo.Backup.Engine
 {
-    /// <summary>Request statistics of one kind of request (see <see cref="tm"/>).</summary>
-    public class Ua
+    /// <summary>Request statistics of one kind of request (see <see cref="RequestTiming"/>).</summary>
+    public class RequestStatistics
     {
-        public string biM;
+        public string Name;
 
         private readonly int count;
         private readonly double totalSeconds;
 
-        public Ua(string name, int count, double totalSeconds)
+        public RequestStatistics(string name, int count, double totalSeconds)
         {
-            biM = name;
+            Name = name;
             this.count = count;
             this.totalSeconds = totalSeconds;
         }
 
         /// <summary>Number of requests.</summary>
-        public int A()
+        public int GetCount()
         {
             return count;
         }
 
         /// <summary>Average duration of a request, in seconds.</summary>
-        public double a()
+        public double GetAverageSeconds()
         {
             return count == 0 ? 0d : totalSeconds / count;
         }

@@ -1,11 +1,11 @@
 namespace TorbeRo.Backup.Engine
 {
-    public static class uJ
+    public static class SleepPrevention
     {
         /// <summary>Starts preventing sleep until the returned object is disposed.</summary>
-        public static uj A()
+        public static SleepBlocker Start()
         {
-            return new uj();
+            return new SleepBlocker();
         }
     }
 }
