@@ -482,7 +482,7 @@ internal abstract class DiskImageRestore : CloudRestoreEngine
         return version;
     }
 
-    public void ReportProgress(string description)
+    public void SetProgressDescription(string description)
     {
         PlanStatus status = Status();
         // Locking the status object keeps the description and the save together against other

@@ -146,7 +146,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
                     DiskImagePlan.DiskImageFileFormat.VariantName);
         }
 
-        var virtualDiskCommand = new DiskUploadTask(diskBuilder, PlanConnection, ReportProgress);
+        var virtualDiskCommand = new DiskUploadTask(diskBuilder, PlanConnection, SetProgressDescription);
         Runner.Execute(virtualDiskCommand);
     }
 
@@ -178,7 +178,7 @@ internal class DiskImageRestoreTask : DiskImageRestore
         {
             throw new NotSupportedException(LocalizedStrings.Messages.VolumeIsNotBoundToAnyDiskDrive());
         }
-        var command = new DiskUploadTask(new PhysicalDiskImage(new DiskRestoreAdapter(restoreDisk), destinationDiskNumber.Value, DiskImagePlan.ResetControllerConfigForPhysicalRestore), PlanConnection, ReportProgress);
+        var command = new DiskUploadTask(new PhysicalDiskImage(new DiskRestoreAdapter(restoreDisk), destinationDiskNumber.Value, DiskImagePlan.ResetControllerConfigForPhysicalRestore), PlanConnection, SetProgressDescription);
         Runner.Execute(command);
     }
 }

@@ -44,7 +44,7 @@ internal class Ec2RestoreTask : DiskImageRestore
         var diskRestore = new Ec2DiskUpload(new DiskRestoreAdapter(restoreDisk), ec2Provider, DiskImagePlan.RestoreToEC2.EC2RestoreType != RestoreToEC2Args.EC2RestoreTypeEnum.EBSSnapshotToStandaloneAMI, false);
         ec2Tasks.Add(diskRestore);
 
-        var command = new DiskUploadTask(diskRestore, PlanConnection, ReportProgress);
+        var command = new DiskUploadTask(diskRestore, PlanConnection, SetProgressDescription);
         Runner.Execute(command);
     }
 

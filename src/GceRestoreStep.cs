@@ -34,7 +34,7 @@ internal class GceRestoreStep : DiskImageRestore
 
 		RestoreTasks.Add(upload);
 
-		var uploadTask = new DiskUploadTask(upload, PlanConnection, new DiskUploadHandler.ProgressHandler(ReportProgress));
+		var uploadTask = new DiskUploadTask(upload, PlanConnection, new DiskUploadHandler.ProgressHandler(SetProgressDescription));
 
 		Runner.Add(uploadTask);
 	}

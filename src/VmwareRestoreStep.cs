@@ -57,7 +57,7 @@ internal class VmwareRestoreStep : DiskImageRestore
 
         restoreTask = new VmwareRestoreTask(new DiskRestoreAdapter(restoreDisk), connection, true);
         RestoreTasks.Add(restoreTask);
-        uploadTask = new DiskUploadTask(restoreTask, PlanConnection, new DiskUploadHandler.ProgressHandler(ReportProgress));
+        uploadTask = new DiskUploadTask(restoreTask, PlanConnection, new DiskUploadHandler.ProgressHandler(SetProgressDescription));
         Runner.Add(uploadTask);
     }
 
