@@ -3,7 +3,7 @@ using TorbeRo.Backup.Engine.Status;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Automatic update (obfuscated name). This engine does not update itself: A() starts no
+    /// Automatic update. This engine does not update itself: A() starts no
     /// update and returns false, so the run goes on.
     /// </summary>
     public static class Tf

@@ -5,7 +5,7 @@ using System.Text;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// The machine identifier reported for product <typeparamref name="T"/> (obfuscated name):
+    /// The machine identifier reported for product <typeparamref name="T"/>:
     /// F() is a hash of the machine name and the product type, the same on every run.
     /// </summary>
     public static class aaN<T>

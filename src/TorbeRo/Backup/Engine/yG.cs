@@ -3,7 +3,7 @@ using System;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>
-    /// Windows-authentication lookups of the management account (obfuscated name): a() the domain
+    /// Windows-authentication lookups of the management account: a() the domain
     /// of the current user, A(name) whether the name is the current user (null when the current
     /// user is unknown).
     /// </summary>

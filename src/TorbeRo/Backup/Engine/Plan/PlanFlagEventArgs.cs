@@ -1,7 +1,7 @@
 namespace TorbeRo.Backup.Engine.Plan
 {
     /// <summary>
-    /// The readable name of the plan-flag broadcast (obfuscated <see cref="Td"/>); deriving from it
+    /// The readable name of the plan-flag broadcast (<see cref="Td"/>); deriving from it
     /// lets handlers written for Td subscribe to this event.
     /// </summary>
     public class PlanFlagEventArgs : Td
