@@ -27,9 +27,6 @@ public static class Logger
     public static void Error(string message, Exception exception) => TordaFenLogger.Write("ERROR", message, exception);
     public static void Error(object message, Exception exception) => TordaFenLogger.Write("ERROR", Convert.ToString(message), exception);
 
-
-
-
     public static void Trace(object message) => TordaFenLogger.Write("TRACE", Convert.ToString(message));
     public static void Trace(string format, params object[] args) => TordaFenLogger.Write("TRACE", TordaFenLogger.Format(format, args));
     public static void Trace(string message, Exception exception) => TordaFenLogger.Write("TRACE", message, exception);
@@ -44,7 +41,6 @@ public static class Logger
     public static void Verbose(string format, params object[] args) => TordaFenLogger.Write("TRACE", TordaFenLogger.Format(format, args));
     public static void Verbose(string message, Exception exception) => TordaFenLogger.Write("TRACE", message, exception);
     public static void Verbose(object message, Exception exception) => TordaFenLogger.Write("TRACE", Convert.ToString(message), exception);
-
 
     public static void Warning(object message) => TordaFenLogger.Write("WARN", Convert.ToString(message));
     public static void Warning(string format, params object[] args) => TordaFenLogger.Write("WARN", TordaFenLogger.Format(format, args));
@@ -85,7 +81,6 @@ public static class Logger
     public static void LogFormat(string format, params object[] args) => TordaFenLogger.Write("INFO", TordaFenLogger.Format(format, args));
     public static void LogFormat(string message, Exception exception) => TordaFenLogger.Write("INFO", message, exception);
     public static void LogFormat(object message, Exception exception) => TordaFenLogger.Write("INFO", Convert.ToString(message), exception);
-
 
     public static void TraceInfoFormat(object message) => TordaFenLogger.Write("INFO", Convert.ToString(message));
     public static void TraceInfoFormat(string format, params object[] args) => TordaFenLogger.Write("INFO", TordaFenLogger.Format(format, args));
