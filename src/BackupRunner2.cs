@@ -2420,7 +2420,7 @@ internal abstract class BackupRunner2 : IDisposable, IBackupTarget
 
     protected long RestoreAvailable = long.MaxValue;
 
-    protected readonly abh CancelToken = new abh();
+    protected readonly RunCancelToken CancelToken = new RunCancelToken();
 
     protected string UserEmailValue = string.Empty;
 

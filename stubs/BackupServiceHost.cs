@@ -151,7 +151,7 @@ public class BackupServiceHost
     /// Takes a snapshot of the folder: a copy made now in the temp folder (removed by Reset and
     /// DisposeVss), and returns the path to read it from.
     /// </summary>
-    public string MakeSnapshot(string path, abh cancel)
+    public string MakeSnapshot(string path, RunCancelToken cancel)
     {
         string copy = Path.Combine(Path.GetTempPath(), "snapshot-" + Guid.NewGuid().ToString("N"));
         snapshots.Add(copy);
@@ -173,7 +173,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Takes the folders given into the snapshot set; the rules leave nothing out here.</summary>
-    public void ProcessDismissing(HashSet<string> dismissing, List<DismissRule> rules, Enum elementType, abh cancel)
+    public void ProcessDismissing(HashSet<string> dismissing, List<DismissRule> rules, Enum elementType, RunCancelToken cancel)
     {
         foreach (string folder in dismissing)
         {
@@ -186,7 +186,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Where a file or folder of the Exchange snapshot is read; a path outside it is read live.</summary>
-    public string GetSnapshotPath(string path, abh cancel)
+    public string GetSnapshotPath(string path, RunCancelToken cancel)
     {
         string key = path.TrimEnd(Path.DirectorySeparatorChar);
         string shadow;
@@ -204,7 +204,7 @@ public class BackupServiceHost
     }
 
     /// <summary>Takes the snapshot of the components (folders) for the requests: a copy of each.</summary>
-    public void TakeSnapshot(IEnumerable<string> components, List<VssComponentRequest> requests, VssSnapshotContext rollbackType, abh cancel)
+    public void TakeSnapshot(IEnumerable<string> components, List<VssComponentRequest> requests, VssSnapshotContext rollbackType, RunCancelToken cancel)
     {
         foreach (string component in components.Where(c => GetSnapshotPath(c, cancel) == c).OrderBy(c => c.Length))
         {
@@ -223,7 +223,7 @@ public class BackupServiceHost
     /// folders) are copied into EngineSettings.ExchangeFolder/.shadow/&lt;guid&gt;; a path that does not exist gets no copy.
     /// </summary>
     public void RegisterVssFilters(HashSet<string> folders, List<ExchangeComponentInfo> components,
-        VssSnapshotTarget target, abh cancel)
+        VssSnapshotTarget target, RunCancelToken cancel)
     {
         foreach (string folder in folders)
         {

@@ -16,7 +16,7 @@ public class EsxiDatacenter
     public string Folder { get; set; }
 
     /// <summary>The machines registered on the host: the folders of the datastores holding a .vmx file.</summary>
-    public IEnumerable<VirtualMachine> GetVirtualMachines(abh cancel)
+    public IEnumerable<VirtualMachine> GetVirtualMachines(RunCancelToken cancel)
     {
         return GetDatastores().SelectMany(d => Directory.GetDirectories(d.Path)).SelectMany(f => Directory.GetFiles(f, "*.vmx"))
             .OrderBy(p => p, StringComparer.Ordinal).Select(EsxiVirtualMachine.Load).ToList();

@@ -16,7 +16,7 @@ namespace TorbeRo.Backup.Engine
     public class CloudFileProcessor : BackupFileUploader
     {
         public CloudFileProcessor(object sourceAccount, BaseCloudBackupPlan plan, AccountContext context, FileIndex index,
-            Guid planId, abh cancel, PlanStatus status)
+            Guid planId, RunCancelToken cancel, PlanStatus status)
             : base(null, context, index, planId, cancel, status)
         {
             SourceAccount = sourceAccount;

@@ -19,7 +19,7 @@ namespace TorbeRo.Backup.Engine
         public string Name { get; private set; }
 
         /// <summary>Drops the stored repository so the next run writes a new one.</summary>
-        public void Clear(abh cancel)
+        public void Clear(RunCancelToken cancel)
         {
             throw new NotImplementedException();
         }

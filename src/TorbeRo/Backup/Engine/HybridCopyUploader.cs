@@ -13,7 +13,7 @@ namespace TorbeRo.Backup.Engine
     public class HybridCopyUploader : HybridUploader
     {
         public HybridCopyUploader(BaseConnection connection, string importStatus, IBackupFileSettings settings,
-            AccountContext context, FileIndex index, FileIndex hybridIndex, Guid planId, abh cancel, PlanStatus status,
+            AccountContext context, FileIndex index, FileIndex hybridIndex, Guid planId, RunCancelToken cancel, PlanStatus status,
             PlanItems items, bool useFileCompression, bool useFileEncryption, bool isGfsJobSelected)
             : base(connection, importStatus, settings, context, index, hybridIndex, planId, cancel, status, items,
                 useFileCompression, useFileEncryption, isGfsJobSelected)

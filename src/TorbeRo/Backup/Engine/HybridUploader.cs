@@ -17,7 +17,7 @@ namespace TorbeRo.Backup.Engine
         private readonly BaseConnection connection;
 
         public HybridUploader(BaseConnection connection, string importStatus, IBackupFileSettings settings,
-            AccountContext context, FileIndex index, FileIndex hybridIndex, Guid planId, abh cancel, PlanStatus status,
+            AccountContext context, FileIndex index, FileIndex hybridIndex, Guid planId, RunCancelToken cancel, PlanStatus status,
             PlanItems items, bool useFileCompression, bool useFileEncryption, bool isGfsJobSelected)
             : base(settings, context, index, planId, cancel, status)
         {

@@ -7,6 +7,6 @@ namespace TorbeRo.Backup.Engine
 
         string HistoryPath { get; }
 
-        abh Cancel { get; }
+        RunCancelToken Cancel { get; }
     }
 }

@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine
     public class SnowballCopyCommand : QueuedCommand
     {
         public SnowballCopyCommand(StorageClient client, S3Connection connection, string bucket, string destFileName,
-            string sourceFileName, FileVersion version, Guid planId, abh cancel)
+            string sourceFileName, FileVersion version, Guid planId, RunCancelToken cancel)
         {
             Client = client;
             Connection = connection;
@@ -33,7 +33,7 @@ namespace TorbeRo.Backup.Engine
 
         public Guid PlanId { get; private set; }
 
-        public abh Cancel { get; private set; }
+        public RunCancelToken Cancel { get; private set; }
 
         public override string Execute()
         {

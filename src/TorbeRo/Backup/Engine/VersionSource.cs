@@ -12,7 +12,7 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public class VersionSource : IBlockLevelSource
     {
-        public VersionSource(BaseConnection connection, object session, BackupVersion version, HistoryDatabase counter, abh cancel)
+        public VersionSource(BaseConnection connection, object session, BackupVersion version, HistoryDatabase counter, RunCancelToken cancel)
         {
             Connection = connection;
             Version = version;
@@ -26,7 +26,7 @@ namespace TorbeRo.Backup.Engine
 
         protected HistoryDatabase History { get; private set; }
 
-        protected abh Cancel { get; private set; }
+        protected RunCancelToken Cancel { get; private set; }
 
         /// <summary>The stored versions of the file up to Version, oldest first.</summary>
         public List<BackupVersion> Versions()

@@ -26,7 +26,7 @@ namespace TorbeRo.Backup.Engine
         /// Reads the snapshot's file tree from storage: the store reads it with the snapshot list
         /// (BackupStoreProvider.GetVmOwnerPath), so an empty tree stays empty.
         /// </summary>
-        public void Load(bool force, string password, abh cancel)
+        public void Load(bool force, string password, RunCancelToken cancel)
         {
         }
 

@@ -47,12 +47,12 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>The id of the EC2 instance this program runs on.</summary>
-        public static string GetInstanceId(abh cancel)
+        public static string GetInstanceId(RunCancelToken cancel)
         {
             return File.ReadAllText(Path.Combine(EngineSettings.Instance.Ec2Folder, "instance-id")).Trim();
         }
 
-        public IEnumerable<Reservation> DescribeInstances(Ec2Connection connection, string[] instanceIds, abh cancel)
+        public IEnumerable<Reservation> DescribeInstances(Ec2Connection connection, string[] instanceIds, RunCancelToken cancel)
         {
             return new[] { new Reservation { instances = LoadAll<Instance>("instances", instanceIds).ToArray() } };
         }
@@ -63,7 +63,7 @@ namespace TorbeRo.Backup.Engine
         /// </summary>
         public Reservation RunInstances(Ec2Connection connection, string imageId, string instanceType, string keyName, string securityGroupId,
             string subnetId, string iamRoleName, string instanceName, string instanceDescription, bool shutdownTerminates,
-            VolumeType? volumeType, BlockDeviceMapping[] blockDeviceMappings, abh cancel)
+            VolumeType? volumeType, BlockDeviceMapping[] blockDeviceMappings, RunCancelToken cancel)
         {
             Image image = Load<Image>("images", imageId);
             var mappings = image.blockDeviceMappings.Select(m => new BlockDeviceMapping { deviceName = m.deviceName, ebs = new Ebs { snapshotId = m.ebs.snapshotId } })
@@ -86,20 +86,20 @@ namespace TorbeRo.Backup.Engine
 
         public Reservation RunInstances(Ec2Connection connection, string imageId, string instanceType, string keyName, string securityGroupId,
             string subnetId, string iamRoleName, string instanceName, string instanceDescription, bool shutdownTerminates,
-            VolumeType? volumeType, abh cancel)
+            VolumeType? volumeType, RunCancelToken cancel)
         {
             return RunInstances(connection, imageId, instanceType, keyName, securityGroupId, subnetId, iamRoleName,
                 instanceName, instanceDescription, shutdownTerminates, volumeType, null, cancel);
         }
 
-        public IEnumerable<Volume> DescribeVolumes(Ec2Connection connection, string[] volumeIds, abh cancel)
+        public IEnumerable<Volume> DescribeVolumes(Ec2Connection connection, string[] volumeIds, RunCancelToken cancel)
         {
             return LoadAll<Volume>("volumes", volumeIds);
         }
 
         /// <summary>Creates a volume of sizeGiB from the snapshot in the availability zone.</summary>
         public Volume CreateVolume(Ec2Connection connection, string snapshotId, string availabilityZone, long sizeGiB,
-            int? iops, bool? encrypted, string kmsKeyId, VolumeType volumeType, abh cancel)
+            int? iops, bool? encrypted, string kmsKeyId, VolumeType volumeType, RunCancelToken cancel)
         {
             var volume = new Volume { volumeId = NewId("vol"), snapshotId = snapshotId, status = "available" };
             File.Copy(FileOf("snapshots", snapshotId, ".img"), FileOf("volumes", volume.volumeId, ".img"));
@@ -113,7 +113,7 @@ namespace TorbeRo.Backup.Engine
             return Math.Max(1, (new FileInfo(path).Length + (1L << 30) - 1) >> 30);
         }
 
-        public VolumeAttachment AttachVolume(Ec2Connection connection, string deviceName, string instanceId, string volumeId, abh cancel)
+        public VolumeAttachment AttachVolume(Ec2Connection connection, string deviceName, string instanceId, string volumeId, RunCancelToken cancel)
         {
             Instance instance = Load<Instance>("instances", instanceId);
             if (instance.blockDeviceMappings.Any(m => m.deviceName == deviceName))
@@ -128,7 +128,7 @@ namespace TorbeRo.Backup.Engine
             return new VolumeAttachment { volumeId = volumeId, instanceId = instanceId, device = deviceName };
         }
 
-        public CreateSnapshotResponse CreateSnapshot(Ec2Connection connection, string description, string volumeId, abh cancel)
+        public CreateSnapshotResponse CreateSnapshot(Ec2Connection connection, string description, string volumeId, RunCancelToken cancel)
         {
             using (var volume = File.OpenRead(FileOf("volumes", volumeId, ".img")))
             {
@@ -149,12 +149,12 @@ namespace TorbeRo.Backup.Engine
             return snapshot.snapshotId;
         }
 
-        public IEnumerable<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot> DescribeSnapshots(Ec2Connection connection, string[] snapshotIds, abh cancel)
+        public IEnumerable<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot> DescribeSnapshots(Ec2Connection connection, string[] snapshotIds, RunCancelToken cancel)
         {
             return LoadAll<TorbeRo.S3Client.EC2.XmlSyntax.Snapshot>("snapshots", snapshotIds);
         }
 
-        public DeleteSnapshotResponse DeleteSnapshot(Ec2Connection connection, string snapshotId, abh cancel)
+        public DeleteSnapshotResponse DeleteSnapshot(Ec2Connection connection, string snapshotId, RunCancelToken cancel)
         {
             if (!File.Exists(FileOf("snapshots", snapshotId)))
             {
@@ -167,7 +167,7 @@ namespace TorbeRo.Backup.Engine
 
         /// <summary>An image of the instance: a new snapshot of its root volume, and the given mappings for the other devices.</summary>
         public CreateImageResponse CreateImage(Ec2Connection connection, string name, string description, string instanceId,
-            BlockDeviceMapping[] blockDeviceMappings, bool noReboot, abh cancel)
+            BlockDeviceMapping[] blockDeviceMappings, bool noReboot, RunCancelToken cancel)
         {
             Instance instance = Load<Instance>("instances", instanceId);
             BlockDeviceMapping root = instance.blockDeviceMappings.First(m => m.deviceName == instance.rootDeviceName);
@@ -187,20 +187,20 @@ namespace TorbeRo.Backup.Engine
         /// Images matching every filter (EC2 filter names, e.g. "image-id"); owners, when given,
         /// limits them to images of those accounts.
         /// </summary>
-        public IEnumerable<Image> DescribeImages(Ec2Connection connection, Dictionary<string, string> filters, string[] owners, abh cancel)
+        public IEnumerable<Image> DescribeImages(Ec2Connection connection, Dictionary<string, string> filters, string[] owners, RunCancelToken cancel)
         {
             string imageId;
             return LoadAll<Image>("images", filters != null && filters.TryGetValue("image-id", out imageId) ? new[] { imageId } : null);
         }
 
-        public DeregisterImageResponse DeregisterImage(Ec2Connection connection, string imageId, abh cancel)
+        public DeregisterImageResponse DeregisterImage(Ec2Connection connection, string imageId, RunCancelToken cancel)
         {
             File.Delete(FileOf("images", imageId));
             return new DeregisterImageResponse { Return = true, requestId = NewId("r") };
         }
 
         /// <summary>Starts an import task that makes an image from the snapshots of the disks.</summary>
-        public ImportImageResponse ImportImage(Ec2Connection connection, ImageDiskContainer[] disks, abh cancel)
+        public ImportImageResponse ImportImage(Ec2Connection connection, ImageDiskContainer[] disks, RunCancelToken cancel)
         {
             string imageId = SaveImage(disks.Select((d, i) => new ImageBlockDeviceMapping { deviceName = i == 0 ? "/dev/sda1" : "/dev/sd" + (char)('a' + i), ebs = new ImageEbs { snapshotId = d.SnapshotId } }));
             var task = new ImportImageTask { importTaskId = NewId("import-ami"), imageId = imageId, status = "completed", progress = "100" };
@@ -209,12 +209,12 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>The import tasks with the given ids; all of them when importTaskIds is null.</summary>
-        public IEnumerable<ImportImageTask> DescribeImportImageTasks(Ec2Connection connection, string[] importTaskIds, abh cancel)
+        public IEnumerable<ImportImageTask> DescribeImportImageTasks(Ec2Connection connection, string[] importTaskIds, RunCancelToken cancel)
         {
             return LoadAll<ImportImageTask>("import-tasks", importTaskIds);
         }
 
-        public void CreateTags(Ec2Connection connection, string[] resourceIds, Tag[] tags, abh cancel)
+        public void CreateTags(Ec2Connection connection, string[] resourceIds, Tag[] tags, RunCancelToken cancel)
         {
             // An instance keeps its tags in its own file (DescribeInstances returns them); other resources in tags/<id>.txt.
             foreach (string id in resourceIds)

@@ -12,7 +12,7 @@ namespace TorbeRo.Backup.Engine
     /// </summary>
     public class EsxiConnection : HostDiskStream
     {
-        public EsxiConnection(string host, string rootFolder, string encryptionKey, bool singleBackupContainer, string vmReference, string diskBackingFile, int bufferSize, string datastorePath, abh cancel)
+        public EsxiConnection(string host, string rootFolder, string encryptionKey, bool singleBackupContainer, string vmReference, string diskBackingFile, int bufferSize, string datastorePath, RunCancelToken cancel)
         {
             Host = host;
             VmReference = vmReference;
@@ -21,7 +21,7 @@ namespace TorbeRo.Backup.Engine
             Cancel = cancel;
         }
 
-        public EsxiConnection(string host, string login, string password, int port, string vmConfigPath, long capacity, int bufferSize, string sslThumbprint, abh cancel)
+        public EsxiConnection(string host, string login, string password, int port, string vmConfigPath, long capacity, int bufferSize, string sslThumbprint, RunCancelToken cancel)
         {
             Host = host;
             VmReference = vmConfigPath;
@@ -48,7 +48,7 @@ namespace TorbeRo.Backup.Engine
 
         public int BufferSize { get; private set; }
 
-        protected abh Cancel { get; private set; }
+        protected RunCancelToken Cancel { get; private set; }
 
         /// <summary>
         /// The disk backing file; in the second form, chosen when made: the first disk of the machine

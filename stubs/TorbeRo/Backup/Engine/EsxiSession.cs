@@ -51,23 +51,23 @@ namespace TorbeRo.Backup.Engine
             return GetDatacenter(null, null).GetVirtualMachines(null).ToList();
         }
 
-        public List<EsxiDatacenter> GetDatacenters(abh cancel)
+        public List<EsxiDatacenter> GetDatacenters(RunCancelToken cancel)
         {
             return new List<EsxiDatacenter> { GetDatacenter(null, cancel) };
         }
 
         /// <summary>The host folder (EngineSettings.EsxiHostFolder) as the one datacenter.</summary>
-        public EsxiDatacenter GetDatacenter(List<string> machineFilter, abh cancel)
+        public EsxiDatacenter GetDatacenter(List<string> machineFilter, RunCancelToken cancel)
         {
             return new EsxiDatacenter { Name = HostName, Folder = EngineSettings.Instance.EsxiHostFolder };
         }
 
-        public EsxiDatacenter FindHost(string hostName, abh cancel)
+        public EsxiDatacenter FindHost(string hostName, RunCancelToken cancel)
         {
             return GetDatacenter(null, cancel);
         }
 
-        public EsxiVirtualMachine CreateVirtualMachine(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, abh cancel)
+        public EsxiVirtualMachine CreateVirtualMachine(VMConfigESXi config, string name, EsxiDatacenter datacenter, EsxiDatastore datastore, bool keepDiskIdentity, RunCancelToken cancel)
         {
             return EsxiVirtualMachine.Create(config, name, datastore, keepDiskIdentity);
         }

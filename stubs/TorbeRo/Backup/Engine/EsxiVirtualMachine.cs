@@ -125,7 +125,7 @@ namespace TorbeRo.Backup.Engine
         }
 
         /// <summary>Freezes a copy of the disks; with change tracking on, records each disk's block hashes under a new change id.</summary>
-        public VmConfigSource CreateSnapshot(string name, bool quiesce, abh cancel)
+        public VmConfigSource CreateSnapshot(string name, bool quiesce, RunCancelToken cancel)
         {
             string folder = Path.Combine(Identifier, "snapshots", name);
             List<EsxiVirtualDisk> disks = GetDisks();
@@ -205,7 +205,7 @@ namespace TorbeRo.Backup.Engine
             return areas;
         }
 
-        public void RemoveSnapshot(SnapshotHandle snapshot, bool removeChildren, abh cancel)
+        public void RemoveSnapshot(SnapshotHandle snapshot, bool removeChildren, RunCancelToken cancel)
         {
             RemoveSnapshot(snapshot, removeChildren, (CancellationState)cancel);
         }
@@ -232,30 +232,30 @@ namespace TorbeRo.Backup.Engine
             File.Delete(Path.Combine(Identifier, ".lock"));
         }
 
-        public void PowerOn(EsxiDatacenter host, abh cancel)
+        public void PowerOn(EsxiDatacenter host, RunCancelToken cancel)
         {
             Set("powerState", "poweredOn");
             PowerState = VMPowerStates.PoweredOn;
         }
 
-        public void PowerOff(abh cancel)
+        public void PowerOff(RunCancelToken cancel)
         {
             Set("powerState", "poweredOff");
             PowerState = VMPowerStates.PoweredOff;
         }
 
-        public void Shutdown(abh cancel)
+        public void Shutdown(RunCancelToken cancel)
         {
             PowerOff(cancel);
         }
 
         /// <summary>Takes the machine out of the inventory and keeps its files: the config is renamed.</summary>
-        public void Unconfigure(abh cancel)
+        public void Unconfigure(RunCancelToken cancel)
         {
             File.Move(ConfigPath, ConfigPath + ".unregistered");
         }
 
-        public void Delete(abh cancel)
+        public void Delete(RunCancelToken cancel)
         {
             Directory.Delete(Identifier, true);
         }

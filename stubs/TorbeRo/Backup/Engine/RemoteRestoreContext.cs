@@ -3,11 +3,11 @@ namespace TorbeRo.Backup.Engine
 {
     public class RemoteRestoreContext
     {
-        public RemoteRestoreContext(abh cancel)
+        public RemoteRestoreContext(RunCancelToken cancel)
         {
             Cancel = cancel;
         }
 
-        public abh Cancel { get; private set; }
+        public RunCancelToken Cancel { get; private set; }
     }
 }

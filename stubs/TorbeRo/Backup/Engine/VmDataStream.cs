@@ -5,7 +5,7 @@ namespace TorbeRo.Backup.Engine
 {
     public class VmDataStream : HostDiskStream
     {
-        public VmDataStream(string host, string login, string password, int port, string vmReference, string diskPath, int bufferSize, string sessionTicket, abh cancel)
+        public VmDataStream(string host, string login, string password, int port, string vmReference, string diskPath, int bufferSize, string sessionTicket, RunCancelToken cancel)
         {
             Host = host;
             VmReference = vmReference;
@@ -22,7 +22,7 @@ namespace TorbeRo.Backup.Engine
 
         public int BufferSize { get; private set; }
 
-        protected abh Cancel { get; private set; }
+        protected RunCancelToken Cancel { get; private set; }
 
         /// <summary>The snapshot's frozen disk file, read only.</summary>
         protected override Stream OpenDisk()

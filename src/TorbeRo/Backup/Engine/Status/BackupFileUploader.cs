@@ -31,7 +31,7 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         protected BackupFileUploader(IBackupFileSettings settings, AccountContext context, FileIndex index, Guid planId,
-            abh cancel, PlanStatus status)
+            RunCancelToken cancel, PlanStatus status)
             : this()
         {
             Settings = settings;
@@ -61,7 +61,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected Guid PlanId { get; private set; }
 
-        protected abh CancelToken { get; private set; }
+        protected RunCancelToken CancelToken { get; private set; }
 
         protected PlanStatus Status { get; private set; }
 

@@ -20,7 +20,7 @@ namespace TorbeRo.Backup.Engine.Status
         private EventHandler<EventArgs<FileVersionRecord>> fileUploaded;
 
         public BackupSession(IBackupFileSettings settings, AccountContext context, FileIndex index, Guid planId,
-            bool calculateChecksum, abh cancel, PlanStatus status, long? blockSize)
+            bool calculateChecksum, RunCancelToken cancel, PlanStatus status, long? blockSize)
             : base(settings, context, index, planId, cancel, status)
         {
             CalculateChecksum = calculateChecksum;
@@ -80,7 +80,7 @@ namespace TorbeRo.Backup.Engine.Status
         protected bool Changed { get; set; }
 
         public static BackupSession Create(IBackupFileSettings settings, AccountContext context, FileIndex index,
-            Guid planId, bool calculateChecksum, abh cancel, string importStatus, PlanStatus status, long? blockSize)
+            Guid planId, bool calculateChecksum, RunCancelToken cancel, string importStatus, PlanStatus status, long? blockSize)
         {
             BackupSession session = new BackupSession(settings, context, index, planId, calculateChecksum, cancel, status,
                 blockSize);

@@ -40,7 +40,7 @@ namespace TorbeRo.Backup.Engine.Status
         {
         }
 
-        public override Stream GetStream(abh cancel)
+        public override Stream GetStream(RunCancelToken cancel)
         {
             return Connection.OpenStoredVersion(Key);
         }

@@ -18,40 +18,40 @@ namespace TorbeRo.Backup.Engine.Status
 
         public virtual event EventHandler Heartbeat;
 
-        protected abh CancelToken { get; private set; }
+        protected RunCancelToken CancelToken { get; private set; }
 
         public virtual List<BrowseItem> BackupHistoryFiles
         {
             get { return historyFiles; }
         }
 
-        public virtual void SetCanceler(abh cancel)
+        public virtual void SetCanceler(RunCancelToken cancel)
         {
             CancelToken = cancel;
         }
 
-        public virtual void SetCancelable(abh cancel)
+        public virtual void SetCancelable(RunCancelToken cancel)
         {
             SetCanceler(cancel);
         }
 
-        public virtual void SetCancellation(abh cancel)
+        public virtual void SetCancellation(RunCancelToken cancel)
         {
             SetCanceler(cancel);
         }
 
-        public virtual void Execute(abh cancel)
+        public virtual void Execute(RunCancelToken cancel)
         {
             SetCanceler(cancel);
             Run();
         }
 
-        public virtual void A(abh cancel)
+        public virtual void A(RunCancelToken cancel)
         {
             Execute(cancel);
         }
 
-        public virtual void GetFilesList(abh cancel)
+        public virtual void GetFilesList(RunCancelToken cancel)
         {
             Execute(cancel);
         }

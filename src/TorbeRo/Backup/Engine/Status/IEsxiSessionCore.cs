@@ -19,8 +19,8 @@ namespace TorbeRo.Backup.Engine.Status
 
         List<VirtualMachine> GetVirtualMachines(CancellationState cancel);
 
-        List<EsxiDatacenter> GetDatacenters(abh cancel);
+        List<EsxiDatacenter> GetDatacenters(RunCancelToken cancel);
 
-        EsxiDatacenter GetDatacenter(List<string> machineFilter, abh cancel);
+        EsxiDatacenter GetDatacenter(List<string> machineFilter, RunCancelToken cancel);
     }
 }

@@ -21,7 +21,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         public string CloudPath { get; protected set; }
 
-        public void Open(abh cancel)
+        public void Open(RunCancelToken cancel)
         {
             Prepare(null);
         }
@@ -36,7 +36,7 @@ namespace TorbeRo.Backup.Engine.Status
             Prepare(cancel);
         }
 
-        public virtual Stream GetStream(abh cancel)
+        public virtual Stream GetStream(RunCancelToken cancel)
         {
             throw new NotImplementedException();
         }

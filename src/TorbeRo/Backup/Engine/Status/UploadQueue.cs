@@ -24,7 +24,7 @@ namespace TorbeRo.Backup.Engine.Status
         private bool stopped;
         private bool running;
         private bool busy;
-        private abh canceler;
+        private RunCancelToken canceler;
         private DateTime lastRunTime = DateTime.MinValue;
         private string archiveFolder;
 
@@ -85,7 +85,7 @@ namespace TorbeRo.Backup.Engine.Status
 
         protected bool AutoCommit { get; private set; } = true;
 
-        public void SetCanceler(abh cancel)
+        public void SetCanceler(RunCancelToken cancel)
         {
             canceler = cancel;
         }

@@ -9,7 +9,7 @@ namespace TorbeRo.Backup.Engine.Plan
     public class PlanLogNotificationTemplateRequest : IDisposable
     {
         private readonly List<string> items = new List<string>();
-        private abh cancel;
+        private RunCancelToken cancel;
 
         public PlanLogNotificationTemplateRequest(Guid planId, string accountInfo, PlanStatus status, bool isBackup)
         {
@@ -24,7 +24,7 @@ namespace TorbeRo.Backup.Engine.Plan
 
         public bool IsBackup { get; private set; }
 
-        public void SetCancelToken(abh cancelToken)
+        public void SetCancelToken(RunCancelToken cancelToken)
         {
             cancel = cancelToken;
         }

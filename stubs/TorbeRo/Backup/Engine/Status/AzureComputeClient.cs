@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine.Status
 {
     public class AzureComputeClient
     {
-        public AzureVMSizeList GetVMSizeList(string location, abh cancel)
+        public AzureVMSizeList GetVMSizeList(string location, RunCancelToken cancel)
         {
             string path = Path.Combine(EngineSettings.Instance.AzureFolder, "sizes", location + ".xml");
             return File.Exists(path) ? SerializeHelper<AzureVMSizeList>.FromText(File.ReadAllText(path)) : new AzureVMSizeList { value = new List<AzureVMSize>() };

@@ -5,7 +5,7 @@ namespace TorbeRo.Backup.Engine.Status
 {
     public static class EndUserProxy
     {
-        public static bool ReportUsageStat(ReportUsageRequest request, abh cancel)
+        public static bool ReportUsageStat(ReportUsageRequest request, RunCancelToken cancel)
         {
             return WebServiceOutbox.Deliver("Usage", request);
         }

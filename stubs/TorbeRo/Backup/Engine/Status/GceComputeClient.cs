@@ -7,7 +7,7 @@ namespace TorbeRo.Backup.Engine.Status
 {
     public class GceComputeClient
     {
-        public IEnumerable<GceMachineType> GetVMSizeList(string zone, abh cancel)
+        public IEnumerable<GceMachineType> GetVMSizeList(string zone, RunCancelToken cancel)
         {
             string path = Path.Combine(EngineSettings.Instance.GceFolder, "machineTypes", zone + ".xml");
             return File.Exists(path) ? SerializeHelper<GceMachineType[]>.FromText(File.ReadAllText(path)) : new GceMachineType[0];

@@ -51,12 +51,12 @@ namespace TorbeRo.Backup.Engine.Status
         {
         }
 
-        public List<EsxiDatacenter> GetDatacenters(abh cancel)
+        public List<EsxiDatacenter> GetDatacenters(RunCancelToken cancel)
         {
             throw new NotSupportedException();
         }
 
-        public EsxiDatacenter GetDatacenter(List<string> machineFilter, abh cancel)
+        public EsxiDatacenter GetDatacenter(List<string> machineFilter, RunCancelToken cancel)
         {
             throw new NotSupportedException();
         }

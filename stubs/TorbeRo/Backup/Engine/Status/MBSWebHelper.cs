@@ -23,7 +23,7 @@ namespace TorbeRo.Backup.Engine.Status
             return connection == null ? string.Empty : connection.Bucket;
         }
 
-        public static bool ReportUsage(BaseConnection connection, long uploadedBytes, abh cancel)
+        public static bool ReportUsage(BaseConnection connection, long uploadedBytes, RunCancelToken cancel)
         {
             var request = new ReportUsageRequest
             {

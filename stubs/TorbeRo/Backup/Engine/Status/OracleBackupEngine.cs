@@ -18,7 +18,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// or level 0 backup, a level 1 (the log switch) those changed since the last backup.
         /// </summary>
         public OracleBackupResult StartBackup(OracleDatabaseSettings settings, OracleBackupOptions options,
-            OperationContext context, abh cancel)
+            OperationContext context, RunCancelToken cancel)
         {
             List<BackupSet> sets = ReadSets(settings);
             BackupSet parent = options.OracleBackupType == OracleBackupType.DIFFERENTIAL ? sets.LastOrDefault(IsBase)
@@ -50,7 +50,7 @@ namespace TorbeRo.Backup.Engine.Status
         }
 
         /// <summary>Deletes the backups the database's own retention policy (redundancy 1) marks obsolete: those before the newest full or level 0 backup.</summary>
-        public void StartDeleteObsolete(OracleDatabaseSettings settings, DeleteObsoleteProcess policy, abh cancel)
+        public void StartDeleteObsolete(OracleDatabaseSettings settings, DeleteObsoleteProcess policy, RunCancelToken cancel)
         {
             List<BackupSet> sets = ReadSets(settings);
             foreach (BackupSet set in sets.Take(sets.FindLastIndex(IsBase)))
@@ -67,7 +67,7 @@ namespace TorbeRo.Backup.Engine.Status
         /// Puts back the data files of the newest full or level 0 backup made at or before the point
         /// in time; a recovery then applies the later backups up to that time.
         /// </summary>
-        public void Restore(OracleDatabaseSettings settings, OracleRestoreStatus restore, abh cancel)
+        public void Restore(OracleDatabaseSettings settings, OracleRestoreStatus restore, RunCancelToken cancel)
         {
             AdvancedOptions.Instance.DecryptionPassword = restore.Password;
             List<BackupSet> sets = ReadSets(settings).Where(s => s.CreatedUtc <= restore.PointInTime.ToUniversalTime()).ToList();

@@ -10,12 +10,12 @@ namespace TorbeRo.Backup.Engine.Cloud.Connection
     {
         public bool ForceSharing { get; set; }
 
-        public void SnowballStart(ImportBackupPlanInfo importSettings, abh cancel)
+        public void SnowballStart(ImportBackupPlanInfo importSettings, RunCancelToken cancel)
         {
             throw new NotImplementedException();
         }
 
-        public void SnowballStop(abh cancel)
+        public void SnowballStop(RunCancelToken cancel)
         {
             throw new NotImplementedException();
         }

@@ -3,7 +3,7 @@ using TorbeRo.Backup.Engine.Status;
 namespace TorbeRo.Backup.Engine
 {
     /// <summary>The run's cancel token (BackupRunner2.CancelToken).</summary>
-    public class abh : CancellationState
+    public class RunCancelToken : CancellationState
     {
     }
 }
